@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace IntegradorAtualizador
+{
+    public partial class App : Application
+    {
+    }
+}

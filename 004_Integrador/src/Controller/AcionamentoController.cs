@@ -1,0 +1,243 @@
+using Integrador;
+using Integrador.Connectivity.SignalR.Client;
+using Integrador.Connectivity.SignalR.Hub;
+using Integrador.Controller;
+using Integrador.Controller.ControlId;
+using Integrador.Controller.Hikvision;
+using Integrador.Controller.Intelbras;
+using Integrador.Controller.Nice;
+using Integrador.Model;
+using Integrador.Support;
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using MiveMex.Enumeration;
+using MiveMex.Model.Modulo;
+using MiveMex.Support;
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace Integrador.Controller
+{
+    public class AcionamentoController
+    {
+        private static DateTime? ultimoAcionamentoUnidade;
+        private static Dictionary<int, DateTime> listUltimosAcionamentoUnidade = new Dictionary<int, DateTime>();
+
+        /// <summary>
+        /// Resolves the configured output for an accepted device and triggers it on the gate or
+        /// turnstile controller whose IP and port match the output's module. A null output number
+        /// returns without logging anything.
+        /// </summary>
+        public static void AcionarSaida(int? saida, IModulo modulo, int dispositivoIdLocal, bool marcarSaida = false)
+        {
+            if (saida == null) return;
+            using (var cdb = new IntegradorDbContext())
+            {
+                ReceptorSaida receptorSaida = cdb.ReceptorSaida.FirstOrDefault(x => x.receptor_saida == saida);
+                Dispositivo dispositivo = cdb.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal);
+                if (receptorSaida == null)
+                {
+                    LogManager.Add(modulo, LogTipo.NEGADO, "Não há saída configurada para o acionamento");
+                    return;
+                }
+                // A device linked only to an access authorization, with no resident or visitor,
+                // may trigger only outputs that allow authorization-only access.
+                if (dispositivo.morador_id_local == null && dispositivo.visitante_id_local == null && dispositivo.autorizacao_acesso_id_local != null)
+                {
+                    if (receptorSaida.acionamento_autorizacao_acesso == false)
+                    {
+                        LogManager.Add(modulo, LogTipo.NEGADO, "Saída configurada não permite acionamentos apenas com autorização de acesso, é necessário registrar o visitante");
+                        // This branch is entered only when visitante_id_local is null, so this
+                        // block is never reached; the outer return ends the call either way.
+                        if (dispositivo.visitante_id_local != null)
+                        {
+                            var visitante = cdb.Visitante.FirstOrDefault(x => x.id_local == dispositivo.visitante_id_local);
+                            Task.Factory.StartNew(() => IntegradorHub.AbrirAcessoAutorizacao(dispositivo.autorizacao_acesso_id_local));
+                            return;
+                        }
+                        return;
+                    }
+                }
+
+                if (receptorSaida.receptor.modulo.modulo_tipo_id == (int)ModuloTipo.GUARITA)
+                {
+                    Nice.GuaritaController guaritaController;
+                    var moduloAcionamento = receptorSaida.receptor.modulo;
+                    // The controller list is filled only for gates active in the system; an empty
+                    // or null list refuses the passage instead of throwing.
+                    if (GlobalVariables.listGuaritaController == null || !GlobalVariables.listGuaritaController.Any())
+                    {
+                        LogManager.Add(modulo, LogTipo.NEGADO, "Não foi possível acionar a saída configurada - Guarita não está ativo no sistema");
+                        return;
+                    }
+                    // The module stores the port as a number and the controller as text, so the
+                    // port is converted before comparing.
+                    guaritaController = GlobalVariables.listGuaritaController.FirstOrDefault(x => x.GetGuarita().Ip == moduloAcionamento.ip && x.GetGuarita().Porta == moduloAcionamento.porta.ToString());
+                    if (guaritaController == null)
+                    {
+                        LogManager.Add(modulo, LogTipo.NEGADO, "Não foi possível acionar a saída configurada - Guarita não está ativo no sistema");
+                        return;
+                    }
+                    LogManager.Add(guaritaController.GetGuarita(), LogTipo.AUTORIZADO, "Liberada passagem no guarita com código de barras " + dispositivo.serial);
+
+                    TipoDispositivo tpDispositivo = TipoDispositivo.Leitor;
+                    // Unknown receiver types fall back to Leitor, the same as CTW.
+                    if (receptorSaida.receptor.receptor_tipo == "TP")
+                        tpDispositivo = TipoDispositivo.Telaprox;
+                    else if (receptorSaida.receptor.receptor_tipo == "CTW")
+                        tpDispositivo = TipoDispositivo.Leitor;
+                    else if (receptorSaida.receptor.receptor_tipo == "TX")
+                        tpDispositivo = TipoDispositivo.Teclado;
+
+                    // The controller's receiver index is zero-based, while receptor_numero is
+                    // one-based; receiver 1 is sent as 0.
+                    guaritaController.AcionarSaida(tpDispositivo, receptorSaida.receptor.receptor_numero - 1, receptorSaida.rele, true);
+                    var dataPassagem = DateTime.Now;
+                    EventoController.Add(null, 1, dispositivo.tipo_id, dispositivo.serial, receptorSaida.receptor.modulo_id, receptorSaida.receptor.receptor_numero, receptorSaida.receptor.receptor_tipo, receptorSaida.numero, dataPassagem, true, guaritaController.GetGuarita());
+                    IntegradorHub.AtualizarEventos();
+                    // Every gate passage first marks the device inside, so even an exit passage
+                    // records a fresh entry time before it is marked outside.
+                    if (dispositivo.dentro_condominio == null || dispositivo.dentro_condominio == false)
+                    {
+                        dispositivo.dentro_condominio = true;
+                        dispositivo.dt_ultima_entrada = DateTime.Now;
+                        cdb.SaveChanges();
+                    }
+                    // When marcarSaida is set, the device is marked outside right after the entry
+                    // step, and any open record for the visitor is closed automatically.
+                    if (marcarSaida)
+                    {
+                        dispositivo.dentro_condominio = false;
+                        dispositivo.dt_ultima_saida = DateTime.Now;
+                        cdb.SaveChanges();
+                        if (dispositivo.visitante_id_local != null)
+                        {
+                            var ocorrencia = OcorrenciaController.GetOcorrenciaAbertaVisitante(dispositivo.visitante_id_local.GetValueOrDefault());
+                            if (ocorrencia != null)
+                            {
+                                OcorrenciaController.FinalizarOcorrencia(ocorrencia.id_local, GlobalVariables.PESSOA_REGISTRO_AUTOMATICO, null, false, true);
+                            }
+                        }
+                    }
+                    // Devices with no visitor are taken to be authorization-only, so live screens
+                    // are asked to open that authorization in the background.
+                    if (dispositivo.visitante_id_local == null)
+                    {
+                        var visitante = cdb.AutorizacaoAcesso.Where(x => x.id_local == dispositivo.autorizacao_acesso_id_local).Select(x => x.visitante).FirstOrDefault();
+                        Task.Factory.StartNew(() => IntegradorHub.AbrirAcessoAutorizacao(dispositivo.autorizacao_acesso_id_local));
+                    }
+                }
+                else if (receptorSaida.receptor.modulo.modulo_tipo_id == (int)ModuloTipo.CATRACA)
+                {
+                    var moduloAcionamento = receptorSaida.receptor.modulo;
+                    // Unlike the gate branch, a null controller list is not checked here.
+                    var catraca = GlobalVariables.listCatracaController.FirstOrDefault(x => x.GetCatraca().Ip == moduloAcionamento.ip && x.GetCatraca().Porta == moduloAcionamento.porta.ToString());
+                    if (catraca == null)
+                    {
+                        LogManager.Add(modulo, LogTipo.NEGADO, "Não foi possível acionar a saída configurada - Controladora não está ativa no sistema");
+                    }
+                    else
+                    {
+                        var rmc = catraca.GetCatraca();
+                        // This condominium skips mode handling and always triggers the output's
+                        // own relay.
+                        if (GlobalVariables.ID_CONDOMINIO == 441)
+                        {
+                            catraca.AcionarSaidaComIdentificacao(dispositivo, (byte)moduloAcionamento.indice, (byte)receptorSaida.rele);
+                            LogManager.Add(rmc, LogTipo.AUTORIZADO, "Liberada passagem com serial " + dispositivo.serial + " no rele " + receptorSaida.rele);
+                        }else if (rmc.ModoCatraca.ToLower() == "c")
+                        {
+                            // Turnstile mode: with both an entry and an exit output, the direction
+                            // is chosen from the device's stored inside/outside state, and the
+                            // device's group must be linked to that output.
+                            if(rmc.ReceptorSaidaSaida != null && rmc.ReceptorSaidaEntrada != null)
+                            {
+                                // A device inside leaves through the exit output; a device outside
+                                // or with unknown state uses the entry output.
+                                if (dispositivo.dentro_condominio == true)
+                                {
+                                    // Already checked non-null by the enclosing condition; the
+                                    // else branch is kept for the same denial message.
+                                    if (rmc.ReceptorSaidaSaida != null)
+                                    {
+                                        if (cdb.ReceptorSaidaGrupo.Any(x => x.grupo_id == dispositivo.grupo_id && x.receptor_saida_id == rmc.ReceptorSaidaSaida.receptor_saida))
+                                        {
+                                            catraca.AcionarSaidaComIdentificacao(dispositivo, (byte)moduloAcionamento.indice, (byte)rmc.ReceptorSaidaSaida.rele);
+                                            LogManager.Add(rmc, LogTipo.AUTORIZADO, "Liberada passagem no modo catraca com serial " + dispositivo.serial);
+                                        }
+                                        else
+                                        {
+                                            LogManager.AddErroPassagem(rmc, LogTipo.NEGADO, "Negada passagem para dispositivo com serial " + dispositivo.serial + ": saída ou grupo não configurados");
+                                        }
+                                    }
+                                    else
+                                    {
+                                        LogManager.AddErroPassagem(rmc, LogTipo.NEGADO, "Negada passagem para dispositivo com serial " + dispositivo.serial + ": saída ou grupo não configurados");
+                                    }
+                                }
+                                else
+                                {
+                                    if (rmc.ReceptorSaidaEntrada != null)
+                                    {
+                                        if (cdb.ReceptorSaidaGrupo.Any(x => x.grupo_id == dispositivo.grupo_id && x.receptor_saida_id == rmc.ReceptorSaidaEntrada.receptor_saida))
+                                        {
+                                            catraca.AcionarSaidaComIdentificacao(dispositivo, (byte)moduloAcionamento.indice, (byte)rmc.ReceptorSaidaEntrada.rele);
+                                            LogManager.Add(rmc, LogTipo.AUTORIZADO, "Liberada passagem no modo catraca com serial " + dispositivo.serial);
+                                        }
+                                        else
+                                        {
+                                            LogManager.AddErroPassagem(rmc, LogTipo.NEGADO, "Negada passagem para dispositivo com serial " + dispositivo.serial + ": saída ou grupo não configurados");
+                                        }
+                                    }
+                                    else
+                                    {
+                                        LogManager.AddErroPassagem(rmc, LogTipo.NEGADO, "Negada passagem para dispositivo com serial " + dispositivo.serial + ": saída ou grupo não configurados");
+                                    }
+                                }
+                            }
+                            else if(rmc.ReceptorSaidaAmbos != null)
+                            {
+                                LogManager.Add(rmc, LogTipo.AUTORIZADO, "Liberando passagem para saída " + rmc.ReceptorSaidaAmbos.rele + " índice " + moduloAcionamento.indice + " dispositivo " +  dispositivo.dispositivo.GetValueOrDefault());
+                                catraca.AcionarSaidaComIdentificacao(dispositivo, (byte)moduloAcionamento.indice, (byte)rmc.ReceptorSaidaAmbos.rele);
+                                LogManager.Add(rmc, LogTipo.AUTORIZADO, "Liberada passagem no modo catraca com serial " + dispositivo.serial);
+                            }
+                            else
+                            {                        
+                                LogManager.AddErroPassagem(rmc, LogTipo.NEGADO, "Negada passagem para dispositivo com serial " + dispositivo.serial + ": não há saídas configuradas");
+                            }
+                        }
+                        else if (moduloAcionamento.modo_catraca.ToLower() == "p")
+                        {
+                            LogManager.Add(catraca.GetCatraca(), LogTipo.AUTORIZADO, "Liberada passagem no modo porta com serial " + dispositivo.serial);
+                            catraca.AcionarSaidaComIdentificacao(dispositivo, (byte)moduloAcionamento.indice, (byte)receptorSaida.rele);
+
+                            // Door mode records its own event with the fixed receiver values 1,
+                            // "STR", 1; turnstile mode records none here.
+                            EventoController.Add(null, 1, (int)TipoDispositivo.SAIDA, dispositivo.serial, moduloAcionamento.modulo, 1, "STR", 1, DateTime.Now, true, catraca.GetCatraca());
+                            IntegradorHub.AtualizarEventos();
+                        }
+                        else
+                        {
+                            LogManager.AddErroPassagem(catraca.GetCatraca(), LogTipo.NEGADO, "Negada passagem para dispositivo com serial " + dispositivo.serial + ": Modo controladora inválido");
+                        }
+                    }
+                    // Runs even when the controller was not found or the passage was denied.
+                    if (dispositivo.visitante_id_local == null)
+                    {
+                        Task.Factory.StartNew(() => IntegradorHub.AbrirAcessoAutorizacao(dispositivo.autorizacao_acesso_id_local));
+                    }
+                }
+                else
+                {
+                    // Only gate and turnstile modules can be triggered; anything else is logged
+                    // and denied.
+                    LogManager.AddErroPassagem(modulo, LogTipo.NEGADO, "Tipo de módulo atualmente não suportado: Módulo - " + receptorSaida.receptor.modulo_id);
+                }
+            }
+        }
+    }
+}

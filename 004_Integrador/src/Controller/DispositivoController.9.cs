@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Management;
+using System.Threading;
+using MiveMex.BO;
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using MiveMex.DB.Utility;
+using MiveMex.Enumeration;
+using MiveMex.Model.Modulo;
+using MiveMex.Support;
+using MiveMex.Utils;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using DispositivoModulo = MiveMex.DB.Model.DispositivoModulo;
+using Integrador.Sincronismo.Controller;
+using Integrador.Sincronismo;
+using static Integrador.Controller.Nice.GuaritaController;
+using Integrador.Sincronismo.Models;
+using Integrador.Controller.Smart;
+using NPOI.Util;
+using MiveMex.Model;
+using Integrador.Sincronismo.Models.Smart.Response;
+using Integrador.Sincronismo.Service;
+using Integrador.Sincronismo.Models.Smart.Request;
+using Integrador.Controller.Nice;
+
+namespace Integrador.Controller
+{
+    public static partial class DispositivoController
+    {
+        public class RequestComIdVisitante : Request
+        {
+            public int dispositivoId { get; set; }
+        }
+        /// <summary>
+        /// Returns the active Dispositivo for a credential read by a module, or null when none
+        /// matches or the module type is not handled. serial must not be null for the
+        /// TAG/FOB/KEYPAD branches, since ToLower is called on it. condominioId is never read.
+        /// </summary>
+        public static Dispositivo GetDispositivoDB(ModuloTipo moduloTipo, TipoDispositivo tipoDispositivo, string serial, long? moradorModuloUserId, int? condominioId = null, int? moduloId = null)
+        {
+            MoradorModulo moradorModulo;
+            Dispositivo dispositivoEncontrado;
+            using (var context = new IntegradorDbContext())
+            {
+                switch (moduloTipo)
+                {
+                    case ModuloTipo.BIO_CLOUD:
+                    {
+                        // Only here is the lookup limited to moduloId and ordered by id_local
+                        // descending, so when several rows share a userid the newest one for this
+                        // module wins.
+                        moradorModulo = context.MoradorModulo.OrderByDescending(x => x.id_local).FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString() && x.modulo_id == moduloId);
+                        int? moradorIdLocal = moradorModulo?.morador_id_local;
+                        int? visitanteIdLocal = moradorModulo?.visitante_id_local;
+                        int? autorizacaoIdLocal = moradorModulo?.autorizacao_acesso_id_local;
+                        bool morModExiste = moradorModulo != null;
+                        // The first branch matches by owner: the device type must equal
+                        // tipoDispositivo and all three local ids (resident, visitor,
+                        // authorization) must equal those of the MoradorModulo row, null matching
+                        // null. The second branch applies only to TAG and FOB and matches a
+                        // non-empty stored serial against the lowercased input.
+                        dispositivoEncontrado = context.Dispositivo.Where(dispositivo => dispositivo.ativo && ((dispositivo.tipo_id == (int)tipoDispositivo && moradorModuloUserId != null && morModExiste && moradorIdLocal == dispositivo.morador_id_local && visitanteIdLocal == dispositivo.visitante_id_local && autorizacaoIdLocal == dispositivo.autorizacao_acesso_id_local) || new[] { TipoDispositivo.TAG, TipoDispositivo.FOB }.Contains(tipoDispositivo) && dispositivo.serial != null && dispositivo.serial != "" && dispositivo.serial == serial.ToLower())).FirstOrDefault();
+                        break;
+                    }
+                    case ModuloTipo.APIP100:
+                    case ModuloTipo.CENTRAL_IP:
+                    case ModuloTipo.CENTRAL_AGL_BRX:
+                    {
+                        // Unlike BIO_CLOUD, this lookup ignores modulo_id and has no ordering, so
+                        // any row with this userid may be returned.
+                        moradorModulo = context.MoradorModulo.FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString());
+                        int? moradorIdLocal = moradorModulo?.morador_id_local;
+                        int? visitanteIdLocal = moradorModulo?.visitante_id_local;
+                        int? autorizacaoIdLocal = moradorModulo?.autorizacao_acesso_id_local;
+                        bool morModExiste = moradorModulo != null;
+                        dispositivoEncontrado = context.Dispositivo.Where(dispositivo => dispositivo.ativo && ((dispositivo.tipo_id == (int)tipoDispositivo && moradorModuloUserId != null && morModExiste && moradorIdLocal == dispositivo.morador_id_local && visitanteIdLocal == dispositivo.visitante_id_local && autorizacaoIdLocal == dispositivo.autorizacao_acesso_id_local) || new[] { TipoDispositivo.TAG, TipoDispositivo.FOB }.Contains(tipoDispositivo) && dispositivo.serial != null && dispositivo.serial != "" && dispositivo.serial == serial.ToLower())).FirstOrDefault();
+                        break;
+                    }
+                    case ModuloTipo.WIEGAND_CLOUD:
+                    case ModuloTipo.WIEGAND_CLOUD_EXA:
+                    {
+                        moradorModulo = context.MoradorModulo.FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString());
+                        int? moradorIdLocal = moradorModulo?.morador_id_local;
+                        int? visitanteIdLocal = moradorModulo?.visitante_id_local;
+                        int? autorizacaoIdLocal = moradorModulo?.autorizacao_acesso_id_local;
+                        bool morModExiste = moradorModulo != null;
+                        // Wiegand modules accept TAG and KEYPAD instead of FOB, and the lowercased
+                        // input may match either the plain serial or serial_wiegand. There is no
+                        // empty-serial guard here, unlike the other branches.
+                        dispositivoEncontrado = context.Dispositivo.Where(dispositivo => dispositivo.ativo && ((dispositivo.tipo_id == (int)tipoDispositivo && moradorModuloUserId != null && morModExiste && moradorIdLocal == dispositivo.morador_id_local && visitanteIdLocal == dispositivo.visitante_id_local && autorizacaoIdLocal == dispositivo.autorizacao_acesso_id_local)
+                             || (new[] { TipoDispositivo.TAG, TipoDispositivo.KEYPAD }.Contains(tipoDispositivo) && (dispositivo.serial == serial.ToLower() || dispositivo.serial_wiegand == serial.ToLower()))
+                        )).FirstOrDefault();
+                        break;
+                    }
+                    case ModuloTipo.SP300:
+                        // SP300 skips the MoradorModulo link and compares the serial exactly as
+                        // given, without lowercasing, against active devices of type id 3 or 6
+                        // only.
+                        dispositivoEncontrado = context.Dispositivo.FirstOrDefault(dispDb => dispDb.ativo && (dispDb.tipo_id == 3 || dispDb.tipo_id == 6) && dispDb.serial == serial && dispDb.serial != null && dispDb.serial != "");
+                        break;
+                    default:
+                        // Unhandled module types return before any device query runs.
+                        return null;
+                }
+            }
+            return dispositivoEncontrado;
+        }
+        
+        /// <summary>
+        /// fingerPrint is never read. Only WIEGAND_CLOUD returns a device, the first active type-5
+        /// device with a fixed serial within the current condominium scope. Every other module type
+        /// returns null.
+        /// </summary>
+        public static Dispositivo GetBiometroDB(ModuloTipo moduloTipo, byte[] fingerPrint)
+        {
+            using (var context = new IntegradorDbContext())
+            {
+
+                switch (moduloTipo)
+                {
+                    case ModuloTipo.WIEGAND_CLOUD:
+                        return Predicate.WhereCondominioId(context.Dispositivo, GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI, null).Where(dispositivo => dispositivo.ativo && (dispositivo.tipo_id == 5  && dispositivo.serial == "7812651")).FirstOrDefault();
+                }
+            }
+            return null;
+        }
+
+        private static EventWaitHandle eventWaitHandle;
+        
+        public static WaitManager waitManager;
+        
+        public class ListaDispositivoEVisitante
+        {
+            public Dispositivo disp { set; get; }
+            public Visitante vis { set; get; }
+        }
+        
+        /// <summary>
+        /// Shared static list with no lock shown here. _syncLock exists for callers that need to
+        /// serialize access to it.
+        /// </summary>
+        public static List<int> dispositivosEscritaService;
+
+        static object _syncLock;
+
+        /// <summary>
+        /// The wait handle is created before WaitManager, which takes it by ref together with the
+        /// command timeout. It starts non-signaled and resets manually, so once set it stays set
+        /// until reset.
+        /// </summary>
+        static DispositivoController()
+        {
+            eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            waitManager = new WaitManager(ref eventWaitHandle, GlobalVariables.TEMPO_TIMEOUT_COMANDOS);
+            dispositivosEscritaService = new List<int>();
+            _syncLock = new object();
+        }
+
+        private class DispositivoEscrita
+        {
+            public DispositivoModulo dispMod { get; set; }
+            public Dispositivo dispositivo { get; set; }
+            public MoradorModulo dispositivoControlId { get; set; }
+        }
+
+        private class ModuloEscrita
+        {
+            public Modulo mod { get; set; }
+            public Receptor rec { get; set; }
+            public ReceptorSaida recSai { get; set; }
+            public ReceptorSaidaGrupo recSaiGrupo { get; set; }
+        }
+    }
+}

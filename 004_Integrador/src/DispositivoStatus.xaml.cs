@@ -1,0 +1,198 @@
+using System;
+using System.Data.Common;
+using System.Linq;
+using System.Windows.Controls;
+using System.Data.Entity;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using MiveMex.DB.Repository;
+using MiveMex.Enumeration;
+using MiveMex.Support;
+using MiveMex.Support.Extentions;
+using Xceed.Wpf.Toolkit;
+
+namespace Integrador
+{
+    /// <summary>
+    /// Lógica interna para DispositivoStatus.xaml
+    /// </summary>
+    public partial class DispositivoStatus : Window
+    {
+        private SortableBindingList<Dispositivo> listaDispositivos;
+        /// <summary>
+        /// Opens the status window; the optional local id is passed to CarregarDados, which loads
+        /// the rows for that credential.
+        /// </summary>
+        public DispositivoStatus(int? dispositivoIdLocal = null)
+        {
+            InitializeComponent();
+
+            this.CloseButton.Click += (s, e) => Close();
+            
+            CarregarDados(dispositivoIdLocal);
+        }
+
+        private void LvEventosCadastro_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            
+        }
+
+        /// <summary>
+        /// Shared click handler for every row's resend button; the row's Dispositivo comes from the
+        /// button's DataContext, set by the list template.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            var b = sender as Button;
+            var dispositivo = b.DataContext as Dispositivo;
+            using (var context = new IntegradorDbContext())
+            {
+                var dispositivoModuloRepository = new DispositivoModuloRepository(context);
+                    
+                // Queues the write again for this module and operation before it is resent, so the
+                // resend works from the refreshed queue entry.
+                dispositivoModuloRepository.InsertOrUpdate(
+                    dispositivo.DispositivoIdLocal,
+                    dispositivo.ModuloId,
+                    dispositivo.Operacao);
+                    
+                Application.Current.Dispatcher.Invoke(() => CarregarDados(dispositivo.DispositivoIdLocal));
+                
+                // Not awaited: the click returns at once while the resend runs on a worker task,
+                // and that task reloads the list itself when it ends.
+                ReescreverDispositivoAsync(dispositivo.DispositivoIdLocal);
+            }
+
+            // This reload runs before the background resend has finished, so it shows the queued
+            // state rather than the result.
+            CarregarDados(dispositivo.DispositivoIdLocal);
+            GlobalVariables.MainWindow.nvControl.GetCurrentView<Monitoramento>()?.CarregarDispErro();
+        }
+        // altera tamanho da janela e a centraliza
+        private void redimencionar()
+        {
+            // Sizing and centering run only once, while centralizar is true; the flag is cleared
+            // at the end so later reloads keep the window where the user left it.
+            if (centralizar)
+            {
+                if (listaDispositivos.Count() > 1 && listaDispositivos.Count() <= 10)
+                {
+                    // Each row past the first adds 42 to the base height of 310; for example, 4
+                    // rows give 310 + 3 * 42 = 436.
+                    this.JanelaStatusCredencial.Height = 310 + ((listaDispositivos.Count() - 1) * 42);
+                }
+                else if(listaDispositivos.Count() > 10)
+                {
+                    // Past 10 rows the height is fixed at 688, the same as 10 rows (310 + 9 * 42),
+                    // and the list scrolls.
+                    this.JanelaStatusCredencial.Height = 688;
+                }
+                else if (listaDispositivos.Count() == 1)
+                {
+                    this.JanelaStatusCredencial.Height = 310;
+                }
+
+
+                // Obtém a largura e altura da janela atual
+                double windowWidth = this.ActualWidth;
+                // These are the sizes from the last layout pass, so this height may not yet
+                // reflect the height just set above.
+                double windowHeight = this.ActualHeight;
+
+                // Obtém a largura e altura da tela do computador atual
+                double screenWidth = SystemParameters.PrimaryScreenWidth;
+                double screenHeight = SystemParameters.PrimaryScreenHeight;
+
+                // Calcula a posição central da janela
+                double left = (screenWidth - windowWidth) / 2;
+                double top = (screenHeight - windowHeight) / 2;
+
+                // Move a janela para a posição central
+                this.Left = left;
+                this.Top = top;
+                this.centralizar = false;
+            }
+        }
+        
+        public bool centralizar = true;
+
+        /// <summary>
+        /// Maps the stored status code to its label; an unknown code gives null, which leaves the
+        /// cell blank.
+        /// </summary>
+        private string StatusLabel(int status)
+        {
+            switch (status)
+            {
+                case 2: return "Sucesso";
+                case 3: return "Erro";
+                case 1: return "Processando";
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// Maps the operation letters I, U and D to labels; any other value gives null.
+        /// </summary>
+        private string OperacaoLabel(string operacao)
+        {
+            switch (operacao)
+            {
+                case "I": return "Inserir";
+                case "U": return "Alterar";
+                case "D": return "Deletar";
+                default: return null;
+            }
+        }
+
+        private async Task ReescreverDispositivoAsync(int dispositivoIdLocal)
+        {
+            // With equipment connection enabled, the integrator writes to the device directly;
+            // otherwise the device record is sent through the hub.
+            if (GlobalVariables.Conectar_equipamentos == true)
+            {
+                await Task.Factory.StartNew(() => { Integrador.Controller.DispositivoController.EscreverDispositivos(dispositivoIdLocal, false); });
+            }
+            else
+            {
+                await Task.Factory.StartNew(() =>
+                {
+                    using (var context = new IntegradorDbContext())
+                    {
+                        Integrador.Connectivity.SignalR.Client.HubClientController.CadastrarDispositivo(context.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal));
+                    }
+                });
+            }
+            // This runs after the resend, so the list and the error view in the monitor show its
+            // result.
+            CarregarDados(dispositivoIdLocal);
+            GlobalVariables.MainWindow.nvControl.GetCurrentView<Monitoramento>()?.CarregarDispErro();
+        }
+
+        public class Morador
+        {
+            public int MoradorId { get; set; }
+            public string PessoaNome { get; set; }
+            public string BlocoNome { get; set; }
+            public string UnidadeNome { get; set; }
+        }
+
+        public class Dispositivo
+        {
+            public int ModuloId { get; set; }
+            public string ModuloNome { get; set; }
+            public string PessoaNome { get; set; }
+            public int DispositivoIdLocal { get; set; }
+            public string Operacao { get; set; }
+            public string OperacaoLabel { get; set; }
+            public int Status { get; set; }
+            public string StatusLabel { get; set; }
+            public int Tentativas { get; set; }
+            public DateTime? Envio { get; set; }
+            public DateTime? Alteracao { get; set; }
+        }
+    }
+}

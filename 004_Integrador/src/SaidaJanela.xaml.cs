@@ -1,0 +1,169 @@
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Integrador
+{
+    public partial class SaidaJanela : Window
+    {
+        private ReceptorSaida receptorSaida;
+
+        /// <summary>
+        /// This is a flat projection of one output and its receptor, used to fill the form.
+        /// </summary>
+        public class SaidaInfo
+        {
+            public int Id { get; set; }
+            public bool AcionaRele { get; set; }
+            public int NumRele { get; set; }
+            public string Direcao { get; set; }
+            public bool Cofre { get; set; }
+            public bool BaixaVisitante { get; set; }
+            public ReceptorSaida NumAcionaRele { get; set; }
+            public bool AssinaCorrespondencia { get; set; }
+            public bool ValidaAtestado { get; set; }
+            public bool AcionaAutAcesso { get; set; }
+            public bool AlertaSonoro { get; set; }
+            public bool BoolAtivo { get; set; }
+            /// <summary>
+            /// This is the display text for BoolAtivo.
+            /// </summary>
+            public string Ativo
+            {
+                get
+                {
+                    return BoolAtivo ? "Ativo" : "Inativo";
+                }
+            }
+        }
+
+        public SaidaJanela(int? saidaId = null)
+        {
+            InitializeComponent();
+
+            CloseButton.Click += (s, e) => Close();
+
+            using (var db = new IntegradorDbContext())
+            {
+                // This is null when no id is given or no row matches, and BtSalvar_Click then
+                // inserts a new output instead of updating.
+                receptorSaida = db.ReceptorSaida.FirstOrDefault(x => x.receptor_saida == saidaId);
+            }
+
+            // The combos are filled before CarregarSaida runs, so the SelectedValue values it sets
+            // can match loaded items.
+            Utility.Combo.CarregarDirecaoSaida(ref cbDirecao, true);
+            Utility.Combo.CarregarAcionaOutroRele(ref cbAcionaOutroRele, true);
+
+            CarregarSaida(saidaId);
+        }
+        public void CarregarSaida(int? saidaIdLocal = null)
+        {
+            // Without an id there is nothing to load, so every control keeps its default state.
+            if (saidaIdLocal == null)
+                return;
+
+            using (var db = new IntegradorDbContext())
+            {
+                // The join with Receptor supplies BoolAtivo, which is the receptor's ativo flag
+                // rather than the output's own.
+                var saidaInfos = (db.Receptor.Join(db.ReceptorSaida, rec => rec.receptor, recSai => recSai.receptor_id, (rec, recSai) => new {rec, recSai})
+                  .Where(x => (((int?) x.recSai.receptor_saida) == saidaIdLocal))).Select(
+                        x => new SaidaInfo
+                        {
+                            AcionaRele = x.recSai.aciona_rele,
+                            NumRele = x.recSai.numero,
+                            Direcao = x.recSai.direcao,
+                            Cofre = x.recSai.cofre,
+                            BaixaVisitante = x.recSai.baixa_visitante,
+                            NumAcionaRele = x.recSai.receptor_saida_acionamento,
+                            AssinaCorrespondencia = x.recSai.aciona_rele,
+                            AcionaAutAcesso = x.recSai.acionamento_autorizacao_acesso,
+                            AlertaSonoro = x.recSai.som_evento,
+                            ValidaAtestado = x.recSai.valida_atestado,
+                            BoolAtivo = x.rec.ativo,
+                            Id = x.recSai.receptor_saida,
+                        }).FirstOrDefault();
+
+                cbAssinaCorrespondencia.IsChecked = saidaInfos.AssinaCorrespondencia;
+                cbValidaAtestado.IsChecked = saidaInfos.ValidaAtestado;
+                cbAcionaAutAcesso.IsChecked = saidaInfos.AcionaAutAcesso;
+                cbAlertaSonoro.IsChecked = saidaInfos.AlertaSonoro;
+                cbAcionaRele.IsChecked = saidaInfos.AcionaRele;
+                cbAtivo.IsChecked = saidaInfos.BoolAtivo;
+
+                // The box is filled only when a linked output exists, and it shows that linked
+                // output's numero.
+                if (saidaInfos.NumAcionaRele != null)
+                    tbNumRele.Text = saidaInfos.NumAcionaRele.numero.ToString();
+
+                cbDirecao.SelectedValue = db.ReceptorSaida.Where(x => x.receptor_saida == saidaInfos.Id)
+                    .Select(x => x.direcao)
+                    .FirstOrDefault();
+
+                cbAcionaOutroRele.SelectedValue = db.ReceptorSaida.Where(x => x.receptor_saida == saidaInfos.Id)
+                    .Select(x => x.receptor_saida_acionamento_id)
+                    .FirstOrDefault();
+
+                db.ReceptorSaida.Where(x => x.receptor_saida == saidaInfos.Id).FirstOrDefault();
+            }
+        }
+
+        private void BtSalvar_Click(object sender, RoutedEventArgs e)
+        {
+            using (var db = new IntegradorDbContext())
+            {
+                var alteracao = false;
+
+                // alteracao is true only for a new row. It decides whether to Add the row, force
+                // it active and show the "cadastrada" message.
+                if (receptorSaida == null)
+                {
+                    receptorSaida = new ReceptorSaida();
+                    alteracao = true;
+                }
+                else
+                    receptorSaida = db.ReceptorSaida.FirstOrDefault(x => x.receptor_saida == receptorSaida.receptor_saida);
+
+                receptorSaida.valida_atestado = cbValidaAtestado.IsChecked.GetValueOrDefault();
+                receptorSaida.acionamento_autorizacao_acesso = cbAcionaAutAcesso.IsChecked.GetValueOrDefault();
+                receptorSaida.som_evento = cbAlertaSonoro.IsChecked.GetValueOrDefault();
+                receptorSaida.aciona_rele = cbAcionaRele.IsChecked.GetValueOrDefault();
+                receptorSaida.ativo = cbAtivo.IsChecked.GetValueOrDefault();
+                // int.Parse throws on empty or non-numeric text, which stops the save before
+                // anything is written.
+                receptorSaida.numero = int.Parse(tbNumRele.Text);
+                receptorSaida.direcao = cbDirecao.SelectedValue.ToString();
+                // An empty selection stores no linked relay. Otherwise the selected value's text
+                // must parse as an int.
+                receptorSaida.receptor_saida_acionamento_id = cbAcionaOutroRele.SelectedValue == null
+                    ? (int?)null
+                    : int.Parse(cbAcionaOutroRele.SelectedValue.ToString());
+
+                if (alteracao)
+                {
+                    // A new output is always stored as active, whatever cbAtivo shows.
+                    receptorSaida.ativo = true;
+                    db.ReceptorSaida.Add(receptorSaida);
+                }
+
+                // This one call commits either the insert or the tracked update.
+                db.SaveChanges();
+
+                if (alteracao)
+                {
+                    MessageBoxPersonalizada.Show(this, "Saida cadastrada com sucesso", "Sucesso", "info", "OK", null);
+                }
+                else
+                {
+                    MessageBoxPersonalizada.Show(this, "Saida alterada com sucesso", "Sucesso", "info", "OK", null);
+                }
+                    
+
+                Close();
+            }
+        }
+    }
+}

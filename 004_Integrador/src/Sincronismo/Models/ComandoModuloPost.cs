@@ -1,0 +1,10 @@
+namespace Integrador.Sincronismo.Models
+{
+    public class ComandoModuloPost
+    {
+
+        public Request request { get; set; }
+
+        public ComandoModulo comandoModulo { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Integrador.Sincronismo.Models
+{
+    /// <summary>
+    /// Server date and time returned as text.
+    /// </summary>
+    public class DataHora
+    {
+        public string dataHora { get; set; }
+    }
+}

@@ -1,0 +1,805 @@
+using MiveMex.DB.Model;
+using MiveMexLibrary;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace MiveMex.DB.Repository
+{
+    /// <summary>
+    /// The repository takes a DbContext in its constructor, but GetEventosMonitoramento creates and
+    /// disposes its own context, so each call reads fresh data.
+    /// </summary>
+    public class EventoRepository : BaseRepository<Evento>, IDisposable
+    {
+        public EventoRepository(IntegradorDbContext dbContext) : base(dbContext)
+        {
+        }
+
+        /// <summary>
+        /// Returns the name shown for the event. idLocal is not used.
+        /// </summary>
+        private string getNomeMorador
+            (
+                int idLocal,
+                int? idDispositivo, 
+                string pessoaNome, 
+                string visitanteNome, 
+                string autorizacaoNome, 
+                string marcaNome, 
+                string modeloNome, 
+                string corNome, 
+                string placa,
+                string AcionamentoNome,
+                int? tipoEvento
+            )
+        {
+            // This rule runs before the name checks. With no device, no operator name and an event
+            // that is not type 6, the text is "Não Cadastrado" even when a person or visitor name
+            // is present.
+            if (!idDispositivo.HasValue && string.IsNullOrEmpty(AcionamentoNome) && tipoEvento != 6)
+                return "Não Cadastrado";
+
+            // The priority order is person, then visitor, then authorization, then vehicle. The
+            // vehicle text is built only when the brand name is set. A null model, colour or plate
+            // is concatenated as empty text, for example "Fiat -  - Branco - ABC1234".
+            if (!string.IsNullOrEmpty(pessoaNome))
+                return pessoaNome;
+            else if (!string.IsNullOrEmpty(visitanteNome))
+                return visitanteNome;
+            else if (!string.IsNullOrEmpty(autorizacaoNome))
+                return autorizacaoNome;
+            else if (!string.IsNullOrEmpty(marcaNome))
+                return marcaNome + " - " + modeloNome + " - " + corNome + " - " + placa;
+            else if (tipoEvento == 6)
+                return "Botoeira";
+            else
+                return "";
+        }
+
+        /// <summary>
+        /// CPF is preferred over RG. Neither this method nor any other code here fills the
+        /// Documento property.
+        /// </summary>
+        private string getDocumento
+            (
+                string pessoaRG,
+                string pessoaCPF,
+                string visitanteDocumento,
+                string autorizacaoDocumento,
+                string veiculoPlaca
+            )
+        {
+            if (!string.IsNullOrEmpty(pessoaCPF))
+                return pessoaCPF;
+            else if (!string.IsNullOrEmpty(pessoaRG))
+                return pessoaRG;
+            else if (!string.IsNullOrEmpty(visitanteDocumento))
+                return visitanteDocumento;
+            else if (!string.IsNullOrEmpty(autorizacaoDocumento))
+                return autorizacaoDocumento;
+            else if (!string.IsNullOrEmpty(veiculoPlaca))
+                return veiculoPlaca;
+            else
+                return "";
+        }
+
+        /// <summary>
+        /// This method is not called from GetEventosMonitoramento, so rows built there get no unit
+        /// text from it.
+        /// </summary>
+        private string getUnidadeNome
+            (
+                string MoradorBlocoNome,
+                string MoradorUnidadeNome,
+                string VisitanteBlocoNome,
+                string VisitanteUnidadeNome,
+                string AutorizacaoBlocoNome,
+                string AutorizacaoUnidadeNome,
+                string CondominioNome,
+                string CondominioModuloNome,
+                bool? CondominioModuloOculto
+            )
+        {
+            // A hidden condominium module wins over every unit name, even when the module name is
+            // null.
+            if (CondominioModuloOculto == true)
+            {
+                return CondominioModuloNome;
+            }
+            else if (!string.IsNullOrEmpty(MoradorBlocoNome) && MoradorUnidadeNome.Contains(" - "))
+            {
+                return MoradorUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(MoradorBlocoNome))
+            {
+                return MoradorBlocoNome + " - " + MoradorUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(MoradorUnidadeNome))
+            {
+                return MoradorUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(VisitanteBlocoNome))
+            {
+                return VisitanteBlocoNome + " - " + VisitanteUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(VisitanteUnidadeNome))
+            {
+                return VisitanteUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(AutorizacaoBlocoNome))
+            {
+                return AutorizacaoBlocoNome + " - " + AutorizacaoUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(AutorizacaoUnidadeNome))
+            {
+                return AutorizacaoUnidadeNome;
+            }
+            else if (!string.IsNullOrEmpty(CondominioNome))
+            {
+                return CondominioNome;
+            }
+            else
+            {
+                return "Sem unidade";
+            }
+        }
+
+        private string getReceptorSaidaNome(string receptorNome, string saidaNome)
+        {
+            // The receiver is added only when the exit name does not already contain " - ". This
+            // keeps the composed name from being prefixed twice.
+            if (!string.IsNullOrEmpty(receptorNome) && !string.IsNullOrEmpty(saidaNome) && !saidaNome.Contains(" - "))
+                return receptorNome + " - " + saidaNome;
+            else if (!string.IsNullOrEmpty(saidaNome))
+                return saidaNome;
+            else
+                return "";
+        }
+
+        private string getModuloNome(string moduloNome)
+        {
+            if (string.IsNullOrEmpty(moduloNome))
+            {
+                return "Sem modulo";
+            }
+            else
+            {
+                return moduloNome;
+            }
+        }
+
+        private string getSerial(string serialDispositivo, string serialEvento, int? moduloTipo = null)
+        {
+            // With no module type, the device and event serials are ignored and the fixed text is
+            // returned.
+            if (moduloTipo == null)
+            {
+                return "Sem serial";
+            }
+
+            var serial = "";
+
+            if (!string.IsNullOrEmpty(serialDispositivo))
+            {
+                serial = serialDispositivo;
+            }
+            else if (!string.IsNullOrEmpty(serialEvento))
+            {
+                serial = serialEvento;
+            }
+
+            // A 10-character serial is parsed as a decimal long and written in hex with its first
+            // two hex digits removed. For example, "0012345678" becomes 12345678, which is BC614E
+            // in hex, and the result is " H: 614E". A 10-character serial that is not numeric
+            // makes long.Parse throw.
+            if (serial.Length == 10)
+            {
+                var sHex = long.Parse(serial).ToString("X2").Substring(2);
+                serial = " H: " + sHex;
+            }
+            else if (serial.Length == 11 && int.TryParse(serial, out _))
+            {
+                var serialc = IntegradorLib.ConverterParaWiegandControlId(serial);
+                var sHex = IntegradorLib.ConverterDeWiegand(serialc.ToString());
+                serial = "W: " + serialc + " H: " + sHex;
+            }
+            else if (moduloTipo == 40)
+            {
+                var sHex = IntegradorLib.ConverterDeWiegand(IntegradorLib.ConverterParaWiegandControlId(serial));
+                serial = "H:" + sHex + " S:" + serial;
+            }
+            else if (moduloTipo == 102)
+            {
+                // When moduloTipo is 102, the serial is read as hexadecimal and written back in
+                // hex, with the decimal form shown as "D:". An empty or non-hex serial makes
+                // Convert.ToInt32 throw.
+                int number = Convert.ToInt32(serial, 16);
+                string hex = number.ToString("X2");
+                serial = "D:" + serial + " H:" + hex;
+            }
+
+            return serial;
+        }
+
+        /// <summary>
+        /// The order of the checks matters. Type 30 is split by device status: only an explicit
+        /// false means an inactive credential, and a null status gives "Não cadastrado". Unknown
+        /// types return an empty string.
+        /// </summary>
+        private string getEventoNome(int? tipoEvento, bool? dispositivoStatus, bool inadiplente = false)
+        {
+            if (tipoEvento == null)
+            {
+                return "Evento NI";
+            }
+            else if (tipoEvento == 0 && !inadiplente)
+            {
+                return "Acionamento";
+            }
+            else if (tipoEvento == 30 && dispositivoStatus == false)
+            {
+                return "Credencial inativa";
+            }
+            else if (tipoEvento == 30)
+            {
+                return "Não cadastrado";
+            }
+            else if (tipoEvento == 31 || inadiplente)
+            {
+                return "Acesso negado";
+            }
+            else if (tipoEvento == 152)
+            {
+                return "Bloqueio controle de vagas";
+            }
+            else if (tipoEvento == 6)
+            {
+                return "Botoeira";
+            }
+            else if (tipoEvento == 153)
+            {
+                return "Intervalo curto";
+            }
+            else if (tipoEvento == 154)
+            {
+                return "Horário invalido";
+            }
+            else if (tipoEvento == 155)
+            {
+                return "Interfonar";
+            }
+            else if (tipoEvento == 156)
+            {
+                return "Lista negra";
+            }
+            else if (tipoEvento == 158)
+            {
+                return "Aguardando liberação";
+            }
+            else if (tipoEvento == 159)
+            {
+                return "Anticlonagem";
+            }
+            else if (tipoEvento == 160)
+            {
+                return "Inadimplente";
+            }
+            else if (tipoEvento == 161)
+            {
+                return "Porta aberta";
+            }
+            else if (tipoEvento == 162)
+            {
+                return "Porta fechada";
+            }
+            else if (tipoEvento == 163)
+            {
+                return "Porta aberta timeout";
+            }
+            else if (tipoEvento == 164)
+            {
+                return "Entrada registrada";
+            }
+            else if (tipoEvento == 165)
+            {
+                return "Saída registrada";
+            }
+            else if (tipoEvento == 166)
+            {
+                return "Marcou saída";
+            }
+            else if (tipoEvento == 1)
+            {
+                return "Confirmação de passagem";
+            }
+            else
+            {
+                return "";
+            }
+
+        }
+
+        private string getIcone(
+            int? veiculo,
+            int? pessoa,
+            int? visitante,
+            int? autorizacao,
+            string acionamentoNome,
+            int? tipoEvento
+        )
+        {
+            // Events of type 6 get no icon and no person type, whatever links they carry.
+            if (tipoEvento == 6)
+                return "";
+
+            // A vehicle link wins over a person link. Visitor and authorization share one icon.
+            if (veiculo != null)
+                return "directions_car";
+            else if (pessoa != null)
+                return "account_circle";
+            else if (visitante != null || autorizacao != null)
+                return "perm_contact_calendar";
+            else if (!string.IsNullOrEmpty(acionamentoNome)) // Acionamento por alguem.
+                return "account_circle";
+            else
+                return "cancel";
+
+
+        }
+
+        /// <summary>
+        /// The person-type checks key on the Morador and visitor ids, while the authorization and
+        /// operator checks key on the names.
+        /// </summary>
+        private string getTipoPessoaNome(
+            int? Morador,
+            string MoradorTipoNome,
+            int? visitante,
+            string visitanteNome,
+            string autorizacaoNome,
+            string acionamentoNome,
+            int? tipoEvento
+        )
+        {
+            if (tipoEvento == 6)
+                return "";
+
+            if (Morador != null)
+                return MoradorTipoNome;
+            else if (visitante != null)
+                return visitanteNome;
+            else if (!string.IsNullOrEmpty(autorizacaoNome))
+                return "Autorização de Acesso";
+            else if (!string.IsNullOrEmpty(acionamentoNome)) // Acionamento por alguem.
+                return "Operador";
+            else
+                return "Desconhecido";
+        }
+
+        // Cor de Fundo do contorno.
+        private string getCorFundo(
+            int? EventoTipo,
+            bool Inadiplente = false
+        )
+        {
+            // The red, orange and dark backgrounds mark events that need attention. The defaulting
+            // flag turns the background red even for an otherwise neutral type such as 0.
+            if (EventoTipo == null)
+                return "white";
+            else if (EventoTipo == 31 || EventoTipo == 30 || EventoTipo == 152 || EventoTipo == 154 || EventoTipo == 153 || // Configuraveis.
+                Inadiplente || // Flag inadiplencia.
+                EventoTipo == 159 || EventoTipo == 160 // Anticlonagem ou unidade inadiplente.
+                )
+                return "#FC6868";
+            else if (EventoTipo == 155 || EventoTipo == 158)
+                return "#FE8B5B";
+            else if (EventoTipo == 156)
+                return "#232423";
+            else
+                return "white";
+        }
+
+        // Cor de Fundo dos botões de label
+        private string getCorFonte(
+            int? EventoTipo,
+            bool Inadiplente = false
+        )
+        {
+            // The light text colour is applied to the same set of types that get a coloured
+            // background. This keeps text readable on red, orange and dark. Any change to that set
+            // here must also be made in getCorFundo and getCorFonteForte.
+            if (EventoTipo != null)
+            {
+                if (EventoTipo == 31 || EventoTipo == 30 || EventoTipo == 152 || EventoTipo == 154 || EventoTipo == 153 || EventoTipo == 155 || // Configuraveis
+                    Inadiplente || // Flag de inadiplencia
+                    EventoTipo == 156 || EventoTipo == 158 || EventoTipo == 159 || EventoTipo == 160) // Listanegra ou painel ou Anticlonagem.
+                {
+                    return "#EEEEEE";
+                }
+            }
+
+            return "#919191"; // Acesso liberado
+        }
+
+        /// <summary>
+        /// This is the same type set as getCorFonte, differing only in the default colour for
+        /// normal events.
+        /// </summary>
+        private string getCorFonteForte(
+            int? EventoTipo,
+            bool Inadiplente = false
+        )
+        {
+            if (EventoTipo != null)
+            {
+                if (EventoTipo == 31 || EventoTipo == 30 || EventoTipo == 152 || EventoTipo == 154 || EventoTipo == 153 || EventoTipo == 155 || // Configuraveis
+                    Inadiplente || // Flag de inadiplencia
+                    EventoTipo == 156 || EventoTipo == 158 || EventoTipo == 159 || EventoTipo == 160) // Listanegra ou painel ou Anticlonagem.
+                {
+                    return "#EEEEEE";
+                }
+            }
+
+            return "#666666";
+        }
+
+        public EventoConsultaResult GetEventosMonitoramento(int[] modulos, int[] filtroEventos, int condominioId = 0)
+        {
+            using (var dbContext = new IntegradorDbContext())
+            {
+                // Only the 15 rows with the highest IdLocal are read. An empty modulos array means
+                // no module filter. Rows with a null Modulo always pass, even when modulos is set.
+                // A null EventoTipo is tested as -1, so putting -1 in filtroEventos hides events
+                // that have no type.
+                var data = dbContext.EventoExibicao.Where(x => 
+                    (!modulos.Any() || (x.Modulo == null || modulos.Contains(x.Modulo ?? 0))) &&
+                    (condominioId == 0 || x.CondominioId == condominioId) &&
+                    (!filtroEventos.Contains(x.EventoTipo ?? -1))
+                ).OrderByDescending(x => x.IdLocal)
+                .Take(15).Select(x => new EventoConsulta
+                {
+                    IdLocal = x.IdLocal,
+                    EventoTipo = x.EventoTipo,
+                    DipositivoID = x.DipositivoID,
+                    DispositivoTipoNome = x.DispositivoTipoNome,
+                    DispositivoTipo = x.DispositivoTipo,
+                    DispositivoSerial = x.DispositivoSerial,
+                    DispositivoStatus = x.DispositivoStatus,
+                    EventoSerial = x.EventoSerial,
+                    MoradorIdLocal = x.MoradorIdLocal,
+                    Morador = x.Morador,
+                    MoradorTipoNome = x.MoradorTipoNome,
+                    BlocoId = x.BlocoId,
+                    UnidadeID = x.UnidadeID,
+                    ModuloNome = x.ModuloNome,
+                    Modulo = x.Modulo,
+                    ModuloTipo = x.ModuloTipo,
+                    ReceptorNome = x.ReceptorNome,
+                    Receptor = x.Receptor,
+                    SaidaNome = x.SaidaNome,
+                    Saida = x.Saida,
+                    Data = x.Data,
+                    Pessoa = x.Pessoa,
+                    Veiculo = x.Veiculo,
+                    VisitanteIdLocal = x.VisitanteIdLocal,
+                    Visitante = x.Visitante,
+                    VisitanteFoto = x.VisitanteFoto,
+                    PessoaNome = x.PessoaNome,
+                    VisitanteNome = x.VisitanteNome,
+                    VisitanteDocumento = x.VisitanteDocumento,
+                    VisitanteTipoNome = x.VisitanteTipoNome,
+                    VisitanteUnidadeNome = x.VisitanteUnidadeNome,
+                    VisitanteBlocoNome = x.VisitanteBlocoNome,
+                    VeiculoMarcaNome = x.VeiculoMarcaNome,
+                    VeiculoModeloNome = x.VeiculoModeloNome,
+                    VeiculoCorNome = x.VeiculoCorNome,
+                    VeiculoPlaca = x.VeiculoPlaca,
+                    VeiculoFoto = x.VeiculoFoto,
+                    BlocoNome = x.BlocoNome,
+                    UnidadeNome = x.UnidadeNome,
+                    MoradorGrupo = x.MoradorGrupo,
+                    PessoaFoto = x.PessoaFoto,
+                    AutorizacaoIdLocal = x.AutorizacaoIdLocal,
+                    Autorizacao = x.Autorizacao,
+                    AutorizacaoNome = x.AutorizacaoNome,
+                    AutorizacaoDocumento = x.AutorizacaoDocumento,
+                    AutorizacaoFoto = x.AutorizacaoFoto,
+                    AutorizacaoBlocoId = x.AutorizacaoBlocoID,
+                    AutorizacaoBlocoNome = x.AutorizacaoBlocoNome,
+                    AutorizacaoUnidadeID = x.AutorizacaoUnidadeID,
+                    AutorizacaoUnidadeNome = x.AutorizacaoUnidadeNome,
+                    CorrespondenciaAtiva = x.CorrespondenciaAtiva,
+                    MoradorNome = x.MoradorNome,
+                    PessoaCPF = x.PessoaCPF,
+                    PessoaRG = x.PessoaRG,
+                    AcionamentoNome = x.AcionamentoNome,
+                    UnidadeInadiplente = x.UnidadeInadiplente,
+                    CondominioNome = x.CondominioNome
+                }).ToList();
+
+                // This runs after ToList because the helper methods are plain C# that Entity
+                // Framework cannot translate to SQL. Each row is filled in memory, and MoradorNome
+                // and SaidaNome are overwritten with their display values.
+                foreach (var result in data)
+                {
+                    result.MoradorNome = getNomeMorador(
+                        result.IdLocal,
+                        result.DipositivoID,
+                        result.PessoaNome,
+                        result.VisitanteNome,
+                        result.AutorizacaoNome,
+                        result.VeiculoMarcaNome,
+                        result.VeiculoModeloNome,
+                        result.VeiculoCorNome,
+                        result.VeiculoPlaca,
+                        result.AcionamentoNome,
+                        result.EventoTipo
+                    );
+
+                    result.TipoPessoaIcone = getIcone(
+                        result.Veiculo,
+                        result.Pessoa,
+                        result.VisitanteIdLocal,
+                        result.Autorizacao,
+                        result.AcionamentoNome,
+                        result.EventoTipo
+                    );
+
+                    result.TipoPessoaNome = getTipoPessoaNome(
+                        result.Morador,
+                        result.MoradorTipoNome,
+                        result.VisitanteIdLocal,
+                        result.VisitanteTipoNome,
+                        result.AutorizacaoNome,
+                        result.AcionamentoNome,
+                        result.EventoTipo
+                    );
+
+                    result.SaidaNome = getReceptorSaidaNome(result.ReceptorNome, result.SaidaNome);
+                    result.EventoTipoNome = getEventoNome(result.EventoTipo, result.DispositivoStatus, result.UnidadeInadiplente ?? false);
+                    result.EventoCorFundo = getCorFundo(result.EventoTipo, result.UnidadeInadiplente ?? false);
+                    result.EventoCorFonte = getCorFonte(result.EventoTipo, result.UnidadeInadiplente ?? false);
+                    result.EventoCorFonteForte = getCorFonteForte(result.EventoTipo, result.UnidadeInadiplente ?? false);
+                }
+
+                // The total is always 0 here. It does not count the rows that matched the filter.
+                return new EventoConsultaResult(data, 0);
+            }
+        }
+
+        public class EventoConsulta
+        {
+            public int IdLocal { get; set; }
+            public int? DipositivoID { get; set; }
+            public string DispositivoTipoNome { get; set; }
+            public int? DispositivoTipo { get; set; }
+            public string DispositivoSerial { get; set; }
+            public bool? DispositivoStatus { get; set; }
+            public string EventoSerial { get; set; }
+            public int? EventoTipo { get; set; }
+            public string EventoCorFundo { get; set; }
+            public string EventoCorFonte { get; set; }
+            public string EventoCorFonteForte { get; set; }
+            public string EventoTipoNome { get; set; }
+            public string MoradorNome { get; set; }
+            public string MoradorTipoNome { get; set; }
+            public string Documento { get; set; }
+            public int? UnidadeID { get; set; }
+            public int? BlocoId { get; set; }
+            public int? VisitanteBlocoId { get; set; }
+            public int? VisitanteUnidadeID { get; set; }
+            public int? AutorizacaoBlocoId { get; set; }
+            public int? AutorizacaoUnidadeID { get; set; }
+            public string ModuloNome { get; set; }
+            public int? Modulo { get; set; }
+            public int? ModuloTipo { get; set; }
+            public string ReceptorNome { get; set; }
+            public int? Receptor { get; set; }
+            public string SaidaNome { get; set; }
+            public int? Saida { get; set; }
+            public int TipoPessoa { get; set; }
+            public string TipoPessoaIcone { get; set; }
+            public string TipoPessoaNome { get; set; }
+            public bool? CorrespondenciaAtiva { get; set; }
+            public string AcionamentoNome { get; set; }
+            public int? CondominioId { get; set; }
+            /// <summary>
+            /// The action area is shown when there is active mail or when any resident, visitor or
+            /// authorization record is linked.
+            /// </summary>
+            public Visibility? AlgumIconeAtivo
+            {
+                get
+                {
+                    return TratarAlgumIconeAtivo(CorrespondenciaAtiva ?? false, MoradorIdLocal, VisitanteIdLocal, AutorizacaoIdLocal);
+                }
+            }
+            public Visibility? CorrespondenciaAtivaLabel
+            {
+                get
+                {
+                    return TratarCorrespondenciaAtiva(CorrespondenciaAtiva ?? false);
+                }
+            }
+            public Visibility? AbrirCadastroLabel
+            {
+                get
+                {
+                    return TratarAbrirCadastroAtivo(MoradorIdLocal, VisitanteIdLocal, AutorizacaoIdLocal);
+                }
+
+            }
+
+            /// <summary>
+            /// The parking control button is shown only for event type 152, which matches the
+            /// "Bloqueio controle de vagas" label.
+            /// </summary>
+            public Visibility? ControleVagasLabel
+            {
+                get
+                {
+                    return TratarControleVagas(EventoTipo);
+                }
+
+            }
+
+            private object foto;
+            public object Foto
+            {
+                // The photo is resolved on first read and then cached in the field. A value set
+                // later through the setter replaces it without any lookup. The lookup uses the
+                // three IdLocal values.
+                get { return foto ?? (foto = GetFoto(MoradorGrupo, GaleriaRepository.GetImagePath(MoradorIdLocal, VisitanteIdLocal, AutorizacaoIdLocal, false))); }
+                set { foto = value; }
+            }
+            public DateTime Data { get; set; }
+            public int? Pessoa { get; set; }
+            public int? Veiculo { get; set; }
+            public int? VisitanteIdLocal { get; set; }
+            public int? Visitante { get; set; }
+            public int? AutorizacaoIdLocal { get; set; }
+            public int? Autorizacao { get; set; }
+            public string PessoaNome { get; set; }
+            public string PessoaRG { get; set; }
+            public string PessoaCPF { get; set; }
+            public string VisitanteNome { get; set; }
+            public string VisitanteTipoNome { get; set; }
+            public string VisitanteDocumento { get; set; }
+            public string VisitanteUnidadeNome { get; set; }
+            public string VisitanteBlocoNome { get; set; }
+            public string AutorizacaoNome { get; set; }
+            public string AutorizacaoDocumento { get; set; }
+            public string VeiculoMarcaNome { get; set; }
+            public string VeiculoModeloNome { get; set; }
+            public string VeiculoCorNome { get; set; }
+            public string VeiculoPlaca { get; set; }
+            public string VeiculoFoto { get; set; }
+            public string BlocoNome { get; set; }
+            public string UnidadeNome { get; set; }
+            public string MoradorGrupo { get; set; }
+            public string PessoaFoto { get; set; }
+            public string VisitanteFoto { get; set; }
+            public string AutorizacaoFoto { get; set; }
+            public string AutorizacaoUnidadeNome { get; set; }
+            public string AutorizacaoBlocoNome { get; set; }
+            public int? MoradorIdLocal { get; set; }
+            public int? Morador { get; set; }
+            public int? MoradorAcionadorIdLocal { get; set; }
+            public int? MoradorAcionadorId { get; set; }
+            public string MoradorAcionadorTipo { get; set; }
+            public string MoradorAcionadorNome { get; set; }
+            public bool? UnidadeInadiplente { get; set; }
+            public string AutorizadoPor { get; set; }
+            public string CondominioNome { get; set; }
+            public int? CondominioDispositivoId { get; set; }
+            public string CondominioDispositivoNome { get; set; }
+            public bool? CondominioDispositivoOculto { get; set; }
+
+            private string GetFoto(string moradorGrupo, string imagem)
+            {
+
+                // Only the grupo codes "MOR" and "VEI" choose their own default image. Any other
+                // code, including null, falls back to the visitor default. A non-null image path
+                // is always used as is.
+                if (moradorGrupo == "MOR")
+                {
+                    if (imagem != null)
+                        return imagem;
+                    else
+                        return GlobalVariables.FOTO_PADRAO_MORADOR;
+                }
+                else if (moradorGrupo == "VEI")
+                {
+                    if (imagem != null)
+                        return imagem;
+                    else
+                        return GlobalVariables.FOTO_PADRAO_VEICULO;
+                }
+                else
+                {
+
+                    if (imagem != null)
+                        return imagem;
+                    else
+                        return GlobalVariables.FOTO_PADRAO_VISITANTE;
+
+                }
+
+            }
+
+            public Visibility TratarCorrespondenciaAtiva(bool CorrespondenciaAtiva)
+            {
+                if (CorrespondenciaAtiva)
+                    return Visibility.Visible;
+                else
+                    return Visibility.Collapsed;
+            }
+
+            /// <summary>
+            /// The register button needs at least one linked record id. Names alone are not enough.
+            /// </summary>
+            public Visibility TratarAbrirCadastroAtivo(int? moradorId, int? visitanteId, int? autorizacaoAcessoId)
+            {
+                if (moradorId != null || visitanteId != null || autorizacaoAcessoId != null)
+                {
+                    return Visibility.Visible;
+                }
+                else
+                {
+                    return Visibility.Collapsed;
+                }
+            }
+
+            public Visibility TratarControleVagas(int? tipoEvento)
+            {
+                if (tipoEvento == 152)
+                {
+                    return Visibility.Visible;
+                }
+                else
+                {
+                    return Visibility.Collapsed;
+                }
+            }
+
+            public Visibility TratarAlgumIconeAtivo(
+                bool CorrespondenciaAtiva,
+                int? moradorId,
+                int? visitanteId,
+                int? autorizacaoAcessoIdLocal
+            )
+            {
+                if (CorrespondenciaAtiva ||
+                    moradorId != null ||
+                    visitanteId != null ||
+                    autorizacaoAcessoIdLocal != null
+                )
+                {
+                    return Visibility.Visible;
+                }
+                else
+                {
+                    return Visibility.Collapsed;
+                }
+            }
+        }
+
+        public class EventoConsultaResult
+        {
+            public List<EventoConsulta> listaEventos;
+            public int totalRegistros;
+
+            public EventoConsultaResult()
+            {
+            }
+
+            public EventoConsultaResult(List<EventoConsulta> listaEventos, int totalRegistros)
+            {
+                this.listaEventos = listaEventos;
+                this.totalRegistros = totalRegistros;
+            }
+        }
+    }
+}

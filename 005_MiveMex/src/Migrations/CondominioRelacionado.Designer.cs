@@ -1,0 +1,28 @@
+namespace MiveMex.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class CondominioRelacionado : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(CondominioRelacionado));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202405291349539_CondominioRelacionado"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

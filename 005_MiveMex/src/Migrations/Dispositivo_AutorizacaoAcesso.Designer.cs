@@ -1,0 +1,27 @@
+namespace MiveMex.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class Dispositivo_AutorizacaoAcesso : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Dispositivo_AutorizacaoAcesso));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202011111814049_Dispositivo_AutorizacaoAcesso"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

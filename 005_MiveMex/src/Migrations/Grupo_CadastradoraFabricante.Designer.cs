@@ -1,0 +1,27 @@
+namespace MiveMex.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class Grupo_CadastradoraFabricante : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Grupo_CadastradoraFabricante));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202011121453339_Grupo_CadastradoraFabricante"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

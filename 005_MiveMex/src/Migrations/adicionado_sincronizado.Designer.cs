@@ -1,0 +1,28 @@
+namespace MiveMex.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class adicionado_sincronizado : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(adicionado_sincronizado));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202608251716483_adicionado_sincronizado"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace MiveMex.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class servidor_table_client : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(servidor_table_client));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202309191907168_servidor_table_client"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

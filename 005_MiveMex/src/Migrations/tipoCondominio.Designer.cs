@@ -1,0 +1,24 @@
+namespace MiveMex.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class tipoCondominio : IMigrationMetadata {
+        
+        private readonly ResourceManager Resources = new ResourceManager(typeof(tipoCondominio));
+        
+        string IMigrationMetadata.Id {
+            get { return "202404161753495_tipoCondominio"; }
+        }
+        
+        string IMigrationMetadata.Source {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

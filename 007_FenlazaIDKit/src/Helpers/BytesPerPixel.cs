@@ -1,0 +1,8 @@
+namespace Fenlaza.IDKit.Helpers
+{
+    enum BytesPerPixel
+    {
+        One = 1,
+        Three = 3
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Fenlaza.IDKit.Locking
+{
+    interface ILockable
+    {
+        IDisposable AcquireLock();
+        void ReleaseLock();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Fenlaza.Sdk.Commons.Enums
+{
+    public enum MinutiaeType : byte
+    {
+        Bifurcation = 0,
+        Ending = 1,
+    }
+}
