@@ -1,4 +1,4 @@
-namespace MiveMex
+namespace MiveMex.Enumeration
 {
     using System;
     using System.Xml.Serialization;
@@ -8,8 +8,6 @@ namespace MiveMex
     using System.Web.Services.Protocols;
     using System.ComponentModel;
 
-    public class Enumeration
-    {
         public enum EventoTipoGuarita
         {
             DISPOSITIVO_ACIONADO = 0,
@@ -1900,6 +1898,8 @@ namespace MiveMex
             VAGA_BICICLETARIO = 13
         }
 
+        public static class EnumeracaoVeiculo
+        {
         public static Enumeration.MarcaVeiculo getMarcaVeiculoEnum(string marcaVeiculo)
         {
 
@@ -1926,6 +1926,8 @@ namespace MiveMex
                 return (Enumeration.CorVeiculo)Enum.Parse(typeof(Enumeration.CorVeiculo), corVeiculo);
 
             }
+        }
+
         }
 
         public static class EventosBravas
@@ -2054,5 +2056,4 @@ namespace MiveMex
             COMUM = 0,
             PANICO = 1,
         }
-    }
 }

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static MiveMex.Enumeration;
+using MiveMex.Enumeration;
 
 namespace MiveMex.Controller
 {
