@@ -52,11 +52,13 @@ namespace IntegradorTray
 
         private void MiAbrir_Click(object sender, RoutedEventArgs e)
         {
+            Process.Start(INTEGRADOR);
 
         }
 
         private void MiSair_Click(object sender, RoutedEventArgs e)
         {
+            Application.Current.Shutdown();
 
         }
 
@@ -127,7 +129,7 @@ namespace IntegradorTray
                 {
                     // This only acts when the service executable is installed. Only the Stopped
                     // state triggers a start, and pending states are left alone.
-                    if (Process.GetProcessesByName("Integrador Service").Length == 0 &&
+                    if (Process.GetProcessesByName("IntegradorVDSControlIdService").Length == 0 &&
                         File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Integrador Service\IntegradorVDSControlIdService.exe"))
                     {
                         var integratorServiceController = new ServiceController("Integrador Service");

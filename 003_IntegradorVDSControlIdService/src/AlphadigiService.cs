@@ -10,6 +10,10 @@ using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
 using MiveMex.Model;
 using MiveMex.NamedPipeModels;
 using MiveMex.Support;
@@ -25,10 +29,7 @@ using System.ServiceModel.Web;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
-using ControlId_Api.Model.Request;
-using ControlId_Api;
 using IntegradorVDSControlIdService.NamedPipes;
-using Integrador.Financeiro;
 
 namespace IntegradorVDSControlIdService
 {
@@ -310,7 +311,7 @@ namespace IntegradorVDSControlIdService
 
                                                 var token = SincronizacaoDados.getToken();
                                                 var config = Util.ReadFromJsonFile<Configuracoes.Config>(MiveMex.GlobalVariables.CONFIG_PATH);
-                                                Request input = new Request
+                                                var input = new Integrador.Sincronismo.Models.Request
                                                 {
                                                     token = config.Token,
                                                     versao = Integrador.GlobalVariables.VERSAO,

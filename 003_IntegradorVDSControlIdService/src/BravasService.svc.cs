@@ -5,7 +5,6 @@ using System.ServiceModel.Activation;
 using System.Threading.Tasks;
 using Integrador;
 using Integrador.Controller;
-using Integrador.Model.ControlId;
 using IntegradorVDSControlIdService.Support;
 using MiveMex.DB;
 using MiveMex.DB.Utility;
@@ -207,7 +206,7 @@ namespace IntegradorVDSControlIdService
             return true;
         }
 
-        public ReceptorSaida GetReceptorSaida(string portaAcionada, string direcaoAcionada)
+        public MiveMex.DB.Model.ReceptorSaida GetReceptorSaida(string portaAcionada, string direcaoAcionada)
         {
             string direcao = "";
 

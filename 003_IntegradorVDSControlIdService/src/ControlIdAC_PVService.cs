@@ -1,9 +1,5 @@
 using Integrador;
-using Integrador_POC;
 using MiveMex;
-using MiveMex.IntegradorVDSClient;
-using MiveMexLibrary.Models;
-using MiveMexLibrary.Tecnologia;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -71,6 +67,35 @@ namespace IntegradorVDSControlIdService
     public class Location
     {
         public RECT RECT { get; set; }
+    }
+
+    /// <summary>
+    /// Plate rectangle in the picture, in pixels.
+    /// </summary>
+    public class RECT
+    {
+        public int left { get; set; }
+        public int top { get; set; }
+        public int right { get; set; }
+        public int bottom { get; set; }
+    }
+
+    /// <summary>
+    /// One plate reading: the plate text and the camera's timestamp in Unix seconds.
+    /// </summary>
+    public class PlateResult
+    {
+        public string license { get; set; }
+        public TimeStamp timeStamp { get; set; }
+        public Location location { get; set; }
+        public RadarSpeed radarSpeed { get; set; }
+    }
+
+    /// <summary>
+    /// The camera's keepalive; its presence alone marks the camera online.
+    /// </summary>
+    public class Heartbeat
+    {
     }
 
     public class RadarSpeed

@@ -143,7 +143,7 @@ namespace IntegradorVDSControlIdService
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.ServiceName = "IntegradorVDSControlIdService";
+            this.ServiceName = "Integrador";
         }
     }
 

@@ -3,18 +3,9 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Xml.Serialization;
-using Integrador.Model.ControlId;
 
 namespace IntegradorVDSControlIdService
 {
-    [ServiceContract]
-    public interface IBravasService
-    {
-        [OperationContract]
-        [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "Event/", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
-        void Event(Request Event);
-    }
-
     [DataContract]
     public class response
     {

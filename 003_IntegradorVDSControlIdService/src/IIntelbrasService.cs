@@ -19,16 +19,18 @@ namespace IntegradorVDSControlIdService
 
 
         /// <summary>
-        /// No OperationContract, so this method is not exposed as an operation of the contract.
+        /// Keepalive of the BioT terminals.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET",
         UriTemplate = "/KeepAliveBioT")]
         void KeepAlive();
 
 
         /// <summary>
-        /// No OperationContract; the ResponseBioT return is serialised as JSON if this is exposed.
+        /// The ResponseBioT return is serialised as JSON.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "POST",
         BodyStyle = WebMessageBodyStyle.Bare,
         RequestFormat = WebMessageFormat.Json,
@@ -37,8 +39,9 @@ namespace IntegradorVDSControlIdService
 
 
         /// <summary>
-        /// No OperationContract, so this member stays off the contract like KeepAlive.
+        /// CT3000 events, posted by the controller to the path 004 configures.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "POST",
         BodyStyle = WebMessageBodyStyle.Bare,
         RequestFormat = WebMessageFormat.Json,

@@ -22,6 +22,7 @@ using IntegradorVDSControlIdService.Support;
 using MiveMex.DB;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using MiveMex.Support;
 
 namespace IntegradorVDSControlIdService

@@ -1,4 +1,3 @@
-using ControlId.NET.Model;
 using MiveMex.Model;
 using MiveMex.Model.Modulo;
 using System;
@@ -83,6 +82,14 @@ namespace IntegradorVDSControlIdService
             this.dispositivo_modulo_id_local = dispositivo_modulo_id_local;
             this.ultima_operacao = ultima_operacao;
 
+        }
+
+        /// <summary>
+        /// A command with no device credential behind it (a setting, an output, a read).
+        /// </summary>
+        public OperacaoZkteco(ComandoZkteco operacao, ZkTecoRegistro device_zkTeco, object object_command = null)
+            : this(operacao, device_zkTeco, object_command, 0, 0, "")
+        {
         }
 
         private int? _idComando;

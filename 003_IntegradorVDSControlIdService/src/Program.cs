@@ -12,7 +12,7 @@ using MiveMex.Support;
 using MiveMex.Support.DataBase;
 using System.Configuration.Install;
 using System.Reflection;
-using MiveMex.Configuracoes;
+using static MiveMex.Configuracoes;
 
 
 namespace IntegradorVDSControlIdService

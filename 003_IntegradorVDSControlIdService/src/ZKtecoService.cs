@@ -2,14 +2,16 @@ using Integrador;
 using Integrador.Controller;
 using Integrador.Sincronismo.Models;
 using Integrador.Utility;
-using Integrador.WSAcesso;
 using IntegradorVDSControlIdService.NamedPipes;
 using MiveMex;
-using MiveMex.Configuracoes;
+using static MiveMex.Configuracoes;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
+using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
 using MiveMex.Model.Modulo;
 using MiveMex.NamedPipeModels;
 using MiveMex.Support;
@@ -497,7 +499,7 @@ namespace IntegradorVDSControlIdService
                     {
                         LogManager.Add(ModuloTipo.ZkTeco, command.device_zkTeco.ip_adress, LogTipo.Info, $"Erro ao tentar {command.operacao.ToString()}, erro: {returnValue}");
                         OperacoesZkteco.ListUltimoComando.RemoveAll(x => x.dispositivo_id_local.Equals(command.dispositivo_id_local));
-                        dispositivoModuloRepository.AtualizarDispositivoModulo(command.dispositivo_modulo_id_local, command.device_zkTeco.modulo.ModuloId, command.ultima_operacao, false, returnValue, mensagemRetorno.ToString());
+                        dispositivoModuloRepository.AtualizarDispositivoModulo(command.dispositivo_id_local, command.device_zkTeco.modulo.ModuloId, command.ultima_operacao, false, returnValue, mensagemRetorno.ToString());
                         OperacoesZkteco.ListUltimoComando.Remove(command);
                         return;
                     }

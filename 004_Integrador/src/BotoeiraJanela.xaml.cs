@@ -11,11 +11,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using MiveMex.Model;
-using MiveMex.Model.Led.Base;
 using MiveMex.DB.Repository;
 using Integrador.Connectivity.SignalR.Client;
 using System.Linq;
 using Integrador.Controller;
+using Combo = Integrador.Utility.Combo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {

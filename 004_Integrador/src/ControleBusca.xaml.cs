@@ -3,6 +3,7 @@ using MiveMex.DB;
 using MiveMex.Enumeration;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
@@ -489,6 +490,99 @@ namespace Integrador
                 EsconderResultados();
             }
         }
+        /// <summary>
+        /// Searches the kinds of record that the host switched on (Carregar*) for the typed text and shows the results;
+        /// with a unit set by SetBuscaPorUnidade only the residents and authorizations of that unit are searched, all of
+        /// them when todosDaUnidade is true. The selected filter chip narrows the search to one kind.
+        /// </summary>
+        public void CarregarBusca(string texto, bool todosDaUnidade = false)
+        {
+            texto = (texto ?? "").Trim().ToLower();
+            var filtro = GetFiltro();
+            var itens = new List<ItenBusca>();
+
+            if (texto != "" || todosDaUnidade)
+            {
+                using (var db = new IntegradorDbContext())
+                {
+                    if (UnidadeIdBusca.HasValue)
+                    {
+                        itens.AddRange(BuscarMoradores(db, texto));
+                        itens.AddRange(BuscarAutorizacoes(db, texto));
+                    }
+                    else
+                    {
+                        if (CarregarCondominio && filtro == FiltroBusca.FILTRO_NONE)
+                            itens.AddRange(db.CondominioRelacionado.Where(x => x.ativo && !x.oculto && x.nome.ToLower().Contains(texto)).OrderBy(x => x.nome).Take(LIMITE_BUSCA).ToList()
+                                .Select(x => new ItenBusca { Nome = x.nome, Linha1Col1 = x.nome, Grupo = "COND", CondominioId = x.condominio, CondominioNome = x.nome }));
+                        if (CarregarUnidade && (filtro == FiltroBusca.FILTRO_NONE || filtro == FiltroBusca.FILTRO_UNIDADE))
+                            itens.AddRange((from u in db.Unidade
+                                            join b in db.Bloco on u.bloco_id equals b.bloco
+                                            where u.ativo && (CondominioIdFiltro == null || b.condominio_id == CondominioIdFiltro)
+                                                && (b.nome + " " + u.nome).ToLower().Contains(texto)
+                                            orderby b.nome, u.nome
+                                            select new { u, b }).Take(LIMITE_BUSCA).ToList()
+                                .Select(x => new ItenBusca { Nome = x.u.nome, Linha1Col1 = x.b.nome + " " + x.u.nome, BlocoUnidade = x.b.nome + " " + x.u.nome, Grupo = "UNI", UnidadeId = x.u.unidade, BlocoId = x.b.bloco }));
+                        if (CarregarArea && filtro == FiltroBusca.FILTRO_NONE)
+                            itens.AddRange(db.Area.Where(x => x.ativo && x.nome.ToLower().Contains(texto)).OrderBy(x => x.nome).Take(LIMITE_BUSCA).ToList()
+                                .Select(x => new ItenBusca { Nome = x.nome, Linha1Col1 = x.nome, Grupo = "AREA", AreaId = x.area }));
+                        if (CarregarMorador && (filtro == FiltroBusca.FILTRO_NONE || filtro == FiltroBusca.FILTRO_MORADOR))
+                            itens.AddRange(BuscarMoradores(db, texto));
+                        if (CarregarVisitante && (filtro == FiltroBusca.FILTRO_NONE || filtro == FiltroBusca.FILTRO_VISITANTE))
+                            itens.AddRange(db.Visitante.Where(x => x.ativo != false && (!SomentesVisitantesComAcesso || x.dentro_condominio == true)
+                                    && (x.nome.ToLower().Contains(texto) || x.documento.Contains(texto))).OrderBy(x => x.nome).Take(LIMITE_BUSCA).ToList()
+                                .Select(x => new ItenBusca { Nome = x.nome, Linha1Col1 = x.nome, Linha1Col2 = x.documento, Linha2Col1 = x.empresa, Grupo = "VIS", VisitanteIdLocal = x.id_local }));
+                        if (filtro == FiltroBusca.FILTRO_AUTORIZACAO)
+                            itens.AddRange(BuscarAutorizacoes(db, texto));
+                        if (CarregarModulo && filtro == FiltroBusca.FILTRO_NONE)
+                            itens.AddRange(db.Modulo.Where(x => x.ativo && (x.nome.ToLower().Contains(texto) || x.ip.Contains(texto))).OrderBy(x => x.nome).Take(LIMITE_BUSCA).ToList()
+                                .Select(x => new ItenBusca { Nome = x.nome, Linha1Col1 = x.nome, Linha1Col2 = NomeModulo(x), Linha2Col1 = x.ip, Grupo = "MOD" }));
+                        if (CarregarClientes && filtro == FiltroBusca.FILTRO_NONE)
+                            itens.AddRange(db.Client.Where(x => (x.apelido ?? x.nome_da_maquina).ToLower().Contains(texto) || x.ip.Contains(texto)).Take(LIMITE_BUSCA).ToList()
+                                .Select(x => new ItenBusca { Nome = x.apelido ?? x.nome_da_maquina, Linha1Col1 = x.apelido ?? x.nome_da_maquina, Linha1Col2 = DescricaoTipoClient(x.servidor ?? false), Linha2Col1 = x.ip, Grupo = "CLIE" }));
+                    }
+                }
+            }
+
+            selectedIndex = -1;
+            lvResultados.ItemsSource = itens;
+            spEmptyStateBusca.Visibility = itens.Count == 0 && (texto != "" || AbrirLvEmptyState) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private const int LIMITE_BUSCA = 30;
+
+        private IEnumerable<ItenBusca> BuscarMoradores(IntegradorDbContext db, string texto)
+        {
+            return (from m in db.Morador
+                    join p in db.Pessoa on m.pessoa_id_local equals p.id_local
+                    join u in db.Unidade on m.unidade_id equals u.unidade
+                    join b in db.Bloco on u.bloco_id equals b.bloco
+                    where m.ativo && (UnidadeIdBusca == null || m.unidade_id == UnidadeIdBusca)
+                        && (CondominioIdFiltro == null || b.condominio_id == CondominioIdFiltro)
+                        && p.nome.ToLower().Contains(texto)
+                    orderby p.nome
+                    select new { m, p, u, b }).Take(LIMITE_BUSCA).ToList()
+                .Select(x => new ItenBusca
+                {
+                    Nome = x.p.nome,
+                    Linha1Col1 = x.p.nome,
+                    Linha1Col2 = x.b.nome + " " + x.u.nome,
+                    BlocoUnidade = x.b.nome + " " + x.u.nome,
+                    Grupo = "MOR",
+                    MoradorIdLocal = x.m.id_local,
+                    PessoaIdLocal = x.p.id_local,
+                    UnidadeId = x.u.unidade,
+                    BlocoId = x.b.bloco
+                });
+        }
+
+        private IEnumerable<ItenBusca> BuscarAutorizacoes(IntegradorDbContext db, string texto)
+        {
+            return db.AutorizacaoAcesso.Where(x => x.ativo && (UnidadeIdBusca == null || x.unidade_id == UnidadeIdBusca) && x.nome.ToLower().Contains(texto))
+                .OrderBy(x => x.nome).Take(LIMITE_BUSCA).ToList()
+                .Select(x => new ItenBusca { Nome = x.nome, Linha1Col1 = x.nome, Linha1Col2 = x.documento, Grupo = "AUT", AutorizacaoIdLocal = x.id_local, VisitanteIdLocal = x.visitante_id_local, UnidadeId = x.unidade_id });
+        }
+
         public FiltroBusca GetFiltro()
         {
             try

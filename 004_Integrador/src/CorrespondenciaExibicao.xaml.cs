@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using Integrador.Utility;
-using CidBio.Device;
 using MiveMex.DB.Model;
 using System.Threading.Tasks;
 using Integrador.Controller.Arduino;

@@ -12,10 +12,6 @@ using Integrador.View;
 
 namespace Integrador
 {
-    public delegate void EditarCredencial(int dispositivoId, int moradorId);
-    public delegate void ExcluirCredencial(int dispositivoId);
-    public delegate void ExibirCredencial(int dispositivoId,int moradorId);
-    public delegate void StatusCredencial(int dispositivoId);
 
     public partial class Credencial : UserControl
     {

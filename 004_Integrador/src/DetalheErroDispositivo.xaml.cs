@@ -1,10 +1,8 @@
-using MiveMex.Config;
 using MiveMex.DB;
 using MiveMex.DB.Extension;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
-using MiveMex.Util;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -17,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using static Integrador.Controller.CredencialController;
 
 namespace Integrador
 {

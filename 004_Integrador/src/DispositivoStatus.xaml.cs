@@ -11,7 +11,6 @@ using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
 using MiveMex.Support;
-using MiveMex.Support.Extentions;
 using Xceed.Wpf.Toolkit;
 
 namespace Integrador

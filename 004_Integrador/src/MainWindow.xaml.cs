@@ -1,7 +1,5 @@
 using Integrador.Controller;
-using Integrador.DB.Integrador;
 using Integrador.Properties;
-using Integrador.Relatorio;
 using Integrador.Utility;
 using MiveMex;
 using Integrador.Connectivity.SignalR.Hub;
@@ -9,7 +7,6 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
-using MiveMex.Models;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
 using System;
@@ -25,14 +22,14 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.AspNet.SignalR;
-using static MiveMex.Support.GlobalVariables;
 using System.Threading.Tasks;
 using Integrador.Utility.Extension;
-using MiveMex.Support.DataBase;
 using Integrador.Connectivity.SignalR.Client;
 using Integrador.View;
 using Npgsql;
 using Integrador.View.Control;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {
@@ -538,11 +535,6 @@ namespace Integrador
             novoDispositivo.Show();
             novoDispositivo.Closed += (s, x) => { novoDispositivo = null; };
         }
-        private void Button_Click(object sender, RoutedEventArgs e)
-        {
-            var ta = new teste();
-            ta.Show();
-        }
         /// <summary>
         /// Reloads the side panel and permissions for the current user. Null means a guest: default
         /// photo, "Convidado" as the name, and the settings button hidden. Permissions are always
@@ -680,6 +672,58 @@ namespace Integrador
             NovoVeiculo veiculoJanela = new NovoVeiculo(null) { Owner = this };
             veiculoJanela.Show();
         }
+
+        /// <summary>
+        /// Loads the side panel with the condominium's active virtual buttons, each with the output it fires and the
+        /// icon of its receptor, padded with disabled placeholders.
+        /// </summary>
+        public void CarregarBotoesVirtuais()
+        {
+            using (var db = new IntegradorDbContext())
+            {
+                var botoes = db.BotaoVirtual.Where(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO)
+                    .OrderBy(x => x.nome)
+                    .Select(x => new
+                    {
+                        x.botao,
+                        x.nome,
+                        x.receptor_saida_id,
+                        x.tempo_acionamento,
+                        x.identifica_acionamento,
+                        saida_numero = x.receptor_saida.numero,
+                        receptorTipo = x.receptor_saida.receptor.receptor_tipo,
+                        modulo = x.receptor_saida.receptor.modulo.nome,
+                        x.receptor_saida.receptor.modulo.modulo_tipo_id,
+                        x.receptor_saida.receptor.modulo.modelo
+                    }).ToList();
+
+                listaBotoes = new SortableBindingList<GlobalVariables.BotaoRow>(botoes.Select(x => new GlobalVariables.BotaoRow
+                {
+                    ativo = true,
+                    botao = x.botao,
+                    modulo = x.modulo,
+                    nome = x.nome,
+                    receptor_saida_id = x.receptor_saida_id,
+                    botaoCorFundo = "Transparent",
+                    botaoIcone = getBotaoIcone(x.receptorTipo, x.modulo_tipo_id, x.modelo),
+                    receptorTipo = x.receptorTipo,
+                    modulo_tipo_id = x.modulo_tipo_id,
+                    modelo = x.modelo,
+                    tempo_acionamento = x.tempo_acionamento,
+                    identifica_acionamento = x.identifica_acionamento,
+                    ellipse_visibility = Visibility.Collapsed,
+                    saida_numero = x.saida_numero
+                }));
+            }
+
+            AdicionarBotoesVazios(NUMERO_BOTOES_PAINEL);
+            lvBotoeira.ItemsSource = listaBotoes;
+        }
+
+        /// <summary>
+        /// The side panel always shows at least this many buttons.
+        /// </summary>
+        private const int NUMERO_BOTOES_PAINEL = 10;
 
         /// <summary>
         /// Picks the Material Icons glyph name shown on a virtual button. Null or unknown module

@@ -184,7 +184,7 @@ namespace Integrador
 
 
         // Método estático para instanciar e mostrar a janela
-        public static MessageBoxResult Show(Window owner, string mensagem, string titulo, string icone, string botoes, Exception exception = null)
+        public static MessageBoxResult Show(Window owner, string mensagem, string titulo, string icone, string botoes = null, Exception exception = null)
         {
             var messageBox = new MessageBoxPersonalizada(mensagem, titulo, icone, botoes, exception);
 

@@ -1,10 +1,8 @@
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
-using Integrador.Connectivity.ControladoraLinear.Escrita;
 using Integrador.Connectivity.SignalR.Client;
 using Integrador.Utility;
-using MiveMex.Class.Controller;
 using MiveMex.Support;
 using System;
 using System.Collections.Generic;
@@ -13,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Combo = Integrador.Utility.Combo;
 
 namespace Integrador
 {

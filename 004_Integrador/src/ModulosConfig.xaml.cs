@@ -9,7 +9,6 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using Newtonsoft.Json;
 using System.Timers;
-using Integrador.Windows;
 using System.Diagnostics;
 using MiveMex.DB.Repository;
 

@@ -21,6 +21,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
 
 namespace Integrador
 {

@@ -18,6 +18,8 @@ using Microsoft.Win32;
 using Integrador.View.Control;
 using Integrador.Controller;
 using Xceed.Wpf.Toolkit;
+using Combo = Integrador.Utility.Combo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {

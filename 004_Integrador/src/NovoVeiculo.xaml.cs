@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using static Integrador.Utility.Util;
 using DB = MiveMex.DB;
 using Model = MiveMex.DB.Model;
 using Enumeration = MiveMex.Enumeration;
@@ -40,7 +39,7 @@ namespace Integrador
         private string caminhoNovaFoto;
         private NovaFoto novaFoto;
         private FotoGrande fotoGrande;
-        private Model.Morador morador;
+        private MiveMex.DB.Model.Morador morador;
         private SortableBindingList<DispositivoRow> listaDispositivos, listaDispositivosExcluidos;
         private NovoDispositivo novoDispositivo;
 
@@ -110,7 +109,7 @@ namespace Integrador
                 {
                     // Without a stored photo the "Ampliar" button stays hidden, because FotoGrande
                     // would have no image path to show.
-                    Model.Veiculo veiculoMorador = db.Veiculo.FirstOrDefault(x => x.id_local == morador.veiculo_id_local);
+                    MiveMex.DB.Model.Veiculo veiculoMorador = db.Veiculo.FirstOrDefault(x => x.id_local == morador.veiculo_id_local);
                     if (veiculoMorador.foto == null)
                     {
                         fundoAumenta.Visibility = Visibility.Hidden;
@@ -180,7 +179,7 @@ namespace Integrador
 
             using (var db = new DB.IntegradorDbContext())
             {
-                Model.Veiculo veiculo = db.Veiculo.FirstOrDefault(x => x.id_local == morador.veiculo_id_local);
+                MiveMex.DB.Model.Veiculo veiculo = db.Veiculo.FirstOrDefault(x => x.id_local == morador.veiculo_id_local);
                 cbCondominio.SelectedValue = veiculo.condominio_id;
                 // The unidade is matched by its key column "unidade". If no row matches,
                 // FirstOrDefault yields the default value and no bloco is selected.
@@ -290,7 +289,7 @@ namespace Integrador
                 }
                 else if (rbAutomovel.IsChecked.GetValueOrDefault())
                 {
-                    var comboList = db.VeiculoModelo.Where(x => x.marca_id == marca && x.veiculoTipo_id == (int)Enumeration.VeiculoTipo.CARRO)
+                    var comboList = db.VeiculoModelo.Where(x => x.marca_id == marca && x.veiculoTipo_id == (int)Enumeration.VeiculoTipo.AUTOMOVEL)
                     .Select(x => new ComboValues { id = x.modelo, nome = x.nome })
                     .OrderBy(x => x.nome)
                     .ToList()
@@ -448,7 +447,7 @@ namespace Integrador
         {
             if (rbAutomovel.IsChecked.GetValueOrDefault())
             {
-                return (int)Enumeration.VeiculoTipo.CARRO;
+                return (int)Enumeration.VeiculoTipo.AUTOMOVEL;
             }
             else if (rbMoto.IsChecked.GetValueOrDefault())
             {
@@ -515,7 +514,7 @@ namespace Integrador
             }
         }
 
-        private void DispositivoCadastrado_DispositivoCadastrado(Model.Dispositivo dispositivo)
+        private void DispositivoCadastrado_DispositivoCadastrado(MiveMex.DB.Model.Dispositivo dispositivo)
         {
             if (morador != null)
             {
@@ -566,6 +565,65 @@ namespace Integrador
             DetalheErroDispositivo detalheErroDispositivo = new DetalheErroDispositivo(dispositivoId, true);
             detalheErroDispositivo.Owner = this;
             detalheErroDispositivo.ShowDialog();
+        }
+
+        /// <summary>
+        /// Saves the vehicle and the Morador row of its unit that carries it (morador_tipo_id is the vehicle type), new
+        /// or edited, then tells the listeners and reloads the form.
+        /// </summary>
+        private void BtSalvar_Click(object sender, RoutedEventArgs e)
+        {
+            Control[] toValidate = new Control[] { cbBloco, cbUnidade, cbMarca };
+            if (!Validation.Validate(ref toValidate))
+            {
+                MessageBoxPersonalizada.Show(this, "Preencha os campos obrigatórios", "Não foi possível salvar", "error", "OK");
+                return;
+            }
+
+            using (var db = new DB.IntegradorDbContext())
+            {
+                int idUnidade = int.Parse(cbUnidade.SelectedValue.ToString());
+                int idCondominio = db.Unidade.Where(x => x.unidade == idUnidade).Select(x => x.bloco.condominio_id).FirstOrDefault();
+                MiveMex.DB.Model.Veiculo veiculo;
+                if (morador == null)
+                {
+                    veiculo = new MiveMex.DB.Model.Veiculo { ativo = true, dt_insert = DateTime.Now, origem = "CA", pessoa_cadastro = GlobalVariables.PessoaLogada?.pessoa, condominio_id = idCondominio };
+                    morador = new MiveMex.DB.Model.Morador { ativo = true, dt_insert = DateTime.Now, origem = "CA", pessoa_cadastro = GlobalVariables.PessoaLogada?.pessoa, condominio_id = idCondominio, veiculo = veiculo };
+                    db.Morador.Add(morador);
+                }
+                else
+                {
+                    morador = db.Morador.FirstOrDefault(x => x.id_local == morador.id_local);
+                    veiculo = db.Veiculo.FirstOrDefault(x => x.id_local == morador.veiculo_id_local);
+                    morador.dt_update = veiculo.dt_update = DateTime.Now;
+                }
+
+                veiculo.tipo_id = GetTipo();
+                veiculo.marca_id = cbMarca.SelectedValue as int?;
+                veiculo.modelo_id = cbModelo.SelectedValue as int?;
+                veiculo.cor_id = cbCor.SelectedValue as int?;
+                veiculo.placa = maskTbPlaca.Text?.Replace("_", "").Replace("-", "").Trim().ToUpper();
+                var proprietario = cbProprietario.SelectedValue as int?;
+                veiculo.proprietario_morador_id_local = proprietario == 0 ? null : proprietario;
+                var foto = SalvarFoto();
+                if (foto != null)
+                    veiculo.foto = foto;
+                veiculo.sincronizado = false;
+
+                morador.unidade_id = idUnidade;
+                morador.morador_tipo_id = veiculo.tipo_id;
+                morador.sincronizado = false;
+                db.SaveChanges();
+
+                if (foto != null)
+                    DB.Repository.GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(foto));
+
+                MoradorCadastrado?.Invoke(morador);
+                CarregarDadosEdicao();
+                lvCredencial.carregaMorador(morador);
+                lvCredencial.CarregarDispositivos();
+                tbMensagem.Text = "Veículo salvo com sucesso";
+            }
         }
 
         /// <summary>

@@ -1,12 +1,10 @@
 using MiveMex.DB;
-using MiveMex.DB.Migration;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
 using MiveMex.Model;
 using Integrador.Controller;
 using Integrador.Utility;
-using Integrador.View.Commom;
 using Integrador.View.Control;
 using static Integrador.View.VisitanteHelper;
 using System;
@@ -16,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static MiveMex.DB.Repository.UsuarioRepository;
 
 namespace Integrador
 {

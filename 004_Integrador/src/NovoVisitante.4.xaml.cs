@@ -1,22 +1,16 @@
-using Dymo;
-using MiveMex.Comunications;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
-using MiveMex.Domain;
 using MiveMex.Enumeration;
 using MiveMex.Model;
 using MiveMex.Support;
-using MiveMexLibrary.Notifications;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Integrador.Controller;
-using Integrador.Enumerator;
 using Integrador.Model;
 using Integrador.View;
 using Integrador.View.Control;
-using Integrador.View.Control.ComboBoxArray;
 using Npgsql;
 using System;
 using System.Collections.Generic;
@@ -41,6 +35,7 @@ using System.Windows.Threading;
 using Colors = System.Windows.Media.Colors;
 using DateTime = System.DateTime;
 using Rectangle = System.Windows.Shapes.Rectangle;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {

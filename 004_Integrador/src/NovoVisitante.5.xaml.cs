@@ -2,14 +2,11 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
 using MiveMex.Support;
-using MiveMex.Util;
 using Integrador.Connectivity.SignalR.Hub;
 using Integrador.Controller;
-using Integrador.Controller.Dispositivo;
 using Integrador.Model;
 using Integrador.Utility;
 using Integrador.Utility.IntegradorException;
-using Integrador.View.AdministrandoPessoa;
 using Integrador.View.Control;
 using Integrador.View;
 using Integrador.Connectivity.SignalR.Client;
@@ -23,12 +20,13 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Integrador.View.RFIDAPI;
 using VisitanteTipo = MiveMex.DB.Model.VisitanteTipo;
 using Integrador.Connectivity.SignalR;
 using MiveMex.Model.Modulo;
 using System.Windows.Controls.Primitives;
 using System.Runtime.InteropServices;
+using Combo = Integrador.Utility.Combo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {

@@ -1,8 +1,6 @@
 using AForge.Video.DirectShow;
 using Integrador.Controller;
 using Integrador.Model;
-using Integrador.Settings;
-using Integrador.Support;
 using Integrador.Utility;
 using Integrador.View;
 using MiveMex.DB;
@@ -11,7 +9,6 @@ using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
 using MiveMex.Model;
 using MiveMex.Model.Modulo;
-using MiveMex.Model.Repository;
 using MiveMex.Support;
 using MiveMex.View;
 using System;
@@ -26,8 +23,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WPFTooltipTutorial.CustomControls;
 using Visitante = MiveMex.DB.Model.Visitante;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
 
 namespace Integrador
 {

@@ -20,6 +20,7 @@ using System.Windows.Media;
 using Window = System.Windows.Window;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using Visitante = MiveMex.DB.Model.Visitante;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {
@@ -300,6 +301,30 @@ namespace Integrador
         }
 
         #region Layout
+        // The window's controls, built by InitializeComponent below.
+        private Grid gHeader;
+        private TextBlock titulo, tbTipoH, tbStatusH, tbPeriodoHTitulo, tbPeriodoH, infoIcon, labelAnotacaoPortaria, labelAutorizadoPor,
+            labelObservacaoMorador, emptyStateDestinos, emptyState, tbMensagemErro, tbEncerrarAcesso;
+        private Button CloseButton, btHorariosH, NovaFoto, btUpload, AumentaFoto, btGrupoPersonalizar, btConcultaConvidados, btContatos,
+            btAcoes, btSalvar, btCadastrarVisitas, btEncerrarAcesso, btRegistrarAcesso, btMarcarSaida;
+        private Border fundoHorariosH, fundoNovaFoto, fundoNovoUpload, fundoAumenta, bgContatos, bdPlaca;
+        private ImageBrush imFoto;
+        private ComboBox cbTipoDocumento, cbEstado, cbPais, cbTipoVisitante, cbEstadoEnd, cbCondominio;
+        private Xceed.Wpf.Toolkit.MaskedTextBox tbDocumento, tbTelefone, mtbDataNascimento, tbPlaca;
+        private RichTextBox tbInfoTipo;
+        private Popup PopInfo;
+        private TextBox tbNome, tbEmpresa, tbEmail, tbAnotacaoPortaria, tbInterfonar, tbEndereco, tbNumero, tbComplementoEndereco, tbBairro,
+            tbCep, tbCidade, tbComplemento1, tbComplemento2, tbAutorizadoPor, tbObservacaoMorador, tbMarcaModelo, tbVeiculoCor;
+        private RadioButton rbDestAtivas, rbDestEncerradas, rbDestTodos;
+        private GridView gvDestinos;
+        private ListView lvDestinos, lvEventoVisitante;
+        private Image gifAguardeDestinos, gifAguarde;
+        private TabItem TabItemDestinos, TabItemVeiculo, TabItemEvento;
+        private TabControl tcVeiculoEvento;
+        private StackPanel spCondominio, spMensagemErro, spBotoes;
+        private ComboBoxBusca cbDestino;
+        private CredencialControl credencialControl;
+
         public void InitializeComponent()
         {
             Closing += Window_Closing;

@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using System.Media;
-using CapturaAutografo;
-using controladoraLinear;
 
 namespace Integrador
 {

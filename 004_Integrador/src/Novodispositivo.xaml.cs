@@ -1,6 +1,7 @@
 using AForge.Video;
 using MiveMex.DB;
 using MiveMex.DB.Model;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using MiveMex.DB.Repository;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
@@ -30,6 +31,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using Combo = Integrador.Utility.Combo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {
@@ -564,6 +567,115 @@ namespace Integrador
                     File.Copy(f, f.Replace(GlobalVariables.BIOMETRIA_TEMP_PATH, pathFinal), true);
                 }
             }
+        }
+
+        /// <summary>
+        /// Saves the credential of the selected resident, new or edited, for the chosen type, tells the listeners
+        /// and sends it to the equipment (directly, or through the hub when this station does not connect them).
+        /// </summary>
+        private void BtSalvar_Click(object sender, RoutedEventArgs e)
+        {
+            int.TryParse(cbTipoDispositivo.SelectedValue?.ToString(), out int tipo);
+            if (cbMorador.SelectedValue == null || cbGrupo.SelectedValue == null || tipo == 0)
+            {
+                CarregarMsgTela(true, "Preencha os campos obrigatórios");
+                return;
+            }
+            int moradorIdLocal = int.Parse(cbMorador.SelectedValue.ToString());
+
+            string serial = null;
+            if (tipo == 1 || tipo == 3 || tipo == 6)
+            {
+                serial = GetSerial();
+                if (string.IsNullOrWhiteSpace(serial))
+                {
+                    CarregarMsgTela(true, "Informe o serial da credencial");
+                    return;
+                }
+            }
+            else if (tipo == 7 && dispositivo == null && (string.IsNullOrWhiteSpace(tbSenha.Text) || tbSenha.Text != tbConfirmarSenha.Text))
+            {
+                CarregarMsgTela(true, "As senhas não conferem");
+                return;
+            }
+            else if (tipo == 11 && string.IsNullOrWhiteSpace(caminhoNovaFoto) && dispositivo == null)
+            {
+                CarregarMsgTela(true, "Capture a foto da credencial facial");
+                return;
+            }
+
+            using (var bd = new IntegradorDbContext())
+            {
+                var morador = bd.Morador.FirstOrDefault(x => x.id_local == moradorIdLocal);
+                if (serial != null && bd.Dispositivo.Any(x => x.ativo && x.tipo_id == tipo && x.serial == serial && x.id_local != (dispositivo == null ? 0 : dispositivo.id_local)))
+                {
+                    CarregarMsgTela(true, "Credencial já cadastrada");
+                    return;
+                }
+
+                var disp = dispositivo == null ? null : bd.Dispositivo.FirstOrDefault(x => x.id_local == dispositivo.id_local);
+                if (disp == null)
+                {
+                    disp = new Dispositivo { ativo = true, dt_insert = DateTime.Now, pessoa = GlobalVariables.PessoaLogada?.pessoa, condominio_id = morador.condominio_id };
+                    bd.Dispositivo.Add(disp);
+                }
+                else
+                {
+                    disp.dt_update = DateTime.Now;
+                }
+
+                disp.morador_id_local = morador.id_local;
+                disp.morador_id = morador.morador;
+                disp.unidade_id = morador.unidade_id;
+                disp.tipo_id = tipo;
+                disp.grupo_id = (int)cbGrupo.SelectedValue;
+                disp.sincronizado = false;
+                switch (tipo)
+                {
+                    case 1:
+                        disp.serial = serial;
+                        disp.contador = tbContador.Text;
+                        break;
+                    case 3:
+                    case 6:
+                        disp.serial = serial;
+                        disp.serial_exibicao = serial;
+                        break;
+                    case 5:
+                        disp.fingerprint_id = ucCadastroBio.DigitalNum;
+                        break;
+                    case 7:
+                        if (tbSenha.Text != "******")
+                            disp.senha = tbSenha.Text;
+                        break;
+                }
+                bd.SaveChanges();
+                dispositivo = disp;
+
+                if (tipo == 5)
+                    SalvarArquivos();
+                if (tipo == 11 && !string.IsNullOrWhiteSpace(caminhoNovaFoto))
+                    GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(caminhoNovaFoto));
+            }
+
+            int dispositivoIdLocal = dispositivo.id_local;
+            Task.Factory.StartNew(() =>
+            {
+                if (GlobalVariables.Conectar_equipamentos)
+                {
+                    DispositivoController.EscreverDispositivos(dispositivoIdLocal, false);
+                }
+                else
+                {
+                    using (var bd = new IntegradorDbContext())
+                    {
+                        HubClientController.CadastrarDispositivo(bd.Dispositivo.FirstOrDefault(y => y.id_local == dispositivoIdLocal));
+                    }
+                }
+            });
+
+            DispositivoCadastrado?.Invoke(dispositivo);
+            Close();
         }
 
         private void CbMorador_SelectionChanged(object sender, SelectionChangedEventArgs e)

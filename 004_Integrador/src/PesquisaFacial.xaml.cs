@@ -1,4 +1,3 @@
-using MiveMex.Models.Enum;
 using MiveMexLibrary;
 using SkiaSharp;
 using System;
@@ -14,7 +13,6 @@ using System.Net;
 using MiveMex.DB;
 using System.Windows.Media;
 using System.Windows.Threading;
-using MiveMexLibrary.helper;
 using Integrador.View.Control;
 
 namespace Integrador

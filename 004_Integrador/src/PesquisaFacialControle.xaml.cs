@@ -13,12 +13,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using static Integrador.EventosControle;
-using static MiveMexLibrary.UtilsIntegrador;
 
 namespace Integrador
 {
-    public delegate void RetornoPesquisaFacial(int? visitanteIdLocal);
     /// <summary>
     /// Lógica interna para PesquisaFacialControle.xaml
     /// </summary>

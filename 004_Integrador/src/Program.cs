@@ -1,4 +1,3 @@
-using Integrador.Class;
 using Integrador.Controller;
 using Integrador.Controller.Arduino;
 using Integrador.Controller.Bravas;
@@ -9,19 +8,16 @@ using Integrador.Controller.Intelbras;
 using Integrador.Controller.Motorola;
 using Integrador.Controller.Monuv;
 using Integrador.Controller.Sonoff;
-using Integrador.DAL;
-using Integrador.Controller.AnviSoft;
-using Integrador.Hub;
 using Integrador.Model;
 using Integrador.Sincronismo.Models;
+using Permissao = MiveMex.DB.Model.Permissao;
+using Pessoa = MiveMex.DB.Model.Pessoa;
 using MiveMex;
 using MiveMex.Controller;
 using MiveMex.Controller.ForAcesso;
 using MiveMex.Controller.Impressora;
 using MiveMex.DB.Model;
-using MiveMex.Dto;
 using MiveMex.Enumeration;
-using MiveMex.Enumeration.Intelbras.Aditional;
 using MiveMex.Model.Modulo;
 using MiveMex.Model.Modulo.ControlId;
 using MiveMex.Model.Modulo.ForAcesso;
@@ -373,7 +369,7 @@ namespace Integrador
         public static List<Guarita> listGuaritas;
         public static List<Controller.Nice.GuaritaController> listGuaritaController;
 
-        public static List<BiometriaIpController> listBiometriaIpController;
+        public static List<Controller.BiometriaIpController> listBiometriaIpController;
 
         public static List<ControladoraCatraca> listCatracas;
         public static List<CatracaController> listCatracaController;
@@ -398,7 +394,7 @@ namespace Integrador
         public static List<IntelbrasBiometriaController> listIntelbrasBiometriaController;
 
         public static List<IntelbrasMip1000> listIntelbrasMip1000;
-        public static List<IntelbrasMip1000Controller> listIntelbrasMip1000Controller;
+        public static List<MiveMex.Controller.Intelbras.IntelbrasMip1000Controller> listIntelbrasMip1000Controller;
 
         public static List<IntelbrasControladora> listIntelbrasControladora;
         public static List<IntelbrasControladoraController> listIntelbrasControladoraController;

@@ -10,7 +10,6 @@ using MiveMex.DB;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
 using Integrador.Controller;
 using Integrador.Utility;
 

@@ -1,25 +1,16 @@
 using ControliD;
 using Integrador.Connectivity.SignalR.Client;
-using Integrador.ControlPainel;
 using Integrador.Controller;
 using Integrador.Controller.ControlId;
-using Integrador.Controller.FaceApi.Request.Enum;
-using Integrador.Controller.FaceApi;
 using Integrador.Controller.Hikvision;
 using Integrador.Controller.Intelbras;
-using Integrador.Controller.Linear;
 using Integrador.Controller.Virdi;
-using Integrador.DTO;
-using Integrador.DTO.PainelDTO;
-using Integrador.DTO.Response;
-using Integrador.Helper;
 using Integrador.Utility;
 using Integrador.Utility.Extension;
 using MiveMex.Controller;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
-using MiveMex.EventManager.Args;
 using MiveMex.Model;
 using MiveMex.Support;
 using Microsoft.Win32;
@@ -40,17 +31,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
-using UNIONCOMM.SDK.UCBioBSP;
-using static Integrador.DTO.PainelDTO.PainelCafterDTO;
-using static Integrador.DTO.PainelDTO.PainelDTO;
-using static Integrador.DTO.PainelDTO.PainelHikvisionDTO;
-using static Integrador.DTO.PainelDTO.PainelLinearDTO;
-using static Integrador.DTO.PainelDTO.PainelSiscomDTO;
-using static Integrador.DTO.PainelDTO.PainelTotemToletrumRetornoDTO;
-using static Integrador.DTO.Producao;
-using static Integrador.Helper.APIPoste.APIPosteRequest;
-using static Integrador.Helper.ZpaCCoreHelper;
-using static Integrador.Utility.Sistema;
+using DispositivoController = Integrador.Controller.DispositivoController;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {

@@ -23,10 +23,10 @@ using Vlc.DotNet.Wpf;
 using Vlc.DotNet.Core;
 using System.Windows.Threading;
 using System.Drawing;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador
 {
-    public delegate void FotoCapturada(String foto);
 
     public partial class NovaFoto : System.Windows.Window
     {

@@ -133,7 +133,7 @@ namespace MiveMex
             // This runs only after the file and the flag are saved.
             if (GlobalVariables.ControladoraCatracaAtiva())
             {
-                foreach (Controller.CatracaController item in GlobalVariables.listCatracaController)
+                foreach (Integrador.Controller.CatracaController item in GlobalVariables.listCatracaController)
                 {
                     item.LerSetup();
                 }

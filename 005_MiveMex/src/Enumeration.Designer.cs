@@ -738,7 +738,12 @@ namespace MiveMex.Enumeration
         public enum ModuloStatus
         {
             CONECTADO = 1,
-            DESCONECTADO = 2
+            DESCONECTADO = 2,
+            ERRO_CONEXAO = 3,
+            Reconectando = 4,
+            Conectado = CONECTADO, ONLINE = CONECTADO, Online = CONECTADO, LIGADO = CONECTADO,
+            Desconectado = DESCONECTADO, OFFLINE = DESCONECTADO, Offline = DESCONECTADO, OFF_LINE = DESCONECTADO, Desativado = DESCONECTADO,
+            ErroConexao = ERRO_CONEXAO, COM_FALHA = ERRO_CONEXAO,
         }
 
         public enum ModuloTipo
@@ -799,7 +804,23 @@ namespace MiveMex.Enumeration
             ,
             MIO400 = 206
             ,
-            PC = 999
+            PC = 999,
+            ZkTeco = ZKTECO, ControlidFacial = CONTROLADORA_CONTROLID, IMPRESSORA_CODIGO_BARRAS = IMPRESSORA,
+            Integrador = PC, INTEGRADOR = PC, SIGNALR = PC, ColetorBiometria = BIOMETRIA,
+            NC2000 = GUARITA, Guarita = GUARITA, BIO_BOX_IP = BIOMETRIA, BARREIRA_ARGOS_REDE = CATRACA, Catraca = CATRACA,
+            CONTROL_ID = CONTROLADORA_CONTROLID, ControlId = CONTROLADORA_CONTROLID, ControlID = CONTROLADORA_CONTROLID,
+            ControlliD = CONTROLADORA_CONTROLID, REST_API_CONTROL_ID = CONTROLADORA_CONTROLID,
+            INTELBRAS_IP_CAMERA = INTELBRAS_CAMERA, CameraIntelbras = INTELBRAS_CAMERA,
+            INTELBRAS_IP_BIOMETRIA = INTELBRAS_BIOMETRIA, IntelbrasBiometriaCom5R = INTELBRAS_BIOMETRIA,
+            INTELBRAS_IP_PLACA = INTELBRAS_CONTROLADORA, CredIntelbras = INTELBRAS_CONTROLADORA,
+            IntelbrasBiometriaMip1000 = INTELBRAS_MIP1000, MIP1000 = INTELBRAS_MIP1000, TipoIntelbrasMip1000 = INTELBRAS_MIP1000,
+            INTELBRAS_IP_FACIAL = HIKVISION_FACIAL, HikvisionFacial = HIKVISION_FACIAL, Hikvision_Facial = HIKVISION_FACIAL, FACIAL_HIKVISION = HIKVISION_FACIAL,
+            INTELBRAS_IP_FACIAL_19_2 = INTELBRAS_FACIAL, FacialIntelbrasBio = INTELBRAS_FACIAL, FacialIntelbras = INTELBRAS_FACIAL,
+            XPE_IDFLEX_IP = INTELBRAS_XPE, XpeIntelbras = INTELBRAS_XPE, XPEIntelbras = INTELBRAS_XPE, XPE = INTELBRAS_XPE,
+            BRAVAS_CONTROLADORA = BRAVAS, CameraIP = CAMERA_IP, ZKTECO_BL = ZKTECO, ALPHADIGI_REDE_360 = ALPHADIGI,
+            X_SECURITY = VIRDI_BIOMETRIA, XPE_IDFLEX_LPR_IP = ALPHADIGI, CAMERA_LPR_XPE = ALPHADIGI,
+            TipoModulo0 = PC, NAO_ESPECIFICADO = PC, None = PC, N_A = PC, NaoDefinido = PC, DESCONHECIDO = PC,
+            ADMIN = PC, COINTEGRADOR = PC, COINTEGRADOR_ADM = PC, Gestor = PC, TelaLogin = PC, All = PC,
         }
 
         public enum InfoPanico
@@ -1229,6 +1250,11 @@ namespace MiveMex.Enumeration
             IDFACE_MAX = 10,
 
             IDBLOCK_NEXT = 11,
+
+            // Turnstile models under the names the service uses: 3 is the model it releases by turn.
+            TILE_LITE_CATRACA = 3,
+
+            BIO_ID_KIT = 12,
         }
 
         public enum HikvisionModelo
@@ -2055,5 +2081,89 @@ namespace MiveMex.Enumeration
         {
             COMUM = 0,
             PANICO = 1,
+        }
+        /// <summary>
+        /// Kind of a log line (Log.log_tipo). The callers name the same five kinds under several
+        /// spellings; each spelling is an alias of one value.
+        /// </summary>
+        public enum LogTipo
+        {
+            information = 0,
+            error = 1,
+            exception = 2,
+            success = 3,
+            warning = 4,
+            debug = 5,
+            negado = 6,
+            INFORMACAO = information, INFO = information, Info = information, Informativo = information, Informacao = information,
+            informacao = information, INFORMATION = information, Information = information, INFORMATIVO = information,
+            LOG_INFORMATION = information, LOG = information, LogGeral = information, Geral = information, Mensagem = information,
+            APP = information, CONTROLLER = information, INTEGRACAO = information, SENTINELLA = information, Trace = information,
+            STATUS = information, KeepAlive = information, Processando = information, Sistema = information,
+            ERRO = error, Erro = error, ERROR = error, Error = error, LogErro = error, LOG_ERRO = error, LOG_ERROR = error,
+            Falha = error, erro = error, CRITICAL = error, Critico = error, FATAL = error, FATAL_ERROR = error,
+            EXCECAO = exception, EXCEPTION = exception, CatchError = exception,
+            SUCESSO = success, Sucesso = success, SUCCESS = success, LOG_SUCESSO = success, AUTORIZADO = success,
+            ALERTA = warning, Alerta = warning, WARNING = warning, Warning = warning, Warn = warning, WARN = warning,
+            LogAlerta = warning, LOG_ALERTA = warning, Aviso = warning, AVISO = warning, ADVERTENCIA = warning, LOG_WARNING = warning,
+            DEBUG = debug, Debug = debug, LOG_DEPURACAO = debug,
+            NEGADO = negado,
+        }
+
+        /// <summary>
+        /// Credential type (Dispositivo.tipo_id, DispositivoTipo table); the numbers are the ones the
+        /// devices and the stored rows use (3 card, 5 fingerprint, 7 password, 8 QR code, 9 plate,
+        /// 11 face). Other spellings are aliases.
+        /// </summary>
+        public enum TipoDispositivo : byte
+        {
+            NAO_DEFINIDO = 0,
+            CONTROLE = 1,
+            TAG_ATIVO = 2,
+            CARTAO = 3,
+            TAG_PASSIVA = 4,
+            BIOMETRIA = 5,
+            TAG = 6,
+            SENHA = 7,
+            QR_CODE = 8,
+            PLACA = 9,
+            ATALHO = 10,
+            FACIAL = 11,
+            SECURPASS = 12,
+            WiegandControlId = 13,
+            Wiegand = 14,
+            CodigoTeclado = 15,
+            TAG_UHF = 16,
+            CARTAO_VISITANTE = 17,
+            BOTOEIRA = 18,
+            CONTROLE_TX = CONTROLE, RF = CONTROLE, CONTROLE_REMOTO_RFID = CONTROLE,
+            TX_TAG = TAG_ATIVO,
+            Cartao = CARTAO, Mifare = CARTAO, Rfid = CARTAO, RFID = CARTAO,
+            TAG_PASSIVO = TAG_PASSIVA,
+            Biometria = BIOMETRIA, biometria = BIOMETRIA, BIOMETRICO = BIOMETRIA, DT_BIOMETRIA = BIOMETRIA, FINGERPRINT = BIOMETRIA,
+            Digital = BIOMETRIA, BIOMETRIA_IP = BIOMETRIA,
+            Tag = TAG, FOB = TAG, CHAVEIRO = TAG,
+            Senha = SENHA,
+            QRCODE = QR_CODE, QRCode = QR_CODE, QrCode = QR_CODE, Qrcode = QR_CODE,
+            Placa = PLACA, placa = PLACA, VEICULO = PLACA,
+            Facial = FACIAL, Face = FACIAL, IDFACE = FACIAL,
+            UHF = TAG_UHF, Uhf = TAG_UHF,
+            KEYPAD = CodigoTeclado, Teclado = CodigoTeclado, TECLADO = CodigoTeclado,
+        }
+
+        /// <summary>
+        /// How a credential number was entered in a registration form: read by a reader or typed
+        /// through a shortcut.
+        /// </summary>
+        public enum MetodoEntradaDispositivo
+        {
+            LEITORA = 1,
+            ATALHO = 2,
+        }
+
+        public enum ComandoModuloStatus
+        {
+            Concluido = 1,
+            SUCESSO = Concluido,
         }
 }

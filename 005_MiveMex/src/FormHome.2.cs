@@ -140,7 +140,7 @@ namespace MiveMex
                         // Waits 7 seconds after configuring the modules before sending commands.
                         System.Threading.Thread.Sleep(7000);
                         ExecutarComandos();
-                        Controller.DispositivoController.EscreverDispositivos();
+                        Integrador.Controller.DispositivoController.EscreverDispositivos();
                     }
 
 

@@ -1,20 +1,18 @@
 using MiveMex.Controller.Virdi;
 using MiveMex.DB;
-using MiveMex.Service.GFisApp;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using MiveMex.WSAcesso;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Enumeration;
+using MiveMex.Enumeration;
 
 using MiveMex.Controller;
 using MiveMex.Controller.Hikvision;
 using MiveMex.Controller.Intelbras;
 using MiveMex.Controller.ControlId;
-using MiveMex.Service.Model;
 using MiveMex.Model;
 using MiveMex.DB.Model;
 using MiveMex.Model.Modulo.Virdi;
@@ -23,15 +21,21 @@ using MiveMex.Model.Modulo.Intelbras;
 using MiveMex.Model.Modulo.ControlId;
 
 using MiveMex.Model.Modulo;
-using MiveMex.Model.LeitorQrCode;
 using System.Threading.Tasks;
-using MessagingToolkit.QRCode.Codec;
 using System.ServiceModel;
 
 using Newtonsoft.Json;
-using WebEye.Controls.WinForms.StreamPlayerControl;
 
 using MiveMex.Model.ControlId;
+using Dispositivo = MiveMex.WSAcesso.Dispositivo;
+using GuaritaController = Integrador.Controller.Nice.GuaritaController;
+using CatracaController = Integrador.Controller.CatracaController;
+using LeitorCodBarrasController = Integrador.Controller.Nice.LeitorCodBarrasController;
+using IntelbrasBiometriaController = Integrador.Controller.Intelbras.IntelbrasBiometriaController;
+using IntelbrasControladoraController = Integrador.Controller.IntelbrasControladoraController;
+using HikvisionFacialController = Integrador.Controller.Hikvision.HikvisionFacialController;
+using IntelbrasFacialController = Integrador.Controller.Intelbras.IntelbrasFacialController;
+using MotorolaCameraController = Integrador.Controller.Motorola.MotorolaCameraController;
 
 namespace MiveMex
 {
@@ -209,7 +213,7 @@ namespace MiveMex
                                                         // therefore come before the uploads finish, and the
                                                         // uploads can overlap one another. Failures are
                                                         // logged per image.
-                                                        Support.Extension.TaskExtensions.DoNotAwait(Task.Factory.StartNew(() =>
+                                                        Integrador.Utility.Extension.TaskExtensions.DoNotAwait(Task.Factory.StartNew(() =>
                                                         {
                                                             try
                                                             {
@@ -314,10 +318,10 @@ namespace MiveMex
                                 if (controller != null)
                                 {
                                     LogManager.Add(controller.GetGuarita(), LogTipo.INFORMACAO, "Iniciando leitura de eventos");
-                                    // SE-T maps to EventoMarca.Tudo and SE-N maps to
-                                    // EventoMarca.Nenhum. The mark is set on the controller before
+                                    // SE-T maps to EventoMarca.Antigos and SE-N maps to
+                                    // EventoMarca.Novos. The mark is set on the controller before
                                     // the read so that the read uses it.
-                                    controller.eventoMarca = comando.ica_comando == "SE-T" ? EventoMarca.Tudo : EventoMarca.Nenhum;
+                                    controller.eventoMarca = comando.ica_comando == "SE-T" ? EventoMarca.Antigos : EventoMarca.Novos;
                                     controller.lerEventosProgressivo();
                                 }
                             }
@@ -526,13 +530,13 @@ namespace MiveMex
                                 // "|", with type 0 for the total number of users. For example, 120
                                 // users, 8 with a password, 95 cards and 200 templates give
                                 // "0-120|S-8|T-95|D-200". Here S, T and D stand for the int values
-                                // of dispositivoTipo.SENHA, TAG and DIGITAL.
-                                string result = "0-" + responseUsers.users.Count().ToString() + "|" + (int)dispositivoTipo.SENHA + "-" + responseUsersPassword.Count().ToString() + "|" + (int)dispositivoTipo.TAG + "-" + responseCards.cards.Count().ToString() + "|" + (int)dispositivoTipo.DIGITAL + "-" + responseTemplates.templates.Count().ToString();
+                                // of TipoDispositivo.SENHA, TAG and BIOMETRIA.
+                                string result = "0-" + responseUsers.users.Count().ToString() + "|" + (int)TipoDispositivo.SENHA + "-" + responseUsersPassword.Count().ToString() + "|" + (int)TipoDispositivo.TAG + "-" + responseCards.cards.Count().ToString() + "|" + (int)TipoDispositivo.BIOMETRIA + "-" + responseTemplates.templates.Count().ToString();
                                 LogManager.Add(controller.GetControladoraControlId(), LogTipo.INFORMACAO, "Usuários: " + responseUsers.users.Count().ToString() + ", Senhas: " + responseUsersPassword.Count().ToString() + ", Cartões: " + responseCards.cards.Count().ToString() + ", Biometrias: " + responseTemplates.templates.Count().ToString());
                                 // The status update is sent on a separate, unawaited task with its
                                 // own WSAcessoV3 client. requestComando is the same object as
                                 // comando, not a copy.
-                                Support.Extension.TaskExtensions.DoNotAwait(Task.Factory.StartNew(() => {
+                                Integrador.Utility.Extension.TaskExtensions.DoNotAwait(Task.Factory.StartNew(() => {
                                     try
                                     {
                                         var requestComando = comando;

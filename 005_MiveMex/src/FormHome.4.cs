@@ -1,11 +1,7 @@
 using System;
 using System.Windows.Forms;
-using MiveMex.ScriptVDS;
-using MiveMex.ScriptApiControlId;
-using MiveMex.ScriptZENMEZO;
 using Newtonsoft.Json;
 using System.ServiceModel;
-using MiveMex.ServiceReference1;
 using System.Data.SQLite;
 
 namespace MiveMex

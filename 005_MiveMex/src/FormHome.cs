@@ -1,18 +1,15 @@
 using AForge.Video.DirectShow;
-using Entity.StoreProcedure;
 using Fenlaza.IDKit;
 using MiveMex.Controller;
 using MiveMex.Controller.ControlId;
 using MiveMex.Controller.Hikvision;
 using MiveMex.Controller.Intelbras;
-using MiveMex.Controller.Motorola;
 using MiveMex.Controller.Virdi;
 using MiveMex.Controller.COMControllers;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
 using MiveMex.Model;
-using MiveMex.Model.Facial;
 using MiveMex.Model.Modulo;
 using MiveMex.Model.Modulo.ControlId;
 using MiveMex.Model.Modulo.Hikvision;
@@ -21,11 +18,7 @@ using MiveMex.Model.Modulo.Motorola;
 using MiveMex.Model.Modulo.Virdi;
 using MiveMex.ServerListener;
 using MiveMex.Support;
-using Microsoft.Toolkit.Uwp.Notifications;
 using NmeaParser;
-using QueryString.NETCore;
-using QueryString.NETCore.Exceptions;
-using ReIdClient.Support;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -37,7 +30,15 @@ using System.Threading.Tasks;
 using System.Web.Services.Discovery;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using MessagingToolkit.QRCode;
+using GuaritaController = Integrador.Controller.Nice.GuaritaController;
+using CatracaController = Integrador.Controller.CatracaController;
+using LeitorCodBarrasController = Integrador.Controller.Nice.LeitorCodBarrasController;
+using IntelbrasBiometriaController = Integrador.Controller.Intelbras.IntelbrasBiometriaController;
+using IntelbrasControladoraController = Integrador.Controller.IntelbrasControladoraController;
+using HikvisionFacialController = Integrador.Controller.Hikvision.HikvisionFacialController;
+using IntelbrasFacialController = Integrador.Controller.Intelbras.IntelbrasFacialController;
+using MotorolaCameraController = Integrador.Controller.Motorola.MotorolaCameraController;
+using EModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace MiveMex
 {
@@ -69,7 +70,7 @@ namespace MiveMex
                 // A device is kept only while some active row has the same type, ip and port. The
                 // port is compared as text, e.g. a row with porta 4370 matches a device whose
                 // Porta is "4370", but not one whose Porta is "04370".
-                List<BiometriaIp> listBiometoriasRemover = GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA_IP && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList();
+                List<BiometriaIp> listBiometoriasRemover = GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList();
 
                 foreach (BiometriaIp biometria in listBiometoriasRemover)
                 {
@@ -84,7 +85,7 @@ namespace MiveMex
 
             if (GlobalVariables.ModuloGuaritaAtivo())
             {
-                List<Guarita> listGuaritaRemover = GlobalVariables.listGuaritas.Where(guarita => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.MODULO_GUARITA && modulo.ip == guarita.Ip && modulo.porta.ToString() == guarita.Porta)).ToList();
+                List<Guarita> listGuaritaRemover = GlobalVariables.listGuaritas.Where(guarita => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA && modulo.ip == guarita.Ip && modulo.porta.ToString() == guarita.Porta)).ToList();
 
                 foreach (Guarita guarita in listGuaritaRemover)
                 {
@@ -97,7 +98,7 @@ namespace MiveMex
 
             if (GlobalVariables.ControladoraCatracaAtiva())
             {
-                List<ControladoraCatraca> listCatracasRemover = GlobalVariables.listCatracas.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CATRACA && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList();
+                List<ControladoraCatraca> listCatracasRemover = GlobalVariables.listCatracas.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList();
 
                 foreach (ControladoraCatraca catraca in listCatracasRemover)
                 {
@@ -116,7 +117,7 @@ namespace MiveMex
 
             if (GlobalVariables.ControlIdAtiva())
             {
-                List<ControladoraControlId> listControlIdsRemover = GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROL_ID && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList();
+                List<ControladoraControlId> listControlIdsRemover = GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList();
 
                 foreach (ControladoraControlId controlId in listControlIdsRemover)
                 {
@@ -133,7 +134,7 @@ namespace MiveMex
 
             if (GlobalVariables.LeitorCodBarrasAtivo())
             {
-                List<LeitorCodBarras> listLeitorCodBarrasRemover = GlobalVariables.listLeitorCodBarras.Where(leitorCodBarras => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.LEITOR_CODIGO_BARRAS && modulo.ip == leitorCodBarras.Ip && modulo.porta.ToString() == leitorCodBarras.Porta)).ToList();
+                List<LeitorCodBarras> listLeitorCodBarrasRemover = GlobalVariables.listLeitorCodBarras.Where(leitorCodBarras => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.LEITOR_COD_BARRAS && modulo.ip == leitorCodBarras.Ip && modulo.porta.ToString() == leitorCodBarras.Porta)).ToList();
 
                 foreach (LeitorCodBarras leitorCodBarras in listLeitorCodBarrasRemover)
                 {
@@ -201,7 +202,7 @@ namespace MiveMex
 
             if (GlobalVariables.HikvisionFacialAtivo())
             {
-                List<HikvisionFacial> listHikvisionFacialRemover = GlobalVariables.listHikvisionFacial.Where(hikvisionFacial => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.HIK_VISION_FACIAL && modulo.ip == hikvisionFacial.Ip && modulo.porta.ToString() == hikvisionFacial.Porta)).ToList();
+                List<HikvisionFacial> listHikvisionFacialRemover = GlobalVariables.listHikvisionFacial.Where(hikvisionFacial => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.HIKVISION_FACIAL && modulo.ip == hikvisionFacial.Ip && modulo.porta.ToString() == hikvisionFacial.Porta)).ToList();
 
                 foreach (HikvisionFacial facial in listHikvisionFacialRemover)
                 {
@@ -252,7 +253,7 @@ namespace MiveMex
 
             if (GlobalVariables.VirdiModuloAtivo())
             {
-                List<VirdiModulo> listVirdiModuloRemover = GlobalVariables.listVirdiModulo.Where(virdiModulo => !listModulos.Any(modulo => (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOTOKEN) && modulo.ip == virdiModulo.Ip && modulo.porta.ToString() == virdiModulo.Porta)).ToList();
+                List<VirdiModulo> listVirdiModuloRemover = GlobalVariables.listVirdiModulo.Where(virdiModulo => !listModulos.Any(modulo => (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_CONTROLADORA) && modulo.ip == virdiModulo.Ip && modulo.porta.ToString() == virdiModulo.Porta)).ToList();
 
                 foreach (VirdiModulo virdiModulo in listVirdiModuloRemover)
                 {
@@ -271,7 +272,7 @@ namespace MiveMex
             // rebuilt on every call.
             foreach (Modulo modulo in listModulos)
             {
-                if (modulo.modulo_tipo_id == (int)EModuloTipo.MODULO_GUARITA)
+                if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                 {
                     // A guarita that is already running only has ValidacaoOnline refreshed from
                     // the row. Its other constructor values, such as atz_receptor, are not
@@ -298,7 +299,7 @@ namespace MiveMex
                         GlobalVariables.listGuaritaController.Add(guaritaController);
                     }
                 }
-                else if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA_IP)
+                else if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                 {
                     if (GlobalVariables.BiometriaIpAtiva() && GlobalVariables.listBiometrias.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -325,7 +326,7 @@ namespace MiveMex
                         }
                     }
                 }
-                else if (modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CATRACA)
+                else if (modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA)
                 {
                     if (GlobalVariables.ControladoraCatracaAtiva() && GlobalVariables.listCatracas.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -427,7 +428,7 @@ namespace MiveMex
                         LogManager.Add(null, LogTipo.EXCECAO, "Erro ao configurar módulo do tipo servidor: " + ex.Message + "------" + ex.StackTrace);
                     }
                 }
-                else if (modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROL_ID)
+                else if (modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID)
                 {
                     if (GlobalVariables.ControlIdAtiva() && GlobalVariables.listControladoraControlId.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -465,14 +466,14 @@ namespace MiveMex
                         GlobalVariables.listImpressoraController.Add(impressoraController);
                     }
                 }
-                else if (modulo.modulo_tipo_id == (int)EModuloTipo.LEITOR_CODIGO_BARRAS)
+                else if (modulo.modulo_tipo_id == (int)EModuloTipo.LEITOR_COD_BARRAS)
                 {
                     if (GlobalVariables.LeitorCodBarrasAtivo() && GlobalVariables.listLeitorCodBarras.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any()) continue;
                     LeitorCodBarras leitorCodBarras = new LeitorCodBarras(modulo.ip, modulo.porta.ToString(), modulo.modulo, modulo.servidor_ip, modulo.servidor_porta);
                     if (!GlobalVariables.LeitorCodBarrasAtivo()) GlobalVariables.listLeitorCodBarras = new List<LeitorCodBarras>();
                     GlobalVariables.listLeitorCodBarras.Add(leitorCodBarras);
                     LogManager.Add(leitorCodBarras, LogTipo.INFORMACAO, $"Leitor de código de barras com ip {leitorCodBarras.Ip} e porta {leitorCodBarras.Porta} adicionado", DateTime.Now);
-                    LeitorCodBarrasController leitorCodBarrasController = new LeitorCodBarrasController(leitorCodBarras, this);
+                    LeitorCodBarrasController leitorCodBarrasController = new LeitorCodBarrasController(leitorCodBarras);
                     // An empty servidor_ip means the reader is connected to directly through
                     // Conectar. Otherwise a socket listener is started for the reader to connect
                     // to, and the registered controller is never told to Conectar. The lambda
@@ -520,7 +521,7 @@ namespace MiveMex
                     if (GlobalVariables.listIntelbrasControladoraController == null) GlobalVariables.listIntelbrasControladoraController = new List<IntelbrasControladoraController>();
                     GlobalVariables.listIntelbrasControladoraController.Add(intelbrasControladoraController);
                 }
-                else if (modulo.modulo_tipo_id == (int)EModuloTipo.HIK_VISION_FACIAL)
+                else if (modulo.modulo_tipo_id == (int)EModuloTipo.HIKVISION_FACIAL)
                 {
                     if (GlobalVariables.HikvisionFacialAtivo() && GlobalVariables.listHikvisionFacial.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any()) continue;
                     // When modelo is null, model 19 is used in its place.
@@ -563,7 +564,7 @@ namespace MiveMex
                     if (GlobalVariables.listMotorolaCameraController == null) GlobalVariables.listMotorolaCameraController = new List<MotorolaCameraController>();
                     GlobalVariables.listMotorolaCameraController.Add(motorolaCameraController);
                 }
-                else if (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOTOKEN)
+                else if (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_CONTROLADORA)
                 {
                     if (GlobalVariables.VirdiModuloAtivo() && GlobalVariables.listVirdiModulo.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any()) continue;
                     // The row's modulo_tipo_id is passed on, so a Virdi entry keeps track of

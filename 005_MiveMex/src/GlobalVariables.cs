@@ -4,7 +4,14 @@ using MiveMex.Controller.ControlId;
 using MiveMex.Controller.Hikvision;
 using MiveMex.Controller.Impressora;
 using MiveMex.Controller.Intelbras;
-using MiveMex.Controller.Motorola;
+using CatracaController = Integrador.Controller.CatracaController;
+using GuaritaController = Integrador.Controller.Nice.GuaritaController;
+using HikvisionFacialController = Integrador.Controller.Hikvision.HikvisionFacialController;
+using IntelbrasBiometriaController = Integrador.Controller.Intelbras.IntelbrasBiometriaController;
+using IntelbrasControladoraController = Integrador.Controller.IntelbrasControladoraController;
+using IntelbrasFacialController = Integrador.Controller.Intelbras.IntelbrasFacialController;
+using LeitorCodBarrasController = Integrador.Controller.Nice.LeitorCodBarrasController;
+using MotorolaCameraController = Integrador.Controller.Motorola.MotorolaCameraController;
 using MiveMex.Controller.Virdi;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
@@ -108,6 +115,20 @@ namespace MiveMex
         public static List<VirdiModulo> listVirdiModulo;
         public static List<VirdiModuloController> listVirdiModuloController;
         public static Model.Modulo.ForAcesso.ForAcesso forAcesso;
+        /// <summary>
+        /// Local rows the synchronization matches the web service records against (FormHome).
+        /// </summary>
+        public static List<Morador> listaMorProprietarios;
+        public static List<Pessoa> listaMorPessoas;
+        public static List<Veiculo> listaMorVeiculos;
+        public static List<Morador> listaMoradorIdLocal;
+        public static List<Visitante> listaVisitanteIdLocal;
+        public static List<AutorizacaoAcesso> listaAutorizacaoAcessoIdLocal;
+        public static List<Dispositivo> listaDispostivoDB;
+        public static List<DispositivoModulo> listaDispositivoModuloDB;
+        public static List<MoradorModulo> listaDispositivoControlIdDB;
+        public static List<Morador> listaMoradorDB;
+        public static List<Visitante> listaVisitanteDB;
         public static Controller.ForAcesso.ForAcessoController forAcessoController;
 
         #endregion
@@ -341,5 +362,23 @@ namespace MiveMex
             return (forAcesso != null);
         }
         #endregion
+
+        /// <summary>
+        /// modulo_tipo_id of the modules whose commands and writes the service handles itself.
+        /// </summary>
+        public enum TipoModulos
+        {
+            ControlId = (int)Enumeration.ModuloTipo.CONTROLADORA_CONTROLID,
+            Zkteco = (int)Enumeration.ModuloTipo.ZKTECO,
+            Alphadigi = (int)Enumeration.ModuloTipo.ALPHADIGI
+        }
+
+        /// <summary>
+        /// modelo of a ZKTeco module.
+        /// </summary>
+        public enum ModelosZkteco
+        {
+            InbioSeries = 1
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace Xceed.Wpf.Toolkit
 {
     public class MaskedTextBox : TextBox
     {
+        /// <summary>The input mask (0 digit, L letter, &amp; any character); the text is kept as typed.</summary>
+        public string Mask { get; set; }
     }
 
     public class DateTimePicker : Control

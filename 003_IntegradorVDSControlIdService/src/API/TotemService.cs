@@ -7,7 +7,9 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
-using MiveMex.Configuracoes;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using static MiveMex.Configuracoes;
 using MiveMex.NamedPipeModels;
 using MiveMex.Support;
 using System;
@@ -78,6 +80,34 @@ namespace IntegradorVDSControlIdService.API
 			catch (Exception ex)
 			{
 				LogManager.Add(null, LogTipo.Erro, "Totem - Erro ao buscar blocos: " + ex.Message + " ----- " + ex.StackTrace);
+				return null;
+			}
+		}
+
+		public List<Unidade> GetUnidade(string blocoId)
+		{
+			try
+			{
+				int bloco = int.Parse(blocoId);
+				using (IntegradorDbContext dbContext = new IntegradorDbContext())
+				{
+					return dbContext.Unidade
+						.Where(x => x.ativo && x.bloco_id == bloco)
+						.Select(x => new Unidade
+						{
+							Id = x.unidade,
+							Nome = x.nome,
+							BlocoId = x.bloco_id,
+							ModoLiberacao = x.totem_liberacao_modo ?? 0
+						})
+						.ToList()
+						.OrderBy(x => x.Nome, new NaturalComparer())
+						.ToList();
+				}
+			}
+			catch (Exception ex)
+			{
+				LogManager.Add(null, LogTipo.Erro, "Totem - Erro ao buscar unidades do bloco " + blocoId + ": " + ex.Message + " ----- " + ex.StackTrace);
 				return null;
 			}
 		}
@@ -265,7 +295,7 @@ namespace IntegradorVDSControlIdService.API
 					var condominio = 0;
 					int? modoLiberacao = null;
 
-					if (visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.Unidade)
+					if (visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.UNIDADE)
 					{
 						var infoUnidade = dbContext.Unidade.Where(x => x.unidade == visita.Destino.Id)
 							.Select(x => new { x.cond, x.totem_liberacao_modo })
@@ -276,7 +306,7 @@ namespace IntegradorVDSControlIdService.API
 							modoLiberacao = infoUnidade.totem_liberacao_modo;
 						}
 					}
-					else if (visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.Condominio)
+					else if (visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.CONDOMINIO)
 					{
 						condominio = visita.Destino.Id;
 					}
@@ -310,8 +340,8 @@ namespace IntegradorVDSControlIdService.API
 						null,
 						false,
 						null,
-						(visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.Unidade ? (int?)visita.Destino.Id : null),
-						(visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.Condominio ? (int?)visita.Destino.Id : null),
+						(visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.UNIDADE ? (int?)visita.Destino.Id : null),
+						(visita.Destino.Tipo == Integrador.View.VisitanteHelper.BuscaTipo.CONDOMINIO ? (int?)visita.Destino.Id : null),
 						null,
 						22,
 						condominio,
@@ -370,7 +400,8 @@ namespace IntegradorVDSControlIdService.API
 				var result = VisitanteController.GetVisitaFila(
 					visitanteIdLocalInt,
 					statusInt,
-					numRegistrosInt).Item1
+					numRegistrosInt,
+					false).Item1
 					.Select(x => new VisitaFila
 					{
 						VisitanteDestinoId = x.VisitanteDestinoIdLocal,
@@ -418,7 +449,7 @@ namespace IntegradorVDSControlIdService.API
 						// Busca token
 						var tokenIntegracao = SincronizacaoDados.getToken();
 						var config = Util.ReadFromJsonFile<MiveMex.Configuracoes.Config>(CONFIG_PATH);
-						var request = new Request()
+						var request = new Integrador.Sincronismo.Models.Request()
 						{
 							token = config.Token,
 							versao = Integrador.GlobalVariables.VERSAO,

@@ -11,14 +11,14 @@ using IntegradorVDSControlIdService;
 using System.Threading.Tasks;
 using MiveMex.DB;
 using MiveMex.Enumeration;
-using Integrador.Repository;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using Integrador.Controller;
 using MiveMex.Support;
 using MiveMex.DB.Repository;
 using IntegradorVDSControlIdService.Support;
 using MiveMex.DB.Model;
 using MiveMex.NamedPipeModels;
-using MiveMex.Services;
+using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
 
 namespace IntegradorVDSControlIdService.NamedPipes
 {
@@ -67,7 +67,7 @@ namespace IntegradorVDSControlIdService.NamedPipes
                             StreamString ss = new StreamString(pipeClient);
                             // The server speaks first and must send the shared key; otherwise the
                             // message is never written.
-                            if (ss.ReadString() == GlobalVariables.CHAVE_NAMED_PIPES)
+                            if (ss.ReadString() == Integrador.GlobalVariables.CHAVE_NAMED_PIPES)
                             {
                                 // The message is written before it is parsed, so a malformed
                                 // message still goes out and only reply handling fails.
@@ -238,7 +238,7 @@ namespace IntegradorVDSControlIdService.NamedPipes
                                 {
                                     // With no linked output, the device is written only when
                                     // TratarPassagem returns a non-empty string.
-                                    if (!string.IsNullOrEmpty(VisitanteController.TratarPassagem(null, receptorSaida.receptor_saida, dispositivoValidacao.id_local, qtdAutorizadaMaiorQueProibida: true)))
+                                    if (!string.IsNullOrEmpty(VisitanteController.TratarPassagem(null, receptorSaida.receptor_saida, dispositivoValidacao.id_local, excluirDispositivo: true)))
                                         ListMessage.Enqueue(new Mensagem() { tipo = "EscreverDispositivo", parametro = new EscreverDispositivo() { DispositivoIdLocal = dispositivoValidacao.id_local } });
                                 }
                                 //saida
@@ -321,7 +321,7 @@ namespace IntegradorVDSControlIdService.NamedPipes
                         {
                             // tipo "Lote" takes Start's no-reply path, which waits for the pipe to
                             // drain.
-                            IntegradorVDSControlIdService.NamedPipes.PipeClient.Start(".", JsonConvert.SerializeObject(new Mensagem() { tipo = "Lote", parametro = ListMessage }));
+                            PipeClient.Start(".", JsonConvert.SerializeObject(new Mensagem() { tipo = "Lote", parametro = ListMessage }));
                         }
                     }
                 });

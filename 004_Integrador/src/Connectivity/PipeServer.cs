@@ -15,6 +15,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Connectivity
 {
@@ -243,7 +244,7 @@ namespace Integrador.Connectivity
                             break;
 
                         case "BiometriaCapturada":
-                            var bio = (BiometriaCapturada)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(BiometriaCapturada), settings);
+                            var bio = (MiveMex.NamedPipeModels.BiometriaCapturada)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(MiveMex.NamedPipeModels.BiometriaCapturada), settings);
                             LogManager.Add(null, LogTipo.Informacao, string.Format("Captura de digital, status: template recebido do serviço no servidor, id {0} , template: {1}", bio?.user_id, bio?.templateImage64));
                             if (bio != null)
                             {
@@ -342,7 +343,7 @@ namespace Integrador.Connectivity
                             break;
 
                         case "VisitaFilaAtualizada":
-                            var objVisitaFilaAtualizada = (VisitaFilaAtualizada)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(VisitaFilaAtualizada), settings);
+                            var objVisitaFilaAtualizada = (MiveMex.NamedPipeModels.VisitaFilaAtualizada)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(MiveMex.NamedPipeModels.VisitaFilaAtualizada), settings);
                             LogManager.Add(null, LogTipo.Informacao, "PipeServer - VisitaFilaAtualizada recebida: " + (mensagem.parametro == null ? null : mensagem.parametro.ToString()));
                             if (objVisitaFilaAtualizada != null)
                             {

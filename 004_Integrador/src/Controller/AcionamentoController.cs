@@ -7,7 +7,6 @@ using Integrador.Controller.Hikvision;
 using Integrador.Controller.Intelbras;
 using Integrador.Controller.Nice;
 using Integrador.Model;
-using Integrador.Support;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
@@ -19,6 +18,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {

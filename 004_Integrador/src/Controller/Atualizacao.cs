@@ -1,5 +1,4 @@
 using Integrador.Controller;
-using Integrador.Support;
 using MiveMex.DB.Model;
 
 namespace Integrador.Controller

@@ -16,6 +16,7 @@ using Support = MiveMex.Support;
 
 namespace Integrador.Controller
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public static partial class AuditoriaController
     {
         static readonly object _lockGetPreCadastro = new object();

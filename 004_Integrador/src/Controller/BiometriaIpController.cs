@@ -19,9 +19,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Forms;
+using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class BiometriaIpController
     {
         private enum Comando : byte

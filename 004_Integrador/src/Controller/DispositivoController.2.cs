@@ -1,13 +1,9 @@
-using Integrador.Model.Classes;
-using Integrador.Support;
 using MiveMex;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Model.Modulo;
-using MiveMex.Pattern;
 using MiveMex.Support;
-using MiveMex.Util;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -15,11 +11,8 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading;
 using SkiaSharp;
-using ControlId.Model.DeviceRepresentation;
-using ControlId.Domain;
 using System.Diagnostics;
 using MiveMex.Enumeration;
-using Intelbras.Model.Classes;
 
 namespace Integrador.Controller
 {

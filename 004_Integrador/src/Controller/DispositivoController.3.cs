@@ -14,6 +14,7 @@ using MiveMex.DB;
 using MiveMex.Model.Modulo.ControlId;
 using MiveMex;
 using Integrador.Controller.ControlId;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {

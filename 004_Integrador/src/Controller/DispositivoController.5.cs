@@ -1,32 +1,22 @@
 using MiveMex.Enumeration;
-using MiveMex.Service;
-using MiveMexLibrary.Models;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using controladoraLinear;
 using MiveMex.DB.Repository;
-using Mono.Security.X509;
 using NPOI.HSSF.Record;
 using NPOI.SS.Formula.Functions;
-using static MiveMex.DB.GaleriaDbContext;
 using System.Drawing.Printing;
 using System.Security.Policy;
-using Integrador.Controller.Utils;
 using MiveMex.Support;
-using MiveMex.Model.Device;
 using MiveMex.DB.Model;
 using MiveMex.DB;
-using MiveMex.DB.Model.Custom;
 using Integrador.Controller.Intelbras;
 using System.Diagnostics;
 using System.Net.Http;
-using Integrador.Communication.Entids;
-using MiveMex.Cloud;
-using MiveMex.Model.Event;
 using MiveMex.Model.Modulo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 namespace Integrador.Controller
 {
     public static partial class DispositivoController

@@ -1,30 +1,15 @@
-using Integrador.Controller.Bio_manager;
-using Integrador.Controller.Biombo;
-using Integrador.gRPC.gRPCClient;
 using MiveMex.DB;
 using MiveMex.DB.Model;
-using MiveMex.DB.Model.Base.Params;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
-using MiveMex.Exception;
-using MiveMex.Extension;
 using MiveMex.Model.Modulo;
 using MiveMex.Model.Modulo.Intelbras;
-using MiveMex.Model.Modulo.Intelbras.Params;
-using MiveMex.Model.Modulo.Intelbras.Response;
-using MiveMex.ORMContext;
-using MiveMex.Presenter;
-using MiveMex.Presenter.Base;
-using MiveMex.Protocol.FacialII.Model;
-using MiveMex.Service.Proxies.Base;
-using MiveMex.Service.Proxies.Base.Condominio;
-using MiveMex.Service.Proxies.Base.Dispositivo;
 using MiveMex.Support;
-using MiveMexLibrary.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {

@@ -2,20 +2,14 @@ using System;
 using System.Linq;
 using System.Windows;
 using CIDBio;
-using MiveMex.Data;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
-using Integrador.Control;
 using System.Threading.Tasks;
-using Integrador.Services;
-using Integrador.Funcionalidades;
-using Integrador.Funcionalidades.USB;
 using System.Collections.Concurrent;
-using Integrador.Controller.Device;
 
 namespace Integrador.Controller
 {

@@ -3,27 +3,28 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Threading;
-using MiveMex.BO;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
-using MiveMex.Utils;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using DispositivoModulo = MiveMex.DB.Model.DispositivoModulo;
-using Integrador.Sincronismo.Controller;
 using Integrador.Sincronismo;
 using static Integrador.Controller.Nice.GuaritaController;
 using Integrador.Sincronismo.Models;
-using Integrador.Controller.Smart;
 using NPOI.Util;
 using MiveMex.Model;
-using Integrador.Sincronismo.Models.Smart.Response;
-using Integrador.Sincronismo.Service;
-using Integrador.Sincronismo.Models.Smart.Request;
 using Integrador.Controller.Nice;
+using Modulo = MiveMex.DB.Model.Modulo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using MoradorModulo = MiveMex.DB.Model.MoradorModulo;
+using Receptor = MiveMex.DB.Model.Receptor;
+using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
+using ReceptorSaidaGrupo = MiveMex.DB.Model.ReceptorSaidaGrupo;
+using Request = Integrador.Sincronismo.Models.Request;
+using Visitante = MiveMex.DB.Model.Visitante;
 
 namespace Integrador.Controller
 {

@@ -5,8 +5,6 @@ using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Model.Modulo.Guarita;
-using MiveMex.Routines;
-using MiveMex.Services;
 using MiveMex.Support;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Integrador.Connectivity.SignalR.Hub;
 using Integrador.Controller.Arduino;
 using Integrador.Controller.Commbox;
 using Integrador.Controller.Sonoff;
-using Integrador.Models;
 using Integrador.Sincronismo.Models;
 using Integrador.Utility;
 using Integrador.Utility.Extension;
@@ -28,6 +27,15 @@ using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
+using AutorizacaoAcesso = MiveMex.DB.Model.AutorizacaoAcesso;
+using DBModelWebServiceParser = Integrador.Utility.DBModelWebServiceParser;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Modulo = MiveMex.DB.Model.Modulo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using Ocorrencia = MiveMex.DB.Model.Ocorrencia;
+using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
+using Request = Integrador.Sincronismo.Models.Request;
+using Visitante = MiveMex.DB.Model.Visitante;
 
 namespace Integrador.Controller
 {

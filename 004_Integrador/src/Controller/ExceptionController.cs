@@ -1,6 +1,4 @@
 using Integrador.Controller.Intelbras;
-using Integrador.Controller.Notify;
-using Integrador.Notify.Enumerator;
 using Integrador.Sincronismo.Models;
 using Integrador.Utility;
 using MiveMex.Enumeration;
@@ -10,6 +8,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using DBModelWebServiceParser = Integrador.Utility.DBModelWebServiceParser;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller
 {

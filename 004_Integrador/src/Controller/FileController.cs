@@ -1,7 +1,6 @@
 using Integrador.Utility;
 using MiveMex;
 using MiveMex.Enumeration;
-using MiveMex.Support.DataBase;
 using Npgsql;
 using System;
 using System.Collections.Generic;

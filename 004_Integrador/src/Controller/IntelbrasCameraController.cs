@@ -7,7 +7,6 @@ using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
-using MiveMex.Model.Control;
 using MiveMex.Model.Modulo.Intelbras;
 using MiveMex.Support;
 using MiveMex.WSAcesso;
@@ -21,9 +20,14 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Wraps one camera. It keeps the event socket and its reconnect loop, the keep-alive polling,
     /// and the HTTP calls that maintain the TrafficRedList of plates that open the gate.

@@ -17,9 +17,11 @@ using System.Timers;
 using System.Linq;
 using Integrador.Controller;
 using MiveMex.DB.Model;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class IntelbrasControladoraController : IDisposable
     {
         private IntelbrasControladora intelbrasControladora;

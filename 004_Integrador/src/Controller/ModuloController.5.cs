@@ -3,14 +3,11 @@ using Integrador.Controller.Bravas;
 using Integrador.Controller.CameraIPC;
 using Integrador.Controller.ControlId;
 using Integrador.Controller.COMControllers;
-using Integrador.Controller.Controladoras;
 using Integrador.Controller.Hikvision;
 using Integrador.Controller.Impressora;
 using Integrador.Controller.Intelbras;
 using Integrador.Controller.Monuv;
 using Integrador.Controller.Nice;
-using Integrador.Controller.Programacoes;
-using Integrador.ModeloSistemasExternos;
 using Integrador.Sincronismo.Models;
 using MiveMex.DB;
 using MiveMex.DB.Model;
@@ -32,10 +29,13 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using static Integrador.Controller.Hikvision.HikvisionFacialController;
+using Modulo = MiveMex.DB.Model.Modulo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {
-    public static class ModuloController
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
+    public static partial class ModuloController
     {
 
         /// <summary>

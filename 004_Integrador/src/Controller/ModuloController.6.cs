@@ -1,15 +1,7 @@
 using Integrador.Controller.ControlId;
 using Integrador.Controller.Hikvision;
 using Integrador.Controller.Intelbras;
-using Integrador.Controller.Madis;
-using Integrador.Controller.Nitgen;
-using Integrador.Controller.Nitgen.Controller;
-using Integrador.Controller.Pluris;
-using Integrador.Controller.Rosslare;
-using Integrador.Controller.Sintegra;
 using Integrador.Controller.Virdi;
-using Integrador.Controller.Zkteco;
-using Integrador.EventObject;
 using Integrador.Model;
 using Integrador.Sincronismo;
 using Integrador.Sincronismo.Models;
@@ -22,16 +14,16 @@ using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Model.Modulo.ControlId;
 using MiveMex.Model.Modulo.Intelbras;
-using MiveMex.Model.Modulo.Rosslare;
 using MiveMex.Support;
 using MiveMex.WSAcesso;
-using ModuloBravas;
 using Newtonsoft.Json;
-using PulseSecLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Modulo = MiveMex.DB.Model.Modulo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {

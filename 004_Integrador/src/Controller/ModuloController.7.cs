@@ -4,11 +4,6 @@ using MiveMex;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
-using MiveMex.EventArgs;
-using MiveMex.Extensions;
-using MiveMex.Implementation.Process;
-using MiveMex.Implementation.SignalR;
-using MiveMex.Implementation.Unimatrix;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
 using MiveMex.WSAcesso;
@@ -19,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller
 {

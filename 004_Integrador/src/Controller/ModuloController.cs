@@ -1,6 +1,4 @@
 using MiveMex.Model.Modulo;
-using MiveMexLibrary.Impl.Controller;
-using MiveMexLibrary.Interfaces;
 using System.Linq;
 
 namespace Integrador.Controller

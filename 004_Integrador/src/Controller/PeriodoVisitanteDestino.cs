@@ -1,5 +1,4 @@
 using Integrador.Model;
-using Integrador.Support.Database;
 using MiveMex.Enumeration;
 using MiveMex.Support;
 using Npgsql;

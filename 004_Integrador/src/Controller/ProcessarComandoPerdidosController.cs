@@ -11,9 +11,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Retries deliveries missed earlier: videos for finished public parcel handovers and label
     /// prints that never happened. Each job runs at most once at a time per process, guarded by its

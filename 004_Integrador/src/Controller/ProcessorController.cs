@@ -1,4 +1,3 @@
-using Integrador.View.Help;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,4 +1,3 @@
-using Integrador.View.Help;
 using MiveMex.DB.Model;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;

@@ -17,9 +17,12 @@ using MiveMex.Model.Modulo.Virdi;
 using MiveMex.Support;
 using MiveMex.WSAcesso;
 using Newtonsoft.Json;
+using Dispositivo = MiveMex.WSAcesso.Dispositivo;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class VirdiModuloController : IDisposable
     {
         private const int WAITING_REMOTE_VERIFICATION = 96;

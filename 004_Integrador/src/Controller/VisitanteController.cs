@@ -1,12 +1,9 @@
 using Integrador.Connectivity.SignalR.Client;
 using Integrador.Connectivity.SignalR.Hub;
-using Integrador.Connectivity.SignalR.Model;
-using Integrador.GestaoCondominio.Model;
 using MiveMex.Controller;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
-using Integrador.DB.Repository;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
@@ -21,16 +18,14 @@ using System.Threading.Tasks;
 using static MiveMex.DB.Utility.Predicate;
 using Integrador.Utility;
 using Integrador.Utility.Extension;
-using MiveMex.Utility;
 using Newtonsoft.Json.Linq;
 using System.Data.Entity;
 using System.Data.Entity.Validation;
 using System.Windows;
 using static Integrador.View.VisitanteHelper;
-using Integrador.DB.Context;
 using System.Net.NetworkInformation;
-using Integrador.Codecs.Types;
-using Integrador.Connectivity.Types.Condominio;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {

@@ -1,7 +1,5 @@
 using Integrador.Sincronismo.Models;
 using MiveMex.DB.Repository;
-using MiveMex.Utility;
-using MiveMexLibrary.Utility;
 using System;
 using System.Collections.Generic;
 using DB_Autorizacao = MiveMex.DB.Model.AutorizacaoAcesso;

@@ -9,7 +9,6 @@ using Integrador.Sincronismo.Models;
 using System.CodeDom.Compiler;
 using MiveMex.DB;
 using MiveMex.DB.Model;
-using MiveMexLibrary.Dto;
 using AutorizacaoAcesso = MiveMex.DB.Model.AutorizacaoAcesso;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using Evento = MiveMex.DB.Model.Evento;
@@ -21,13 +20,6 @@ namespace Integrador.Utility
 {
     public static partial class SincronizacaoDados
     {
-        /// <summary>
-        /// This is the local time after which the cached bearer token must be refreshed. It starts
-        /// at DateTime.MinValue, so the first get* call always fetches a token. It is shared by all
-        /// callers through the static class.
-        /// </summary>
-        private static DateTime dtToken;
-
         /// <summary>
         /// This sends one local visitor to the API. On success it writes the server id back locally
         /// and propagates it to every dependent row that was created against the local id only. If

@@ -1,5 +1,4 @@
 using Integrador.Sincronismo.Models;
-using Integrador.Sincronizacao;
 using MiveMex;
 using System;
 using System.Collections.Generic;
@@ -15,13 +14,6 @@ namespace Integrador.Utility
     /// <summary> Classe responsável pela sincronização de dados. </summary>
     public static partial class SincronizacaoDados
     {
-        /// <summary>
-        /// Expiry moment of the current token, shared by every method of this partial class. Until
-        /// something assigns it, its default DateTime.MinValue makes every expiry check below true,
-        /// so the first call always fetches a token.
-        /// </summary>
-        static DateTime dtToken;
-
         /// <summary> Obtem a lista de câmeras disponíveis. </summary>
         /// <param name="request"> Objeto que contém parâmetros necessários para requisição do serviço responsável por obter a lista de câmeras. </param>
         /// <param name="tokenAPI"> Token de requisição da API. </param>

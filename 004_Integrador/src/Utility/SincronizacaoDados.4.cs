@@ -1,11 +1,11 @@
 using Integrador.Sincronismo;
 using Integrador.Sincronismo.Models;
-using Integrador.Sincronismo.Utility;
 using Integrador.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model;
 using MiveMex.Support;
 using Newtonsoft.Json;
+using Request = Integrador.Sincronismo.Models.Request;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,13 +18,6 @@ namespace Integrador.Utility
 {
     public static partial class SincronizacaoDados
     {
-        /// <summary>
-        /// Shared by every call in this class. A token is fetched whenever this value is at or
-        /// before DateTime.Now. While it keeps its default value, the first Get call always fetches
-        /// a token.
-        /// </summary>
-        private static DateTime dtToken;
-
         /// <summary>
         /// Reads the area list from the "RecursoCA" endpoint. The request object goes as a JSON
         /// body on a GET. tokenAPI is passed by ref so that a refreshed token reaches the caller,
@@ -390,7 +383,7 @@ namespace Integrador.Utility
         /// Sends a single device under the dispositivo member. This body has no modulo value,
         /// unlike most of the other posts.
         /// </summary>
-        public static int postDispositivo(string tokenAPI, Request request, Dispositivo dispositivo)
+        public static int postDispositivo(string tokenAPI, Request request, Integrador.Sincronismo.Models.Dispositivo dispositivo)
         {
             var dispositivoPost = new DispositivoPost
             {
@@ -421,7 +414,7 @@ namespace Integrador.Utility
                 responseText = reader.ReadToEnd();
                 // The same Dispositivo type is used to read the response. Only its dispositivo id
                 // field is returned.
-                return JsonConvert.DeserializeObject<Dispositivo>(responseText).dispositivo;
+                return JsonConvert.DeserializeObject<Integrador.Sincronismo.Models.Dispositivo>(responseText).dispositivo;
             }
         }
 
@@ -430,7 +423,7 @@ namespace Integrador.Utility
         /// array instead of the single member. The server tells the two apart by which one is
         /// present.
         /// </summary>
-        public static List<DispositivosIds> postDispositivos(string tokenAPI, Request request, Dispositivo[] dispositivos)
+        public static List<DispositivosIds> postDispositivos(string tokenAPI, Request request, Integrador.Sincronismo.Models.Dispositivo[] dispositivos)
         {
             var dispositivoPost = new DispositivoPost
             {

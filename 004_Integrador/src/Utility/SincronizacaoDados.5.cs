@@ -25,10 +25,6 @@ namespace Integrador.Utility
 		/// </summary>
 		static JsonSerializerSettings jsonSettings = new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind };
 
-		private const string ACCESS_KEY_ID = "<ACCESS_KEY_ID>";
-        private const string SECRET_ACCESS_KEY = "<SECRET_ACCESS_KEY>";
-        private const string BUCKET_NAME = "arquivos";
-        private static DateTime dtToken;
 
         public static bool postClient(string tokenAPI, Request request, ClientPost clientPost)
 		{
@@ -174,7 +170,7 @@ namespace Integrador.Utility
 			using (var reader = new StreamReader(streamResult))
 			{
 				var objText = reader.ReadToEnd();
-				var unidadeResult = JsonConvert.DeserializeObject<Unidade>(objText);
+				var unidadeResult = JsonConvert.DeserializeObject<Integrador.Sincronismo.Models.Unidade>(objText);
 
 				return unidadeResult.unidade;
 			}
@@ -222,7 +218,7 @@ namespace Integrador.Utility
 		/// token. The token is passed by ref so the caller keeps the refreshed value for later
 		/// calls.
 		/// </summary>
-		public static BuscaVisitante getBuscaVisitante(DispositivoController.RequestComIdVisitante request, ref string tokenAPI)
+		public static BuscaVisitante getBuscaVisitante(Integrador.Controller.DispositivoController.RequestComIdVisitante request, ref string tokenAPI)
 		{
 			if (dtToken <= DateTime.Now)
 			{

@@ -1,7 +1,6 @@
 using MiveMex.Enumeration;
 using MiveMex.Support;
 using MiveMex.WSAcesso;
-using MiveMex.Utility;
 using MiveMex.Model.Modulo;
 using System;
 

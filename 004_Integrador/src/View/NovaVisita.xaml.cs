@@ -18,6 +18,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using Combo = Integrador.Utility.Combo;
 
 namespace Integrador.View
 {
@@ -738,7 +739,7 @@ namespace Integrador.View
                 Window.GetWindow(this),
                 $"Esta ação não pode ser realizada, pois o convite foi emitido pelo morador. Para revogá-lo, solicite ao anfitrião da unidade que realize o cancelamento.",
                 "Acesso negado",
-                type: "warning");
+                icone: "warning");
 
                 return;
             }
@@ -747,8 +748,8 @@ namespace Integrador.View
                 this,
                 $"Ao encerrar este convite, o visitante será removido da contagem de convites utilizados da área comum.\r\nDeseja realmente encerrar este convite?",
                 "Encerrar convite?",
-                type: "warning",
-                buttons: "YesNo") != MessageBoxResult.Yes)
+                icone: "warning",
+                botoes: "YesNo") != MessageBoxResult.Yes)
             {
                 return;
             }

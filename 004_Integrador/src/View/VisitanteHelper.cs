@@ -10,7 +10,6 @@ using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
-using MiveMex.Model.Log;
 using MiveMex.Support;
 using System;
 using System.Collections.Generic;
@@ -19,6 +18,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -1763,7 +1763,7 @@ namespace Integrador.View
                     pessoaCadastro);
 
                 // The occurrence is created even when no credential results.
-                Ocorrencia ocorrencia = OcorrenciaController.CriarOcorrenciaVisitante(visitante.id_local, destinoUnidade, destinoCondominio, dispositivo?.id_local, dispositivo?.dispositivo, autorizadoPor: autorizadoPor, condominioOrigem: condominioOrigem);
+                Ocorrencia ocorrencia = OcorrenciaController.CriarOcorrenciaVisitante(visitante.id_local, destinoUnidade, destinoCondominio, dispositivo?.id_local, dispositivo?.dispositivo, null, autorizadoPor: autorizadoPor, condominioOrigem: condominioOrigem);
 
                 if (dispositivo == null)
                 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using MiveMex.Model.Support;
-using MiveMex.View.CadastroVisitante;
+using static MiveMex.View.CadastroVisitante;
 
 namespace MiveMex.Controls
 {

@@ -11,8 +11,28 @@ namespace MiveMex.DB
     {
         public EFConfiguration()
         {
+            RegistrarProvedor();
+            SetProviderFactory(EntityFramework6.Npgsql.NpgsqlProviderServices.ProviderInvariantName, Npgsql.NpgsqlFactory.Instance);
+            SetProviderServices(EntityFramework6.Npgsql.NpgsqlProviderServices.ProviderInvariantName, EntityFramework6.Npgsql.NpgsqlProviderServices.Instance);
+            SetMigrationSqlGenerator(EntityFramework6.Npgsql.NpgsqlProviderServices.ProviderInvariantName, () => new EntityFramework6.Npgsql.NpgsqlMigrationSqlGenerator());
             // Registers the interceptor on every command the context runs.
             AddInterceptor(new QueryCancellationInterceptor());
+        }
+
+        /// <summary>
+        /// Registra a fábrica do Npgsql em DbProviderFactories ("Npgsql"), que o IntegradorDbContext
+        /// usa para abrir sua conexão; não há app.config que a declare.
+        /// </summary>
+        public static void RegistrarProvedor()
+        {
+            var tabela = ((System.Data.DataSet)System.Configuration.ConfigurationManager.GetSection("system.data")).Tables["DbProviderFactories"];
+            lock (tabela)
+            {
+                if (tabela.Select("InvariantName = 'Npgsql'").Length == 0)
+                {
+                    tabela.Rows.Add("Npgsql Data Provider", ".NET Data Provider for PostgreSQL", "Npgsql", typeof(Npgsql.NpgsqlFactory).AssemblyQualifiedName);
+                }
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Data.Entity;
 using MiveMex.DB.Model;
-using MiveMex.Migrations;
 
 namespace MiveMex.DB
 {
@@ -14,6 +13,11 @@ namespace MiveMex.DB
     /// </summary>
     public class IntegradorDbContext : DbContext
     {
+        static IntegradorDbContext()
+        {
+            EFConfiguration.RegistrarProvedor();
+        }
+
         public IntegradorDbContext() : base(getEFConnectionString(), true)
         { }
 
@@ -155,7 +159,7 @@ namespace MiveMex.DB
         public DbSet<EntregaEtiqueta> EntregaEtiqueta { get; set; }
     }
 
-    public class IntegradorInitializer : MigrateDatabaseToLatestVersion<IntegradorDbContext, Configuration>
+    public class IntegradorInitializer : MigrateDatabaseToLatestVersion<IntegradorDbContext, Migrations.Configuration>
     {
         /// <summary>
         /// The model builder argument is ignored. Both constructors only call the base constructor.

@@ -2,6 +2,7 @@ namespace Fenlaza.IDKit.Enums
 {
 	public enum TemplateFormat
 	{
+		INTERNAL = 0,
 		ICS = 1,
 		ANSI = 2,
 		ISO = 3,

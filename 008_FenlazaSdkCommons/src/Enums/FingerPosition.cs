@@ -6,6 +6,7 @@ namespace Fenlaza.Sdk.Commons.Enums
     public enum FingerPosition
     {
         Unknown = 0,
+        UNKNOWN = Unknown,
         RightThumb = 1,
         RightIndex = 2,
         RightMiddle = 3,

@@ -8,6 +8,7 @@ using MiveMex.Support;
 
 namespace Integrador.Controller.Arduino
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class ArduinoController
     {
 

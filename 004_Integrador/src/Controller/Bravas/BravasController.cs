@@ -21,9 +21,20 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
+using AutorizacaoAcesso = MiveMex.DB.Model.AutorizacaoAcesso;
+using Bloco = MiveMex.DB.Model.Bloco;
+using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
+using DispositivoModulo = MiveMex.DB.Model.DispositivoModulo;
+using Morador = MiveMex.DB.Model.Morador;
+using Pessoa = MiveMex.DB.Model.Pessoa;
+using Request = Integrador.Sincronismo.Models.Request;
+using Unidade = MiveMex.DB.Model.Unidade;
+using Veiculo = MiveMex.DB.Model.Veiculo;
+using Visitante = MiveMex.DB.Model.Visitante;
 
 namespace Integrador.Controller.Bravas
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public partial class BravasController
     {
         private Model.BravasControladora Controladora;

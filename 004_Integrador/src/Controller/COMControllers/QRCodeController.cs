@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace Integrador.Controller.COMControllers
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public partial class QRCodeController
     {
         private SerialPort serialPort;

@@ -12,6 +12,7 @@ using System.Windows.Threading;
 
 namespace Integrador.Controller.Commbox
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class Mio400Controller
     {
         public Model.Mio400 mio400 = new Model.Mio400();

@@ -1,8 +1,4 @@
-using Integrador.Controller.ControlId.Cartao;
-using Integrador.Controller.ControlId.Template;
-using Integrador.Controller.ControlId.Usuario;
 using Integrador.Utility;
-using Integrador.Utility.Class;
 using MiveMex;
 using MiveMex.DB;
 using MiveMex.DB.Model;
@@ -12,8 +8,6 @@ using MiveMex.Enumeration;
 using MiveMex.Model.ControlId;
 using MiveMex.Model.Modulo.ControlId;
 using MiveMex.Support;
-using Library.ControlIdDLL;
-using Library.ControlIdDLL.Interface;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -27,9 +21,12 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller.ControlId
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class ControlIdController : IDisposable
     {
         private ControladoraControlId controladora;

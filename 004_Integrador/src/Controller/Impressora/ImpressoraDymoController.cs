@@ -18,6 +18,7 @@ using DYMO.CrossPlatform.Common.Interfaces;
 
 namespace Integrador.Controller.Impressora
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Keeps one label printer connected: checks it every minute while it is online, retries every
     /// 20 seconds while it is offline, and stops both loops after Desconectar.

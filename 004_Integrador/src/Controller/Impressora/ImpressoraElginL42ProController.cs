@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 
 namespace Integrador.Controller.Impressora
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Controller da impressora térmica Elgin L42 PRO. A consulta de status e os comandos básicos
     /// usam a E1_Etiqueta01.dll; a configuração, a calibragem e a etiqueta em ZPL são enviadas

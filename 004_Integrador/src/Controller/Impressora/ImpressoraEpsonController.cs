@@ -9,6 +9,7 @@ using MiveMex.Support;
 
 namespace Integrador.Controller.Impressora
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Drives an Epson receipt printer through native functions. Every call picks the 32- or 64-bit
     /// entry point to match the current process.

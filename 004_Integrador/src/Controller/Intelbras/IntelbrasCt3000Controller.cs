@@ -24,9 +24,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
+using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller.Intelbras
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public partial class IntelbrasCt3000Controller : IDisposable
     {
         private IntelbrasCt3000 ct3000;

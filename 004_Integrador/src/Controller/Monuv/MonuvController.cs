@@ -15,6 +15,7 @@ using System.Web.Script.Serialization;
 
 namespace Integrador.Controller.Monuv
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public class MonuvController
     {
         private Model.Monuv monuv { get; set; }

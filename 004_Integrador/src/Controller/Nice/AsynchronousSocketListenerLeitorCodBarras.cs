@@ -1,6 +1,3 @@
-using Integrador.Controller.Mk1;
-using Integrador.Model.Pedestres;
-using Integrador.Support;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
@@ -14,6 +11,7 @@ using System.Timers;
 
 namespace Integrador.Controller.Nice
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     // State object for reading client data asynchronously  
     public class StateObject
     {

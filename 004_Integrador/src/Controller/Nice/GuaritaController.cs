@@ -27,9 +27,12 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Forms;
+using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller.Nice
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public partial class GuaritaController
     {
         public class EventoValidacao

@@ -1,9 +1,5 @@
 using Integrador.Connectivity.SignalR.Hub;
-using Integrador.Controller.Guarita;
 using MiveMex;
-using MiveMex.Biometria.Suprema;
-using MiveMex.DB.DAO;
-using MiveMex.DB.DAO.Modulo;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
@@ -17,6 +13,7 @@ using System.Threading.Tasks;
 
 namespace Integrador.Controller.Nice
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     public partial class LeitorCodBarrasController : IDisposable
     {
         private LeitorCodBarras leitorCodBarras;

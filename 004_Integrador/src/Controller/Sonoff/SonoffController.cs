@@ -12,6 +12,7 @@ using System.Web.Script.Serialization;
 
 namespace Integrador.Controller.Sonoff
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Drives a network relay over its local HTTP API and tracks whether it is reachable.
     /// </summary>

@@ -1,4 +1,3 @@
-using Integrador.Interface;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;

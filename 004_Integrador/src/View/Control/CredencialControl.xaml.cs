@@ -1,27 +1,18 @@
 #pragma warning disable CS8618, CS0169, CS8632, CS8625, CS8602, CS0219
-using CIDBio.Component.Info;
 #nullable enable
-using ControliD;
 using Integrador.Connectivity.SignalR.Client;
 using Integrador.Controller;
-using Integrador.Controller.Generic;
 using Integrador.Controller.Impressora;
 using Integrador.Controller.Nice;
-using Integrador.Controller.Rubi;
-using Integrador.Controller.Rubi.Util;
 using Integrador.Model;
 using Integrador.Utility;
-using Integrador.View.Component;
 using MiveMex.Controller;
 using MiveMex.DB;
-using MiveMex.DB.Migration;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
-using MiveMex.Model.Legadas;
 using MiveMex.Support;
-using Mono.Security;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -44,6 +35,12 @@ using Button = System.Windows.Controls.Button;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Padding = System.Windows.Thickness;
 using Path = System.IO.Path;
+using Combo = Integrador.Utility.Combo;
+using DispositivoController = Integrador.Controller.DispositivoController;
+using EventoController = Integrador.Controller.EventoController;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using OcorrenciaController = Integrador.Controller.OcorrenciaController;
+using VisitanteController = Integrador.Controller.VisitanteController;
 
 namespace Integrador.View.Control
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using static MiveMex.Util.Enumeration;
+using MiveMex.Enumeration;
 
 namespace MiveMex.DB.Model
 {

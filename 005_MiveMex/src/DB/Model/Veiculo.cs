@@ -5,8 +5,6 @@ using System.Data.Entity.ModelConfiguration;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Data.Entity.Spatial;
 using MiveMex.DB.Persistence.Repositories;
-using MiveMex.Model.Acesso;
-using MiveMex.Model.Util;
 
 namespace MiveMex.DB.Model
 {

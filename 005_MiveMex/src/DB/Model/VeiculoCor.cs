@@ -4,7 +4,6 @@ using System.Data.Entity.ModelConfiguration;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Data.Entity.Spatial;
 using MiveMex.DB.Persistence.Repositories;
-using MiveMex.Model.Util;
 
 namespace MiveMex.DB.Model
 {

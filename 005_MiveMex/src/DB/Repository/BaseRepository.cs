@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Data;
 using System.Data.Entity;
+using MiveMex.DB.Persistence.Repositories;
 
 namespace MiveMex.DB.Repository
 {

@@ -61,7 +61,7 @@ namespace MiveMex.DB.Repository
                         {
                             // Converts a device-specific error code to the general code for the
                             // module's type. This throws if modulo_tipo_id is null.
-                            erroId = GetErroGeral((DB.Model.Enumeration.ModuloTipo)modulo.modulo_tipo_id.Value, erroId.Value);
+                            erroId = GetErroGeral((MiveMex.Enumeration.ModuloTipo)modulo.modulo_tipo_id.Value, erroId.Value);
                         }
                         else
                         {
@@ -185,19 +185,19 @@ namespace MiveMex.DB.Repository
         /// Maps module-specific error codes to general ones. For HIKVISION_FACIAL, 200, 202 and 203
         /// become 2, 11 and 12. Every other code passes through unchanged.
         /// </summary>
-        private int GetErroGeral(DB.Model.Enumeration.ModuloTipo moduloTipo, int facialErro)
+        private int GetErroGeral(MiveMex.Enumeration.ModuloTipo moduloTipo, int facialErro)
         {
             switch (moduloTipo)
             {
-                case DB.Model.Enumeration.ModuloTipo.GUARITA:
+                case MiveMex.Enumeration.ModuloTipo.GUARITA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.BIOMETRIA:
+                case MiveMex.Enumeration.ModuloTipo.BIOMETRIA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.CATRACA:
+                case MiveMex.Enumeration.ModuloTipo.CATRACA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.SERVIDOR:
+                case MiveMex.Enumeration.ModuloTipo.SERVIDOR:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID:
+                case MiveMex.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID:
                     switch (facialErro)
                     {
                         case 1:
@@ -223,19 +223,19 @@ namespace MiveMex.DB.Repository
                         default:
                             return facialErro;
                     }
-                case DB.Model.Enumeration.ModuloTipo.IMPRESSORA:
+                case MiveMex.Enumeration.ModuloTipo.IMPRESSORA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.LEITOR_COD_BARRAS:
+                case MiveMex.Enumeration.ModuloTipo.LEITOR_COD_BARRAS:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.ACURA:
+                case MiveMex.Enumeration.ModuloTipo.ACURA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.INTELBRAS_CAMERA:
+                case MiveMex.Enumeration.ModuloTipo.INTELBRAS_CAMERA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.INTELBRAS_BIOMETRIA:
+                case MiveMex.Enumeration.ModuloTipo.INTELBRAS_BIOMETRIA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.INTELBRAS_CONTROLADORA:
+                case MiveMex.Enumeration.ModuloTipo.INTELBRAS_CONTROLADORA:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.HIKVISION_FACIAL:
+                case MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL:
                     switch (facialErro)
                     {
                         case 200:
@@ -247,16 +247,16 @@ namespace MiveMex.DB.Repository
                         default:
                             return facialErro;
                     }
-                case DB.Model.Enumeration.ModuloTipo.ARQUIVO:
+                case MiveMex.Enumeration.ModuloTipo.ARQUIVO:
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.INTELBRAS_FACIAL:
+                case MiveMex.Enumeration.ModuloTipo.INTELBRAS_FACIAL:
                     if (facialErro == 1)
                         return 1;
                     return facialErro;
-                case DB.Model.Enumeration.ModuloTipo.VIRDI_BIOMETRIA:
-                case DB.Model.Enumeration.ModuloTipo.VIRDI_CONTROLADORA:
-                case DB.Model.Enumeration.ModuloTipo.MOTOROLA_CAMERA:
-                case DB.Model.Enumeration.ModuloTipo.INTELBRAS_MIP1000:
+                case MiveMex.Enumeration.ModuloTipo.VIRDI_BIOMETRIA:
+                case MiveMex.Enumeration.ModuloTipo.VIRDI_CONTROLADORA:
+                case MiveMex.Enumeration.ModuloTipo.MOTOROLA_CAMERA:
+                case MiveMex.Enumeration.ModuloTipo.INTELBRAS_MIP1000:
                 default:
                     return facialErro;
             }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using MiveMex.DB.Model;
-using MiveMex.Model.Enum;
 
 namespace MiveMex.DB.Repository
 {

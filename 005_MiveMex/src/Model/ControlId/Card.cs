@@ -1,4 +1,3 @@
-using MiveMex.Lib;
 using System;
 
 namespace MiveMex.Model.ControlId

@@ -15,6 +15,18 @@ namespace MiveMex.Model.ControlId
     }
 
 
+    /// <summary>
+    /// Quality scores the device gave the face image.
+    /// </summary>
+    public class ResponseFaceScore
+    {
+        public int bounds_width { get; set; }
+        public int horizontal_center_offset { get; set; }
+        public int vertical_center_offset { get; set; }
+        public int center_pose_quality { get; set; }
+        public int sharpness_quality { get; set; }
+    }
+
     public class ResponseFaceError
     {
         public int code { get; set; }

@@ -23,6 +23,25 @@ namespace MiveMex.Model.ControlId
         public bool online { get; set; }
         public ResponseSystemInformation() { }
     }
+    public class uptime
+    {
+        public int days { get; set; }
+        public int hours { get; set; }
+        public int minutes { get; set; }
+        public int seconds { get; set; }
+        public uptime() { }
+    }
+
+    public class network
+    {
+        public string ip { get; set; }
+        public string netmask { get; set; }
+        public string gateway { get; set; }
+        public string mac { get; set; }
+        public bool dhcp { get; set; }
+        public network() { }
+    }
+
     public class biometrics
     {
         public int max_num_records { get; set; }

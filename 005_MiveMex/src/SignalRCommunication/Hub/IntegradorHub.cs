@@ -15,6 +15,9 @@ using System.Media;
 using System.Reflection;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
+using CatracaController = Integrador.Controller.CatracaController;
+using GuaritaController = Integrador.Controller.Nice.GuaritaController;
+using HikvisionFacialController = Integrador.Controller.Hikvision.HikvisionFacialController;
 
 namespace MiveMex.SignalRCommunication.Hub
 {
@@ -79,7 +82,7 @@ namespace MiveMex.SignalRCommunication.Hub
 
         public void CadastrarDispositivo(Dispositivo dispositivo)
         {
-            DispositivoController.EscreverDispositivos(dispositivo.id_local);
+            Integrador.Controller.DispositivoController.EscreverDispositivos(dispositivo.id_local);
         }
 
         public BiometriaControlId GetTemplateControlId(byte[] imageBuf, uint width, uint height)

@@ -16,6 +16,8 @@ using System.Security.Policy;
 using System.Threading;
 using System.Threading.Tasks;
 using static Integrador.GlobalVariables;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Connectivity.SignalR.Client
 {

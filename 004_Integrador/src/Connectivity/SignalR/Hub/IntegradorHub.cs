@@ -9,14 +9,12 @@ using MiveMex;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
-using MiveMex.Webservice.ClientWebService;
 using Integrador.Connectivity.SignalR.Client;
 using Integrador.Controller;
 using Integrador.Controller.Commbox;
 using Integrador.Controller.ControlId;
 using Integrador.Controller.Hikvision;
 using Integrador.Controller.Intelbras;
-using Integrador.Controller.Utility;
 using System.Windows;
 using MiveMex.Enumeration;
 using Integrador.Utility;
@@ -25,16 +23,17 @@ using MiveMex.Model;
 using MiveMex.Model.Modulo;
 using Integrador.Utility.Extension;
 using MiveMex.Support;
-using MiveMex.Webservice;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using MiveMex.Model.ControlIdModel;
 using System.Media;
 using System.Reflection;
 using System.Runtime.Remoting;
-using static Integrador.Connectivity.SignalR.GlobalVariables;
+using static Integrador.GlobalVariables;
 using Util = Integrador.Utility.Util;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using AcionamentoController = Integrador.Controller.AcionamentoController;
+using DispositivoController = Integrador.Controller.DispositivoController;
 
 namespace Integrador.Connectivity.SignalR.Hub
 {
@@ -538,10 +537,12 @@ namespace Integrador.Connectivity.SignalR.Hub
             lock (LockObject)
             {
                 DispositivoControlIdRepository.Add(
-                    moradorIdLocal: morador_id_local,
-                    moradorRemoteId: morador_id,
-                    visitanteIdLocal: visitante_id_local,
-                    visitanteRemoteId: visitante_id);
+                    morador_id_local,
+                    morador_id,
+                    visitante_id_local,
+                    visitante_id,
+                    ID_CONDOMINIO,
+                    COND_PAI);
             }
         }
 
@@ -593,6 +594,7 @@ namespace Integrador.Connectivity.SignalR.Hub
 
         public void EnviarInformacoesDesktop(string nome_da_maquina, string serial_number, string ip, string tipo_adaptador, string versao, string anydesk, bool server)
         {
+            UpdateController.SalvarRegistroDaAplicacao(new MiveMex.DB.Model.Client(nome_da_maquina, serial_number, ip, tipo_adaptador, versao, DateTime.Now, server, anydesk, null));
         }
 
         public void PreCadastrar(int dispositivo_id_local)

@@ -1,5 +1,4 @@
 using MiveMex;
-using MiveMex.Connectivity;
 using MiveMex.NamedPipeModels;
 using MiveMex.Support;
 using Microsoft.AspNet.SignalR;
@@ -59,7 +58,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                 string dataString = JsonConvert.SerializeObject(new Mensagem()
                 {
                     tipo = "VisitaFilaAtualizada",
-                    parametro = new VisitaFilaAtualizada() { VisitanteIdLocal = visitanteIdLocal },
+                    parametro = new MiveMex.NamedPipeModels.VisitaFilaAtualizada() { VisitanteIdLocal = visitanteIdLocal },
                 });
                 // Both ends must use this pipe name on the local machine.
                 using (NamedPipeClientStream client = new NamedPipeClientStream(".", "IntegradorPipeComunicacao", PipeDirection.InOut, PipeOptions.Asynchronous, TokenImpersonationLevel.Impersonation))

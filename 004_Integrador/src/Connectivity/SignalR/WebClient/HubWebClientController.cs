@@ -1,7 +1,5 @@
-using Integrador.Connectivity.SignalR.SignalRMessages;
 using Microsoft.AspNet.SignalR.Client;
 using MiveMex.Enumeration;
-using MiveMex.ObjectValue;
 using MiveMex.Support;
 using Integrador.Utility;
 using System;
@@ -21,13 +19,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
 using Integrador.Controller.CameraIPC;
-using MiveMex.Fabric;
 using System.Web.Script.Serialization;
 using Integrador.Sincronismo.Models;
 using MiveMex.DB;
-using Integrador.Migration;
 using MiveMex.DB.Model;
 using System.Data.Entity;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using Request = Integrador.Sincronismo.Models.Request;
+using DBModelWebServiceParser = Integrador.Utility.DBModelWebServiceParser;
 
 namespace Integrador.Connectivity.SignalR.WebClient
 {

@@ -1,4 +1,3 @@
-using MiveMex.Lib;
 
 namespace MiveMex.Model.Modulo.Hikvision
 {

@@ -1,4 +1,3 @@
-using MiveMex.Lib;
 using System.Collections.Generic;
 
 namespace MiveMex.Model.Modulo.Intelbras
