@@ -39,7 +39,7 @@ namespace IntegradorVDSControlIdService
 
             if (!dtServerOnlineCheck.HasValue || dtServerOnlineCheck.Value.AddMinutes(3) < DateTime.Now)
             {
-                webServerOnline = InternetConnectivity.CheckServerConnectionTelnet();
+                webServerOnline = Integrador.Utility.InternetConnectivity.CheckServerConnectionTelnet();
                 dtServerOnlineCheck = DateTime.Now;
             }
 

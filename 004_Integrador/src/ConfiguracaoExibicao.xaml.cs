@@ -25,8 +25,8 @@ namespace Integrador
 
         private void Configuracoes_Click(object sender, RoutedEventArgs e)
         {
-            // Opened modal over the main window; the page shown here is left as it is.
-            new Configuracoes("", false, false, true) { Owner = Application.Current.MainWindow }.ShowDialog();
+            // The settings window (config.json and the offline flag), modal; with no FormHome it restarts nothing.
+            new MiveMex.Configuracoes(null).ShowDialog();
         }
 
         private void BtModulos_Click(object sender, RoutedEventArgs e)

@@ -25,6 +25,38 @@ namespace Integrador
             CarregarOcupanteVaga(unidadeId);
         }
 
+        /// <summary>
+        /// Lists the occupied parking spots of the unit (spots whose parent or renting unit it is) with the vehicle or
+        /// visitor in each.
+        /// </summary>
+        private void CarregarOcupanteVaga(int? unidadeId)
+        {
+            using (IntegradorDbContext contexto = new IntegradorDbContext())
+            {
+                vaga = contexto.Unidade.FirstOrDefault(x => x.unidade == unidadeId);
+                titulo.Text = "Vagas ocupadas" + (vaga == null ? "" : " - " + vaga.nome);
+                lvVagas.ItemsSource = contexto.UnidadeOcupante
+                    .Where(x => (x.unidade.unidade_pai == unidadeId || x.unidade.unidade_locadora == unidadeId)
+                        && (x.ocupante_id_local != null || x.ocupante_visitante_id_local != null))
+                    .OrderBy(x => x.unidade.nome)
+                    .Select(x => new ControleVagaRow
+                    {
+                        UniOcuIdLocal = x.id_local,
+                        VagaId = x.unidade_id,
+                        OcupanteIdLocal = x.ocupante_id_local,
+                        OcupanteId = x.ocupante_id,
+                        OcupanteVisitanteIdLocal = x.ocupante_visitante_id_local,
+                        OcupanteVisitanteId = x.ocupante_visitante_id,
+                        UnidadeId = unidadeId,
+                        VagaNome = x.unidade.nome,
+                        VeiculoNome = x.ocupante_id_local != null
+                            ? x.ocupante.veiculo.modelo.nome + " " + x.ocupante.veiculo.placa
+                            : x.ocupante_visitante.nome + " " + x.ocupante_visitante.veiculo_placa
+                    }).ToList();
+            }
+            AjustarTamanhoJanela();
+        }
+
         private void AjustarTamanhoJanela()
         {
             int quantidade = lvVagas.Items.Count;

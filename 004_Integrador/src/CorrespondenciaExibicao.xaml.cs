@@ -314,7 +314,7 @@ namespace Integrador
                     // SignalR hub on a background task so the UI thread is not blocked.
                     if (GlobalVariables.SonoffAtivo())
                     {
-                        Modulo moduloSonoff = db.Modulo.FirstOrDefault(x => x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)TipoDeModulo.SONOFF && x.ativo == true);
+                        Modulo moduloSonoff = db.Modulo.FirstOrDefault(x => x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)MiveMex.Enumeration.ModuloTipo.SONOFF && x.ativo == true);
                         if (moduloSonoff != null)
                         {
                             // The first output receptor on the active module of this condominium
@@ -338,7 +338,7 @@ namespace Integrador
                     }
                     else if (GlobalVariables.ArduinoAtivo())
                     {
-                        Modulo moduloArduino = db.Modulo.FirstOrDefault(x => x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)TipoDeModulo.ARDUINO && x.ativo == true);
+                        Modulo moduloArduino = db.Modulo.FirstOrDefault(x => x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)MiveMex.Enumeration.ModuloTipo.ARDUINO && x.ativo == true);
                         if (moduloArduino != null)
                         {
                             receptor_saida = db.ReceptorSaida.Where(x => x.receptor.modulo_id == moduloArduino.modulo).FirstOrDefault();

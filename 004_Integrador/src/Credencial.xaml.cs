@@ -243,9 +243,8 @@ namespace Integrador
 
         private void BtHorariosH_Click(object sender, RoutedEventArgs e) {
             if (morador != null) {
-                // The morador's id_local is passed as the id_acesso_horario of the schedule
-                // window, which opens modally over the main window.
-                HorariosJanela janela = new HorariosJanela(id_acesso_horario: morador.id_local);
+                // The schedule window opens for the morador, modally over the main window.
+                HorariosJanela janela = new HorariosJanela(moradorIdLocal: morador.id_local);
                 janela.Owner = GlobalVariables.MainWindow;
                 janela.ShowDialog();
             }

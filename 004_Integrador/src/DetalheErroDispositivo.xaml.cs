@@ -563,9 +563,9 @@ namespace Integrador
                             // online controller: every row must be either not INICIADO, already
                             // retried at least once, or on a controller that is not ONLINE. Rows
                             // on offline controllers therefore never keep the loop alive.
-                            if (listaDispositivosModulos.All(x => x.status != (int)DispositivoStatusEscrita.INICIADO
+                            if (listaDispositivosModulos.All(x => x.status != (int)DispositivoStatusEscrita.PROCESSANDO
                                 || x.numero_tentativas > 0
-                                || !(x.modulo.status == (int)ModuloStatusEscrita.ONLINE)))
+                                || !(x.modulo.status == (int)MiveMex.Enumeration.ModuloStatus.CONECTADO)))
                             {
                                 consultaAtiva = false;
                             }
@@ -594,10 +594,10 @@ namespace Integrador
                         tbMensagem.Visibility = Visibility.Collapsed;
                         // Despite the name, this is true when at least one module succeeded, so a
                         // partial success still starts the auto-close countdown.
-                        bool temSoSucesso = listaDispositivosModulos.Any(x => x.status == (int)DispositivoStatusEscrita.BEM_SUCEDIDO);
+                        bool temSoSucesso = listaDispositivosModulos.Any(x => x.status == (int)DispositivoStatusEscrita.SUCESSO);
                         // True only when every row failed. On an empty list All returns true, but
                         // the empty branch is tested first.
-                        bool sair = listaDispositivosModulos.All(x => x.status == (int)DispositivoStatusEscrita.FALHOU);
+                        bool sair = listaDispositivosModulos.All(x => x.status == (int)DispositivoStatusEscrita.ERRO);
                         if (listaDispositivosModulos.Count == 0)
                         {
                             emptyState.Text = "O grupo " + nomeGrupoDoDispositivo?.ToUpper() + " não possui modulos ativos ou configurados";
@@ -661,7 +661,7 @@ namespace Integrador
             {
                 // Offline takes precedence over any error code, so a stale error from an offline
                 // controller is replaced by the offline message.
-                if (dispositivo.StatusModulo == (int)ModuloStatusEscrita.OFFLINE)
+                if (dispositivo.StatusModulo == (int)MiveMex.Enumeration.ModuloStatus.DESCONECTADO)
                 {
                     dispositivo.ErroMensagem = "Equipamento está Offline";
                     dispositivo.CorStatus = COR_ERRO;
@@ -770,7 +770,7 @@ namespace Integrador
                     dispositivo.ErroMensagem = "O Limite de cadastro do \requipamento foi atingido!";
                     dispositivo.CorStatus = COR_ERRO;
                 }
-                else if(dispositivo.StatusDispositivoModulo == (int)DispositivoStatusEscrita.BEM_SUCEDIDO)
+                else if(dispositivo.StatusDispositivoModulo == (int)DispositivoStatusEscrita.SUCESSO)
                 {
                     if (dispositivo.PreCadastrado)
                     {
@@ -796,14 +796,14 @@ namespace Integrador
                         dispositivo.ErroMensagem = "Escrevendo dispositivo nos leitores...";
                         dispositivo.CorStatus = COR_PROCESSANDO;
                     }
-                    else if (!dispositivo.ErroId.HasValue && dispositivo.StatusDispositivoModulo == (int)DispositivoStatusEscrita.INICIADO &&
-                        dispositivo.StatusModulo != (int)ModuloStatusEscrita.OFFLINE &&
+                    else if (!dispositivo.ErroId.HasValue && dispositivo.StatusDispositivoModulo == (int)DispositivoStatusEscrita.PROCESSANDO &&
+                        dispositivo.StatusModulo != (int)MiveMex.Enumeration.ModuloStatus.DESCONECTADO &&
                         dispositivo.Tentativas == 0)
                     {
                         dispositivo.ErroMensagem = "Processando";
                         dispositivo.CorStatus = COR_PROCESSANDO;
                     }
-                    else if (dispositivo.Tentativas > 0 && dispositivo.StatusDispositivoModulo != (int)DispositivoStatusEscrita.BEM_SUCEDIDO)
+                    else if (dispositivo.Tentativas > 0 && dispositivo.StatusDispositivoModulo != (int)DispositivoStatusEscrita.SUCESSO)
                     {
                         dispositivo.ErroMensagem = $"Erro ao {dispositivo.OperacaoLabel}";
                         dispositivo.CorStatus = COR_ERRO;
@@ -888,17 +888,17 @@ namespace Integrador
         {
             switch (status)
             {
-                case (int)DispositivoStatusEscrita.BEM_SUCEDIDO:
+                case (int)DispositivoStatusEscrita.SUCESSO:
                     {
                         return "Sucesso";
 
                     }
-                case (int)DispositivoStatusEscrita.FALHOU:
+                case (int)DispositivoStatusEscrita.ERRO:
                     {
                         return "Erro";
 
                     }
-                case (int)DispositivoStatusEscrita.INICIADO:
+                case (int)DispositivoStatusEscrita.PROCESSANDO:
                     {
                         return "Processando";
 
@@ -1118,7 +1118,7 @@ namespace Integrador
         {
             string mensagem = "";
             // On an empty list All is true, so an empty result reports success.
-            if (listaDispositivosModulos.All(x => (x.status == (int)DispositivoStatusEscrita.BEM_SUCEDIDO)))
+            if (listaDispositivosModulos.All(x => (x.status == (int)DispositivoStatusEscrita.SUCESSO)))
             {
                 mensagem = "Cadastro realizado com sucesso";
             }

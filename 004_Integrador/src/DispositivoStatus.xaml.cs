@@ -147,6 +147,56 @@ namespace Integrador
             }
         }
 
+        /// <summary>
+        /// Shows the credential (its owner, serial, type and dates) and one row per module it is written to, with the
+        /// state of the last write; with no credential the list stays empty.
+        /// </summary>
+        private void CarregarDados(int? dispositivoIdLocal)
+        {
+            using (var context = new IntegradorDbContext())
+            {
+                var disp = context.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal);
+                if (disp != null)
+                {
+                    var dono = disp.morador_id_local != null ? context.Morador.Where(x => x.id_local == disp.morador_id_local).Select(x => x.pessoa.nome).FirstOrDefault()
+                        : disp.visitante_id_local != null ? context.Visitante.Where(x => x.id_local == disp.visitante_id_local).Select(x => x.nome).FirstOrDefault()
+                        : context.AutorizacaoAcesso.Where(x => x.id_local == disp.autorizacao_acesso_id_local).Select(x => x.nome).FirstOrDefault();
+                    var unidade = context.Unidade.Where(x => x.unidade == disp.unidade_id).Select(x => x.bloco.nome + " " + x.nome).FirstOrDefault();
+                    tbPessoaInfo.Text = unidade == null ? dono : dono + " - " + unidade;
+                    tbStatus.Text = disp.ativo ? "Ativo" : "Inativo";
+                    tbSerial.Text = string.IsNullOrWhiteSpace(disp.serial_exibicao) ? disp.serial : disp.serial_exibicao;
+                    tbTipo.Text = ((TipoDispositivo)(byte)disp.tipo_id).ToString();
+                    tbIdentificador.Text = disp.identificador;
+                    tbIdUsuario.Text = disp.device_id?.ToString();
+                    tbCadEm.Text = disp.dt_insert.ToString("dd/MM/yyyy HH:mm");
+                    tbExcEm.Text = disp.ativo ? null : disp.dt_update?.ToString("dd/MM/yyyy HH:mm");
+                    lbExcEm.Visibility = tbExcEm.Visibility = disp.ativo ? Visibility.Collapsed : Visibility.Visible;
+                }
+
+                var linhas = context.DispositivoModulo.Where(x => x.dispositivo_id_local == dispositivoIdLocal)
+                    .Join(context.Modulo, dm => dm.modulo_id, m => m.modulo, (dm, m) => new { dm, m.nome })
+                    .OrderBy(x => x.nome)
+                    .ToList();
+                listaDispositivos = new SortableBindingList<Dispositivo>(linhas.Select(x => new Dispositivo
+                {
+                    ModuloId = x.dm.modulo_id,
+                    ModuloNome = x.nome,
+                    DispositivoIdLocal = x.dm.dispositivo_id_local,
+                    Operacao = x.dm.ultima_operacao,
+                    OperacaoLabel = OperacaoLabel(x.dm.ultima_operacao),
+                    Status = x.dm.status,
+                    StatusLabel = StatusLabel(x.dm.status),
+                    Tentativas = x.dm.numero_tentativas,
+                    Envio = x.dm.dt_salvo_modulo,
+                    Alteracao = x.dm.dt_update ?? x.dm.dt_insert
+                }));
+            }
+
+            lvEventosCadastro.ItemsSource = listaDispositivos;
+            emptyState.Visibility = listaDispositivos.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+            redimencionar();
+        }
+
         private async Task ReescreverDispositivoAsync(int dispositivoIdLocal)
         {
             // With equipment connection enabled, the integrator writes to the device directly;

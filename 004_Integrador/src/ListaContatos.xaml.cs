@@ -69,6 +69,41 @@ namespace Integrador
                 dbContext.SaveChanges();
             }
         }
+        /// <summary>
+        /// The unit's active residents with a person, in their contact order.
+        /// </summary>
+        private List<MoradorRow> BuscarContatos()
+        {
+            using (IntegradorDbContext dbContext = new IntegradorDbContext())
+            {
+                return dbContext.Morador
+                    .Join(dbContext.Pessoa, mor => mor.pessoa_id, pes => pes.pessoa, (mor, pes) => new { mor, pes })
+                    .Where(x => x.mor.unidade_id == unidadeId && x.mor.ativo)
+                    .OrderBy(x => x.mor.ordem_telefone).ThenBy(x => x.pes.nome)
+                    .Select(x => new
+                    {
+                        x.pes.nome,
+                        tipo = x.mor.morador_tipo.nome,
+                        unidade = x.mor.unidade.nome,
+                        obs = x.mor.unidade.observacao,
+                        x.pes.telefone1,
+                        x.pes.telefone2,
+                        x.mor.ordem_telefone
+                    })
+                    .ToList()
+                    .Select(x => new MoradorRow
+                    {
+                        Nome = x.nome,
+                        NomeTipo = x.tipo,
+                        UnidadeNome = x.unidade,
+                        UnidadeObs = x.obs,
+                        Telefone1 = x.telefone1 ?? "",
+                        Telefone2 = x.telefone2 ?? "",
+                        Ordem = x.ordem_telefone
+                    })
+                    .ToList();
+            }
+        }
         private void ArrumarBotoes()
         {
         }

@@ -9,6 +9,7 @@ using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
+using MiveMex.Support.DataBase;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -30,6 +31,7 @@ using Npgsql;
 using Integrador.View.Control;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using Util = Integrador.Utility.Util;
 
 namespace Integrador
 {
@@ -364,7 +366,7 @@ namespace Integrador
                 totemFilaLinha2.Height = new System.Windows.GridLength(0);
             }
 
-            var rAtalho = db.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).Where(x => x.ativo == true && x.tipo_id == (int)DispositivoTipo.ATALHO_PARA_DESKTOP);
+            var rAtalho = db.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).Where(x => x.ativo == true && x.tipo_id == (int)TipoDispositivo.ATALHO);
             if (rAtalho.Any())
             {
                 GlobalVariables.ATALHO_EXISTENTE = true;
@@ -1389,14 +1391,14 @@ namespace Integrador
                             {
                                 LogManager.Add(ModuloTipo.INTEGRADOROLD, Util.GetIPMachine(), LogTipo.LOG_INFORMATION, "Acionamento de botoeira feito por: " + GlobalVariables.PessoaLogada.nome);
                                 HubClientController.AcionarBotaoVirtual(
-                                    saidaId: botaoVirtual.receptor_saida_id,
-                                    dispositivoAcionamento: dispAcionamento?.id_local,
-                                    envia_comando_dispositivo: true,
-                                    tempo_acionamento: botaoVirtual.tempo_acionamento,
+                                    receptor_saida_id: botaoVirtual.receptor_saida_id,
+                                    dispositivoIdLocal: dispAcionamento?.id_local,
+                                    salvaEvento: true,
+                                    tempoAcionamento: botaoVirtual.tempo_acionamento,
                                     moradorIdLocal: itemReturn?.MoradorIdLocal,
                                     visitanteIdLocal: itemReturn?.VisitanteIdLocal,
-                                    autorizacaoIdLocal: itemReturn?.AutorizacaoIdLocal,
-                                    usuarioId: GlobalVariables.PessoaLogada.id_local
+                                    AutorizacaoIdLocal: itemReturn?.AutorizacaoIdLocal,
+                                    AcionadoPorPessoaIdLocal: GlobalVariables.PessoaLogada.id_local
                                     );
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
@@ -1416,7 +1418,7 @@ namespace Integrador
 
                     if (dispAcionamento != null && (dispAcionamento.visitante_id_local != null || dispAcionamento.autorizacao_acesso_id_local != null))
                     {
-                        VisitanteController.TratarPassagem(null, botaoVirtual.receptor_saida_id, dispAcionamento.id_local, forcarAcionamentoManual: false, liberadoManualmente: true, GlobalVariables.PessoaLogada?.pessoa);
+                        VisitanteController.TratarPassagem(null, botaoVirtual.receptor_saida_id, dispAcionamento.id_local, excluirDispositivo: false, escreveDispositivo: true, GlobalVariables.PessoaLogada?.pessoa);
                     }
                 }
             }

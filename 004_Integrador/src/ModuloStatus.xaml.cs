@@ -935,6 +935,42 @@ namespace Integrador
             }
         }
 
+        /// <summary>
+        /// Reads the write state of every credential queued for this module, counts each state and shows the rows
+        /// of the selected filters.
+        /// </summary>
+        private void CarregarSincronismoCredencial(int moduloIdLocal)
+        {
+            using (IntegradorDbContext db = new IntegradorDbContext())
+            {
+                _moduloList = db.DispositivoModulo.Where(x => x.modulo_id == moduloIdLocal)
+                    .Join(db.Dispositivo, dm => dm.dispositivo_id_local, d => d.id_local, (dm, d) => new
+                    {
+                        d.id_local,
+                        dm.status,
+                        identificador = d.serial_exibicao ?? d.serial,
+                        d.tipo_id,
+                        dm.numero_tentativas,
+                        dm.ultima_operacao
+                    }).ToList()
+                    .Select(x => new SincView
+                    {
+                        DispositivoIdLocal = x.id_local,
+                        Status = (DispositivoStatusEscrita)x.status,
+                        Identificador = x.identificador,
+                        Tipo = TipoDispositoLabel(x.tipo_id),
+                        Tentativas = x.numero_tentativas,
+                        operacao = OperacaoDispositoLabel(x.ultima_operacao)
+                    }).ToList();
+            }
+
+            tbCountProcessing.Text = _moduloList.Count(x => x.Status == DispositivoStatusEscrita.PROCESSANDO).ToString();
+            tbCountSuccess.Text = _moduloList.Count(x => x.Status == DispositivoStatusEscrita.SUCESSO).ToString();
+            tbCountError.Text = _moduloList.Count(x => x.Status == DispositivoStatusEscrita.ERRO).ToString();
+            tbCountTotal.Text = _moduloList.Count.ToString();
+            ApplyModuloFilter(_currentFilterStatus);
+        }
+
         private void TimerSincronismo_Tick(object sender, EventArgs e)
         {
             // Both guards repeat the tab check and skip a tick while a load is still running.

@@ -22,6 +22,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Util = Integrador.Utility.Util;
 
 namespace Integrador
 {
@@ -378,6 +379,48 @@ namespace Integrador
         }
 
 
+
+        /// <summary>
+        /// Lists the active credentials whose last write to an active module failed, with their owner and module,
+        /// and shows how many there are.
+        /// </summary>
+        public void CarregarDispErro()
+        {
+            using (var dbContext = new IntegradorDbContext())
+            {
+                var lista = (from dm in dbContext.DispositivoModulo
+                             join d in dbContext.Dispositivo on dm.dispositivo_id_local equals d.id_local
+                             join m in dbContext.Modulo on dm.modulo_id equals m.modulo
+                             where dm.status == 3 && d.ativo && m.ativo
+                             orderby dm.dt_update descending
+                             select new
+                             {
+                                 m.nome,
+                                 pessoa = d.morador_id_local != null ? d.morador.pessoa.nome : d.visitante_id_local != null ? d.visitante.nome : d.autorizacao_acesso.nome,
+                                 d.id_local,
+                                 dm.status,
+                                 dm.numero_tentativas,
+                                 dm.dt_salvo_modulo,
+                                 alteracao = dm.dt_update ?? dm.dt_insert
+                             }).ToList()
+                    .Select(x => new DispositivoRow
+                    {
+                        ModuloNome = x.nome,
+                        PessoaNome = x.pessoa,
+                        IdDispositivo = x.id_local,
+                        Status = x.status,
+                        Tentativas = x.numero_tentativas,
+                        Envio = x.dt_salvo_modulo?.ToString("dd/MM/yy HH:mm:ss"),
+                        Alteracao = x.alteracao.ToString("dd/MM/yy HH:mm:ss")
+                    }).ToList();
+
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    tbDispErro.Text = lista.Count.ToString();
+                    lvDispErro.ItemsSource = lista;
+                });
+            }
+        }
 
         /// <summary>
         /// Shape of a row in the device-error list; DispositivoRow is the type actually read on
@@ -886,7 +929,7 @@ namespace Integrador
             if (!Util.VerificarPermissao(GlobalVariables.PessoaLogada.nivel, "VDS.COND.VISITANTE", ref GlobalVariables.MainWindow.btVisita, "CON"))
                 return;
 
-            GlobalVariables.MainWindow.SelecionarMenuVisitante(exibirDentroDoCondominio: true);
+            GlobalVariables.MainWindow.SelecionarMenuVisitante(visitasAtivas: true);
         }
 
 
@@ -935,7 +978,7 @@ namespace Integrador
             if (!Util.VerificarPermissao(GlobalVariables.PessoaLogada.nivel, "VDS.COND.VISITANTE", ref GlobalVariables.MainWindow.btVisita, "CON"))
                 return;
 
-            GlobalVariables.MainWindow.SelecionarMenuVisitante(exibirExpirados: true);
+            GlobalVariables.MainWindow.SelecionarMenuVisitante(expirados: true);
         }
 
 
@@ -1259,7 +1302,7 @@ namespace Integrador
 
                 CarregarStatusVisitantes(carregamentoInicial: true);
 
-                GlobalVariables.MainWindow.GerenciarVisibilidadeBotoeira();
+                GlobalVariables.MainWindow.GerenciarVisibilidadeBotoeira(true);
             }
         }
 

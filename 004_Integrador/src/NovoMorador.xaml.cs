@@ -731,7 +731,7 @@ namespace Integrador
             public TipoDispositivo Tipo { get; set; }
             public string TipoNome
             {
-                get { return Tipo == TipoDispositivo.TAG ? "CARTÃO" : Tipo == TipoDispositivo.FAC ? "BIOMETRIA" : Tipo.ToString(); }
+                get { return Tipo == TipoDispositivo.TAG ? "CARTÃO" : Tipo == TipoDispositivo.BIOMETRIA ? "BIOMETRIA" : Tipo.ToString(); }
                 private set { TipoNome = value; }
             }
             public string Identificador { get; set; }

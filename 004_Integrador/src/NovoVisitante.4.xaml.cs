@@ -461,7 +461,7 @@ namespace Integrador
             {
                 LogManager.Add(ModuloTipo.TelaLogin, "", LogTipo.S, "Erro ao selecionar foto: " + ex.Message + " ----- " + ex.StackTrace);
                 MessageBoxPersonalizada.Show
-                    (this, "Não foi possível carregar a imagem selecionada.", "Atenção", DisplayMessage.TipoMessagem.warning.ToString(), LanguageObject.OK, null);
+                    (this, "Não foi possível carregar a imagem selecionada.", "Atenção", IconesMessageBox.Warning, "OK", null);
             }
         }
 
@@ -510,7 +510,7 @@ namespace Integrador
                 catch (Exception)
                 {
                     MessageBoxPersonalizada.Show
-                        (this, "Não foi possível obter a foto, tente novamente.", "Atenção", DisplayMessage.TipoMessagem.warning.ToString(), LanguageObject.OK, null);
+                        (this, "Não foi possível obter a foto, tente novamente.", "Atenção", IconesMessageBox.Warning, "OK", null);
                 }
             });
         }
@@ -630,7 +630,7 @@ namespace Integrador
             catch(Exception)
             {
                 MessageBoxPersonalizada.Show
-                    (this, "Erro ao registrar saída, verifique se todos os campos estão preenchidos corretamente.", "Erro", DisplayMessage.TipoMessagem.error.ToString(), LanguageObject.OK, null);
+                    (this, "Erro ao registrar saída, verifique se todos os campos estão preenchidos corretamente.", "Erro", IconesMessageBox.Error, "OK", null);
             }
         }
 

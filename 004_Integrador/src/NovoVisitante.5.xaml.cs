@@ -174,7 +174,7 @@ namespace Integrador
 
                 if (!string.IsNullOrWhiteSpace(credencialControl.cbTipoDispositivo.SelectedValue?.ToString()))
                 {
-                    if (int.Parse(credencialControl.cbTipoDispositivo.SelectedValue?.ToString()) == (int)EquipamentoTipo.Facial)
+                    if (int.Parse(credencialControl.cbTipoDispositivo.SelectedValue?.ToString()) == (int)TipoDispositivo.FACIAL)
                     {
                         // A newly captured photo takes precedence over the stored one. An
                         // authorization photo also satisfies the facial requirement.
@@ -273,7 +273,7 @@ namespace Integrador
                     return false;
                 }
 
-                if (!string.IsNullOrEmpty(credencialControl.cbTipoDispositivo.SelectedValue?.ToString()) && int.Parse(credencialControl.cbTipoDispositivo.SelectedValue.ToString()) == (int)EquipamentoTipo.Facial && !GlobalVariables.FACIAL_ATIVO)
+                if (!string.IsNullOrEmpty(credencialControl.cbTipoDispositivo.SelectedValue?.ToString()) && int.Parse(credencialControl.cbTipoDispositivo.SelectedValue.ToString()) == (int)TipoDispositivo.FACIAL && !GlobalVariables.FACIAL_ATIVO)
                 {
                     MessageBoxPersonalizada.Show(this, "Credencial facial não configurada para cadastro", "Credencial não disponível", "error", "OK");
                     return false;

@@ -468,7 +468,7 @@ namespace Integrador
             // Blacklist status takes precedence over every visit state. A null finalizada counts
             // as inactive. A visit is expired only when it is not finalized and its end time has
             // passed.
-            if (visitanteTipoId == (int)VisitanteTipoEnum.LISTA_NEGRA)
+            if (visitanteTipoId == GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
                 strStatus = "Lista Negra";
             else
                 if (finalizada == null || (bool)finalizada)
@@ -731,21 +731,21 @@ namespace Integrador
             int.TryParse(credencialControl.cbTipoDispositivo.SelectedValue.ToString(), out var dispositivoTipo);
             switch (dispositivoTipo)
             {
-                case (int)DispositivoTipoEnum.PIN:
+                case (int)TipoDispositivo.SENHA:
                     return credencialControl.tbSerial.Text.ToUpper();
-                case (int)DispositivoTipoEnum.TAG_PLACA:
+                case (int)TipoDispositivo.TAG:
                     // TAG and remote-control serials must pass ValidarSerial, and an invalid one
                     // yields "". PIN and facial serials are only upper-cased.
                     if (Util.ValidarSerial(credencialControl.tbSerial.Text.ToUpper(), ref credencialControl.tbSerial))
                         return credencialControl.tbSerial.Text.ToUpper();
                     else
                         return "";
-                case (int)DispositivoTipoEnum.CONTROLE_REMOTO:
+                case (int)TipoDispositivo.CONTROLE:
                     if (Util.ValidarSerial(credencialControl.tbSerial.Text.ToUpper(), ref credencialControl.tbSerial))
                         return credencialControl.tbSerial.Text.ToUpper();
                     else
                         return "";
-                case (int)DispositivoTipoEnum.FACIAL:
+                case (int)TipoDispositivo.FACIAL:
                     return credencialControl.tbSerial.Text.ToUpper();
                 default:
                     return "";

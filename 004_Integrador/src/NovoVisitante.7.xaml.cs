@@ -204,6 +204,36 @@ namespace Integrador
         }
         #endregion
 
+        /// <summary>
+        /// "Excluir" of the actions menu: deactivates the visitor, which must have no active credential left.
+        /// </summary>
+        private void BtExcluir_Click(object sender, RoutedEventArgs e)
+        {
+            if (Visitante == null)
+                return;
+            if (MessageBoxPersonalizada.Show(this, string.Format("Apagar visitante \"{0}\"?", Visitante.nome), "Atenção", "warning", "YesNo") != MessageBoxResult.Yes)
+                return;
+
+            using (IntegradorDbContext _dbContext = new IntegradorDbContext())
+            {
+                if (_dbContext.Dispositivo.Any(x => x.visitante_id_local == Visitante.id_local && x.ativo))
+                {
+                    MessageBoxPersonalizada.Show(this, "Esse visitante possui credenciais cadastradas. \nPara confirmar a exclusão, remova as credenciais", "Atenção", "warning", "OK");
+                    return;
+                }
+
+                Visitante visitante = _dbContext.Visitante.FirstOrDefault(x => x.id_local == Visitante.id_local);
+                if (visitante == null)
+                    return;
+                visitante.ativo = false;
+                visitante.dt_update = DateTime.Now;
+                visitante.sincronizado = false;
+                _dbContext.SaveChanges();
+            }
+            VisitanteCadastrado?.Invoke();
+            Close();
+        }
+
         private void cbCondominio_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (GlobalVariables.LISTA_CONDOMINIO_ID?.Any() == true)
@@ -286,7 +316,7 @@ namespace Integrador
             // lookup still opens.
             var visitante = Visitante ?? new Visitante();
 
-            bool? visitaCarro = true;
+            bool visitaCarro = true;
 
             // A type that is not a number leaves the type filter null.
             int? visitanteTipo = int.TryParse(cbTipoVisitante.SelectedValue?.ToString(), out var tipo) ? (int?)tipo : null;
@@ -302,28 +332,28 @@ namespace Integrador
 
         #region Layout
         // The window's controls, built by InitializeComponent below.
-        private Grid gHeader;
-        private TextBlock titulo, tbTipoH, tbStatusH, tbPeriodoHTitulo, tbPeriodoH, infoIcon, labelAnotacaoPortaria, labelAutorizadoPor,
+        internal Grid gHeader;
+        internal TextBlock titulo, tbTipoH, tbStatusH, tbPeriodoHTitulo, tbPeriodoH, infoIcon, labelAnotacaoPortaria, labelAutorizadoPor,
             labelObservacaoMorador, emptyStateDestinos, emptyState, tbMensagemErro, tbEncerrarAcesso;
-        private Button CloseButton, btHorariosH, NovaFoto, btUpload, AumentaFoto, btGrupoPersonalizar, btConcultaConvidados, btContatos,
+        internal Button CloseButton, btHorariosH, NovaFoto, btUpload, AumentaFoto, btGrupoPersonalizar, btConcultaConvidados, btContatos,
             btAcoes, btSalvar, btCadastrarVisitas, btEncerrarAcesso, btRegistrarAcesso, btMarcarSaida;
-        private Border fundoHorariosH, fundoNovaFoto, fundoNovoUpload, fundoAumenta, bgContatos, bdPlaca;
-        private ImageBrush imFoto;
-        private ComboBox cbTipoDocumento, cbEstado, cbPais, cbTipoVisitante, cbEstadoEnd, cbCondominio;
-        private Xceed.Wpf.Toolkit.MaskedTextBox tbDocumento, tbTelefone, mtbDataNascimento, tbPlaca;
-        private RichTextBox tbInfoTipo;
-        private Popup PopInfo;
-        private TextBox tbNome, tbEmpresa, tbEmail, tbAnotacaoPortaria, tbInterfonar, tbEndereco, tbNumero, tbComplementoEndereco, tbBairro,
+        internal Border fundoHorariosH, fundoNovaFoto, fundoNovoUpload, fundoAumenta, bgContatos, bdPlaca;
+        internal ImageBrush imFoto;
+        internal ComboBox cbTipoDocumento, cbEstado, cbPais, cbTipoVisitante, cbEstadoEnd, cbCondominio;
+        internal Xceed.Wpf.Toolkit.MaskedTextBox tbDocumento, tbTelefone, mtbDataNascimento, tbPlaca;
+        internal RichTextBox tbInfoTipo;
+        internal Popup PopInfo;
+        internal TextBox tbNome, tbEmpresa, tbEmail, tbAnotacaoPortaria, tbInterfonar, tbEndereco, tbNumero, tbComplementoEndereco, tbBairro,
             tbCep, tbCidade, tbComplemento1, tbComplemento2, tbAutorizadoPor, tbObservacaoMorador, tbMarcaModelo, tbVeiculoCor;
-        private RadioButton rbDestAtivas, rbDestEncerradas, rbDestTodos;
-        private GridView gvDestinos;
-        private ListView lvDestinos, lvEventoVisitante;
-        private Image gifAguardeDestinos, gifAguarde;
-        private TabItem TabItemDestinos, TabItemVeiculo, TabItemEvento;
-        private TabControl tcVeiculoEvento;
-        private StackPanel spCondominio, spMensagemErro, spBotoes;
-        private ComboBoxBusca cbDestino;
-        private CredencialControl credencialControl;
+        internal RadioButton rbDestAtivas, rbDestEncerradas, rbDestTodos;
+        internal GridView gvDestinos;
+        internal ListView lvDestinos, lvEventoVisitante;
+        internal Image gifAguardeDestinos, gifAguarde;
+        internal TabItem TabItemDestinos, TabItemVeiculo, TabItemEvento;
+        internal TabControl tcVeiculoEvento;
+        internal StackPanel spCondominio, spMensagemErro, spBotoes;
+        internal ComboBoxBusca cbDestino;
+        internal CredencialControl credencialControl;
 
         public void InitializeComponent()
         {

@@ -97,7 +97,7 @@ namespace Integrador
 
                 CloseButton.Click += (s, e) => Close();
 
-                Utility.Combo.CarregarComboCondominio(ref cbCondominio, filterRegisterActive: true);
+                Utility.Combo.CarregarComboCondominio(ref cbCondominio);
                 if (GlobalVariables.LISTA_CONDOMINIO_ID?.Any() == true)
                 {
                     spCondominio.Visibility = Visibility.Visible;
@@ -110,7 +110,7 @@ namespace Integrador
                 Utility.Combo.CarregarComboEstados(ref cbEstado);
                 Utility.Combo.CarregarComboEstados(ref cbEstadoEnd);
                 Utility.Combo.carregarComboPaises(ref cbPais);
-                Utility.Combo.CarregarTipoVisitante(ref cbTipoVisitante, filterRegisterActive: true, shortName: false);
+                Utility.Combo.CarregarTipoVisitante(ref cbTipoVisitante);
                 CarregarCamposObrigatorios(dbContext);
                 tbPlaca.Mask = "LLL-0&00";
                 // This must come after CarregarCamposObrigatorios, which fills
@@ -140,7 +140,7 @@ namespace Integrador
                         Visitante.documento_uf_id = GlobalVariables.UF_PADRAO;
                     }
 
-                    Utility.Combo.CarregarTipoVisitante(ref cbTipoVisitante, filterRegisterActive: true, shortName: false, selectedValue: Visitante.visitante_tipo_id);
+                    Utility.Combo.CarregarTipoVisitante(ref cbTipoVisitante, selecionado: Visitante.visitante_tipo_id);
                     CarregarVisitante();
                 }
                 else if ((!tipo.HasValue || tipo == GlobalVariables.TIPO_AUTORIZACAO) && autAcessoIdLocal.HasValue)
@@ -152,7 +152,7 @@ namespace Integrador
 
                     // Autorizacao is dereferenced here without the null check made just above, so
                     // an unknown authorization id throws at this point.
-                    Utility.Combo.CarregarTipoVisitante(ref cbTipoVisitante, filterRegisterActive: true, shortName: false, selectedValue: Autorizacao.visitante_tipo_id);
+                    Utility.Combo.CarregarTipoVisitante(ref cbTipoVisitante, selecionado: Autorizacao.visitante_tipo_id);
                     CarregarAutorizacaoAcesso();
                 }
                 else if (GlobalVariables.DocumentoTipo != null)

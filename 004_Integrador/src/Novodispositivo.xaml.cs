@@ -877,7 +877,7 @@ namespace Integrador
 
         private void NovaFoto_Click(object sender, RoutedEventArgs e)
         {
-            novaFoto = new NovaFoto(usarCameraRf: true);
+            novaFoto = new NovaFoto(validaFacial: true);
             novaFoto.FotoCapturada += NovaFoto_FotoCapturada;
             novaFoto.Owner = this;
             novaFoto.ShowDialog();
@@ -947,7 +947,7 @@ namespace Integrador
                                 // text boxes.
                                 await Task.Factory.StartNew<string>(() =>
                                 {
-                                    return mip1000o.LerControleRf(true);
+                                    return mip1000o.LerControleRf();
                                 }).ContinueWith(x =>
                                 {
                                     if (x.Result == null)

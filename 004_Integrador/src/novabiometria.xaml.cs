@@ -33,6 +33,7 @@ using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using DispositivoController = Integrador.Controller.DispositivoController;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using Support = MiveMex.Support;
 
 namespace Integrador
 {
@@ -238,7 +239,7 @@ namespace Integrador
 		/// </summary>
 		private void ProcurarDispositivosLeituraBiometria()
 		{
-			var devices = Controller.BiometriaController.ProcurarDispositivos();
+			var devices = BiometriaController.ProcurarDispositivos();
 
 			cbLeitora.Items.Clear();
 
@@ -1207,7 +1208,7 @@ namespace Integrador
 			}
 			else
 			{
-				CarregarBiometriaLeituraDevices();
+				ProcurarDispositivosLeituraBiometria();
 			}
 		}
 

@@ -52,6 +52,16 @@ namespace MiveMex.Enumeration
             SAIDA_REGISTRADA_PORTEIRO = 165,
             MARCO_SAIDA = 166,
             CREDENCIAL_INATIVA = 167,
+            Consulta = 168,
+            FORCANDO_ABERTURA = 169,
+            OUTROS = 170,
+            SISTEMA = 171,
+            ENTRADA = PASSAGEM, AutorizadoOuAcionado = PASSAGEM, LIBERACAO = DISPOSITIVO_ACIONADO,
+            SAIDA = MARCO_SAIDA, BOTAO = BOTOEIRA, BotaoLivreEntrada = BOTOEIRA, BotaoLivreSaida = BOTOEIRA,
+            SEM_ACESSO = ACESSO_NEGADO, NegadoOuNaoReconhecido = ACESSO_NEGADO, BIOMETRIA_SEM_LIBERACAO = ACESSO_NEGADO,
+            ANTIPASSBACK = ANTIPASSBACK_RECUSADO,
+            VISITANTE_ENTRADA = ENTRADA_REGISTRADA_PORTEIRO, VISITANTE_SAIDA = SAIDA_REGISTRADA_PORTEIRO,
+            MARCAR_SAIDA_MANUAL_V = SAIDA_REGISTRADA_PORTEIRO, ACESSO_REGISTRAR_SAIDA = SAIDA_REGISTRADA_PORTEIRO,
         }
 
         public enum EventoTipoCatraca
@@ -268,6 +278,10 @@ namespace MiveMex.Enumeration
             EPSON_TM_T20X = 4,
             ELGIN_L42_PRO = 5,
             DYMO = 6,
+            ARGOX = 7,
+            Zebra42477a = 8,
+            Dymo = DYMO, ImpressoraDymo = DYMO, IW_DYMO = DYMO, EPSON = EPSON_TM_T20X, SNBC_I9 = ELGIN_I9,
+            CONTROLID = PRINT_ID, Argox = ARGOX,
         }
 
         public enum StatusImpressora
@@ -277,7 +291,12 @@ namespace MiveMex.Enumeration
             PAUSADA = 3,
             SEM_PAPEL = 4,
             DESCONECTADA = 5,
-            ETIQUETA_MAL_POSICIONADA = 6
+            ETIQUETA_MAL_POSICIONADA = 6,
+            ProblemaRibbon = 7,
+            Desconhecido = 0,
+            PRONTA = NORMAL, Pronta = NORMAL, Online = NORMAL, PortaAberta = TAMPA_ABERTA, Pausada = PAUSADA,
+            SEM_ETIQUETA = SEM_PAPEL, SemPapel = SEM_PAPEL, SEM_CONEXÃO = DESCONECTADA, Offline = DESCONECTADA,
+            MAL_ENCAIXADA = ETIQUETA_MAL_POSICIONADA,
         }
 
         public enum CodePage
@@ -330,6 +349,18 @@ namespace MiveMex.Enumeration
             SUCESSO = 2,
             ERRO = 3,
             OCULTO = 4,
+            REMOVIDO = 5,
+        }
+
+        /// <summary>
+        /// Estado da escrita de uma credencial em um módulo (DispositivoModulo.status), na mesma
+        /// numeração de DispositivoStatusEscrita: 1 pendente, 2 processado, 3 erro.
+        /// </summary>
+        public enum DispositivoModuloStatus
+        {
+            PENDENTE = 1,
+            PROCESSADO = 2,
+            ERRO = 3,
         }
 
         public enum RespostaWebServices
@@ -376,7 +407,17 @@ namespace MiveMex.Enumeration
             
             ALPHADIGI = 13,
             
-            COMMBOX = 14
+            COMMBOX = 14,
+            GUARITA_VIRTUAL = 15,
+            INTELBRAS_CM351 = 16,
+            SUPREMA = 17,
+            TOPDATA = 18,
+            COFACE = 19,
+            PROXPRO = 20,
+            SMARTI = 21,
+            AnviandMesa = 22,
+            Intelbras = INTELBRAS, Control = CONTROL_ID, ControlID = CONTROL_ID, CONTROLID = CONTROL_ID,
+            ControlIDRU = CONTROL_ID, ControlIDRemoto = CONTROL_ID, ZKTeco = ZKTECO,
         }
 
         public enum StatusScoreFacial
@@ -566,14 +607,20 @@ namespace MiveMex.Enumeration
             MORADOR = 1,
             MORADOR_VISITANTE = 2,
             MORADOR_CONFIRMACAO = 3,
-            MORADOR_VISITANTE_CONFIRMACAO = 4
+            MORADOR_VISITANTE_CONFIRMACAO = 4,
+            MORADOR_SEM_VEICULO = 5,
+            MORADOR_COM_VEICULO = 6,
+            VISITANTE_SEM_VEICULO = 7,
+            VISITANTE_COM_VEICULO = 8,
         }
 
         public enum ControleVagaAcao
         {
             ENTRADA = 1,
             SAIDA = 2,
-            OUTRO = 99
+            MANUAL = 3,
+            OUTRO = 99,
+            Saida = SAIDA, Desocupar = SAIDA,
         }
 
         public enum EventoTipoZkteco
@@ -744,6 +791,7 @@ namespace MiveMex.Enumeration
             Conectado = CONECTADO, ONLINE = CONECTADO, Online = CONECTADO, LIGADO = CONECTADO,
             Desconectado = DESCONECTADO, OFFLINE = DESCONECTADO, Offline = DESCONECTADO, OFF_LINE = DESCONECTADO, Desativado = DESCONECTADO,
             ErroConexao = ERRO_CONEXAO, COM_FALHA = ERRO_CONEXAO,
+            Ativo = CONECTADO, Operando = CONECTADO, ON_LINE = CONECTADO,
         }
 
         public enum ModuloTipo
@@ -805,7 +853,7 @@ namespace MiveMex.Enumeration
             MIO400 = 206
             ,
             PC = 999,
-            ZkTeco = ZKTECO, ControlidFacial = CONTROLADORA_CONTROLID, IMPRESSORA_CODIGO_BARRAS = IMPRESSORA,
+            ZkTeco = ZKTECO, IMPRESSORA_CODIGO_BARRAS = IMPRESSORA,
             Integrador = PC, INTEGRADOR = PC, SIGNALR = PC, ColetorBiometria = BIOMETRIA,
             NC2000 = GUARITA, Guarita = GUARITA, BIO_BOX_IP = BIOMETRIA, BARREIRA_ARGOS_REDE = CATRACA, Catraca = CATRACA,
             CONTROL_ID = CONTROLADORA_CONTROLID, ControlId = CONTROLADORA_CONTROLID, ControlID = CONTROLADORA_CONTROLID,
@@ -819,8 +867,80 @@ namespace MiveMex.Enumeration
             XPE_IDFLEX_IP = INTELBRAS_XPE, XpeIntelbras = INTELBRAS_XPE, XPEIntelbras = INTELBRAS_XPE, XPE = INTELBRAS_XPE,
             BRAVAS_CONTROLADORA = BRAVAS, CameraIP = CAMERA_IP, ZKTECO_BL = ZKTECO, ALPHADIGI_REDE_360 = ALPHADIGI,
             X_SECURITY = VIRDI_BIOMETRIA, XPE_IDFLEX_LPR_IP = ALPHADIGI, CAMERA_LPR_XPE = ALPHADIGI,
+            // Module types that screens and events name but no Modulo row of this integrator carries
+            // (the central service numbers its module types below 1000): their branches never match.
+            IntegradorGuarita = 1001,
+            DEVICE_READER = 1002,
+            DEVICE_CONTROLLER_STAND_ALONE = 1003,
+            DEVICE_CONTROLLER_MULTI_MODULO = 1004,
+            DC_Linear_1 = 1005,
+            DC_Linear_2 = 1006,
+            DC_Placa_Rele_08 = 1007,
+            DC_Linear_4 = 1008,
+            DC_Placa_Rele_01 = 1009,
+            DC_Placa_Rele_16 = 1010,
+            DC_Linear_5 = 1011,
+            DC_Facial_1 = 1012,
+            DC_Facial_2 = 1013,
+            DC_Monitora_Alarme_32 = 1014,
+            DC_Monitora_Alarme_8 = 1015,
+            INTEGRADOROLD = PC,
+            LeitoraPerimetral = 1017,
+            StandVapt = 1018,
+            VaptTotem = 1019,
+            StandRodoviarioApp = 1020,
+            ReleSimples = 1021,
+            Led = 1022,
+            Gateway = 1023,
+            ReleExterno = 1024,
+            FacialBase = 1025,
+            IndoorCommander = 1026,
+            Dvr = 1027,
+            Hikivision = HIKVISION_FACIAL,
+            FACIAL_LINEAR = 1029,
+            FACIAL_NAMO = 1030,
+            FACIAL_OPI69 = 1031,
+            CONTROLADORA = 1032,
+            INVALIDO = PC,
+            Modulo_NENHUM = PC,
+            BIO_CLOUD = 1035,
+            APIP100 = 1036,
+            CENTRAL_IP = 1037,
+            CENTRAL_AGL_BRX = 1038,
+            WIEGAND_CLOUD = 1039,
+            WIEGAND_CLOUD_EXA = 1040,
+            SP300 = 1041,
+            ModuloIntegrador = PC,
+            StationIntelbras = 1043,
+            ControlIDIDFlex = 1044,
+            Topdata = 1045,
+            Comunc = 1046,
+            Eletromatica = 1047,
+            Urmet = 1048,
+            Diebold = 1049,
+            Waggon = 1050,
+            VDS = 1051,
+            MHS = 1052,
+            Ragazzo = 1053,
+            Linear = 1054,
+            Arni = 1055,
+            ControllEquipments = 1056,
+            SIP = 1057,
+            Idteck = 1058,
+            Garen = 1059,
+            Anviz = 1060,
+            Proprietaria = 1061,
+            Desenvolvimento = 1062,
+            Outro = 1063,
+            Acesso = 1064,
+            ALMOXARIFADO_NICE = 1065,
+            CATRACA_RUBI = 1066,
+            BENNER = 1067,
+            INTELBRAS_COMPACTO = 1068,
+            Hikvision = HIKVISION_FACIAL,
+            ControlidFacial = 1070,
             TipoModulo0 = PC, NAO_ESPECIFICADO = PC, None = PC, N_A = PC, NaoDefinido = PC, DESCONHECIDO = PC,
-            ADMIN = PC, COINTEGRADOR = PC, COINTEGRADOR_ADM = PC, Gestor = PC, TelaLogin = PC, All = PC,
+            Util = PC, ADMIN = PC, COINTEGRADOR = PC, COINTEGRADOR_ADM = PC, Gestor = PC, TelaLogin = PC, All = PC,
         }
 
         public enum InfoPanico
@@ -1811,7 +1931,10 @@ namespace MiveMex.Enumeration
 
             SAIDAS_2_E_3_E_4 = 0x0E,
 
-            SAIDAS_1_E_2_E_3_E_4 = 0x0F
+            SAIDAS_1_E_2_E_3_E_4 = 0x0F,
+            SAIDA_1_2 = SAIDAS_1_E_2, SAIDA_1_3 = SAIDAS_1_E_3, SAIDA_2_3 = SAIDAS_2_E_3, SAIDA_1_2_3 = SAIDAS_1_E_2_E_3,
+            SAIDA_1_4 = SAIDAS_1_E_4, SAIDA_2_4 = SAIDAS_2_E_4, SAIDA_1_2_4 = SAIDAS_1_E_2_E_4, SAIDA_3_4 = SAIDAS_3_E_4,
+            SAIDA_1_3_4 = SAIDAS_1_E_3_E_4, SAIDA_2_3_4 = SAIDAS_2_E_3_E_4, SAIDA_1_2_3_4 = SAIDAS_1_E_2_E_3_E_4,
         }
 
         public enum ControladoraLinear485Saida : byte
@@ -1921,7 +2044,13 @@ namespace MiveMex.Enumeration
 
             VAGA_IDOSO = 12,
 
-            VAGA_BICICLETARIO = 13
+            VAGA_BICICLETARIO = 13,
+            VAGA_VISITANTE = 14,
+            VAGA_OCIOSA = 15,
+            VAGA_FIXA = 16,
+            VAGA_MOTO = 17,
+            VAGA_CARRETA = 18,
+            VAGA_ESTACIONAMENTO = VAGA_SIMPLES, VAGA_DEFICIENTE = VAGA_PNE, FRACIONAMENTO_DUPLEX = GARAGEM,
         }
 
         public static class EnumeracaoVeiculo
@@ -2108,6 +2237,9 @@ namespace MiveMex.Enumeration
             LogAlerta = warning, LOG_ALERTA = warning, Aviso = warning, AVISO = warning, ADVERTENCIA = warning, LOG_WARNING = warning,
             DEBUG = debug, Debug = debug, LOG_DEPURACAO = debug,
             NEGADO = negado,
+            SystemAction = information, IntegradorGeral = information, TodoSistema = information, Abertura = information, L = information,
+            ErroTratado = error, E = error, S = success,
+            danger = error, SEMANTICO = information,
         }
 
         /// <summary>
@@ -2149,6 +2281,24 @@ namespace MiveMex.Enumeration
             Facial = FACIAL, Face = FACIAL, IDFACE = FACIAL,
             UHF = TAG_UHF, Uhf = TAG_UHF,
             KEYPAD = CodigoTeclado, Teclado = CodigoTeclado, TECLADO = CodigoTeclado,
+            // Readers and device kinds that registration screens name and no stored credential has.
+            TOTEM = 100,
+            IntegradorBiometria = BIOMETRIA,
+            IntegradorSenha = SENHA,
+            IntegradorCartao = CARTAO,
+            Leitor = 104,
+            Telaprox = 105,
+            SAIDA = 106,
+            Push = 107,
+            DispositivoInterfone = 108,
+            LeitoraBluetooth = 109,
+            Crachá = 110,
+            Leitora = 111,
+            LeitoraBiometria = 112,
+            Controladora = 113,
+            DispositivoBiometriaFacial = 114,
+            ANONIMA = 115,
+            LEITOR_CODIGO_BARRAS = 116,
         }
 
         /// <summary>
@@ -2165,5 +2315,220 @@ namespace MiveMex.Enumeration
         {
             Concluido = 1,
             SUCESSO = Concluido,
+        }
+        /// <summary>
+        /// Event codes: the first members are the general types (EventoTipoGeral) that the event
+        /// recording gives an event itself; the others are the device-specific codes that
+        /// GetEventoTipoGeral translates, numbered from 1000 so that they never meet a general type.
+        /// </summary>
+        public enum EventoTipo
+        {
+            AcessoPermitido = (int)EventoTipoGeral.PASSAGEM,
+            AcessoPermitidoRecepcao = (int)EventoTipoGeral.ENTRADA_REGISTRADA_PORTEIRO,
+            DispositivoNaoReconhecido = (int)EventoTipoGeral.NAO_CADASTRADO,
+            AcessoNegadoPorGrupo = (int)EventoTipoGeral.NEGADO_ADMINISTRACAO,
+            VisitanteAguardandoAtualizacao = (int)EventoTipoGeral.AGUARDANDO_LIBERACAO,
+            ACESSO_LIBERADO = 1000,
+            ACESSO_PARA_SAIDA = 1001,
+            ACESSO_TOPACART_LIBERADO = 1002,
+            ALTERACOES_LINHA = 1003,
+            ALTERACOES_LINHA2 = 1004,
+            BIOMETRIA_INVALIDA = 1005,
+            BIOMETRIA_INVALIDA_BLOQUEADO = 1006,
+            BIOMETRIA_INVALIDA_SEM_LIBERACAO = 1007,
+            BIOMETRIA_N_RECONHECIDA = 1008,
+            BIOMETRIA_SEM_LIBERACAO = 1009,
+            BOTAO = 1010,
+            CATRACA_BIOMETRIA_AMBIGUO = 1011,
+            CONTROLID_HTTP_NOTIFICATION_EVENT = 1012,
+            CRACHA_LEGAL = 1013,
+            DUPLO_MAIS_20_SEG = 1014,
+            DUPLO_MAIS_20s = 1015,
+            DUPLO_MAIS_30_SEG = 1016,
+            DUPLO_MAIS_5_MIN_REV = 1017,
+            DUPLO_REVERSO = 1018,
+            ELEVADOR_IRREGULAR = 1019,
+            ELEVADOR_IRREGULARES = 1020,
+            ENTRADA = 1021,
+            ENTRADA_BIOMETRIA_N_RECONHECIDA = 1022,
+            ENTRADA_CARTAO_ABORTADA = 1023,
+            ENTRADA_CARTAO_MATIVO = 1024,
+            ENTRADA_CARTAO_NIVEL_SEGURANCA = 1025,
+            ENTRADA_CARTAO_SENHA = 1026,
+            ENTRADA_HTTP_NOTIFICATION_EVENT = 1027,
+            ENTRADA_INVALIDO = 1028,
+            ENTRADA_LIBERADO = 1029,
+            ENTRADA_PINDURESS = 1030,
+            ENTRADA_SENHA_APENAS = 1031,
+            ENTRADA_SENSOR_BIOMETRIA = 1032,
+            EVENTO_ACESSO_COM_CARTAO_INVALIDO = 1033,
+            EVENTO_ACESSO_COM_CARTAO_LEGAL = 1034,
+            EVENTO_ACESSO_LIBERADO = 1035,
+            EVENTO_BOTAO_PRESSIONADO = 1036,
+            EVENTO_BOTAO_SAIDA = 1037,
+            EVENTO_CARTAO_FORA_HORARIO = 1038,
+            EVENTO_CARTAO_INVALIDO = 1039,
+            EVENTO_CARTAO_LEGAL = 1040,
+            EVENTO_CARTAO_LEGAL_NAO_DOMICILIADO = 1041,
+            EVENTO_CARTAO_SEM_PERMISSAO = 1042,
+            EVENTO_CARTAO_VENCIDO = 1043,
+            EVENTO_COMERCIAL_LEGAL = 1044,
+            EVENTO_DICOTOMICO = 1045,
+            EVENTO_DIGITAL_COM_CARTAO_INVALIDA = 1046,
+            EVENTO_DIGITAL_INVALIDA = 1047,
+            EVENTO_DIGITAL_LEGAL = 1048,
+            EVENTO_EXCECAO_FRANCA_PORTA = 1049,
+            EVENTO_FACE_COM_CARTAO_INVALIDO = 1050,
+            EVENTO_FACE_COM_CARTAO_LEGAO = 1051,
+            EVENTO_FACE_FORA_HORARIO = 1052,
+            EVENTO_FACE_INVALIDA = 1053,
+            EVENTO_FACE_LEGAL = 1054,
+            EVENTO_FACE_LEGAL_NAO_DOMICILIADO = 1055,
+            EVENTO_FACE_NAO_CADASTRADA = 1056,
+            EVENTO_MOBILE_LIBERADO = 1057,
+            EVENTO_MOBILE_NFC = 1058,
+            EVENTO_NAO_INDEVIDO = 1059,
+            EVENTO_PRIMEIRO_ACESSO_NECESSITA_AUTORIZACAO = 1060,
+            EVENTO_SAIDA_LEGAL = 1061,
+            EVENTO_SAIDA_REMOTA = 1062,
+            EVENTO_SENHA_COM_CARTAO_INVALIDA = 1063,
+            EVENTO_SENHA_INVALIDA = 1064,
+            EVENTO_SENHA_LEGAL = 1065,
+            LIBERACAO = 1066,
+            MAIS_UM_EM_ITEM_PASSADO = 1067,
+            MAIS_UM_ITEM_PASSADO = 1068,
+            MANIFESTACAO_TOCARANDO = 1069,
+            PASSADO_IRREGULAR = 1070,
+            QUADRUPLO_REVERSO = 1071,
+            SAIDA = 1072,
+            SAIDA_CARTAO_ABORTADA = 1073,
+            TIPO_CARTAO_INVALIDO = 1074,
+            TRIPLO_MAIS_20_SEG = 1075,
+            TRIPLO_MAIS_20s = 1076,
+            TRIPLO_REVERSO = 1077,
+            UNI_MAIS_15_SEG = 1078,
+            UNI_REVERSO = 1079,
+        }
+        /// <summary>
+        /// Encryption of the credentials written to devices (Condominio.qr_code_cript).
+        /// </summary>
+        public enum CryptoTipo
+        {
+            AES = 1,
+            GOST = 2,
+            XOR = 3,
+        }
+
+        /// <summary>
+        /// Credential types under the names some screens and controllers use; the numbers are
+        /// those of TipoDispositivo (Dispositivo.tipo_id).
+        /// </summary>
+        public enum DispTipo
+        {
+            CARTAO = TipoDispositivo.CARTAO,
+            SENHA_NUMERICA = TipoDispositivo.SENHA,
+            QRCODE = TipoDispositivo.QR_CODE,
+        }
+
+        public enum TiposCredenciais
+        {
+            TagCartao = TipoDispositivo.CARTAO,
+            Fingerprint = TipoDispositivo.BIOMETRIA,
+            Senha = TipoDispositivo.SENHA,
+        }
+
+        /// <summary>
+        /// Credential types of the device write errors screen, numbered as TipoDispositivo.
+        /// </summary>
+        public enum TipoResolverEnum
+        {
+            CONTROLTX = TipoDispositivo.CONTROLE,
+            TAG_ATIVO = TipoDispositivo.TAG_ATIVO,
+            CARTAO = TipoDispositivo.CARTAO,
+            TAG_PASSIVA = TipoDispositivo.TAG_PASSIVA,
+            BIOMETRIA = TipoDispositivo.BIOMETRIA,
+            PINPAD = TipoDispositivo.SENHA,
+            QRCODE = TipoDispositivo.QR_CODE,
+            PLACA = TipoDispositivo.PLACA,
+            ACIONAMENTO_ESPECIAL = TipoDispositivo.ATALHO,
+            FACE = TipoDispositivo.FACIAL,
+            CARTAO_HID = TipoDispositivo.SECURPASS,
+        }
+
+        /// <summary>
+        /// Module types of the device write errors screen, numbered as ModuloTipo.
+        /// </summary>
+        public enum ModuloTipoResolverEnum
+        {
+            Face_Hikvision_ = ModuloTipo.HIKVISION_FACIAL,
+            ZK_DVR_Hikvision = ModuloTipo.INTELBRAS_CONTROLADORA,
+            ZK_Catra = ModuloTipo.ZKTECO,
+        }
+
+        /// <summary>
+        /// Area.periodo_tipo of a common area run as events (guests admitted without a booking).
+        /// </summary>
+        public enum AreaPeriodoTipo
+        {
+            EVENTOS = 3,
+        }
+
+        /// <summary>
+        /// Models of the device kinds (ModuloTipo from 1001) that the screens name and this
+        /// integrator has no module of.
+        /// </summary>
+        public enum DispositivoTipoModelo
+        {
+            BIOMETRICO_20 = 1,
+            BIOMETRICO_25 = 2,
+            BIOMETRICO_50 = 3,
+            BIOMETRICO_80 = 4,
+            BIOMETRICO_90 = 5,
+            FACIAL_PRO = 6,
+            FACIAL_ORI_ACE = 7,
+            WIEGAND = 8,
+            RS485 = 9,
+            VEICULAR = 10,
+        }
+
+        public enum ControladoraModelo
+        {
+            CT_2_Linear = 1,
+            RCT_1_Linear = 2,
+            RCT_4_Linear = 3,
+            DISPOSITIVO_SEM_NIVEL = 4,
+        }
+
+        public enum CatracaModelo
+        {
+            Xpand = 1,
+            XpandBio = 2,
+            XpandBioXS = 3,
+            XpandBiofaceQS = 4,
+            XpandFace = 5,
+            XpandHibrido = 6,
+            XpandHibridoAlpha = 7,
+            XpandMf = 8,
+            XpandPlacas = 9,
+            XpandPlus = 10,
+        }
+
+        /// <summary>
+        /// Receptor types (Receptor.receptor_tipo) by the kind of reader they stand for.
+        /// </summary>
+        public struct ModuloReceptorTipo
+        {
+            public const string CONTROLE = "TX";
+            public const string TAG = "TA";
+            public const string TAG_ALARME = "TP";
+            public const string CARTAO = "CTW";
+            public const string QRCODE = "QR";
+            public const string CAMERA = "CAM";
+            public const string FACIAL = "FC";
+            public const string SEM_RECONHECIMENTO = "STR";
+            public const string BIOMETRICO = "BIO";
+            public const string FECHADURA = "FEC";
+            public const string EQUIPAMENTO_INTEGRADOR = "INT";
+            public const string SEM_COMPLETEMENTO = "";
         }
 }

@@ -679,15 +679,14 @@ namespace MiveMex
                             unidadeWS => _db.Unidade.Where(x => x.unidade == unidadeWS.unidade).DefaultIfEmpty(),
                             (unidadeWS, unidadeDB) => new DB.Model.Unidade
                             {
-                                id_local = 0,
                                 unidade = unidadeWS.unidade,
-                                bloco = unidadeWS.bloco,
+                                bloco_id = unidadeWS.bloco,
                                 nome = unidadeWS.nome,
                                 nome_ca = unidadeWS.nome_ca,
                                 tipo = unidadeWS.tipo,
                                 ordem = unidadeWS.ordem,
                                 status = (UnidadeStatus)unidadeWS.status,
-                                pai = unidadeWS.pai,
+                                unidade_pai = unidadeWS.pai,
                                 unidade_locadora = unidadeWS.unidade_locadora,
                                 ativo = unidadeWS.ativo,
                                 dt_update = unidadeDB?.dt_update ?? DateTime.Now,
@@ -695,8 +694,8 @@ namespace MiveMex
                             }
                         ).ToArray();
 
-                        // Upserts by server unit id. Rows are built with id_local 0, and
-                        // AddOrUpdate copies the values onto the matching existing row.
+                        // Upserts by server unit id: AddOrUpdate copies the values onto the
+                        // matching existing row.
                         if (_db.Unidade.Any())
                             _db.Unidade.AddOrUpdate(m => m.unidade, listaUnidadeConvertida);
                         else
@@ -777,7 +776,10 @@ namespace MiveMex
                                         pessoaLocal?.sincronizado ?? true,
                                         origem: pessoaLocal?.origem ?? "WEB",
                                         pessoa_cadastro: pessoaLocal?.pessoa_cadastro,
-                                        matricula: pesWS.matricula
+                                        matricula: pesWS.matricula,
+                                        nivel: pesWS.nivel,
+                                        sexo: pesWS.sexo,
+                                        observacao: pesWS.observacao
                                     );
                                 }).ToArray();
                                 
@@ -853,7 +855,7 @@ namespace MiveMex
                             var listaVeiculoModeloConvertida = listaVeiculoModelo
                                 .Skip(counter * 100)
                                 .Take(100)
-                                .Select(x => new DB.Model.VeiculoModelo(x.modelo, x.marca, x.nome)).ToArray();
+                                .Select(x => new DB.Model.VeiculoModelo(x.modelo, x.marca, x.nome, null)).ToArray();
 
                             if (modelosExistentesNoBanco)
                                 _db.VeiculoModelo.AddOrUpdate(m => m.modelo, listaVeiculoModeloConvertida);
@@ -899,13 +901,13 @@ namespace MiveMex
                                 veicWS => _db.Veiculo.Where(x => x.veiculo == veicWS.veiculo).DefaultIfEmpty(),
                                 (veicWS, veicDB) => new DB.Model.Veiculo(
                                     veiculo: veicWS.veiculo,
-                                    id_local: 0,
-                                    tipo: veicWS.tipo,
-                                    proprietario: veicWS.proprietario,
+                                    condominio_id: GlobalVariables.ID_CONDOMINIO,
+                                    tipo_id: veicWS.tipo,
+                                    proprietario_morador_id: veicWS.proprietario,
                                     proprietario_morador_id_local: veicDB?.proprietario_morador_id_local,
-                                    marca: veicWS.marca,
-                                    modelo: veicWS.modelo,
-                                    cor: veicWS.cor,
+                                    marca_id: veicWS.marca,
+                                    modelo_id: veicWS.modelo,
+                                    cor_id: veicWS.cor,
                                     foto: veicWS.foto,
                                     placa: veicWS.placa,
                                     ativo: veicWS.ativo,
@@ -983,19 +985,21 @@ namespace MiveMex
 
                                     return new DB.Model.Morador(
                                         morador: morWS.morador,
-                                        id_local: 0,
-                                        pessoa: morWS.pessoa,
+                                        condominio_id: GlobalVariables.ID_CONDOMINIO,
+                                        pessoa_id: morWS.pessoa,
                                         pessoa_id_local: pesLocal?.id_local,
-                                        veiculo: morWS.veiculo,
+                                        veiculo_id: morWS.veiculo,
                                         veiculo_id_local: veicLocal?.id_local,
-                                        unidade: morWS.unidade,
+                                        unidade_id: morWS.unidade,
                                         tipo: morWS.tipo,
                                         ativo: !morWS.ativo.HasValue ? true : morWS.ativo.Value,
                                         dt_insert: morLocal?.dt_insert ?? DateTime.Now,
                                         dt_update: morLocal?.dt_update ?? DateTime.Now,
                                         sincronizado: morLocal?.sincronizado ?? true,
                                         origem: morLocal?.origem ?? "WEB",
-                                        pessoa_cadastro: morLocal?.pessoa_cadastro
+                                        pessoa_cadastro: morLocal?.pessoa_cadastro,
+                                        pessoa_exclusao: morLocal?.pessoa_exclusao,
+                                        ordem_telefone: morLocal?.ordem_telefone
                                     );
                                 }
                                 ).ToArray();
@@ -1029,13 +1033,13 @@ namespace MiveMex
 
                                     return new DB.Model.Veiculo(
                                         veiculo: veicWS.veiculo,
-                                        id_local: 0,
-                                        tipo: veicWS.tipo,
-                                        proprietario: veicWS.proprietario,
+                                        condominio_id: GlobalVariables.ID_CONDOMINIO,
+                                        tipo_id: veicWS.tipo,
+                                        proprietario_morador_id: veicWS.proprietario,
                                         proprietario_morador_id_local: morLocal?.id_local,
-                                        marca: veicWS.marca,
-                                        modelo: veicWS.modelo,
-                                        cor: veicWS.cor,
+                                        marca_id: veicWS.marca,
+                                        modelo_id: veicWS.modelo,
+                                        cor_id: veicWS.cor,
                                         foto: veicWS.foto,
                                         placa: veicWS.placa,
                                         ativo: veicWS.ativo,
@@ -1077,7 +1081,7 @@ namespace MiveMex
 
                         Util.ToolStripStatusLabelText(tsslMensagem, $"Sincronizando saídas de receptores ({ listaReceptorSaidas.Count() })...");
 
-                        var listaReceptorSaidasConvertida = listaReceptorSaidas.Select(x => new DB.Model.ReceptorSaida(o_ica_receptor_saida: x.ica_receptor_saida, ica_receptor: x.ica_receptor, direcao: x.direcao, nome: x.nome, saida: x.saida, aciona_rele: x.aciona_rele, rele: x.rele, ica_receptor_saida_acionamento: x.ica_receptor_saida_acionamento, valida_atestado: x.valida_atestado, cofre: x.cofre, baixa_visitante: x.baixa_visitante, acionamento_autorizacao_acesso: x.acionamento_autorizacao_acesso, alerta_sonoro: x.alerta_sonoro, marca_acesso: x.marca_acesso, ativo: x.ativo)).ToArray();
+                        var listaReceptorSaidasConvertida = listaReceptorSaidas.Select(x => new DB.Model.ReceptorSaida { receptor_saida = x.ica_receptor_saida, receptor_id = x.ica_receptor, direcao = x.direcao, nome = x.nome, numero = x.saida, aciona_rele = x.aciona_rele, rele = x.rele, receptor_saida_acionamento_id = x.ica_receptor_saida_acionamento, valida_atestado = x.valida_atestado, cofre = x.cofre, baixa_visitante = x.baixa_visitante, acionamento_autorizacao_acesso = x.acionamento_autorizacao_acesso, som_evento = x.alerta_sonoro, marca_acesso = x.marca_acesso, ativo = x.ativo }).ToArray();
                         if (_db.ReceptorSaida.Any())
                             _db.ReceptorSaida.AddOrUpdate(m => m.receptor_saida, listaReceptorSaidasConvertida);
                         else
@@ -1155,35 +1159,34 @@ namespace MiveMex
                                         // timestamps and sync flag survive the overwrite.
                                         DB.Model.Visitante visLocal = _db.Visitante.FirstOrDefault(x => x.visitante == visWS.visitante);
 
-                                        return new DB.Model.Visitante(
-                                            visitante: visWS.visitante,
-                                            id_local: 0,
-                                            nome: visWS.nome,
-                                            foto: null,
-                                            foto_local: visWS.foto,
-                                            documento: visWS.documento,
-                                            documento_tipo: visWS.documento_tipo,
-                                            documento_uf: visWS.documento_uf,
-                                            visitante_sistema_id_local: null,
-                                            ultima_unidade_visitada: visWS.ultima_unidade_visitada,
-                                            empresa: visWS.empresa,
-                                            telefone1: visWS.telefone1,
-                                            telefone2: visWS.telefone2,
-                                            tipo: visWS.tipo,
-                                            email: visWS.email,
-                                            obs_morador: visWS.obs_morador,
-                                            obs_portaria: visWS.obs_portaria,
-                                            ativo: visWS.ativo,
-                                            autorizaVeiculo: visWS.autorizaVeiculo,
-                                            dentroCondominio: visWS.dentroCondominio,
-                                            dt_insert: visLocal?.dt_insert ?? DateTime.Now,
-                                            dt_update: visLocal?.dt_update ?? DateTime.Now,
-                                            sincronizado: visLocal?.sincronizado ?? true,
-                                            ultimo_veiculo_marcamodelo: visWS.ultimo_veiculo_marcamodelo,
-                                            ultimo_veiculo_cor: visWS.ultimo_veiculo_cor,
-                                            ultimo_veiculo_placa: visWS.ultimo_veiculo_placa,
-                                            pessoa: visLocal?.pessoa
-                                        );
+                                        return new DB.Model.Visitante
+                                        {
+                                            visitante = visWS.visitante,
+                                            condominio_id = GlobalVariables.ID_CONDOMINIO,
+                                            nome = visWS.nome,
+                                            foto = visWS.foto,
+                                            documento = visWS.documento,
+                                            documento_tipo = visWS.documento_tipo,
+                                            documento_uf_id = visWS.documento_uf,
+                                            ultima_visita_unidade_id = visWS.ultima_unidade_visitada,
+                                            empresa = visWS.empresa,
+                                            telefone1 = visWS.telefone1,
+                                            telefone2 = visWS.telefone2,
+                                            visitante_tipo_id = visWS.tipo,
+                                            email = visWS.email,
+                                            obs_morador = visWS.obs_morador,
+                                            obs_portaria = visWS.obs_portaria,
+                                            ativo = visWS.ativo,
+                                            autoriza_veiculo = visWS.autorizaVeiculo,
+                                            dentro_condominio = visWS.dentroCondominio,
+                                            dt_insert = visLocal?.dt_insert ?? DateTime.Now,
+                                            dt_update = visLocal?.dt_update ?? DateTime.Now,
+                                            sincronizado = visLocal?.sincronizado ?? true,
+                                            veiculo_marca_modelo = visWS.ultimo_veiculo_marcamodelo,
+                                            veiculo_cor = visWS.ultimo_veiculo_cor,
+                                            veiculo_placa = visWS.ultimo_veiculo_placa,
+                                            pessoa = visLocal?.pessoa
+                                        };
                                     }).ToArray();
 
                                     if (visitantesExistentesNoBanco)
@@ -1238,28 +1241,31 @@ namespace MiveMex
 
                                     return new DB.Model.AutorizacaoAcesso(
                                         autorizacao_acesso: autWS.autorizacao,
-                                        id_local: 0,
-                                        unidade: autWS.unidade,
-                                        area: autWS.area,
+                                        condominio_id: autWS.cond,
+                                        unidade_id: autWS.unidade,
+                                        area_id: autWS.area,
                                         visitante_id_local: visLocal?.id_local,
                                         visitante_id: autWS.visitante,
-                                        autorizacao_evento_periodico_id: null,
+                                        reserva_id: null,
                                         nome: autWS.nome,
-                                        nome_ca: autWS.nome,
+                                        nome_busca: autWS.nome,
                                         documento: autWS.documento,
-                                        inicio: autWS.dt_inicio,
-                                        fim: autWS.dt_fim,
+                                        dt_inicio: autWS.dt_inicio,
+                                        dt_fim: autWS.dt_fim,
                                         dthora: autLocal?.dthora ?? DateTime.Now,
                                         pessoa: autWS.pessoa,
                                         dt_update: autLocal?.dt_update ?? DateTime.Now,
                                         sincronizado: autLocal?.sincronizado ?? true,
-                                        obs: autWS.obs,
-                                        botao_ativo: autWS.ativo,
+                                        observacao: autWS.obs,
+                                        ativo: autWS.ativo,
                                         foto: autWS.Foto,
-                                        veiculomarcamodelo: autWS.VeiMarcaModelo,
-                                        veiculocor: autWS.VeiCor,
-                                        veiculoplaca: autWS.VeiPlaca,
-                                        documento_tipo: autWS.documento_tipo
+                                        veiculo_marca_modelo: autWS.VeiMarcaModelo,
+                                        veiculo_cor: autWS.VeiCor,
+                                        veiculo_placa: autWS.VeiPlaca,
+                                        documento_tipo: autWS.documento_tipo,
+                                        visitante_tipo_id: null,
+                                        interfonar: null,
+                                        status: null
                                     );
                                 }).ToArray();
 
@@ -1392,30 +1398,30 @@ namespace MiveMex
 
                                         return new DB.Model.Dispositivo(
                                             dispositivo: disp.dispositivo,
-                                            id_local: 0,
+                                            condominio_id: disp.cond,
                                             morador_id_local: moradorIdLocal?.id_local,
-                                            morador: disp.morador,
-                                            unidade: disp.unidade,
+                                            morador_id: disp.morador,
+                                            unidade_id: disp.unidade,
                                             visitante_id: disp.visitante,
                                             visitante_id_local: visitanteIdLocal?.id_local,
                                             autorizacao_acesso_id_local: autorizacaoAcessoIdLocal?.id_local,
                                             autorizacao_acesso_id: disp.autorizacao_acesso,
                                             device_id: disp.device_id,
-                                            dt_ini: disp.dt_ini,
+                                            dt_inicio: disp.dt_ini,
                                             dt_fim: disp.dt_fim,
-                                            tipo: disp.tipo,
+                                            tipo_id: disp.tipo,
                                             serial: disp.serial,
                                             contador: disp.contador,
                                             fingerprint1: disp.fingerprint1 != null && disp.fingerprint1.Length > 0 ? disp.fingerprint1 : null,
                                             fingerprint2: disp.fingerprint2 != null && disp.fingerprint2.Length > 0 ? disp.fingerprint2 : null,
                                             qualidade_fingerprint1: disp.qualidade_fingerprint1,
                                             qualidade_fingerprint2: disp.qualidade_fingerprint2,
-                                            id_digital: disp.id_digital,
-                                            card_number: disp.card_number,
+                                            fingerprint_id: disp.id_digital,
+                                            cartao_numero: disp.card_number,
                                             senha: disp.senha,
                                             identificador: disp.identificador,
-                                            modulo_tipo: disp.modulo_tipo,
-                                            ica_grupo: disp.ica_grupo,
+                                            modulo_tipo_id: disp.modulo_tipo,
+                                            grupo_id: disp.ica_grupo,
                                             serial_exibicao: disp.serial_exibicao,
                                             serial_wiegand: disp.serial_wiegand,
                                             dt_ultimo_acesso: disp.dt_ultimo_acesso,
@@ -1425,9 +1431,10 @@ namespace MiveMex
                                             dt_update: dispDB?.dt_update ?? DateTime.Now,
                                             sincronizado: dispDB?.sincronizado ?? true,
                                             pessoa: dispDB?.pessoa,
+                                            pessoa_exclusao: dispDB?.pessoa_exclusao,
                                             atalho: disp.atalho ?? false,
                                             atalho_nome: disp.atalho_nome,
-                                            bloqueado: false // Ao sincronizar o registro não viram bloqueados, apenas quando a entrada do dispositivo é efetuada localmente
+                                            pre_cadastrado: dispDB?.pre_cadastrado ?? false
                                         );
                                     }).ToArray();
 
@@ -1496,20 +1503,21 @@ namespace MiveMex
                                         dispositivo_modulo: dispMod.ica_dispositivos_modulo,
                                         dispositivo_id: dispMod.ica_dispositivo,
                                         dispositivo_id_local: disp_DB.id_local,
-                                        modulo: dispMod.ica_modulo,
+                                        modulo_id: dispMod.ica_modulo,
                                         modulo_id_local: 0,
                                         equipamento_dispositivo_id: dispMod.equipamento_dispositivo_id,
-                                        ativo: false, // Será colocado como ativo apenas ao realizar a confirmação do salvamento no módulo
+                                        salvo_modulo: false, // Será colocado como ativo apenas ao realizar a confirmação do salvamento no módulo
                                         numero_tentativas: dispMod.numero_tentativas ?? 0,
-                                        int_status: dispMod.int_status,
-                                        int_operacao: dispMod.int_operacao,
+                                        status: dispMod.int_status,
+                                        ultima_operacao: dispMod.int_operacao,
                                         dt_salvo_modulo: (dispMo_DB != null && !dispMo_DB.sincronizado) ? dispMo_DB.dt_salvo_modulo : dispMod.dt_atz_modulo,
                                         dt_insert: dispMo_DB?.dt_insert ?? DateTime.Now,
                                         dt_update: dispMo_DB?.dt_update ?? DateTime.Now,
                                         sincronizado: true, // Mantig pois poderá ser algum bloqueio local ou algo equivalente
                                         pessoa: dispMo_DB?.pessoa,
                                         erro_id: dispMod.erro_id,
-                                        erro_msg: dispMod.erro_msg
+                                        erro_mensagem: dispMod.erro_msg,
+                                        extra: dispMo_DB?.extra ?? false
                                     );
                                 }).ToArray();
 
@@ -1558,17 +1566,21 @@ namespace MiveMex
                                     // owner ids come from the preloaded lists, and they are null
                                     // when the owner is not stored locally.
                                     return new DB.Model.MoradorModulo(
-                                       morador_modulo: dispControlId.ica_dispositivo_control_id,
-                                       modulo_id_local: 0,
+                                       dispositivo_controlid: dispControlId.ica_dispositivo_control_id,
+                                       condominio_id: GlobalVariables.ID_CONDOMINIO,
                                        morador_id: dispControlId.morador,
                                        morador_id_local: mor_DB?.id_local,
                                        visitante_id: dispControlId.visitante,
                                        visitante_id_local: vis_DB?.id_local,
-                                       codigo: dispControlId.userid_controlid.ToString(),
+                                       userid_controlid: dispControlId.userid_controlid.ToString(),
                                        dt_insert: dispCo_DB?.dt_insert ?? DateTime.Now,
                                        dt_update: dispCo_DB?.dt_update ?? DateTime.Now,
                                        sincronizado: dispCo_DB?.sincronizado ?? true,
-                                       pessoa: dispCo_DB?.pessoa
+                                       pessoa: dispCo_DB?.pessoa,
+                                       modulo_id: null,
+                                       modulo_id_local: null,
+                                       autorizacao_acesso_id: null,
+                                       autorizacao_acesso_id_local: null
                                     );
                                 }).ToArray();
 

@@ -159,7 +159,7 @@ namespace MiveMex
                 dispDB != null ? dispDB.sincronizado : true,
                 dispDB?.pessoa,
                 null,
-                disp.atalho ?? 0,
+                disp.atalho ?? false,
                 disp.atalho_nome,
                 false
             );

@@ -85,6 +85,25 @@ namespace MiveMex
                 dispositivoCadastro.DispositivoNaoCadastrado(tipo, serial);
         }
 
+        /// <summary>
+        /// Reloads the list of the open screen after devices record new events.
+        /// </summary>
+        public void AtualizarEventos()
+        {
+            if (formAtual is ControleAcesso controleAcesso)
+                controleAcesso.CarregarControleAcesso();
+            else if (formAtual is VisitantesAgendados visitantesAgendados)
+                visitantesAgendados.Carregar();
+        }
+
+        /// <summary>
+        /// Opens the visitor registration of an access authorization sent by a station.
+        /// </summary>
+        public void AcessoAutorizacao(int? autorizacao_id_local, int? dispositivo_id_local, int? visitante_id_local)
+        {
+            new CadastroVisitante(autorizacao_id_local, dispositivo_id_local, visitante_id_local).Show();
+        }
+
         private void CarregarConfiguracao()
         {
             var config = Util.ReadFromJsonFile<Configuracoes.Config>(GlobalVariables.CONFIG_PATH);

@@ -1,6 +1,9 @@
 // Stand-in for the Entity Framework 6 provider for PostgreSQL (EntityFramework6.Npgsql): writes the
 // PostgreSQL statements for the migration operations that the program's migrations use. Indexes
-// are named "<table>_<index>", because PostgreSQL wants index names unique in a schema.
+// are named "<table>_<index>", because PostgreSQL wants index names unique in a schema. The
+// program's migration chain adds some columns twice and drops some that were never added, so
+// adding a column or index and dropping a column, index or constraint tolerate what is already
+// there or already gone (IF [NOT] EXISTS).
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.Metadata.Edm;
@@ -15,9 +18,16 @@ namespace EntityFramework6.Npgsql
     {
         private List<MigrationStatement> statements;
 
+        /// <summary>
+        /// Keys of the tables that the migration creates. A foreign key to one of them refers to the
+        /// key it is created with, not to the key that the model snapshot gives the table later on.
+        /// </summary>
+        private Dictionary<string, IList<string>> createdTables;
+
         public override IEnumerable<MigrationStatement> Generate(IEnumerable<MigrationOperation> migrationOperations, string providerManifestToken)
         {
             statements = new List<MigrationStatement>();
+            createdTables = migrationOperations.OfType<CreateTableOperation>().Where(t => t.PrimaryKey != null).ToDictionary(t => t.Name, t => t.PrimaryKey.Columns);
             foreach (var operation in migrationOperations)
             {
                 Generate(operation);
@@ -87,10 +97,10 @@ namespace EntityFramework6.Npgsql
                         + Quote(Schema(rename.Name)) + "." + Quote(Name(rename.NewName)) + " RENAME CONSTRAINT " + Quote("PK_" + rename.Name) + " TO " + Quote("PK_" + Schema(rename.Name) + "." + Name(rename.NewName)) + "; END IF; END $$");
                     break;
                 case AddColumnOperation add:
-                    Statement("ALTER TABLE " + Table(add.Table) + " ADD " + Quote(add.Column.Name) + " " + ColumnDefinition(add.Column, true, true));
+                    Statement("ALTER TABLE " + Table(add.Table) + " ADD COLUMN IF NOT EXISTS " + Quote(add.Column.Name) + " " + ColumnDefinition(add.Column, true, true));
                     break;
                 case DropColumnOperation drop:
-                    Statement("ALTER TABLE " + Table(drop.Table) + " DROP COLUMN " + Quote(drop.Name));
+                    Statement("ALTER TABLE " + Table(drop.Table) + " DROP COLUMN IF EXISTS " + Quote(drop.Name));
                     break;
                 case RenameColumnOperation rename:
                     Statement("ALTER TABLE " + Table(rename.Table) + " RENAME COLUMN " + Quote(rename.Name) + " TO " + Quote(rename.NewName));
@@ -113,21 +123,21 @@ namespace EntityFramework6.Npgsql
                     Statement("ALTER TABLE " + Table(primaryKey.Table) + " ADD CONSTRAINT " + Quote(NpgsqlSqlGenerator.ShortName(primaryKey.Name)) + " PRIMARY KEY (" + Columns(primaryKey.Columns) + ")");
                     break;
                 case DropPrimaryKeyOperation primaryKey:
-                    Statement("ALTER TABLE " + Table(primaryKey.Table) + " DROP CONSTRAINT " + Quote(NpgsqlSqlGenerator.ShortName(primaryKey.Name)));
+                    Statement("ALTER TABLE " + Table(primaryKey.Table) + " DROP CONSTRAINT IF EXISTS " + Quote(NpgsqlSqlGenerator.ShortName(primaryKey.Name)));
                     break;
                 case AddForeignKeyOperation foreignKey:
                     Statement("ALTER TABLE " + Table(foreignKey.DependentTable) + " ADD CONSTRAINT " + Quote(NpgsqlSqlGenerator.ShortName(foreignKey.Name))
                         + " FOREIGN KEY (" + Columns(foreignKey.DependentColumns) + ") REFERENCES " + Table(foreignKey.PrincipalTable)
-                        + " (" + Columns(foreignKey.PrincipalColumns) + ")" + (foreignKey.CascadeDelete ? " ON DELETE CASCADE" : ""));
+                        + " (" + Columns(createdTables.TryGetValue(foreignKey.PrincipalTable, out var key) ? key : foreignKey.PrincipalColumns) + ")" + (foreignKey.CascadeDelete ? " ON DELETE CASCADE" : ""));
                     break;
                 case DropForeignKeyOperation foreignKey:
-                    Statement("ALTER TABLE " + Table(foreignKey.DependentTable) + " DROP CONSTRAINT " + Quote(NpgsqlSqlGenerator.ShortName(foreignKey.Name)));
+                    Statement("ALTER TABLE " + Table(foreignKey.DependentTable) + " DROP CONSTRAINT IF EXISTS " + Quote(NpgsqlSqlGenerator.ShortName(foreignKey.Name)));
                     break;
                 case CreateIndexOperation index:
-                    Statement("CREATE " + (index.IsUnique ? "UNIQUE " : "") + "INDEX " + Quote(IndexName(index.Table, index.Name)) + " ON " + Table(index.Table) + " (" + Columns(index.Columns) + ")");
+                    Statement("CREATE " + (index.IsUnique ? "UNIQUE " : "") + "INDEX IF NOT EXISTS " + Quote(IndexName(index.Table, index.Name)) + " ON " + Table(index.Table) + " (" + Columns(index.Columns) + ")");
                     break;
                 case DropIndexOperation index:
-                    Statement("DROP INDEX " + Quote(Schema(index.Table)) + "." + Quote(IndexName(index.Table, index.Name)));
+                    Statement("DROP INDEX IF EXISTS " + Quote(Schema(index.Table)) + "." + Quote(IndexName(index.Table, index.Name)));
                     break;
                 case RenameIndexOperation index:
                     Statement("ALTER INDEX " + Quote(Schema(index.Table)) + "." + Quote(IndexName(index.Table, index.Name)) + " RENAME TO " + Quote(IndexName(index.Table, index.NewName)));

@@ -57,9 +57,21 @@ namespace EntityFramework6.Npgsql
         <FixedLength DefaultValue=""false"" Constant=""true"" />
       </FacetDescriptions>
     </Type>
-    <Type Name=""timestamp"" PrimitiveTypeKind=""DateTime"" />
-    <Type Name=""timestamptz"" PrimitiveTypeKind=""DateTimeOffset"" />
-    <Type Name=""interval"" PrimitiveTypeKind=""Time"" />
+    <Type Name=""timestamp"" PrimitiveTypeKind=""DateTime"">
+      <FacetDescriptions>
+        <Precision Minimum=""0"" Maximum=""6"" DefaultValue=""6"" Constant=""false"" />
+      </FacetDescriptions>
+    </Type>
+    <Type Name=""timestamptz"" PrimitiveTypeKind=""DateTimeOffset"">
+      <FacetDescriptions>
+        <Precision Minimum=""0"" Maximum=""6"" DefaultValue=""6"" Constant=""false"" />
+      </FacetDescriptions>
+    </Type>
+    <Type Name=""interval"" PrimitiveTypeKind=""Time"">
+      <FacetDescriptions>
+        <Precision Minimum=""0"" Maximum=""6"" DefaultValue=""6"" Constant=""false"" />
+      </FacetDescriptions>
+    </Type>
     <Type Name=""uuid"" PrimitiveTypeKind=""Guid"" />
   </Types>
 </ProviderManifest>";

@@ -9,6 +9,10 @@ using MiveMex.DB.Utility;
 using MiveMex.DB.Model;
 using System.Reflection;
 using System.DirectoryServices.AccountManagement;
+using MiveMex.Enumeration;
+using MiveMex.Model.Modulo;
+using MiveMex.Support;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 
 namespace Integrador.Controller
@@ -138,6 +142,85 @@ namespace Integrador.Controller
                 }
             }
             return (true, "Acesso liberado");
+        }
+
+        /// <summary>
+        /// Online access decision for a credential read at an output: the credential must exist and be active,
+        /// be inside its validity period, belong to a group the output lets through, and its holder must be
+        /// active. When time zones apply to it (its holder's, its group's; those of another output do not
+        /// count), one of them must cover this moment: date range, day of the week and hours. Then the
+        /// condominium's custom rule and the parking control decide. A refusal is logged with its reason;
+        /// any error refuses. carregarParametros reloads the parking settings before deciding.
+        /// </summary>
+        public static bool AutorizarAcesso(int dispositivoIdLocal, int receptorSaidaId, ModuloTipo moduloTipo, IModulo modulo = null, string ip = null, bool carregarParametros = false)
+        {
+            try
+            {
+                using (var dbContext = new IntegradorDbContext())
+                {
+                    var dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal);
+                    var saida = dbContext.ReceptorSaida.FirstOrDefault(x => x.receptor_saida == receptorSaidaId);
+                    if (dispositivo == null || saida == null)
+                        return Negar(moduloTipo, modulo, ip, "Credencial ou saída não encontrada");
+                    if (!dispositivo.ativo)
+                        return Negar(moduloTipo, modulo, ip, "Credencial inativa: " + dispositivo.serial);
+
+                    var agora = DateTime.Now;
+                    if ((dispositivo.dt_inicio != null && dispositivo.dt_inicio > agora) || (dispositivo.dt_fim != null && dispositivo.dt_fim < agora))
+                        return Negar(moduloTipo, modulo, ip, "Credencial fora do período de validade: " + dispositivo.serial);
+
+                    if (!dbContext.ReceptorSaidaGrupo.Any(x => x.receptor_saida_id == saida.receptor_saida && x.grupo_id == dispositivo.grupo_id))
+                        return Negar(moduloTipo, modulo, ip, "Grupo da credencial sem permissão na saída " + saida.nome);
+
+                    var morador = dispositivo.morador_id_local != null ? dbContext.Morador.FirstOrDefault(x => x.id_local == dispositivo.morador_id_local) : null;
+                    var visitante = dispositivo.visitante_id_local != null ? dbContext.Visitante.FirstOrDefault(x => x.id_local == dispositivo.visitante_id_local) : null;
+                    var autorizacao = dispositivo.autorizacao_acesso_id_local != null ? dbContext.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == dispositivo.autorizacao_acesso_id_local) : null;
+                    if (morador != null && !morador.ativo)
+                        return Negar(moduloTipo, modulo, ip, "Morador inativo");
+
+                    var zonas = dbContext.ZonaTempo.Where(x => x.ativo
+                        && (x.receptor_saida_id == null || x.receptor_saida_id == saida.receptor_saida)
+                        && ((dispositivo.morador_id_local != null && x.morador_id_local == dispositivo.morador_id_local)
+                            || (dispositivo.visitante_id_local != null && x.visitante_id_local == dispositivo.visitante_id_local)
+                            || (dispositivo.autorizacao_acesso_id_local != null && x.autorizacao_acesso_id_local == dispositivo.autorizacao_acesso_id_local)
+                            || (dispositivo.grupo_id != null && x.grupo_id == dispositivo.grupo_id)));
+                    if (zonas.Any())
+                    {
+                        var hoje = agora.Date;
+                        var hora = agora.TimeOfDay;
+                        var zonasDoDia = zonas.Where(CreatePredicate(DIA_SEMANA[(int)agora.DayOfWeek], true)).ToList();
+                        if (!zonasDoDia.Any(x => (x.dt_ini == null || x.dt_ini.Value.Date <= hoje) && (x.dt_fim == null || x.dt_fim.Value.Date >= hoje)
+                            && x.inicio <= hora && hora <= x.fim))
+                            return Negar(moduloTipo, modulo, ip, "Fora da zona de tempo permitida");
+                    }
+
+                    var grupo = dbContext.Grupo.FirstOrDefault(x => x.grupo == dispositivo.grupo_id);
+                    var visTipoVisitante = visitante?.visitante_tipo_id != null ? dbContext.VisitanteTipo.FirstOrDefault(x => x.visitante_tipo == visitante.visitante_tipo_id) : null;
+                    var visTipoAutorizacao = autorizacao?.visitante_tipo_id != null ? dbContext.VisitanteTipo.FirstOrDefault(x => x.visitante_tipo == autorizacao.visitante_tipo_id) : null;
+                    var (validado, mensagem) = RodarValidacaoCustomizada(dbContext, saida, dispositivo, grupo, morador, visitante, autorizacao, visTipoVisitante, visTipoAutorizacao);
+                    if (!validado)
+                        return Negar(moduloTipo, modulo, ip, mensagem);
+
+                    var acao = saida.direcao == "S" ? ControleVagaAcao.SAIDA : ControleVagaAcao.ENTRADA;
+                    if (!VagasController.AutorizarAcessoVaga(dispositivo.id_local, acao, saida.receptor_saida, carregarParametros))
+                        return Negar(moduloTipo, modulo, ip, "Sem vaga disponível");
+
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                return Negar(moduloTipo, modulo, ip, "Erro ao validar acesso: " + ex.Message + " ----- " + ex.StackTrace);
+            }
+        }
+
+        private static bool Negar(ModuloTipo moduloTipo, IModulo modulo, string ip, string motivo)
+        {
+            if (modulo != null)
+                LogManager.Add(modulo, LogTipo.NEGADO, motivo);
+            else
+                LogManager.Add(moduloTipo, ip, LogTipo.NEGADO, motivo);
+            return false;
         }
     }
 }

@@ -239,5 +239,107 @@ namespace Integrador.Controller
                 }
             }
         }
+
+        /// <summary>
+        /// Triggers an output on request (virtual button, operator, web or service command, or a linked
+        /// output): drives its relay on the controller of the output's module, with tempo_acionamento in seconds
+        /// where the module takes one. With envia_comando_dispositivo the trigger is recorded as a button event
+        /// for the given credential and holder, with the operator (usuarioId, a pessoa id_local) in its
+        /// description, and sent on to the web service.
+        /// </summary>
+        public static void AcionarSaida(int saidaId, int? dispositivoAcionamento = null, bool envia_comando_dispositivo = true, int? tempo_acionamento = null,
+            int? moradorIdLocal = null, int? visitanteIdLocal = null, int? autorizacaoIdLocal = null, int? usuarioId = null)
+        {
+            try
+            {
+                using (var cdb = new IntegradorDbContext())
+                {
+                    var receptorSaida = cdb.ReceptorSaida.Include(x => x.receptor.modulo).FirstOrDefault(x => x.receptor_saida == saidaId);
+                    if (receptorSaida == null)
+                    {
+                        LogManager.Add(null, LogTipo.NEGADO, "Saída " + saidaId + " não encontrada para acionamento");
+                        return;
+                    }
+                    var modulo = receptorSaida.receptor.modulo;
+                    IModulo moduloAcionado = AcionarRele(modulo, receptorSaida, tempo_acionamento);
+                    if (moduloAcionado == null)
+                    {
+                        LogManager.Add(null, LogTipo.NEGADO, "Não foi possível acionar a saída " + receptorSaida.nome + " - módulo " + modulo.modulo + " não está ativo no sistema ou não é acionável");
+                        return;
+                    }
+                    LogManager.Add(moduloAcionado, LogTipo.AUTORIZADO, "Saída " + receptorSaida.nome + " acionada");
+
+                    if (envia_comando_dispositivo)
+                    {
+                        var dispositivo = dispositivoAcionamento != null ? cdb.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoAcionamento) : null;
+                        var usuario = usuarioId != null ? cdb.Pessoa.FirstOrDefault(x => x.id_local == usuarioId) : null;
+                        EventoController.Add((int)EventoTipoGeral.BOTOEIRA, null, dispositivo?.tipo_id ?? 0, dispositivo?.serial, modulo.modulo, receptorSaida.receptor.receptor_numero,
+                            receptorSaida.receptor.receptor_tipo, receptorSaida.numero, DateTime.Now, true, moduloAcionado, receptorSaida.receptor_id, receptorSaida.receptor_saida,
+                            dispositivo?.id_local, dispositivo?.dispositivo, moradorIdLocal ?? dispositivo?.morador_id_local, dispositivo?.morador_id,
+                            usuario != null ? "Acionado por " + usuario.nome : null,
+                            visitanteIdLocal: visitanteIdLocal ?? dispositivo?.visitante_id_local, AutorizacaoIdLocal: autorizacaoIdLocal ?? dispositivo?.autorizacao_acesso_id_local);
+                        IntegradorHub.AtualizarEventos();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(null, LogTipo.ERROR, "Erro ao acionar a saída " + saidaId + ": " + ex.Message + " ----- " + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Drives the output's relay on the running controller of its module and returns that module, or null
+        /// when no controller of the module runs or the module type has no relay.
+        /// </summary>
+        private static IModulo AcionarRele(Modulo modulo, ReceptorSaida receptorSaida, int? tempoAcionamento)
+        {
+            string porta = modulo.porta.ToString();
+            switch (modulo.modulo_tipo_id)
+            {
+                case 1:
+                    var guarita = GlobalVariables.listGuaritaController?.FirstOrDefault(x => x.GetGuarita().Ip == modulo.ip && x.GetGuarita().Porta == porta);
+                    if (guarita == null) return null;
+                    var tipo = receptorSaida.receptor.receptor_tipo == "TP" ? TipoDispositivo.Telaprox
+                        : receptorSaida.receptor.receptor_tipo == "TX" ? TipoDispositivo.Teclado : TipoDispositivo.Leitor;
+                    if (tempoAcionamento != null)
+                        guarita.AcionarSaidaAvancado(tipo, receptorSaida.receptor.receptor_numero - 1, receptorSaida.rele, true, (byte)tempoAcionamento.Value);
+                    else
+                        guarita.AcionarSaida(tipo, receptorSaida.receptor.receptor_numero - 1, receptorSaida.rele, true);
+                    return guarita.GetGuarita();
+                case 10:
+                    var biometria = GlobalVariables.listBiometriaIpController?.FirstOrDefault(x => x.GetBiometriaIp().Ip == modulo.ip && x.GetBiometriaIp().Porta == porta);
+                    if (biometria == null) return null;
+                    biometria.OpenDoor();
+                    return biometria.GetBiometriaIp();
+                case 20:
+                    var catraca = GlobalVariables.listCatracaController?.FirstOrDefault(x => x.GetCatraca().Ip == modulo.ip && x.GetCatraca().Porta == porta);
+                    if (catraca == null) return null;
+                    catraca.AcionarSaida((byte)modulo.indice.GetValueOrDefault(), (byte)receptorSaida.rele, tempoAcionamento ?? 0);
+                    return catraca.GetCatraca();
+                case 40:
+                    var controlId = GlobalVariables.listControlIdController?.FirstOrDefault(x => x.GetControladoraControlId().ModuloId == modulo.modulo);
+                    if (controlId == null) return null;
+                    controlId.AcionarRele((short)receptorSaida.rele);
+                    return controlId.GetControladoraControlId();
+                case 100:
+                    var controladora = ModuloController.GetIntelbrasControladoraController(modulo.ip, porta);
+                    if (controladora == null) return null;
+                    controladora.AcionarRele(receptorSaida.rele);
+                    return controladora.GetControladora();
+                case 102:
+                    var ct3000 = ModuloController.GetIntelbrasCt3000Controller(modulo.ip, porta);
+                    if (ct3000 == null) return null;
+                    ct3000.AcionarSaida(receptorSaida.rele);
+                    return ct3000.GetIntelbrasCt3000();
+                case 204:
+                    var xpe = ModuloController.getXpeController(modulo.ip, porta);
+                    if (xpe == null) return null;
+                    xpe.AcionarRele(receptorSaida.rele);
+                    return xpe.GetXpeIntelbras();
+                default:
+                    return null;
+            }
+        }
     }
 }

@@ -177,7 +177,7 @@ namespace Integrador.Controller
             switch ((ModuloTipo?)modulo.modulo_tipo_id)
             {
                 case ModuloTipo.IntelbrasBiometriaMip1000:
-                    var dispositivosDentroDoMip = new Intelbras.IntelbrasMip1000Controller.RelacaoDeDadosCadastrado();
+                    var dispositivosDentroDoMip = new MiveMex.Controller.Intelbras.IntelbrasMip1000Controller.RelacaoDeDadosCadastrado();
 
                     var mip1000 = ModuloController.GetIntelbrasMip1000Controller(modulo.ip, modulo.porta.ToString());
                     if (mip1000 == null) return null;
@@ -806,11 +806,11 @@ namespace Integrador.Controller
 
                                         if (disp.tipo_id == (int)TipoDispositivo.Tag)
                                         {
-                                            im.ExcluirTag(ref wait, new Integrador.Controller.Intelbras.IntelbrasMip1000Controller.DispositivoManutencao() { IdDispositivoNoMip = (int)disp.identificador_equipamento_id });
+                                            im.ExcluirTag(ref wait, new MiveMex.Controller.Intelbras.IntelbrasMip1000Controller.DispositivoManutencao() { IdDispositivoNoMip = (int)disp.identificador_equipamento_id });
                                         }
                                         else if (disp.tipo_id == (int)TipoDispositivo.RF)
                                         {
-                                            im.ExcluirControle(ref wait, new Integrador.Controller.Intelbras.IntelbrasMip1000Controller.DispositivoManutencaoRF() { IdRf = (int)disp.identificador_equipamento_id });
+                                            im.ExcluirControle(ref wait, new MiveMex.Controller.Intelbras.IntelbrasMip1000Controller.DispositivoManutencaoRF() { IdRf = (int)disp.identificador_equipamento_id });
                                         }
                                     }
                                     catch (Exception exception)
@@ -1166,11 +1166,11 @@ namespace Integrador.Controller
 
                     if(GlobalVariables.Margem_padrao_pre_cadastro == null && !resetarContagem)
                     {
-                        var parametro = dbContext.Parametro.FirstOrDefault(x => x.chave.Equals("qtd_dispositivos_pre_cadastrado"));
+                        var parametroSalvo = dbContext.Parametro.FirstOrDefault(x => x.chave.Equals("qtd_dispositivos_pre_cadastrado"));
 
-                        if (parametro != null)
+                        if (parametroSalvo != null)
                         {
-                            var valor = parametro.valor;
+                            var valor = parametroSalvo.valor;
                             if (int.TryParse(valor, out int valorInt) && valorInt > 0)
                             {
                                 GlobalVariables.Margem_padrao_pre_cadastro = valorInt;

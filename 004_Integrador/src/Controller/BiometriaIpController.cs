@@ -7,7 +7,7 @@ using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using MiveMex.WSAcesso;
 using MiveMexLibrary;
 using System;

@@ -13,6 +13,7 @@ using System.Threading;
 using SkiaSharp;
 using System.Diagnostics;
 using MiveMex.Enumeration;
+using Integrador.Utility.Extension;
 
 namespace Integrador.Controller
 {

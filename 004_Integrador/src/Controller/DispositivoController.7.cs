@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using CIDBio;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;

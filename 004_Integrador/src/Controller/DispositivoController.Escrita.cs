@@ -172,7 +172,7 @@ namespace Integrador.Controller
                     var extras = (listModulosIdsIntegracao ?? new List<int>()).Where(x => !modulosGrupo.Contains(x)).ToList();
                     var destinos = modulosGrupo.Concat(extras).Where(x => moduloId == null || x == moduloId).ToList();
 
-                    int removido = (int)MiveMex.Enumeration.DispositivoStatusEscrita.REMOVIDO;
+                    int removido = (int)MiveMex.DB.Model.Enumeration.DispositivoStatusEscrita.REMOVIDO;
                     var gravados = db.DispositivoModulo.Where(x => x.dispositivo_id_local == dispositivoIdLocal && x.status != removido)
                         .Select(x => x.modulo_id).Distinct().ToList();
 

@@ -4,7 +4,6 @@ using MiveMex.DB.Model;
 using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
-using MiveMex.Model.Modulo.Guarita;
 using MiveMex.Support;
 using System;
 using System.Collections.Generic;

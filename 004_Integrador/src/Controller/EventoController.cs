@@ -39,6 +39,7 @@ using Visitante = MiveMex.DB.Model.Visitante;
 
 namespace Integrador.Controller
 {
+    using EventoExibicao = MiveMex.DB.Model.EventoExibicao;
     public static class EventoController
     {
         public const int INTERVALO = 30;
@@ -121,7 +122,7 @@ namespace Integrador.Controller
                         receptorSaida = db.ReceptorSaida.Where(x => x.receptor_saida == receptorSaidaId).FirstOrDefault();
                     }
 
-                    var evento = new Evento();
+                    var evento = new MiveMex.DB.Model.Evento();
                     evento.id_equipamento = idEventoEquipamento;
                     evento.dispositivo_tipo = tipoDispositivo;
                     evento.serial = serial;
@@ -348,7 +349,7 @@ namespace Integrador.Controller
         /// synchronized and given the server id. On failure it stays unsynchronized and the error
         /// is only logged.
         /// </summary>
-        public static void EnviarEventoWeb(Evento evento, IModulo modulo = null)
+        public static void EnviarEventoWeb(MiveMex.DB.Model.Evento evento, IModulo modulo = null)
         {
             Task.Factory.StartNew(() =>
             {
@@ -994,7 +995,7 @@ namespace Integrador.Controller
 
                         Connectivity.StreamString ss = new Connectivity.StreamString(pipeClient);
                         // Validate the server's signature string.
-                        if (ss.ReadString() == MiveMex.GlobalVariables.CHAVE_NAMED_PIPES)
+                        if (ss.ReadString() == Integrador.GlobalVariables.CHAVE_NAMED_PIPES)
                         {
                             ss.WriteString(msg);
                             // Reads the server's reply so the exchange ends before the pipe is
@@ -1175,7 +1176,7 @@ namespace Integrador.Controller
                             ocorrencia = OcorrenciaController.GetOcorrenciaAbertaVisitante(visitante.id_local);
                         }
 
-                        var evento = new Evento();
+                        var evento = new MiveMex.DB.Model.Evento();
                         evento.tipo = (int)eventoTipo;
                         evento.morador_acionador_id_local = morador?.id_local;
                         evento.morador_acionador_id = morador?.morador;

@@ -31,7 +31,6 @@ using Integrador.Controller.Commbox;
 using Integrador.Controller.Bravas;
 using Integrador.Controller.COMControllers;
 using System.Diagnostics.Eventing.Reader;
-using PALTO = CIDBio.PALTO;
 using FVer = System.Diagnostics.FileVersionInfo;
 using AForge.Video.DirectShow;
 using Integrador.Controller.Nice;
@@ -52,8 +51,9 @@ using MiveMex.Model.Modulo.Motorola;
 using MiveMex.Model.Modulo.ControlId;
 using MiveMex.Model.Modulo.Virdi;
 using MiveMex.Model.Modulo.ForAcesso;
-using static UNIONCOMM.SDK.UCBioBSP.Win32;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using IntelbrasMip1000Controller = MiveMex.Controller.Intelbras.IntelbrasMip1000Controller;
+using Util = Integrador.Utility.Util;
 
 namespace Integrador.Controller
 {

@@ -34,6 +34,7 @@ using WSAcesso = MiveMex.WSAcesso;
 using Modulo = MiveMex.DB.Model.Modulo;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using Request = Integrador.Sincronismo.Models.Request;
+using Util = Integrador.Utility.Util;
 
 namespace Integrador.Controller
 {
@@ -362,7 +363,7 @@ namespace Integrador.Controller
                                     }
                                     else if (m.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_MIP1000)
                                     {
-                                        Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
+                                        MiveMex.Controller.Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
                                         if (ic != null)
                                         {
                                             LogManager.Add(ic.GetMip1000(), LogTipo.INFO, $"Iniciando leitura de dispositivos do mip1000 com ip {ic.GetMip1000().Ip}", DateTime.Now);
@@ -666,7 +667,7 @@ namespace Integrador.Controller
                                     }
                                     else if (m.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_MIP1000)
                                     {
-                                        Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
+                                        MiveMex.Controller.Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
                                         if (ic != null)
                                         {
                                             DataHora dtHora = SincronizacaoDados.getDataHora(r, ref token);
@@ -890,7 +891,7 @@ namespace Integrador.Controller
                                     else if (m.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_MIP1000)
                                     {
                                         comando.dt_inicio = DateTime.Now;
-                                        Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
+                                        MiveMex.Controller.Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
                                         ic.LerNumeroDeRegistros(ref DispositivoController.waitManager, comando);
                                     }
                                     else if (m.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CT3000)
@@ -1028,7 +1029,7 @@ namespace Integrador.Controller
                                 #region Lê os usuários da controladora e grava em um arquivo
                                 if (m.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_MIP1000)
                                 {
-                                    Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
+                                    MiveMex.Controller.Intelbras.IntelbrasMip1000Controller ic = GetIntelbrasMip1000Controller(m.ip, m.porta.ToString());
                                     if (ic != null)
                                     {
                                         ic.LerQuantidadeDispositivosArquivo(ref DispositivoController.waitManager);

@@ -31,6 +31,8 @@ using System.Threading.Tasks;
 using static Integrador.Controller.Hikvision.HikvisionFacialController;
 using Modulo = MiveMex.DB.Model.Modulo;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using ImoduloController = Integrador.Model.ImoduloController;
+using IntelbrasMip1000Controller = MiveMex.Controller.Intelbras.IntelbrasMip1000Controller;
 
 namespace Integrador.Controller
 {

@@ -21,7 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Dispositivo = MiveMex.WSAcesso.Dispositivo;
 using Modulo = MiveMex.DB.Model.Modulo;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Request = Integrador.Sincronismo.Models.Request;
+using ExecuteCommandEventArgs = Integrador.Model.ExecuteCommandEventArgs;
 
 namespace Integrador.Controller
 {

@@ -1,5 +1,6 @@
 using MiveMex.Model.Modulo;
 using System.Linq;
+using ImoduloController = Integrador.Model.ImoduloController;
 
 namespace Integrador.Controller
 {

@@ -200,7 +200,7 @@ namespace Integrador.Controller
         /// matching ica_modulo are considered, and only the Elgin L42 Pro and DYMO printer models
         /// are supported.
         /// </summary>
-        public static (bool, string) ImprimirEtiqueta(IntegradorDbContext dbContext, int ica_modulo, string bloco_nome, string unidade_nome, string pessoa_nome, DateTime dthora, out string erro)
+        public static (bool success, string erro) ImprimirEtiqueta(IntegradorDbContext dbContext, int ica_modulo, string bloco_nome, string unidade_nome, string pessoa_nome, DateTime dthora, out string erro)
         {
             erro = null;
             Modulo imp = dbContext.Modulo.Where(x => x.ativo

@@ -3,6 +3,7 @@ using MiveMex.Model.Modulo;
 
 namespace Integrador.Model
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Elgin L42 PRO label printer of a printer module. Conexao and Param are what its DLL and its socket take:
     /// for TCP/IP the module's ip and port, for a serial port its name and 9600 baud, for USB the "USB" name.

@@ -3,6 +3,7 @@ using MiveMex.Model.Modulo;
 
 namespace Integrador.Model
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// Network relay driven over its local HTTP API. deviceid is sent in every request and is
     /// replaced by the id the device answers with.

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Integrador.Utility
 {
-    public static class InternetConnectivity
+    public static partial class InternetConnectivity
     {
         static bool webServerOnline;
         static DateTime? dtServerOnlineCheck;

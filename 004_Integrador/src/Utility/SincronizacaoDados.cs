@@ -2,6 +2,7 @@ using MiveMex.DB;
 using MiveMex.Enumeration;
 using MiveMex.Support;
 using System;
+using System.Data.Entity.Migrations;
 using System.Linq;
 using Request = Integrador.Sincronismo.Models.Request;
 
@@ -19,18 +20,38 @@ namespace Integrador.Utility
         private static DateTime dtToken;
 
         /// <summary>
-        /// One sync cycle of the start-up worker: reads the condominium configuration (which also
-        /// fetches the bearer token), then sends every local row still marked unsynced, owners before
-        /// what hangs on them (visitors, residents, devices, device-module links, units, modules,
-        /// authorizations, time zones, occurrences, events, workstations), writing the server ids back.
-        /// Each step is logged and skipped on error, so one failing table does not stop the others.
+        /// One sync cycle of the start-up worker. It asks the server for its clock (nothing is sent
+        /// or read without it), reads the condominium configuration, sends every local row still
+        /// marked unsynced, owners before what hangs on them (visitors, residents, authorizations,
+        /// devices, device-module links, units, modules, time zones, occurrences, events,
+        /// workstations), writing the server ids back, and then reads the people, residents and
+        /// credentials changed on the server since the last sync. Each step is logged and skipped on error, so one failing table
+        /// does not stop the others; only a cycle without errors moves "ultima_sincronizacao" (the
+        /// "since" date of the next cycle, read also by the device controllers) to the server time.
         /// </summary>
         public static void Sincronizar()
         {
             string tokenAPI = "";
-            var request = new Request { token = GlobalVariables.Token, versao = GlobalVariables.VERSAO, data = DateTime.Now.ToString("s"), usuario = GlobalVariables.PessoaLogada?.pessoa };
+            DateTime ultimaSincronizacao = new DateTime(2010, 1, 1);
+            using (var db = new IntegradorDbContext())
+            {
+                var parametro = db.Parametro.FirstOrDefault(x => x.chave == "ultima_sincronizacao");
+                if (parametro != null)
+                    ultimaSincronizacao = DateTime.ParseExact(parametro.valor, "s", System.Globalization.CultureInfo.InvariantCulture);
+            }
+            var request = new Request { token = GlobalVariables.Token, versao = GlobalVariables.VERSAO, data = ultimaSincronizacao.ToString("s"), usuario = GlobalVariables.PessoaLogada?.pessoa };
 
-            Passo("Configuração", () =>
+            var dataHora = getDataHora(request, ref tokenAPI);
+            if (string.IsNullOrWhiteSpace(dataHora?.dataHora))
+            {
+                LogManager.Add(null, LogTipo.ERROR, "Sincronismo - Não foi possível recuperar a hora do servidor");
+                return;
+            }
+            DateTime dataServidor = DateTime.Parse(dataHora.dataHora, System.Globalization.CultureInfo.InvariantCulture);
+            GlobalVariables.DATA_SERVIDOR = dataServidor;
+            bool semErros = true;
+
+            semErros &= Passo("Configuração", () =>
             {
                 var configuracao = getConfiguracao(request, ref tokenAPI);
                 if (configuracao?.configCondominio != null)
@@ -39,7 +60,7 @@ namespace Integrador.Utility
 
             using (var db = new IntegradorDbContext())
             {
-                Passo("Visitantes", () =>
+                semErros &= Passo("Visitantes", () =>
                 {
                     foreach (var visitante in db.Visitante.Where(x => !x.sincronizado).ToList())
                         SincronizarVisitante(db, request, visitante, tokenAPI);
@@ -47,7 +68,7 @@ namespace Integrador.Utility
                         SincronizarVisitanteDestino(db, request, visitanteDestino, tokenAPI);
                 });
 
-                Passo("Moradores", () =>
+                semErros &= Passo("Moradores", () =>
                 {
                     // Residents with a person go first, so a vehicle row finds its owner's id.
                     foreach (var morador in db.Morador.Where(x => !x.sincronizado).OrderBy(x => !x.pessoa_id_local.HasValue).ToList())
@@ -106,7 +127,29 @@ namespace Integrador.Utility
                     request.usuario = GlobalVariables.PessoaLogada?.pessoa;
                 });
 
-                Passo("Dispositivos", () =>
+                semErros &= Passo("Autorizações", () =>
+                {
+                    var autorizacoes = db.AutorizacaoAcesso.Where(x => !x.sincronizado && (x.visitante_id_local == null || x.visitante_id != null)).ToList();
+                    if (!autorizacoes.Any())
+                        return;
+                    var retorno = postAutorizacoesAcessos(tokenAPI, request, null, autorizacoes.Select(x => DBModelWebServiceParser.ParseAutorizacaoAcesso(x)).ToArray());
+                    foreach (var id in retorno?.AutorizacaoAcessoIds ?? new Integrador.Sincronismo.Models.AutorizacoesIds[0])
+                    {
+                        var autorizacao = autorizacoes.FirstOrDefault(x => x.id_local == id.id_integrador);
+                        if (autorizacao == null || id.id_web <= 0)
+                            continue;
+                        autorizacao.autorizacao_acesso = id.id_web;
+                        autorizacao.sincronizado = true;
+                        foreach (var dispositivo in db.Dispositivo.Where(x => x.autorizacao_acesso_id_local == autorizacao.id_local && x.autorizacao_acesso_id == null).ToList())
+                        {
+                            dispositivo.autorizacao_acesso_id = id.id_web;
+                            dispositivo.sincronizado = false;
+                        }
+                    }
+                    db.SaveChanges();
+                });
+
+                semErros &= Passo("Dispositivos", () =>
                 {
                     // A device goes only once its owner has a server id.
                     var dispositivos = db.Dispositivo.Where(x => !x.sincronizado
@@ -137,7 +180,7 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Controle de vagas", () =>
+                semErros &= Passo("Controle de vagas", () =>
                 {
                     foreach (var log in db.ControleVagaLog.Where(x => !x.sincronizado).ToList())
                     {
@@ -151,7 +194,7 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Dispositivo x módulo", () =>
+                semErros &= Passo("Dispositivo x módulo", () =>
                 {
                     var links = db.DispositivoModulo.Where(x => !x.sincronizado && x.dispositivo_id != null).ToList();
                     if (!links.Any())
@@ -168,7 +211,7 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Morador x módulo", () =>
+                semErros &= Passo("Morador x módulo", () =>
                 {
                     foreach (var moradorModulo in db.MoradorModulo.Where(x => !x.sincronizado && (x.morador_id != null || x.visitante_id != null)).ToList())
                     {
@@ -182,7 +225,7 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Unidades", () =>
+                semErros &= Passo("Unidades", () =>
                 {
                     foreach (var unidade in db.Unidade.Where(x => !x.sincronizado).ToList())
                     {
@@ -201,42 +244,20 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Módulos", () =>
+                semErros &= Passo("Módulos", () =>
                 {
-                    foreach (var modulo in db.Modulo.Where(x => !x.sincronizado || !x.sincronizado_edicao).ToList())
+                    // The module's IP travels in the request.
+                    foreach (var modulo in db.Modulo.Where(x => !x.sincronizado).ToList())
                     {
+                        request.ip = modulo.ip;
                         if (postModulo(tokenAPI, request, DBModelWebServiceParser.ParseModulo(modulo)) > 0)
-                        {
                             modulo.sincronizado = true;
-                            modulo.sincronizado_edicao = true;
-                        }
                     }
+                    request.ip = null;
                     db.SaveChanges();
                 });
 
-                Passo("Autorizações", () =>
-                {
-                    var autorizacoes = db.AutorizacaoAcesso.Where(x => !x.sincronizado && (x.visitante_id_local == null || x.visitante_id != null)).ToList();
-                    if (!autorizacoes.Any())
-                        return;
-                    var retorno = postAutorizacoesAcessos(tokenAPI, request, null, autorizacoes.Select(x => DBModelWebServiceParser.ParseAutorizacaoAcesso(x)).ToArray());
-                    foreach (var id in retorno?.AutorizacaoAcessoIds ?? new Integrador.Sincronismo.Models.AutorizacoesIds[0])
-                    {
-                        var autorizacao = autorizacoes.FirstOrDefault(x => x.id_local == id.id_integrador);
-                        if (autorizacao == null || id.id_web <= 0)
-                            continue;
-                        autorizacao.autorizacao_acesso = id.id_web;
-                        autorizacao.sincronizado = true;
-                        foreach (var dispositivo in db.Dispositivo.Where(x => x.autorizacao_acesso_id_local == autorizacao.id_local && x.autorizacao_acesso_id == null).ToList())
-                        {
-                            dispositivo.autorizacao_acesso_id = id.id_web;
-                            dispositivo.sincronizado = false;
-                        }
-                    }
-                    db.SaveChanges();
-                });
-
-                Passo("Zonas de tempo", () =>
+                semErros &= Passo("Zonas de tempo", () =>
                 {
                     foreach (var zonaTempo in db.ZonaTempo.Where(x => !x.sincronizado).ToList())
                     {
@@ -250,7 +271,7 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Ocorrências", () =>
+                semErros &= Passo("Ocorrências", () =>
                 {
                     foreach (var ocorrencia in db.Ocorrencia.Where(x => !x.sincronizado && (x.visitante_id_local == null || x.visitante_id != null)).ToList())
                     {
@@ -264,10 +285,12 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Eventos", () =>
+                semErros &= Passo("Eventos", () =>
                 {
+                    // Events sent in a batch are flagged as not real-time.
                     foreach (var evento in db.Evento.Where(x => !x.sincronizado).OrderBy(x => x.data).ToList())
                     {
+                        evento.tempo_real = false;
                         var resultado = postEvento(tokenAPI, request, DBModelWebServiceParser.ParseEvento(evento));
                         if (resultado != null && resultado.result)
                         {
@@ -278,7 +301,7 @@ namespace Integrador.Utility
                     db.SaveChanges();
                 });
 
-                Passo("Estações", () =>
+                semErros &= Passo("Estações", () =>
                 {
                     var clients = db.Client.Where(x => !x.sincronizado).ToList();
                     if (clients.Any() && postClient(tokenAPI, request, DBModelWebServiceParser.ParseClient(clients)))
@@ -287,21 +310,195 @@ namespace Integrador.Utility
                         db.SaveChanges();
                     }
                 });
+
+                semErros &= Passo("Recebendo pessoas", () => ReceberPessoas(db, request, ref tokenAPI));
+                semErros &= Passo("Recebendo moradores", () => ReceberMoradores(db, request, ref tokenAPI));
+                semErros &= Passo("Recebendo dispositivos", () => ReceberDispositivos(db, request, ref tokenAPI));
+
+                if (semErros)
+                {
+                    db.Parametro.AddOrUpdate(x => x.chave, new MiveMex.DB.Model.Parametro("ultima_sincronizacao", dataServidor.ToString("s")));
+                    db.SaveChanges();
+                }
             }
 
-            SinconizaStatus();
+            atualizarStatus("");
+            if (semErros)
+                SinconizaStatus();
         }
 
-        private static void Passo(string nome, Action acao)
+        /// <summary>
+        /// People created or changed on the server since request.data, page by page, stored by
+        /// their server id.
+        /// </summary>
+        private static void ReceberPessoas(IntegradorDbContext db, Request request, ref string tokenAPI)
+        {
+            for (request.pagina = 1; ; request.pagina++)
+            {
+                var resposta = getPessoa(request, ref tokenAPI);
+                if (resposta?.listaPessoa == null || resposta.listaPessoa.Count == 0)
+                    break;
+
+                foreach (var web in resposta.listaPessoa)
+                {
+                    var local = db.Pessoa.FirstOrDefault(x => x.pessoa == web.pessoa);
+                    if (local == null)
+                    {
+                        local = new MiveMex.DB.Model.Pessoa { dt_insert = DateTime.Now };
+                        db.Pessoa.Add(local);
+                    }
+                    local.pessoa = web.pessoa;
+                    local.condominio_id = web.cond ?? GlobalVariables.ID_CONDOMINIO;
+                    local.nivel = web.nivel;
+                    local.nome = web.nome;
+                    local.nome_busca = Util.RemoverAcentos(web.nome);
+                    local.foto = web.foto;
+                    local.ativo = web.ativo;
+                    local.rg = web.rg;
+                    local.emissor = web.rg_emissor;
+                    local.cpf = web.cpf;
+                    local.telefone1 = web.telefone1;
+                    local.telefone2 = web.telefone2;
+                    local.email = web.email;
+                    local.dt_nascimento = web.dt_nascimento;
+                    local.atestado_saude = web.atestado_saude ?? false;
+                    local.usuario = web.usuario;
+                    local.senha = web.senha;
+                    local.oculto = web.oculto;
+                    local.matricula = web.matricula;
+                    local.sexo = web.sexo;
+                    local.observacao = web.observacao;
+                    local.pessoa_cadastro = web.pessoa_insercao;
+                    local.dt_update = DateTime.Now;
+                    local.sincronizado = true;
+                }
+                db.SaveChanges();
+            }
+            request.pagina = 0;
+        }
+
+        /// <summary>
+        /// Residents (a person or a vehicle in a unit) created or changed on the server since
+        /// request.data, page by page, stored by their server id with the local id of their person.
+        /// </summary>
+        private static void ReceberMoradores(IntegradorDbContext db, Request request, ref string tokenAPI)
+        {
+            for (request.pagina = 1; ; request.pagina++)
+            {
+                var resposta = getMoradores(request, ref tokenAPI);
+                if (resposta?.listaMorador == null || resposta.listaMorador.Count == 0)
+                    break;
+
+                foreach (var web in resposta.listaMorador)
+                {
+                    var local = db.Morador.FirstOrDefault(x => x.morador == web.morador);
+                    if (local == null)
+                    {
+                        local = new MiveMex.DB.Model.Morador { dt_insert = DateTime.Now };
+                        db.Morador.Add(local);
+                    }
+                    local.morador = web.morador;
+                    local.condominio_id = web.cond ?? GlobalVariables.ID_CONDOMINIO;
+                    local.pessoa_id = web.pessoa;
+                    local.pessoa_id_local = web.pessoa == null ? null : db.Pessoa.Where(x => x.pessoa == web.pessoa).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.veiculo_id = web.veiculo;
+                    local.veiculo_id_local = web.veiculo == null ? null : db.Veiculo.Where(x => x.veiculo == web.veiculo).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.unidade_id = web.unidade;
+                    local.morador_tipo_id = web.tipo;
+                    local.ativo = web.ativo ?? true;
+                    local.ordem_telefone = web.ordem_telefone;
+                    local.pessoa_cadastro = web.origem_pessoa;
+                    local.pessoa_exclusao = web.exclusao_pessoa;
+                    local.dt_update = DateTime.Now;
+                    local.sincronizado = true;
+                }
+                db.SaveChanges();
+            }
+            request.pagina = 0;
+        }
+
+        /// <summary>
+        /// Credentials created or changed on the server since request.data, read in pages of the
+        /// server's size until an empty page, stored by their server id with the local ids of their
+        /// resident, visitor and authorization; each stored credential then gets its device links, so
+        /// that the worker writes it to the devices.
+        /// </summary>
+        private static void ReceberDispositivos(IntegradorDbContext db, Request request, ref string tokenAPI)
+        {
+            var alterados = new System.Collections.Generic.List<int>();
+            for (request.pagina = 1; ; request.pagina++)
+            {
+                var resposta = getDispositivos(request, ref tokenAPI);
+                if (resposta?.listaDispositivo == null || resposta.listaDispositivo.Count == 0)
+                    break;
+
+                foreach (var web in resposta.listaDispositivo)
+                {
+                    var local = db.Dispositivo.FirstOrDefault(x => x.dispositivo == web.dispositivo);
+                    if (local == null)
+                    {
+                        local = new MiveMex.DB.Model.Dispositivo { dt_insert = DateTime.Now };
+                        db.Dispositivo.Add(local);
+                    }
+                    local.dispositivo = web.dispositivo;
+                    local.condominio_id = web.cond ?? GlobalVariables.ID_CONDOMINIO;
+                    local.morador_id = web.morador;
+                    local.morador_id_local = web.morador == null ? null : db.Morador.Where(x => x.morador == web.morador).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.unidade_id = web.unidade;
+                    local.visitante_id = web.visitante;
+                    local.visitante_id_local = web.visitante == null ? null : db.Visitante.Where(x => x.visitante == web.visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.autorizacao_acesso_id = web.autorizacao_acesso;
+                    local.autorizacao_acesso_id_local = web.autorizacao_acesso == null ? null : db.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == web.autorizacao_acesso).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.tipo_id = web.tipo;
+                    local.serial = web.serial;
+                    local.serial_wiegand = web.serial_wiegand;
+                    local.serial_exibicao = web.serial_exibicao;
+                    local.contador = web.contador;
+                    local.fingerprint1 = string.IsNullOrEmpty(web.fingerprint1) ? local.fingerprint1 : Convert.FromBase64String(web.fingerprint1);
+                    local.fingerprint2 = string.IsNullOrEmpty(web.fingerprint2) ? local.fingerprint2 : Convert.FromBase64String(web.fingerprint2);
+                    local.qualidade_fingerprint1 = web.qualidade_fingerprint1;
+                    local.qualidade_fingerprint2 = web.qualidade_fingerprint2;
+                    local.fingerprint_id = int.TryParse(web.id_digital, out int idDigital) ? idDigital : local.fingerprint_id;
+                    local.cartao_numero = web.card_number;
+                    local.senha = web.senha;
+                    local.identificador = web.identificador;
+                    local.modulo_tipo_id = web.modulo_tipo;
+                    local.grupo_id = web.ica_grupo;
+                    local.device_id = web.device_id;
+                    local.dt_inicio = web.dt_ini;
+                    local.dt_fim = web.dt_fim;
+                    local.ativo = web.ativo;
+                    local.atalho_nome = web.atalho_nome;
+                    local.dentro_condominio = web.dentro_condominio;
+                    local.pre_cadastrado = web.pre_cadastrado ?? false;
+                    local.pessoa = web.usuario_insercao;
+                    local.pessoa_exclusao = web.usuario_delecao;
+                    local.dt_update = DateTime.Now;
+                    local.sincronizado = true;
+                    db.SaveChanges();
+                    alterados.Add(local.id_local);
+                }
+            }
+            request.pagina = 0;
+
+            foreach (var idLocal in alterados.Distinct())
+            {
+                Integrador.Controller.DispositivoController.GerenciarDispositivoModulo(idLocal, false);
+            }
+        }
+
+        private static bool Passo(string nome, Action acao)
         {
             try
             {
                 atualizarStatus("Sincronizando: " + nome);
                 acao();
+                return true;
             }
             catch (Exception ex)
             {
                 LogManager.Add(null, LogTipo.ERROR, $"Sincronismo - {nome}: {ex.Message} ----- {ex.StackTrace}");
+                return false;
             }
         }
     }

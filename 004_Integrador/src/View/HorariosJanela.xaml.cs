@@ -32,7 +32,7 @@ namespace Integrador.View
         private bool permissaoExcluir = false;
         private bool permissaoEditar = false;
 
-        public HorariosJanela(int? autAcessoIdLocal, int? visitanteIdLocal, int? moradorIdLocal)
+        public HorariosJanela(int? autAcessoIdLocal = null, int? visitanteIdLocal = null, int? moradorIdLocal = null)
         {
             InitializeComponent();
 

@@ -87,7 +87,7 @@ namespace Integrador.View
             }
 
 
-            Combo.CarregarTipoVisitante(ref cbTipoVisitante, comboSelecione: true);
+            Combo.CarregarTipoVisitante(ref cbTipoVisitante, blankValue: true);
             // The initial start date is now, so the default term set later by the area period or
             // visitor type is measured from today.
             dtValidadeIni.SelectedDate = DateTime.Now;
@@ -219,15 +219,15 @@ namespace Integrador.View
                 // The reservation found for the area is passed as the destination group; it is
                 // null for non-area destinations.
                 VisitanteController.RegistrarAcesso(
-                    id_local: (int)Visitante.id_local,
-                    visitante_tipo: int.Parse(cbTipoVisitante.SelectedValue.ToString()),
+                    visitanteIdLocal: (int)Visitante.id_local,
+                    visitante_tipo_id: int.Parse(cbTipoVisitante.SelectedValue.ToString()),
                     buscaDestinoItem,
-                    autorizado_por: tbAutorizadoPor.Text,
-                    validade_ini: (DateTime)dtValidadeIni.SelectedDate,
-                    validade_fim: (DateTime)dtValidade.SelectedDate,
-                    visitante_destino_grupo: reserva,
-                    LoggedUserPessoaId: GlobalVariables.PessoaLogada?.pessoa,
-                    LoggedUserMoradorId: null,
+                    autorizadoPor: tbAutorizadoPor.Text,
+                    dtIni: (DateTime)dtValidadeIni.SelectedDate,
+                    dtFim: (DateTime)dtValidade.SelectedDate,
+                    reservaId: reserva,
+                    pessoaCadastro: GlobalVariables.PessoaLogada?.pessoa,
+                    areaId: null,
                     unidadeid
                     );
 
@@ -435,7 +435,7 @@ namespace Integrador.View
                 // SelectedDate.Value is read without a check, so this must run only after both
                 // dates are validated or set, as in the register click and after a destination
                 // sets the term.
-                return VisitanteHelper.ValidarLimiteArea((int)destinoSelecionado.AreaId, reserva, int.Parse(cbTipoVisitante.SelectedValue.ToString()), unidade.unidade, dtValidade.SelectedDate.Value, dataValidadeIni: dtValidadeIni.SelectedDate.Value);
+                return VisitanteHelper.ValidarLimiteArea((int)destinoSelecionado.AreaId, reserva, int.Parse(cbTipoVisitante.SelectedValue.ToString()), unidade.unidade, dtValidade.SelectedDate.Value, dtInicio: dtValidadeIni.SelectedDate.Value);
             }
 
             return null;
@@ -653,7 +653,7 @@ namespace Integrador.View
             {
                 using (IntegradorDbContext db = new IntegradorDbContext())
                 {
-                    Combo.CarregarTipoVisitante(ref cbTipoVisitante, comboSelecione: true, tipoVisitantePermissaoPorArea: (int)destinoSelecionado.AreaId);
+                    Combo.CarregarTipoVisitante(ref cbTipoVisitante, blankValue: true, areaId: (int)destinoSelecionado.AreaId);
 
                     // Convert.ToInt32 of a null selection gives 0, which never matches a real
                     // type, so nothing is reselected.

@@ -3,7 +3,7 @@ using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using MiveMex.WSAcesso;
 using MiveMexLibrary;
 using System;
@@ -708,7 +708,7 @@ namespace MiveMex.Controller
 
                     // The module is looked up by IP, port and type. The result is null when
                     // nothing matches, and it is passed on as null.
-                    dispositivoModuloRepository.AtualizarDispositivoModulo(GlobalVariables.ID_CONDOMINIO, null, 5, usuario, ctx.Modulo.Where(x => x.ip == biometriaIp.Ip && x.porta.ToString() == biometriaIp.Porta && x.modulo_tipo_id == biometriaIp.Tipo).Select(x => x.modulo).FirstOrDefault(), comando, sucesso);
+                    dispositivoModuloRepository.AtualizarDispositivoModulo(GlobalVariables.ID_CONDOMINIO, null, 5, usuario, ctx.Modulo.Where(x => x.ip == biometriaIp.Ip && x.porta.ToString() == biometriaIp.Porta && x.modulo_tipo_id == (int)biometriaIp.Tipo).Select(x => x.modulo).FirstOrDefault(), comando, sucesso);
                 }
             }
         }

@@ -8,7 +8,13 @@ using System.Linq;
 using System.Collections.Concurrent;
 using MiveMex.Model;
 using System.Threading.Tasks;
-using MiveMex.Configuracoes;
+using static MiveMex.Configuracoes;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Evento = MiveMex.DB.Model.Evento;
+using Modulo = MiveMex.DB.Model.Modulo;
+using Ocorrencia = MiveMex.DB.Model.Ocorrencia;
+using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
+using Visitante = MiveMex.DB.Model.Visitante;
 
 namespace MiveMex.Controller
 {
@@ -18,6 +24,11 @@ namespace MiveMex.Controller
     /// </summary>
     public static class EventoController
     {
+        /// <summary>
+        /// Length of the user ids that DispositivoControlIdRepository.GerarId hands out (from 5000000 on).
+        /// </summary>
+        private const int BIOMETRIC_L_UID_LENGTH = 7;
+
         /// <summary>
         /// Resolves and stores one access event. Any exception inside is logged against the module
         /// and swallowed, so callers never see a failure; on error nothing after the failing step
@@ -117,11 +128,11 @@ namespace MiveMex.Controller
                         // may report a proximity card as Mifare or the reverse, so both card types
                         // are accepted; every other case filters on the exact reported type.
                         if (moduloTipo == (int)MiveMex.Enumeration.ModuloTipo.INTELBRAS_CONTROLADORA ||
-                            (moduloTipo == (int)MiveMex.Enumeration.ModuloTipo.INTELBRAS_FACIAL && (tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_PROXIMIDADE || tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_MIFARE))
+                            (moduloTipo == (int)MiveMex.Enumeration.ModuloTipo.INTELBRAS_FACIAL && (tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.Rfid || tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.Mifare))
                             )
                         {
-                            dispositivos = dispositivos.Where(x => x.tipo_id == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_PROXIMIDADE ||
-                                                                   x.tipo_id == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_MIFARE);
+                            dispositivos = dispositivos.Where(x => x.tipo_id == (int)MiveMex.Enumeration.TipoDispositivo.Rfid ||
+                                                                   x.tipo_id == (int)MiveMex.Enumeration.TipoDispositivo.Mifare);
                         }
                         else
                         {
@@ -132,7 +143,7 @@ namespace MiveMex.Controller
                         // device's internal user id rather than a card serial, so the match goes
                         // through MoradorModulo to a resident or visitor. Hikvision facial readers
                         // are excluded and fall through to the serial match.
-                        if ((tipoDispositivo == (int)Enumeration.DispositivoTipo.FACIAL || serial.Length == Enumeration.BIOMETRIC_L_UID_LENGTH) && moduloTipo != (int)Enumeration.ModuloTipo.HIKVISION_FACIAL)
+                        if ((tipoDispositivo == (int)Enumeration.TipoDispositivo.FACIAL || serial.Length == BIOMETRIC_L_UID_LENGTH) && moduloTipo != (int)Enumeration.ModuloTipo.HIKVISION_FACIAL)
                         {
                             // userid is compared as text against the lowercased serial; a serial
                             // with uppercase letters can still match here because only the right
@@ -150,7 +161,7 @@ namespace MiveMex.Controller
                                 dispositivos = dispositivos.Where(x => (morMod.morador_id_local.HasValue && morMod.morador_id_local == x.morador_id_local) || (morMod.visitante_id_local.HasValue && morMod.visitante_id_local == x.visitante_id_local));
                             }
                         }
-                        else if (moduloTipo == (int)MiveMex.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID && tipoDispositivo == (int)Enumeration.DispositivoTipo.FACIAL)
+                        else if (moduloTipo == (int)MiveMex.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID && tipoDispositivo == (int)Enumeration.TipoDispositivo.FACIAL)
                         {
                             // This branch is only reached for Control iD face events whose serial
                             // does not have the biometric length. Leading zeros are dropped and
@@ -172,7 +183,7 @@ namespace MiveMex.Controller
                         Dispositivo dispositivoAux = dispositivos.OrderBy(x => x.ativo ? 0 : 1).FirstOrDefault();
 
                         Dispositivo dispositivoAux2 = null;
-                        if (tipoDispositivo == (int)Enumeration.DispositivoTipo.FACIAL || tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_PROXIMIDADE || tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_MIFARE)
+                        if (tipoDispositivo == (int)Enumeration.TipoDispositivo.FACIAL || tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.Rfid || tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.Mifare)
                         {
                             if (moduloTipo != (int)Enumeration.ModuloTipo.HIKVISION_FACIAL)
                             {
@@ -182,7 +193,7 @@ namespace MiveMex.Controller
                                 // on non-Hikvision modules.
                                 dispositivoAux2 = (from disp in integradorDbContext.Dispositivo
                                                    join dispControlId in integradorDbContext.MoradorModulo on disp.morador_id_local equals dispControlId.morador_id_local
-                                                   where (tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_PROXIMIDADE || tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_MIFARE ? (disp.tipo_id == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_MIFARE || disp.tipo_id == (int)MiveMex.Enumeration.DispositivoTipo.CARTAO_PROXIMIDADE) : disp.tipo_id == tipoDispositivo) && dispControlId.userid.ToString() == serial && disp.ativo
+                                                   where (tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.Rfid || tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.Mifare ? (disp.tipo_id == (int)MiveMex.Enumeration.TipoDispositivo.Mifare || disp.tipo_id == (int)MiveMex.Enumeration.TipoDispositivo.Rfid) : disp.tipo_id == tipoDispositivo) && dispControlId.userid.ToString() == serial && disp.ativo
                                                    select disp
                                        ).FirstOrDefault();
                             }
@@ -229,7 +240,7 @@ namespace MiveMex.Controller
                     // Button events always point at the configured push-button device, replacing
                     // the matched device ids. FirstOrDefault throws if that device row is missing,
                     // and the whole event is then lost to the outer catch.
-                    if (tipoDispositivo == (int)MiveMex.Enumeration.DispositivoTipo.BOTAO)
+                    if (tipoDispositivo == (int)MiveMex.Enumeration.TipoDispositivo.BOTOEIRA)
                     {
                         evento.dispositivo_id_local = integradorDbContext.Dispositivo.FirstOrDefault(x => x.dispositivo == GlobalVariables.DISPOSITIVO_BOTOEIRA).id_local;
                         evento.dispositivo_id = GlobalVariables.DISPOSITIVO_BOTOEIRA;

@@ -117,7 +117,7 @@ namespace MiveMex.Controller
             catch(Exception ex)
             {
                 // Any failure is only logged; the caller gets null instead of an exception.
-                LogManager.Add(null, Model.Enumeration.LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+                LogManager.Add(null, Enumeration.LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
             }
 
 

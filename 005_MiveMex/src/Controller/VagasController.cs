@@ -1,4 +1,4 @@
-using MiveMex.Controller.Enumeration;
+using MiveMex.Enumeration;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Model.Modulo;

@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
 using System.Data.Entity;
-using MiveMex.Dao;
 using MiveMex.DB;
 using System.Data.SqlClient;
-using MiveMex.Extension;
 using MiveMex.Model.Modulo;
 using MiveMex.DB.Model;
 using MiveMex.Support;
-using MiveMexLibrary.WebServices.Facial;
 
 namespace MiveMex.Controller
 {
@@ -40,7 +37,7 @@ namespace MiveMex.Controller
                 }
                 else
                 {
-                    TratarPassagem(modulo, receptorSaidaId, dispositivo.id_local, excluirDispositivo);
+                    Integrador.Controller.VisitanteController.TratarPassagem(modulo, receptorSaidaId, dispositivo.id_local, excluirDispositivo);
                 }
             }
         }

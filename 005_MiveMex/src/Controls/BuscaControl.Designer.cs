@@ -44,6 +44,7 @@ namespace MiveMex.Controls
             this.lcBuscaResultados.Size = new System.Drawing.Size(302, 162);
             this.lcBuscaResultados.TabIndex = 40;
             this.lcBuscaResultados.Visible = false;
+            this.lcBuscaResultados.SelectionChanged += new SelectionChangedEventHandler(this.lcDestino_SelectionChanged);
             // 
             // tbBusca
             // 

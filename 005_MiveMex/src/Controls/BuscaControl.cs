@@ -49,7 +49,7 @@ namespace MiveMex.Controls
             }
         }
 
-        private void lcDestino_SelectionChanged(IListControlItem sender)
+        private void lcDestino_SelectionChanged(IListControlItem sender, int index)
         {
             // This assignment raises TextChanged, so the host is notified of the picked name too.
             this.tbBusca.Text = ((BuscaDestinoRow)sender).BuscaDestino.Nome;

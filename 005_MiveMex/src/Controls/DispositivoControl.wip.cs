@@ -67,8 +67,10 @@ namespace MiveMex.Controls
             {
                 tipoDispositivo = value;
                 carregando = true;
-                if (cbTipoDispositivo.DataSource != null)
-                    cbTipoDispositivo.SelectedValue = value == null ? -1 : (int)value.Value;
+                if (cbTipoDispositivo.DataSource != null && value == null)
+                    cbTipoDispositivo.SelectedIndex = -1;
+                else if (cbTipoDispositivo.DataSource != null)
+                    cbTipoDispositivo.SelectedValue = (int)value.Value;
                 carregando = false;
                 AjustarCampos();
             }

@@ -14,10 +14,13 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static Enumeration;
+using MiveMex.Enumeration;
+using HikvisionFacialController = Integrador.Controller.Hikvision.HikvisionFacialController;
 
 namespace MiveMex.Controls
 {
+    public delegate void FotoCapturada(string caminhoFoto);
+
     public class FotoControl : UserControl
     {
 
@@ -170,7 +173,7 @@ namespace MiveMex.Controls
             using (IntegradorDbContext db = new IntegradorDbContext())
             {
                 // Only active modules of the facial terminal type.
-                return db.Modulo.Where(x => x.ativo && x.modulo_tipo_id == (int)Modulo.ModuloTipoId.TERMINALFACIAL).Select(x => new CameraItem() { nome = x.nome, tipo = CameraItem.CameraTipo.MODULO, modulo = x }).OrderBy(x => x.nome).ToList();
+                return db.Modulo.Where(x => x.ativo && x.modulo_tipo_id == (int)Enumeration.ModuloTipo.HIKVISION_FACIAL).Select(x => new CameraItem() { nome = x.nome, tipo = CameraItem.CameraTipo.MODULO, modulo = x }).OrderBy(x => x.nome).ToList();
             }
         }
 

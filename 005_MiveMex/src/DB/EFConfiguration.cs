@@ -25,7 +25,11 @@ namespace MiveMex.DB
         /// </summary>
         public static void RegistrarProvedor()
         {
-            var tabela = ((System.Data.DataSet)System.Configuration.ConfigurationManager.GetSection("system.data")).Tables["DbProviderFactories"];
+            // A tabela de provedores é montada uma vez a partir da configuração; a linha do Npgsql
+            // entra na tabela já carregada.
+            System.Data.Common.DbProviderFactories.GetFactoryClasses();
+            var tabela = (System.Data.DataTable)typeof(System.Data.Common.DbProviderFactories)
+                .GetField("_providerTable", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
             lock (tabela)
             {
                 if (tabela.Select("InvariantName = 'Npgsql'").Length == 0)

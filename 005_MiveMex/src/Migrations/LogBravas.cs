@@ -21,7 +21,7 @@ namespace MiveMex.Migrations
                         entrada_data = c.DateTime(nullable: false),
                         saida_data = c.DateTime(nullable: false),
                         permissao_liberacao = c.Boolean(nullable: false),
-                        dispositivo_modulo_id_local = c.String(maxLength: 100),
+                        dispositivo_modulo_id_local = c.Int(),
                     })
                 .PrimaryKey(t => t.id_local)
                 .ForeignKey("dbo.DispositivoModulo", t => t.dispositivo_modulo_id_local)

@@ -64,6 +64,7 @@ namespace MiveMex.Migrations
 
 
             AddColumn("dbo.Grupo", "condominio_id", c => c.Int(nullable: false));
+            AddColumn("dbo.Grupo", "cond", c => c.Int());
 
             // Copies the old cond value into condominio_id. It must run before cond is dropped
             // below.

@@ -10,6 +10,7 @@ namespace MiveMex.Migrations
             // Up fails if two Dispositivo rows already share both tipo_id and serial.
             DropIndex("dbo.Dispositivo", new[] { "tipo_id" });
             CreateIndex("dbo.Dispositivo", new[] { "tipo_id", "serial" }, unique: true, name: "IX_tipo_serial");
+            AddColumn("dbo.DispositivoModulo", "dispositivo_modulo", c => c.Int());
             CreateIndex("dbo.DispositivoModulo", "dispositivo_modulo", unique: true);
         }
         

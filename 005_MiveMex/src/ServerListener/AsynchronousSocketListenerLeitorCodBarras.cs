@@ -1,3 +1,4 @@
+using Integrador.Controller.Nice;
 using MiveMex.Controller;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;

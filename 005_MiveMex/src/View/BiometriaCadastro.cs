@@ -13,6 +13,8 @@ using System.Windows.Forms;
 
 namespace MiveMex.View
 {
+    public delegate void BiometriaCadastrada(IBiometria biometria);
+
     public partial class BiometriaCadastro : Form
     {
         /// <summary>

@@ -13,7 +13,8 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
-using Enumeration;
+using MiveMex.Enumeration;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using MiveMex.Controls;
 using MiveMex.Model;
 using MiveMex.Model.Support;
@@ -21,6 +22,11 @@ using Timer = System.Timers.Timer;
 
 namespace MiveMex.View
 {
+    /// <summary>
+    /// Raised with the saved visitor, or with null after an exit or a deletion.
+    /// </summary>
+    public delegate void VisitanteCadastrado(Visitante visitante);
+
     public partial class CadastroVisitante : Form
     {
         #region Attr
@@ -775,6 +781,64 @@ namespace MiveMex.View
         }
 
         /// <summary>
+        /// Saves the credential of dcDispositivo for the visitor, with the fingerprint captured in
+        /// BiometriaCadastro if any, and returns it. With no type, or with neither a serial nor a
+        /// capture, nothing is saved and null is returned. The credential is valid from now until
+        /// the chosen validity, or the end of today when none is chosen.
+        /// </summary>
+        private Dispositivo SalvarDispositivo(Visitante visitante)
+        {
+            if (dcDispositivo.TipoDispositivo == null || (String.IsNullOrWhiteSpace(dcDispositivo.Serial) && biometria == null))
+                return null;
+
+            int tipo = (int)dcDispositivo.TipoDispositivo.Value;
+            DateTime validade = dtpValidadeData.CustomFormat == " "
+                ? DateTime.Now.Date.AddDays(1).AddSeconds(-1)
+                : dtpValidadeData.Value.Date + (dtpValidadeHora.CustomFormat == " " ? new TimeSpan(23, 59, 59) : dtpValidadeHora.Value.TimeOfDay);
+
+            using (IntegradorDbContext dbContext = new IntegradorDbContext())
+            {
+                Dispositivo dispositivo = Dispositivo == null ? null : dbContext.Dispositivo.FirstOrDefault(x => x.id_local == Dispositivo.id_local);
+                if (dispositivo == null && !String.IsNullOrWhiteSpace(dcDispositivo.Serial))
+                    dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.tipo_id == tipo && x.serial == dcDispositivo.Serial);
+                if (dispositivo == null)
+                {
+                    dispositivo = new Dispositivo { dt_insert = DateTime.Now, pessoa = GlobalVariables.PessoaLogada?.pessoa, condominio_id = GlobalVariables.ID_CONDOMINIO };
+                    dbContext.Dispositivo.Add(dispositivo);
+                }
+                else
+                {
+                    dispositivo.dt_update = DateTime.Now;
+                }
+
+                dispositivo.visitante_id_local = visitante.id_local;
+                dispositivo.visitante_id = visitante.visitante;
+                dispositivo.morador_id_local = null;
+                dispositivo.morador_id = null;
+                dispositivo.tipo_id = tipo;
+                dispositivo.grupo_id = dbContext.VisitanteTipo.Where(x => x.visitante_tipo == visitante.visitante_tipo_id).Select(x => x.grupo).FirstOrDefault();
+                dispositivo.serial = dcDispositivo.Serial;
+                dispositivo.serial_exibicao = dcDispositivo.SerialExibicao;
+                dispositivo.serial_wiegand = dcDispositivo.SerialWiegand;
+                dispositivo.contador = dcDispositivo.Contador;
+                dispositivo.cartao_numero = dcDispositivo.CartaoNumero;
+                if (biometria != null)
+                {
+                    dispositivo.fingerprint1 = biometria.DigitalBytes;
+                    dispositivo.qualidade_fingerprint1 = biometria.Qualidade;
+                    dispositivo.fingerprint_id = biometria.Numero;
+                }
+                dispositivo.dt_inicio = DateTime.Now;
+                dispositivo.dt_fim = validade;
+                dispositivo.ativo = true;
+                dispositivo.sincronizado = false;
+                dbContext.SaveChanges();
+
+                return dispositivo;
+            }
+        }
+
+        /// <summary>
         /// Uses its own context. Any exception is logged and null is returned, so the caller
         /// continues without an occurrence.
         /// </summary>
@@ -1327,7 +1391,7 @@ namespace MiveMex.View
                 {
                     var modulo = dbContext.Modulo.FirstOrDefault(x => x.modulo == moduloId);
 
-                    if (modulo.modelo == (int)ModuloModelo.DIEBOLD_IT402TS)
+                    if (modulo.modelo == (int)ImpressoraModelo.DIEBOLD_IT402TS)
                     {
                         var impressoraDieboldController = new ImpressoraController(new MiveMex.Model.Modulo.ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, ImpressoraModelo.DIEBOLD_IT402TS));
 
@@ -1354,7 +1418,7 @@ namespace MiveMex.View
                         impressoraDieboldController.ImprimirTemplateVisitante(Dispositivo.serial, Visitante.nome, unidadeNome, blocoNome, condominioNome, DateTime.Now);
                         impressoraDieboldController.Desconectar();
                     }
-                    else if (modulo.modelo == (int)ModuloModelo.ELGIN_I9)
+                    else if (modulo.modelo == (int)ImpressoraModelo.ELGIN_I9)
                     {
                         var impressoraElginI9 = new ImpressoraElginI9Controller(new ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, ImpressoraModelo.ELGIN_I9));
 
@@ -1366,10 +1430,11 @@ namespace MiveMex.View
                         // Security.Encrypt; the other models print the serial as stored.
                         var serialEncrypted = Security.Encrypt(Dispositivo.serial, false);
 
-                        impressoraElginI9.ImprimirTemplateVisitanteQRCode(serialEncrypted, condominioNome, Visitante.nome, Dispositivo.dt_fim);
+                        impressoraElginI9.ImprimirTemplateVisitanteQRCode(serialEncrypted, condominioNome, Visitante.nome, Dispositivo.dt_fim,
+                            cbTipo.Text, itemSelecionado?.nome, GlobalVariables.PessoaLogada?.nome, GlobalVariables.VERSAO, Integrador.GlobalVariables.SISTEMA_NOME);
                         impressoraElginI9.Desconectar();
                     }
-                    else if (modulo.modelo == (int)ModuloModelo.CONTROL_ID)
+                    else if (modulo.modelo == (int)ImpressoraModelo.PRINT_ID)
                     {
                         var impressoraControlIdController = new ImpressoraControlIdController(new MiveMex.Model.Modulo.ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, ImpressoraModelo.PRINT_ID));
                         impressoraControlIdController.Conectar();

@@ -7,6 +7,7 @@ using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
 
 namespace MiveMex.View
 {

@@ -2,12 +2,10 @@ using ControliD;
 using MiveMex.Controller;
 using MiveMex.Controller.ControlId;
 using MiveMex.Controller.Virdi;
-using MiveMex.Controllers;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Model;
 using MiveMex.Model.Modulo;
-using MiveMex.Model.Modulo.Guarita;
 using MiveMex.Properties;
 using MiveMex.Support;
 using MiveMexLibrary;
@@ -25,6 +23,9 @@ using System.Threading.Tasks;
 using System.Data.SqlClient;
 using MessagingToolkit.QRCode.Codec;
 using MiveMex.Controller.Hikvision;
+using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using CatracaController = Integrador.Controller.CatracaController;
+using GuaritaController = Integrador.Controller.Nice.GuaritaController;
 
 namespace MiveMex.View
 {
@@ -77,7 +78,7 @@ namespace MiveMex.View
         bool iDBioConectado = false;
 
 
-        public event Model.DispositivoCadastrado DispositivoCadastrado;
+        public event Integrador.DispositivoCadastrado DispositivoCadastrado;
 
 
         CIDBio idbio = new CIDBio();
@@ -142,7 +143,7 @@ namespace MiveMex.View
             {
                 foreach (GuaritaController guar in GlobalVariables.listGuaritaController)
                 {
-                    guar.EventoDispositivoNaoCadastrado += GuaritaController_EventoDispositivoNaoCadastrado;
+                    guar.EventoDispositivoNaoCadastradoGuarita += GuaritaController_EventoDispositivoNaoCadastrado;
                 }
             }
 
@@ -1262,7 +1263,7 @@ namespace MiveMex.View
             {
                 foreach (GuaritaController guar in GlobalVariables.listGuaritaController)
                 {
-                    guar.EventoDispositivoNaoCadastrado -= GuaritaController_EventoDispositivoNaoCadastrado;
+                    guar.EventoDispositivoNaoCadastradoGuarita -= GuaritaController_EventoDispositivoNaoCadastrado;
                 }
             }
         }
@@ -1411,6 +1412,134 @@ namespace MiveMex.View
             LimparCapturaDigitais();
             LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Cancelamento de captura de biometria: Timeout", DateTime.Now);
             MessageBox.Show("O terminal biométrico não conseguiu identificar uma biometria, tente novamente.", "Atenção", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+        }
+
+        /// <summary>
+        /// Saves the credential of the resident (the selected one, the device's owner or the one
+        /// picked in cbMorador) with its group, type, serial and, for biometrics, the captured print
+        /// in the chosen finger slot. The integration loop writes it to the devices.
+        /// </summary>
+        private void btSalvar_Click(object sender, EventArgs e)
+        {
+            int? moradorIdLocal = moradorSelecionado?.id_local ?? dispositivo?.morador_id_local ?? (int?)cbMorador.SelectedValue;
+            if (moradorIdLocal == null || cbGrupo.SelectedValue == null || (int)cbGrupo.SelectedValue == 0 || dcDispositivo.TipoDispositivo == null)
+            {
+                MessageBox.Show("Preencha os campos obrigatórios", "Não foi possível salvar", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            int tipo = (int)dcDispositivo.TipoDispositivo.Value;
+            bool biometria = dcDispositivo.TipoDispositivo == Enumeration.TipoDispositivo.BIOMETRIA;
+            if (!biometria && String.IsNullOrWhiteSpace(dcDispositivo.Serial))
+            {
+                MessageBox.Show("Informe o serial (número) do dispositivo", "Não foi possível salvar", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            if (dcDispositivo.TipoDispositivo == Enumeration.TipoDispositivo.CONTROLE_TX && String.IsNullOrWhiteSpace(dcDispositivo.Contador))
+            {
+                MessageBox.Show("Informe o contador do dispositivo", "Não foi possível salvar", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            if (biometria && dispositivo == null && biometria1 == null)
+            {
+                MessageBox.Show("Capture a digital", "Não foi possível salvar", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            using (IntegradorDbContext db = new IntegradorDbContext())
+            {
+                var morador = db.Morador.First(x => x.id_local == moradorIdLocal);
+                int idLocalAtual = dispositivo == null ? 0 : dispositivo.id_local;
+                if (!biometria && db.Dispositivo.Any(x => x.ativo && x.tipo_id == tipo && x.serial == dcDispositivo.Serial && x.id_local != idLocalAtual))
+                {
+                    MessageBox.Show("Dispositivo já cadastrado", "Não foi possível salvar", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+
+                var disp = db.Dispositivo.FirstOrDefault(x => x.id_local == idLocalAtual);
+                if (disp == null)
+                {
+                    disp = new Dispositivo { ativo = true, dt_insert = DateTime.Now, pessoa = GlobalVariables.PessoaLogada?.pessoa, condominio_id = morador.condominio_id };
+                    db.Dispositivo.Add(disp);
+                }
+                else
+                {
+                    disp.dt_update = DateTime.Now;
+                }
+
+                disp.morador_id_local = morador.id_local;
+                disp.morador_id = morador.morador;
+                disp.unidade_id = morador.unidade_id;
+                disp.tipo_id = tipo;
+                disp.grupo_id = (int)cbGrupo.SelectedValue;
+                disp.serial = dcDispositivo.Serial;
+                disp.serial_exibicao = dcDispositivo.SerialExibicao;
+                disp.serial_wiegand = dcDispositivo.SerialWiegand;
+                disp.contador = dcDispositivo.Contador;
+                if (biometria && biometria1 != null)
+                {
+                    // Index 0 of cbDigitalNum is finger 1 (fingerprint1), index 1 finger 2.
+                    disp.fingerprint_id = cbDigitalNum.SelectedIndex + 1;
+                    if (disp.fingerprint_id == 2)
+                    {
+                        disp.fingerprint2 = biometria1.DigitalBytes;
+                        disp.qualidade_fingerprint2 = biometria1.Qualidade;
+                    }
+                    else
+                    {
+                        disp.fingerprint1 = biometria1.DigitalBytes;
+                        disp.qualidade_fingerprint1 = biometria1.Qualidade;
+                    }
+                }
+                disp.sincronizado = false;
+                db.SaveChanges();
+                dispositivo = disp;
+            }
+
+            if (biometria && moradorSelecionado != null)
+                SalvarArquivos();
+
+            DispositivoCadastrado?.Invoke(dispositivo);
+            Close();
+        }
+
+        /// <summary>
+        /// The "apagar" button of a stored print clears that finger slot of the biometric device.
+        /// </summary>
+        private void dgvBiometrias_CellClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.RowIndex < 0 || dgvBiometrias.Columns[e.ColumnIndex].Name != "apagar")
+                return;
+            if (MessageBox.Show("Apagar esta digital?", "Atenção", MessageBoxButtons.YesNo) != DialogResult.Yes)
+                return;
+
+            int numero = listaBiometrias[e.RowIndex].Numero;
+            using (IntegradorDbContext db = new IntegradorDbContext())
+            {
+                var disp = dispositivo != null
+                    ? db.Dispositivo.FirstOrDefault(x => x.id_local == dispositivo.id_local)
+                    : db.Dispositivo.FirstOrDefault(x => x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == 5 && x.ativo);
+                if (disp == null)
+                    return;
+
+                if (numero == 1)
+                {
+                    disp.fingerprint1 = null;
+                    disp.qualidade_fingerprint1 = null;
+                }
+                else
+                {
+                    disp.fingerprint2 = null;
+                    disp.qualidade_fingerprint2 = null;
+                }
+                disp.sincronizado = false;
+                disp.dt_update = DateTime.Now;
+                db.SaveChanges();
+                if (dispositivo != null)
+                    dispositivo = disp;
+            }
+
+            CarregarBiometrias();
         }
 
         public static int ReadComboSelectedIndex(ComboBox combo)

@@ -506,6 +506,34 @@ namespace MiveMex.View
             }
         }
 
+        /// <summary>
+        /// The "apagar" button of a device row deactivates that device, after confirmation, and
+        /// reloads the lists.
+        /// </summary>
+        private void dgvDispositivos_CellClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.RowIndex < 0 || dgvDispositivos.Columns[e.ColumnIndex].Name != "apagar")
+                return;
+            if (MessageBox.Show("Excluir este dispositivo?", "Atenção", MessageBoxButtons.YesNo) != DialogResult.Yes)
+                return;
+
+            int idLocalDispositivo = listaDispositivos.ElementAt(e.RowIndex).id_local;
+            using (IntegradorDbContext dbContext = new IntegradorDbContext())
+            {
+                var dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == idLocalDispositivo);
+                if (dispositivo == null)
+                    return;
+
+                dispositivo.ativo = false;
+                dispositivo.pessoa_exclusao = GlobalVariables.PessoaLogada?.pessoa;
+                dispositivo.dt_update = DateTime.Now;
+                dispositivo.sincronizado = false;
+                dbContext.SaveChanges();
+            }
+
+            CarregarMoradoresVeiculos();
+        }
+
         private void fcFoto_FotoCapturada(string caminhoFoto)
         {
             if (moradorSelecionado == null) return;

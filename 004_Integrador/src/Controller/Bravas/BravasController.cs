@@ -6,7 +6,7 @@ using MiveMex.Enumeration;
 using MiveMex.Model;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using MiveMex.WSAcesso;
 using MiveMexLibrary.Model;
 using System;

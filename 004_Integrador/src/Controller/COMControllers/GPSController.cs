@@ -2,7 +2,7 @@ using MiveMex.Support.Config;
 using System;
 using System.Threading.Tasks;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using MiveMex.Enumeration;
 using MiveMex.WSAcesso;
 

@@ -10,6 +10,7 @@ using System.IO;
 
 namespace Integrador.Controller.Hikvision
 {
+    using Enumeration = MiveMex.Enumeration;
     /// <summary>
     /// Wraps the native FPModule SDK for one USB reader. Its image, bmp and status fields are
     /// shared between public calls and the SDK message callback.

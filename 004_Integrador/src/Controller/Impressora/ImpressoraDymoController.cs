@@ -275,7 +275,7 @@ namespace Integrador.Controller.Impressora
                 // Checking before printing turns a missing native DLL into a clear log message,
                 // not a failure deep in the SDK. A failed check is not cached, so it is tried
                 // again on the next print.
-                SkiaSharp.SkiaSharpVersion.CheckNativeLibraryCompatible(throwOnError: true);
+                SkiaSharp.SkiaSharpVersion.CheckNativeLibraryCompatible(true);
                 skiaSharpCarregado = true;
                 return true;
             }

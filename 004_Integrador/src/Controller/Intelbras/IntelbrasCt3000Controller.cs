@@ -25,7 +25,7 @@ using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
-using Dispositivo = MiveMex.DB.Model.Dispositivo;
+using Dispositivo = Integrador.Sincronismo.Models.Dispositivo;
 using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller.Intelbras

@@ -9,7 +9,7 @@ using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using MiveMex.Support;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using MiveMex.WSAcesso;
 using MiveMexLibrary;
 using System;
@@ -1365,7 +1365,7 @@ namespace Integrador.Controller.Nice
                 LogManager.Add(guarita, LogTipo.Erro, $"{exc.Message} ----- {exc.StackTrace}", DateTime.Now);
             }
         }
-        public bool cadastrar(string acao, byte tipoDispositivo, string serial, string contador, int unidade, int bloco, int grupo, string receptor, string identificacao, byte marcaVeiculo, byte corVeiculo, string placaVeiculo, ref WaitManager waitManager)
+        public bool cadastrar(string acao, byte tipoDispositivo, string serial, string contador, int unidade, int bloco, int permissao, string receptor, string identificacao, byte marca, byte cor, string placa, ref WaitManager waitManager)
         {
             this.waitManager = waitManager;
             byte[] array = new byte[39];
@@ -1444,7 +1444,7 @@ namespace Integrador.Controller.Nice
                 // The block number is stored zero-based in the frame, so block 1 is sent as 0.
                 bloco -= 1;
                 array[8] = (byte)bloco;
-                array[9] = (byte)grupo;
+                array[9] = (byte)permissao;
 
                 // Each 'S' in the receptor string sets one bit, with the first character as bit 0.
                 // Example: "SNSN" gives 0b0101, which is 5. Only the first 8 characters fit into
@@ -1474,17 +1474,17 @@ namespace Integrador.Controller.Nice
                 }
                 array[29] = 0x00;
 
-                array[30] = marcaVeiculo;
-                array[31] = corVeiculo;
+                array[30] = marca;
+                array[31] = cor;
                 // The plate is stored in 7 bytes with dashes removed and padded with spaces.
                 // Example: "ABC-1234" becomes "ABC1234".
-                if (placaVeiculo != null)
-                    placaVeiculo = placaVeiculo.Replace("-", "");
+                if (placa != null)
+                    placa = placa.Replace("-", "");
                 for (int i = 0; i < 7; i++)
                 {
-                    if (placaVeiculo != null && i < placaVeiculo.Length)
+                    if (placa != null && i < placa.Length)
                     {
-                        array[32 + i] = (byte)placaVeiculo[i];
+                        array[32 + i] = (byte)placa[i];
                     }
                     else
                     {

@@ -454,7 +454,7 @@ namespace Integrador.View.Control
                     bdSerial.IsEnabled = true;
                     break;
                 case (int)TipoDispositivo.PLACA:
-                    var win = Window.GetWindow(this) as View.NovoVisitante;
+                    var win = Window.GetWindow(this) as NovoVisitante;
                     bdSerial.Visibility = Visibility.Visible;
                     bdSerial.IsEnabled = false;
                     // The plate is taken from the bound PlacaText, or from the parent window's
@@ -670,7 +670,7 @@ namespace Integrador.View.Control
             catch (Exception ex)
             {
                 LogManager.Add(null, LogTipo.EXCECAO, "Ocorreu um erro ao salvar biometria: " + ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
-                Integrador.View.Component.MessageBoxPersonalizada.Show(Window.GetWindow(this), "Ocorreu um erro ao salvar biometria", "Erro", "error", "OK");
+                MessageBoxPersonalizada.Show(Window.GetWindow(this), "Ocorreu um erro ao salvar biometria", "Erro", "error", "OK");
                 return null;
             }
         }
@@ -744,7 +744,7 @@ namespace Integrador.View.Control
                     Ocorrencia oco = OcorrenciaController.GetOcorrenciaAbertaVisitante(_vis.id_local);
                     MiveMex.DB.Model.Dispositivo disp = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == dispIdLocal);
                     VisitanteTipo visTipo = dbContext.VisitanteTipo.FirstOrDefault(x => x.visitante_tipo == _vis.visitante_tipo_id);
-                    View.NovoVisitante win = Window.GetWindow(this) as View.NovoVisitante;
+                    NovoVisitante win = Window.GetWindow(this) as NovoVisitante;
 
                     if (modulo.modelo == (int)ImpressoraModelo.ARGOX)
                     {
@@ -1025,7 +1025,7 @@ namespace Integrador.View.Control
             if (disp == null)
                 return;
 
-            var win = new View.Component.DetalheErroDispositivo(disp.IdLocal, true);
+            var win = new DetalheErroDispositivo(disp.IdLocal, true);
             win.Owner = Window.GetWindow(this);
             win.ShowDialog();
         }
@@ -1073,15 +1073,15 @@ namespace Integrador.View.Control
                 if (cbTipoEntrada?.SelectedValue != null && (cbTipoDispositivo?.SelectedValue == null || tipo == 0))
                     return null;
 
-                var win = Window.GetWindow(this) as View.NovoVisitante;
+                var win = Window.GetWindow(this) as NovoVisitante;
 
                 using (IntegradorDbContext dbContext = new IntegradorDbContext())
                 {
-                    // GetSerialFinal converts the typed serial according to the device type, both
+                    // Utility.Dispositivo.GetSerial converts the typed serial according to the device type, both
                     // equipment manufacturers and the entry method. It dereferences both
                     // manufacturer values, so they must be set through SetEquipamentoFabricante
                     // and SetCadastradoraFabricante before a save.
-                    var serial = Utility.Dispositivo.GetSerialFinal((TipoDispositivo)(byte)tipo, GetSerial(),
+                    var serial = Utility.Dispositivo.GetSerial((TipoDispositivo)(byte)tipo, GetSerial(),
                         equipamentoFabricante.Value, cadastradoraFabricante.Value, (MetodoEntradaDispositivo)tipoEntrada);
 
                     string serialWiegand = null;
@@ -1232,7 +1232,7 @@ namespace Integrador.View.Control
         {
             if (_mode == ModeScreen.Visualizacao)
             {
-                var win = Window.GetWindow(this) as View.NovoVisitante;
+                var win = Window.GetWindow(this) as NovoVisitante;
 
                 if (_vis != null && _vis.VisitaEmAberto() && _aut == null)
                 {
@@ -1343,7 +1343,7 @@ namespace Integrador.View.Control
 
                 if (dispositivos.Any(x => x.tipo_id == (int)TipoDispositivo.QR_CODE))
                 {
-                    var winQr = new View.Component.NovoQrJanela(dispositivos.FirstOrDefault(x => x.tipo_id == (int)TipoDispositivo.QR_CODE)
+                    var winQr = new NovoQrJanela(dispositivos.FirstOrDefault(x => x.tipo_id == (int)TipoDispositivo.QR_CODE)
                         .id_local);
                     winQr.ucCadastroQr.Imprimir += ImprimirVisitante;
                     winQr.Owner = Window.GetWindow(this);
@@ -1413,7 +1413,7 @@ namespace Integrador.View.Control
             if (tipo == (int)TipoDispositivo.PLACA &&
                 string.IsNullOrEmpty(tbSerial.Text.Replace(" ", "").Replace("-", "")))
             {
-                (Window.GetWindow(this) as View.NovoVisitante).MostrarMensagemErroPlaca();
+                (Window.GetWindow(this) as NovoVisitante).MostrarMensagemErroPlaca();
                 return false;
             }
 
@@ -1431,7 +1431,7 @@ namespace Integrador.View.Control
             // A final serial is computed only when both manufacturers and an entry method are
             // known. QR codes are skipped because they have no typed serial.
             if (equipamentoFabricante != null && cadastradoraFabricante != null && metodoEntrada != 0 && tipo != (int)TipoDispositivo.QR_CODE)
-                serialFinal = Integrador.Utility.Dispositivo.GetSerialFinal((TipoDispositivo)(byte)tipo, GetSerial(),
+                serialFinal = Integrador.Utility.Dispositivo.GetSerial((TipoDispositivo)(byte)tipo, GetSerial(),
                         equipamentoFabricante.Value, cadastradoraFabricante.Value,
                         (MetodoEntradaDispositivo)metodoEntrada);
 

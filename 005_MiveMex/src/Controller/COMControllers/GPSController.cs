@@ -1,6 +1,6 @@
 using MiveMex.Support;
 using MiveMex.Support.Config;
-using MiveMex.Support.Extension;
+using Integrador.Utility.Extension;
 using System;
 using System.Threading.Tasks;
 

@@ -1,4 +1,4 @@
-using Enumeration;
+using MiveMex.Enumeration;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
@@ -1363,7 +1363,7 @@ namespace MiveMex.Controller.ControlId
                 {
                     // The module row is found by IP, port text and type, the same way
                     // VerificarServidor matches by IP and port.
-                    int moduloId = dbContext.Modulo.Where(x => x.ip == controladora.Ip && x.porta.ToString() == controladora.Porta && x.modulo_tipo_id == controladora.Tipo).FirstOrDefault().modulo;
+                    int moduloId = dbContext.Modulo.Where(x => x.ip == controladora.Ip && x.porta.ToString() == controladora.Porta && x.modulo_tipo_id == (int)controladora.Tipo).FirstOrDefault().modulo;
                     repo.AtualizarDispositivoModulo(dispositivoIdLocal, moduloId, comando, sucesso, (int?)erroId, erroMensagem, marcarErro);
                 }
             }
@@ -1411,7 +1411,7 @@ namespace MiveMex.Controller.ControlId
                     {
                         long? userid = dbContext.MoradorModulo.Where(x => x.morador_id_local == dispositivo.morador_id_local && x.visitante_id_local == dispositivo.visitante_id_local).Select(x => Int64.Parse(x.userid)).FirstOrDefault();
 
-                        DestroyUser(new User() { id = userid }, null, ref waitManager);
+                        DestroyUser(new User() { id = (long)userid }, null, ref waitManager);
                     }
                 }
             }

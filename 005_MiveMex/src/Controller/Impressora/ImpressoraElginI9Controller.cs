@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using CIDPrinter;
-using MiveMexLibrary.Model.Entity.Visitantes;
 using MiveMex.Model.Modulo;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
@@ -171,7 +169,7 @@ namespace MiveMex.Controller.Impressora
                 // pass stops partway, with only a log entry.
                 visitanteNome = visitanteNome.ToUpper().Trim();
 
-                visitanteNome = Util.GerarIdentificador(visitanteNome);
+                visitanteNome = Integrador.Utility.Dispositivo.GerarIdentificador(visitanteNome);
                 ImpressaoTexto(Util.NormalizeString(tipoVisitante.ToString() + ": " + visitanteNome), 1, 0, (int)ImpressoraElginI9Controller.Tamanho.ALTURA_LARGURA_X1);
                 AvancaPapel(1);
                 // Without a destination the site name is printed as the destination.

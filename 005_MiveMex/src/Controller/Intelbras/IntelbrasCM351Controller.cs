@@ -144,11 +144,11 @@ namespace MiveMex.Controller.Intelbras
 
                     ret = fpInstance.Finalize();
 
-                    LogManager.Add(null, Model.Enumeration.LogTipo.INFORMACAO, "Leitor desconectado");
+                    LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Leitor desconectado");
                 }
                 else
                 {
-                    LogManager.Add(null, Model.Enumeration.LogTipo.INFORMACAO, "Falha ao desconectar leitor: " + ret.ToString());
+                    LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Falha ao desconectar leitor: " + ret.ToString());
                 }
             });
             
@@ -190,7 +190,7 @@ namespace MiveMex.Controller.Intelbras
             }
             catch (Exception exc)
             {
-                LogManager.Add(null, Model.Enumeration.LogTipo.EXCECAO, "Erro ao capturar digitais: " + exc.Message + "------" + exc.StackTrace);
+                LogManager.Add(null, Enumeration.LogTipo.EXCECAO, "Erro ao capturar digitais: " + exc.Message + "------" + exc.StackTrace);
             }
         }
 

@@ -295,7 +295,7 @@ namespace MiveMex.Controller.Intelbras
                 // passed on.
                 int dispositivoId = context.Modulo.Where(x => x.ip == camera.Ip
                                                                 && x.porta.ToString() == camera.Porta
-                                                                    && x.modulo_tipo_id == camera.Tipo).Select(x => x.modulo).FirstOrDefault();
+                                                                    && x.modulo_tipo_id == (int)camera.Tipo).Select(x => x.modulo).FirstOrDefault();
 
                 ddRepo.AtualizarDispositivoModulo(dispositivoIdLocal, dispositivoId, comando, sucesso);
             }
@@ -503,7 +503,7 @@ namespace MiveMex.Controller.Intelbras
                                         LogManager.AddErroPassagem(camera, Enumeration.LogTipo.ERRO, "T:" + ((int)Enumeration.TipoDispositivo.VEICULO).ToString() + " D:" + evento.PlateNumber + " R:1 S:1");
                                     }
 
-                                    Modulo modulo = null;
+                                    DB.Model.Modulo modulo = null;
                                     // The module is looked up by IP, port and active flag; if none
                                     // matches, modulo is null and the event record throws into the
                                     // catch below.

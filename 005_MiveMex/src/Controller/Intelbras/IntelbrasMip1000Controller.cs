@@ -407,17 +407,17 @@ namespace MiveMex.Controller.Intelbras
                             // rendered as dash-separated hex by BitConverter.ToString.
                             Usuario user = new Usuario();
                             user.id = BitConverter.ToInt32(Util.GetSubArray(frame, 22, 25), 0);
-                            user.cpf = BitConverter.ToString(Util.GetSubArray(frame, 26, 31).Reverse().ToArray(), 0);
-                            user.rg = BitConverter.ToString(Util.GetSubArray(frame, 32, 35).Reverse().ToArray(), 0);
+                            user.cpf = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 26, 31)).ToArray(), 0);
+                            user.rg = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 32, 35)).ToArray(), 0);
                             user.nivelAcesso = frame[36];
                             user.statusUser = frame[37] == 0;
                             user.nome = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 38, 71)).Replace("\0", "");
                             user.email = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 72, 105));
-                            user.telRes = BitConverter.ToString(Util.GetSubArray(frame, 106, 110).Reverse().ToArray(), 0);
-                            user.telResC = Util.GetSubArray(frame, 111, 113).Reverse().ToArray();
-                            user.telCel = BitConverter.ToString(Util.GetSubArray(frame, 114, 119).Reverse().ToArray(), 0);
-                            user.telCelC = Util.GetSubArray(frame, 120, 122).Reverse().ToArray();
-                            user.senhaUsuario = BitConverter.ToString(Util.GetSubArray(frame, 123, 124).Reverse().ToArray(), 0);
+                            user.telRes = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 106, 110)).ToArray(), 0);
+                            user.telResC = Enumerable.Reverse(Util.GetSubArray(frame, 111, 113)).ToArray();
+                            user.telCel = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 114, 119)).ToArray(), 0);
+                            user.telCelC = Enumerable.Reverse(Util.GetSubArray(frame, 120, 122)).ToArray();
+                            user.senhaUsuario = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 123, 124)).ToArray(), 0);
                             // A zero year byte means no date. The byte is used directly as the
                             // year, unlike event dates, which add 2000.
                             if (frame[127] != 0)
@@ -425,10 +425,10 @@ namespace MiveMex.Controller.Intelbras
                                 user.data = new DateTime(frame[127], frame[126], frame[125], frame[128], frame[129], frame[130]);
                             }
                             user.apto = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 131, 135));
-                            user.aptoC = Util.GetSubArray(frame, 136, 136).Reverse().ToArray();
+                            user.aptoC = Enumerable.Reverse(Util.GetSubArray(frame, 136, 136)).ToArray();
                             user.loginMenu = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 137, 146));
                             user.senhaMenu = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 147, 152));
-                            user.dispositivosLiberados = Util.GetSubArray(frame, 153, 156).Reverse().ToArray();
+                            user.dispositivosLiberados = Enumerable.Reverse(Util.GetSubArray(frame, 153, 156)).ToArray();
                             user.bloco = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 157, 161));
                             user.categoria = frame[162];
                             user.diasSemana = frame[163];
@@ -448,8 +448,8 @@ namespace MiveMex.Controller.Intelbras
                             {
                                 user.horaFinal = new TimeSpan(frame[173], frame[174], frame[175]);
                             }
-                            user.rgComplemento = BitConverter.ToString(Util.GetSubArray(frame, 176, 179).Reverse().ToArray(), 0);
-                            user.senhaSecundaria = BitConverter.ToString(Util.GetSubArray(frame, 180, 183).Reverse().ToArray(), 0);
+                            user.rgComplemento = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 176, 179)).ToArray(), 0);
+                            user.senhaSecundaria = BitConverter.ToString(Enumerable.Reverse(Util.GetSubArray(frame, 180, 183)).ToArray(), 0);
                             listUsuario.Add(user);
                             // Sequential read. contador starts at 1 and each success asks for the
                             // next id while contador <= count + 1. With 3 users, ids 1, 2, 3 and 4
@@ -604,7 +604,7 @@ namespace MiveMex.Controller.Intelbras
                             {
                                 rf.data = new DateTime(frame[37], frame[36], frame[35], frame[38], frame[39], frame[40]);
                             }
-                            rf.timestamp = BitConverter.ToInt32(Util.GetSubArray(frame, 41, 44).Reverse().ToArray(), 0);
+                            rf.timestamp = BitConverter.ToInt32(Enumerable.Reverse(Util.GetSubArray(frame, 41, 44)).ToArray(), 0);
                             rf.bateriaBaixa = frame[45] == 1;
                             rf.modeloVeiculo = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 46, 63));
                             rf.marcaVeiculo = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 64, 81));
@@ -691,7 +691,7 @@ namespace MiveMex.Controller.Intelbras
 
                         // Unlike the other counts, this total is read big-endian (reversed) from
                         // offset 23.
-                        int total = BitConverter.ToInt32(Util.GetSubArray(frame, 23, 26).Reverse().ToArray(), 0);
+                        int total = BitConverter.ToInt32(Enumerable.Reverse(Util.GetSubArray(frame, 23, 26)).ToArray(), 0);
                         LogManager.Add(this.GetMip1000(), LogTipo.INFORMACAO, "O dispositivo tem um total de " + total + " Eventos");
                     }
                     break;
@@ -729,7 +729,7 @@ namespace MiveMex.Controller.Intelbras
                         e.rgComplemento = System.Text.Encoding.ASCII.GetString(Util.GetSubArray(frame, 164, 167)).Replace("\0", "");
                         // The serial is the four code bytes reversed and written as lowercase hex
                         // with no separators.
-                        e.codigo = String.Join("", Util.GetSubArray(frame, 168, 171).Reverse().ToArray().Select(x => x.ToString("x2")));
+                        e.codigo = String.Join("", Enumerable.Reverse(Util.GetSubArray(frame, 168, 171)).ToArray().Select(x => x.ToString("x2")));
                         e.timestamp = BitConverter.ToInt32(Util.GetSubArray(frame, 172, 175), 0);
                         e.bateriaBaixa = frame[176];
                         e.leitorEscravo = frame[177];
@@ -739,7 +739,7 @@ namespace MiveMex.Controller.Intelbras
                         {
                             LogManager.Add(intelbrasMip1000, LogTipo.INFORMACAO, "Evento com id " + e.id + ", tipo " + e.tipoEvento + " e serial " + e.codigo);
                             int? idQuaviTix = null;
-                            EventoController.Add(idQuaviTix, e.tipoEvento, GetTipoDispositivo(e.tipoRecurso), e.codigo, intelbrasMip1000.ModuloId, 1, VDS.Common.Enum.TipoEventoDispositivo.CTW, e.idDispositivo, e.data ?? DateTime.Now, true, intelbrasMip1000);
+                            EventoController.Add(idQuaviTix, e.tipoEvento, GetTipoDispositivo(e.tipoRecurso), e.codigo, intelbrasMip1000.ModuloId, 1, "CTW", e.idDispositivo, e.data ?? DateTime.Now, true, intelbrasMip1000);
                         }
 
                         // Advancing the counter makes the polling loop ask for the next event id.
@@ -853,11 +853,11 @@ namespace MiveMex.Controller.Intelbras
 
             using (var dbIntegrador = new IntegradorDbContext())
             {
-                int moduloId = dbIntegrador.Modulo.Where(x => x.ip == this.intelbrasMip1000.Ip && x.porta.ToString() == this.intelbrasMip1000.Porta && x.modulo_tipo_id == this.intelbrasMip1000.Tipo).Select(x => x.modulo).FirstOrDefault();
+                int moduloId = dbIntegrador.Modulo.Where(x => x.ip == this.intelbrasMip1000.Ip && x.porta.ToString() == this.intelbrasMip1000.Porta && x.modulo_tipo_id == (int)this.intelbrasMip1000.Tipo).Select(x => x.modulo).FirstOrDefault();
 
                 using (var dispositivoModuloRepository = new DispositivoModuloRepository(dbIntegrador))
                 {
-                    dispositivoModuloRepository.AtualizarDispositivoModulo(dispositivoIdLocal, moduloId, comando, sucesso, equipamentoDispositivoId: idEquipamento);
+                    dispositivoModuloRepository.AtualizarDispositivoModulo(dispositivoIdLocal, moduloId, comando, sucesso, idEquipamento: idEquipamento);
                 }
 
                 if (sucesso)
@@ -1044,7 +1044,7 @@ namespace MiveMex.Controller.Intelbras
             string arrayControle = null;
             if (arrayCodigo != null)
             {
-                arrayControle = String.Join("", Util.GetSubArray(arrayCodigo, 0, 3).Reverse().ToArray().Select(x => x.ToString("x2")));
+                arrayControle = String.Join("", Enumerable.Reverse(Util.GetSubArray(arrayCodigo, 0, 3)).ToArray().Select(x => x.ToString("x2")));
                 arrayCodigo = null;
             }
             return arrayControle;

@@ -1,4 +1,3 @@
-using MiveMex.Resx;
 using MiveMex.Support;
 using MiveMex.View;
 using System.Windows.Forms;

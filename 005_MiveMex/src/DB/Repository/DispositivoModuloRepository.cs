@@ -23,7 +23,7 @@ namespace MiveMex.DB.Repository
             // own.
             using (var dbContext = new IntegradorDbContext())
             {
-                var dispositivoModulo = dbContext.DispositivoModulo.FirstOrDefault(x => x.dispositivo_id_local == dispositivoIdLocal && x.modulo_id == moduloId && x.status == (int)DB.Model.Enumeration.DispositivoModuloStatus.PENDENTE);
+                var dispositivoModulo = dbContext.DispositivoModulo.FirstOrDefault(x => x.dispositivo_id_local == dispositivoIdLocal && x.modulo_id == moduloId && x.status == (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE);
 
                 if (dispositivoModulo != null)
                 {
@@ -33,10 +33,10 @@ namespace MiveMex.DB.Repository
                     // only on the call after the count reaches the maximum. With a maximum of 3,
                     // the fourth failure is the one that sets ERRO.
                     dispositivoModulo.status = sucesso
-                                               ? (int)DB.Model.Enumeration.DispositivoModuloStatus.PROCESSADO
+                                               ? (int)MiveMex.Enumeration.DispositivoModuloStatus.PROCESSADO
                                                : (dispositivoModulo.numero_tentativas >= GlobalVariables.MaxTentativasEscritaDispositivo)
-                                                   ? (int)DB.Model.Enumeration.DispositivoModuloStatus.ERRO
-                                                   : (int)DB.Model.Enumeration.DispositivoModuloStatus.PENDENTE;
+                                                   ? (int)MiveMex.Enumeration.DispositivoModuloStatus.ERRO
+                                                   : (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE;
 
                     if (sucesso)
                     {
@@ -48,7 +48,7 @@ namespace MiveMex.DB.Repository
                     else if (marcarErro)
                     {
                         // marcarErro overrides the retry rule and does not touch the retry count.
-                        dispositivoModulo.status = (int)DB.Model.Enumeration.DispositivoModuloStatus.ERRO;
+                        dispositivoModulo.status = (int)MiveMex.Enumeration.DispositivoModuloStatus.ERRO;
                     }
                     else if (dispositivoModulo.numero_tentativas < GlobalVariables.MaxTentativasEscritaDispositivo)
                     {
@@ -107,7 +107,7 @@ namespace MiveMex.DB.Repository
                 // device matches only when its pending entry's last operation is "D". With no
                 // match, 0 is passed on below.
                 int disp = dbContext.Dispositivo.WhereCondominioId(condominioId, condPaiId, null)
-                    .Where(x => ((x.tipo_id == tipoId && x.serial.ToUpper() == serial.ToUpper()) || (x.tipo_id == tipoId && x.serial.ToUpper() == serialHex.ToUpper()) || (x.tipo_id == 5 && x.grupo.equipamento_fabricante == 2 && dbContext.MoradorModulo.Where(y => y.morador_id_local == x.morador_id_local).Select(y => y.userid).FirstOrDefault() == serialLong.ToString()) || (x.tipo_id == 7 && serial.ToUpper() == x.senha.ToUpper())) && dbContext.DispositivoModulo.Any(dispMod => dispMod.dispositivo_id_local == x.id_local && dispMod.modulo_id == moduloId && dispMod.status == (int)DB.Model.Enumeration.DispositivoModuloStatus.PENDENTE && (x.ativo || dispMod.ultima_operacao == "D"))).Select(x => x.id_local).FirstOrDefault();
+                    .Where(x => ((x.tipo_id == tipoId && x.serial.ToUpper() == serial.ToUpper()) || (x.tipo_id == tipoId && x.serial.ToUpper() == serialHex.ToUpper()) || (x.tipo_id == 5 && x.grupo.equipamento_fabricante == 2 && dbContext.MoradorModulo.Where(y => y.morador_id_local == x.morador_id_local).Select(y => y.userid).FirstOrDefault() == serialLong.ToString()) || (x.tipo_id == 7 && serial.ToUpper() == x.senha.ToUpper())) && dbContext.DispositivoModulo.Any(dispMod => dispMod.dispositivo_id_local == x.id_local && dispMod.modulo_id == moduloId && dispMod.status == (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE && (x.ativo || dispMod.ultima_operacao == "D"))).Select(x => x.id_local).FirstOrDefault();
                 AtualizarDispositivoModulo(disp, moduloId, comando, sucesso, erroId, erroMensagem, marcarErro);
             }
         }
@@ -158,7 +158,7 @@ namespace MiveMex.DB.Repository
                 }
                 else
                 {
-                    dispositivoModulo.status = (int)DB.Model.Enumeration.DispositivoModuloStatus.PENDENTE;
+                    dispositivoModulo.status = (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE;
                 }
                 dispositivoModulo.ultima_operacao = operacao;
                 // Resetting the count restarts the retry budget for the new operation.

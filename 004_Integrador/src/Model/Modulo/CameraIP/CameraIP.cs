@@ -4,6 +4,7 @@ using System.Diagnostics;
 
 namespace Integrador.Model.Modulo.CameraIP
 {
+    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
     /// <summary>
     /// IP camera whose stream is relayed by an ffmpeg process. Process is that process (null until
     /// the stream starts), ProcessRerordPath the folder its recording goes to and Fps the frame

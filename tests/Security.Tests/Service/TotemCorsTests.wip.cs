@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using IntegradorVDSControlIdService.API;
+using IntegradorVDSControlIdService.Support;
+using Xunit;
+
+namespace Security.Tests.Service
+{
+    /// <summary>
+    /// The kiosk API hosted as the service hosts it (webHttp endpoint, CORS service behaviour) on
+    /// this machine: a browser's preflight on any path gets 200 and the CORS headers.
+    /// </summary>
+    public class TotemCorsTests
+    {
+        [Fact]
+        public void PreflightOnAnyKioskPathIsAnsweredWithCorsHeaders()
+        {
+            var porta = new Random().Next(30000, 40000);
+            var endereco = new Uri($"http://127.0.0.1:{porta}/TotemService/");
+            using (var host = new ServiceHost(typeof(TotemService), endereco))
+            {
+                host.AddServiceEndpoint(typeof(ITotemService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
+                host.Description.Behaviors.Add(new CorsServiceBehavior());
+                host.Open();
+
+                using (var cliente = new HttpClient())
+                {
+                    var pedido = new HttpRequestMessage(new HttpMethod("OPTIONS"), new Uri(endereco, "Visita"));
+                    pedido.Headers.Add("Origin", "http://totem.local");
+                    pedido.Headers.Add("Access-Control-Request-Method", "POST");
+
+                    var resposta = cliente.SendAsync(pedido).Result;
+
+                    Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
+                    Assert.Equal("*", resposta.Headers.GetValues("Access-Control-Allow-Origin").Single());
+                    Assert.Contains("POST", resposta.Headers.GetValues("Access-Control-Allow-Methods").Single());
+                }
+            }
+        }
+    }
+}
