@@ -134,14 +134,14 @@ namespace Integrador
                         // press.
                         if (GlobalVariables.Conectar_equipamentos)
                         {
-                            AcionamentoController.AcionarSaida(receptorSaidaId, dispAcionamento?.id_local, true, (int)AcionamentoTipo.PorOperador, itemBusca?.MoradorIdLocal,
+                            AcionamentoController.AcionarSaida(receptorSaidaId, dispAcionamento?.id_local, true, null, itemBusca?.MoradorIdLocal,
                                         itemBusca?.VisitanteIdLocal, itemBusca?.AutorizacaoIdLocal, GlobalVariables.PessoaLogada.id_local);
                         }
                         else
                         {
                             LogManager.Add(ModuloTipo.Integrador, Util.GetIPMachine(), LogTipo.Debug, $"Acionamento de botoeira feito por: {GlobalVariables.PessoaLogada.nome}");
 
-                            HubClientController.AcionarBotaoVirtual(receptorSaidaId, dispAcionamento?.id_local, true, (int)AcionamentoTipo.PorOperador, itemBusca?.MoradorIdLocal,
+                            HubClientController.AcionarBotaoVirtual(receptorSaidaId, dispAcionamento?.id_local, true, null, itemBusca?.MoradorIdLocal,
                                         itemBusca?.VisitanteIdLocal, itemBusca?.AutorizacaoIdLocal, GlobalVariables.PessoaLogada.id_local);
 
                             // Window calls must return to the UI thread because this code runs on
@@ -308,7 +308,7 @@ namespace Integrador
         /// </summary>
         private void SetStatusModulo(int status)
         {
-            if (status == (int)StatusModuloTipo.Online)
+            if (status == (int)MiveMex.Enumeration.ModuloStatus.CONECTADO)
             {
                 statusModulo = "Conectado".PrimeiraEmMaiusculo();
                 corModulo = COR_SUCESSO;

@@ -254,7 +254,7 @@ namespace Integrador
                         .Select(x => new MoradorRow
                         {
                             IdMorador = x.mor.id_local,
-                            IdUnidade = x.mor.unidade_id.Value,
+                            IdUnidade = x.mor.unidade_id,
                             Nome = x.mor.pessoa_id_local.HasValue ? x.mor.pessoa.nome :
                                    x.mor.veiculo.marca.nome + " - " + x.mor.veiculo.modelo.nome + " - " + x.mor.veiculo.cor.nome + " - " + x.mor.veiculo.placa,
                             Tipo = x.mor.morador_tipo.nome,

@@ -119,7 +119,7 @@ namespace Integrador
                     novoGeral = false;
                     return true;
                 }
-                catch (IntegradorException.VisitanteDestinoException)
+                catch (Utility.IntegradorException.VisitanteDestinoException)
                 {
                     // The warning is logged only when an operator is logged in, since the message
                     // needs the operator's name.
@@ -280,7 +280,7 @@ namespace Integrador
                 }
 
                 // Documents of type "pr" skip the letters-only name rule.
-                if (!tbNome.Text.SomenteLetras() && cbTipoDocumento.SelectedValue?.ToString() != "pr")
+                if (!Util.SomenteLetras(tbNome.Text) && cbTipoDocumento.SelectedValue?.ToString() != "pr")
                 {
                     MessageBoxPersonalizada.Show(this, "O nome não está no formato correto, números ou caracteres especiais não são permitidos", "Nome inválido", "error", "OK");
                     return false;

@@ -292,7 +292,7 @@ namespace Integrador
                     // Takes the newest waiting-for-release event for this exit. Events without a
                     // device return null, which means falling back to the live video.
                     var ev = db.Evento.Where(x => x.receptor_saida_id == saidaSelecionada
-                    && x.tipo == (int)TipoEvento.EsperaDeLiberacao).OrderByDescending(x => x.data).FirstOrDefault();
+                    && x.tipo == (int)MiveMex.Enumeration.EventoTipoGeral.AGUARDANDO_LIBERACAO).OrderByDescending(x => x.data).FirstOrDefault();
 
                     if (ev != null)
                     {

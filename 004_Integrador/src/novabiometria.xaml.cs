@@ -480,7 +480,7 @@ namespace Integrador
                                 {
 									if(GlobalVariables.listIntelbrasFacialController.Any(x => x.GetFacial().ModuloId == BiometriaLeituraDeviceSelecionado.moduloId))
                                     {
-										GlobalVariables.listIntelbrasFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == BiometriaLeituraDeviceSelecionado.moduloId).RemoteBioCapture(idCapturaBiometria);
+										GlobalVariables.listIntelbrasFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == BiometriaLeituraDeviceSelecionado.moduloId).RemoteBioCapture((int)idCapturaBiometria);
 										return;
                                     }
                                 }
@@ -497,7 +497,7 @@ namespace Integrador
 									
 									if (GlobalVariables.listIntelbrasMip1000Controller.Any(x => x.GetMip1000().ModuloId == BiometriaLeituraDeviceSelecionado.moduloId))
                                     {
-										GlobalVariables.listIntelbrasMip1000Controller.FirstOrDefault(x => x.GetMip1000().ModuloId == BiometriaLeituraDeviceSelecionado.moduloId).LerTemplateBiometrico(ref DispositivoController.waitManager, BiometriaLeituraDeviceSelecionado.leitoraNumero, idCapturaBiometria);
+										GlobalVariables.listIntelbrasMip1000Controller.FirstOrDefault(x => x.GetMip1000().ModuloId == BiometriaLeituraDeviceSelecionado.moduloId).LerTemplateBiometrico(ref DispositivoController.waitManager, BiometriaLeituraDeviceSelecionado.leitoraNumero, (int)idCapturaBiometria);
 
 										return;
                                     }
@@ -707,8 +707,8 @@ namespace Integrador
 								}));
 
 								// Both slots hold the same template, decoded from base64.
-								biometria1 = new BiometriaHikvision(null, null, Convert.FromBase64String(x.Result));
-								biometria2 = new BiometriaHikvision(null, null, Convert.FromBase64String(x.Result));
+								biometria1 = new BiometriaHikvision(null, null, Convert.FromBase64String(x.Result), null);
+								biometria2 = new BiometriaHikvision(null, null, Convert.FromBase64String(x.Result), null);
 								this.btIniciarCaptura.Content = "Reiniciar captura";
 								this.btIniciarCaptura.IsEnabled = true;
 							},TaskScheduler.FromCurrentSynchronizationContext() )
@@ -728,7 +728,7 @@ namespace Integrador
 						try
 						{
 							// Ajusta gain para evitar imagens escuras/claras e tenta 15 s (suficiente para posicionar o dedo)
-							if (!fp.SetUpColetaDigital(timeoutSeconds: 15, gain: 3))
+							if (!fp.SetUpColetaDigital(timeoutSegundos: 15, vezesColeta: 3))
 								return null;
 
 							var template = fp.ColetarDigital();

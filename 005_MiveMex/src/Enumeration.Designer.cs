@@ -332,7 +332,8 @@ namespace MiveMex.Enumeration
         public enum CartaoTipo
         {
             C_125KHZ = 1,
-            MIFARE = 2
+            MIFARE = 2,
+            Serial = C_125KHZ, Linear = C_125KHZ, Ultimos6Caracteres = MIFARE, Condominio = MIFARE,
         }
 
         public enum DispositivoAuditoriaDono
@@ -416,6 +417,8 @@ namespace MiveMex.Enumeration
             PROXPRO = 20,
             SMARTI = 21,
             AnviandMesa = 22,
+            SAMSUNG = 23,
+            ORBITA = 24,
             Intelbras = INTELBRAS, Control = CONTROL_ID, ControlID = CONTROL_ID, CONTROLID = CONTROL_ID,
             ControlIDRU = CONTROL_ID, ControlIDRemoto = CONTROL_ID, ZKTeco = ZKTECO,
         }
@@ -496,7 +499,8 @@ namespace MiveMex.Enumeration
 
             PROCESSAMENTO_BRAVAS = 11,
 
-            RELACAO_USUARIO_EQUIPAMENTO_NAO_ENCONTRADA = 100
+            RELACAO_USUARIO_EQUIPAMENTO_NAO_ENCONTRADA = 100,
+            TamanhoFacialCurto = IMAGE_TOO_SHORT,
         }
         
         public enum DispositivoErroEscritaBiometriaHikvision
@@ -567,7 +571,9 @@ namespace MiveMex.Enumeration
 
             BLOQUEIO = 1,
 
-            RELATORIO = 2
+            RELATORIO = 2,
+            SAIDA_ESPECIFICA = 3,
+            SAIDA_PADRAO = 4,
         }
 
         public struct BotoesMessageBox
@@ -1107,6 +1113,7 @@ namespace MiveMex.Enumeration
             RECUSADO = 3,
 
             CANCELADO = 4,
+            AguardandoAprovacao = AGUARDANDO, Autorizado = LIBERADO, Cancelado = CANCELADO,
         }
 
 
@@ -1368,6 +1375,8 @@ namespace MiveMex.Enumeration
             IDFACE = 9,
 
             IDFACE_MAX = 10,
+
+            iDFlex = IDFLEX, iDFace = IDFACE, iDFaceMax = IDFACE_MAX,
 
             IDBLOCK_NEXT = 11,
 
@@ -1695,7 +1704,9 @@ namespace MiveMex.Enumeration
 
             DVR = 0x02,
 
-            SS_3710_UHF = 0x03
+            SS_3710_UHF = 0x03,
+            bioT = 0x04,
+            FacialIntelbras = FACIAL_INTELBRAS, Bio = bioT,
         }
 
         public enum CatracaModoRemoto
@@ -1958,8 +1969,10 @@ namespace MiveMex.Enumeration
             APROVADA = 3, 
             VENCIDA = 4,
             CONVIDADO_NOTIFICADO = 5,
+            PRE_VALIDADA = 6,
             CONFIRMADA = 7,
-            REVOGADA = 8
+            REVOGADA = 8,
+            PENDENTE = AGUARDANDO_APROVACAO, VALIDADA = CONFIRMADA,
         }
 
         public enum StatusEncomendaPublica
@@ -2006,7 +2019,8 @@ namespace MiveMex.Enumeration
         {
             NAO_LIDOS = 0,
             LIDOS = 1,
-            TODOS = 2
+            TODOS = 2,
+            Novos = NAO_LIDOS, Antigos = TODOS,
         }
 
         public enum UnidadeStatus
@@ -2311,10 +2325,18 @@ namespace MiveMex.Enumeration
             ATALHO = 2,
         }
 
+        /// <summary>
+        /// ComandoModulo.status of a command the module has carried out.
+        /// </summary>
         public enum ComandoModuloStatus
         {
-            Concluido = 1,
+            Concluido = 2,
             SUCESSO = Concluido,
+        }
+
+        public enum ComandoModuloEnvioStatus
+        {
+            Concluido = ComandoModuloStatus.Concluido,
         }
         /// <summary>
         /// Event codes: the first members are the general types (EventoTipoGeral) that the event
@@ -2530,5 +2552,136 @@ namespace MiveMex.Enumeration
             public const string FECHADURA = "FEC";
             public const string EQUIPAMENTO_INTEGRADOR = "INT";
             public const string SEM_COMPLETEMENTO = "";
+        }
+        /// <summary>
+        /// Grupo.equipamento_fabricante under the names some controllers and screens use.
+        /// </summary>
+        public enum FabricanteEquipamento
+        {
+            Guarita = EquipamentoFabricante.LINEAR,
+            ControlId = EquipamentoFabricante.CONTROL_ID,
+        }
+
+        public static class Equipamento
+        {
+            public enum Fabricante
+            {
+                LINEAR = EquipamentoFabricante.LINEAR,
+                SAMSUNG = EquipamentoFabricante.SAMSUNG,
+                ORBITA = EquipamentoFabricante.ORBITA,
+            }
+        }
+
+        /// <summary>
+        /// Receptor.receptor_tipo codes compared by their name.
+        /// </summary>
+        public enum ReceptorTipo
+        {
+            GPS,
+        }
+
+        /// <summary>
+        /// General event types (EventoTipoGeral) under the names some controllers give them.
+        /// </summary>
+        public enum EventoStatus
+        {
+            ACESSO_AUTORIZADO = EventoTipoGeral.PASSAGEM,
+            ACESSO_NAO_AUTORIZADO = EventoTipoGeral.ACESSO_NEGADO,
+        }
+
+        public enum TiposEvento
+        {
+            Botao = EventoTipoGeral.BOTOEIRA,
+        }
+
+        public enum TipoEvento
+        {
+            EsperaDeLiberacao = EventoTipoGeral.AGUARDANDO_LIBERACAO,
+        }
+
+        /// <summary>
+        /// Event type of an access refused for the unit's unpaid dues, kept apart from the other
+        /// general types.
+        /// </summary>
+        public enum EventoArniFinanceiro
+        {
+            Inadiplencia = 172,
+        }
+
+        /// <summary>
+        /// EventoController.Add arguments of an output driven by a credential from the credential
+        /// screen: a passage, through the output itself (as AcionamentoController records it).
+        /// </summary>
+        public enum TipoAcesso
+        {
+            CREDENCIAL = EventoTipoGeral.PASSAGEM,
+        }
+
+        public enum EventoCodigo
+        {
+            ENTRADA_LIBERADA_SAIDA_CREDENCIAL = TipoDispositivo.SAIDA,
+        }
+
+        /// <summary>
+        /// The integrator itself as the module of a write (ModuloTipo.PC).
+        /// </summary>
+        public enum TipoModuloSistema
+        {
+            ModuloIntegrador = ModuloTipo.PC,
+        }
+
+        /// <summary>
+        /// EncomendaPublica.status of a delivery the locker confirmed.
+        /// </summary>
+        public enum postEncomendaPublicaStatus
+        {
+            COMPLETO = StatusEncomendaPublica.CONFIRMA_ENTREGA,
+        }
+
+        /// <summary>
+        /// Release of a visit: through the intercom (VisitanteDestino.liberacao_status), or a totem
+        /// mode that keeps the visit but activates no credential.
+        /// </summary>
+        public enum ModoLiberacao
+        {
+            Interfone = TotemLiberacaoModo.INTERFONAR,
+            SemBiometria = 3,
+        }
+
+        public enum VisitanteTipoCustomizado
+        {
+            LISTA_NEGRA = 214,
+        }
+
+        /// <summary>
+        /// Partner condominiums that get extra handling. Their ids are not known to this
+        /// integrator: the values are negative, so no condominium matches them until the real ids
+        /// are set here.
+        /// </summary>
+        public enum CondominioParceiro
+        {
+            FENBETRA_MINUTO_UNO = -1,
+            INTEGRACAO_TESTAR_RALNORA = -2,
+            JOSE_BELVOTO = -3,
+            RALNORA_PRODUCAO = -4,
+            INTEGRACAO_TESTAR_CUSTOMER = -5,
+            RSGIPINHAIS = -6,
+            CONDOMINIO_TESTE_PARCEIRO = -7,
+            CONDOMINIO_SYSTEM = -8,
+        }
+
+        public enum StatusModuloTipo
+        {
+            Online = ModuloStatus.CONECTADO,
+        }
+
+        /// <summary>
+        /// LED panel functions that the virtual buttons screen compares with the module type; like
+        /// the module types from 1001 on, no module of this integrator has them.
+        /// </summary>
+        public enum LedFunctionTipo
+        {
+            BotoeiraVia = 1101,
+            BotoeiraViaCategoriaTipo = 1102,
         }
 }

@@ -77,7 +77,6 @@ namespace MiveMex
             // bgwIntegracao
             // 
             this.bgwIntegracao.WorkerSupportsCancellation = true;
-            this.bgwIntegracao.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgwIntegracao_DoWork);
             // 
             // btConfiguracoes
             // 

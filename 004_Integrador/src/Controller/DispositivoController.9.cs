@@ -39,7 +39,7 @@ namespace Integrador.Controller
         /// matches or the module type is not handled. serial must not be null for the
         /// TAG/FOB/KEYPAD branches, since ToLower is called on it. condominioId is never read.
         /// </summary>
-        public static Dispositivo GetDispositivoDB(ModuloTipo moduloTipo, TipoDispositivo tipoDispositivo, string serial, long? moradorModuloUserId, int? condominioId = null, int? moduloId = null)
+        public static Dispositivo GetDispositivoDB(ModuloTipo moduloTipo, TipoDispositivo tipoDispositivo, string serial, long? moradorModuloUserId = null, int? condominioId = null, int? moduloId = null)
         {
             MoradorModulo moradorModulo;
             Dispositivo dispositivoEncontrado;

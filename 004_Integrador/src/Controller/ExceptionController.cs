@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using DBModelWebServiceParser = Integrador.Utility.DBModelWebServiceParser;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using Request = Integrador.Sincronismo.Models.Request;
+using Configuracoes = MiveMex.Configuracoes;
 
 namespace Integrador.Controller
 {

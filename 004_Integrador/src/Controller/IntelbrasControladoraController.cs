@@ -1046,7 +1046,7 @@ namespace Integrador.Controller
                 {
                     // When no module matches ip, port and type, FirstOrDefault gives 0 and that id
                     // is passed on.
-                    int moduloId = db.Modulo.Where(x => x.ip == this.intelbrasControladora.Ip && x.porta.ToString() == this.intelbrasControladora.Porta && x.modulo_tipo_id == this.intelbrasControladora.Tipo).Select(x => x.modulo).FirstOrDefault();
+                    int moduloId = db.Modulo.Where(x => x.ip == this.intelbrasControladora.Ip && x.porta.ToString() == this.intelbrasControladora.Porta && x.modulo_tipo_id == (int?)this.intelbrasControladora.Tipo).Select(x => x.modulo).FirstOrDefault();
                     dispositivoRepository.AtualizarDispositivoModulo(dispositivoIdLocal, moduloId, comando, sucesso);
                 }             
             }

@@ -19,6 +19,7 @@ using MiveMex.WSAcesso;
 using Newtonsoft.Json;
 using Dispositivo = MiveMex.WSAcesso.Dispositivo;
 using Request = Integrador.Sincronismo.Models.Request;
+using UserInfo = MiveMex.Controller.Virdi.UserInfo;
 
 namespace Integrador.Controller
 {
@@ -825,10 +826,10 @@ namespace Integrador.Controller
                 {
                     EventoController.Add(
                         0, null, (int)tipoDispositivo, dispositivoDB.serial, moduloVirdi.ModuloId, 1, "BIO", receptorSaida.numero,
-                        DateTime.Now, true, moduloVirdi, id_local_cracha: dispositivoDB.id_local,
-                        dispositivo: dispositivoDB.dispositivo, morador_id_local: dispositivoDB.morador_id_local, morador_pessoa_id: dispositivoDB.morador_id,
-                        visitante_id: dispositivoDB.visitante_id, visitante_id_local: dispositivoDB.visitante_id_local,
-                        autorizacao_acesso_id: dispositivoDB.autorizacao_acesso_id, autorizacao_acesso_id_local: dispositivoDB.autorizacao_acesso_id_local);
+                        DateTime.Now, true, moduloVirdi, dispositivoIdLocal: dispositivoDB.id_local,
+                        dispositivoId: dispositivoDB.dispositivo, moradorIdLocal: dispositivoDB.morador_id_local, moradorId: dispositivoDB.morador_id,
+                        visitanteId: dispositivoDB.visitante_id, visitanteIdLocal: dispositivoDB.visitante_id_local,
+                        AutorizacaoId: dispositivoDB.autorizacao_acesso_id, AutorizacaoIdLocal: dispositivoDB.autorizacao_acesso_id_local);
 
                     serverAuthentication.SendAuthResultToTerminal(terminalId, -1, 1, 1, 1, DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), 0);
                 }

@@ -26,6 +26,7 @@ using static Integrador.View.VisitanteHelper;
 using System.Net.NetworkInformation;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
+using IntegradorException = Integrador.Utility.IntegradorException;
 
 namespace Integrador.Controller
 {
@@ -1056,7 +1057,7 @@ namespace Integrador.Controller
                 if (uo == null)
                     return;
 
-                VagasController.SalvarOcupante(dbContext, uo, acaoOperador: ControleVagaAcao.MANUAL);
+                VagasController.SalvarOcupante(dbContext, uo, null, null, null, null, ControleVagaAcao.MANUAL);
 
                 {
                     var msgLog = "";
@@ -1067,7 +1068,7 @@ namespace Integrador.Controller
                     }
                     else
                         msgLog = $"Vaga {uo.unidade.nome}({uo.unidade_id}) desocupada na baixa manual de visitante";
-                    VagasController.AddAcessoVagaLog((uo.unidade.unidade_pai ?? uo.unidade.unidade_locadora).Value, uo.unidade_id, visitante_id_local: visitanteIdLocal, visitante_id: visitanteId, origem: ControleVagaAcao.MANUAL, efetivado: true, tipo: 0, obs: msgLog, data: DateTime.Now);
+                    VagasController.AddAcessoVagaLog((uo.unidade.unidade_pai ?? uo.unidade.unidade_locadora).Value, uo.unidade_id, null, null, visitanteIdLocal, visitanteId, null, null, ControleVagaAcao.MANUAL, true, 0, msgLog, null, null, null, null, DateTime.Now);
                     
                 }
             }
@@ -1348,5 +1349,31 @@ namespace Integrador.Controller
             }
         }
 
+
+        /// <summary>
+        /// Once the visitor is registered with a credential of its own, the credentials that its access
+        /// authorizations held alone (no visitor on them) are ended: deactivated, closed now and queued for
+        /// deletion on the modules that hold them.
+        /// </summary>
+        private static void BaixarCredencialAutVisitante(int visitanteIdLocal)
+        {
+            List<int> credenciaisBaixadas;
+            using (var dbContext = new IntegradorDbContext())
+            {
+                var autorizacoes = dbContext.AutorizacaoAcesso.Where(x => x.visitante_id_local == visitanteIdLocal).Select(x => x.id_local).ToList();
+                var credenciais = dbContext.Dispositivo.Where(x => x.ativo && x.visitante_id_local == null && x.autorizacao_acesso_id_local != null
+                    && autorizacoes.Contains(x.autorizacao_acesso_id_local.Value)).ToList();
+                foreach (var credencial in credenciais)
+                {
+                    credencial.ativo = false;
+                    credencial.dt_fim = DateTime.Now;
+                    credencial.dt_update = DateTime.Now;
+                    credencial.sincronizado = false;
+                }
+                dbContext.SaveChanges();
+                credenciaisBaixadas = credenciais.Select(x => x.id_local).ToList();
+            }
+            credenciaisBaixadas.ForEach(id => DispositivoController.GerenciarDispositivoModulo(id, true));
+        }
     }
 }

@@ -18,5 +18,7 @@ namespace UCSAPICOMLib
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall), DispId(3)]
         void SendAuthResultToTerminal(int TerminalID, int UserID, int IsAccessibility, int IsVistor, int IsAuthorized, [MarshalAs(UnmanagedType.BStr)] string AuthorizedTime, int ErrorCode);
+        [DispId(4)]
+        int DeviceID { [MethodImpl(MethodImplOptions.InternalCall), DispId(4)] get; }
     }
 }

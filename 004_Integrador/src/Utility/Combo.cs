@@ -570,6 +570,30 @@ namespace Integrador.Utility
             comboBox.SelectedIndex = -1;
         }
 
+        /// <summary>
+        /// The active outputs of the condominium's modules that an output can also trigger, named
+        /// "module - output"; the blank entry (null) links none.
+        /// </summary>
+        public static void CarregarAcionaOutroRele(ref ComboBox comboBox, bool blankValue = true)
+        {
+            using (IntegradorDbContext idb = new IntegradorDbContext())
+            {
+                var list = idb.ReceptorSaida.Where(x => x.ativo && x.receptor.modulo.ativo && x.receptor.modulo.condominio_id == GlobalVariables.ID_CONDOMINIO)
+                    .Select(x => new { x.receptor_saida, modulo = x.receptor.modulo.nome, x.nome })
+                    .ToList()
+                    .Select(x => new Tuple<int?, string>(x.receptor_saida, x.modulo + " - " + x.nome))
+                    .OrderBy(x => x.Item2, new NaturalComparer()).ToList();
+
+                if (blankValue)
+                    list.Insert(0, new Tuple<int?, string>(null, ""));
+
+                comboBox.SelectedValuePath = "Item1";
+                comboBox.DisplayMemberPath = "Item2";
+                comboBox.ItemsSource = list;
+                comboBox.SelectedIndex = -1;
+            }
+        }
+
         public static void CarregarLiberacaoStatus(ref ComboBox comboBox, bool blankValue = true)
         {
             // Status ids are 1, 2 and 4; there is no 3, so these values cannot be used as list

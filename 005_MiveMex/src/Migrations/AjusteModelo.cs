@@ -17,7 +17,8 @@ namespace MiveMex.Migrations
         {
             AddColumn("dbo.Area", "nome", c => c.String());
             DropColumn("dbo.Area", "descricao");
-            AlterColumn("dbo.AutorizacaoAcesso", "autorizacao_acesso", c => c.Int(nullable: false));
+            DropColumn("dbo.AutorizacaoAcesso", "autorizacao_acesso");
+            AddColumn("dbo.AutorizacaoAcesso", "autorizacao_acesso", c => c.Int(nullable: false));
             AddColumn("dbo.AutorizacaoAcesso", "area_id", c => c.Int());
             AlterColumn("dbo.AutorizacaoAcesso", "visitante_tipo_id", c => c.Int());
             AddColumn("dbo.AutorizacaoAcesso", "nome", c => c.String());
@@ -110,7 +111,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Dispositivo", "ativo", c => c.Boolean(nullable: false));
             AddColumn("dbo.Dispositivo", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.Dispositivo", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.Dispositivo", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.Dispositivo", "sincronizado");
+            AddColumn("dbo.Dispositivo", "sincronizado", c => c.Boolean(nullable: false));
             AlterColumn("dbo.Dispositivo", "pessoa_exclusao", c => c.Int());
             DropColumn("dbo.Dispositivo", "inicio");
             DropColumn("dbo.Dispositivo", "fim");
@@ -136,7 +138,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.DispositivoModulo", "dt_salvo_modulo", c => c.DateTime());
             AddColumn("dbo.DispositivoModulo", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.DispositivoModulo", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.DispositivoModulo", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.DispositivoModulo", "sincronizado");
+            AddColumn("dbo.DispositivoModulo", "sincronizado", c => c.Boolean(nullable: false));
             AlterColumn("dbo.DispositivoModulo", "erro_id", c => c.Int());
             DropColumn("dbo.DispositivoModulo", "id");
             DropColumn("dbo.DispositivoModulo", "zerado");
@@ -165,7 +168,8 @@ namespace MiveMex.Migrations
             DropColumn("dbo.EncomendaPublica", "status_encomenda");
             DropColumn("dbo.EncomendaPublica", "tipo_encomenda_id");
             DropColumn("dbo.EncomendaPublica", "tipo_embalagem_id");
-            AlterColumn("dbo.EntregaEtiqueta", "entregas_etiqueta", c => c.Int());
+            DropColumn("dbo.EntregaEtiqueta", "entregas_etiqueta");
+            AddColumn("dbo.EntregaEtiqueta", "entregas_etiqueta", c => c.Int());
             AddColumn("dbo.EntregaEtiqueta", "bloco_nome", c => c.String());
             AddColumn("dbo.EntregaEtiqueta", "unidade_nome", c => c.String());
             AddColumn("dbo.EntregaEtiqueta", "pessoa_nome", c => c.String());
@@ -220,7 +224,8 @@ namespace MiveMex.Migrations
             DropColumn("dbo.ModeloDispositivoTipo", "habilitado");
             DropColumn("dbo.ModeloDispositivoTipo", "ordem");
             AddColumn("dbo.Modulo", "nome", c => c.String());
-            AlterColumn("dbo.Modulo", "firmware", c => c.String());
+            DropColumn("dbo.Modulo", "firmware");
+            AddColumn("dbo.Modulo", "firmware", c => c.String());
             AddColumn("dbo.Modulo", "atz_receptor", c => c.Boolean());
             AddColumn("dbo.Modulo", "id_biometria", c => c.Int());
             AddColumn("dbo.Modulo", "validacao_online", c => c.Boolean());
@@ -229,7 +234,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Modulo", "tipo_controle", c => c.String());
             AddColumn("dbo.Modulo", "modo_catraca", c => c.String());
             AddColumn("dbo.Modulo", "setup", c => c.Binary());
-            AlterColumn("dbo.Modulo", "modelo", c => c.Int());
+            DropColumn("dbo.Modulo", "modelo");
+            AddColumn("dbo.Modulo", "modelo", c => c.Int());
             AlterColumn("dbo.Modulo", "receptor_saida_impressao_id", c => c.Int());
             DropColumn("dbo.Modulo", "local");
             DropColumn("dbo.Modulo", "desligado");
@@ -261,7 +267,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Morador", "ativo", c => c.Boolean(nullable: false));
             AddColumn("dbo.Morador", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.Morador", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.Morador", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.Morador", "sincronizado");
+            AddColumn("dbo.Morador", "sincronizado", c => c.Boolean(nullable: false));
             AlterColumn("dbo.Morador", "pessoa_exclusao", c => c.Int());
             AlterColumn("dbo.Morador", "ordem_telefone", c => c.Int());
             DropColumn("dbo.Morador", "procurador");
@@ -299,7 +306,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Ocorrencia", "finalizada", c => c.Boolean(nullable: false));
             AddColumn("dbo.Ocorrencia", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.Ocorrencia", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.Ocorrencia", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.Ocorrencia", "sincronizado");
+            AddColumn("dbo.Ocorrencia", "sincronizado", c => c.Boolean(nullable: false));
             AlterColumn("dbo.Ocorrencia", "pessoa_finalizacao", c => c.Int());
             DropColumn("dbo.Ocorrencia", "tipo");
             DropColumn("dbo.Ocorrencia", "inicio");
@@ -307,7 +315,8 @@ namespace MiveMex.Migrations
             DropColumn("dbo.Ocorrencia", "resolvido");
             DropColumn("dbo.Ocorrencia", "ultima_alteracao");
             DropColumn("dbo.Ocorrencia", "atualizado");
-            AlterColumn("dbo.Passagem", "passagem", c => c.Int());
+            DropColumn("dbo.Passagem", "passagem");
+            AddColumn("dbo.Passagem", "passagem", c => c.Int());
             AddColumn("dbo.Passagem", "morador_id", c => c.Int());
             AddColumn("dbo.Passagem", "dt_entrada", c => c.DateTime());
             AddColumn("dbo.Passagem", "dt_saida", c => c.DateTime());
@@ -351,7 +360,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Pessoa", "ativo", c => c.Boolean(nullable: false));
             AddColumn("dbo.Pessoa", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.Pessoa", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.Pessoa", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.Pessoa", "sincronizado");
+            AddColumn("dbo.Pessoa", "sincronizado", c => c.Boolean(nullable: false));
             AlterColumn("dbo.Pessoa", "nivel", c => c.Int());
             DropColumn("dbo.Pessoa", "celular");
             DropColumn("dbo.Pessoa", "contato1");
@@ -432,7 +442,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Veiculo", "ativo", c => c.Boolean(nullable: false));
             AddColumn("dbo.Veiculo", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.Veiculo", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.Veiculo", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.Veiculo", "sincronizado");
+            AddColumn("dbo.Veiculo", "sincronizado", c => c.Boolean(nullable: false));
             AlterColumn("dbo.Veiculo", "Morador_id_local", c => c.Int());
             DropColumn("dbo.Veiculo", "_placa");
             DropColumn("dbo.Veiculo", "autorizado");
@@ -464,7 +475,8 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Visitante", "dentro_condominio", c => c.Boolean());
             AddColumn("dbo.Visitante", "dt_insert", c => c.DateTime(nullable: false));
             AddColumn("dbo.Visitante", "dt_update", c => c.DateTime());
-            AlterColumn("dbo.Visitante", "sincronizado", c => c.Boolean(nullable: false));
+            DropColumn("dbo.Visitante", "sincronizado");
+            AddColumn("dbo.Visitante", "sincronizado", c => c.Boolean(nullable: false));
             AddColumn("dbo.Visitante", "veiculo_marca_modelo", c => c.String());
             AddColumn("dbo.Visitante", "veiculo_cor", c => c.String());
             AddColumn("dbo.Visitante", "veiculo_placa", c => c.String());

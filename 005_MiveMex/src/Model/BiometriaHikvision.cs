@@ -15,7 +15,7 @@ namespace MiveMex.Model
         public Enumeration.EquipamentoFabricante EquipamentoFabricante => Enumeration.EquipamentoFabricante.HIKVISION;
         public int Numero { get; set; }
 
-        public BiometriaHikvision(byte[] digitalBytes, Image digitalImage, byte[] template, int? qualidade)
+        public BiometriaHikvision(byte[] digitalBytes, Image digitalImage, byte[] template, int? qualidade = null)
         {
             DigitalBytes = digitalBytes;
             DigitalImage = digitalImage;

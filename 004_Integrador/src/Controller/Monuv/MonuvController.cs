@@ -89,17 +89,17 @@ namespace Integrador.Controller.Monuv
                                     if (db.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).Any(x => x.ativo && x.tipo_id == 9 && x.serial == eventoMonuv.plate_number))
                                     {
                                         EventoController.Add(
-                                            tipoEventoId: 1,
-                                            dispositivoId: null,
-                                            tipoDispositivoId: 9,
-                                            cardName: eventoMonuv.plate_number,
-                                            ModuleId: GetMonuv().ModuloId,
-                                            reader: 1,
-                                            local: "CAM 1",
-                                            sentido: 1,
-                                            dataOcorrencia: DateTimeOffset.Parse(eventoMonuv.created_at).DateTime,
-                                            tratado: true,
-                                            module: GetMonuv()
+                                            tipoEventoGeral: 1,
+                                            tipoEvento: null,
+                                            tipoDispositivo: 9,
+                                            serial: eventoMonuv.plate_number,
+                                            moduloId: GetMonuv().ModuloId,
+                                            numReceptor: 1,
+                                            tipoReceptor: "CAM 1",
+                                            numSaida: 1,
+                                            data: DateTimeOffset.Parse(eventoMonuv.created_at).DateTime,
+                                            enviarEventoWeb: true,
+                                            modulo: GetMonuv()
                                         );
 
                                         IntegradorHub.AtualizarEventos();

@@ -1,5 +1,6 @@
 #pragma warning disable CS8618, CS0169, CS8632, CS8625, CS8602, CS0219
 #nullable enable
+using ControliD;
 using Integrador.Connectivity.SignalR.Client;
 using Integrador.Controller;
 using Integrador.Controller.Impressora;

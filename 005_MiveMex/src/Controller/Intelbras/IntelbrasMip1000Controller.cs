@@ -99,6 +99,7 @@ namespace MiveMex.Controller.Intelbras
             public int id { get; set; }
             public int idUsuario { get; set; }
             public int codigo { get; set; }
+            public string codigo_hexadecimal => codigo.ToString("x2");
             public bool statusRf { get; set; }
             public DateTime? data { get; set; }
             public int timestamp { get; set; }
@@ -136,6 +137,31 @@ namespace MiveMex.Controller.Intelbras
             public int leitorEscravo { get; set; }
         }
         #endregion
+
+        /// <summary>The users, tags and remotes read from the MIP by LerDispositivos.</summary>
+        public class RelacaoDeDadosCadastrado
+        {
+            public List<Usuario> listUsuario { get; set; } = new List<Usuario>();
+            public List<Tag> listTag { get; set; } = new List<Tag>();
+            public List<Controle> listControle { get; set; } = new List<Controle>();
+        }
+
+        public class DispositivoManutencao
+        {
+            public int IdDispositivoNoMip { get; set; }
+        }
+
+        public class DispositivoManutencaoRF
+        {
+            public int IdRf { get; set; }
+        }
+
+        /// <summary>Serial of a tag or remote presented at the MIP that the MIP has no record of.</summary>
+        public event Action<string> EventoDispositivoNaoCadastradoMip;
+
+        private readonly List<int> filaOperacoes = new List<int>();
+        private DateTime ultimaResposta;
+        private int idCapturaBiometria;
 
         public IntelbrasMip1000Controller(IntelbrasMip1000 intelbrasMip1000)
         {
@@ -359,9 +385,38 @@ namespace MiveMex.Controller.Intelbras
             // Byte 4 of a reply echoes the command and byte 5 holds the result flag. TratarFlag
             // only logs; the caller branches on the returned value.
             FlagMip1000 resposta = TratarFlag(frame[5], frame[4]);
+            // the event polling answers every second, so it does not count as activity of a read
+            if (frame[4] != (byte)ComandoMip1000.MANUTENIR_EVENTOS)
+            {
+                ultimaResposta = DateTime.Now;
+            }
 
             switch (frame[4])
             {
+                case (byte)ComandoMip1000.CONFIGURAR_DATA_HORA:
+                    if (resposta == FlagMip1000.SUCESSO)
+                    {
+                        LogManager.Add(this.GetMip1000(), LogTipo.INFORMACAO, "Data e hora atualizadas");
+                    }
+                    if (waitManager != null)
+                    {
+                        waitManager.Set();
+                        waitManager = null;
+                    }
+                    break;
+                case (byte)ComandoMip1000.LER_TEMPLATE_BIO_REMOTAMENTE:
+                    if (resposta == FlagMip1000.SUCESSO)
+                    {
+                        // The template follows the header; its size is the frame's data size.
+                        int tamanhoTemplate = frame[18] | (frame[19] << 8);
+                        EnviarTemplateCapturado(Convert.ToBase64String(Util.GetSubArray(frame, 22, 22 + tamanhoTemplate - 1)));
+                    }
+                    if (waitManager != null)
+                    {
+                        waitManager.Set();
+                        waitManager = null;
+                    }
+                    break;
                 case (byte)ComandoMip1000.SOLICITAR_LOGIN:
                     if (resposta == FlagMip1000.SUCESSO)
                     {
@@ -733,6 +788,11 @@ namespace MiveMex.Controller.Intelbras
                         e.timestamp = BitConverter.ToInt32(Util.GetSubArray(frame, 172, 175), 0);
                         e.bateriaBaixa = frame[176];
                         e.leitorEscravo = frame[177];
+
+                        if (e.idDispositivo == 0 && !string.IsNullOrEmpty(e.codigo) && e.codigo != "00000000")
+                        {
+                            EventoDispositivoNaoCadastradoMip?.Invoke(e.codigo);
+                        }
 
                         // Events of these two types are counted but not logged or forwarded.
                         if (e.tipoEvento != 39 && e.tipoEvento != 40)
@@ -1413,6 +1473,190 @@ namespace MiveMex.Controller.Intelbras
             MontarPacote(ComandoMip1000.MANUTENIR_RF, flag, "", "", dados);
         }
         #endregion
+
+        /// <summary>
+        /// Reads every user, tag and remote of the MIP (a sync, then each chain of reads) and returns
+        /// them; with enviarWeb each record also goes to the web service. A chain counts as finished
+        /// once the MIP has been quiet for 1.5 s.
+        /// </summary>
+        public RelacaoDeDadosCadastrado LerDispositivos(ref WaitManager waitManager, bool enviarWeb)
+        {
+            listUsuario.Clear();
+            listTag.Clear();
+            listControle.Clear();
+            foreach (var tipo in new[] { "usuario", "tag", "controle" })
+            {
+                contar = true;
+                ultimaResposta = DateTime.Now;
+                VerificarEBuscar(tipo);
+                var limite = DateTime.Now.AddSeconds(60);
+                while (DateTime.Now < limite && (DateTime.Now - ultimaResposta).TotalMilliseconds < 1500)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
+            waitManager?.Set();
+            var relacao = new RelacaoDeDadosCadastrado
+            {
+                listUsuario = listUsuario.ToList(),
+                listTag = listTag.ToList(),
+                listControle = listControle.ToList()
+            };
+            if (enviarWeb)
+            {
+                EnviarDispositivosWeb(relacao);
+            }
+            return relacao;
+        }
+
+        private void EnviarDispositivosWeb(RelacaoDeDadosCadastrado relacao)
+        {
+            try
+            {
+                var ws = new MiveMex.WSAcesso.WSAcessoV3();
+                foreach (var registro in relacao.listUsuario.Cast<object>().Concat(relacao.listTag).Concat(relacao.listControle))
+                {
+                    ws.gravarDadosDispositivos(GlobalVariables.Token, intelbrasMip1000.Ip, Newtonsoft.Json.JsonConvert.SerializeObject(registro));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(intelbrasMip1000, LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+            }
+        }
+
+        /// <summary>Writes the MIP's tags and remotes to the audit file "ip_Leitura_credencial.txt".</summary>
+        public void LerQuantidadeDispositivosArquivo(ref WaitManager waitManager)
+        {
+            var relacao = LerDispositivos(ref waitManager, false);
+            EscreverArquivoAuditoria(relacao);
+        }
+
+        private void EscreverArquivoAuditoria(RelacaoDeDadosCadastrado relacao)
+        {
+            var lista = relacao.listTag.Select(tag => new Integrador.Controller.AuditoriaController.DispositivoDevice
+            {
+                serial = tag.codigo,
+                tipo_id = (int)TipoDispositivo.Tag,
+                user_id = tag.idUsuario.ToString(),
+                identificador_equipamento_id = tag.id,
+                ativo = tag.statusTag,
+                nome = relacao.listUsuario.FirstOrDefault(x => x.id == tag.idUsuario)?.nome
+            }).Concat(relacao.listControle.Select(rf => new Integrador.Controller.AuditoriaController.DispositivoDevice
+            {
+                serial = rf.codigo_hexadecimal,
+                contador_controle = rf.timestamp.ToString(),
+                tipo_id = (int)TipoDispositivo.RF,
+                user_id = rf.idUsuario.ToString(),
+                identificador_equipamento_id = rf.id,
+                ativo = rf.statusRf,
+                nome = relacao.listUsuario.FirstOrDefault(x => x.id == rf.idUsuario)?.nome
+            })).ToList();
+            Integrador.Controller.AuditoriaController.EscreverRelatorioAuditoria("\\" + intelbrasMip1000.Ip + "_Leitura_credencial.txt",
+                new List<Integrador.Controller.AuditoriaController.DispositivoAuditoria>(), lista);
+        }
+
+        /// <summary>Answers the command with the MIP's counts: "0-users|6-tags|1-remotes".</summary>
+        public void LerNumeroDeRegistros(ref WaitManager waitManager, Integrador.Sincronismo.Models.ComandoModulo comando)
+        {
+            leu = false;
+            VerificarSincronismo(ref waitManager);
+            var limite = DateTime.Now.AddSeconds(10);
+            while (!leu && DateTime.Now < limite)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            comando.status = leu ? 2 : 3;
+            comando.resultado = leu ? "0-" + numeroDeUsuarios + "|6-" + numeroDeChaveiros + "|1-" + numeroDeControles : "Sem resposta do MIP 1000";
+            comando.dt_fim = DateTime.Now;
+            leu = false;
+            EnviarComandoWeb(comando);
+        }
+
+        private void EnviarComandoWeb(Integrador.Sincronismo.Models.ComandoModulo comando)
+        {
+            try
+            {
+                Integrador.Utility.SincronizacaoDados.postComandoModulo(Integrador.Utility.SincronizacaoDados.getToken(), new Integrador.Sincronismo.Models.Request
+                {
+                    token = Integrador.GlobalVariables.Token,
+                    data = DateTime.Now.ToString("s"),
+                    versao = Integrador.GlobalVariables.VERSAO,
+                    ip = intelbrasMip1000.Ip
+                }, comando);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(intelbrasMip1000, LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+            }
+        }
+
+        /// <summary>Sets the MIP's clock: day, month, year - 2000, hour, minute, second (the layout of its event dates).</summary>
+        public void AtualizarDataEHora(ref WaitManager waitManager, DateTime dataHora)
+        {
+            this.waitManager = waitManager;
+            byte[] dados = new byte[] { (byte)dataHora.Day, (byte)dataHora.Month, (byte)(dataHora.Year - 2000), (byte)dataHora.Hour, (byte)dataHora.Minute, (byte)dataHora.Second, (byte)dataHora.DayOfWeek };
+            MontarPacote(ComandoMip1000.CONFIGURAR_DATA_HORA, FlagMip1000.URGENTE, "", "", dados);
+        }
+
+        /// <summary>Asks reader leitora for a fingerprint; the template it returns goes to the capture idCaptura.</summary>
+        public void LerTemplateBiometrico(ref WaitManager waitManager, int leitora, int idCaptura)
+        {
+            this.waitManager = waitManager;
+            idCapturaBiometria = idCaptura;
+            MontarPacote(ComandoMip1000.LER_TEMPLATE_BIO_REMOTAMENTE, FlagMip1000.URGENTE, "", "", new byte[] { (byte)leitora });
+        }
+
+        private void EnviarTemplateCapturado(string templateBase64)
+        {
+            Integrador.Connectivity.SignalR.Hub.IntegradorHub.BiometriaCapturada(idCapturaBiometria, templateBase64);
+        }
+
+        public void ExcluirTag(ref WaitManager waitManager, DispositivoManutencao dispositivo)
+        {
+            ManutenirTagExcluir(dispositivo.IdDispositivoNoMip, ref waitManager, 0);
+        }
+
+        public void ExcluirControle(ref WaitManager waitManager, DispositivoManutencaoRF controle)
+        {
+            ManutenirRfExcluir(controle.IdRf, ref waitManager, 0);
+        }
+
+        /// <summary>
+        /// Operations on MIP records take turns: an id joins the queue, waits until it is first
+        /// (at most TEMPO_TIMEOUT_COMANDOS), and leaves the queue when its operation ends.
+        /// </summary>
+        public void AddOperacaoNaFila(int id)
+        {
+            lock (filaOperacoes)
+            {
+                filaOperacoes.Add(id);
+            }
+        }
+
+        public bool ObterPermissaoParaOperar(int id)
+        {
+            var limite = DateTime.Now.AddMilliseconds(GlobalVariables.TEMPO_TIMEOUT_COMANDOS);
+            lock (filaOperacoes)
+            {
+                while (filaOperacoes.Count > 0 && filaOperacoes[0] != id)
+                {
+                    var restante = limite - DateTime.Now;
+                    if (restante <= TimeSpan.Zero) return false;
+                    System.Threading.Monitor.Wait(filaOperacoes, restante);
+                }
+                return true;
+            }
+        }
+
+        public void RemoverOperacaoDaFila(int id)
+        {
+            lock (filaOperacoes)
+            {
+                filaOperacoes.Remove(id);
+                System.Threading.Monitor.PulseAll(filaOperacoes);
+            }
+        }
 
         public void Dispose()
         {

@@ -11,7 +11,7 @@ namespace MiveMex.DB.Repository
     /// The repository takes a DbContext in its constructor, but GetEventosMonitoramento creates and
     /// disposes its own context, so each call reads fresh data.
     /// </summary>
-    public class EventoRepository : BaseRepository<Evento>, IDisposable
+    public class EventoRepository : BaseRepository<Model.Evento>, IDisposable
     {
         public EventoRepository(IntegradorDbContext dbContext) : base(dbContext)
         {

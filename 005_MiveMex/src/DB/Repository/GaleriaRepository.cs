@@ -55,7 +55,7 @@ namespace MiveMex.DB.Repository
             //1 é obrigatório
             //2 um pode não existir
             //3 e se não existir e for facial, pega as imagens de resolução maior (4 em diante)
-            if (Support.InternetConnectivity.CheckWebServerOnline() || dbContext.Condominio.Select(x => x.condominio).FirstOrDefault() == COND_EVVEVO)
+            if (Integrador.Utility.InternetConnectivity.CheckWebServerOnline() || dbContext.Condominio.Select(x => x.condominio).FirstOrDefault() == COND_EVVEVO)
             {
                 // pega caminho da imagem da VDS de acordo com o módulo que está chamando
                 var path = "";

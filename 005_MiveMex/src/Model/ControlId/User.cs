@@ -6,7 +6,7 @@ namespace MiveMex.Model.ControlId
     /// </summary>
     public class User
     {
-        public long id { get; set; }
+        public long? id { get; set; }
         public string registration { get; set; }
         public string name { get; set; }
         public string password { get; set; }

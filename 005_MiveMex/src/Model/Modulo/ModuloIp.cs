@@ -25,7 +25,8 @@ namespace MiveMex.Model.Modulo
         public enum ModeloTipo
         {
             ANSI,
-            UNICODE
+            UNICODE,
+            Face
         }       
 
         public BiometriaIp(int deviceId, string ip, string porta, int moduloId, bool cartaoVirtual)
@@ -122,6 +123,19 @@ namespace MiveMex.Model.Modulo
         public int ModuloId { get; set; }
         public string ServidorIp { get; set; }
         public int? ServidorPorta { get; set; }
+
+        /// <summary>
+        /// Credential type codes of the Guarita protocol (the same numbers as TipoDispositivo).
+        /// </summary>
+        public enum Dispositivo : byte
+        {
+            controleRemoto = 1,
+            tag = 2,
+            ficha = 3,
+            tagMoto = 4,
+            biometria = 5,
+            senha = 7,
+        }
 
         public Guarita(string ip, string porta, int moduloId, bool atualizarReceptores, bool validacaoOnline)
         {

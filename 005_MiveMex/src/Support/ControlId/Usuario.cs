@@ -8,7 +8,7 @@ namespace MiveMex.Support.ControlId
     /// </summary>
     public class Usuario
     {
-        public long IDUsuario { get; set; }
+        public long? IDUsuario { get; set; }
         public string Identificador { get; set; }
         public List<Credencial> Credencial { get; set; } = new List<Credencial>();
     }

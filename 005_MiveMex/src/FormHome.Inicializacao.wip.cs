@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.ServiceModel;
 using System.Windows.Forms;
 using MiveMex.Controller;
 using MiveMex.Controller.ControlId;
@@ -21,87 +20,23 @@ using MotorolaCameraController = Integrador.Controller.Motorola.MotorolaCameraCo
 namespace MiveMex
 {
     /// <summary>
-    /// Reloads the data of the open screen; FormHome calls it through Invoke after a sync.
-    /// </summary>
-    public delegate void CarregarDadosCallback();
-
-    /// <summary>
     /// Main window of the earlier integrator: on creation it reads the settings and the
     /// condominium flags and starts the integration loop (bgwIntegracao_DoWork), which syncs with
     /// the web service, configures the devices and runs their commands.
     /// </summary>
     public partial class FormHome : Form
     {
-        /// <summary>
-        /// The screen open over the home window; device events and sync reloads are handed to it.
-        /// </summary>
-        private Form formAtual;
-
         private IntegradorDbContext dbContext = new IntegradorDbContext();
-
-        private bool fecharApp;
-
-        private ServiceHost ControlIdDuplexService;
 
         public FormHome()
         {
             InitializeComponent();
+            bgwIntegracao.DoWork += bgwIntegracao_DoWork;
             GlobalVariables.formHome = this;
             CarregarConfiguracao();
             CarregarDadosCondominio();
             SetDadosUsuario();
             bgwIntegracao.RunWorkerAsync();
-        }
-
-        /// <summary>
-        /// Restarts the application, so that saved settings are read again on start.
-        /// </summary>
-        public void Restart()
-        {
-            Application.Restart();
-        }
-
-        public void SetDadosUsuario()
-        {
-            tsslUsuario.Text = GlobalVariables.PessoaLogada?.nome ?? "";
-        }
-
-        /// <summary>
-        /// A fingerprint captured on a remote station completes the capture of the open device
-        /// registration screen.
-        /// </summary>
-        public void BiometriaCapturada(long user_id, string image64)
-        {
-            if (formAtual is DispositivoCadastro dispositivoCadastro)
-                dispositivoCadastro.FinalizarCapturaBiometria(user_id, image64);
-        }
-
-        /// <summary>
-        /// A card that no device knows fills the open device registration screen.
-        /// </summary>
-        public void CartaoNaoIdentificado(TipoDispositivo tipo, string serial)
-        {
-            if (formAtual is DispositivoCadastro dispositivoCadastro)
-                dispositivoCadastro.DispositivoNaoCadastrado(tipo, serial);
-        }
-
-        /// <summary>
-        /// Reloads the list of the open screen after devices record new events.
-        /// </summary>
-        public void AtualizarEventos()
-        {
-            if (formAtual is ControleAcesso controleAcesso)
-                controleAcesso.CarregarControleAcesso();
-            else if (formAtual is VisitantesAgendados visitantesAgendados)
-                visitantesAgendados.Carregar();
-        }
-
-        /// <summary>
-        /// Opens the visitor registration of an access authorization sent by a station.
-        /// </summary>
-        public void AcessoAutorizacao(int? autorizacao_id_local, int? dispositivo_id_local, int? visitante_id_local)
-        {
-            new CadastroVisitante(autorizacao_id_local, dispositivo_id_local, visitante_id_local).Show();
         }
 
         private void CarregarConfiguracao()

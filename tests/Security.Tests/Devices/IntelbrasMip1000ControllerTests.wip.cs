@@ -1,0 +1,66 @@
+using MiveMex.Controller.Intelbras;
+using MiveMex.Enumeration;
+using MiveMex.Model.Modulo.Intelbras;
+using MiveMex.Support;
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Security.Tests.Devices
+{
+    public class IntelbrasMip1000ControllerTests
+    {
+        private static WaitManager NovoWait()
+        {
+            EventWaitHandle handle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            return new WaitManager(ref handle, 10000);
+        }
+
+        private static IntelbrasMip1000Controller.Usuario GravarELer(string senha)
+        {
+            using (var mip = new StandInMip1000("admin", "123456"))
+            {
+                mip.Usuarios[1] = StandInMip1000.Registro(1, "JOSE", "A1", "11");
+                mip.Usuarios[2] = StandInMip1000.Registro(2, "ANA", "A1", "12");
+                var controller = new IntelbrasMip1000Controller(new IntelbrasMip1000("127.0.0.1", mip.Port.ToString(), 7, "admin", "123456"));
+                controller.Conectar();
+                // OnConnect logs in, syncs, then waits 3 s before the event polling starts
+                Assert.True(StandInTcpDevice.WaitFor(() => controller.Conectado && mip.LoginAceito, 10000), "no login at the MIP");
+                Thread.Sleep(3500);
+
+                var wait = NovoWait();
+                controller.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, "MARIA SOUZA", "B2", "101", 1, 3, ref wait, senha, 0);
+                Assert.True(StandInTcpDevice.WaitFor(() => mip.Usuarios.ContainsKey(3)), "the user was not written");
+
+                var leitura = NovoWait();
+                var relacao = controller.LerDispositivos(ref leitura, false);
+                Assert.Equal(new[] { 1, 2, 3 }, relacao.listUsuario.Select(u => u.id).OrderBy(x => x).ToArray());
+                return relacao.listUsuario.Single(u => u.id == 3);
+            }
+        }
+
+        // A user written to the MIP 1000 (the next id after its sync) is read back with its name, block,
+        // apartment, category and numeric password.
+        [Fact]
+        public void UsuarioGravadoEhLidoDeVolta()
+        {
+            var usuario = GravarELer("4321");
+            Assert.Equal("MARIA SOUZA", usuario.nome);
+            Assert.Equal("B2", usuario.bloco.TrimEnd('\0'));
+            Assert.Equal("101", usuario.apto.TrimEnd('\0'));
+            Assert.Equal(3, usuario.categoria);
+            Assert.True(usuario.statusUser);
+            Assert.Equal("00-00-10-E1", usuario.senhaSecundaria);
+        }
+
+        // A password that is not a number is not written: the user is stored without one.
+        [Fact]
+        public void SenhaNaoNumericaNaoEhGravada()
+        {
+            var usuario = GravarELer("12a4");
+            Assert.Equal("MARIA SOUZA", usuario.nome);
+            Assert.Equal("00-00-00-00", usuario.senhaSecundaria);
+        }
+    }
+}

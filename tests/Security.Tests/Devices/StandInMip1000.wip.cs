@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Security.Tests.Devices
+{
+    /// <summary>
+    /// An access panel on 127.0.0.1 speaking the MIP 1000 frames: a 22-byte header (0xA6, version, address,
+    /// command at 4, flag at 5, id 6-9, password 10-17, data size 18-19 little-endian) then the data and two
+    /// checksum bytes. It keeps 162-byte user records by id (include, change, remove, search), answers the
+    /// login and the sync with its counts, and has no events, tags or remotes. Replies go out one at a time.
+    /// </summary>
+    public sealed class StandInMip1000 : IDisposable
+    {
+        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01;
+        private const byte INCLUIR = 6, EXCLUIR = 7, ALTERAR = 8, BUSCAR = 9, SUCESSO = 10, IDENTIFICADOR_INVALIDO = 13, IDENTIFICADOR_RECUSADO = 14, AUTENTICACAO_INVALIDA = 15;
+
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly string login, senha;
+        private readonly object sendLock = new object();
+        private readonly List<TcpClient> clients = new List<TcpClient>();
+
+        public SortedDictionary<int, byte[]> Usuarios { get; } = new SortedDictionary<int, byte[]>();
+
+        public StandInMip1000(string login, string senha)
+        {
+            this.login = login;
+            this.senha = senha;
+            listener.Start();
+            Task.Run(Accept);
+        }
+
+        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        public bool LoginAceito { get; private set; }
+
+        private async Task Accept()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = await listener.AcceptTcpClientAsync(); }
+                catch (Exception) { return; }
+                lock (clients) clients.Add(client);
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            var stream = client.GetStream();
+            var pendente = new List<byte>();
+            var buffer = new byte[4096];
+            try
+            {
+                int n;
+                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    for (int i = 0; i < n; i++) pendente.Add(buffer[i]);
+                    // one request = header + data + 2 checksum bytes
+                    while (pendente.Count >= 24)
+                    {
+                        int tamanho = pendente[18] | (pendente[19] << 8);
+                        if (pendente.Count < 22 + tamanho + 2) break;
+                        var frame = pendente.GetRange(0, 22 + tamanho).ToArray();
+                        pendente.RemoveRange(0, 22 + tamanho + 2);
+                        var resposta = Responder(frame);
+                        if (resposta == null) continue;
+                        lock (sendLock)
+                        {
+                            stream.Write(resposta, 0, resposta.Length);
+                            // replies are read one per receive, so they must not run together
+                            Thread.Sleep(100);
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        private static byte[] Frame(byte comando, byte flag, byte[] dados)
+        {
+            dados = dados ?? new byte[0];
+            var frame = new byte[22 + dados.Length];
+            frame[0] = 0xA6;
+            frame[1] = 2;
+            frame[4] = comando;
+            frame[5] = flag;
+            frame[18] = (byte)(dados.Length & 0xff);
+            frame[19] = (byte)(dados.Length >> 8);
+            Array.Copy(dados, 0, frame, 22, dados.Length);
+            return frame;
+        }
+
+        private byte[] Responder(byte[] frame)
+        {
+            byte comando = frame[4], flag = frame[5];
+            var dados = new byte[frame.Length - 22];
+            Array.Copy(frame, 22, dados, 0, dados.Length);
+            switch (comando)
+            {
+                case LOGIN:
+                    LoginAceito = Encoding.ASCII.GetString(dados, 0, 10).TrimEnd('\0') == login && Encoding.ASCII.GetString(dados, 10, 6).TrimEnd('\0') == senha;
+                    return Frame(comando, LoginAceito ? SUCESSO : AUTENTICACAO_INVALIDA, null);
+                case SINCRONISMO:
+                    var contagens = new byte[48];
+                    lock (Usuarios) BitConverter.GetBytes(Usuarios.Count).CopyTo(contagens, 4);
+                    return Frame(comando, SUCESSO, contagens);
+                case USUARIO:
+                    int id = BitConverter.ToInt32(dados, 0);
+                    lock (Usuarios)
+                    {
+                        if (!LoginAceito) return Frame(comando, AUTENTICACAO_INVALIDA, null);
+                        switch (flag)
+                        {
+                            case INCLUIR:
+                                if (Usuarios.ContainsKey(id)) return Frame(comando, IDENTIFICADOR_RECUSADO, null);
+                                Usuarios[id] = dados;
+                                return Frame(comando, SUCESSO, BitConverter.GetBytes(id));
+                            case ALTERAR:
+                                if (!Usuarios.ContainsKey(id)) return Frame(comando, IDENTIFICADOR_INVALIDO, null);
+                                Usuarios[id] = dados;
+                                return Frame(comando, SUCESSO, BitConverter.GetBytes(id));
+                            case EXCLUIR:
+                                return Frame(comando, Usuarios.Remove(id) ? SUCESSO : IDENTIFICADOR_INVALIDO, null);
+                            case BUSCAR:
+                                return Usuarios.TryGetValue(id, out var registro) ? Frame(comando, SUCESSO, registro) : Frame(comando, IDENTIFICADOR_INVALIDO, null);
+                        }
+                        return Frame(comando, 24, null);
+                    }
+                default:
+                    // no events, tags, remotes; everything else is acknowledged
+                    return Frame(comando, flag == BUSCAR ? IDENTIFICADOR_INVALIDO : SUCESSO, null);
+            }
+        }
+
+        /// <summary>A 162-byte user record laid out as the panel stores it (id, name at 16, apartment at 109, block at 135).</summary>
+        public static byte[] Registro(int id, string nome, string bloco, string apto)
+        {
+            var r = new byte[162];
+            BitConverter.GetBytes(id).CopyTo(r, 0);
+            Encoding.ASCII.GetBytes(nome).CopyTo(r, 16);
+            Encoding.ASCII.GetBytes(apto).CopyTo(r, 109);
+            Encoding.ASCII.GetBytes(bloco).CopyTo(r, 135);
+            return r;
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            lock (clients) foreach (var c in clients) c.Close();
+        }
+    }
+}
