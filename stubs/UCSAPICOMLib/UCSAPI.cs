@@ -43,6 +43,56 @@ namespace UCSAPICOMLib
         public int ErrorCode { get; internal set; }
         public bool Started { get; private set; }
 
+        // The terminal events of the COM server; with no terminal reaching this machine none of them is raised.
+        public event Action<int, string> EventTerminalConnected;
+        public event Action<int> EventTerminalDisconnected;
+        public event Action<int, int> EventGetTerminalOption;
+        public event Action<int, int> EventSetTerminalOption;
+        public event Action<int, int> EventGetUserData;
+        public event Action<int> EventRealTimeAccessLog;
+        public event Action<int, int, int, string> EventVerifyCard;
+        public event Action<int, int, int, int, int, object> EventVerifyFinger1toN;
+        public event Action<int, int, int, int, string> EventVerifyPassword;
+        public event Action<int, int, int, int, int, object> EventVerifyFinger1to1;
+        public event Action<int, int, int, int, int> EventTerminalStatus;
+        public event Action<int, int, int, object, string> EventACUStatus;
+        public event Action<int, int> EventSetTATime;
+        public event Action<int, int> EventSetTAFunction;
+        public event Action<int, int, int> EventSetAccessControlData;
+        public event Action<int> EventPictureLog;
+        public event Action<int, int> EventOpenDoor;
+        public event Action<int, int> EventGetUserInfoList;
+        public event Action<int, int, int, int> EventGetUserCount;
+        public event Action<int, int, int> EventGetTAFunction;
+        public event Action<int, int, int> EventGetAccessLogCount;
+        public event Action<int, int> EventGetAccessLog;
+        public event Action<int, int, string> EventFirmwareVersion;
+        public event Action<int, int, int, int> EventFirmwareUpgrading;
+        public event Action<int, int> EventFirmwareUpgraded;
+        public event Action<int> EventFingerImageData;
+        public event Action<int, int, int> EventDeleteUser;
+        public event Action<int, int> EventDeleteAllUser;
+        public event Action<int, int, int, int> EventControlPeripheralDevice;
+        public event Action<int, int> EventAuthTypeWithUserID;
+        public event Action<int, string> EventAuthTypeWithUniqueID;
+        public event Action<int, int> EventAntipassback;
+        public event Action<int, int, int> EventAddUser;
+        public event Action<int, int, int, int> EventUserFileUpgrading;
+        public event Action<int, int> EventUserFileUpgraded;
+        public event Action<int, int> EventPrivateMessage;
+        public event Action<int, int> EventPublicMessage;
+        public event Action<int, int, int, int, int> EventEmergency;
+        public event Action<int, int> EventSetEmergency;
+        public event Action<int, int, int, int> EventTerminalControl;
+        public event Action<int, int, int, int, object> EventRegistFace;
+        public event Action<int, int, int, object, string> EventGetOptionFromACU;
+        public event Action<int, int> EventSetOptionToACU;
+        public event Action<int, int, int> EventGetLockScheduleFromACU;
+        public event Action<int, int> EventSetLockScheduleToACU;
+        public event Action<int, int, int, int, int, int> EventAlarmFromACU;
+        public event Action<int, int> EventAuthTypeWithUserID2;
+        public event Action<int, string> EventAuthTypeWithUniqueID2;
+
         public object TerminalUserData => terminalUserData;
         public object ServerUserData => null;
         public object ServerAuthentication => null;

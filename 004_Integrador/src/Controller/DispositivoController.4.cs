@@ -210,7 +210,7 @@ namespace Integrador.Controller
                                 // When the error code is 0x60000037, the last argument is passed
                                 // as true. The error code is also mapped through
                                 // GetErroEscritaGeral for this module type.
-                                deviceModuleRepo.AtualizarDispositivoModulo(dispositivoEscrita.dispMod.dispositivo_id_local, dispositivoEscrita.dispMod.modulo_id, dispositivoEscrita.dispMod.ultima_operacao, faceStatus.Sucesso, GetErroEscritaGeral(Constants.MODULO_HIKVISION_FACIAL, faceStatus.ErrorCode), faceStatus.ErrorMessage, faceStatus.ErrorCode == 0x60000037);
+                                deviceModuleRepo.AtualizarDispositivoModulo(dispositivoEscrita.dispMod.dispositivo_id_local, dispositivoEscrita.dispMod.modulo_id, dispositivoEscrita.dispMod.ultima_operacao, faceStatus.Sucesso, GetErroEscritaGeral((int)Constants.MODULO_HIKVISION_FACIAL, faceStatus.ErrorCode), faceStatus.ErrorMessage, faceStatus.ErrorCode == 0x60000037);
                             }
                             else
                             {

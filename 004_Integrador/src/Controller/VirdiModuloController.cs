@@ -107,6 +107,81 @@ namespace Integrador.Controller
             timerComandoDispositivo.Elapsed += TimerComandoDispositivo_OnTimedEvent;
         }
 
+        /// <summary>
+        /// Starts the server the Virdi terminals connect to: creates the COM server object and its user, terminal,
+        /// authentication, access log and option objects, registers the terminal event handlers and listens on
+        /// the port of the first Virdi module for as many terminals as there are Virdi modules.
+        /// </summary>
+        public void ConnectSetup()
+        {
+            try
+            {
+                ucsAPI = new UCSAPICOMLib.UCSAPI();
+                serveruserData = ucsAPI.ServerUserData as UCSAPICOMLib.IServerUserData;
+                terminalUserData = ucsAPI.TerminalUserData as UCSAPICOMLib.ITerminalUserData;
+                serverAuthentication = ucsAPI.ServerAuthentication as UCSAPICOMLib.IServerAuthentication;
+                accessLogData = ucsAPI.AccessLogData as UCSAPICOMLib.IAccessLogData;
+                terminalOption = ucsAPI.TerminalOption as UCSAPICOMLib.ITerminalOption;
+
+                ucsAPI.EventTerminalConnected += UCSCOMObj_EventTerminalConnected;
+                ucsAPI.EventTerminalDisconnected += UCSCOMObj_EventTerminalDisconnected;
+                ucsAPI.EventGetTerminalOption += UCSCOMObj_EventGetTerminalOption;
+                ucsAPI.EventSetTerminalOption += UCSCOMObj_EventSetTerminalOption;
+                ucsAPI.EventGetUserData += ucsAPI_EventGetUserData;
+                ucsAPI.EventRealTimeAccessLog += ucsAPI_EventRealTimeAccessLog;
+                ucsAPI.EventVerifyCard += ucsAPI_EventVerifyCard;
+                ucsAPI.EventVerifyFinger1toN += ucsAPI_EventVerifyFinger1toN;
+                ucsAPI.EventVerifyPassword += ucsAPI_EventVerifyPassword;
+                ucsAPI.EventVerifyFinger1to1 += ucsAPI_EventVerifyFinger1to1;
+                ucsAPI.EventTerminalStatus += ucsAPI_EventTerminalStatus;
+                ucsAPI.EventACUStatus += ucsAPI_EventACUStatus;
+                ucsAPI.EventSetTATime += ucsAPI_EventSetTATime;
+                ucsAPI.EventSetTAFunction += ucsAPI_EventSetTAFunction;
+                ucsAPI.EventSetAccessControlData += ucsAPI_EventSetAccessControlData;
+                ucsAPI.EventPictureLog += ucsAPI_EventPictureLog;
+                ucsAPI.EventOpenDoor += ucsAPI_EventOpenDoor;
+                ucsAPI.EventGetUserInfoList += ucsAPI_EventGetUserInfoList;
+                ucsAPI.EventGetUserCount += ucsAPI_EventGetUserCount;
+                ucsAPI.EventGetTAFunction += ucsAPI_EventGetTAFunction;
+                ucsAPI.EventGetAccessLogCount += ucsAPI_EventGetAccessLogCount;
+                ucsAPI.EventGetAccessLog += ucsAPI_EventGetAccessLog;
+                ucsAPI.EventFirmwareVersion += ucsAPI_EventFirmwareVersion;
+                ucsAPI.EventFirmwareUpgrading += ucsAPI_EventFirmwareUpgrading;
+                ucsAPI.EventFirmwareUpgraded += ucsAPI_EventFirmwareUpgraded;
+                ucsAPI.EventFingerImageData += ucsAPI_EventFingerImageData;
+                ucsAPI.EventDeleteUser += ucsAPI_EventDeleteUser;
+                ucsAPI.EventDeleteAllUser += ucsAPI_EventDeleteAllUser;
+                ucsAPI.EventControlPeripheralDevice += ucsAPI_EventControlPeripheralDevice;
+                ucsAPI.EventAuthTypeWithUserID += ucsAPI_EventAuthTypeWithUserID;
+                ucsAPI.EventAuthTypeWithUniqueID += ucsAPI_EventAuthTypeWithUniqueID;
+                ucsAPI.EventAntipassback += ucsAPI_EventAntipassback;
+                ucsAPI.EventAddUser += ucsAPI_EventAddUser;
+                ucsAPI.EventUserFileUpgrading += ucsAPI_EventUserFileUpgrading;
+                ucsAPI.EventUserFileUpgraded += ucsAPI_EventUserFileUpgraded;
+                ucsAPI.EventPrivateMessage += ucsAPI_EventPrivateMessage;
+                ucsAPI.EventPublicMessage += ucsAPI_EventPublicMessage;
+                ucsAPI.EventEmergency += ucsAPI_EventEmergency;
+                ucsAPI.EventSetEmergency += ucsAPI_EventSetEmergency;
+                ucsAPI.EventTerminalControl += ucsAPI_EventTerminalControl;
+                ucsAPI.EventRegistFace += ucsAPI_EventRegistFace;
+                ucsAPI.EventGetOptionFromACU += ucsAPI_EventGetOptionFromACU;
+                ucsAPI.EventSetOptionToACU += ucsAPI_EventSetOptionToACU;
+                ucsAPI.EventGetLockScheduleFromACU += ucsAPI_EventGetLockScheduleFromACU;
+                ucsAPI.EventSetLockScheduleToACU += ucsAPI_EventSetLockScheduleToACU;
+                ucsAPI.EventAlarmFromACU += ucsAPI_EventAlarmFromACU;
+                ucsAPI.EventAuthTypeWithUserID2 += ucsAPI_EventAuthTypeWithUserID2;
+                ucsAPI.EventAuthTypeWithUniqueID2 += ucsAPI_EventAuthTypeWithUniqueID2;
+
+                var modulos = GlobalVariables.listVirdiModulo;
+                ucsAPI.ServerStart(modulos.Count, int.Parse(modulos.First().Porta));
+                LogManager.Add(null, LogTipo.INFO, $"Iniciada escuta de conexões: {ucsAPI.ErrorCode.ToString("X4")}");
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(null, LogTipo.ERROR, $"Erro ao iniciar escuta de conexões Virdi: {ex.Message} ----- {ex.StackTrace}");
+            }
+        }
+
         public void Disconnect()
         {
             ucsAPI.ServerStop();

@@ -546,9 +546,15 @@ namespace Integrador.Controller.Hikvision
             return null;
         }
 
-        public string CadatrarRostoEquipamento()
+        /// <summary>The face the terminal captures, as an image (null when it fails).</summary>
+        public System.Drawing.Image CadatrarRostoEquipamento()
         {
-            return ObterFacePeloTerminal();
+            var base64 = ObterFacePeloTerminal();
+            if (base64 == null) return null;
+            using (var ms = new MemoryStream(Convert.FromBase64String(base64)))
+            {
+                return (System.Drawing.Image)System.Drawing.Image.FromStream(ms).Clone();
+            }
         }
 
         public void Dispose()

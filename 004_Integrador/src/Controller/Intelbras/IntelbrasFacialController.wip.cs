@@ -78,9 +78,9 @@ namespace Integrador.Controller.Intelbras
         }
 
         /// <summary>Reads every record of a service through a search token, PAGINA at a time.</summary>
-        private List<T> Buscar<T>(string servico)
+        private List<T> Buscar<T>(string servico, JObject condicao = null)
         {
-            var inicio = JsonConvert.DeserializeObject<ReturnStartFind>(Enviar("POST", "/cgi-bin/" + servico + ".cgi?action=startFind", "{\"Condition\":{}}"));
+            var inicio = JsonConvert.DeserializeObject<ReturnStartFind>(Enviar("POST", "/cgi-bin/" + servico + ".cgi?action=startFind", new JObject { ["Condition"] = condicao ?? new JObject() }.ToString()));
             var lista = new List<T>();
             try
             {
@@ -157,6 +157,22 @@ namespace Integrador.Controller.Intelbras
         }
 
         public int GetTotalNumberUsers() { return Total("AccessUser"); }
+
+        /// <summary>Answers the command with the terminal's counts: "0-users|3-cards|5-fingerprints|11-faces".</summary>
+        public void GetTotalNumberUsers(MiveMex.WSAcesso.ComandoModulo comando)
+        {
+            try
+            {
+                comando.status = 2;
+                comando.resultado = $"0-{GetTotalNumberUsers()}|3-{GetTotalNumberCards()}|5-{GetTotalNumberFingerprints()}|11-{GetTotalNumberFaces()}";
+                comando.dt_fim = DateTime.Now;
+                new MiveMex.WSAcesso.WSAcessoV3().atualizaComandoModulo(new MiveMex.WSAcesso.Requisicao { token = GlobalVariables.Token, versao = GlobalVariables.VERSAO, data = DateTime.Now.ToString("s"), usuario = GlobalVariables.PessoaLogada?.pessoa }, comando);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(facial, LogTipo.EXCECAO, "Intelbras facial - erro ao enviar contagem: " + ex.Message);
+            }
+        }
         public int GetTotalNumberCards() { return Total("AccessCard"); }
         public int GetTotalNumberFaces() { return Total("AccessFace"); }
         public int GetTotalNumberFingerprints() { return Total("AccessFingerprint"); }
@@ -189,15 +205,17 @@ namespace Integrador.Controller.Intelbras
             }
         }
 
-        public List<CardList> BuscarCartaoFromUser(string userId)
+        /// <summary>The cards of a user (a search on AccessCard with the user's id).</summary>
+        public ReturnSearchCardFromToken BuscarCartaoFromUser(string userId)
         {
             try
             {
-                return JsonConvert.DeserializeObject<ReturnCardsFromUser>(Enviar("GET", "/cgi-bin/AccessCard.cgi?action=list&UserIDList[0]=" + Uri.EscapeDataString(userId)))?.CardList ?? new List<CardList>();
+                return new ReturnSearchCardFromToken { Info = Buscar<CardFromToken>("AccessCard", new JObject { ["UserID"] = userId }) };
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return new List<CardList>();
+                LogManager.Add(facial, LogTipo.EXCECAO, "Intelbras facial - erro ao ler cartões: " + ex.Message);
+                return new ReturnSearchCardFromToken { Info = new List<CardFromToken>() };
             }
         }
 
@@ -227,7 +245,7 @@ namespace Integrador.Controller.Intelbras
             var request = NovaRequest();
             foreach (var usuario in usuarios)
             {
-                var dados = JsonConvert.SerializeObject(new { usuario, cartoes = BuscarCartaoFromUser(usuario.UserID) });
+                var dados = JsonConvert.SerializeObject(new { usuario, cartoes = BuscarCartaoFromUser(usuario.UserID).Info });
                 SincronizacaoDados.postDispositivoLeitura(SincronizacaoDados.getToken(), request,
                     new DispositivoLeitura { token = SincronizacaoDados.getToken(), ip = facial.Ip, dados = dados });
             }

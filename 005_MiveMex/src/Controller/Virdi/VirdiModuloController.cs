@@ -69,6 +69,29 @@ namespace MiveMex.Controller.Virdi
             return GlobalVariables.listVirdiModulo.FirstOrDefault(x => x.ModuloId == moduloId);
         }
 
+        /// <summary>
+        /// Starts the UCSAPI server that the Virdi terminals connect to, on the port of the first
+        /// Virdi module, and takes the server's data objects; Disconnect stops it.
+        /// </summary>
+        public void Connect()
+        {
+            try
+            {
+                ucsAPI = new UCSAPICOMLib.UCSAPI();
+                serveruserData = ucsAPI.ServerUserData as UCSAPICOMLib.IServerUserData;
+                terminalUserData = ucsAPI.TerminalUserData as UCSAPICOMLib.ITerminalUserData;
+                serverAuthentication = ucsAPI.ServerAuthentication as UCSAPICOMLib.IServerAuthentication;
+                accessLogData = ucsAPI.AccessLogData as UCSAPICOMLib.IAccessLogData;
+                terminalOption = ucsAPI.TerminalOption as UCSAPICOMLib.ITerminalOption;
+                ucsAPI.ServerStart(255, int.Parse(GlobalVariables.listVirdiModulo.First().Porta));
+                LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Iniciada escuta de conexões: " + ucsAPI.ErrorCode.ToString("X4"));
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(null, Enumeration.LogTipo.EXCECAO, "Erro ao iniciar escuta de conexões: " + ex.Message + " ----- " + ex.StackTrace);
+            }
+        }
+
         public void Disconnect()
         {
             ucsAPI.ServerStop();
