@@ -12,6 +12,7 @@ using MiveMex.DB.Utility;
 using MiveMex.Enumeration;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
+using Util = MiveMex.Util;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using ReceptorSaida = MiveMex.DB.Model.ReceptorSaida;
 using MiveMex.Model;

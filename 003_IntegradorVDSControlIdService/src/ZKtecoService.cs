@@ -11,6 +11,7 @@ using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
 using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
+using Util = MiveMex.Util;
 using ComandoModulo = Integrador.Sincronismo.Models.ComandoModulo;
 using MiveMex.Model.Modulo;
 using MiveMex.NamedPipeModels;

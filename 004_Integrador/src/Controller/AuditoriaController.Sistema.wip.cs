@@ -2,6 +2,7 @@ using MiveMex;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
+using MiveMex.Enumeration;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,16 +10,6 @@ namespace Integrador.Controller
 {
     public static partial class AuditoriaController
     {
-        /// <summary>
-        /// Whose credential an audit entry is.
-        /// </summary>
-        public enum DispositivoAuditoriaDono
-        {
-            Morador = 1,
-            Visitante = 2,
-            Autorizacao = 3
-        }
-
         /// <summary>
         /// Active modules of this condominium that keep pre-registered visitors (a pre-registration margin is set).
         /// </summary>
@@ -72,8 +63,8 @@ namespace Integrador.Controller
                     {
                         dispositivo_id_local = disp.id_local,
                         id_local_dono_dispositivo = disp.morador_id_local ?? disp.visitante_id_local ?? disp.autorizacao_acesso_id_local ?? 0,
-                        tipo_dono = disp.morador_id_local != null ? DispositivoAuditoriaDono.Morador
-                            : disp.visitante_id_local != null ? DispositivoAuditoriaDono.Visitante : DispositivoAuditoriaDono.Autorizacao,
+                        tipo_dono = disp.morador_id_local != null ? DispositivoAuditoriaDono.MORADOR
+                            : disp.visitante_id_local != null ? DispositivoAuditoriaDono.VISITANTE : DispositivoAuditoriaDono.AUTORIZACAO_ACESSO,
                         user_id = usuario?.userid,
                         nome = disp.identificador,
                         foto = GaleriaRepository.GetImagePath(disp.morador_id_local, disp.visitante_id_local, disp.autorizacao_acesso_id_local, true),

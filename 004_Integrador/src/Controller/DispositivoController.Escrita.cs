@@ -100,7 +100,7 @@ namespace Integrador.Controller
         {
             using (var db = new IntegradorDbContext())
             {
-                int pendente = (int)MiveMex.DB.Model.Enumeration.DispositivoModuloStatus.PENDENTE;
+                int pendente = (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE;
                 var consulta = db.DispositivoModulo.Include("dispositivo")
                     .Where(dm => modulosIds.Contains(dm.modulo_id) && dm.status == pendente);
                 if (dispositivoIdLocal != null)
@@ -150,7 +150,7 @@ namespace Integrador.Controller
         /// Queues the credential for writing on the modules it belongs to: those whose active outputs let its
         /// group through, plus the extra modules chosen for it (listModulosIdsIntegracao), or only moduloId
         /// when given. An inactive, expired or excluded credential is queued for deletion ("D") on the modules
-        /// that hold it; a module it no longer belongs to gets "D" too.
+        /// that hold it (whose last operation is not a deletion); a module it no longer belongs to gets "D" too.
         /// </summary>
         public static void GerenciarDispositivoModulo(int dispositivoIdLocal, bool excluir, int? moduloId = null, List<int> listModulosIdsIntegracao = null)
         {
@@ -172,8 +172,8 @@ namespace Integrador.Controller
                     var extras = (listModulosIdsIntegracao ?? new List<int>()).Where(x => !modulosGrupo.Contains(x)).ToList();
                     var destinos = modulosGrupo.Concat(extras).Where(x => moduloId == null || x == moduloId).ToList();
 
-                    int removido = (int)MiveMex.DB.Model.Enumeration.DispositivoStatusEscrita.REMOVIDO;
-                    var gravados = db.DispositivoModulo.Where(x => x.dispositivo_id_local == dispositivoIdLocal && x.status != removido)
+                    int removido = (int)MiveMex.Enumeration.DispositivoStatusEscrita.REMOVIDO;
+                    var gravados = db.DispositivoModulo.Where(x => x.dispositivo_id_local == dispositivoIdLocal && x.status != removido && x.ultima_operacao != "D")
                         .Select(x => x.modulo_id).Distinct().ToList();
 
                     bool remover = excluir || !dispositivo.ativo || (dispositivo.dt_fim != null && dispositivo.dt_fim < DateTime.Now);

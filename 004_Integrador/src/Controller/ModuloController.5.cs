@@ -517,7 +517,11 @@ namespace Integrador.Controller
                 return;
 
             // roda fora da UI thread
-            _ = Task.Run(async () => { });
+            _ = Task.Run(() =>
+            {
+                try { VerificarIpUtilizado(); }
+                finally { _evSem.Release(); }
+            });
         }
 
         /// <summary>

@@ -48,126 +48,7 @@ namespace Integrador.Controller
                 await _evSem.WaitAsync();
                 try
                 {
-                    // Hikvision faces and Intelbras faces are only rechecked once they have a
-                    // server address, and for Intelbras only the facial model. ControlId and XPE
-                    // entries are always included.
-                    var hikvisions = GlobalVariables.listHikvisionFacial?.Where(x => !string.IsNullOrWhiteSpace(x.ServidorIp))?.Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
-                    var controlIds = GlobalVariables.listControladoraControlId?.Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
-                    var intelbras = GlobalVariables.listIntelbrasFacial?.Where(x => !string.IsNullOrWhiteSpace(x.ServidorIp) && x.model == ModuloModeloIntelbras.FacialIntelbras).Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
-                    var xpes = GlobalVariables.listXpeIntelbras?.Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
-
-                    var modulos = new List<ModuloMemoria>();
-                    if (hikvisions != null && hikvisions.Any())
-                        modulos.AddRange(hikvisions);
-                    if (controlIds != null && controlIds.Any())
-                        modulos.AddRange(controlIds);
-                    if (intelbras != null && intelbras.Any())
-                        modulos.AddRange(intelbras);
-                    if (xpes != null && xpes.Any())
-                        modulos.AddRange(xpes);
-
-                    // The list is never null here. With no modules, the pass only opens and
-                    // disposes a context.
-                    if (modulos != null)
-                    {
-                        using (var db = new IntegradorDbContext())
-                        {
-                            foreach (var mod in modulos)
-                            {
-                                // Blocks on Result until the local address used to reach the
-                                // device is known. A null port falls back to "80". A non-numeric
-                                // port throws, which the outer catch logs, and the rest of this
-                                // pass is skipped.
-                                var task = InternetConnectivity.GetIpComunication(mod.ip, int.Parse(mod.porta ?? "80"));
-                                if (task != null && InternetConnectivity.CheckIPValid(task.Result))
-                                {
-                                    // First throws if the module has no row. That also ends the
-                                    // whole pass for every module after it.
-                                    var moduloDb = db.Modulo.First(x => x.modulo == mod.moduloId);
-
-                                    // The row is only written when the detected address differs
-                                    // from the one in memory. Clearing both sync flags marks the
-                                    // row so it is synchronised again.
-                                    if (mod.servidorIp != task.Result)
-                                    {
-                                        moduloDb.servidor_ip = task.Result;
-                                        // Any address change also resets the stored event port to
-                                        // 2845, whatever it held before.
-                                        moduloDb.servidor_porta = 2845;
-                                        moduloDb.sincronizado_edicao = false;
-                                        moduloDb.sincronizado = false;
-                                        db.SaveChanges();
-                                    }
-
-                                    // Generic controllers are tried first. The type-specific lists
-                                    // below are searched only when no generic controller exists
-                                    // for the module.
-                                    var controllerModule = GetImoduloController(mod.moduloId);
-                                    if (controllerModule != null)
-                                    {
-                                        var modulo = controllerModule.GetIModulo();
-                                        // Keeps the in-memory module in step with the row saved
-                                        // above, so later comparisons see the new address.
-                                        if (modulo.ServidorIp != task.Result)
-                                        {
-                                            modulo.ServidorIp = task.Result;
-                                            modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
-                                        }
-
-                                        // Re-registers event delivery only when the device's
-                                        // configured host differs. This avoids reconfiguring every
-                                        // device every minute.
-                                        if (controllerModule.GetIpHostEvento() != task.Result)
-                                        {
-                                            controllerModule.SetUpHostEvento();
-                                        }
-                                    }
-                                    else if (mod.tipo == ModuloTipo.ControlIDIDFlex)
-                                    {
-                                        // Unlike the generic branch, these branches always
-                                        // overwrite the address and re-register, even when it has
-                                        // not changed.
-                                        var controllerModuleControlId = GlobalVariables.listControlIdController.FirstOrDefault(x => x.GetControladoraControlId().ModuloId == mod.moduloId);
-                                        if (controllerModuleControlId != null)
-                                        {
-                                            var modulo = controllerModuleControlId.GetControladoraControlId();
-                                            modulo.ServidorIp = task.Result;
-                                            modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
-                                            // The monitor is re-enabled, with 5000 passed, only if
-                                            // the server check succeeds.
-                                            if (controllerModuleControlId.VerificarServidor()) controllerModuleControlId.AtivarMonitor(true, 5000, modulo.ServidorIp, modulo.ServidorPorta.Value);
-                                        }
-                                    }
-                                    else if (mod.tipo == ModuloTipo.FacialIntelbras)
-                                    {
-                                        var controllerModuleIntelbras = GlobalVariables.listIntelbrasFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == mod.moduloId);
-                                        if (controllerModuleIntelbras != null)
-                                        {
-                                            var modulo = controllerModuleIntelbras.GetFacial();
-                                            modulo.ServidorIp = task.Result;
-                                            modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
-                                            controllerModuleIntelbras.ConfigurarServicoEvento();
-                                        }
-                                    }
-                                    else if (mod.tipo == ModuloTipo.XPEIntelbras)
-                                    {
-                                        var controllerModuleXpeIntelbras = GlobalVariables.listXpeIntelbrasControler.FirstOrDefault(x => x.GetXpeIntelbras().ModuloId == mod.moduloId);
-                                        if (controllerModuleXpeIntelbras != null)
-                                        {
-                                            var modulo = controllerModuleXpeIntelbras.GetXpeIntelbras();
-                                            modulo.ServidorIp = task.Result;
-                                            modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
-                                            controllerModuleXpeIntelbras.ConfigurarEventos();
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    LogManager.Add(ModuloTipo.Integrador, Util.GetIPMachine(), LogTipo.Erro, "Erro ao verificar o ip utilizado no serviço de eventos: " + ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+                    VerificarIpUtilizado();
                 }
                 finally { _evSem.Release(); }
             };
@@ -175,6 +56,138 @@ namespace Integrador.Controller
             tmr.Start();
 
             return;
+        }
+
+        /// <summary>
+        /// One pass of the event host check: each facial or Control iD terminal, and each XPE, whose local address
+        /// used to reach it differs from its stored server address gets the new address stored and its event
+        /// delivery registered again. A failure is only logged.
+        /// </summary>
+        private static void VerificarIpUtilizado()
+        {
+            try
+            {
+                // Hikvision faces and Intelbras faces are only rechecked once they have a
+                // server address, and for Intelbras only the facial model. ControlId and XPE
+                // entries are always included.
+                var hikvisions = GlobalVariables.listHikvisionFacial?.Where(x => !string.IsNullOrWhiteSpace(x.ServidorIp))?.Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
+                var controlIds = GlobalVariables.listControladoraControlId?.Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
+                var intelbras = GlobalVariables.listIntelbrasFacial?.Where(x => !string.IsNullOrWhiteSpace(x.ServidorIp) && x.model == ModuloModeloIntelbras.FacialIntelbras).Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
+                var xpes = GlobalVariables.listXpeIntelbras?.Select(x => new ModuloMemoria(x.ModuloId, x.ServidorIp, x.ServidorPorta, x.Tipo, x.Ip, x.Porta)).ToList();
+
+                var modulos = new List<ModuloMemoria>();
+                if (hikvisions != null && hikvisions.Any())
+                    modulos.AddRange(hikvisions);
+                if (controlIds != null && controlIds.Any())
+                    modulos.AddRange(controlIds);
+                if (intelbras != null && intelbras.Any())
+                    modulos.AddRange(intelbras);
+                if (xpes != null && xpes.Any())
+                    modulos.AddRange(xpes);
+
+                // The list is never null here. With no modules, the pass only opens and
+                // disposes a context.
+                if (modulos != null)
+                {
+                    using (var db = new IntegradorDbContext())
+                    {
+                        foreach (var mod in modulos)
+                        {
+                            // Blocks on Result until the local address used to reach the
+                            // device is known. A null port falls back to "80". A non-numeric
+                            // port throws, which the outer catch logs, and the rest of this
+                            // pass is skipped.
+                            var task = InternetConnectivity.GetIpComunication(mod.ip, int.Parse(mod.porta ?? "80"));
+                            if (task != null && InternetConnectivity.CheckIPValid(task.Result))
+                            {
+                                // First throws if the module has no row. That also ends the
+                                // whole pass for every module after it.
+                                var moduloDb = db.Modulo.First(x => x.modulo == mod.moduloId);
+
+                                // The row is only written when the detected address differs
+                                // from the one in memory. Clearing both sync flags marks the
+                                // row so it is synchronised again.
+                                if (mod.servidorIp != task.Result)
+                                {
+                                    moduloDb.servidor_ip = task.Result;
+                                    // Any address change also resets the stored event port to
+                                    // 2845, whatever it held before.
+                                    moduloDb.servidor_porta = 2845;
+                                    moduloDb.sincronizado_edicao = false;
+                                    moduloDb.sincronizado = false;
+                                    db.SaveChanges();
+                                }
+
+                                // Generic controllers are tried first. The type-specific lists
+                                // below are searched only when no generic controller exists
+                                // for the module.
+                                var controllerModule = GetImoduloController(mod.moduloId);
+                                if (controllerModule != null)
+                                {
+                                    var modulo = controllerModule.GetIModulo();
+                                    // Keeps the in-memory module in step with the row saved
+                                    // above, so later comparisons see the new address.
+                                    if (modulo.ServidorIp != task.Result)
+                                    {
+                                        modulo.ServidorIp = task.Result;
+                                        modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
+                                    }
+
+                                    // Re-registers event delivery only when the device's
+                                    // configured host differs. This avoids reconfiguring every
+                                    // device every minute.
+                                    if (controllerModule.GetIpHostEvento() != task.Result)
+                                    {
+                                        controllerModule.SetUpHostEvento();
+                                    }
+                                }
+                                else if (mod.tipo == ModuloTipo.ControlIDIDFlex)
+                                {
+                                    // Unlike the generic branch, these branches always
+                                    // overwrite the address and re-register, even when it has
+                                    // not changed.
+                                    var controllerModuleControlId = GlobalVariables.listControlIdController.FirstOrDefault(x => x.GetControladoraControlId().ModuloId == mod.moduloId);
+                                    if (controllerModuleControlId != null)
+                                    {
+                                        var modulo = controllerModuleControlId.GetControladoraControlId();
+                                        modulo.ServidorIp = task.Result;
+                                        modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
+                                        // The monitor is re-enabled, with 5000 passed, only if
+                                        // the server check succeeds.
+                                        if (controllerModuleControlId.VerificarServidor()) controllerModuleControlId.AtivarMonitor(true, 5000, modulo.ServidorIp, modulo.ServidorPorta.Value);
+                                    }
+                                }
+                                else if (mod.tipo == ModuloTipo.FacialIntelbras)
+                                {
+                                    var controllerModuleIntelbras = GlobalVariables.listIntelbrasFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == mod.moduloId);
+                                    if (controllerModuleIntelbras != null)
+                                    {
+                                        var modulo = controllerModuleIntelbras.GetFacial();
+                                        modulo.ServidorIp = task.Result;
+                                        modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
+                                        controllerModuleIntelbras.ConfigurarServicoEvento();
+                                    }
+                                }
+                                else if (mod.tipo == ModuloTipo.XPEIntelbras)
+                                {
+                                    var controllerModuleXpeIntelbras = GlobalVariables.listXpeIntelbrasControler.FirstOrDefault(x => x.GetXpeIntelbras().ModuloId == mod.moduloId);
+                                    if (controllerModuleXpeIntelbras != null)
+                                    {
+                                        var modulo = controllerModuleXpeIntelbras.GetXpeIntelbras();
+                                        modulo.ServidorIp = task.Result;
+                                        modulo.ServidorPorta = moduloDb.servidor_porta ?? 2845;
+                                        controllerModuleXpeIntelbras.ConfigurarEventos();
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(ModuloTipo.Integrador, Util.GetIPMachine(), LogTipo.Erro, "Erro ao verificar o ip utilizado no serviço de eventos: " + ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+            }
         }
 
         internal static void LerDispositivosControlId(Modulo modulo, WSAcessoV3 wsAcesso, object newRequisicao)

@@ -131,6 +131,42 @@ namespace Security.Tests.DB
         }
 
         /// <summary>
+        /// A consulta do controle de acesso separa as credenciais de visitante vencidas das que
+        /// ainda valem e traz o destino de cada uma.
+        /// </summary>
+        [Fact]
+        public void QueryControleAcesso_SeparaExpiradasEAtivas()
+        {
+            MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = new System.Collections.Generic.List<int> { 2 };
+            using (var db = new IntegradorDbContext())
+            {
+                db.Condominio.Add(new Condominio { condominio = 2, nome = "Jardins" });
+                db.Bloco.Add(new Bloco { bloco = 20, condominio_id = 2, nome = "Torre 1", ativo = true });
+                db.Unidade.Add(new Unidade { unidade = 201, bloco_id = 20, nome = "201", cond = 2, ativo = true });
+                db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 5 });
+                var carla = new Visitante { nome = "Carla", nome_busca = "carla", documento = "111", condominio_id = 2 };
+                var davi = new Visitante { nome = "Davi", nome_busca = "davi", documento = "222", condominio_id = 2 };
+                db.Visitante.Add(carla);
+                db.Visitante.Add(davi);
+                db.SaveChanges();
+                var dispositivos = new BaseRepository<Dispositivo>(db);
+                dispositivos.Add(new Dispositivo { condominio_id = 2, tipo_id = 5, serial = "C1", visitante_id_local = carla.id_local, unidade_id = 201, ativo = true, dentro_condominio = true, dt_inicio = DateTime.Now.AddHours(-1), dt_fim = DateTime.Now.AddHours(4), dt_insert = DateTime.Now });
+                dispositivos.Add(new Dispositivo { condominio_id = 2, tipo_id = 5, serial = "D1", visitante_id_local = davi.id_local, unidade_id = 201, ativo = true, dentro_condominio = true, dt_inicio = DateTime.Now.AddDays(-2), dt_fim = DateTime.Now.AddDays(-1), dt_insert = DateTime.Now });
+                db.SaveChanges();
+            }
+
+            using (var db = new IntegradorDbContext())
+            {
+                var expiradas = VisitanteRepository.QueryControleAcesso(dbContext: db, idConsulta: 2, condominio_pai: null, expirado: true).ToList();
+                Assert.Equal("Davi", Assert.Single(expiradas).Nome);
+                var ativas = db.QueryControleAcesso(2, null, mostrarSomenteAtivos: true, retornarSomenteDentroCondominio: true).ToList();
+                var linha = Assert.Single(ativas);
+                Assert.Equal(new object[] { "Carla", "Torre 1", "201", "Jardins" }, new object[] { linha.Nome, linha.BlocoNome, linha.UnidadeNome, linha.CondominioNome });
+                Assert.Equal(2, VisitanteRepository.QueryControleAcesso(db, 2, null, null, "CAR").Count() + VisitanteRepository.QueryControleAcesso(db, 2, null, null, "222").Count());
+            }
+        }
+
+        /// <summary>
         /// Uma credencial repete o tipo e o serial de outra: o índice único que as migrações criam a recusa.
         /// </summary>
         [Fact]

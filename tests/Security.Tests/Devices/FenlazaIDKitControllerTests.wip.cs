@@ -8,7 +8,9 @@ using Xunit;
 
 namespace Security.Tests.Devices
 {
-    public class FenlazaIDKitControllerTests
+    // Runs on an empty database of its own (the DB part's BancoVazio), one class of the collection at a time.
+    [Collection("Banco de dados")]
+    public class FenlazaIDKitControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
         private const int Largura = 256, Altura = 288, GrupoFenlaza = 990501;
         private const string Prefixo = "FNLZ-TESTE-";

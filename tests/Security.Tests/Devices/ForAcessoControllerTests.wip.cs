@@ -8,7 +8,9 @@ using ForAcessoModulo = MiveMex.Model.Modulo.ForAcesso.ForAcesso;
 
 namespace Security.Tests.Devices
 {
-    public class ForAcessoControllerTests
+    // Runs on an empty database of its own (the DB part's BancoVazio), one class of the collection at a time.
+    [Collection("Banco de dados")]
+    public class ForAcessoControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
         private static ForAcessoController.Visita Registrar(ForAcessoController controller, string tag)
         {

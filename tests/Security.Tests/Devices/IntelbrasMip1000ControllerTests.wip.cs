@@ -9,7 +9,9 @@ using Xunit;
 
 namespace Security.Tests.Devices
 {
-    public class IntelbrasMip1000ControllerTests
+    // Runs on an empty database of its own (the DB part's BancoVazio), one class of the collection at a time.
+    [Collection("Banco de dados")]
+    public class IntelbrasMip1000ControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
         private static WaitManager NovoWait()
         {

@@ -70,8 +70,14 @@ namespace Security.Tests.Devices
             if (path == "/oauth/token")
             {
                 var cliente = auth.StartsWith("Basic ") ? Encoding.GetEncoding("ISO-8859-1").GetString(Convert.FromBase64String(auth.Substring(6))) : "";
-                var form = System.Web.HttpUtility.ParseQueryString(body);
-                if (cliente != "CLIENT_ID:CLIENT_SECRET" || form["grant_type"] != "password" || form["username"] != login || form["password"] != senha)
+                var form = new Dictionary<string, string>();
+                foreach (var par in body.Split('&'))
+                {
+                    var i = par.IndexOf('=');
+                    if (i > 0) form[WebUtility.UrlDecode(par.Substring(0, i))] = WebUtility.UrlDecode(par.Substring(i + 1));
+                }
+                string Campo(string nome) => form.TryGetValue(nome, out var valor) ? valor : null;
+                if (cliente != "CLIENT_ID:CLIENT_SECRET" || Campo("grant_type") != "password" || Campo("username") != login || Campo("password") != senha)
                 {
                     Reply(ctx, 400, "{\"error\":\"invalid_grant\",\"error_description\":\"Bad credentials\"}");
                     return;

@@ -16,7 +16,7 @@ namespace Security.Tests.Devices
     /// </summary>
     public sealed class StandInMip1000 : IDisposable
     {
-        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01;
+        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01, UID = 0x32;
         private const byte INCLUIR = 6, EXCLUIR = 7, ALTERAR = 8, BUSCAR = 9, SUCESSO = 10, IDENTIFICADOR_INVALIDO = 13, IDENTIFICADOR_RECUSADO = 14, AUTENTICACAO_INVALIDA = 15;
 
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -132,6 +132,8 @@ namespace Security.Tests.Devices
                         }
                         return Frame(comando, 24, null);
                     }
+                case UID:
+                    return Frame(comando, SUCESSO, null);
                 default:
                     // no events, tags, remotes; everything else is acknowledged
                     return Frame(comando, flag == BUSCAR ? IDENTIFICADOR_INVALIDO : SUCESSO, null);

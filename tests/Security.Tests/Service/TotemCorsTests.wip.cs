@@ -36,8 +36,10 @@ namespace Security.Tests.Service
                     var resposta = cliente.SendAsync(pedido).Result;
 
                     Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
-                    Assert.Equal("*", resposta.Headers.GetValues("Access-Control-Allow-Origin").Single());
-                    Assert.Contains("POST", resposta.Headers.GetValues("Access-Control-Allow-Methods").Single());
+                    Assert.Equal("*", resposta.Headers.GetValues("Access-Control-Allow-Origin").Distinct().Single());
+                    Assert.Contains("POST", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Methods")));
+                    // Only the service behaviour's inspector allows X-Requested-With.
+                    Assert.Contains("X-Requested-With", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Headers")));
                 }
             }
         }

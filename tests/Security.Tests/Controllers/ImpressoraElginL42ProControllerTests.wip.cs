@@ -1,0 +1,51 @@
+using Integrador.Controller.Impressora;
+using Integrador.Model;
+using MiveMex.Enumeration;
+using MiveMex.Model.Modulo;
+using Security.Tests.Devices;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace Security.Tests.Controllers
+{
+    public class ImpressoraElginL42ProControllerTests
+    {
+        private static ImpressoraElginL42ProController Controller(int porta)
+        {
+            var impressoraIp = new ImpressoraIp("127.0.0.1", porta.ToString(), 1, ImpressoraModelo.Zebra42477a);
+            return new ImpressoraElginL42ProController(new ElginL42Pro(impressoraIp, ElginL42Pro.TipoConexaoL42.TCP_IP));
+        }
+
+        // A parcel label goes to the network printer as one ZPL label: the label size, the unit centred in
+        // its block, the name in upper case and the date; ZPL command characters in the texts are dropped.
+        [Fact]
+        public void EtiquetaZplChegaNaImpressora()
+        {
+            using (var impressora = new StandInTcpDevice())
+            {
+                Assert.True(Controller(impressora.Port).ImprimirEtiqueta("Bloco^A 101~", "maria souza", "18/12/2026"));
+                Assert.True(StandInTcpDevice.WaitFor(() => Encoding.ASCII.GetString(impressora.Received).EndsWith("^XZ")), "no label received");
+
+                var zpl = Encoding.ASCII.GetString(impressora.Received);
+                Assert.StartsWith("^XA^PW800^LL400", zpl);
+                Assert.Contains("^FB800,1,0,C,0^FDBlocoA 101^FS", zpl);
+                Assert.Contains("^FDMARIA SOUZA^FS", zpl);
+                Assert.Contains("^FD18/12/2026^FS", zpl);
+            }
+        }
+
+        // With no printer listening the label is not sent and the print reports failure.
+        [Fact]
+        public void SemImpressoraEtiquetaFalha()
+        {
+            var livre = new TcpListener(IPAddress.Loopback, 0);
+            livre.Start();
+            int porta = ((IPEndPoint)livre.LocalEndpoint).Port;
+            livre.Stop();
+
+            Assert.False(Controller(porta).ImprimirEtiqueta("101", "Maria", "18/12/2026"));
+        }
+    }
+}
