@@ -453,12 +453,80 @@ namespace MiveMex.DB.Repository
                 // no module filter. Rows with a null Modulo always pass, even when modulos is set.
                 // A null EventoTipo is tested as -1, so putting -1 in filtroEventos hides events
                 // that have no type.
-                var data = dbContext.EventoExibicao.Where(x => 
+                var eventos = dbContext.EventoExibicao.Where(x => 
                     (!modulos.Any() || (x.Modulo == null || modulos.Contains(x.Modulo ?? 0))) &&
                     (condominioId == 0 || x.CondominioId == condominioId) &&
                     (!filtroEventos.Contains(x.EventoTipo ?? -1))
                 ).OrderByDescending(x => x.IdLocal)
-                .Take(15).Select(x => new EventoConsulta
+                .Take(15);
+
+                // The total is always 0 here. It does not count the rows that matched the filter.
+                return new EventoConsultaResult(Consultar(eventos), 0);
+            }
+        }
+
+        /// <summary>
+        /// Página de eventos da tela de eventos, do mais novo ao mais antigo. Os filtros null (e o
+        /// tipo de dispositivo -1 do item em branco) não restringem; modulos vazio não filtra por
+        /// módulo. paginar pula skip e toma take no banco; idEventoAntes e idEventoDepois limitam
+        /// o IdLocal e maxRecords o número de linhas; visitanteIdLocal/autorizacaoIdLocal trazem os
+        /// eventos de um visitante ou autorização e eventoIdLocal um só evento. O total conta as
+        /// linhas filtradas.
+        /// </summary>
+        public EventoConsultaResult GetEventos(int skip, int take, string nomeDocumento, string numeroCartao, int? bloco, int? unidade,
+            int? receptor, int? saida, int? modulo, int? dispositivoTipo, DateTime? dtInicio, DateTime? dtFim, int[] modulos,
+            bool paginar, int? idEventoAntes, int? idEventoDepois, int? maxRecords, int? visitanteIdLocal = null, int? autorizacaoIdLocal = null, int? eventoIdLocal = null)
+        {
+            using (var dbContext = new IntegradorDbContext())
+            {
+                var eventos = dbContext.EventoExibicao.Where(x => !modulos.Any() || x.Modulo == null || modulos.Contains(x.Modulo ?? 0));
+                if (!string.IsNullOrWhiteSpace(nomeDocumento))
+                    eventos = eventos.Where(x => x.PessoaNome.Contains(nomeDocumento) || x.VisitanteNome.Contains(nomeDocumento) || x.AutorizacaoNome.Contains(nomeDocumento)
+                        || x.PessoaCPF.Contains(nomeDocumento) || x.PessoaRG.Contains(nomeDocumento) || x.VisitanteDocumento.Contains(nomeDocumento) || x.AutorizacaoDocumento.Contains(nomeDocumento));
+                if (!string.IsNullOrWhiteSpace(numeroCartao))
+                    eventos = eventos.Where(x => x.EventoSerial.Contains(numeroCartao) || x.DispositivoSerial.Contains(numeroCartao));
+                if (bloco != null)
+                    eventos = eventos.Where(x => x.BlocoId == bloco || x.AutorizacaoBlocoID == bloco);
+                if (unidade != null)
+                    eventos = eventos.Where(x => x.UnidadeID == unidade || x.AutorizacaoUnidadeID == unidade);
+                if (receptor != null)
+                    eventos = eventos.Where(x => x.Receptor == receptor);
+                if (saida != null)
+                    eventos = eventos.Where(x => x.Saida == saida);
+                if (modulo != null)
+                    eventos = eventos.Where(x => x.Modulo == modulo);
+                if (dispositivoTipo != null && dispositivoTipo != -1)
+                    eventos = eventos.Where(x => x.DispositivoTipo == dispositivoTipo);
+                if (dtInicio != null)
+                    eventos = eventos.Where(x => x.Data >= dtInicio);
+                if (dtFim != null)
+                    eventos = eventos.Where(x => x.Data <= dtFim);
+                if (idEventoAntes != null)
+                    eventos = eventos.Where(x => x.IdLocal < idEventoAntes);
+                if (idEventoDepois != null)
+                    eventos = eventos.Where(x => x.IdLocal > idEventoDepois);
+                if (visitanteIdLocal != null || autorizacaoIdLocal != null)
+                    eventos = eventos.Where(x => (visitanteIdLocal != null && x.VisitanteIdLocal == visitanteIdLocal) || (autorizacaoIdLocal != null && x.AutorizacaoIdLocal == autorizacaoIdLocal));
+                if (eventoIdLocal != null)
+                    eventos = eventos.Where(x => x.IdLocal == eventoIdLocal);
+
+                var total = eventos.Count();
+                eventos = eventos.OrderByDescending(x => x.IdLocal);
+                if (paginar)
+                    eventos = eventos.Skip(skip).Take(take);
+                if (maxRecords != null)
+                    eventos = eventos.Take(maxRecords.Value);
+                return new EventoConsultaResult(Consultar(eventos), total);
+            }
+        }
+
+        /// <summary>
+        /// Lê os eventos pedidos e completa em memória os nomes, ícones e cores de exibição.
+        /// </summary>
+        private List<EventoConsulta> Consultar(IQueryable<EventoExibicao> eventos)
+        {
+            {
+                var data = eventos.Select(x => new EventoConsulta
                 {
                     IdLocal = x.IdLocal,
                     EventoTipo = x.EventoTipo,
@@ -564,8 +632,7 @@ namespace MiveMex.DB.Repository
                     result.EventoCorFonteForte = getCorFonteForte(result.EventoTipo, result.UnidadeInadiplente ?? false);
                 }
 
-                // The total is always 0 here. It does not count the rows that matched the filter.
-                return new EventoConsultaResult(data, 0);
+                return data;
             }
         }
 
