@@ -97,7 +97,7 @@ namespace Integrador
 
                 // Returns null when there is no picture, in which case the default resident photo
                 // is used.
-                var picturePath = GaleriaRepository.GetImagePath(itemSelecionado.MoradorIdLocal, itemSelecionado.VisitanteIdLocal, itemSelecionado.AutorizacaoIdLocal);
+                var picturePath = GaleriaRepository.GetImagePath(itemSelecionado.MoradorIdLocal, itemSelecionado.VisitanteIdLocal, itemSelecionado.AutorizacaoIdLocal, false);
                 if (picturePath != null)
                 {
                     imFoto.ImageSource = new BitmapImage(new Uri(picturePath));

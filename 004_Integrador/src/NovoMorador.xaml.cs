@@ -144,7 +144,7 @@ namespace Integrador
                 if (!string.IsNullOrWhiteSpace(pessoa.foto))
                 {
                     int idMorador = db.Morador.Where(x => x.pessoa_id_local == pessoa.id_local).Select(x => x.id_local).FirstOrDefault();
-                    var caminhoImagem = GaleriaRepository.GetImagePath(idMorador);
+                    var caminhoImagem = GaleriaRepository.GetImagePath(idMorador, null, null, false);
 
                     if (caminhoImagem != null)
                         imFoto.ImageSource = new BitmapImage(new Uri(caminhoImagem));
@@ -449,7 +449,7 @@ namespace Integrador
                 if (!string.IsNullOrWhiteSpace(caminhoNovaFoto))
                 {
                     imFoto.ImageSource = null;
-                    GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(caminhoNovaFoto));
+                    GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(caminhoNovaFoto), null, null);
                 }
 
                 MoradorCadastrado?.Invoke(morador);
@@ -494,7 +494,7 @@ namespace Integrador
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var caminhoImagem = GaleriaRepository.GetImagePath(morador.id_local);
+                        var caminhoImagem = GaleriaRepository.GetImagePath(morador.id_local, null, null, false);
 
                         if (caminhoImagem != null)
                             imFoto.ImageSource = new BitmapImage(new Uri(caminhoImagem));
@@ -612,7 +612,7 @@ namespace Integrador
             using (var db = new IntegradorDbContext())
             {
 
-                fotoGrande = new FotoGrande(GaleriaRepository.GetImagePath(morador.id_local));
+                fotoGrande = new FotoGrande(GaleriaRepository.GetImagePath(morador.id_local, null, null, false));
             }
 
             fotoGrande.Owner = this;

@@ -209,7 +209,7 @@ namespace Integrador
                 {
                     // The image path is resolved from the morador id that owns this vehicle, not
                     // from veiculo.foto. A null result falls back to the default vehicle picture.
-                    string path = DB.Repository.GaleriaRepository.GetImagePath(db.Morador.Where(x => x.veiculo_id_local == veiculo.id_local).Select(x => x.id_local).FirstOrDefault(), null, null);
+                    string path = DB.Repository.GaleriaRepository.GetImagePath(db.Morador.Where(x => x.veiculo_id_local == veiculo.id_local).Select(x => x.id_local).FirstOrDefault(), null, null, false);
                     if (path != null)
                     {
                         imFoto.ImageSource = new BitmapImage(new Uri(path));
@@ -616,7 +616,7 @@ namespace Integrador
                 db.SaveChanges();
 
                 if (foto != null)
-                    DB.Repository.GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(foto));
+                    DB.Repository.GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(foto), null, null);
 
                 MoradorCadastrado?.Invoke(morador);
                 CarregarDadosEdicao();
@@ -675,7 +675,7 @@ namespace Integrador
             {
                 // Requires an existing morador. The button is hidden when there is none, so this
                 // is not reached in "new vehicle" mode.
-                fotoGrande = new FotoGrande(DB.Repository.GaleriaRepository.GetImagePath(morador.id_local, null, null));
+                fotoGrande = new FotoGrande(DB.Repository.GaleriaRepository.GetImagePath(morador.id_local, null, null, false));
             }
             fotoGrande.Owner = this;
             fotoGrande.ShowDialog();

@@ -249,7 +249,7 @@ namespace Integrador
                 {
                     // A stored photo name with no file found falls back to the default picture,
                     // the same as having no photo.
-                    var imgCaminho = GaleriaRepository.GetImagePath(null, Visitante.id_local);
+                    var imgCaminho = GaleriaRepository.GetImagePath(null, Visitante.id_local, null, false);
 
                     if (imgCaminho != null)
                     {
@@ -360,7 +360,7 @@ namespace Integrador
             {
                 // The authorization id goes in the third argument, so the photo is looked up for
                 // the authorization, not a visitor.
-                var imgCaminho = GaleriaRepository.GetImagePath(null, null, Autorizacao.id_local);
+                var imgCaminho = GaleriaRepository.GetImagePath(null, null, Autorizacao.id_local, false);
 
                 if (imgCaminho != null)
                 {

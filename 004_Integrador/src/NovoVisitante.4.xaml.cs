@@ -389,8 +389,10 @@ namespace Integrador
                         GlobalVariables.Modulos,
                         true,
                         null,
-                        visitanteIdLocal,
-                        autorizacaoIdLocal);
+                        null,
+                        null,
+                        visitanteIdLocal: visitanteIdLocal,
+                        autorizacaoIdLocal: autorizacaoIdLocal);
                 }
             }).ContinueWith(result =>
             {

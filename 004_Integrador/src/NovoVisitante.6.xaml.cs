@@ -438,7 +438,7 @@ namespace Integrador
         {
             // The photo path comes from whichever of visitor or permit is attached. Either one may
             // be null.
-            fotoGrande = new FotoGrande(GaleriaRepository.GetImagePath(null, Visitante?.id_local, Autorizacao?.id_local));
+            fotoGrande = new FotoGrande(GaleriaRepository.GetImagePath(null, Visitante?.id_local, Autorizacao?.id_local, false));
             fotoGrande.Owner = this;
             fotoGrande.ShowDialog();
         }

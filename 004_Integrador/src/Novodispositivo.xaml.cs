@@ -469,7 +469,7 @@ namespace Integrador
                     // Foto
                     if (!string.IsNullOrWhiteSpace(pessoa.foto))
                         imFoto.ImageSource = new BitmapImage(
-                                 new Uri(GaleriaRepository.GetImagePath(morador.id_local)));
+                                 new Uri(GaleriaRepository.GetImagePath(morador.id_local, null, null, false)));
                     else
                         imFoto.ImageSource =
                             new BitmapImage(new Uri(GlobalVariables.FOTO_PADRAO_MORADOR));
@@ -655,7 +655,7 @@ namespace Integrador
                 if (tipo == 5)
                     SalvarArquivos();
                 if (tipo == 11 && !string.IsNullOrWhiteSpace(caminhoNovaFoto))
-                    GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(caminhoNovaFoto));
+                    GaleriaRepository.AddOrUpdate(morador.id_local, null, null, File.ReadAllBytes(caminhoNovaFoto), null, null);
             }
 
             int dispositivoIdLocal = dispositivo.id_local;

@@ -242,8 +242,9 @@ namespace Integrador
 
         public static bool ControlIdBiometriaOnline()
         {
-            // ControlIdAtiva is evaluated first, so Any never runs on a null list.
-            return ControlIdAtiva() && listControladoraControlId.Any(x => x.Biometria_Online);
+            // ControlIdAtiva is evaluated first, so Any never runs on a null list. A Control iD in
+            // online validation sends its fingerprints to be identified here.
+            return ControlIdAtiva() && listControladoraControlId.Any(x => x.ValidacaoOnline);
         }
 
         public static bool ImpressoraAtiva()

@@ -376,7 +376,7 @@ namespace Integrador.Controller
                         MiveMex.Support.LogManager.Add(biometriaIpController.GetBiometriaIp(), LogTipo.ADVERTENCIA, "Tentativa de escrita de dispositivo de tipo inválido na biometria", DateTime.Now);
 
                         DispositivoModuloRepository dispositivoModuloRepository = new DispositivoModuloRepository(db);
-                        dispositivoModuloRepository.AtualizarDispositivoModulo(dispositivoEscrita.dispMod.dispositivo_id_local, dispositivoEscrita.dispMod.modulo_id, dispositivoEscrita.dispMod.ultima_operacao, false, sicronizado: true);
+                        dispositivoModuloRepository.AtualizarDispositivoModulo(dispositivoEscrita.dispMod.dispositivo_id_local, dispositivoEscrita.dispMod.modulo_id, dispositivoEscrita.dispMod.ultima_operacao, false);
 
                         continue;
                     }

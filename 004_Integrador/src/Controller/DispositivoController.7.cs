@@ -21,7 +21,7 @@ namespace Integrador.Controller
             // failure is stored as permanent, with code 100.
             repo.AtualizarDispositivoModulo(dispositivoEscrita.dispMod.dispositivo_id_local, dispositivoEscrita.dispMod.modulo_id, dispositivoEscrita.dispMod.ultima_operacao,
                 false, 100,
-                errorFriendlyName: "Não há relacionamento entre usuário e equipamento", isOperacaoPerene: true);
+                erroMensagem: "Não há relacionamento entre usuário e equipamento", marcarErro: true);
             LogManager.Add(null, LogTipo.Falha, "Não foi possível cadastrar o dispositivo, não há relacionamento entre usuário e equipamento");
         }
 

@@ -78,7 +78,7 @@ namespace Integrador.Controller
                     db.Visitante.Add(visitanteDb = new Visitante
                     {
                         visitante = visitanteRecebido.visitante,
-                        cond = visitanteRecebido.cond.Value,
+                        condominio_id = visitanteRecebido.cond.Value,
                         nome = visitanteRecebido.nome,
                         nome_busca = Integrador.Utility.Util.RemoverAcentos(visitanteRecebido.nome),
                         foto = visitanteRecebido.foto,
@@ -329,7 +329,7 @@ namespace Integrador.Controller
                                 pessoa: null,
                                 erro_id: dispModBaixado.erro_id,
                                 erro_mensagem: dispModBaixado.erro_msg,
-                                padrao: false
+                                extra: false
                             );
                             db.DispositivoModulo.Add(moduloAdicionado);
                             db.SaveChanges();
@@ -373,21 +373,21 @@ namespace Integrador.Controller
                     
                     db.MoradorModulo.Add(new MoradorModulo
                     (
-                        morador_modulo: moradorModuloRecebido.morador_modulo,
-                        cond: moradorModuloRecebido.cond,
-                        morador: moradorModuloRecebido.morador,
+                        dispositivo_controlid: moradorModuloRecebido.morador_modulo,
+                        condominio_id: moradorModuloRecebido.cond,
+                        morador_id: moradorModuloRecebido.morador,
                         morador_id_local: moradorDb?.id_local,
                         visitante_id: moradorModuloRecebido.visitante,
                         visitante_id_local: visitanteDb?.id_local,
-                        userid: moradorModuloRecebido.user_id,
+                        userid_controlid: moradorModuloRecebido.user_id,
                         dt_insert: moradorModuloDb != null ? moradorModuloDb.dt_insert : DateTime.Now,
                         dt_update: moradorModuloDb != null ? moradorModuloDb.dt_update : DateTime.Now,
                         sincronizado: moradorModuloDb != null ? moradorModuloDb.sincronizado : true,
                         pessoa: moradorModuloDb?.pessoa,
                         modulo_id: moradorModuloRecebido.modulo_id,
                         modulo_id_local: modId?.id_local,
-                        autorizacao_acesso: moradorModuloRecebido.autorizacao_acesso,
-                        dt_ini: null
+                        autorizacao_acesso_id: moradorModuloRecebido.autorizacao_acesso,
+                        autorizacao_acesso_id_local: null
                     ));
                     db.SaveChanges();
                 }

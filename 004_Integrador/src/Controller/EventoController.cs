@@ -1043,7 +1043,7 @@ namespace Integrador.Controller
                     DateTime? dataInicial = null;
                     DateTime? dataFinal = null;
 
-                    var eventos = eventoRepository.GetEventos(start, length, search, orderName, tipoEvento, dispositivoTipo, nucleoId, moduloGrupoId, blocoId, unidadeId, dataInicial, dataFinal, retornoModulos, origemMobile, eventoIdLocal, orderIndex, orderBy).listaEventos;
+                    var eventos = eventoRepository.GetEventos(start, length, null, null, blocoId, unidadeId, null, null, null, dispositivoTipo, dataInicial, dataFinal, retornoModulos, true, null, null, null, eventoIdLocal: eventoIdLocal).listaEventos;
                     var eventoConsulta= eventos.FirstOrDefault();
                     EventoExibicao evento = new EventoExibicao();
                     // eventoConsulta is null if the query finds no row; the resulting exception is

@@ -1,6 +1,7 @@
 using Integrador.Utility;
 using MiveMex;
 using MiveMex.Enumeration;
+using MiveMex.Support.DataBase;
 using Npgsql;
 using System;
 using System.Collections.Generic;

@@ -86,7 +86,7 @@ namespace Integrador.Controller
                 {
                     foreach (var itemID in GlobalVariables.LISTA_CONDOMINIO_ID)
                     {
-                        var lModulos = db.Modulo.WhereCondominioId(itemID).Where(x => x.ativo == true).ToList();
+                        var lModulos = db.Modulo.WhereCondominioId(itemID, null).Where(x => x.ativo == true).ToList();
                         listModulos = listModulos.Concat(lModulos).ToList();
                     }
                 }

@@ -228,7 +228,7 @@ namespace Integrador.Controller
                     visitante.nome = nome.Trim().PrimeiraEmMaiusculo();
                     visitante.nome_busca = visitante.nome.RemoverAcentos();
 
-                    if (visitante.visitante_tipo_id != (int)VisitanteTipoType.BLACKLIST)
+                    if (visitante.visitante_tipo_id != (int)VisitanteTipoCustomizado.LISTA_NEGRA)
                     {
                         visitante.visitante_tipo_id = visitanteTipo;
                     }
@@ -780,7 +780,7 @@ namespace Integrador.Controller
                     if (visitante == null)
                         throw new ArgumentException("Visitante não encontrado");
 
-                    if (visitante.visitante_tipo_id == (int)VisitanteTipoType.BLACKLIST)
+                    if (visitante.visitante_tipo_id == (int)VisitanteTipoCustomizado.LISTA_NEGRA)
                         throw new ArgumentException("Não é possível registrar acesso para um visitante na lista negra");
 
                     int idCondo = 0;
@@ -1280,7 +1280,7 @@ namespace Integrador.Controller
                     VisitanteIdLocal = x.visitanteIdLocal,
                     Nome = x.nome,
                     Data = x.dtIni,
-                    Foto = x.foto != null ? Convert.ToBase64String(GaleriaRepository.GetImageBytes(null, x.visitanteIdLocal, null, thumbnail: false)) : null,
+                    Foto = x.foto != null ? Convert.ToBase64String(GaleriaRepository.GetImageBytes(null, x.visitanteIdLocal, null, imagemOriginal: true)) : null,
                     Status = (int)x.status,
                     Finalizada = x.visitaFinalizada == true,
                     StatusNome = GetLiberacaoStatusNome((int)x.status, x.visitaFinalizada),

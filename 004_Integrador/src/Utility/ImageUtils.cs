@@ -80,7 +80,7 @@ namespace Integrador.Utility
             }
         }
 
-        public static Bitmap BitmapImageToBitmap(BitmapImage bitmapImage)
+        public static Bitmap BitmapImageToBitmap(BitmapSource bitmapImage)
         {
             using (var stream = new MemoryStream())
             {

@@ -56,6 +56,39 @@ namespace Integrador.Utility
                 var configuracao = getConfiguracao(request, ref tokenAPI);
                 if (configuracao?.configCondominio != null)
                     GlobalVariables.CONFIGURACAO_CONDOMINIO = configuracao.configCondominio;
+
+                // The server's settings update the stored condominium and the running flags;
+                // operar_offline is a local setting and the licence flag is not touched.
+                var web = configuracao?.configuracao;
+                if (web == null)
+                    return;
+                using (var db = new IntegradorDbContext())
+                {
+                    var condominio = db.Condominio.FirstOrDefault(x => x.condominio == web.condominio);
+                    if (condominio == null)
+                        return;
+                    condominio.nome = web.condominioNome;
+                    condominio.cartao_tipo = web.tipoCartao;
+                    condominio.facility_code = web.facilityCode.ToString();
+                    condominio.cadastradora_linear = web.cadastradorPadraoLinear;
+                    condominio.timeout_passagem = web.timeoutPassagem;
+                    condominio.uf_padrao = web.uf;
+                    condominio.controle_acesso_ativo = web.controleAcesso ?? false;
+                    condominio.autorizacao_acesso_ativo = web.autorizacaoAcesso ?? false;
+                    condominio.controle_vagas_ativo = web.controleVagas ?? false;
+                    condominio.vagas_ignorar_moto = web.vagasIgnorarMoto ?? false;
+                    db.SaveChanges();
+
+                    GlobalVariables.CARTAO_TIPO = (CartaoTipo)condominio.cartao_tipo;
+                    GlobalVariables.FACILITY_CODE = condominio.facility_code;
+                    GlobalVariables.CADASTRADORA_LINEAR = condominio.cadastradora_linear;
+                    GlobalVariables.TIMEOUT_PASSAGEM = condominio.timeout_passagem ?? 0;
+                    GlobalVariables.UF_PADRAO = condominio.uf_padrao;
+                    GlobalVariables.CONTROLE_ACESSO_ATIVO = condominio.controle_acesso_ativo;
+                    GlobalVariables.AUTORIZACAO_ACESSO_ATIVO = condominio.autorizacao_acesso_ativo;
+                    GlobalVariables.CONTROLE_VAGAS_ATIVO = condominio.controle_vagas_ativo;
+                    GlobalVariables.VAGAS_IGNORAR_MOTO = condominio.vagas_ignorar_moto;
+                }
             });
 
             using (var db = new IntegradorDbContext())

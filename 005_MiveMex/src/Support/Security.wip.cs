@@ -32,11 +32,22 @@ namespace MiveMex.Support
             return Convert.ToBase64String(Cifrar(true, gost, Encoding.UTF8.GetBytes(texto)));
         }
 
+        /// <summary>
+        /// The text, or null when the value is not a cipher of this key (so a value encrypted
+        /// under another key never reads as a valid one).
+        /// </summary>
         public static string Decrypt(string cifrado, bool gost = false)
         {
             if (cifrado == null)
                 return null;
-            return Encoding.UTF8.GetString(Cifrar(false, gost, Convert.FromBase64String(cifrado)));
+            try
+            {
+                return Encoding.UTF8.GetString(Cifrar(false, gost, Convert.FromBase64String(cifrado)));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException || ex is Org.BouncyCastle.Crypto.CryptoException)
+            {
+                return null;
+            }
         }
 
         public static string WeakEncrypt(string texto)
@@ -47,9 +58,14 @@ namespace MiveMex.Support
             return string.Concat(dados.Select(b => b.ToString("X2")));
         }
 
+        /// <summary>
+        /// The text, or null when the value is not hexadecimal.
+        /// </summary>
         public static string WeakDecrypt(string cifrado)
         {
             if (cifrado == null)
+                return null;
+            if (cifrado.Length % 2 != 0 || !cifrado.All(Uri.IsHexDigit))
                 return null;
             byte[] dados = Enumerable.Range(0, cifrado.Length / 2).Select(i => Convert.ToByte(cifrado.Substring(i * 2, 2), 16)).ToArray();
             return Encoding.UTF8.GetString(Xor(dados));

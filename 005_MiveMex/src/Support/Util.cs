@@ -55,13 +55,21 @@ namespace MiveMex
         }
 
         /// <summary>
-        /// First IPv4 address of this machine, or an empty string when it has none.
+        /// First IPv4 address of this machine, or an empty string when it has none or the host
+        /// name does not resolve.
         /// </summary>
         public static string GetIPMachine()
         {
-            var endereco = Dns.GetHostEntry(Dns.GetHostName()).AddressList
-                .FirstOrDefault(ip => ip.AddressFamily == AddressFamily.InterNetwork);
-            return endereco?.ToString() ?? "";
+            try
+            {
+                var endereco = Dns.GetHostEntry(Dns.GetHostName()).AddressList
+                    .FirstOrDefault(ip => ip.AddressFamily == AddressFamily.InterNetwork);
+                return endereco?.ToString() ?? "";
+            }
+            catch (SocketException)
+            {
+                return "";
+            }
         }
 
         /// <summary>

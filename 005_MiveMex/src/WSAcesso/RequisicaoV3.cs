@@ -20,6 +20,8 @@ namespace MiveMex.WSAcesso {
         public string data { get; set; }
 
         public int pagina { get; set; }
+
+        public int cond { get; set; }
     }
 
     [System.SerializableAttribute()]

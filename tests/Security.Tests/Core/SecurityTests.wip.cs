@@ -24,5 +24,26 @@ namespace Security.Tests.Core
             Assert.Matches("^[0-9A-F]+$", curta);
             Assert.Equal(serial, MiveMex.Support.Security.WeakDecrypt(curta));
         }
+    
+
+        // The condominium's ativo flag comes encrypted from the central service; a value
+        // encrypted under another key, or no cipher at all, never reads as active ("1").
+        [Fact]
+        public void AtivoDeOutraChaveNaoValeComoAtivo()
+        {
+            string chave = MiveMex.GlobalVariables.CHAVE_CRIPTOGRAFIA;
+            string deOutraChave;
+            try
+            {
+                MiveMex.GlobalVariables.CHAVE_CRIPTOGRAFIA = chave + "-outra";
+                deOutraChave = MiveMex.Support.Security.Encrypt("1", false);
+            }
+            finally
+            {
+                MiveMex.GlobalVariables.CHAVE_CRIPTOGRAFIA = chave;
+            }
+            Assert.NotEqual("1", MiveMex.Support.Security.Decrypt(deOutraChave, false));
+            Assert.Null(MiveMex.Support.Security.Decrypt("não é cifra", false));
+        }
     }
 }

@@ -34,7 +34,8 @@ namespace Security.Tests.Devices
 
         // Four fingerprints are enrolled (templates made by the controller, stored as fingerprint1 of
         // active credentials of a group whose equipment maker is 2); a new scan of the third is
-        // identified 1:N as that credential, and a finger that was never enrolled matches nobody.
+        // identified 1:N as that credential, a finger that was never enrolled matches nobody, and once
+        // the third credential is made inactive its finger is no longer identified.
         [Fact]
         public void DigitalCadastradaEhIdentificadaEntreVarias()
         {
@@ -72,6 +73,17 @@ namespace Security.Tests.Devices
             Assert.NotNull(identificado);
             Assert.Equal(ids[2], identificado.id_local);
             Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(17, 0), Largura, Altura));
+
+            // a credential made inactive leaves the matcher at the next identification
+            using (var db = new IntegradorDbContext())
+            {
+                var terceiro = db.Dispositivo.Find(ids[2]);
+                terceiro.ativo = false;
+                terceiro.dt_update = DateTime.Now;
+                db.SaveChanges();
+            }
+            Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(13, 40), Largura, Altura));
+            Assert.Equal(ids[1], FenlazaIDKitController.ValidarBiometria(Digital(12, 40), Largura, Altura)?.id_local);
         }
     }
 }
