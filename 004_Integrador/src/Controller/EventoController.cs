@@ -86,7 +86,7 @@ namespace Integrador.Controller
 
         static UltimoEvento ultimoEvento = new UltimoEvento();
 
-        public static void Add(int? tipoEventoGeral, int? tipoEvento, int tipoDispositivo, string serial, int moduloId, int numReceptor, string tipoReceptor, int numSaida, DateTime data, bool enviarEventoWeb, IModulo modulo, int? receptorId = null, int? receptorSaidaId = null, int? dispositivoIdLocal = null, int? dispositivoId = null, int? moradorIdLocal = null, int? moradorId = null, string descricao = null, long? idEventoEquipamento = null, int? moradorAcionadorId = null, int? moradorAcionadorIdLocal = null, int? visitanteId = null, int? visitanteIdLocal = null, int? AutorizacaoId = null, int? AutorizacaoIdLocal = null)
+        public static void Add(int? tipoEventoGeral, int? tipoEvento, int tipoDispositivo, string serial, int moduloId, int numReceptor, string tipoReceptor, int numSaida, DateTime data, bool enviarEventoWeb, IModulo modulo = null, int? receptorId = null, int? receptorSaidaId = null, int? dispositivoIdLocal = null, int? dispositivoId = null, int? moradorIdLocal = null, int? moradorId = null, string descricao = null, long? idEventoEquipamento = null, int? moradorAcionadorId = null, int? moradorAcionadorIdLocal = null, int? visitanteId = null, int? visitanteIdLocal = null, int? AutorizacaoId = null, int? AutorizacaoIdLocal = null)
         {
             try
             {

@@ -4,6 +4,8 @@ using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
@@ -14,6 +16,78 @@ using Xunit;
 
 namespace Security.Tests.DB
 {
+    /// <summary>
+    /// O Entity Framework percorre os tipos do Integrador.exe (configuração e migrações), e sob o
+    /// Mono os que derivam de classes do PresentationFramework (janelas, conversores) não carregam
+    /// sem ele. Estes testes dão ao Mono um PresentationFramework de substituição, só com os tipos
+    /// que o programa usa como base ou interface, para que a leitura dos tipos passe.
+    /// </summary>
+    internal static class PresentationFrameworkSubstituto
+    {
+        private static readonly string[] Bibliotecas = { "PresentationFramework", "PresentationCore" };
+
+        static PresentationFrameworkSubstituto()
+        {
+            var substitutos = Bibliotecas.ToDictionary(nome => nome, nome => AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(nome) { Version = new Version(4, 0, 0, 0) }, AssemblyBuilderAccess.Run));
+            AppDomain.CurrentDomain.AssemblyResolve += (origem, args) => substitutos.TryGetValue(args.Name.Split(',')[0], out var substituto) ? substituto : null;
+            // Os tipos que o Integrador.exe cita dessas bibliotecas saem das falhas de resolução das
+            // suas referências de tipo; cada um vira uma classe, interface (pelo nome) ou struct vazia.
+            var tipos = new System.Collections.Generic.Dictionary<string, System.Text.RegularExpressions.Match>();
+            var programa = typeof(IntegradorDbContext).Assembly;
+            foreach (var modulo in programa.GetReferencedAssemblies().Select(CarregarOuNulo).Where(a => a != null).Concat(new[] { programa }).Select(a => a.ManifestModule))
+            {
+                for (var token = 0x01000001; ; token++)
+                {
+                    try
+                    {
+                        modulo.ResolveType(token);
+                    }
+                    catch (ArgumentException)
+                    {
+                        break;
+                    }
+                    catch (Exception erro)
+                    {
+                        var tipo = System.Text.RegularExpressions.Regex.Match(erro.Message, "expected (class|valuetype) '([^']+)' in assembly '(PresentationFramework|PresentationCore),");
+                        if (tipo.Success)
+                        {
+                            tipos[tipo.Groups[2].Value] = tipo;
+                        }
+                    }
+                }
+            }
+            var modulos = substitutos.ToDictionary(par => par.Key, par => par.Value.DefineDynamicModule(par.Key));
+            foreach (var tipo in tipos.Values)
+            {
+                var nome = tipo.Groups[2].Value;
+                var modulo = modulos[tipo.Groups[3].Value];
+                if (tipo.Groups[1].Value == "valuetype")
+                    modulo.DefineType(nome, TypeAttributes.Public | TypeAttributes.Sealed, typeof(ValueType)).CreateType();
+                else if (System.Text.RegularExpressions.Regex.IsMatch(nome.Substring(nome.LastIndexOf('.') + 1), "^I[A-Z]"))
+                    modulo.DefineType(nome, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
+                else
+                    modulo.DefineType(nome, TypeAttributes.Public | TypeAttributes.Class).CreateType();
+            }
+        }
+
+        private static Assembly CarregarOuNulo(AssemblyName nome)
+        {
+            try
+            {
+                return Bibliotecas.Contains(nome.Name) ? null : Assembly.Load(nome);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>Sob o .NET Framework as bibliotecas reais carregam e nada muda.</summary>
+        public static void Registrar()
+        {
+        }
+    }
+
     /// <summary>
     /// Uma base nova e vazia por execução, no servidor que o connection_string.json de exemplo
     /// indica (005_MiveMex/Config); o programa a lê de GlobalVariables.CONNECTION_STRING_PATH.
@@ -26,6 +100,7 @@ namespace Security.Tests.DB
 
         public BancoVazio()
         {
+            PresentationFrameworkSubstituto.Registrar();
             var dir = new DirectoryInfo(Path.GetDirectoryName(ArquivoFonte()));
             while (!File.Exists(Path.Combine(dir.FullName, "005_MiveMex", "Config", "connection_string.json")))
             {

@@ -47,6 +47,14 @@ namespace MiveMex.DB.Model
         public int? pessoa_delete { get; set; }
         public DateTime? dt_delete { get; set; }
 
+        /// <summary>
+        /// Valores de status: 2 é a reserva aprovada.
+        /// </summary>
+        public enum StatusReserva
+        {
+            Aprovado = 2,
+        }
+
         public Reserva() { }
 
         public Reserva(int reserva, int? cond, int area, int? unidade_id, int? morador_id_local, int? morador_id, int? periodo_tipo, DateTime dt_inicio, DateTime dt_fim, int? status, int? num_convidado, bool ativo, int? pessoa_insert, int? pessoa_delete, DateTime? dt_delete)

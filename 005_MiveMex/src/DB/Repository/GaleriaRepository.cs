@@ -217,7 +217,7 @@ namespace MiveMex.DB.Repository
         /// <param name="imagem"></param>
         /// <param name="imagemOriginal"></param>
         /// <param name="imagemFacial"></param>
-        public static void AddOrUpdate(int? moradorIdLocal, int? visitanteIdLocal, int? autorizacaoIdLocal, byte[] imagem, byte[] imagemOriginal, byte[] imagemFacial)
+        public static void AddOrUpdate(int? moradorIdLocal, int? visitanteIdLocal, int? autorizacaoIdLocal, byte[] imagem, byte[] imagemOriginal = null, byte[] imagemFacial = null)
         {
             using (IntegradorDbContext dbContext = new IntegradorDbContext())
             {
