@@ -453,8 +453,8 @@ namespace Integrador.Utility
         /// <summary>
         /// Credentials created or changed on the server since request.data, read in pages of the
         /// server's size until an empty page, stored by their server id with the local ids of their
-        /// resident, visitor and authorization; each stored credential then gets its device links, so
-        /// that the worker writes it to the devices.
+        /// resident, visitor and authorization; each new or changed credential then gets its device
+        /// links, so that the worker writes it to the devices.
         /// </summary>
         private static void ReceberDispositivos(IntegradorDbContext db, Request request, ref string tokenAPI)
         {
@@ -468,6 +468,9 @@ namespace Integrador.Utility
                 foreach (var web in resposta.listaDispositivo)
                 {
                     var local = db.Dispositivo.FirstOrDefault(x => x.dispositivo == web.dispositivo);
+                    // Only a new credential, or one whose writing data changed, goes to the devices
+                    // again; the credentials this instance has just sent come back unchanged.
+                    var antes = local == null ? null : Tuple.Create(local.serial, local.ativo, local.dt_inicio, local.dt_fim, local.grupo_id, local.senha, local.tipo_id);
                     if (local == null)
                     {
                         local = new MiveMex.DB.Model.Dispositivo { dt_insert = DateTime.Now };
@@ -509,7 +512,8 @@ namespace Integrador.Utility
                     local.dt_update = DateTime.Now;
                     local.sincronizado = true;
                     db.SaveChanges();
-                    alterados.Add(local.id_local);
+                    if (antes == null || !antes.Equals(Tuple.Create(local.serial, local.ativo, local.dt_inicio, local.dt_fim, local.grupo_id, local.senha, local.tipo_id)) || web.fingerprint1 != null)
+                        alterados.Add(local.id_local);
                 }
             }
             request.pagina = 0;

@@ -28,11 +28,31 @@ namespace Security.Tests.DB
 
         static PresentationFrameworkSubstituto()
         {
+            // Os tipos que o programa cita dessas bibliotecas saem das falhas de resolução das suas
+            // referências de tipo, lidas num domínio à parte (onde as falhas ficam) ...
+            var varredura = AppDomain.CreateDomain("varredura", null, AppDomain.CurrentDomain.SetupInformation);
+            varredura.DoCallBack(Varrer);
+            var tipos = (string[])varredura.GetData("tipos");
+            AppDomain.Unload(varredura);
+            // ... e cada um vira aqui uma classe, interface (pelo nome) ou struct vazia.
             var substitutos = Bibliotecas.ToDictionary(nome => nome, nome => AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(nome) { Version = new Version(4, 0, 0, 0) }, AssemblyBuilderAccess.Run));
+            var modulos = substitutos.ToDictionary(par => par.Key, par => par.Value.DefineDynamicModule(par.Key));
+            foreach (var tipo in tipos.Select(t => t.Split('|')))
+            {
+                var modulo = modulos[tipo[2]];
+                if (tipo[0] == "valuetype")
+                    modulo.DefineType(tipo[1], TypeAttributes.Public | TypeAttributes.Sealed, typeof(ValueType)).CreateType();
+                else if (System.Text.RegularExpressions.Regex.IsMatch(tipo[1].Substring(tipo[1].LastIndexOf('.') + 1), "^I[A-Z]"))
+                    modulo.DefineType(tipo[1], TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
+                else
+                    modulo.DefineType(tipo[1], TypeAttributes.Public | TypeAttributes.Class).CreateType();
+            }
             AppDomain.CurrentDomain.AssemblyResolve += (origem, args) => substitutos.TryGetValue(args.Name.Split(',')[0], out var substituto) ? substituto : null;
-            // Os tipos que o Integrador.exe cita dessas bibliotecas saem das falhas de resolução das
-            // suas referências de tipo; cada um vira uma classe, interface (pelo nome) ou struct vazia.
-            var tipos = new System.Collections.Generic.Dictionary<string, System.Text.RegularExpressions.Match>();
+        }
+
+        private static void Varrer()
+        {
+            var tipos = new System.Collections.Generic.HashSet<string>();
             var programa = typeof(IntegradorDbContext).Assembly;
             foreach (var modulo in programa.GetReferencedAssemblies().Select(CarregarOuNulo).Where(a => a != null).Concat(new[] { programa }).Select(a => a.ManifestModule))
             {
@@ -51,23 +71,12 @@ namespace Security.Tests.DB
                         var tipo = System.Text.RegularExpressions.Regex.Match(erro.Message, "expected (class|valuetype) '([^']+)' in assembly '(PresentationFramework|PresentationCore),");
                         if (tipo.Success)
                         {
-                            tipos[tipo.Groups[2].Value] = tipo;
+                            tipos.Add(tipo.Groups[1].Value + "|" + tipo.Groups[2].Value + "|" + tipo.Groups[3].Value);
                         }
                     }
                 }
             }
-            var modulos = substitutos.ToDictionary(par => par.Key, par => par.Value.DefineDynamicModule(par.Key));
-            foreach (var tipo in tipos.Values)
-            {
-                var nome = tipo.Groups[2].Value;
-                var modulo = modulos[tipo.Groups[3].Value];
-                if (tipo.Groups[1].Value == "valuetype")
-                    modulo.DefineType(nome, TypeAttributes.Public | TypeAttributes.Sealed, typeof(ValueType)).CreateType();
-                else if (System.Text.RegularExpressions.Regex.IsMatch(nome.Substring(nome.LastIndexOf('.') + 1), "^I[A-Z]"))
-                    modulo.DefineType(nome, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
-                else
-                    modulo.DefineType(nome, TypeAttributes.Public | TypeAttributes.Class).CreateType();
-            }
+            AppDomain.CurrentDomain.SetData("tipos", tipos.ToArray());
         }
 
         private static Assembly CarregarOuNulo(AssemblyName nome)
