@@ -68,6 +68,7 @@ namespace Integrador.Controller
                     case ModuloTipo.APIP100:
                     case ModuloTipo.CENTRAL_IP:
                     case ModuloTipo.CENTRAL_AGL_BRX:
+                    case ModuloTipo.ZKTECO:
                     {
                         // Unlike BIO_CLOUD, this lookup ignores modulo_id and has no ordering, so
                         // any row with this userid may be returned.
@@ -100,6 +101,11 @@ namespace Integrador.Controller
                         // given, without lowercasing, against active devices of type id 3 or 6
                         // only.
                         dispositivoEncontrado = context.Dispositivo.FirstOrDefault(dispDb => dispDb.ativo && (dispDb.tipo_id == 3 || dispDb.tipo_id == 6) && dispDb.serial == serial && dispDb.serial != null && dispDb.serial != "");
+                        break;
+                    case ModuloTipo.VIRDI_BIOMETRIA:
+                    case ModuloTipo.VIRDI_CONTROLADORA:
+                        // Virdi terminals report the card text that was written to them, the credential's serial.
+                        dispositivoEncontrado = context.Dispositivo.FirstOrDefault(dispDb => dispDb.ativo && dispDb.tipo_id == (int)tipoDispositivo && dispDb.serial != null && dispDb.serial.ToLower() == serial.ToLower());
                         break;
                     default:
                         // Unhandled module types return before any device query runs.

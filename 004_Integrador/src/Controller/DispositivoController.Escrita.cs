@@ -24,7 +24,7 @@ namespace Integrador.Controller
         /// <summary>
         /// Writes the pending credential entries to their modules: every pending entry, or only those of one
         /// credential. Each module's entries go to the writer of the module's type, one module after another;
-        /// _syncLock keeps two calls from writing the same entries at once.
+        /// _syncLock keeps two calls from writing the same entries at once and guards dispositivosEscritaService.
         /// </summary>
         public static void EscreverDispositivos(int? dispositivoIdLocal = null, bool sincronizar = false)
         {
@@ -42,6 +42,23 @@ namespace Integrador.Controller
                     }
 
                     var dispositivosEscrita = GetDispositivoEscrita(dataMin, modulos.Select(x => x.modulo).ToList(), dispositivoIdLocal);
+
+                    // ZKTeco terminals and Alphadigi cameras are written by the service: the ids of their pending
+                    // credentials are handed to it (the pipe server gives them out on request).
+                    List<int> modulosServico;
+                    using (var db = new IntegradorDbContext())
+                    {
+                        modulosServico = db.Modulo.Where(mod => mod.condominio_id == GlobalVariables.ID_CONDOMINIO && mod.ativo
+                            && (mod.modulo_tipo_id == 203 || mod.modulo_tipo_id == 205)).Select(mod => mod.modulo).ToList();
+                    }
+                    if (modulosServico.Any())
+                    {
+                        foreach (var id in GetDispositivoEscrita(dataMin, modulosServico, dispositivoIdLocal).Select(x => x.dispositivo.id_local).Distinct())
+                        {
+                            if (!dispositivosEscritaService.Contains(id))
+                                dispositivosEscritaService.Add(id);
+                        }
+                    }
                     foreach (var modulo in modulos)
                     {
                         var listDispositivoEscrita = dispositivosEscrita.Where(x => x.dispMod.modulo_id == modulo.modulo).ToList();

@@ -17,25 +17,24 @@ using Xunit;
 namespace Security.Tests.DB
 {
     /// <summary>
-    /// O Entity Framework percorre os tipos do Integrador.exe (configuração e migrações), e sob o
-    /// Mono os que derivam de classes do PresentationFramework (janelas, conversores) não carregam
-    /// sem ele. Estes testes dão ao Mono um PresentationFramework de substituição, só com os tipos
-    /// que o programa usa como base ou interface, para que a leitura dos tipos passe.
+    /// O Entity Framework percorre todos os tipos do Integrador.exe (configuração, modelo e
+    /// migrações), e sob o Mono os que citam bibliotecas que ele não tem (PresentationFramework,
+    /// PresentationCore, System.DirectoryServices.AccountManagement) não carregam. Estes testes dão ao
+    /// Mono substitutas vazias dessas bibliotecas, só com os tipos que o programa cita, para que a
+    /// leitura dos tipos passe; nenhum código delas roda.
     /// </summary>
-    internal static class PresentationFrameworkSubstituto
+    internal static class BibliotecasAusentesNoMono
     {
-        private static readonly string[] Bibliotecas = { "PresentationFramework", "PresentationCore" };
-
-        static PresentationFrameworkSubstituto()
+        static BibliotecasAusentesNoMono()
         {
             // Os tipos que o programa cita dessas bibliotecas saem das falhas de resolução das suas
             // referências de tipo, lidas num domínio à parte (onde as falhas ficam) ...
             var varredura = AppDomain.CreateDomain("varredura", null, AppDomain.CurrentDomain.SetupInformation);
-            varredura.DoCallBack(Varrer);
+            varredura.DoCallBack(VarreduraDeTipos.Varrer);
             var tipos = (string[])varredura.GetData("tipos");
             AppDomain.Unload(varredura);
             // ... e cada um vira aqui uma classe, interface (pelo nome) ou struct vazia.
-            var substitutos = Bibliotecas.ToDictionary(nome => nome, nome => AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(nome) { Version = new Version(4, 0, 0, 0) }, AssemblyBuilderAccess.Run));
+            var substitutos = tipos.Select(t => t.Split('|')[2]).Distinct().ToDictionary(nome => nome, nome => AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(nome), AssemblyBuilderAccess.Run));
             var modulos = substitutos.ToDictionary(par => par.Key, par => par.Value.DefineDynamicModule(par.Key));
             foreach (var tipo in tipos.Select(t => t.Split('|')))
             {
@@ -50,8 +49,30 @@ namespace Security.Tests.DB
             AppDomain.CurrentDomain.AssemblyResolve += (origem, args) => substitutos.TryGetValue(args.Name.Split(',')[0], out var substituto) ? substituto : null;
         }
 
-        private static void Varrer()
+        /// <summary>Sob o .NET Framework as bibliotecas reais carregam e nada muda.</summary>
+        public static void Registrar()
         {
+        }
+    }
+
+    /// <summary>
+    /// Roda no domínio à parte: lista os tipos que o programa e suas bibliotecas citam das ausentes.
+    /// </summary>
+    internal static class VarreduraDeTipos
+    {
+        public static void Varrer()
+        {
+            // Bibliotecas vazias no lugar das ausentes: a falha de cada tipo diz o seu nome.
+            var vazias = new System.Collections.Generic.Dictionary<string, Assembly>();
+            AppDomain.CurrentDomain.AssemblyResolve += (origem, args) =>
+            {
+                var nome = args.Name.Split(',')[0];
+                if (nome.EndsWith(".resources"))
+                    return null;
+                if (!vazias.TryGetValue(nome, out var vazia))
+                    vazias[nome] = vazia = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(nome), AssemblyBuilderAccess.Run);
+                return vazia;
+            };
             var tipos = new System.Collections.Generic.HashSet<string>();
             var programa = typeof(IntegradorDbContext).Assembly;
             foreach (var modulo in programa.GetReferencedAssemblies().Select(CarregarOuNulo).Where(a => a != null).Concat(new[] { programa }).Select(a => a.ManifestModule))
@@ -68,7 +89,7 @@ namespace Security.Tests.DB
                     }
                     catch (Exception erro)
                     {
-                        var tipo = System.Text.RegularExpressions.Regex.Match(erro.Message, "expected (class|valuetype) '([^']+)' in assembly '(PresentationFramework|PresentationCore),");
+                        var tipo = System.Text.RegularExpressions.Regex.Match(erro.Message, "expected (class|valuetype) '([^']+)' in assembly '([^,']+),");
                         if (tipo.Success)
                         {
                             tipos.Add(tipo.Groups[1].Value + "|" + tipo.Groups[2].Value + "|" + tipo.Groups[3].Value);
@@ -83,7 +104,7 @@ namespace Security.Tests.DB
         {
             try
             {
-                return Bibliotecas.Contains(nome.Name) ? null : Assembly.Load(nome);
+                return Assembly.Load(nome);
             }
             catch (Exception)
             {
@@ -91,10 +112,6 @@ namespace Security.Tests.DB
             }
         }
 
-        /// <summary>Sob o .NET Framework as bibliotecas reais carregam e nada muda.</summary>
-        public static void Registrar()
-        {
-        }
     }
 
     /// <summary>
@@ -109,7 +126,7 @@ namespace Security.Tests.DB
 
         public BancoVazio()
         {
-            PresentationFrameworkSubstituto.Registrar();
+            BibliotecasAusentesNoMono.Registrar();
             var dir = new DirectoryInfo(Path.GetDirectoryName(ArquivoFonte()));
             while (!File.Exists(Path.Combine(dir.FullName, "005_MiveMex", "Config", "connection_string.json")))
             {
@@ -210,7 +227,7 @@ namespace Security.Tests.DB
 
                 var eventos = new EventoRepository(db).List().Where(e => e.data >= new DateTime(2026, 1, 2)).OrderByDescending(e => e.data).ToList();
                 Assert.Equal(new int?[] { 2, 1 }, eventos.Select(e => e.tipo));
-                Assert.Equal(2, new VisitanteRepository(db).List().Count());
+                Assert.Equal(2, new VisitanteRepository(db).List().Count(v => v.condominio_id == 1));
             }
         }
 

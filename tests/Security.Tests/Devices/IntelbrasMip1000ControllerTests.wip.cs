@@ -9,9 +9,10 @@ using Xunit;
 
 namespace Security.Tests.Devices
 {
-    // Runs on an empty database of its own (the DB part's BancoVazio), one class of the collection at a time.
+    // The controller records each write's outcome in the database; it needs none to talk to the panel,
+    // so it runs with the other database users only to keep their connection setting steady.
     [Collection("Banco de dados")]
-    public class IntelbrasMip1000ControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
+    public class IntelbrasMip1000ControllerTests
     {
         private static WaitManager NovoWait()
         {
@@ -33,7 +34,9 @@ namespace Security.Tests.Devices
 
                 var wait = NovoWait();
                 controller.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, "MARIA SOUZA", "B2", "101", 1, 3, ref wait, senha, 0);
-                Assert.True(StandInTcpDevice.WaitFor(() => mip.Usuarios.ContainsKey(3)), "the user was not written");
+                // the controller releases the wait when the MIP's answer to the write has arrived
+                Assert.True(wait.Wait(), "the MIP did not answer the write");
+                Assert.True(mip.Usuarios.ContainsKey(3), "the user was not written");
 
                 var leitura = NovoWait();
                 var relacao = controller.LerDispositivos(ref leitura, false);
