@@ -31,13 +31,14 @@ namespace IntegradorVDSControlIdService
     }
 
     /// <summary>
-    /// Credential type recorded with a Bravas event, valued as the dispositivo tipo_id.
+    /// Credential type recorded with a Bravas event, valued as the dispositivo tipo_id
+    /// (MiveMex.Enumeration.TipoDispositivo); a monitored event names no credential.
     /// </summary>
     public enum DispositivoIntegradorTipo
     {
-        Biometria = 5,
-        Visitante = 11,
-        Monitoramento = 13
+        Biometria = (int)MiveMex.Enumeration.TipoDispositivo.BIOMETRIA,
+        Visitante = (int)MiveMex.Enumeration.TipoDispositivo.CARTAO_VISITANTE,
+        Monitoramento = (int)MiveMex.Enumeration.TipoDispositivo.NAO_DEFINIDO
     }
 
     /// <summary>

@@ -2258,8 +2258,9 @@ namespace MiveMex.Enumeration
 
         /// <summary>
         /// Credential type (Dispositivo.tipo_id, DispositivoTipo table); the numbers are the ones the
-        /// devices and the stored rows use (3 card, 5 fingerprint, 7 password, 8 QR code, 9 plate,
-        /// 11 face). Other spellings are aliases.
+        /// devices and the stored rows use (1 remote control, 2 active tag, 3 card, 5 fingerprint,
+        /// 6 passive tag, 7 password or keypad code, 8 QR code, 9 plate, 11 face), which are also the
+        /// reader types a Guarita output is driven for. Other spellings are aliases.
         /// </summary>
         public enum TipoDispositivo : byte
         {
@@ -2267,9 +2268,8 @@ namespace MiveMex.Enumeration
             CONTROLE = 1,
             TAG_ATIVO = 2,
             CARTAO = 3,
-            TAG_PASSIVA = 4,
             BIOMETRIA = 5,
-            TAG = 6,
+            TAG_PASSIVA = 6,
             SENHA = 7,
             QR_CODE = 8,
             PLACA = 9,
@@ -2278,7 +2278,6 @@ namespace MiveMex.Enumeration
             SECURPASS = 12,
             WiegandControlId = 13,
             Wiegand = 14,
-            CodigoTeclado = 15,
             TAG_UHF = 16,
             CARTAO_VISITANTE = 17,
             BOTOEIRA = 18,
@@ -2288,20 +2287,18 @@ namespace MiveMex.Enumeration
             TAG_PASSIVO = TAG_PASSIVA,
             Biometria = BIOMETRIA, biometria = BIOMETRIA, BIOMETRICO = BIOMETRIA, DT_BIOMETRIA = BIOMETRIA, FINGERPRINT = BIOMETRIA,
             Digital = BIOMETRIA, BIOMETRIA_IP = BIOMETRIA,
-            Tag = TAG, FOB = TAG, CHAVEIRO = TAG,
+            TAG = TAG_PASSIVA, Tag = TAG_PASSIVA, FOB = TAG_PASSIVA, CHAVEIRO = TAG_PASSIVA, Telaprox = TAG_PASSIVA,
             Senha = SENHA,
             QRCODE = QR_CODE, QRCode = QR_CODE, QrCode = QR_CODE, Qrcode = QR_CODE,
             Placa = PLACA, placa = PLACA, VEICULO = PLACA,
             Facial = FACIAL, Face = FACIAL, IDFACE = FACIAL,
             UHF = TAG_UHF, Uhf = TAG_UHF,
-            KEYPAD = CodigoTeclado, Teclado = CodigoTeclado, TECLADO = CodigoTeclado,
+            CodigoTeclado = SENHA, KEYPAD = SENHA, Teclado = SENHA, TECLADO = SENHA, Leitor = CARTAO,
             // Readers and device kinds that registration screens name and no stored credential has.
             TOTEM = 100,
             IntegradorBiometria = BIOMETRIA,
             IntegradorSenha = SENHA,
             IntegradorCartao = CARTAO,
-            Leitor = 104,
-            Telaprox = 105,
             SAIDA = 106,
             Push = 107,
             DispositivoInterfone = 108,
@@ -2312,7 +2309,7 @@ namespace MiveMex.Enumeration
             Controladora = 113,
             DispositivoBiometriaFacial = 114,
             ANONIMA = 115,
-            LEITOR_CODIGO_BARRAS = 116,
+            LEITOR_CODIGO_BARRAS = QR_CODE,
         }
 
         /// <summary>

@@ -100,18 +100,23 @@ namespace Integrador.Connectivity
 
         public static void Start()
         {
-            try
+            // The listener waits for its first client on a thread of its own, so the caller (the
+            // start of the main window) goes on at once.
+            new Thread(() =>
             {
-                Console.WriteLine("\n*** Named pipe server stream with impersonation example ***\n");
-                Console.WriteLine("Waiting for client connect...\n");
-                listClients = new List<string>();
-                ServerThread(null);
-            }
-            catch (Exception ex)
-            {
-                LogManager.Add(null, LogTipo.Erro, "Erro ao iniciar comunicação entre processos: " + ex.Message + "------" + ex.StackTrace);
-                Restart();
-            }
+                try
+                {
+                    Console.WriteLine("\n*** Named pipe server stream with impersonation example ***\n");
+                    Console.WriteLine("Waiting for client connect...\n");
+                    listClients = new List<string>();
+                    ServerThread(null);
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Add(null, LogTipo.Erro, "Erro ao iniciar comunicação entre processos: " + ex.Message + "------" + ex.StackTrace);
+                    Restart();
+                }
+            }) { IsBackground = true }.Start();
         }
 
         private static void Restart()

@@ -22,6 +22,11 @@ namespace Integrador.Controller
         private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 110, 130, 204 };
 
         /// <summary>
+        /// Module types whose credentials the service writes (ZKTeco terminals, Alphadigi cameras).
+        /// </summary>
+        private static readonly int[] TIPOS_MODULO_ESCRITA_SERVICO = { 203, 205 };
+
+        /// <summary>
         /// Writes the pending credential entries to their modules: every pending entry, or only those of one
         /// credential. Each module's entries go to the writer of the module's type, one module after another;
         /// _syncLock keeps two calls from writing the same entries at once and guards dispositivosEscritaService.
@@ -49,7 +54,7 @@ namespace Integrador.Controller
                     using (var db = new IntegradorDbContext())
                     {
                         modulosServico = db.Modulo.Where(mod => mod.condominio_id == GlobalVariables.ID_CONDOMINIO && mod.ativo
-                            && (mod.modulo_tipo_id == 203 || mod.modulo_tipo_id == 205)).Select(mod => mod.modulo).ToList();
+                            && mod.modulo_tipo_id != null && TIPOS_MODULO_ESCRITA_SERVICO.Contains(mod.modulo_tipo_id.Value)).Select(mod => mod.modulo).ToList();
                     }
                     if (modulosServico.Any())
                     {
@@ -184,7 +189,7 @@ namespace Integrador.Controller
                                         join rec in db.Receptor on recSai.receptor_id equals rec.receptor
                                         join mod in db.Modulo on rec.modulo_id equals mod.modulo
                                         where recSaiGrupo.grupo_id == dispositivo.grupo_id && recSai.ativo && rec.ativo && mod.ativo
-                                              && mod.modulo_tipo_id != null && TIPOS_MODULO_ESCRITA.Contains(mod.modulo_tipo_id.Value)
+                                              && mod.modulo_tipo_id != null && (TIPOS_MODULO_ESCRITA.Contains(mod.modulo_tipo_id.Value) || TIPOS_MODULO_ESCRITA_SERVICO.Contains(mod.modulo_tipo_id.Value))
                                         select mod.modulo).Distinct().ToList();
                     var extras = (listModulosIdsIntegracao ?? new List<int>()).Where(x => !modulosGrupo.Contains(x)).ToList();
                     var destinos = modulosGrupo.Concat(extras).Where(x => moduloId == null || x == moduloId).ToList();

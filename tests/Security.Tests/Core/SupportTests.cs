@@ -26,7 +26,7 @@ namespace Security.Tests.Core
             EventWaitHandle handle = new EventWaitHandle(false, EventResetMode.ManualReset);
             var waitManager = new WaitManager(ref handle, 5000);
 
-            Task.Run(() => { Thread.Sleep(50); waitManager.Set(); });
+            new Thread(() => { Thread.Sleep(50); waitManager.Set(); }).Start();
             Assert.True(waitManager.Wait());
 
             var semResposta = new WaitManager(ref handle, 50);

@@ -1477,7 +1477,7 @@ namespace MiveMex.Controller.Intelbras
         /// <summary>
         /// Reads every user, tag and remote of the MIP (a sync, then each chain of reads) and returns
         /// them; with enviarWeb each record also goes to the web service. A chain counts as finished
-        /// once the MIP has been quiet for 1.5 s.
+        /// once the MIP has been quiet for 3 s.
         /// </summary>
         public RelacaoDeDadosCadastrado LerDispositivos(ref WaitManager waitManager, bool enviarWeb)
         {
@@ -1490,7 +1490,7 @@ namespace MiveMex.Controller.Intelbras
                 ultimaResposta = DateTime.Now;
                 VerificarEBuscar(tipo);
                 var limite = DateTime.Now.AddSeconds(60);
-                while (DateTime.Now < limite && (DateTime.Now - ultimaResposta).TotalMilliseconds < 1500)
+                while (DateTime.Now < limite && (DateTime.Now - ultimaResposta).TotalMilliseconds < 3000)
                 {
                     System.Threading.Thread.Sleep(50);
                 }

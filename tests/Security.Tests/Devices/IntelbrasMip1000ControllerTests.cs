@@ -31,6 +31,10 @@ namespace Security.Tests.Devices
                 // OnConnect logs in, syncs, then waits 3 s before the event polling starts
                 Assert.True(StandInTcpDevice.WaitFor(() => controller.Conectado && mip.LoginAceito, 10000), "no login at the MIP");
                 Thread.Sleep(3500);
+                // the user count of the sync gives the new user's id
+                var sincronismo = NovoWait();
+                controller.VerificarSincronismo(ref sincronismo);
+                Assert.True(sincronismo.Wait(), "the MIP did not answer the sync");
 
                 var wait = NovoWait();
                 controller.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, "MARIA SOUZA", "B2", "101", 1, 3, ref wait, senha, 0);

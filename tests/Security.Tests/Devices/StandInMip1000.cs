@@ -12,11 +12,11 @@ namespace Security.Tests.Devices
     /// An access panel on 127.0.0.1 speaking the MIP 1000 frames: a 22-byte header (0xA6, version, address,
     /// command at 4, flag at 5, id 6-9, password 10-17, data size 18-19 little-endian) then the data and two
     /// checksum bytes. It keeps 162-byte user records by id (include, change, remove, search), answers the
-    /// login and the sync with its counts, and has no events, tags or remotes. Replies go out one at a time.
+    /// login and the sync with its counts, and has no events (polls for one get no answer), tags or remotes. Replies go out one at a time.
     /// </summary>
     public sealed class StandInMip1000 : IDisposable
     {
-        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01, UID = 0x32;
+        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01, UID = 0x32, EVENTOS = 0x05;
         private const byte INCLUIR = 6, EXCLUIR = 7, ALTERAR = 8, BUSCAR = 9, SUCESSO = 10, IDENTIFICADOR_INVALIDO = 13, IDENTIFICADOR_RECUSADO = 14, AUTENTICACAO_INVALIDA = 15;
 
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -74,7 +74,7 @@ namespace Security.Tests.Devices
                         {
                             stream.Write(resposta, 0, resposta.Length);
                             // replies are read one per receive, so they must not run together
-                            Thread.Sleep(100);
+                            Thread.Sleep(300);
                         }
                     }
                 }
@@ -134,6 +134,9 @@ namespace Security.Tests.Devices
                     }
                 case UID:
                     return Frame(comando, SUCESSO, null);
+                case EVENTOS:
+                    // it records no events, so a poll for the next event gets no answer
+                    return null;
                 default:
                     // no events, tags, remotes; everything else is acknowledged
                     return Frame(comando, flag == BUSCAR ? IDENTIFICADOR_INVALIDO : SUCESSO, null);
