@@ -293,7 +293,15 @@ namespace Integrador.Connectivity
                             break;
 
                         case "CarregarStatusVisitantes":
-                            var relatorioStatusVisitantes = (RelatoriControleDeAcesso)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(RelatoriControleDeAcesso), settings);
+                            // The service sends this message without counts after a passage: they are counted here.
+                            var relatorioStatusVisitantes = mensagem.parametro == null ? null : (RelatoriControleDeAcesso)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(RelatoriControleDeAcesso), settings);
+                            if (relatorioStatusVisitantes == null)
+                            {
+                                using (var db = new MiveMex.DB.IntegradorDbContext())
+                                {
+                                    relatorioStatusVisitantes = new RelatoriControleDeAcesso { qtdExpirados = MiveMex.DB.Repository.VisitanteRepository.QueryControleAcesso(db, GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).Count(), qtdDentroCond = VisitanteController.GetVisitanteAtivos() };
+                                }
+                            }
                             SignalR.Hub.IntegradorHub.CarregarStatusVisitantes(relatorioStatusVisitantes.qtdExpirados, relatorioStatusVisitantes.qtdDentroCond);
                             break;
 
