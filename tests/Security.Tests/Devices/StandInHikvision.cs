@@ -1,0 +1,123 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Security.Tests.Devices
+{
+    /// <summary>
+    /// A Hikvision face terminal's ISAPI on 127.0.0.1 for the tests: users (UserInfo/SetUp, UserInfo/Search
+    /// with paging), cards (CardInfo/Record, refused for an unknown employee) and user deletion. Answers
+    /// {"statusCode":1} on success and HTTP 400 with a statusCode/subStatusCode on a refusal.
+    /// </summary>
+    public sealed class StandInHikvision : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        public readonly SortedDictionary<string, JObject> Usuarios = new SortedDictionary<string, JObject>();
+        public readonly List<JObject> Cartoes = new List<JObject>();
+
+        public StandInHikvision()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            Port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            listener.Start();
+            Task.Run(Loop);
+        }
+
+        public int Port { get; }
+
+        private async Task Loop()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = await listener.GetContextAsync(); }
+                catch (Exception) { return; }
+                try
+                {
+                    string body;
+                    using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
+                    var resposta = Tratar(ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, body, out int status);
+                    var bytes = Encoding.UTF8.GetBytes(resposta.ToString());
+                    ctx.Response.StatusCode = status;
+                    ctx.Response.ContentLength64 = bytes.Length;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception) { ctx.Response.StatusCode = 500; ctx.Response.Close(); }
+            }
+        }
+
+        private static JObject Ok() => new JObject { ["statusCode"] = 1, ["statusString"] = "OK" };
+
+        private static JObject Erro(string sub) => new JObject { ["statusCode"] = 6, ["statusString"] = "Invalid Content", ["subStatusCode"] = sub };
+
+        private JObject Tratar(string metodo, string caminho, string body, out int status)
+        {
+            status = 200;
+            var dados = string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
+            lock (Usuarios)
+            {
+                switch (metodo + " " + caminho)
+                {
+                    case "PUT /ISAPI/AccessControl/UserInfo/SetUp":
+                        var usuario = (JObject)dados["UserInfo"];
+                        Usuarios[(string)usuario["employeeNo"]] = usuario;
+                        return Ok();
+                    case "POST /ISAPI/AccessControl/CardInfo/Record":
+                        var cartao = (JObject)dados["CardInfo"];
+                        if (!Usuarios.ContainsKey((string)cartao["employeeNo"])) { status = 400; return Erro("employeeNoNotExist"); }
+                        if (Cartoes.Any(c => (string)c["cardNo"] == (string)cartao["cardNo"])) { status = 400; return Erro("cardNoAlreadyExist"); }
+                        Cartoes.Add(cartao);
+                        return Ok();
+                    case "POST /ISAPI/AccessControl/UserInfo/Search":
+                        var cond = (JObject)dados["UserInfoSearchCond"];
+                        int inicio = (int)cond["searchResultPosition"], max = (int)cond["maxResults"];
+                        var pagina = Usuarios.Values.Skip(inicio).Take(max).Select(u => new JObject
+                        {
+                            ["employeeNo"] = u["employeeNo"],
+                            ["name"] = u["name"],
+                            ["userType"] = u["userType"],
+                            ["numOfCard"] = Cartoes.Count(c => (string)c["employeeNo"] == (string)u["employeeNo"]),
+                            ["numOfFP"] = 0,
+                            ["numOfFace"] = 0
+                        }).ToList();
+                        return new JObject
+                        {
+                            ["UserInfoSearch"] = new JObject
+                            {
+                                ["searchID"] = cond["searchID"],
+                                ["responseStatusStrg"] = inicio + pagina.Count < Usuarios.Count ? "MORE" : "OK",
+                                ["numOfMatches"] = pagina.Count,
+                                ["totalMatches"] = Usuarios.Count,
+                                ["UserInfo"] = new JArray(pagina)
+                            }
+                        };
+                    case "PUT /ISAPI/AccessControl/UserInfo/Delete":
+                        foreach (var item in dados["UserInfoDelCond"]["EmployeeNoList"])
+                        {
+                            var id = (string)item["employeeNo"];
+                            Usuarios.Remove(id);
+                            Cartoes.RemoveAll(c => (string)c["employeeNo"] == id);
+                        }
+                        return Ok();
+                }
+            }
+            status = 404;
+            return Erro("notSupport");
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+    }
+}
