@@ -93,12 +93,14 @@ namespace Integrador.Controller
                     return;
                 }
 
-                // The updater runs from a copy in the temp folder, so that it does not hold open a
-                // file of the install folder it writes into.
-                var origem = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ATUALIZADOR_EXE);
+                // The updater runs from a copy in the temp folder, with the library it loads, so that
+                // it does not hold open a file of the install folder it writes into.
                 Directory.CreateDirectory(GlobalVariables.TEMP_PATH);
+                foreach (var arquivo in new[] { ATUALIZADOR_EXE, "Newtonsoft.Json.dll" })
+                {
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, arquivo), Path.Combine(GlobalVariables.TEMP_PATH, arquivo), true);
+                }
                 var atualizador = Path.Combine(GlobalVariables.TEMP_PATH, ATUALIZADOR_EXE);
-                File.Copy(origem, atualizador, true);
 
                 LogManager.Add(null, LogTipo.INFORMATION, $"Iniciando atualização da versão {GlobalVariables.VERSAO}");
                 Process.Start(new ProcessStartInfo(atualizador, $"--copiarApenasNovos={copiarApenasNovos.ToString().ToLower()} --copiarService={copiarService.ToString().ToLower()}")
