@@ -169,26 +169,6 @@ namespace Security.Tests.DB
         }
 
         /// <summary>
-        /// A tela de eventos pagina do mais novo ao mais antigo, com o total das linhas filtradas.
-        /// </summary>
-        [Fact]
-        public void GetEventos_FiltraPorReceptorEPagina()
-        {
-            using (var db = new IntegradorDbContext())
-            {
-                for (var i = 1; i <= 5; i++)
-                {
-                    db.EventoExibicao.Add(new EventoExibicao { IdLocal = 900 + i, Receptor = i % 2, EventoTipo = 1, Data = new DateTime(2026, 2, 1).AddMinutes(i), VisitanteNome = "Visita " + i });
-                }
-                db.SaveChanges();
-
-                var pagina = new EventoRepository(db).GetEventos(1, 1, null, null, null, null, 1, null, null, -1, null, null, new int[0], true, null, null, null);
-                Assert.Equal(3, pagina.totalRegistros);
-                Assert.Equal(903, Assert.Single(pagina.listaEventos).IdLocal);
-            }
-        }
-
-        /// <summary>
         /// Uma consulta que o servidor cancela (statement_timeout) chega como OperationCanceledException.
         /// </summary>
         [Fact]

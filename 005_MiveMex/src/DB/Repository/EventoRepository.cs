@@ -479,14 +479,14 @@ namespace MiveMex.DB.Repository
         {
             using (var dbContext = new IntegradorDbContext())
             {
-                var eventos = dbContext.EventoExibicao.Where(x => !modulos.Any() || x.Modulo == null || modulos.Contains(x.Modulo ?? 0));
+                var eventos = EventosGravados(dbContext).Where(x => !modulos.Any() || x.Modulo == null || modulos.Contains(x.Modulo ?? 0));
                 if (!string.IsNullOrWhiteSpace(nomeDocumento))
                     eventos = eventos.Where(x => x.PessoaNome.Contains(nomeDocumento) || x.VisitanteNome.Contains(nomeDocumento) || x.AutorizacaoNome.Contains(nomeDocumento)
                         || x.PessoaCPF.Contains(nomeDocumento) || x.PessoaRG.Contains(nomeDocumento) || x.VisitanteDocumento.Contains(nomeDocumento) || x.AutorizacaoDocumento.Contains(nomeDocumento));
                 if (!string.IsNullOrWhiteSpace(numeroCartao))
                     eventos = eventos.Where(x => x.EventoSerial.Contains(numeroCartao) || x.DispositivoSerial.Contains(numeroCartao));
                 if (bloco != null)
-                    eventos = eventos.Where(x => x.BlocoId == bloco || x.AutorizacaoBlocoID == bloco);
+                    eventos = eventos.Where(x => x.BlocoId == bloco || x.AutorizacaoBlocoId == bloco);
                 if (unidade != null)
                     eventos = eventos.Where(x => x.UnidadeID == unidade || x.AutorizacaoUnidadeID == unidade);
                 if (receptor != null)
@@ -516,8 +516,106 @@ namespace MiveMex.DB.Repository
                     eventos = eventos.Skip(skip).Take(take);
                 if (maxRecords != null)
                     eventos = eventos.Take(maxRecords.Value);
-                return new EventoConsultaResult(Consultar(eventos), total);
+                return new EventoConsultaResult(Completar(eventos.ToList()), total);
             }
+        }
+
+        /// <summary>
+        /// Os eventos gravados (tabela Evento) com os nomes das tabelas ligadas: é deles que a tela
+        /// de eventos pagina e que cada linha de EventoExibicao é montada. Visitante e autorização
+        /// vêm do evento ou, sem eles, da credencial lida.
+        /// </summary>
+        private static IQueryable<EventoConsulta> EventosGravados(IntegradorDbContext db)
+        {
+            return from e in db.Evento
+                   from d in db.Dispositivo.Where(x => x.id_local == e.dispositivo_id_local).DefaultIfEmpty()
+                   from dt in db.DispositivoTipo.Where(x => x.dispositivo_tipo == e.dispositivo_tipo).DefaultIfEmpty()
+                   from m in db.Morador.Where(x => x.id_local == e.morador_id_local).DefaultIfEmpty()
+                   from p in db.Pessoa.Where(x => x.id_local == m.pessoa_id_local).DefaultIfEmpty()
+                   from mt in db.MoradorTipo.Where(x => x.morador_tipo == m.morador_tipo_id).DefaultIfEmpty()
+                   from u in db.Unidade.Where(x => x.unidade == m.unidade_id).DefaultIfEmpty()
+                   from b in db.Bloco.Where(x => x.bloco == u.bloco_id).DefaultIfEmpty()
+                   from ve in db.Veiculo.Where(x => x.id_local == m.veiculo_id_local).DefaultIfEmpty()
+                   from vma in db.VeiculoMarca.Where(x => x.marca == ve.marca_id).DefaultIfEmpty()
+                   from vmo in db.VeiculoModelo.Where(x => x.modelo == ve.modelo_id).DefaultIfEmpty()
+                   from vc in db.VeiculoCor.Where(x => x.cor == ve.cor_id).DefaultIfEmpty()
+                   from mo in db.Modulo.Where(x => x.modulo == e.modulo).DefaultIfEmpty()
+                   from c in db.Condominio.Where(x => x.condominio == mo.condominio_id).DefaultIfEmpty()
+                   from r in db.Receptor.Where(x => x.receptor == e.receptor_id).DefaultIfEmpty()
+                   from s in db.ReceptorSaida.Where(x => x.receptor_saida == e.receptor_saida_id).DefaultIfEmpty()
+                   from v in db.Visitante.Where(x => x.id_local == (e.visitante_id_local ?? d.visitante_id_local)).DefaultIfEmpty()
+                   from vt in db.VisitanteTipo.Where(x => x.visitante_tipo == v.visitante_tipo_id && x.condominio_id == v.condominio_id).DefaultIfEmpty()
+                   from vu in db.Unidade.Where(x => x.unidade == v.ultima_visita_unidade_id).DefaultIfEmpty()
+                   from vb in db.Bloco.Where(x => x.bloco == vu.bloco_id).DefaultIfEmpty()
+                   from a in db.AutorizacaoAcesso.Where(x => x.id_local == (e.autorizacao_acesso_id_local ?? d.autorizacao_acesso_id_local)).DefaultIfEmpty()
+                   from au in db.Unidade.Where(x => x.unidade == a.unidade_id).DefaultIfEmpty()
+                   from ab in db.Bloco.Where(x => x.bloco == au.bloco_id).DefaultIfEmpty()
+                   from ma in db.Morador.Where(x => x.id_local == e.morador_acionador_id_local).DefaultIfEmpty()
+                   from mp in db.Pessoa.Where(x => x.id_local == ma.pessoa_id_local).DefaultIfEmpty()
+                   select new EventoConsulta
+                   {
+                       IdLocal = e.id_local,
+                       EventoTipo = e.tipo,
+                       DipositivoID = e.dispositivo_id_local,
+                       DispositivoTipoNome = dt.nome,
+                       DispositivoTipo = e.dispositivo_tipo,
+                       DispositivoSerial = d.serial,
+                       DispositivoStatus = (bool?)d.ativo,
+                       EventoSerial = e.serial,
+                       MoradorIdLocal = e.morador_id_local,
+                       Morador = e.morador_id,
+                       MoradorTipoNome = mt.nome,
+                       MoradorGrupo = mt.grupo,
+                       BlocoId = (int?)u.bloco_id,
+                       UnidadeID = (int?)u.unidade,
+                       BlocoNome = b.nome,
+                       UnidadeNome = u.nome,
+                       ModuloNome = mo.nome,
+                       Modulo = e.modulo,
+                       ModuloTipo = mo.modulo_tipo_id,
+                       ReceptorNome = r.nome,
+                       Receptor = e.receptor_id,
+                       SaidaNome = s.nome,
+                       Saida = e.receptor_saida_id,
+                       Data = e.data,
+                       Pessoa = (int?)p.id_local,
+                       Veiculo = (int?)ve.id_local,
+                       VisitanteIdLocal = (int?)v.id_local,
+                       Visitante = v.visitante,
+                       VisitanteFoto = v.foto,
+                       PessoaNome = p.nome,
+                       VisitanteNome = v.nome,
+                       VisitanteDocumento = v.documento,
+                       VisitanteTipoNome = vt.nome,
+                       VisitanteUnidadeNome = vu.nome,
+                       VisitanteBlocoNome = vb.nome,
+                       VeiculoMarcaNome = vma.nome,
+                       VeiculoModeloNome = vmo.nome,
+                       VeiculoCorNome = vc.nome,
+                       VeiculoPlaca = ve.placa,
+                       VeiculoFoto = ve.foto,
+                       PessoaFoto = p.foto,
+                       AutorizacaoIdLocal = (int?)a.id_local,
+                       Autorizacao = (int?)a.autorizacao_acesso,
+                       AutorizacaoNome = a.nome,
+                       AutorizacaoDocumento = a.documento,
+                       AutorizacaoFoto = a.foto,
+                       AutorizacaoBlocoId = (int?)au.bloco_id,
+                       AutorizacaoBlocoNome = ab.nome,
+                       AutorizacaoUnidadeID = (int?)au.unidade,
+                       AutorizacaoUnidadeNome = au.nome,
+                       CorrespondenciaAtiva = (bool?)u.correspondencia_ativa,
+                       MoradorNome = p.nome,
+                       PessoaCPF = p.cpf,
+                       PessoaRG = p.rg,
+                       AcionamentoNome = e.chave,
+                       UnidadeInadiplente = u.inadimplente,
+                       CondominioId = (int?)mo.condominio_id,
+                       CondominioNome = c.nome,
+                       MoradorAcionadorIdLocal = e.morador_acionador_id_local,
+                       MoradorAcionadorId = e.morador_acionador_id,
+                       MoradorAcionadorNome = mp.nome
+                   };
         }
 
         /// <summary>
@@ -526,7 +624,7 @@ namespace MiveMex.DB.Repository
         private List<EventoConsulta> Consultar(IQueryable<EventoExibicao> eventos)
         {
             {
-                var data = eventos.Select(x => new EventoConsulta
+                return Completar(eventos.Select(x => new EventoConsulta
                 {
                     IdLocal = x.IdLocal,
                     EventoTipo = x.EventoTipo,
@@ -585,8 +683,13 @@ namespace MiveMex.DB.Repository
                     AcionamentoNome = x.AcionamentoNome,
                     UnidadeInadiplente = x.UnidadeInadiplente,
                     CondominioNome = x.CondominioNome
-                }).ToList();
+                }).ToList());
+            }
+        }
 
+        private List<EventoConsulta> Completar(List<EventoConsulta> data)
+        {
+            {
                 // This runs after ToList because the helper methods are plain C# that Entity
                 // Framework cannot translate to SQL. Each row is filled in memory, and MoradorNome
                 // and SaidaNome are overwritten with their display values.
