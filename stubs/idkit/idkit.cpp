@@ -1,8 +1,10 @@
 // Stand-in for the native fingerprint engine "idkit" that 007_FenlazaIDKit/src/Native.cs P/Invokes
 // (the vendor's engine is not available here). It is a plain engine, written from the callers only:
-// a template holds coarse features of the image it was made from (the means of a 16x16 grid of blocks,
-// normalised), and every match score is the correlation of two such feature sets (0..1000), so
-// answers come from the templates given. Users live in memory per connection ("Type=Memory").
+// a template is the ridge field of the image it was made from (for each 8x8-pixel block the ridge
+// orientation, period and phase), and two templates are matched by aligning their fields (shift, then
+// a fine shift and turn of up to 10 degrees) and scoring how well orientation, period and the ridges'
+// phase agree (0..1000; a match from 700, which a rescan of the same finger, moved and turned by a few
+// degrees, reaches and another finger does not). Users live in memory per connection ("Type=Memory").
 // Licence calls always refuse (BadLicense); nothing here grants a licence.
 #include <cstdint>
 #include <cstring>
@@ -26,7 +28,6 @@ enum Err {
     NOT_IMPLEMENTED = 1150, NO_FACES = 1161, NO_IRIS = 1163, CON_TYPE = 1203
 };
 
-const int GRID = 16, NFEAT = GRID * GRID;
 const uint32_t MAGIC = 0x544b4449; // "IDKT"
 
 struct Sample {
@@ -65,7 +66,7 @@ int param(int p) {
     if (globalParams.count(p)) return globalParams[p];
     switch (p) {
         case 0: return 10;   // best candidates count
-        case 1: return 400;  // similarity threshold
+        case 1: return 700;  // similarity threshold
         case 3: return 500;  // resolution dpi
         case 4: return 180;  // max rotation
         case 10: return 4096;
@@ -75,52 +76,138 @@ int param(int p) {
 
 User* U(void* p) { return users.count((User*)p) ? (User*)p : nullptr; }
 
-// Features of a grey image: mean of each block of a 16x16 grid, normalised to mean 0 / deviation 32.
+// Template of a grey image: a field of 8x8-pixel blocks; each block with ridges keeps its ridge
+// orientation (the doubled-angle vector of the gradients around it, scaled by their coherence) and its
+// ridge period (the lag of the best autocorrelation of the grey profile across the ridges). feat holds
+// the field's width and height (2 bytes each), then 4 bytes a block: cos 2θ, sin 2θ, period x4 and the
+// phase of the ridges at the block's centre.
+const int BLOCK = 8, SEARCH = 8, ROTATION = 10; // block side in pixels; alignment: shifts of up to SEARCH blocks, turns of up to ROTATION degrees
+
 int extract(const uint8_t* img, int w, int h, Sample& s) {
     if (!img) return NULL_PARAM;
     if (w <= 0 || h <= 0) return BAD_IMAGE;
-    if (w < GRID * 2 || h < GRID * 2) return SMALL_IMAGE;
+    if (w < 4 * BLOCK || h < 4 * BLOCK) return SMALL_IMAGE;
     double sum = 0, sq = 0;
     for (long i = 0; i < (long)w * h; i++) { sum += img[i]; sq += (double)img[i] * img[i]; }
     double n = (double)w * h, mean = sum / n, dev = std::sqrt(std::max(0.0, sq / n - mean * mean));
     if (dev < 2.0) return BLANK_IMAGE;
-    std::vector<double> cells(NFEAT, 0.0);
-    for (int gy = 0; gy < GRID; gy++)
-        for (int gx = 0; gx < GRID; gx++) {
-            int x0 = gx * w / GRID, x1 = (gx + 1) * w / GRID, y0 = gy * h / GRID, y1 = (gy + 1) * h / GRID;
-            double t = 0;
-            for (int y = y0; y < y1; y++) for (int x = x0; x < x1; x++) t += img[(long)y * w + x];
-            cells[gy * GRID + gx] = t / ((double)(x1 - x0) * (y1 - y0));
+    int gw = std::min(w / BLOCK, 65535), gh = std::min(h / BLOCK, 65535), ridges = 0;
+    auto px = [&](int x, int y) { return (double)img[(long)y * w + x]; };
+    std::vector<float> gx((size_t)w * h, 0), gy((size_t)w * h, 0);
+    for (int y = 1; y < h - 1; y++)
+        for (int x = 1; x < w - 1; x++) {
+            gx[(size_t)y * w + x] = (float)(px(x + 1, y - 1) + 2 * px(x + 1, y) + px(x + 1, y + 1) - px(x - 1, y - 1) - 2 * px(x - 1, y) - px(x - 1, y + 1));
+            gy[(size_t)y * w + x] = (float)(px(x - 1, y + 1) + 2 * px(x, y + 1) + px(x + 1, y + 1) - px(x - 1, y - 1) - 2 * px(x, y - 1) - px(x + 1, y - 1));
         }
-    double cm = 0, cd = 0;
-    for (double c : cells) cm += c;
-    cm /= NFEAT;
-    for (double c : cells) cd += (c - cm) * (c - cm);
-    cd = std::sqrt(cd / NFEAT);
-    s.feat.assign(NFEAT, 0);
-    for (int i = 0; i < NFEAT; i++) {
-        double v = cd > 1e-9 ? (cells[i] - cm) / cd * 32.0 : 0.0;
-        s.feat[i] = (int8_t)std::max(-127.0, std::min(127.0, std::round(v)));
-    }
-    s.quality = (int)std::min(100.0, dev * 100.0 / 64.0);
+    s.feat.assign(4 + 4 * (size_t)gw * gh, 0);
+    s.feat[0] = (int8_t)(gw & 255); s.feat[1] = (int8_t)(gw >> 8); s.feat[2] = (int8_t)(gh & 255); s.feat[3] = (int8_t)(gh >> 8);
+    const int R = 12, P = 16; // orientation window radius; profile half-length
+    for (int by = 0; by < gh; by++)
+        for (int bx = 0; bx < gw; bx++) {
+            int cx = bx * BLOCK + BLOCK / 2, cy = by * BLOCK + BLOCK / 2;
+            double xx = 0, yy = 0, xy = 0, m = 0, m2 = 0; int k = 0;
+            for (int y = std::max(0, cy - R); y <= std::min(h - 1, cy + R); y++)
+                for (int x = std::max(0, cx - R); x <= std::min(w - 1, cx + R); x++) {
+                    double a = gx[(size_t)y * w + x], b = gy[(size_t)y * w + x], v = px(x, y);
+                    xx += a * a; yy += b * b; xy += a * b; m += v; m2 += v * v; k++;
+                }
+            m /= k;
+            double c = xx - yy, sn = 2 * xy, norm = xx + yy;
+            // no ridges: flat grey (background) or gradients with no common direction
+            if (m2 / k - m * m < 100 || norm <= 0 || std::hypot(c, sn) < 0.25 * norm) continue;
+            double th = std::atan2(sn, c) / 2, nx = std::cos(th), ny = std::sin(th);
+            double prof[2 * P + 1] = {0}; int cnt[2 * P + 1] = {0};
+            for (int y = std::max(0, cy - P); y <= std::min(h - 1, cy + P); y++)
+                for (int x = std::max(0, cx - P); x <= std::min(w - 1, cx + P); x++) {
+                    int t = (int)std::lround((x - cx) * nx + (y - cy) * ny) + P;
+                    if (t >= 0 && t <= 2 * P) { prof[t] += px(x, y); cnt[t]++; }
+                }
+            double pm = 0; int pn = 0;
+            for (int t = 0; t <= 2 * P; t++) if (cnt[t]) { prof[t] /= cnt[t]; pm += prof[t]; pn++; }
+            pm /= std::max(1, pn);
+            double ac[P + 2] = {0}, bestAc = 0; int lag = 0;
+            for (int l = 0; l <= P + 1; l++) {
+                double a = 0; int q = 0;
+                for (int t = 0; t + l <= 2 * P; t++) if (cnt[t] && cnt[t + l]) { a += (prof[t] - pm) * (prof[t + l] - pm); q++; }
+                ac[l] = q ? a / q : 0;
+            }
+            // the period is the first autocorrelation peak that comes near the highest one
+            for (int l = 3; l <= P; l++) if (ac[l] > ac[l - 1] && ac[l] >= ac[l + 1]) bestAc = std::max(bestAc, ac[l]);
+            for (int l = 3; l <= P && !lag; l++) if (ac[l] > ac[l - 1] && ac[l] >= ac[l + 1] && ac[l] >= 0.6 * bestAc) lag = l;
+            double period = 0, re = 0, im = 0;
+            if (lag && bestAc > 0.2 * ac[0]) {
+                double d = ac[lag - 1] - 2 * ac[lag] + ac[lag + 1];
+                period = lag + (d < 0 ? 0.5 * (ac[lag - 1] - ac[lag + 1]) / d : 0);
+                // phase of the ridges at the block's centre: profile ~ cos(2πt/period + phase)
+                for (int t = 0; t <= 2 * P; t++) if (cnt[t]) { re += (prof[t] - pm) * std::cos(2 * M_PI * (t - P) / period); im -= (prof[t] - pm) * std::sin(2 * M_PI * (t - P) / period); }
+            }
+            int8_t* f = &s.feat[4 + 4 * ((size_t)by * gw + bx)];
+            f[0] = (int8_t)std::lround(127 * c / norm); f[1] = (int8_t)std::lround(127 * sn / norm);
+            f[2] = (int8_t)std::min(127L, std::lround(period * 4)); f[3] = (int8_t)std::lround(127 * std::atan2(im, re) / M_PI);
+            if (f[0] || f[1]) ridges++;
+            else f[2] = f[3] = 0;
+        }
+    if (!ridges) return BLANK_IMAGE;
+    s.quality = (int)std::min(100L, std::lround(100.0 * ridges / ((double)gw * gh)));
     s.width = w; s.height = h;
     return OK;
 }
 
+int fieldWidth(const Sample& a) { return a.feat.size() < 4 ? 0 : (uint8_t)a.feat[0] | (uint8_t)a.feat[1] << 8; }
+int fieldHeight(const Sample& a) { return a.feat.size() < 4 ? 0 : (uint8_t)a.feat[2] | (uint8_t)a.feat[3] << 8; }
+
+// Similarity (0..1000). Alignment: the fields are overlaid at every shift of up to SEARCH blocks, and on
+// each ridge block of both the orientations agree by cos 2Δθ, lowered when the periods differ by more
+// than a tenth; an overlay sharing less than half of the smaller ridge area counts in proportion. At
+// the best overlay the ridges themselves are compared: for the pixel shift (up to a block each way)
+// that fits best, the mean cos of each block's phase difference from the one that shift predicts. The
+// score is the product of the two agreements.
 int score(const Sample& a, const Sample& b) {
-    if (a.feat.size() != b.feat.size() || a.feat.empty()) return 0;
-    double ma = 0, mb = 0;
-    size_t n = a.feat.size();
-    for (size_t i = 0; i < n; i++) { ma += a.feat[i]; mb += b.feat[i]; }
-    ma /= n; mb /= n;
-    double sab = 0, saa = 0, sbb = 0;
-    for (size_t i = 0; i < n; i++) {
-        double x = a.feat[i] - ma, y = b.feat[i] - mb;
-        sab += x * y; saa += x * x; sbb += y * y;
-    }
-    if (saa <= 0 || sbb <= 0) return 0;
-    double r = sab / std::sqrt(saa * sbb);
-    return r <= 0 ? 0 : (int)std::lround(r * 1000.0);
+    int aw = fieldWidth(a), ah = fieldHeight(a), bw = fieldWidth(b), bh = fieldHeight(b);
+    if (!aw || !ah || !bw || !bh || a.feat.size() != 4 + 4 * (size_t)aw * ah || b.feat.size() != 4 + 4 * (size_t)bw * bh) return 0;
+    auto at = [](const Sample& s, int w, int x, int y) { return &s.feat[4 + 4 * ((size_t)y * w + x)]; };
+    int na = 0, nb = 0;
+    for (size_t i = 4; i < a.feat.size(); i += 4) na += a.feat[i] || a.feat[i + 1];
+    for (size_t i = 4; i < b.feat.size(); i += 4) nb += b.feat[i] || b.feat[i + 1];
+    if (!na || !nb) return 0;
+    double best = 0; int bx = 0, by = 0;
+    for (int oy = -SEARCH; oy <= SEARCH; oy++)
+        for (int ox = -SEARCH; ox <= SEARCH; ox++) {
+            double sum = 0; int n = 0;
+            for (int y = std::max(0, -oy); y < ah && y + oy < bh; y++)
+                for (int x = std::max(0, -ox); x < aw && x + ox < bw; x++) {
+                    const int8_t *p = at(a, aw, x, y), *q = at(b, bw, x + ox, y + oy);
+                    if (!(p[0] || p[1]) || !(q[0] || q[1])) continue;
+                    double o = (p[0] * q[0] + p[1] * q[1]) / (std::hypot(p[0], p[1]) * std::hypot(q[0], q[1]));
+                    if (o > 0 && p[2] && q[2]) o *= std::max(0.0, 1 - 4 * std::max(0.0, 1 - (double)std::min(p[2], q[2]) / std::max(p[2], q[2]) - 0.1));
+                    sum += o; n++;
+                }
+            double v = n ? sum / n * std::min(1.0, 2.0 * n / std::min(na, nb)) : 0;
+            if (v > best) { best = v; bx = ox; by = oy; }
+        }
+    // blocks of the best overlay with a period on both sides: how their phase difference moves with a
+    // shift across (a, b) and a turn about the middle of a (c), and the difference itself (d)
+    struct Pair { double a, b, c, d; };
+    std::vector<Pair> pairs;
+    for (int y = std::max(0, -by); y < ah && y + by < bh; y++)
+        for (int x = std::max(0, -bx); x < aw && x + bx < bw; x++) {
+            const int8_t *p = at(a, aw, x, y), *q = at(b, bw, x + bx, y + by);
+            if (!p[2] || !q[2]) continue;
+            double ta = std::atan2(p[1], p[0]) / 2, tb = std::atan2(q[1], q[0]) / 2, pb = q[3];
+            if (std::cos(ta - tb) < 0) pb = -pb; // the same normal, taken the other way
+            double w = 2 * M_PI / ((p[2] + q[2]) / 8.0), nx = std::cos(ta), ny = std::sin(ta);
+            pairs.push_back({w * nx, w * ny, w * BLOCK * ((x - aw / 2.0) * ny - (y - ah / 2.0) * nx), (pb - p[3]) * M_PI / 127});
+        }
+    // the fine shift (up to half a block each way) and turn (up to ROTATION degrees) that fit the phases best
+    double ridges = 0;
+    for (int r = -ROTATION; r <= ROTATION && pairs.size() >= 8; r++)
+        for (int ey = -BLOCK / 2; ey <= BLOCK / 2; ey++)
+            for (int ex = -BLOCK / 2; ex <= BLOCK / 2; ex++) {
+                double sum = 0, t = r * M_PI / 180;
+                for (auto& p : pairs) sum += std::cos(p.d + ex * p.a + ey * p.b + t * p.c);
+                ridges = std::max(ridges, sum / pairs.size());
+            }
+    return (int)std::lround(best * ridges * 1000);
 }
 
 // best score between two lists; bestIndex is the index in b
@@ -357,8 +444,8 @@ int addTemplate(void* user, int kindIdx, const uint8_t* t, int len, int setIndex
     std::lock_guard<std::recursive_mutex> l(mtx);
     User* u = U(user); if (!u) return BAD_USER;
     if (!t || len < 2) return NULL_PARAM;
-    if (len - 2 != NFEAT) return BAD_TEMPLATE;
     Sample s; s.pos = t[0]; s.quality = t[1]; s.feat.assign((const int8_t*)t + 2, (const int8_t*)t + len);
+    if (s.feat.size() != 4 + 4 * (size_t)fieldWidth(s) * fieldHeight(s)) return BAD_TEMPLATE;
     auto& v = *kind(u, kindIdx);
     if (setIndex < 0) v.push_back(s);
     else { if (setIndex >= (int)v.size()) return BAD_INDEX; v[setIndex] = s; }
@@ -589,7 +676,7 @@ API int IEngine_SaveFingerprintImage(void* u, int i, int format, const char* fil
     std::vector<uint8_t> d(len); e = IEngine_GetFingerprintImage(u, i, format, d.data(), &len); if (e) return e;
     return writeFile(file, d) ? OK : FILE_ERR;
 }
-// this engine finds no minutiae nor cores: its features are block means
+// this engine finds no minutiae nor cores: its features are the ridge field of blocks
 API int IEngine_GetMinutiaePoints(void* u, int i, int* count, void*) {
     std::lock_guard<std::recursive_mutex> l(mtx);
     User* x = U(u); if (!x) return BAD_USER;
@@ -673,7 +760,8 @@ API int IEngine_ExportCompactTemplate(void* u, int i, int maxSize, void* out, in
     return getTemplate(u, 0, i, (uint8_t*)out, length);
 }
 API int IEngine_ImportCompactTemplate(void* u, const uint8_t* t, int pos) {
-    int e = addTemplate(u, 0, t, 2 + NFEAT, -1); if (e) return e;
+    // a compact template is [position][quality][field]; its length follows from the field's size
+    int e = addTemplate(u, 0, t, t ? 6 + 4 * (t[2] | t[3] << 8) * (t[4] | t[5] << 8) : 0, -1); if (e) return e;
     std::lock_guard<std::recursive_mutex> l(mtx); U(u)->fp.back().pos = pos; return OK;
 }
 API int IEngine_SerializeUser(void* u, bool images, void* out, int* length) { std::lock_guard<std::recursive_mutex> l(mtx); User* x = U(u); if (!x) return BAD_USER; return copyOut(serialize(*x, 0, true, images), out, length); }
@@ -707,7 +795,8 @@ API int IEngine_GetUserCount(int* n) { std::lock_guard<std::recursive_mutex> l(m
 API int IEngine_GetMemoryUsage(int* kb) {
     std::lock_guard<std::recursive_mutex> l(mtx);
     if (!kb) return NULL_PARAM;
-    long b = 0; for (auto& e : con().db) b += (long)(e.second.fp.size() + e.second.face.size() + e.second.iris.size()) * (NFEAT + 16);
+    long b = 0;
+    for (auto& e : con().db) for (auto* v : {&e.second.fp, &e.second.face, &e.second.iris}) for (auto& x : *v) b += (long)x.feat.size() + 16;
     *kb = (int)(b / 1024); return OK;
 }
 API int IEngine_GetUser(void* u, int id) {

@@ -12,30 +12,36 @@ namespace Security.Tests.Devices
     [Collection("Banco de dados")]
     public class FenlazaIDKitControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private const int Largura = 256, Altura = 288, GrupoFenlaza = 990501;
+        private const int Largura = 272, Altura = 336, GrupoFenlaza = 990501;
         private const string Prefixo = "FNLZ-TESTE-";
 
-        /// <summary>A grey 256x288 ridge pattern of one finger (seed); noise adds a scan's pixel noise.</summary>
-        private static byte[] Digital(int semente, int ruido)
+        /// <summary>
+        /// A grey 272x336 finger: ridges of one pattern (0 concentric rings, 1 arch, 2 diagonal wavy
+        /// ridges, 3 spiral) 8 to 10 px apart inside an ellipse on a light background. A rescan is the
+        /// same finger moved by (dx, dy), at 0.92 of the contrast and with noise of deviation 14.
+        /// </summary>
+        private static byte[] Digital(int padrao, int dx = 0, int dy = 0, bool novaLeitura = false)
         {
-            var r = new Random(semente);
-            var rn = new Random(semente * 31 + 7);
-            double fx = 0.04 + r.NextDouble() * 0.12, fy = 0.04 + r.NextDouble() * 0.12, cx = r.Next(Largura), cy = r.Next(Altura), fase = r.NextDouble() * 6.28;
+            var r = new Random(padrao + 1);
             var img = new byte[Largura * Altura];
             for (int y = 0; y < Altura; y++)
                 for (int x = 0; x < Largura; x++)
                 {
-                    double d = Math.Sqrt((x - cx) * (x - cx) + (y - cy) * (y - cy));
-                    double v = 128 + 60 * Math.Sin(fx * x + fy * y + fase) + 60 * Math.Cos(d * 0.03 + fase) + (ruido > 0 ? rn.Next(-ruido, ruido + 1) : 0);
+                    double px = x - dx - 136, py = y - dy - 170, raio = Math.Sqrt(px * px + py * py), angulo = Math.Atan2(py, px);
+                    double fase = padrao == 0 ? raio / 9 : padrao == 1 ? (py - 70 * Math.Exp(-px * px / 8100)) / 10
+                        : padrao == 2 ? ((px + py) / Math.Sqrt(2) + 12 * Math.Sin((px - py) / Math.Sqrt(2) / 25)) / 8 : raio / 9 + angulo / Math.PI;
+                    double v = px * px / 14400 + py * py / 22500 > 1 ? 235 : 128 + 90 * Math.Cos(2 * Math.PI * fase);
+                    if (novaLeitura)
+                        v = 128 + (v - 128) * 0.92 + 14 * Math.Sqrt(-2 * Math.Log(1 - r.NextDouble())) * Math.Cos(2 * Math.PI * r.NextDouble());
                     img[y * Largura + x] = (byte)Math.Max(0, Math.Min(255, v));
                 }
             return img;
         }
 
-        // Four fingerprints are enrolled (templates made by the controller, stored as fingerprint1 of
-        // active credentials of a group whose equipment maker is 2); a new scan of the third is
-        // identified 1:N as that credential, a finger that was never enrolled matches nobody, and once
-        // the third credential is made inactive its finger is no longer identified.
+        // Three fingerprints are enrolled (templates made by the controller, stored as fingerprint1 of
+        // active credentials of a group whose equipment maker is 2); a shifted, noisy rescan of the
+        // second is identified 1:N as that credential, a spiral that was never enrolled matches nobody,
+        // and once the second credential is made inactive its finger is no longer identified.
         [Fact]
         public void DigitalCadastradaEhIdentificadaEntreVarias()
         {
@@ -52,13 +58,13 @@ namespace Security.Tests.Devices
             var ids = new List<int>();
             using (var db = new IntegradorDbContext())
             {
-                var novos = new[] { 11, 12, 13, 14 }.Select(semente => new Dispositivo
+                var novos = new[] { 0, 1, 2 }.Select(padrao => new Dispositivo
                 {
                     condominio_id = 1,
                     tipo_id = 5,
-                    serial = Prefixo + semente,
-                    identificador = "Usuario " + semente,
-                    fingerprint1 = FenlazaIDKitController.GetTemplate(Digital(semente, 0), Largura, Altura),
+                    serial = Prefixo + padrao,
+                    identificador = "Usuario " + padrao,
+                    fingerprint1 = FenlazaIDKitController.GetTemplate(Digital(padrao), Largura, Altura),
                     grupo_id = GrupoFenlaza,
                     ativo = true,
                     dt_insert = DateTime.Now
@@ -68,22 +74,22 @@ namespace Security.Tests.Devices
                 ids.AddRange(novos.Select(x => x.id_local));
             }
 
-            var identificado = FenlazaIDKitController.ValidarBiometria(Digital(13, 40), Largura, Altura);
+            var identificado = FenlazaIDKitController.ValidarBiometria(Digital(1, 6, -5, true), Largura, Altura);
 
             Assert.NotNull(identificado);
-            Assert.Equal(ids[2], identificado.id_local);
-            Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(17, 0), Largura, Altura));
+            Assert.Equal(ids[1], identificado.id_local);
+            Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(3, 6, -5, true), Largura, Altura));
 
             // a credential made inactive leaves the matcher at the next identification
             using (var db = new IntegradorDbContext())
             {
-                var terceiro = db.Dispositivo.Find(ids[2]);
-                terceiro.ativo = false;
-                terceiro.dt_update = DateTime.Now;
+                var segundo = db.Dispositivo.Find(ids[1]);
+                segundo.ativo = false;
+                segundo.dt_update = DateTime.Now;
                 db.SaveChanges();
             }
-            Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(13, 40), Largura, Altura));
-            Assert.Equal(ids[1], FenlazaIDKitController.ValidarBiometria(Digital(12, 40), Largura, Altura)?.id_local);
+            Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(1, 6, -5, true), Largura, Altura));
+            Assert.Equal(ids[2], FenlazaIDKitController.ValidarBiometria(Digital(2, -9, 4, true), Largura, Altura)?.id_local);
         }
     }
 }
