@@ -48,7 +48,8 @@ namespace Integrador
     public static class GlobalVariables
     {
         public static string NOME_COMANDO;
-        public static string LIB_VLC;
+        // Bibliotecas nativas do VLC, ao lado do programa, na pasta da arquitetura do processo.
+        public static string LIB_VLC = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libvlc", IntPtr.Size == 4 ? "win-x86" : "win-x64");
         public static bool SERVIDOR;
         /// <summary>
         /// Const values are copied into each calling assembly at compile time. Changing one means
@@ -449,10 +450,11 @@ namespace Integrador
 
         #region Variaveis de Controle
 
-        public static string MoradorNomePlural { get; set; }
-        public static string MoradorNome { get; set; }
-        public static string BlocoNome { get; set; }
-        public static string UnidadeNome { get; set; }
+        // Os termos das telas do MiveMex e do menu (MainWindow.xaml).
+        public static string MoradorNomePlural { get; set; } = "Moradores";
+        public static string MoradorNome { get; set; } = "Morador";
+        public static string BlocoNome { get; set; } = "Bloco";
+        public static string UnidadeNome { get; set; } = "Unidade";
         public static MetodoEntradaDispositivo? MetodoEntradaDispositivo { get; set; }
         public static int? DispositivoTipo { get; set; }
         public static string DocumentoTipo { get; set; }

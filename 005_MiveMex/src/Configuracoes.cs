@@ -128,12 +128,13 @@ namespace MiveMex
             }
 
             // The global flag is set even when no Condominio row exists to persist it.
-            GlobalVariables.OPERAR_OFFLINE = cbOperarOffline.Checked;
+            Integrador.GlobalVariables.OPERAR_OFFLINE = GlobalVariables.OPERAR_OFFLINE = cbOperarOffline.Checked;
 
             // This runs only after the file and the flag are saved.
-            if (GlobalVariables.ControladoraCatracaAtiva())
+            // No Integrador as catracas em uso estão nas GlobalVariables dele (ModuloController).
+            if (Integrador.GlobalVariables.ControladoraCatracaAtiva())
             {
-                foreach (Integrador.Controller.CatracaController item in GlobalVariables.listCatracaController)
+                foreach (Integrador.Controller.CatracaController item in Integrador.GlobalVariables.listCatracaController)
                 {
                     item.LerSetup();
                 }

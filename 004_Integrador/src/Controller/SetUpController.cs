@@ -6,7 +6,9 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
 using MiveMex.Support;
+using MiveMex.Support.DataBase;
 using System;
+using System.Data.Entity.Migrations;
 using System.Linq;
 
 namespace Integrador.Controller
@@ -35,6 +37,7 @@ namespace Integrador.Controller
                 {
                     CarregarCondominio(db);
                     RegistrarEstacao(db);
+                    CarregarNomeMaquinaServidor(db);
                 }
             }
             catch (Exception ex)
@@ -90,17 +93,22 @@ namespace Integrador.Controller
         {
             try
             {
+                // Como no serviço: é o servidor a estação cujo banco de dados está nela mesma.
+                var conexao = Util.ReadFromJsonFile<ConnectionStringJson>(GlobalVariables.CONNECTION_STRING_PATH);
+                GlobalVariables.SERVIDOR = conexao?.Server == "localhost";
+
+                // O código do MiveMex que roda no Integrador lê as GlobalVariables dele: as duas recebem os mesmos valores.
                 var config = Util.ReadFromJsonFile<Configuracoes.Config>(GlobalVariables.CONFIG_PATH);
                 if (config == null)
                     return;
-                GlobalVariables.Token = config.Token;
-                GlobalVariables.Intervalo_execucao = config.Intervalo_execucao;
-                GlobalVariables.Sincronizar_dados = config.Sincronizar_dados;
-                GlobalVariables.Conectar_equipamentos = config.Conectar_equipamentos;
-                GlobalVariables.Ip_servidor = config.Ip_Servidor;
-                GlobalVariables.Abertura_Automatica_Cadastro = config.Abertura_Automatica_Cadastro;
-                GlobalVariables.Nivel_Biometria = config.Nivel_Biometria;
-                GlobalVariables.Som_Evento = config.Som_Evento;
+                MiveMex.GlobalVariables.Token = GlobalVariables.Token = config.Token;
+                MiveMex.GlobalVariables.Intervalo_execucao = GlobalVariables.Intervalo_execucao = config.Intervalo_execucao;
+                MiveMex.GlobalVariables.Sincronizar_dados = GlobalVariables.Sincronizar_dados = config.Sincronizar_dados;
+                MiveMex.GlobalVariables.Conectar_equipamentos = GlobalVariables.Conectar_equipamentos = config.Conectar_equipamentos;
+                MiveMex.GlobalVariables.Ip_servidor = GlobalVariables.Ip_servidor = config.Ip_Servidor;
+                MiveMex.GlobalVariables.Abertura_Automatica_Cadastro = GlobalVariables.Abertura_Automatica_Cadastro = config.Abertura_Automatica_Cadastro;
+                MiveMex.GlobalVariables.Nivel_Biometria = GlobalVariables.Nivel_Biometria = config.Nivel_Biometria;
+                MiveMex.GlobalVariables.Som_Evento = GlobalVariables.Som_Evento = config.Som_Evento;
             }
             catch (Exception ex)
             {
@@ -129,20 +137,20 @@ namespace Integrador.Controller
             var condominio = db.Condominio.FirstOrDefault();
             if (condominio == null)
                 return;
-            GlobalVariables.ID_CONDOMINIO = condominio.condominio;
+            MiveMex.GlobalVariables.ID_CONDOMINIO = GlobalVariables.ID_CONDOMINIO = condominio.condominio;
             GlobalVariables.COND_PAI = condominio.cond_pai;
-            GlobalVariables.CARTAO_TIPO = (CartaoTipo)condominio.cartao_tipo;
-            GlobalVariables.FACILITY_CODE = condominio.facility_code;
-            GlobalVariables.CADASTRADORA_LINEAR = condominio.cadastradora_linear;
-            GlobalVariables.TIMEOUT_PASSAGEM = condominio.timeout_passagem ?? 0;
-            GlobalVariables.OPERAR_OFFLINE = condominio.operar_offline;
-            GlobalVariables.UF_PADRAO = condominio.uf_padrao;
-            GlobalVariables.CONTROLE_ACESSO_ATIVO = condominio.controle_acesso_ativo;
-            GlobalVariables.AUTORIZACAO_ACESSO_ATIVO = condominio.autorizacao_acesso_ativo;
-            GlobalVariables.CONTROLE_VAGAS_ATIVO = condominio.controle_vagas_ativo;
+            MiveMex.GlobalVariables.CARTAO_TIPO = GlobalVariables.CARTAO_TIPO = (CartaoTipo)condominio.cartao_tipo;
+            MiveMex.GlobalVariables.FACILITY_CODE = GlobalVariables.FACILITY_CODE = condominio.facility_code;
+            MiveMex.GlobalVariables.CADASTRADORA_LINEAR = GlobalVariables.CADASTRADORA_LINEAR = condominio.cadastradora_linear;
+            MiveMex.GlobalVariables.TIMEOUT_PASSAGEM = GlobalVariables.TIMEOUT_PASSAGEM = condominio.timeout_passagem ?? 0;
+            MiveMex.GlobalVariables.OPERAR_OFFLINE = GlobalVariables.OPERAR_OFFLINE = condominio.operar_offline;
+            MiveMex.GlobalVariables.UF_PADRAO = GlobalVariables.UF_PADRAO = condominio.uf_padrao;
+            MiveMex.GlobalVariables.CONTROLE_ACESSO_ATIVO = GlobalVariables.CONTROLE_ACESSO_ATIVO = condominio.controle_acesso_ativo;
+            MiveMex.GlobalVariables.AUTORIZACAO_ACESSO_ATIVO = GlobalVariables.AUTORIZACAO_ACESSO_ATIVO = condominio.autorizacao_acesso_ativo;
+            MiveMex.GlobalVariables.CONTROLE_VAGAS_ATIVO = GlobalVariables.CONTROLE_VAGAS_ATIVO = condominio.controle_vagas_ativo;
             GlobalVariables.CONTROLE_VAGAS_ATIVACAO = condominio.controle_vagas_ativacao;
             GlobalVariables.CONTROLE_VAGAS_TIPO = condominio.controle_vagas_tipo;
-            GlobalVariables.VAGAS_IGNORAR_MOTO = condominio.vagas_ignorar_moto;
+            MiveMex.GlobalVariables.VAGAS_IGNORAR_MOTO = GlobalVariables.VAGAS_IGNORAR_MOTO = condominio.vagas_ignorar_moto;
             GlobalVariables.SINCRONIZA_RESERVA = condominio.sinc_reserva;
             GlobalVariables.QR_CODE_CRIPTOGRAFIA = condominio.qr_code_cript;
             GlobalVariables.CARREGA_ULTIMA_VISITA = condominio.carrega_ultima_visita;
@@ -151,6 +159,10 @@ namespace Integrador.Controller
             GlobalVariables.PRE_CADASTRA_VISITANTE = condominio.pre_cadastra_visitante;
             GlobalVariables.FUSO_HORARIO = condominio.fuso_horario;
             GlobalVariables.INTERFONAR = condominio.interfonar;
+
+            // Como no serviço: os condomínios filhos ativos deste e os visíveis, pelos quais as consultas filtram (WhereCondominioId).
+            GlobalVariables.LISTA_CONDOMINIO_ID = db.CondominioRelacionado.Where(x => x.ativo && x.cond_pai == condominio.condominio).Select(x => x.condominio).ToList();
+            MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = db.CondominioRelacionado.Where(x => x.ativo).Select(x => x.condominio).ToList();
         }
 
         /// <summary>
@@ -181,6 +193,22 @@ namespace Integrador.Controller
                 client.dt_update = DateTime.Now;
             }
             db.SaveChanges();
+        }
+
+        /// <summary>
+        /// O servidor grava o nome da sua máquina no parâmetro nome_maquina_servidor; as estações o leem para buscar
+        /// nele a nova versão (UpdateController).
+        /// </summary>
+        private static void CarregarNomeMaquinaServidor(IntegradorDbContext db)
+        {
+            if (GlobalVariables.SERVIDOR)
+            {
+                db.Parametro.AddOrUpdate(x => x.chave, new Parametro(Parametro.ParametroChave.NOME_MAQUINA_SERVIDOR, Environment.MachineName));
+                db.SaveChanges();
+            }
+            var nome = db.Parametro.Where(x => x.chave == Parametro.ParametroChave.NOME_MAQUINA_SERVIDOR).Select(x => x.valor).FirstOrDefault();
+            if (!string.IsNullOrWhiteSpace(nome))
+                MiveMex.GlobalVariables.Nome_Maquina_Servidor = GlobalVariables.Nome_Maquina_Servidor = nome;
         }
     }
 }

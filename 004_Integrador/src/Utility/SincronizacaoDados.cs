@@ -48,7 +48,7 @@ namespace Integrador.Utility
                 return;
             }
             DateTime dataServidor = DateTime.Parse(dataHora.dataHora, System.Globalization.CultureInfo.InvariantCulture);
-            GlobalVariables.DATA_SERVIDOR = dataServidor;
+            MiveMex.GlobalVariables.DATA_SERVIDOR = GlobalVariables.DATA_SERVIDOR = dataServidor;
             bool semErros = true;
 
             semErros &= Passo("Configuração", () =>

@@ -139,10 +139,10 @@ namespace Security.Tests.DB
         [Fact]
         public void QueryControleAcesso_SeparaExpiradasEAtivas()
         {
-            MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = new System.Collections.Generic.List<int> { 2 };
             using (var db = new IntegradorDbContext())
             {
                 db.Condominio.Add(new Condominio { condominio = 2, nome = "Jardins" });
+                db.CondominioRelacionado.Add(new CondominioRelacionado(2, "Jardins", "J", null, false, true));
                 db.Bloco.Add(new Bloco { bloco = 20, condominio_id = 2, nome = "Torre 1", ativo = true });
                 db.Unidade.Add(new Unidade { unidade = 201, bloco_id = 20, nome = "201", cond = 2, ativo = true });
                 db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 5 });
@@ -156,6 +156,8 @@ namespace Security.Tests.DB
                 dispositivos.Add(new Dispositivo { condominio_id = 2, tipo_id = 5, serial = "D1", visitante_id_local = davi.id_local, unidade_id = 201, ativo = true, dentro_condominio = true, dt_inicio = DateTime.Now.AddDays(-2), dt_fim = DateTime.Now.AddDays(-1), dt_insert = DateTime.Now });
                 db.SaveChanges();
             }
+            // O início do programa carrega os condomínios visíveis, pelos quais a consulta filtra.
+            Integrador.Controller.SetUpController.ExecutarPrimeirosPassos();
 
             using (var db = new IntegradorDbContext())
             {
