@@ -267,13 +267,8 @@ namespace Integrador.Connectivity
                             int saida = objComando.saida;
                             int? dispositivo_id_local = objComando.dispositivo_id_local;
                             bool salvar_evento = objComando.salvar_evento;
-                            int? id_acesso_dispositivo_rf = null;
-                            int? id_dispositivo_item_rf = null;
-                            int? user_id = null;
-                            int? sensor_id = null;
-                            int? saida_alarme = null;
 
-                            AcionamentoController.AcionarSaida(saida, dispositivo_id_local, salvar_evento, id_acesso_dispositivo_rf, id_dispositivo_item_rf, user_id, sensor_id, saida_alarme);
+                            AcionamentoController.AcionarSaida(saida, dispositivo_id_local, salvar_evento);
                             break;
 
                         case "LiberarAcessoOnlineHikvision":
@@ -336,6 +331,11 @@ namespace Integrador.Connectivity
                                     TratarMensagem(msg);
                                 }
                             }
+                            break;
+
+                        case "CartaoNaoIdentificado":
+                            // O serviço envia só o serial do cartão (Wiegand) lido e não cadastrado.
+                            SignalR.Hub.IntegradorHub.CartaoNaoIdentificado((int)TipoDispositivo.CARTAO, mensagem.parametro?.ToString());
                             break;
 
                         case "TocarSomEvento":

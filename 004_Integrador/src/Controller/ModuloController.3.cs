@@ -414,10 +414,10 @@ namespace Integrador.Controller
                                             LogManager.Add(ibc.GetXpeIntelbras(), LogTipo.INFO, $"Finalizado leitura de usuários no modulo XPE{ibc.GetXpeIntelbras().Ip}", DateTime.Now);
                                         }
                                     }
-                                    else if (m.modulo_tipo_id == (int)ModuloTipo.XPE_IDFLEX_LPR_IP || m.modulo_tipo_id == (int)ModuloTipo.CAMERA_LPR_XPE)
+                                    else if (m.modulo_tipo_id == (int)ModuloTipo.XPE_IDFLEX_LPR_IP || m.modulo_tipo_id == (int)ModuloTipo.CAMERA_LPR_XPE || m.modulo_tipo_id == (int)ModuloTipo.ZKTECO)
                                     {
                                         comando.dt_inicio = DateTime.Now;
-                                        // LPR modules are not contacted here. The command is
+                                        // LPR and ZKTeco modules are not contacted here. The command is
                                         // queued with its module number for ListComandosServico to
                                         // handle elsewhere.
                                         ListComandosServico.Add(Tuple.Create(m.modulo, comando));
@@ -883,7 +883,7 @@ namespace Integrador.Controller
                                         Intelbras.XpeIntelbrasControler ibc = getXpeController(m.ip, m.porta.ToString());
                                         ibc.getUserNumber(comando);
                                     }
-                                    else if (m.modulo_tipo_id == (int)ModuloTipo.XPE_IDFLEX_LPR_IP || m.modulo_tipo_id == (int)ModuloTipo.CAMERA_LPR_XPE)
+                                    else if (m.modulo_tipo_id == (int)ModuloTipo.XPE_IDFLEX_LPR_IP || m.modulo_tipo_id == (int)ModuloTipo.CAMERA_LPR_XPE || m.modulo_tipo_id == (int)ModuloTipo.ZKTECO)
                                     {
                                         comando.dt_inicio = DateTime.Now;
                                         ListComandosServico.Add(Tuple.Create(m.modulo, comando));

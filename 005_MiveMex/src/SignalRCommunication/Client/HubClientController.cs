@@ -50,7 +50,7 @@ namespace MiveMex.SignalRCommunication.Client
 
                 hub.On("TocarSomEvento", () => {
                     LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Som de evento");
-                    Hub.IntegradorHub.TocarSomEvento();
+                    Integrador.Connectivity.SignalR.Hub.IntegradorHub.TocarSomEvento();
                 });
 
                 connection.Start().Wait();

@@ -95,7 +95,7 @@ namespace Integrador.Connectivity.SignalR.Client
                 {
                 });
 
-                hub.On<object>("AtualizarMonitoramento", (visitantesExpirados) =>
+                hub.On("AtualizarMonitoramento", () =>
                 {
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {

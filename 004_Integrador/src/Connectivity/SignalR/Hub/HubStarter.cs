@@ -18,7 +18,7 @@ namespace Integrador.Connectivity.SignalR.Hub
     {
         private static bool running = false;
 
-        public static void Start()
+        public static void Start(string url = "http://*:10057/")
         {
             
             LogManager.Add(MiveMex.Enumeration.ModuloTipo.Catraca, Util.GetIPMachine(), MiveMex.Enumeration.LogTipo.INFORMACAO, "Iniciando SignalR servidor");
@@ -28,7 +28,6 @@ namespace Integrador.Connectivity.SignalR.Hub
             {
                 GlobalHost.HubPipeline.AddModule(new ErrorHandlingPipelineModule());
 
-                string url = "http://*:10057/";
                 var options = new StartOptions { Urls = { url } };
 
                 // Inicia o servidor Owin: suportar SignalR (/signalr) e serve o painel estático em /painel

@@ -177,7 +177,7 @@ namespace Integrador.Connectivity.SignalR.Hub
 
                         var context = GlobalHost.ConnectionManager.GetHubContext<IntegradorHub>();
 
-                        context.Clients.All.PreCadastroVisitante(visitanteIdLocal, receptorSaida);
+                        context.Clients.All.EventoPreCadastro(visitanteIdLocal, receptorSaida);
 
 
                     }
@@ -226,6 +226,20 @@ namespace Integrador.Connectivity.SignalR.Hub
 
         public static void CartaoNaoIdentificado(int tipo, string serial)
         {
+            try
+            {
+                if (GlobalVariables.Conectar_equipamentos)
+                {
+                    LogManager.Add((IModulo)null, LogTipo.LogGeral, "Cartão não identificado: " + serial);
+
+                    var context = GlobalHost.ConnectionManager.GetHubContext<IntegradorHub>();
+                    context.Clients.All.CartaoNaoIdentificado(tipo, serial);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+            }
         }
 
         public string CapturarBiometria(int moduloTipo, int moduloId, int fingerprintId, int idCapturaBiometria)
