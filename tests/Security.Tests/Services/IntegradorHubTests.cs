@@ -1,12 +1,18 @@
 using System;
 using System.IO.Pipes;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Integrador.Connectivity;
 using Integrador.Connectivity.SignalR.Hub;
+using Integrador.Controller;
+using Integrador.Sincronismo.Models;
+using IntegradorVDSControlIdService;
+using IntegradorVDSControlIdService.NamedPipes;
 using Microsoft.AspNet.SignalR.Client;
+using MiveMex.DB;
 using MiveMex.NamedPipeModels;
 using Newtonsoft.Json;
 using Security.Tests.DB;
@@ -88,6 +94,53 @@ namespace Security.Tests.Services
 
                 Assert.True(recebido.Task.Wait(15000), "o cartão não identificado não chegou ao cliente");
                 Assert.Equal(Tuple.Create((int)MiveMex.Enumeration.TipoDispositivo.CARTAO, "00123456789"), recebido.Task.Result);
+            }
+        }
+
+        // Um comando da web para um ZKTeco fica na fila do integrador como ModuloController o põe; o
+        // serviço o busca pelo pipe ao atender o terminal (BuscarComandos) e o põe na fila do terminal.
+        // O PipeServer pede ao Windows a identidade do dono do pipe, que o Mono não tem: aqui o pipe
+        // é aberto sem ela e o atendimento segue pelo despacho do PipeServer.
+        [Fact]
+        public void ComandoDeZktecoNaFilaChegaAoServicoPeloPipe()
+        {
+            using (var db = new IntegradorDbContext())
+            {
+                if (!db.ModuloTipo.Any(x => x.modulo_tipo == 203))
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(203, "ZKTeco", null));
+                db.Modulo.Add(new MiveMex.DB.Model.Modulo { modulo = 9203, condominio_id = 1, nome = "ZKTeco portaria", ip = "127.0.0.1", porta = 8081, modulo_tipo_id = 203, ativo = true, dt_insert = DateTime.Now });
+                db.SaveChanges();
+            }
+            var terminal = new ZkTecoRegistro("SN-9203", "1", "127.0.0.1", new Integrador.Model.Zkteco(MiveMex.Enumeration.ModuloTipo.ZKTECO, "127.0.0.1", "8081", 9203));
+            OperacoesZkteco.listZkTeco.Add(terminal);
+            ModuloController.ListComandosServico.Add(Tuple.Create(9203, new ComandoModulo { ica_comando_modulo = 55, ica_modulo = 9203, ica_comando = "SD" }));
+            try
+            {
+                using (var integrador = new NamedPipeServerStream("IntegradorPipeComunicacao", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                {
+                    var atendimento = Task.Run(() =>
+                    {
+                        integrador.WaitForConnection();
+                        var ss = new StreamString(integrador);
+                        ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
+                        var mensagem = JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
+                        typeof(PipeServer).GetMethod("TratarMensagem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { mensagem, ss });
+                    });
+
+                    PipeClient.Start(".", JsonConvert.SerializeObject(new Mensagem { tipo = "BuscarComandos", parametro = 9203 }));
+                    Assert.True(atendimento.Wait(30000), "o integrador não atendeu o serviço");
+                }
+
+                var operacao = OperacoesZkteco.ListUltimoComando.Single(x => x != null && x.device_zkTeco == terminal);
+                Assert.Equal(ComandoZkteco.LER_CARTOES, operacao.operacao);
+                Assert.Equal(55, ((ComandoModulo)operacao.object_command).ica_comando_modulo);
+                Assert.DoesNotContain(ModuloController.ListComandosServico, x => x.Item1 == 9203);
+            }
+            finally
+            {
+                OperacoesZkteco.ListUltimoComando.RemoveAll(x => x != null && x.device_zkTeco == terminal);
+                OperacoesZkteco.listZkTeco.Remove(terminal);
+                ModuloController.ListComandosServico.RemoveAll(x => x.Item1 == 9203);
             }
         }
     }
