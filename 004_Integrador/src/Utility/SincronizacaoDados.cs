@@ -29,7 +29,7 @@ namespace Integrador.Utility
         /// devices, device-module links, units, modules, time zones, occurrences, events,
         /// workstations, printed labels), writing the server ids back, and then reads what changed
         /// on the server since the last sync, owners before what hangs on them (related
-        /// condominiums, blocks, units, areas, countries, cameras, people, vehicle tables, residents,
+        /// condominiums, module and credential types, blocks, units, areas, countries, cameras, people, vehicle tables, residents,
         /// groups, receivers, outputs and their links, virtual buttons, visitors, authorizations,
         /// time zones, occupants, credentials, module users, public deliveries, labels). Each step is logged and skipped on error, so one failing table
         /// does not stop the others; only a cycle without errors moves "ultima_sincronizacao" (the
@@ -424,6 +424,17 @@ namespace Integrador.Utility
                         l.oculto = w.oculto ?? false;
                         l.ativo = w.ativo ?? true;
                     })));
+                semErros &= Passo("Recebendo tipos de módulo", () => Receber(db, db.ModuloTipo, getModuloTipo(request, ref tokenAPI), w => x => x.modulo_tipo == w.modulo_tipo, (w, l) =>
+                {
+                    l.modulo_tipo = w.modulo_tipo;
+                    l.nome = w.nome;
+                    l.fabricante = w.fabricante;
+                }));
+                semErros &= Passo("Recebendo tipos de dispositivo", () => Receber(db, db.DispositivoTipo, getDispositivoTipo(request, ref tokenAPI), w => x => x.dispositivo_tipo == w.ica_dispositivo_tipo, (w, l) =>
+                {
+                    l.dispositivo_tipo = w.ica_dispositivo_tipo;
+                    l.nome = w.nome;
+                }));
                 semErros &= Passo("Recebendo blocos", () => ReceberPaginas(request, () => { var r = getBloco(request, ref tokenAPI); return (r?.numeroRegistro ?? 0, r?.listaBloco); },
                     lista => Receber(db, db.Bloco, lista, w => x => x.bloco == w.bloco, (w, l) =>
                     {

@@ -65,7 +65,7 @@ namespace Security.Tests.Sync
                         Assert.Equal(new[] { "ABC1D23", "XYZ9K87" }, db.Veiculo.OrderBy(x => x.veiculo).Select(x => x.placa));
                         var contagens = new[]
                         {
-                            ("blocos", db.Bloco.Count()), ("unidades", db.Unidade.Count()), ("áreas", db.Area.Count()), ("países", db.Pais.Count()), ("câmeras", db.Camera.Count()),
+                            ("tipos de módulo", db.ModuloTipo.Count()), ("tipos de dispositivo", db.DispositivoTipo.Count()), ("blocos", db.Bloco.Count()), ("unidades", db.Unidade.Count()), ("áreas", db.Area.Count()), ("países", db.Pais.Count()), ("câmeras", db.Camera.Count()),
                             ("tipos de veículo", db.VeiculoTipo.Count()), ("marcas", db.VeiculoMarca.Count()), ("modelos", db.VeiculoModelo.Count()), ("cores", db.VeiculoCor.Count()),
                             ("tipos de morador", db.MoradorTipo.Count()), ("saída x grupo", db.ReceptorSaidaGrupo.Count()), ("saída x bloco", db.ReceptorSaidaBloco.Count()),
                             ("saída x área", db.ReceptorSaidaArea.Count()), ("botões virtuais", db.BotaoVirtual.Count()), ("tipos de visitante", db.VisitanteTipo.Count()),
@@ -134,6 +134,8 @@ namespace Security.Tests.Sync
                 configCondominio = new object[0]
             };
             l["CondominioRelacionadoCA"] = new { numeroRegistro = 2, listaCondominioRelacionado = new[] { new { condominio = 2, nome = "Jardins", cond_pai = 9 }, new { condominio = 3, nome = "Bosque", cond_pai = 9 } } };
+            l["ModuloTipoCA"] = new[] { new { modulo_tipo = 1, nome = "Controladora" }, new { modulo_tipo = 2, nome = "Leitor facial" } };
+            l["DispositivoTipoCA"] = new[] { new { ica_dispositivo_tipo = 1, nome = "Cartão" }, new { ica_dispositivo_tipo = 2, nome = "Biometria" } };
             l["BlocoCA"] = new { numeroRegistro = 2, listaBloco = new[] { new { condominio = 1, bloco = 10, nome = "Torre A", ativo = true }, new { condominio = 1, bloco = 11, nome = "Torre B", ativo = true } } };
             l["UnidadeCA"] = new { numeroRegistro = 2, listaUnidade = new[] { new { cond = 1, unidade = 101, bloco = 10, nome = "101", ativo = true }, new { cond = 1, unidade = 102, bloco = 11, nome = "102", ativo = true } } };
             l["RecursoCA"] = new[] { new { recurso = 31, cond = 1, nome = "Piscina", ativo = true }, new { recurso = 32, cond = 1, nome = "Salão", ativo = true } };
