@@ -638,25 +638,26 @@ namespace Integrador.Utility
                         l.gravacao = w.gravacao ?? false;
                     });
                 });
-                semErros &= Passo("Recebendo grupos das saídas", () => Receber(db, db.ReceptorSaidaGrupo, getReceptorSaidaGrupos(request, ref tokenAPI), w => x => x.receptor_saida_grupo == w.receptor_saida_grupo, (w, l) =>
+                // Links, buttons and time zones of the outputs left out above are left out too.
+                semErros &= Passo("Recebendo grupos das saídas", () => Receber(db, db.ReceptorSaidaGrupo, getReceptorSaidaGrupos(request, ref tokenAPI)?.Where(w => db.ReceptorSaida.Any(x => x.receptor_saida == w.receptor_saida)), w => x => x.receptor_saida_grupo == w.receptor_saida_grupo, (w, l) =>
                 {
                     l.receptor_saida_grupo = w.receptor_saida_grupo;
                     l.receptor_saida_id = w.receptor_saida;
                     l.grupo_id = w.grupo;
                 }));
-                semErros &= Passo("Recebendo blocos das saídas", () => Receber(db, db.ReceptorSaidaBloco, getReceptorSaidaBloco(request, ref tokenAPI), w => x => x.receptor_saida_bloco == w.receptor_saida_bloco, (w, l) =>
+                semErros &= Passo("Recebendo blocos das saídas", () => Receber(db, db.ReceptorSaidaBloco, getReceptorSaidaBloco(request, ref tokenAPI)?.Where(w => db.ReceptorSaida.Any(x => x.receptor_saida == w.receptor_saida)), w => x => x.receptor_saida_bloco == w.receptor_saida_bloco, (w, l) =>
                 {
                     l.receptor_saida_bloco = w.receptor_saida_bloco;
                     l.receptor_saida_id = w.receptor_saida;
                     l.bloco_id = w.bloco;
                 }));
-                semErros &= Passo("Recebendo áreas das saídas", () => Receber(db, db.ReceptorSaidaArea, getReceptorSaidaArea(request, ref tokenAPI), w => x => x.receptor_saida_area == w.receptor_saida_area, (w, l) =>
+                semErros &= Passo("Recebendo áreas das saídas", () => Receber(db, db.ReceptorSaidaArea, getReceptorSaidaArea(request, ref tokenAPI)?.Where(w => db.ReceptorSaida.Any(x => x.receptor_saida == w.receptor_saida_id)), w => x => x.receptor_saida_area == w.receptor_saida_area, (w, l) =>
                 {
                     l.receptor_saida_area = w.receptor_saida_area;
                     l.receptor_saida_id = w.receptor_saida_id;
                     l.area_id = w.area_id;
                 }));
-                semErros &= Passo("Recebendo botões virtuais", () => Receber(db, db.BotaoVirtual, getBotaoVirtual(request, ref tokenAPI), w => x => x.botao == w.ica_botao, (w, l) =>
+                semErros &= Passo("Recebendo botões virtuais", () => Receber(db, db.BotaoVirtual, getBotaoVirtual(request, ref tokenAPI)?.Where(w => db.ReceptorSaida.Any(x => x.receptor_saida == w.saida)), w => x => x.botao == w.ica_botao, (w, l) =>
                 {
                     l.botao = w.ica_botao;
                     l.nome = w.nome;
@@ -802,7 +803,7 @@ namespace Integrador.Utility
                         })));
                 }
                 semErros &= Passo("Recebendo zonas de tempo", () => ReceberPaginas(request, () => { var r = getZonaTempo(request, ref tokenAPI); return (r?.numeroRegistro ?? 0, r?.listaZonaTempo); },
-                    lista => Receber(db, db.ZonaTempo, lista, w => x => x.zona_tempo == w.zona_tempo, (w, l) =>
+                    lista => Receber(db, db.ZonaTempo, lista.Where(w => w.saida == null || db.ReceptorSaida.Any(x => x.receptor_saida == w.saida)), w => x => x.zona_tempo == w.zona_tempo, (w, l) =>
                     {
                         if (l.id_local == 0)
                             l.dt_insert = DateTime.Now;

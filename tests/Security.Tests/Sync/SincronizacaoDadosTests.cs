@@ -55,7 +55,7 @@ namespace Security.Tests.Sync
                         Assert.Equal(1, Integrador.GlobalVariables.ID_CONDOMINIO);
                         Assert.Equal(new[] { 2, 3 }, db.CondominioRelacionado.OrderBy(x => x.condominio).Select(x => x.condominio));
                         Assert.Equal(new[] { 71, 72 }, db.Grupo.OrderBy(x => x.grupo).Select(x => x.grupo));
-                        // O receptor de um módulo que esta instalação não tem fica de fora.
+                        // O receptor de um módulo que esta instalação não tem fica de fora, com a sua saída e o que pende dela.
                         Assert.Equal(new[] { 81, 82 }, db.Receptor.OrderBy(x => x.receptor).Select(x => x.receptor));
                         Assert.Equal(new[] { 91, 92 }, db.ReceptorSaida.OrderBy(x => x.receptor_saida).Select(x => x.receptor_saida));
                         var zonas = db.ZonaTempo.OrderBy(x => x.zona_tempo).ToList();
@@ -152,11 +152,11 @@ namespace Security.Tests.Sync
             l["MoradorTipoCA"] = new[] { new { morador_tipo = 1, nome = "Proprietário", ativo = true }, new { morador_tipo = 2, nome = "Inquilino", ativo = true } };
             l["GrupoCA"] = new[] { new { ica_grupo = 71, cond = 1, nome = "Moradores", ativo = true }, new { ica_grupo = 72, cond = 1, nome = "Visitantes", ativo = true } };
             l["ReceptorCA"] = new[] { new { ica_receptor = 81, ica_modulo = 501, receptor_numero = 1, nome = "Leitor portaria", ativo = true }, new { ica_receptor = 82, ica_modulo = 502, receptor_numero = 1, nome = "Leitor garagem", ativo = true }, new { ica_receptor = 83, ica_modulo = 503, receptor_numero = 1, nome = "Leitor de outra instalação", ativo = true } };
-            l["ReceptorSaidaCA"] = new[] { new { ica_receptor_saida = 91, ica_receptor = 81, nome = "Portão social", saida = 1, recurso = 31, ativo = true }, new { ica_receptor_saida = 92, ica_receptor = 82, nome = "Portão garagem", saida = 1, recurso = 32, ativo = true } };
-            l["ReceptorSaidaGrupoCA"] = new[] { new { receptor_saida_grupo = 1, receptor_saida = 91, grupo = 71 }, new { receptor_saida_grupo = 2, receptor_saida = 92, grupo = 72 } };
+            l["ReceptorSaidaCA"] = new[] { new { ica_receptor_saida = 91, ica_receptor = 81, nome = "Portão social", saida = 1, recurso = 31, ativo = true }, new { ica_receptor_saida = 92, ica_receptor = 82, nome = "Portão garagem", saida = 1, recurso = 32, ativo = true }, new { ica_receptor_saida = 93, ica_receptor = 83, nome = "Portão de outra instalação", saida = 1, recurso = 32, ativo = true } };
+            l["ReceptorSaidaGrupoCA"] = new[] { new { receptor_saida_grupo = 1, receptor_saida = 91, grupo = 71 }, new { receptor_saida_grupo = 2, receptor_saida = 92, grupo = 72 }, new { receptor_saida_grupo = 3, receptor_saida = 93, grupo = 72 } };
             l["ReceptorSaidaBlocoCA"] = new[] { new { receptor_saida_bloco = 1, receptor_saida = 91, bloco = 10 }, new { receptor_saida_bloco = 2, receptor_saida = 92, bloco = 11 } };
             l["ReceptorSaidaAreaCA"] = new[] { new { receptor_saida_area = 1, receptor_saida_id = 91, area_id = 31 }, new { receptor_saida_area = 2, receptor_saida_id = 92, area_id = 32 } };
-            l["BotaoVirtualCA"] = new[] { new { ica_botao = 1, nome = "Abertura", saida = 91, tempo_acionamento = 3, condominio_id = 1 }, new { ica_botao = 2, nome = "Saída", saida = 92, tempo_acionamento = 3, condominio_id = 1 } };
+            l["BotaoVirtualCA"] = new[] { new { ica_botao = 1, nome = "Abertura", saida = 91, tempo_acionamento = 3, condominio_id = 1 }, new { ica_botao = 2, nome = "Saída", saida = 92, tempo_acionamento = 3, condominio_id = 1 }, new { ica_botao = 3, nome = "Outra", saida = 93, tempo_acionamento = 3, condominio_id = 1 } };
             l["VisitanteTipoCA"] = new[] { new { oco_tipo_condominio_id = 1001, visitante_tipo = 1, nome = "Visitante", cond = 1 }, new { oco_tipo_condominio_id = 1002, visitante_tipo = 2, nome = "Prestador", cond = 1 } };
             l["VisitanteCA"] = new { numeroRegistro = 2, listaVisitante = new[] { new { visitante = 301, cond = 1, nome = "Ana Souza", documento = "111", tipo = 1, ativo = true }, new { visitante = 302, cond = 1, nome = "Bruno Lima", documento = "222", tipo = 2, ativo = true } } };
             l["VisitanteDestinoCA"] = new { numeroRegistro = 2, listaVisitanteDestino = new[] { new { visitante_destino = 401, visitante = 301, tipo = 1, destino_unidade = 101, dt_inicio = hoje }, new { visitante_destino = 402, visitante = 302, tipo = 1, destino_unidade = 102, dt_inicio = hoje } } };
