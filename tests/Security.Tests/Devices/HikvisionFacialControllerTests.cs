@@ -2,6 +2,9 @@ using Integrador.Controller.Hikvision;
 using MiveMex.Model.Modulo.Hikvision;
 using System;
 using System.Linq;
+using System.Reflection;
+using System.ServiceModel.Web;
+using IntegradorVDSControlIdService;
 using Xunit;
 
 namespace Security.Tests.Devices
@@ -35,6 +38,32 @@ namespace Security.Tests.Devices
                 Assert.True(controller.ApagarDispositivosEUsuario("5000035"));
                 Assert.Equal(34, controller.LerUsuarios().Count);
                 Assert.Empty(terminal.Cartoes);
+            }
+        }
+
+        // The terminal is pointed at the service's HikvisionService/AccessControllerEvent (the path that
+        // records its events and answers its online checks), on the module's server address and port;
+        // a visitor's credential (999) is written as a visitor and a group-1599 one can't pass.
+        [Fact]
+        public void TerminalPostaNoServicoEVisitanteEhMarcado()
+        {
+            using (var terminal = new StandInHikvision())
+            {
+                var controller = new HikvisionFacialController(new HikvisionFacial("127.0.0.1", terminal.Port.ToString(), false, 9, "admin", "senha", "127.0.0.1", 2845, 19));
+
+                controller.SetUpHostEvento();
+
+                var operacao = typeof(IHikvisionService).GetMethod(nameof(IHikvisionService.AccessControllerEvent)).GetCustomAttribute<WebInvokeAttribute>();
+                Assert.Contains("<url>/HikvisionService" + operacao.UriTemplate + "</url>", terminal.HostEventos);
+                Assert.Contains("<portNo>2845</portNo>", terminal.HostEventos);
+                Assert.Equal("127.0.0.1", controller.GetIpHostEvento());
+
+                Assert.True(controller.SetUpUserInfoRecord("7001", "Visitante", null, null, null, 1, 999, 12));
+                Assert.True(controller.SetUpUserInfoRecord("7002", "Morador", null, null, null, 2, 0, 12));
+                Assert.True(controller.SetUpUserInfoRecord("7003", "Aguardando", null, null, null, 3, 999, 1599));
+                Assert.Equal("visitor", (string)terminal.Usuarios["7001"]["userType"]);
+                Assert.Equal("normal", (string)terminal.Usuarios["7002"]["userType"]);
+                Assert.Equal("blackList", (string)terminal.Usuarios["7003"]["userType"]);
             }
         }
     }

@@ -12,7 +12,8 @@ namespace Security.Tests.Devices
 {
     /// <summary>
     /// A Hikvision face terminal's ISAPI on 127.0.0.1 for the tests: users (UserInfo/SetUp, UserInfo/Search
-    /// with paging), cards (CardInfo/Record, refused for an unknown employee) and user deletion. Answers
+    /// with paging), cards (CardInfo/Record, refused for an unknown employee), user deletion and the event
+    /// host (Event/notification/httpHosts, kept as the XML sent). Answers
     /// {"statusCode":1} on success and HTTP 400 with a statusCode/subStatusCode on a refusal.
     /// </summary>
     public sealed class StandInHikvision : IDisposable
@@ -20,6 +21,7 @@ namespace Security.Tests.Devices
         private readonly HttpListener listener = new HttpListener();
         public readonly SortedDictionary<string, JObject> Usuarios = new SortedDictionary<string, JObject>();
         public readonly List<JObject> Cartoes = new List<JObject>();
+        public string HostEventos = "<HttpHostNotificationList/>";
 
         public StandInHikvision()
         {
@@ -46,7 +48,7 @@ namespace Security.Tests.Devices
                     string body;
                     using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                     var resposta = Tratar(ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, body, out int status);
-                    var bytes = Encoding.UTF8.GetBytes(resposta.ToString());
+                    var bytes = Encoding.UTF8.GetBytes((string)resposta["xml"] ?? resposta.ToString());
                     ctx.Response.StatusCode = status;
                     ctx.Response.ContentLength64 = bytes.Length;
                     ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -63,11 +65,16 @@ namespace Security.Tests.Devices
         private JObject Tratar(string metodo, string caminho, string body, out int status)
         {
             status = 200;
-            var dados = string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
+            var dados = string.IsNullOrEmpty(body) || body[0] == '<' ? new JObject() : JObject.Parse(body);
             lock (Usuarios)
             {
                 switch (metodo + " " + caminho)
                 {
+                    case "PUT /ISAPI/Event/notification/httpHosts":
+                        HostEventos = body;
+                        return Ok();
+                    case "GET /ISAPI/Event/notification/httpHosts":
+                        return new JObject { ["xml"] = HostEventos };
                     case "PUT /ISAPI/AccessControl/UserInfo/SetUp":
                         var usuario = (JObject)dados["UserInfo"];
                         Usuarios[(string)usuario["employeeNo"]] = usuario;

@@ -141,6 +141,7 @@ namespace Integrador.Controller.Hikvision
                     {
                         Enviar("GET", "/ISAPI/System/deviceInfo");
                         LogManager.AddLogModuloStatus(facial, ModuloStatus.CONECTADO, null);
+                        if (!string.IsNullOrWhiteSpace(facial.ServidorIp) && GetIpHostEvento() != facial.ServidorIp) SetUpHostEvento();
                     }
                     catch (Exception ex)
                     {
@@ -183,7 +184,8 @@ namespace Integrador.Controller.Hikvision
             {
                 ["employeeNo"] = userId,
                 ["name"] = nome ?? userId,
-                ["userType"] = pre_cadastrado ? "blackList" : "normal",
+                // Grupo 1599 e pré-cadastrados ficam no terminal sem passar (como na Control iD); waitManager 999: visitante
+                ["userType"] = pre_cadastrado || grupoId == 1599 ? "blackList" : waitManager == 999 ? "visitor" : "normal",
                 ["Valid"] = new JObject
                 {
                     ["enable"] = true,
@@ -194,7 +196,9 @@ namespace Integrador.Controller.Hikvision
                 ["RightPlan"] = new JArray { new JObject { ["doorNo"] = 1, ["planTemplateNo"] = "1" } }
             };
             if (!string.IsNullOrWhiteSpace(senha)) usuario["password"] = senha;
-            return EnviarOk("PUT", "/ISAPI/AccessControl/UserInfo/SetUp?format=json", new JObject { ["UserInfo"] = usuario });
+            var ok = EnviarOk("PUT", "/ISAPI/AccessControl/UserInfo/SetUp?format=json", new JObject { ["UserInfo"] = usuario });
+            if (!ok) LogManager.Add(facial, LogTipo.ERRO, "Hikvision - usuário " + userId + " não gravado | IDL: " + idLocal);
+            return ok;
         }
 
         /// <summary>Sends the photo at imagemPath as the user's face (FDLib 1, multipart request).</summary>
@@ -455,14 +459,16 @@ namespace Integrador.Controller.Hikvision
             }
         }
 
-        /// <summary>Points the terminal's event notifications at this machine's server (ServidorIp:ServidorPorta).</summary>
+        /// <summary>Points the terminal's event notifications at the service's HikvisionService (ServidorIp:ServidorPorta).</summary>
         public void SetUpHostEvento()
         {
             try
             {
+                // Caminhos do HikvisionService do serviço: placas das câmeras LPR e eventos dos terminais
+                var lpr = facial.ModeloId == (int)HikvisionModelo.LPR;
                 Enviar("PUT", "/ISAPI/Event/notification/httpHosts",
-                    "<HttpHostNotificationList><HttpHostNotification><id>1</id><url>/</url><protocolType>HTTP</protocolType>" +
-                    "<parameterFormatType>JSON</parameterFormatType><addressingFormatType>ipaddress</addressingFormatType>" +
+                    $"<HttpHostNotificationList><HttpHostNotification><id>1</id><url>/HikvisionService/{(lpr ? "EventLpr" : "AccessControllerEvent")}</url><protocolType>HTTP</protocolType>" +
+                    $"<parameterFormatType>{(lpr ? "XML" : "JSON")}</parameterFormatType><addressingFormatType>ipaddress</addressingFormatType>" +
                     $"<ipAddress>{facial.ServidorIp}</ipAddress><portNo>{facial.ServidorPorta}</portNo><httpAuthenticationMethod>none</httpAuthenticationMethod>" +
                     "</HttpHostNotification></HttpHostNotificationList>", "application/xml");
             }
