@@ -14,13 +14,16 @@ namespace Security.Tests.Devices
     /// An Intelbras face terminal's HTTP API on 127.0.0.1 for the tests: access records
     /// (recordUpdater.cgi insert, answering "RecNo=n", refusing a card number already used;
     /// recordFinder.cgi find by UserID or CardNo, answering "records[0].Field=value" lines) and the
-    /// AccessUser / AccessCard searches (startFind with a condition, doFind by offset, stopFind).
+    /// AccessUser / AccessCard searches (startFind with a condition, doFind by offset, stopFind),
+    /// recordUpdater.cgi remove by recno and configManager.cgi setConfig (kept in Config). A refusal
+    /// is HTTP 400 with "Error".
     /// </summary>
     public sealed class StandInIntelbrasFacial : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly List<Dictionary<string, string>> registros = new List<Dictionary<string, string>>();
         private readonly Dictionary<int, List<Dictionary<string, string>>> buscas = new Dictionary<int, List<Dictionary<string, string>>>();
+        public readonly Dictionary<string, string> Config = new Dictionary<string, string>();
 
         public StandInIntelbrasFacial()
         {
@@ -51,6 +54,7 @@ namespace Security.Tests.Devices
                 }
                 catch (Exception ex) { resposta = "Error\r\n" + ex.Message; }
                 var bytes = Encoding.UTF8.GetBytes(resposta);
+                if (resposta.StartsWith("Error")) ctx.Response.StatusCode = 400;
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
@@ -74,6 +78,11 @@ namespace Security.Tests.Devices
                     novo["RecNo"] = (registros.Count + 1).ToString();
                     registros.Add(novo);
                     return "RecNo=" + novo["RecNo"] + "\r\n";
+                case "/cgi-bin/recordUpdater.cgi?remove":
+                    return registros.RemoveAll(r => r["RecNo"] == q["recno"]) > 0 ? "OK\r\n" : "Error\r\n";
+                case "/cgi-bin/configManager.cgi?setConfig":
+                    foreach (var p in q.Where(p => p.Key != "action")) Config[p.Key] = p.Value;
+                    return "OK\r\n";
                 case "/cgi-bin/recordFinder.cgi?find":
                     var campo = q.Keys.First(k => k.StartsWith("condition.")).Substring(10);
                     var achados = registros.Where(r => r.TryGetValue(campo, out var v) && v == q["condition." + campo]).ToList();

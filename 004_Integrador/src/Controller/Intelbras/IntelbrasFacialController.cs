@@ -219,7 +219,8 @@ namespace Integrador.Controller.Intelbras
             }
         }
 
-        public bool DeleteUser(string userId) { return EnviarOk("/cgi-bin/AccessUser.cgi?action=removeMulti&UserIDList[0]=" + Uri.EscapeDataString(userId)); }
+        /// <summary>Removes the user's access record by the RecNo that CreateUser returned (as its callers keep it).</summary>
+        public bool DeleteUser(string recNo) { return EnviarOk("/cgi-bin/recordUpdater.cgi?action=remove&name=AccessControlCard&recno=" + Uri.EscapeDataString(recNo)); }
         public bool DeleteFacial(string userId) { return EnviarOk("/cgi-bin/AccessFace.cgi?action=removeMulti&UserIDList[0]=" + Uri.EscapeDataString(userId)); }
         public bool DeleteCartao(string serial) { return EnviarOk("/cgi-bin/AccessCard.cgi?action=removeMulti&CardNoList[0]=" + Uri.EscapeDataString(serial)); }
         public bool DeleteBiometria(string userId) { return EnviarOk("/cgi-bin/AccessFingerprint.cgi?action=removeMulti&UserIDList[0]=" + Uri.EscapeDataString(userId)); }
@@ -304,7 +305,8 @@ namespace Integrador.Controller.Intelbras
                 + "&ValidDateEnd=" + Uri.EscapeDataString((fim ?? new DateTime(2037, 12, 31, 23, 59, 59)).ToString("yyyyMMdd HHmmss"));
         }
 
-        /// <summary>Creates the user's record; returns its RecNo, or null when the terminal refuses it.</summary>
+        /// <summary>Creates the user's record; returns its RecNo, or null when the terminal refuses it.
+        /// An HTTP error (400 for a user already there) goes to the caller as a WebException.</summary>
         public int? CreateUser(string userId, string tipo, string nome, string cartao, ref WaitManager waitManager, string senha, DateTime? inicio, DateTime? fim)
         {
             try
@@ -313,7 +315,7 @@ namespace Integrador.Controller.Intelbras
                 var linha = resposta.Split('\n').FirstOrDefault(l => l.StartsWith("RecNo="));
                 return int.TryParse(linha?.Substring(6).Trim(), out int recNo) ? recNo : (int?)null;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException))
             {
                 LogManager.Add(facial, LogTipo.EXCECAO, "Intelbras facial - erro ao criar usuário: " + ex.Message);
                 return null;
@@ -407,11 +409,12 @@ namespace Integrador.Controller.Intelbras
             return EnviarOk("/cgi-bin/AccessCard.cgi?action=insertMulti", JsonConvert.SerializeObject(new RequestAddCard { CardList = new List<CardList> { new CardList { UserID = userId, CardNo = serial, CardType = 0, CardStatus = 0 } } }));
         }
 
-        /// <summary>Points the terminal's event upload at this machine's server (ServidorIp:ServidorPorta).</summary>
+        /// <summary>Points the terminal's event upload at the service's IntelbrasService/IntelbrasBioTEvent (ServidorIp:ServidorPorta).</summary>
         public bool ConfigurarServicoEvento()
         {
             return EnviarOk("/cgi-bin/configManager.cgi?action=setConfig&PictureHttpUpload.Enable=true&PictureHttpUpload.UploadServerList[0].Address="
-                + Uri.EscapeDataString(facial.ServidorIp ?? "") + "&PictureHttpUpload.UploadServerList[0].Port=" + facial.ServidorPorta);
+                + Uri.EscapeDataString(facial.ServidorIp ?? "") + "&PictureHttpUpload.UploadServerList[0].Port=" + facial.ServidorPorta
+                + "&PictureHttpUpload.UploadServerList[0].Uploadpath=/IntelbrasService/IntelbrasBioTEvent&PictureHttpUpload.UploadServerList[0].HttpsEnable=false");
         }
 
         /// <summary>Has the terminal capture a fingerprint and returns it as base64 (null when the capture fails).</summary>
