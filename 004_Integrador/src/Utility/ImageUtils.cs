@@ -97,11 +97,11 @@ namespace Integrador.Utility
         }
 
         /// <summary>
-        /// The file's bytes, or null when it is missing.
+        /// The file's bytes, or none (an empty array) when it is missing.
         /// </summary>
         public static byte[] GetImage(string caminho)
         {
-            return File.Exists(caminho) ? File.ReadAllBytes(caminho) : null;
+            return File.Exists(caminho) ? File.ReadAllBytes(caminho) : new byte[0];
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Integrador.View
     {
         /// <summary>
         /// Destinations whose name holds the typed text: condominiums, then up to 50 active units
-        /// (one word matches the unit name, two words the block and then the unit, as in "b 101"),
+        /// (the text matches the unit name, as in "apto 1", or two words the block and then the unit, as in "b 101"),
         /// up to 15 active residents and the active common areas. With buscaAreas only condominiums and
         /// areas are searched; a condominium id restricts units, residents and areas to it. Fewer than
         /// two typed characters find nothing.
@@ -25,7 +25,9 @@ namespace Integrador.View
 
             var palavras = texto.Split(' ').Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
             string destino1 = palavras[0];
-            string destino2 = palavras.Length == 2 ? palavras[1] : null;
+            // o tamanho do vetor fica fora da consulta: o Entity Framework não traduz ArrayLength
+            bool blocoEUnidade = palavras.Length == 2;
+            string destino2 = blocoEUnidade ? palavras[1] : "";
 
             using (var dbContext = new IntegradorDbContext())
             {
@@ -41,7 +43,7 @@ namespace Integrador.View
                 if (!buscaAreas)
                 {
                     lista.AddRange(dbContext.Unidade.Where(x => x.ativo && x.bloco_id != GlobalVariables.BLOCO_ADMINCA && (condominioId == null || x.cond == condominioId)
-                        && ((palavras.Length == 2 && x.bloco.nome.ToLower().Contains(destino1) && x.nome.ToLower().Contains(destino2)) || (palavras.Length == 1 && x.nome.ToLower().Contains(destino1))))
+                        && ((blocoEUnidade && x.bloco.nome.ToLower().Contains(destino1) && x.nome.ToLower().Contains(destino2)) || x.nome.ToLower().Contains(texto)))
                         .Take(50).ToList().Select(x => new BuscaDestinoItem
                         {
                             Id = x.unidade,
