@@ -10,7 +10,8 @@ namespace Security.Tests.Devices
 {
     /// <summary>
     /// A device on 127.0.0.1 for the device tests: a raw TCP listener that keeps every byte a client sends
-    /// (a network printer) and answers with what the test's handler returns.
+    /// (a network printer) and answers with what the test's handler returns; Enviar pushes bytes of its own
+    /// (a controller's unsolicited events).
     /// </summary>
     public sealed class StandInTcpDevice : IDisposable
     {
@@ -65,6 +66,11 @@ namespace Security.Tests.Devices
                 }
             }
             catch (Exception) { }
+        }
+
+        public void Enviar(byte[] dados)
+        {
+            lock (clients) foreach (var c in clients) c.GetStream().Write(dados, 0, dados.Length);
         }
 
         /// <summary>Waits (at most timeoutMs) until the condition holds.</summary>
