@@ -29,7 +29,8 @@ namespace IntegradorVDSControlIdService
         private static readonly ControlIdModelo[] MODELOS_CATRACA = { ControlIdModelo.IDBLOCK, ControlIdModelo.IDBLOCK_NEXT, ControlIdModelo.TILE_LITE_CATRACA, ControlIdModelo.BIO_ID_KIT };
 
         /// <summary>
-        /// A card read by the device; the form-urlencoded body carries card_value and device_id.
+        /// A card read by the device; the form-urlencoded body carries card_value, device_id and the portal_id
+        /// where it was read.
         /// </summary>
         public response new_card(string session, Stream stream)
         {
@@ -50,7 +51,7 @@ namespace IntegradorVDSControlIdService
                     Model.Dispositivo dispositivo = Predicate.WhereCondominioId<Model.Dispositivo>(dbContext.Dispositivo, Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.COND_PAI, null)
                         .FirstOrDefault(x => x.ativo && (x.serial == cardValue || x.serial == serialWiegand) && (x.tipo_id == (int)TipoDispositivo.CONTROLE_REMOTO_RFID || x.tipo_id == (int)TipoDispositivo.TAG_UHF));
 
-                    return ResponderIdentificacao(dbContext, dispositivo, deviceId, ip);
+                    return ResponderIdentificacao(dbContext, dispositivo, deviceId, ip, GetPortal(campos));
                 }
             }
             catch (Exception ex)
@@ -63,7 +64,7 @@ namespace IntegradorVDSControlIdService
 
         /// <summary>
         /// A user identified by the device itself (face, fingerprint, password); the form-urlencoded
-        /// body carries user_id (the user's id on the device), identifier_id and device_id.
+        /// body carries user_id (the user's id on the device), identifier_id, device_id and portal_id.
         /// </summary>
         public response new_user_identified(string session, Stream stream)
         {
@@ -91,7 +92,7 @@ namespace IntegradorVDSControlIdService
                     Model.Dispositivo dispositivo = mm == null ? null : dbContext.Dispositivo.FirstOrDefault(x => x.ativo && x.tipo_id == tipoDispositivo
                         && x.morador_id_local == mm.morador_id_local && x.visitante_id_local == mm.visitante_id_local && x.autorizacao_acesso_id_local == mm.autorizacao_acesso_id_local);
 
-                    return ResponderIdentificacao(dbContext, dispositivo, deviceId, ip);
+                    return ResponderIdentificacao(dbContext, dispositivo, deviceId, ip, GetPortal(campos));
                 }
             }
             catch (Exception ex)
@@ -102,11 +103,18 @@ namespace IntegradorVDSControlIdService
             return GetResponseNaoIdentificado();
         }
 
+        /// <summary>O portal (porta) do equipamento onde a identificação ocorreu; sem ele, null.</summary>
+        private static int? GetPortal(Dictionary<string, string> campos)
+        {
+            return campos.ContainsKey("portal_id") && int.TryParse(campos["portal_id"], out int portal) && portal > 0 ? portal : (int?)null;
+        }
+
         /// <summary>
         /// Grants or denies the credential at the device's output (a turnstile's output follows the
-        /// holder's side: inside leaves, outside enters) and answers with the release actions.
+        /// holder's side: inside leaves, outside enters; other devices' is the portal where it was read,
+        /// 1 without one) and answers with the release actions for that portal.
         /// </summary>
-        private response ResponderIdentificacao(DB.IntegradorDbContext dbContext, Model.Dispositivo dispositivo, long deviceId, string ip)
+        private response ResponderIdentificacao(DB.IntegradorDbContext dbContext, Model.Dispositivo dispositivo, long deviceId, string ip, int? portalId)
         {
             Model.Modulo modulo = dbContext.Modulo.FirstOrDefault(x => x.identificador_equipamento == deviceId.ToString() && x.ativo);
 
@@ -118,19 +126,19 @@ namespace IntegradorVDSControlIdService
 
             ControlIdModelo modelo = (ControlIdModelo)modulo.modelo.GetValueOrDefault();
             bool catraca = MODELOS_CATRACA.Contains(modelo);
-            int? numeroSaida = catraca ? GetSaida(modulo.modulo, dispositivo.dentro_condominio == true ? SentidoPassagem.SAIDA : SentidoPassagem.ENTRADA) : 1;
+            int? numeroSaida = catraca ? GetSaida(modulo.modulo, dispositivo.dentro_condominio == true ? SentidoPassagem.SAIDA : SentidoPassagem.ENTRADA) : portalId ?? 1;
 
             Model.ReceptorSaida receptorSaida = dbContext.ReceptorSaida.FirstOrDefault(x => x.ativo && x.receptor.ativo && x.receptor.modulo_id == modulo.modulo && x.numero == numeroSaida);
 
             if (receptorSaida == null || !AcessoController.AutorizarAcesso(dispositivo.id_local, receptorSaida.receptor_saida, ModuloTipo.CONTROLADORA_CONTROLID, null, ip))
             {
                 LogManager.Add(ModuloTipo.CATRACA, ip, LogTipo.INFORMACAO, "Acesso negado - " + dispositivo.identificador);
-                return new response() { result = new result { @event = 6, user_name = dispositivo.identificador ?? "", message = "Acesso negado", actions = new actions[0], user_image_hash = "", portal_id = 0 } };
+                return new response() { result = new result { @event = 6, user_name = dispositivo.identificador ?? "", message = "Acesso negado", actions = new actions[0], user_image_hash = "", portal_id = portalId ?? 0 } };
             }
 
             NotificationManager.Instance.items[deviceId] = new Tuple<long, Model.Dispositivo>(0, dispositivo);
 
-            return new response() { result = new result { @event = 7, user_name = dispositivo.identificador ?? "", message = "Acesso liberado", actions = AcaoAbrir(true, numeroSaida, modelo, receptorSaida.acionamento_tipo, dispositivo, ip, catraca ? (CatracaSentido?)numeroSaida : null, null, true, deviceId), user_image_hash = "", portal_id = 0 } };
+            return new response() { result = new result { @event = 7, user_name = dispositivo.identificador ?? "", message = "Acesso liberado", actions = AcaoAbrir(true, numeroSaida, modelo, receptorSaida.acionamento_tipo, dispositivo, ip, catraca ? (CatracaSentido?)numeroSaida : null, null, true, deviceId), user_image_hash = "", portal_id = portalId ?? 0 } };
         }
 
         /// <summary>
