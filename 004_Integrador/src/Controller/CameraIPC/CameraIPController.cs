@@ -12,9 +12,11 @@ namespace Integrador.Controller.CameraIPC
     using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
 
     /// <summary>
-    /// IP camera (module type 170) whose stream is read by an ffmpeg process: KeepAlive keeps
-    /// the camera's status, IniciarGravacao records the stream into a file under the given folder
-    /// (CameraIP.ProcessRerordPath) until StopGravacao, or until the end time when one is given.
+    /// IP camera (module type 170) whose stream (SetImagemOriger, the module's url_rtsp) is read by an
+    /// ffmpeg process: KeepAlive keeps the camera's status from whether the stream's host answers,
+    /// IniciarGravacao records the stream into a file under the given folder (CameraIP.ProcessRerordPath)
+    /// until StopGravacao, or until the end time when one is given; a past interval is read from the
+    /// camera's recordings (starttime/endtime of the stream) and the file is ready when the task ends.
     /// </summary>
     public class CameraIPController : IDisposable
     {
@@ -42,7 +44,7 @@ namespace Integrador.Controller.CameraIPC
             cameraIP.Fps = fps;
         }
 
-        /// <summary>Checks every 30 seconds that the camera's port answers and logs the status.</summary>
+        /// <summary>Checks every 30 seconds that the stream's host and port (the camera's without a stream url) answer and logs the status.</summary>
         public void KeepAlive()
         {
             tokenSource?.Cancel();
@@ -56,7 +58,10 @@ namespace Integrador.Controller.CameraIPC
                     {
                         using (var client = new System.Net.Sockets.TcpClient())
                         {
-                            client.Connect(cameraIP.Ip, int.Parse(cameraIP.Porta));
+                            if (Uri.TryCreate(urlOrigem, UriKind.Absolute, out Uri stream))
+                                client.Connect(stream.Host, stream.IsDefaultPort || stream.Port < 0 ? 554 : stream.Port);
+                            else
+                                client.Connect(cameraIP.Ip, int.Parse(cameraIP.Porta));
                         }
                         LogManager.AddLogModuloStatus(cameraIP, ModuloStatus.CONECTADO, null);
                     }
@@ -88,16 +93,25 @@ namespace Integrador.Controller.CameraIPC
                     Directory.CreateDirectory(pasta);
                     cameraIP.ProcessRerordPath = Path.Combine(pasta, nome + ".mp4");
                     var origem = urlOrigem ?? ("rtsp://" + cameraIP.Ip + ":" + cameraIP.Porta);
-                    var duracao = fim.HasValue ? " -t " + (int)Math.Max(1, (fim.Value - DateTime.Now).TotalSeconds) : "";
-                    cameraIP.Process = Process.Start(new ProcessStartInfo("ffmpeg",
+                    // Intervalo já passado: lido das gravações da câmera, do início ao fim
+                    bool gravado = inicio.HasValue && fim.HasValue && inicio < DateTime.Now;
+                    if (gravado)
+                        origem += (origem.Contains("?") ? "&" : "?") + "starttime=" + inicio.Value.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") + "&endtime=" + fim.Value.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'");
+                    var duracao = fim.HasValue ? " -t " + (int)Math.Max(1, (fim.Value - (gravado ? inicio.Value : DateTime.Now)).TotalSeconds) : "";
+                    var processo = Process.Start(new ProcessStartInfo("ffmpeg",
                         $"-y -i \"{origem}\" -r {Math.Max(1, cameraIP.Fps)}{duracao} \"{cameraIP.ProcessRerordPath}\"")
                     {
                         UseShellExecute = false,
                         RedirectStandardInput = true,
                         CreateNoWindow = true
                     });
+                    cameraIP.Process = processo;
                     LogManager.Add(cameraIP, LogTipo.INFO, "Gravação iniciada: " + cameraIP.ProcessRerordPath);
-                    return true;
+                    if (!gravado) return true;
+                    // quem pede um intervalo passado envia o arquivo em seguida
+                    await Task.Run(() => processo.WaitForExit());
+                    cameraIP.Process = null;
+                    return processo.ExitCode == 0 && File.Exists(cameraIP.ProcessRerordPath);
                 }
                 catch (Exception ex)
                 {
