@@ -34,22 +34,27 @@ namespace Security.Tests.Service
             var mapper = (string)config.Descendants("binding").Single(b => (string)b.Attribute("name") == nome).Attribute("contentTypeMapper");
             var binding = new WebHttpBinding { ContentTypeMapper = (WebContentTypeMapper)Activator.CreateInstance(Type.GetType(mapper, true)) };
 
-            var porta = new Random().Next(40000, 50000);
-            var endereco = new Uri($"http://127.0.0.1:{porta}/HikvisionService/");
-            using (var host = new ServiceHost(typeof(HikvisionService), endereco))
+            HostNoMono.Rodar(() =>
             {
-                host.AddServiceEndpoint(typeof(IHikvisionService), binding, "").Behaviors.Add(new WebHttpBehavior());
-                host.Open();
-                using (var cliente = new HttpClient())
+                var porta = new Random().Next(40000, 50000);
+                var endereco = new Uri($"http://127.0.0.1:{porta}/HikvisionService/");
+                using (var host = new ServiceHost(typeof(HikvisionService), endereco))
                 {
-                    cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), new StringContent("{\"AccessControllerEvent\":{\"employeeNoString\":\"7001\",\"subEventType\":75}}", Encoding.UTF8, "application/json")).Wait();
-                    cliente.PostAsync(new Uri(endereco, "EventLpr"), new StringContent("<EventNotificationAlert><ANPR><licensePlate>ABC1D23</licensePlate></ANPR></EventNotificationAlert>", Encoding.UTF8, "application/xml")).Wait();
+                    host.AddServiceEndpoint(typeof(IHikvisionService), binding, "").Behaviors.Add(new WebHttpBehavior());
+                    host.Open();
+                    using (var cliente = new HttpClient())
+                    {
+                        cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), new StringContent("{\"AccessControllerEvent\":{\"employeeNoString\":\"7001\",\"subEventType\":75}}", Encoding.UTF8, "application/json")).Wait();
+                        cliente.PostAsync(new Uri(endereco, "EventLpr"), new StringContent("<EventNotificationAlert><ANPR><licensePlate>ABC1D23</licensePlate></ANPR></EventNotificationAlert>", Encoding.UTF8, "application/xml")).Wait();
+                    }
                 }
-            }
+            });
 
-            var logs = System.Threading.Tasks.Task.Run(() => { using (var db = new IntegradorDbContext()) return db.Log.Select(l => l.descricao).ToList(); }).Result;
-            Assert.Contains(logs, l => l.StartsWith("Recebido evento de terminal Hikvision"));
-            Assert.Contains(logs, l => l.StartsWith("Recebida placa de câmera Hikvision"));
+            using (var db = new IntegradorDbContext())
+            {
+                Assert.True(db.Log.Any(l => l.descricao.StartsWith("Recebido evento de terminal Hikvision")));
+                Assert.True(db.Log.Any(l => l.descricao.StartsWith("Recebida placa de câmera Hikvision")));
+            }
         }
     }
 }
