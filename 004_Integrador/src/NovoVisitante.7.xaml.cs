@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Window = System.Windows.Window;
@@ -360,9 +361,9 @@ namespace Integrador
             Closing += Window_Closing;
 
             ContextMenu cmAcoes = new ContextMenu();
-            MenuItem miAdicionarListaNegra = new MenuItem { Header = "Enviar para a lista negra" };
+            MenuItem miAdicionarListaNegra = new MenuItem { Name = "BotaoAddListaNegra", Header = "Enviar para a lista negra" };
             miAdicionarListaNegra.Click += BotaoAddListaNegra_Click;
-            MenuItem miRemoverListaNegra = new MenuItem { Header = "Remover da lista negra" };
+            MenuItem miRemoverListaNegra = new MenuItem { Name = "BotaoExcluirListaNegra", Header = "Remover da lista negra" };
             miRemoverListaNegra.Click += BotaoExcluirListaNegra_Click;
             MenuItem miExcluir = new MenuItem { Header = "Excluir" };
             miExcluir.Click += BtExcluir_Click;
@@ -521,7 +522,8 @@ namespace Integrador
             cbCondominio = new ComboBox();
             cbCondominio.SelectionChanged += cbCondominio_SelectionChanged;
             spCondominio = CriarCampo("Condomínio", cbCondominio);
-            cbDestino = new ComboBoxBusca();
+            cbDestino = new ComboBoxBusca { IsEditable = true };
+            cbDestino.SelectionChanged += CbDestino_SelectionChanged;
             cbDestino.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler(cbDestino_TextChanged));
             btConcultaConvidados = new Button { Content = "Convidados" };
             btConcultaConvidados.Click += btConcultaConvidados_Click;
@@ -602,7 +604,25 @@ namespace Integrador
                 spMensagemErro,
                 spBotoes);
 
+            // The required fields are validated by the rules of their bindings to the form (Validation.Validate);
+            // RemoverValidation* rebuild the last three without the rule when the condominium does not require them.
+            DataContext = new VisitanteForm();
+            Vincular(cbTipoDocumento, ComboBox.SelectedValueProperty, "DocumentoTipo", new StringRule());
+            Vincular(tbDocumento, TextBox.TextProperty, "Documento", new StringRule());
+            Vincular(cbTipoVisitante, ComboBox.SelectedValueProperty, "VisitanteTipo", new IntRule());
+            Vincular(tbNome, TextBox.TextProperty, "Nome", new StringRule());
+            Vincular(tbAnotacaoPortaria, TextBox.TextProperty, "Anotacao", new StringRule());
+            Vincular(tbObservacaoMorador, TextBox.TextProperty, "Observacao", new StringRule());
+            Vincular(tbAutorizadoPor, TextBox.TextProperty, "AutorizadoPor", new StringRule());
+
             Content = new ScrollViewer { Content = conteudo, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        }
+
+        private static void Vincular(FrameworkElement controle, DependencyProperty propriedade, string campo, ValidationRule regra)
+        {
+            Binding binding = new Binding(campo);
+            binding.ValidationRules.Add(regra);
+            controle.SetBinding(propriedade, binding);
         }
 
         /// <summary>
