@@ -4,6 +4,7 @@ namespace IntegradorVDSControlIdService
     {
 
         // EXECUTA UM COMANDO PARA ESCRITA
+        ESCREVER_BIOMETRIA = 0,
         ESCREVER_USUARIO = 1,
         ESCREVER_TIMEZONE = 2,
         ESCREVER_FACIAL = 3,

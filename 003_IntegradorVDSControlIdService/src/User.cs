@@ -25,6 +25,9 @@ namespace IntegradorVDSControlIdService
 
         public DispositivoModulo DispositivoModulo { get; set; }
 
+        // Cartões e senhas pendentes que este registro grava: salvos quando o terminal o aceita.
+        public System.Collections.Generic.List<DispositivoModulo> Credenciais { get; set; } = new System.Collections.Generic.List<DispositivoModulo>();
+
         public User() { }
 
         public User(string cardNo, string pin, string password, string name, int privilege, int disable)

@@ -308,6 +308,25 @@ namespace IntegradorVDSControlIdService
             return new MemoryStream(Encoding.UTF8.GetBytes("OK"));
         }
 
+        // Ordem no terminal: o registro do usuário, depois a face ou a digital, por fim a autorização de porta.
+        private static int OrdemEscrita(ComandoZkteco operacao)
+        {
+            return operacao == ComandoZkteco.ESCREVER_TIMEZONE ? 2 : operacao == ComandoZkteco.ESCREVER_FACIAL || operacao == ComandoZkteco.ESCREVER_BIOMETRIA ? 1 : 0;
+        }
+
+        // Os comandos de uma pessoa vão juntos, pelo PIN que todos levam.
+        private static string PinDoComando(OperacaoZkteco op)
+        {
+            switch (op.object_command)
+            {
+                case User user: return user.Pin;
+                case ValueTuple<User, TimeZone> autorizacao: return autorizacao.Item1.Pin;
+                case ValueTuple<User, BioPhoto> face: return face.Item1.Pin;
+                case ValueTuple<User, TemplateV10> digital: return digital.Item1.Pin;
+                default: return op.dispositivo_id_local.ToString();
+            }
+        }
+
         private bool filtrarEventFromType(int eventCode)
         {
             return !new int[] { 0, 1, 2, 3, 4, 5, 6, 12, 14, 16, 17, 18, 19, 32, 103, 207, 208, 216, 215, 23, 33, 35, 39, 53, 59, 62, 34, 202 }.Contains(eventCode);
@@ -388,7 +407,7 @@ namespace IntegradorVDSControlIdService
                 if (operacoes_registradas.Any(x => x.ultima_operacao.ToLower() == "d"))
                 {
                     string comando = "";
-                    foreach (var agrupado in operacoes_registradas.Where(x => x.ultima_operacao.ToLower() == "d").GroupBy(x => x.dispositivo_id_local).Select(g => new { DispositivoId = g.Key, ComandosOrdenados = g.OrderByDescending(itens => itens.operacao) }).ToList().Take(10))
+                    foreach (var agrupado in operacoes_registradas.Where(x => x.ultima_operacao.ToLower() == "d").GroupBy(x => PinDoComando(x)).Select(g => new { DispositivoId = g.Key, ComandosOrdenados = g.OrderByDescending(itens => OrdemEscrita(itens.operacao)) }).ToList().Take(10))
                     {
                         foreach (var op in agrupado.ComandosOrdenados)
                         {
@@ -398,6 +417,16 @@ namespace IntegradorVDSControlIdService
                                 {
                                     User userFacial = tupleReturnObject.Item1;
                                     comando += $"C:{op.id_comando}:DATA DELETE biophoto PIN={userFacial.Pin}\n";
+                                    OperacoesZkteco.SetCommandEnviado(op.id_comando);
+                                    continue;
+                                }
+                            }
+                            else
+                            if (op.object_command is ValueTuple<User, TemplateV10> digitalExcluir)
+                            {
+                                if (op.operacao == ComandoZkteco.ESCREVER_BIOMETRIA)
+                                {
+                                    comando += $"C:{op.id_comando}:DATA DELETE templatev10 Pin={digitalExcluir.Item2.Pin}\tFingerID={digitalExcluir.Item2.FingerId}\n";
                                     OperacoesZkteco.SetCommandEnviado(op.id_comando);
                                     continue;
                                 }
@@ -434,7 +463,7 @@ namespace IntegradorVDSControlIdService
                 else if (operacoes_registradas.Any(x => x.ultima_operacao.ToLower() == "i" || x.ultima_operacao.ToLower() == "u"))
                 {
                     string comando = "";
-                    foreach (var agrupado in operacoes_registradas.Where(x => x.ultima_operacao.ToLower() == "i" || x.ultima_operacao.ToLower() == "u").GroupBy(x => x.dispositivo_id_local).Select(g => new { DispositivoId = g.Key, ComandosOrdenados = g.OrderBy(itens => itens.operacao) }).ToList().Take(10))
+                    foreach (var agrupado in operacoes_registradas.Where(x => x.ultima_operacao.ToLower() == "i" || x.ultima_operacao.ToLower() == "u").GroupBy(x => PinDoComando(x)).Select(g => new { DispositivoId = g.Key, ComandosOrdenados = g.OrderBy(itens => OrdemEscrita(itens.operacao)) }).ToList().Take(10))
                     {
                         foreach (var op in agrupado.ComandosOrdenados)
                         {
@@ -467,6 +496,14 @@ namespace IntegradorVDSControlIdService
                                     continue;
                                 }
                             }
+
+                            // Digital vai pelo comando de template do protocolo push (tabela templatev10, a mesma que a leitura usa).
+                            if (op.object_command is ValueTuple<User, TemplateV10> digital && op.operacao == ComandoZkteco.ESCREVER_BIOMETRIA)
+                            {
+                                TemplateV10 template = digital.Item2;
+                                comando += $"C:{op.id_comando}:DATA UPDATE templatev10 Pin={template.Pin}\tFingerID={template.FingerId}\tValid=1\tTemplate={template.Template}\n";
+                                continue;
+                            }
                         }
                     }
                     if (!string.IsNullOrWhiteSpace(comando))
@@ -494,13 +531,16 @@ namespace IntegradorVDSControlIdService
 
                 var dispositivoModuloRepository = new DispositivoModuloRepository(db);
 
-                if (new List<ComandoZkteco> { ComandoZkteco.ESCREVER_CARTAO, ComandoZkteco.ESCREVER_USUARIO, ComandoZkteco.ESCREVER_FACIAL, ComandoZkteco.ESCREVER_TIMEZONE, ComandoZkteco.ESCREVER_ICONE_FOTO_USUARIO }.Contains(command.operacao))
+                if (new List<ComandoZkteco> { ComandoZkteco.ESCREVER_CARTAO, ComandoZkteco.ESCREVER_USUARIO, ComandoZkteco.ESCREVER_FACIAL, ComandoZkteco.ESCREVER_TIMEZONE, ComandoZkteco.ESCREVER_ICONE_FOTO_USUARIO, ComandoZkteco.ESCREVER_BIOMETRIA }.Contains(command.operacao))
                 {
                     if (returnValue < 0)
                     {
                         LogManager.Add(ModuloTipo.ZkTeco, command.device_zkTeco.ip_adress, LogTipo.Info, $"Erro ao tentar {command.operacao.ToString()}, erro: {returnValue}");
                         OperacoesZkteco.ListUltimoComando.RemoveAll(x => x.dispositivo_id_local.Equals(command.dispositivo_id_local));
-                        dispositivoModuloRepository.AtualizarDispositivoModulo(command.dispositivo_id_local, command.device_zkTeco.modulo.ModuloId, command.ultima_operacao, false, returnValue, mensagemRetorno.ToString());
+                        foreach (var dispositivoIdLocal in new[] { command.dispositivo_id_local }.Union(((command.object_command as User)?.Credenciais ?? new List<MiveMex.DB.Model.DispositivoModulo>()).Select(x => x.dispositivo_id_local)))
+                        {
+                            dispositivoModuloRepository.AtualizarDispositivoModulo(dispositivoIdLocal, command.device_zkTeco.modulo.ModuloId, command.ultima_operacao, false, returnValue, mensagemRetorno.ToString());
+                        }
                         OperacoesZkteco.ListUltimoComando.Remove(command);
                         return;
                     }
@@ -533,12 +573,23 @@ namespace IntegradorVDSControlIdService
                             return;
                         }
                     }
+                    else if (command.operacao == ComandoZkteco.ESCREVER_BIOMETRIA && command.object_command is ValueTuple<User, TemplateV10> digital)
+                    {
+                        LogManager.Add(ModuloTipo.ZkTeco, command.device_zkTeco.ip_adress, LogTipo.Info, "Digital cadastrada com sucesso para usuário " + digital.Item1.Name + "!");
+                        OperacoesZkteco.ListUltimoComando.Remove(command);
+                        dispositivoModuloRepository.AtualizarDispositivoModulo(command.dispositivo_id_local, command.device_zkTeco.modulo.ModuloId, command.ultima_operacao, true);
+                        return;
+                    }
                     else if (command.operacao == ComandoZkteco.ESCREVER_CARTAO)
                     {
                         User user = (command.object_command as User);
                         LogManager.Add(ModuloTipo.ZkTeco, command.device_zkTeco.ip_adress, LogTipo.Info, "Cartao cadastrado com sucesso para usuário " + user.Name + "!");
                         OperacoesZkteco.ListUltimoComando.Remove(command);
-                        dispositivoModuloRepository.AtualizarDispositivoModulo(command.dispositivo_id_local, command.device_zkTeco.modulo.ModuloId, command.ultima_operacao, true);
+                        // O registro grava juntos os cartões e as senhas da pessoa: cada um é salvo com a sua operação.
+                        foreach (var credencial in user.Credenciais)
+                        {
+                            dispositivoModuloRepository.AtualizarDispositivoModulo(credencial.dispositivo_id_local, command.device_zkTeco.modulo.ModuloId, credencial.ultima_operacao ?? "I", true);
+                        }
                         return;
                     }
                 }
