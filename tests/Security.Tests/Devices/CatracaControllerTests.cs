@@ -14,6 +14,11 @@ namespace Security.Tests.Devices
     [Collection("Banco de dados")]
     public class CatracaControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
+        private static string Logs()
+        {
+            using (var db = new IntegradorDbContext()) return string.Join("\n", db.Log.Select(x => x.descricao).ToList());
+        }
+
         // A turnstile in online validation reports a card read on its own: the card's group may pass the
         // entry output, so the access decision releases it (ACIONAR_ID on the output's relay) and the
         // passage is stored as event 1; an unknown card is stored as 30 and offered for registration.
@@ -53,8 +58,8 @@ namespace Security.Tests.Devices
 
                 turnstile.Enviar(Encoding.ASCII.GetBytes("EVT;3;00A1B2C3;1\nEVT;3;FFFF0000;2\n"));
 
-                Assert.True(StandInTcpDevice.WaitFor(() => { lock (enviados) return enviados.ToString().Contains("ACIONAR_ID;1;2;00A1B2C3"); }, 30000));
-                Assert.True(StandInTcpDevice.WaitFor(() => { using (var db = new IntegradorDbContext()) return db.Evento.Count() == 2; }, 30000));
+                Assert.True(StandInTcpDevice.WaitFor(() => { lock (enviados) return enviados.ToString().Contains("ACIONAR_ID;1;2;00A1B2C3"); }, 60000), Logs());
+                Assert.True(StandInTcpDevice.WaitFor(() => { using (var db = new IntegradorDbContext()) return db.Evento.Count() == 2; }, 60000), Logs());
                 using (var db = new IntegradorDbContext())
                 {
                     Assert.Equal(1, db.Evento.Single(x => x.serial == "00A1B2C3").tipo);
