@@ -535,9 +535,9 @@ namespace MiveMex.Controller.Intelbras
                             TratarRespostaGravarEditarApagar(true, "U", dispositivoIdLocal, idEquipamento);
                         }
                     }
-                    else
+                    else if (flagUsuario != "")
                     {
-                        TratarRespostaGravarEditarApagar(true, flagUsuario, dispositivoIdLocal, idEquipamento);
+                        TratarRespostaGravarEditarApagar(false, flagUsuario, dispositivoIdLocal, idEquipamento);
                     }
                     // Releases the caller blocked on this operation. Clearing the reference keeps
                     // a later unrelated reply from signalling it a second time.
@@ -632,7 +632,7 @@ namespace MiveMex.Controller.Intelbras
                     {
                         LogManager.Add(this.GetMip1000(), LogTipo.ERRO, "Erro ao cadastrar dispositivo, flag: " + resposta.ToString());
 
-                        TratarRespostaGravarEditarApagar(true, flag, dispositivoIdLocal, idEquipamento);
+                        TratarRespostaGravarEditarApagar(false, flag, dispositivoIdLocal, idEquipamento);
                     }
                     if (waitManager != null)
                     {
@@ -1209,17 +1209,14 @@ namespace MiveMex.Controller.Intelbras
         }
 
         /// <summary>
-        /// dispositivoIdLocal is updated only when a password string is given; otherwise the
-        /// previous value is kept. The password must parse as an integer to be written at offset
+        /// The reply is recorded on dispositivoIdLocal's entry (0 for a user that holds only tags).
+        /// The password must parse as an integer to be written at offset
         /// 158, and anything else leaves that field zero. Inclusion uses the synced user count + 1
         /// as the new id.
         /// </summary>
         public void ManutenirUsuarioAlterar(FlagMip1000 flag, int idUsuario, string nomeUsuario, string blocoUsuario, string aptoUsuario, int nivelAcessoUsuario, int categoriaUsuario, ref WaitManager waitManager, string senha, int dispositivoIdLocal)
         {
-            if (senha != "")
-            {
-                this.dispositivoIdLocal = dispositivoIdLocal;
-            }
+            this.dispositivoIdLocal = dispositivoIdLocal;
 
             this.waitManager = waitManager;
 
@@ -1230,10 +1227,12 @@ namespace MiveMex.Controller.Intelbras
             if (flag == FlagMip1000.INCLUIR_RECURSO)
             {
                 id = BitConverter.GetBytes(numeroDeUsuarios + 1);
+                idEquipamento = numeroDeUsuarios + 1;
             }
             else
             {
                 id = BitConverter.GetBytes(idUsuario);
+                idEquipamento = idUsuario;
             }
             byte[] nivelAcesso = BitConverter.GetBytes(nivelAcessoUsuario);
             byte[] status = BitConverter.GetBytes(0);
