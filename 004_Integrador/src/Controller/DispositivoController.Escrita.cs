@@ -19,7 +19,7 @@ namespace Integrador.Controller
         /// <summary>
         /// Module types whose credentials are written by this class, each by its own writer.
         /// </summary>
-        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 110, 130, 204 };
+        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 101, 102, 110, 130, 204 };
 
         /// <summary>
         /// Module types whose credentials the service writes (ZKTeco terminals, Alphadigi cameras).
@@ -84,6 +84,16 @@ namespace Integrador.Controller
                                 case 40:
                                     if (GlobalVariables.ControlIdAtiva())
                                         EscreverDispositivosControlId(listDispositivoEscrita, modulo.modulo, sincronizar);
+                                    break;
+                                case 101:
+                                    // The panel keeps passwords and cards (as tags).
+                                    if (GlobalVariables.IntelbrasMip1000Ativo())
+                                        EscreverDispositivosMip1000(listDispositivoEscrita.Where(x => x.dispositivo.tipo_id == (int)TipoDispositivo.SENHA || x.dispositivo.tipo_id == (int)TipoDispositivo.CARTAO || x.dispositivo.tipo_id == (int)TipoDispositivo.TAG_PASSIVA).ToList(), modulo.modulo, sincronizar);
+                                    break;
+                                case 102:
+                                    // The controller keeps cards and fingerprints.
+                                    if (GlobalVariables.IntelbrasCt3000Ativo())
+                                        EscreverDispositivosCt3000(listDispositivoEscrita.Where(x => x.dispositivo.tipo_id == (int)TipoDispositivo.CARTAO || x.dispositivo.tipo_id == (int)TipoDispositivo.TAG_PASSIVA || x.dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA).ToList(), modulo.modulo, sincronizar);
                                     break;
                                 case 110:
                                     // Plates (tipo_id 9) are not written to facial terminals.
@@ -219,6 +229,195 @@ namespace Integrador.Controller
             catch (Exception ex)
             {
                 LogManager.Add(null, LogTipo.ERROR, "Erro ao gerenciar os módulos do dispositivo " + dispositivoIdLocal + ": " + ex.Message + " ----- " + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Writes the entries to the module's MIP 1000. The panel keeps one user per person (its id on the panel is
+        /// the userid of the person's MoradorModulo for the module) holding the password, and each card as a tag of
+        /// that user. The controller records the panel's answer on the entry, with the panel's id of the user or tag.
+        /// </summary>
+        private static void EscreverDispositivosMip1000(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
+        {
+            var mip = GlobalVariables.listIntelbrasMip1000Controller?.FirstOrDefault(x => x.GetMip1000().ModuloId == moduloId);
+            if (mip == null)
+                return;
+
+            using (var db = new IntegradorDbContext())
+            {
+                var repositorio = new DispositivoModuloRepository(db);
+                foreach (var escrita in listaDispositivosEscrita)
+                {
+                    var dispositivo = escrita.dispositivo;
+                    var dispMod = escrita.dispMod;
+                    // Operations on the MIP take turns with the audit's.
+                    mip.AddOperacaoNaFila(dispositivo.id_local);
+                    try
+                    {
+                        if (!mip.Conectado)
+                        {
+                            LogManager.Add(mip.GetMip1000(), LogTipo.ALERTA, "Não foi possível executar escrita de dispositivos pois o modulo não estava conectado!");
+                            return;
+                        }
+                        mip.ObterPermissaoParaOperar(dispositivo.id_local);
+
+                        bool senha = dispositivo.tipo_id == (int)TipoDispositivo.SENHA;
+                        var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
+                        string nome = dispositivo.identificador ?? "", bloco = unidade?.bloco?.nome ?? "", apto = unidade?.nome ?? "";
+                        // read again: an earlier entry of the same person may have just given it a user
+                        int? usuarioMip = int.TryParse(GetMoradorModulo(db, dispositivo, moduloId)?.userid, out int id) ? id : (int?)null;
+                        var wait = NovoWaitMip1000();
+
+                        if (dispMod.ultima_operacao == "D")
+                        {
+                            if (dispMod.equipamento_dispositivo_id == null)
+                            {
+                                // never reached the panel: nothing to delete
+                                repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", true);
+                                continue;
+                            }
+                            if (senha)
+                            {
+                                // the password leaves the user, who stays on the panel with the person's tags
+                                mip.ManutenirUsuarioAlterar(FlagMip1000.ALTERAR_RECURSO, dispMod.equipamento_dispositivo_id.Value, nome, bloco, apto, 0, 0, ref wait, "", 0);
+                                bool respondeu = wait.Wait();
+                                repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", respondeu);
+                                continue;
+                            }
+                            mip.ManutenirTagExcluir(dispMod.equipamento_dispositivo_id.Value, ref wait, dispositivo.id_local);
+                        }
+                        else if (usuarioMip == null || senha)
+                        {
+                            // A person with no user on the panel gets one (holding the password when that is the credential).
+                            if (usuarioMip == null)
+                            {
+                                SincronizarMip1000(mip);
+                                mip.idUsuarioMip = 0;
+                                mip.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, nome, bloco, apto, 0, 0, ref wait, senha ? dispositivo.senha : "", senha ? dispositivo.id_local : 0);
+                                if (!wait.Wait() || mip.idUsuarioMip == 0)
+                                {
+                                    if (!senha)
+                                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false, null, "Não foi possível cadastrar o usuário no MIP 1000");
+                                    continue;
+                                }
+                                usuarioMip = mip.idUsuarioMip;
+                                db.MoradorModulo.Add(new MoradorModulo(null, dispositivo.condominio_id, dispositivo.morador_id, dispositivo.morador_id_local, dispositivo.visitante_id, dispositivo.visitante_id_local,
+                                    usuarioMip.ToString(), DateTime.Now, DateTime.Now, false, null, moduloId, db.Modulo.Where(x => x.modulo == moduloId).Select(x => (int?)x.id_local).FirstOrDefault(),
+                                    dispositivo.autorizacao_acesso_id, dispositivo.autorizacao_acesso_id_local));
+                                db.SaveChanges();
+                                if (senha)
+                                    continue;
+                                wait = NovoWaitMip1000();
+                            }
+                            else
+                            {
+                                mip.ManutenirUsuarioAlterar(FlagMip1000.ALTERAR_RECURSO, usuarioMip.Value, nome, bloco, apto, 0, 0, ref wait, dispositivo.senha, dispositivo.id_local);
+                            }
+                        }
+                        if (!senha && dispMod.ultima_operacao != "D")
+                        {
+                            // a new tag takes the id after the panel's tag count
+                            bool incluir = dispMod.equipamento_dispositivo_id == null;
+                            if (incluir)
+                                SincronizarMip1000(mip);
+                            mip.ManutenirTagAlterar(incluir ? FlagMip1000.INCLUIR_RECURSO : FlagMip1000.ALTERAR_RECURSO, dispMod.equipamento_dispositivo_id ?? 0, usuarioMip.Value, dispositivo.serial, dispositivo.id_local, ref wait);
+                        }
+                        if (!wait.Wait())
+                        {
+                            repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false, null, "Sem resposta do MIP 1000");
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(mip.GetMip1000(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
+                    }
+                    finally
+                    {
+                        mip.RemoverOperacaoDaFila(dispositivo.id_local);
+                        if (sincronizar)
+                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
+                    }
+                }
+            }
+        }
+
+        private static WaitManager NovoWaitMip1000()
+        {
+            var handle = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset);
+            return new WaitManager(ref handle, GlobalVariables.TEMPO_TIMEOUT_COMANDOS);
+        }
+
+        /// <summary>
+        /// Reads the panel's counts: a new user or tag takes the id after them.
+        /// </summary>
+        private static void SincronizarMip1000(MiveMex.Controller.Intelbras.IntelbrasMip1000Controller mip)
+        {
+            var wait = NovoWaitMip1000();
+            mip.VerificarSincronismo(ref wait);
+            wait.Wait();
+        }
+
+        /// <summary>
+        /// Writes the entries to the module's CT3000: the person as the controller's user (the userid of its
+        /// MoradorModulo for the module, with the doors its group opens) and the card or fingerprint under it.
+        /// A deletion removes the card or the fingerprints; the user stays.
+        /// </summary>
+        private static void EscreverDispositivosCt3000(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
+        {
+            var ct3000 = GlobalVariables.listIntelbrasCt3000Controller?.FirstOrDefault(x => x.GetIntelbrasCt3000().ModuloId == moduloId);
+            if (ct3000 == null)
+                return;
+
+            using (var db = new IntegradorDbContext())
+            {
+                var repositorio = new DispositivoModuloRepository(db);
+                foreach (var escrita in listaDispositivosEscrita)
+                {
+                    var dispositivo = escrita.dispositivo;
+                    var dispMod = escrita.dispMod;
+                    try
+                    {
+                        if (!ct3000.IsConnected())
+                        {
+                            LogManager.Add(ct3000.GetIntelbrasCt3000(), LogTipo.ALERTA, "Não foi possível executar escrita de dispositivos pois o modulo não estava conectado!");
+                            return;
+                        }
+                        if (escrita.dispositivoControlId == null)
+                        {
+                            MarcarErroMoradorModuloInexistente(db, escrita);
+                            continue;
+                        }
+                        string userId = escrita.dispositivoControlId.userid;
+                        bool biometria = dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA;
+                        bool sucesso;
+                        if (dispMod.ultima_operacao == "D")
+                        {
+                            sucesso = biometria ? ct3000.DeletarBiometria(userId) : ct3000.ExcluirCartao(dispositivo.serial);
+                        }
+                        else
+                        {
+                            sucesso = ct3000.InserirAlterarUsuario(dispositivo.identificador, userId, dispMod.ultima_operacao == "I", dispositivo.id_local, dispositivo.dt_inicio, dispositivo.dt_fim);
+                            if (sucesso)
+                            {
+                                sucesso = biometria
+                                    ? ct3000.EscreverBiometria(userId, new[] { dispositivo.fingerprint1, dispositivo.fingerprint2 }.Where(x => x != null).ToList())
+                                    : ct3000.EscreverCartao(dispositivo.serial, userId);
+                            }
+                        }
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, sucesso);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(ct3000.GetIntelbrasCt3000(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
+                    }
+                    finally
+                    {
+                        if (sincronizar)
+                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
+                    }
+                }
             }
         }
 

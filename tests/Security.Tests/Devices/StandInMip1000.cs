@@ -12,11 +12,12 @@ namespace Security.Tests.Devices
     /// An access panel on 127.0.0.1 speaking the MIP 1000 frames: a 22-byte header (0xA6, version, address,
     /// command at 4, flag at 5, id 6-9, password 10-17, data size 18-19 little-endian) then the data and two
     /// checksum bytes. It keeps 162-byte user records by id (include, change, remove, search), answers the
-    /// login and the sync with its counts, and has no events (polls for one get no answer), tags or remotes. Replies go out one at a time.
+    /// login and the sync with its counts, keeps tags (80-byte records: id, user id at 4, code at 8) the same way,
+    /// and has no events (polls for one get no answer) or remotes. Replies go out one at a time.
     /// </summary>
     public sealed class StandInMip1000 : IDisposable
     {
-        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01, UID = 0x32, EVENTOS = 0x05;
+        private const byte LOGIN = 0x4A, SINCRONISMO = 0x17, USUARIO = 0x01, TAG = 0x06, UID = 0x32, EVENTOS = 0x05;
         private const byte INCLUIR = 6, EXCLUIR = 7, ALTERAR = 8, BUSCAR = 9, SUCESSO = 10, IDENTIFICADOR_INVALIDO = 13, IDENTIFICADOR_RECUSADO = 14, AUTENTICACAO_INVALIDA = 15;
 
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -25,6 +26,8 @@ namespace Security.Tests.Devices
         private readonly List<TcpClient> clients = new List<TcpClient>();
 
         public SortedDictionary<int, byte[]> Usuarios { get; } = new SortedDictionary<int, byte[]>();
+
+        public SortedDictionary<int, byte[]> Tags { get; } = new SortedDictionary<int, byte[]>();
 
         public StandInMip1000(string login, string senha)
         {
@@ -109,26 +112,29 @@ namespace Security.Tests.Devices
                 case SINCRONISMO:
                     var contagens = new byte[48];
                     lock (Usuarios) BitConverter.GetBytes(Usuarios.Count).CopyTo(contagens, 4);
+                    lock (Usuarios) BitConverter.GetBytes(Tags.Count).CopyTo(contagens, 12);
                     return Frame(comando, SUCESSO, contagens);
                 case USUARIO:
+                case TAG:
                     int id = BitConverter.ToInt32(dados, 0);
+                    var registros = comando == USUARIO ? Usuarios : Tags;
                     lock (Usuarios)
                     {
                         if (!LoginAceito) return Frame(comando, AUTENTICACAO_INVALIDA, null);
                         switch (flag)
                         {
                             case INCLUIR:
-                                if (Usuarios.ContainsKey(id)) return Frame(comando, IDENTIFICADOR_RECUSADO, null);
-                                Usuarios[id] = dados;
+                                if (registros.ContainsKey(id)) return Frame(comando, IDENTIFICADOR_RECUSADO, null);
+                                registros[id] = dados;
                                 return Frame(comando, SUCESSO, BitConverter.GetBytes(id));
                             case ALTERAR:
-                                if (!Usuarios.ContainsKey(id)) return Frame(comando, IDENTIFICADOR_INVALIDO, null);
-                                Usuarios[id] = dados;
+                                if (!registros.ContainsKey(id)) return Frame(comando, IDENTIFICADOR_INVALIDO, null);
+                                registros[id] = dados;
                                 return Frame(comando, SUCESSO, BitConverter.GetBytes(id));
                             case EXCLUIR:
-                                return Frame(comando, Usuarios.Remove(id) ? SUCESSO : IDENTIFICADOR_INVALIDO, null);
+                                return Frame(comando, registros.Remove(id) ? SUCESSO : IDENTIFICADOR_INVALIDO, null);
                             case BUSCAR:
-                                return Usuarios.TryGetValue(id, out var registro) ? Frame(comando, SUCESSO, registro) : Frame(comando, IDENTIFICADOR_INVALIDO, null);
+                                return registros.TryGetValue(id, out var registro) ? Frame(comando, SUCESSO, registro) : Frame(comando, IDENTIFICADOR_INVALIDO, null);
                         }
                         return Frame(comando, 24, null);
                     }
@@ -138,7 +144,7 @@ namespace Security.Tests.Devices
                     // it records no events, so a poll for the next event gets no answer
                     return null;
                 default:
-                    // no events, tags, remotes; everything else is acknowledged
+                    // no events, remotes; everything else is acknowledged
                     return Frame(comando, flag == BUSCAR ? IDENTIFICADOR_INVALIDO : SUCESSO, null);
             }
         }
