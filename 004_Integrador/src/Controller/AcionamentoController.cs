@@ -337,6 +337,33 @@ namespace Integrador.Controller
                     if (xpe == null) return null;
                     xpe.AcionarRele(receptorSaida.rele);
                     return xpe.GetXpeIntelbras();
+                case 140:
+                case 141:
+                    var virdi = GlobalVariables.listVirdiModuloController?.FirstOrDefault();
+                    var virdiModulo = virdi?.GetVirdiModuloByModuloId(modulo.modulo);
+                    if (virdiModulo == null) return null;
+                    if (modulo.modulo_tipo_id == 141)
+                        virdi.AcionarSaidaMCP(modulo.modulo, receptorSaida.numero);
+                    else
+                        virdi.AcionarSaida(modulo.modulo);
+                    return virdiModulo;
+                case 190:
+                    // Liga e desliga depois do tempo de acionamento (5 segundos sem ele), como a lâmpada de correspondência.
+                    var sonoff = GlobalVariables.listsonoffController?.FirstOrDefault(x => x.sonoff.ModuloId == modulo.modulo);
+                    if (sonoff == null) return null;
+                    sonoff.SonoffAcionar(true);
+                    Task.Delay(TimeSpan.FromSeconds(tempoAcionamento ?? 5)).ContinueWith(t => sonoff.SonoffAcionar(false));
+                    return sonoff.sonoff;
+                case 202:
+                    var arduino = GlobalVariables.listarduinoController?.FirstOrDefault(x => x.arduino.ModuloId == modulo.modulo);
+                    if (arduino == null) return null;
+                    arduino.ArduinoAcionar(receptorSaida.numero);
+                    return arduino.arduino;
+                case 206:
+                    var mio400 = GlobalVariables.listMio400Controller?.FirstOrDefault(x => x.mio400.ModuloId == modulo.modulo);
+                    if (mio400 == null) return null;
+                    mio400.Mio400Acionar(tempoAcionamento ?? 5, receptorSaida.numero);
+                    return mio400.mio400;
                 default:
                     return null;
             }
