@@ -278,8 +278,10 @@ namespace MiveMex.Enumeration
             EPSON_TM_T20X = 4,
             ELGIN_L42_PRO = 5,
             DYMO = 6,
-            ARGOX = 7,
-            Zebra42477a = 8,
+            // The modules name the models by their printers: model 1 is driven by ImpressoraController
+            // (as for the Diebold) and model 5 by the L42 PRO controller.
+            ARGOX = DIEBOLD_IT402TS,
+            Zebra42477a = ELGIN_L42_PRO,
             Dymo = DYMO, ImpressoraDymo = DYMO, IW_DYMO = DYMO, EPSON = EPSON_TM_T20X, SNBC_I9 = ELGIN_I9,
             CONTROLID = PRINT_ID, Argox = ARGOX,
         }
@@ -862,7 +864,7 @@ namespace MiveMex.Enumeration
             ZkTeco = ZKTECO, IMPRESSORA_CODIGO_BARRAS = IMPRESSORA,
             Integrador = PC, INTEGRADOR = PC, SIGNALR = PC, ColetorBiometria = BIOMETRIA,
             NC2000 = GUARITA, Guarita = GUARITA, BIO_BOX_IP = BIOMETRIA, BARREIRA_ARGOS_REDE = CATRACA, Catraca = CATRACA,
-            CONTROL_ID = CONTROLADORA_CONTROLID, ControlId = CONTROLADORA_CONTROLID, ControlID = CONTROLADORA_CONTROLID,
+            CONTROL_ID = CONTROLADORA_CONTROLID, ControlId = CONTROLADORA_CONTROLID,
             ControlliD = CONTROLADORA_CONTROLID, REST_API_CONTROL_ID = CONTROLADORA_CONTROLID,
             INTELBRAS_IP_CAMERA = INTELBRAS_CAMERA, CameraIntelbras = INTELBRAS_CAMERA,
             INTELBRAS_IP_BIOMETRIA = INTELBRAS_BIOMETRIA, IntelbrasBiometriaCom5R = INTELBRAS_BIOMETRIA,
@@ -918,7 +920,7 @@ namespace MiveMex.Enumeration
             SP300 = 1041,
             ModuloIntegrador = PC,
             StationIntelbras = 1043,
-            ControlIDIDFlex = 1044,
+            ControlIDIDFlex = CONTROLADORA_CONTROLID,
             Topdata = 1045,
             Comunc = 1046,
             Eletromatica = 1047,
@@ -939,12 +941,17 @@ namespace MiveMex.Enumeration
             Desenvolvimento = 1062,
             Outro = 1063,
             Acesso = 1064,
-            ALMOXARIFADO_NICE = 1065,
-            CATRACA_RUBI = 1066,
+            // The printer-linked output drives these through the Guarita and the turnstile controllers.
+            ALMOXARIFADO_NICE = GUARITA,
+            CATRACA_RUBI = CATRACA,
             BENNER = 1067,
             INTELBRAS_COMPACTO = 1068,
             Hikvision = HIKVISION_FACIAL,
-            ControlidFacial = 1070,
+            // Control iD terminals (type 40) are the facial readers behind the Bravas outputs and the
+            // ones whose events GetEventoTipoGeral translates; ControlID, a case of its own there, keeps
+            // a number of its own.
+            ControlidFacial = CONTROLADORA_CONTROLID,
+            ControlID = 1070,
             TipoModulo0 = PC, NAO_ESPECIFICADO = PC, None = PC, N_A = PC, NaoDefinido = PC, DESCONHECIDO = PC,
             Util = PC, ADMIN = PC, COINTEGRADOR = PC, COINTEGRADOR_ADM = PC, Gestor = PC, TelaLogin = PC, All = PC,
         }
@@ -2281,7 +2288,9 @@ namespace MiveMex.Enumeration
             TAG_UHF = 16,
             CARTAO_VISITANTE = 17,
             BOTOEIRA = 18,
-            CONTROLE_TX = CONTROLE, RF = CONTROLE, CONTROLE_REMOTO_RFID = CONTROLE,
+            CONTROLE_TX = CONTROLE, RF = CONTROLE,
+            // Cards read by a Control iD RFID or Wiegand reader, stored as card credentials.
+            CONTROLE_REMOTO_RFID = CARTAO,
             TX_TAG = TAG_ATIVO,
             Cartao = CARTAO, Mifare = CARTAO, Rfid = CARTAO, RFID = CARTAO,
             TAG_PASSIVO = TAG_PASSIVA,

@@ -91,7 +91,7 @@ namespace Integrador.Controller
                     else if (receptorSaida.receptor.receptor_tipo == "CTW")
                         tpDispositivo = TipoDispositivo.Leitor;
                     else if (receptorSaida.receptor.receptor_tipo == "TX")
-                        tpDispositivo = TipoDispositivo.Teclado;
+                        tpDispositivo = TipoDispositivo.CONTROLE;
 
                     // The controller's receiver index is zero-based, while receptor_numero is
                     // one-based; receiver 1 is sent as 0.
@@ -301,7 +301,7 @@ namespace Integrador.Controller
                     var guarita = GlobalVariables.listGuaritaController?.FirstOrDefault(x => x.GetGuarita().Ip == modulo.ip && x.GetGuarita().Porta == porta);
                     if (guarita == null) return null;
                     var tipo = receptorSaida.receptor.receptor_tipo == "TP" ? TipoDispositivo.Telaprox
-                        : receptorSaida.receptor.receptor_tipo == "TX" ? TipoDispositivo.Teclado : TipoDispositivo.Leitor;
+                        : receptorSaida.receptor.receptor_tipo == "TX" ? TipoDispositivo.CONTROLE : TipoDispositivo.Leitor;
                     if (tempoAcionamento != null)
                         guarita.AcionarSaidaAvancado(tipo, receptorSaida.receptor.receptor_numero - 1, receptorSaida.rele, true, (byte)tempoAcionamento.Value);
                     else

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Security.Tests.Devices
+{
+    /// <summary>
+    /// A Control iD terminal's HTTP API on 127.0.0.1 for the tests: login gives a session, system_information
+    /// the terminal's device id, create_objects keeps the objects it is sent (by object name) and answers with
+    /// their ids, load_objects gives an empty list; every other call gets {}.
+    /// </summary>
+    public sealed class StandInControlId : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        public readonly Dictionary<string, List<string>> Objetos = new Dictionary<string, List<string>>();
+
+        private readonly string deviceId;
+
+        public StandInControlId(string deviceId)
+        {
+            this.deviceId = deviceId;
+            var livre = new TcpListener(IPAddress.Loopback, 0);
+            livre.Start();
+            Port = ((IPEndPoint)livre.LocalEndpoint).Port;
+            livre.Stop();
+            listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
+            listener.Start();
+            Task.Run(Atender);
+        }
+
+        public int Port { get; }
+
+        private async Task Atender()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext contexto;
+                try { contexto = await listener.GetContextAsync(); }
+                catch (Exception) { return; }
+                string corpo;
+                using (var leitor = new StreamReader(contexto.Request.InputStream))
+                    corpo = leitor.ReadToEnd();
+                string resposta = "{}";
+                if (contexto.Request.Url.AbsolutePath == "/login.fcgi")
+                {
+                    resposta = "{\"session\":\"sessao1\"}";
+                }
+                else if (contexto.Request.Url.AbsolutePath == "/system_information.fcgi")
+                {
+                    resposta = "{\"device_id\":\"" + deviceId + "\",\"serial\":\"0M0100/000000\"}";
+                }
+                else if (contexto.Request.Url.AbsolutePath == "/load_objects.fcgi")
+                {
+                    resposta = "{\"" + (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] + "\":[]}";
+                }
+                else if (contexto.Request.Url.AbsolutePath == "/create_objects.fcgi")
+                {
+                    var pedido = Newtonsoft.Json.Linq.JObject.Parse(corpo);
+                    lock (Objetos)
+                    {
+                        var nome = (string)pedido["object"];
+                        if (!Objetos.ContainsKey(nome)) Objetos[nome] = new List<string>();
+                        foreach (var valor in pedido["values"]) Objetos[nome].Add(valor.ToString(Newtonsoft.Json.Formatting.None));
+                        resposta = "{\"ids\":[" + Objetos[nome].Count + "]}";
+                    }
+                }
+                var bytes = Encoding.UTF8.GetBytes(resposta);
+                contexto.Response.ContentType = "application/json";
+                contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                contexto.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+    }
+}

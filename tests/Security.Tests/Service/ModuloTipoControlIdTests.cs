@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.Serialization.Json;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Text;
+using Integrador.Controller;
+using Integrador.Controller.ControlId;
+using IntegradorVDSControlIdService;
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using MiveMex.Enumeration;
+using MiveMex.Model.Modulo.ControlId;
+using Security.Tests.Devices;
+using Xunit;
+using IntegradorGlobal = Integrador.GlobalVariables;
+
+namespace Security.Tests.Service
+{
+    // The Control iD terminal (module type 40) through its writer and the service's handlers, on an empty
+    // database of its own: the values of the credential and module types that both sides name.
+    [Collection("Banco de dados")]
+    public class ModuloTipoControlIdTests : IClassFixture<Security.Tests.DB.BancoVazio>
+    {
+        private const int MODULO = 9;
+
+        public ModuloTipoControlIdTests(Security.Tests.DB.BancoVazio banco)
+        {
+            IntegradorGlobal.ID_CONDOMINIO = 1;
+            MiveMex.GlobalVariables.ID_CONDOMINIO = 1;
+            MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = new List<int> { 1 };
+            using (var db = new IntegradorDbContext())
+            {
+                db.Database.Initialize(false);
+                if (!db.Condominio.Any())
+                {
+                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
+                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "A1", ativo = true });
+                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
+                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 3 });
+                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 17 });
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 40 });
+                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
+                    db.SaveChanges();
+                }
+            }
+        }
+
+        private static void Modulo(int porta, string identificador)
+        {
+            using (var db = new IntegradorDbContext())
+            {
+                db.ReceptorSaida.RemoveRange(db.ReceptorSaida.Where(x => x.receptor.modulo_id == MODULO));
+                db.Receptor.RemoveRange(db.Receptor.Where(x => x.modulo_id == MODULO));
+                db.Modulo.RemoveRange(db.Modulo.Where(x => x.modulo == MODULO));
+                db.SaveChanges();
+                db.Modulo.Add(new Modulo { modulo = MODULO, condominio_id = 1, nome = "Facial", ip = "127.0.0.1", porta = porta, modulo_tipo_id = (int)MiveMex.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID, modelo = (int)ControlIdModelo.IDFACE, identificador_equipamento = identificador, servidor_ip = "127.0.0.1", servidor_porta = 2845, ativo = true });
+                db.Receptor.Add(new Receptor { receptor = 90, modulo_id = MODULO, receptor_numero = 1, receptor_tipo = "FC", nome = "Facial", ativo = true });
+                db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 900, receptor_id = 90, numero = 1, nome = "Portão", direcao = "E", identificador = "porta-1", ativo = true });
+                db.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// Hosts the service as the service program does (webHttp endpoint) and runs the requests on a thread of
+        /// its own: under Mono, closing a ServiceHost leaves the closing thread without database connections.
+        /// </summary>
+        private static void NoServico(Type servico, Type contrato, Uri endereco, Action<HttpClient> pedidos)
+        {
+            Exception erro = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    using (var host = new ServiceHost(servico, endereco))
+                    using (var cliente = new HttpClient())
+                    {
+                        host.AddServiceEndpoint(contrato, new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
+                        host.Open();
+                        pedidos(cliente);
+                    }
+                }
+                catch (Exception e) { erro = e; }
+            });
+            thread.Start();
+            thread.Join();
+            if (erro != null) throw new Exception("service request failed", erro);
+        }
+
+        private static T Ler<T>(HttpResponseMessage resposta)
+        {
+            using (var corpo = new MemoryStream(resposta.Content.ReadAsByteArrayAsync().Result))
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(corpo);
+        }
+
+        // A resident's card written by DispositivoController to the Control iD terminal (a user and a card of
+        // that user) is the card the service finds when the terminal, in online mode, asks about it.
+        [Fact]
+        public void CartaoGravadoNoControlIdEhEncontradoPeloServico()
+        {
+            int dispositivoIdLocal;
+            using (var terminal = new StandInControlId("777"))
+            {
+                Modulo(terminal.Port, "777");
+                var controladora = new ControladoraControlId("127.0.0.1", terminal.Port.ToString(), false, MODULO, "127.0.0.1", 2845, "admin", "admin", ControlIdModelo.IDFACE);
+                var controller = new ControlIdController(controladora);
+                IntegradorGlobal.listControladoraControlId = new List<ControladoraControlId> { controladora };
+                IntegradorGlobal.listControlIdController = new List<ControlIdController> { controller };
+                controller.Conectar();
+
+                using (var db = new IntegradorDbContext())
+                {
+                    var pessoa = new Pessoa { condominio_id = 1, nome = "Maria Souza", ativo = true, dt_insert = DateTime.Now };
+                    db.Pessoa.Add(pessoa);
+                    db.SaveChanges();
+                    var morador = new Morador { morador = 1, condominio_id = 1, pessoa_id_local = pessoa.id_local, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
+                    db.Morador.Add(morador);
+                    db.SaveChanges();
+                    db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, modulo_id = MODULO, userid = "5000001", dt_insert = DateTime.Now });
+                    var cartao = new Dispositivo { condominio_id = 1, tipo_id = (int)TipoDispositivo.CARTAO, serial = "12345678", identificador = "MARIA SOUZA", morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
+                    db.Dispositivo.Add(cartao);
+                    db.SaveChanges();
+                    dispositivoIdLocal = cartao.id_local;
+                }
+                DispositivoController.GerenciarDispositivoModulo(dispositivoIdLocal, false, null, new List<int> { MODULO });
+
+                DispositivoController.EscreverDispositivos(dispositivoIdLocal);
+
+                Assert.Contains("\"value\":12345678", Assert.Single(terminal.Objetos["cards"]));
+                Assert.Contains("\"user_id\":5000001", terminal.Objetos["cards"][0]);
+            }
+
+            var porta = new Random().Next(40000, 50000);
+            var endereco = new Uri($"http://127.0.0.1:{porta}/ControlIdService/");
+            response resposta = null;
+            NoServico(typeof(ControlIdService), typeof(IControlIdService), endereco, cliente =>
+            {
+                var pedido = new StringContent("card_value=12345678&device_id=777", Encoding.UTF8, "application/x-www-form-urlencoded");
+                resposta = Ler<response>(cliente.PostAsync(new Uri(endereco, "new_card.fcgi?session=sessao1"), pedido).Result);
+            });
+
+            // 3 is the device's "not identified"; a card that is found is answered by its holder's name
+            Assert.NotEqual(3, resposta.result.@event);
+            Assert.Equal("MARIA SOUZA", resposta.result.user_name);
+        }
+
+        // A Bravas event of a released passage at a Control iD facial reader's output is recorded as an event
+        // of that module and output.
+        [Fact]
+        public void EventoBravasDeLeitoraFacialEhGravado()
+        {
+            Modulo(2845, "778");
+            var porta = new Random().Next(50000, 60000);
+            var endereco = new Uri($"http://127.0.0.1:{porta}/");
+            NoServico(typeof(BravasService), typeof(IBravasService), endereco, cliente =>
+            {
+                var evento = "{\"event\":{\"type_code\":\"3\",\"name_code\":\"4\",\"user\":\"u1\",\"user_uuid\":\"uu1\",\"data\":\"ABC123\","
+                    + "\"target\":{\"uuid\":\"porta-1\"},\"detail\":\"Lado externo\",\"date\":\"2026-03-02\",\"time\":\"08:00:00\"}}";
+                var resposta = cliente.PostAsync(endereco, new StringContent(evento, Encoding.UTF8, "application/json")).Result;
+                Assert.True(resposta.IsSuccessStatusCode);
+            });
+            MiveMex.DB.Model.Evento gravado = null;
+            StandInTcpDevice.WaitFor(() =>
+            {
+                using (var db = new IntegradorDbContext())
+                    gravado = db.Evento.AsNoTracking().FirstOrDefault(x => x.modulo == MODULO);
+                return gravado != null;
+            }, 10000);
+            Assert.NotNull(gravado);
+            Assert.Equal(900, gravado.receptor_saida_id);
+            Assert.Equal("ABC123", gravado.serial);
+            Assert.Equal(new DateTime(2026, 3, 2, 8, 0, 0), gravado.data);
+        }
+    }
+}
