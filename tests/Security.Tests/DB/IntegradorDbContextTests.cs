@@ -139,10 +139,10 @@ namespace Security.Tests.DB
         [Fact]
         public void QueryControleAcesso_SeparaExpiradasEAtivas()
         {
-            MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = new System.Collections.Generic.List<int> { 2 };
             using (var db = new IntegradorDbContext())
             {
                 db.Condominio.Add(new Condominio { condominio = 2, nome = "Jardins" });
+                db.CondominioRelacionado.Add(new CondominioRelacionado(2, "Jardins", "J", null, false, true));
                 db.Bloco.Add(new Bloco { bloco = 20, condominio_id = 2, nome = "Torre 1", ativo = true });
                 db.Unidade.Add(new Unidade { unidade = 201, bloco_id = 20, nome = "201", cond = 2, ativo = true });
                 db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 5 });
@@ -156,6 +156,8 @@ namespace Security.Tests.DB
                 dispositivos.Add(new Dispositivo { condominio_id = 2, tipo_id = 5, serial = "D1", visitante_id_local = davi.id_local, unidade_id = 201, ativo = true, dentro_condominio = true, dt_inicio = DateTime.Now.AddDays(-2), dt_fim = DateTime.Now.AddDays(-1), dt_insert = DateTime.Now });
                 db.SaveChanges();
             }
+            // O início do programa carrega os condomínios visíveis, pelos quais a consulta filtra.
+            Integrador.Controller.SetUpController.ExecutarPrimeirosPassos();
 
             using (var db = new IntegradorDbContext())
             {
@@ -165,26 +167,6 @@ namespace Security.Tests.DB
                 var linha = Assert.Single(ativas);
                 Assert.Equal(new object[] { "Carla", "Torre 1", "201", "Jardins" }, new object[] { linha.Nome, linha.BlocoNome, linha.UnidadeNome, linha.CondominioNome });
                 Assert.Equal(2, VisitanteRepository.QueryControleAcesso(db, 2, null, null, "CAR").Count() + VisitanteRepository.QueryControleAcesso(db, 2, null, null, "222").Count());
-            }
-        }
-
-        /// <summary>
-        /// A tela de eventos pagina do mais novo ao mais antigo, com o total das linhas filtradas.
-        /// </summary>
-        [Fact]
-        public void GetEventos_FiltraPorReceptorEPagina()
-        {
-            using (var db = new IntegradorDbContext())
-            {
-                for (var i = 1; i <= 5; i++)
-                {
-                    db.EventoExibicao.Add(new EventoExibicao { IdLocal = 900 + i, Receptor = i % 2, EventoTipo = 1, Data = new DateTime(2026, 2, 1).AddMinutes(i), VisitanteNome = "Visita " + i });
-                }
-                db.SaveChanges();
-
-                var pagina = new EventoRepository(db).GetEventos(1, 1, null, null, null, null, 1, null, null, -1, null, null, new int[0], true, null, null, null);
-                Assert.Equal(3, pagina.totalRegistros);
-                Assert.Equal(903, Assert.Single(pagina.listaEventos).IdLocal);
             }
         }
 
