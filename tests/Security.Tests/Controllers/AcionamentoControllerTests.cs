@@ -1,0 +1,75 @@
+using Integrador.Controller;
+using Integrador.Controller.Sonoff;
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using Security.Tests.Devices;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Security.Tests.Controllers
+{
+    [Collection("Banco de dados")]
+    public class AcionamentoControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
+    {
+        // A remote open of an output on a Sonoff module switches the relay on and, after the trigger
+        // time, off again, through the module's running controller.
+        [Fact]
+        public void SaidaDoSonoffLigaEDesliga()
+        {
+            var livre = new TcpListener(IPAddress.Loopback, 0);
+            livre.Start();
+            int porta = ((IPEndPoint)livre.LocalEndpoint).Port;
+            livre.Stop();
+
+            var recebidos = new List<string>();
+            var sonoff = new HttpListener();
+            sonoff.Prefixes.Add("http://127.0.0.1:" + porta + "/");
+            sonoff.Start();
+            Task.Run(() =>
+            {
+                while (sonoff.IsListening)
+                {
+                    var contexto = sonoff.GetContext();
+                    using (var leitor = new StreamReader(contexto.Request.InputStream))
+                        lock (recebidos) recebidos.Add(contexto.Request.Url.AbsolutePath + " " + leitor.ReadToEnd());
+                    var resposta = System.Text.Encoding.UTF8.GetBytes("{\"seq\":1,\"error\":0}");
+                    contexto.Response.OutputStream.Write(resposta, 0, resposta.Length);
+                    contexto.Response.Close();
+                }
+            });
+
+            using (var db = new IntegradorDbContext())
+            {
+                db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(190, "Sonoff", null));
+                db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
+                db.Modulo.Add(new Modulo { modulo = 7, condominio_id = 1, ip = "127.0.0.1", porta = porta, modulo_tipo_id = 190, ativo = true, dt_insert = DateTime.Now });
+                db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 7, receptor_numero = 1, receptor_tipo = "STR", ativo = true });
+                db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, rele = 1, nome = "Lâmpada", aciona_rele = true, ativo = true });
+                db.SaveChanges();
+            }
+            Integrador.GlobalVariables.listsonoffController = new List<SonoffController>
+            {
+                new SonoffController(new Integrador.Model.Sonoff { Ip = "127.0.0.1", Porta = porta.ToString(), ModuloId = 7, deviceid = "100000abcd" })
+            };
+
+            try
+            {
+                AcionamentoController.AcionarSaida(1, envia_comando_dispositivo: false, tempo_acionamento: 1);
+
+                Assert.True(StandInTcpDevice.WaitFor(() => { lock (recebidos) return recebidos.Count == 2; }), string.Join("\n", recebidos));
+                Assert.Matches("^/zeroconf/switch .*\"switch\":\"on\"", recebidos[0]);
+                Assert.Matches("^/zeroconf/switch .*\"switch\":\"off\"", recebidos[1]);
+            }
+            finally
+            {
+                Integrador.GlobalVariables.listsonoffController = null;
+                sonoff.Close();
+            }
+        }
+    }
+}
