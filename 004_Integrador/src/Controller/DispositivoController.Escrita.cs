@@ -19,7 +19,7 @@ namespace Integrador.Controller
         /// <summary>
         /// Module types whose credentials are written by this class, each by its own writer.
         /// </summary>
-        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 101, 102, 110, 130, 204 };
+        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 101, 102, 110, 130, 160, 180, 204 };
 
         /// <summary>
         /// Module types whose credentials the service writes (ZKTeco terminals, Alphadigi cameras).
@@ -103,6 +103,14 @@ namespace Integrador.Controller
                                 case 130:
                                     if (GlobalVariables.IntelbrasFacialAtivo())
                                         EscreverDispositivosIntelbrasBioT(listDispositivoEscrita, modulo.modulo, sincronizar);
+                                    break;
+                                case 160:
+                                    if (GlobalVariables.ForAcessoAtivo() && GlobalVariables.forAcessoController != null)
+                                        EscreverDispositivosForAcesso(listDispositivoEscrita, modulo.modulo, sincronizar);
+                                    break;
+                                case 180:
+                                    if (GlobalVariables.BravasControladoraAtivo())
+                                        EscreverDispositivosBravas(listDispositivoEscrita, modulo.modulo, sincronizar);
                                     break;
                                 case 204:
                                     if (GlobalVariables.XpeIntelbrasAtivo())
@@ -410,6 +418,94 @@ namespace Integrador.Controller
                     catch (Exception ex)
                     {
                         LogManager.Add(ct3000.GetIntelbrasCt3000(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
+                    }
+                    finally
+                    {
+                        if (sincronizar)
+                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the entries to the ForAcesso server: each credential as a resident ("matriculado") with its tag and
+        /// the numbers of the module's outputs that let its group through. The controller records the server's answer
+        /// on the entry. The server has no deletion: a deletion is left pending with the reason.
+        /// </summary>
+        private static void EscreverDispositivosForAcesso(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
+        {
+            var forAcesso = GlobalVariables.forAcessoController;
+            var saidas = GetModuloEscrita(moduloId);
+            using (var db = new IntegradorDbContext())
+            {
+                var repositorio = new DispositivoModuloRepository(db);
+                foreach (var escrita in listaDispositivosEscrita)
+                {
+                    var dispositivo = escrita.dispositivo;
+                    var dispMod = escrita.dispMod;
+                    try
+                    {
+                        if (dispMod.ultima_operacao == "D")
+                        {
+                            repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", false, null, "O ForAcesso não permite excluir o dispositivo");
+                            continue;
+                        }
+                        var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
+                        var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
+                        var locais = saidas.Where(x => x.recSaiGrupo.grupo_id == dispositivo.grupo_id).Select(x => x.recSai.numero).Distinct().ToArray();
+                        var wait = NovoWaitMip1000();
+                        forAcesso.CadastrarMorador(pessoa?.cpf, locais, dispositivo.morador_id_local?.ToString(), pessoa?.nome ?? dispositivo.identificador,
+                            null, pessoa?.rg, dispositivo.serial, pessoa?.telefone1, null, dispositivo.id_local, ref wait);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(GlobalVariables.forAcesso, LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
+                    }
+                    finally
+                    {
+                        if (sincronizar)
+                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the entries to the module's Bravas controller: the person (resident, visitor or authorisation) with
+        /// the unit, block and condominium, or the deletion of the person. The answer is recorded on the entry.
+        /// </summary>
+        private static void EscreverDispositivosBravas(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
+        {
+            var bravas = GlobalVariables.listBravasController?.FirstOrDefault(x => x.GetControladora().ModuloId == moduloId);
+            if (bravas == null)
+                return;
+
+            using (var db = new IntegradorDbContext())
+            {
+                var repositorio = new DispositivoModuloRepository(db);
+                foreach (var escrita in listaDispositivosEscrita)
+                {
+                    var dispositivo = escrita.dispositivo;
+                    var dispMod = escrita.dispMod;
+                    try
+                    {
+                        var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
+                        var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
+                        var visitante = db.Visitante.FirstOrDefault(x => x.id_local == dispositivo.visitante_id_local);
+                        var autorizacao = db.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == dispositivo.autorizacao_acesso_id_local);
+                        var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
+                        var resposta = dispMod.ultima_operacao == "D"
+                            ? bravas.DeletarUsuario(dispMod, pessoa, null, visitante, autorizacao)
+                            : bravas.CadastrarOuEditarUsuario(dispMod, db.Condominio.FirstOrDefault(x => x.condominio == dispositivo.condominio_id), unidade, unidade?.bloco, pessoa, null, visitante, autorizacao,
+                                dispMod.ultima_operacao == "I" ? "addUser" : "editUser");
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, resposta.Sucesso, resposta.ErrorCode, resposta.ErrorMessage);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(bravas.GetControladora(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
                         repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
                     }
                     finally
