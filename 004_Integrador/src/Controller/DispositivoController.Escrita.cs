@@ -19,7 +19,7 @@ namespace Integrador.Controller
         /// <summary>
         /// Module types whose credentials are written by this class, each by its own writer.
         /// </summary>
-        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 101, 102, 110, 130, 160, 180, 204 };
+        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 101, 102, 110, 130, 140, 141, 160, 180, 204 };
 
         /// <summary>
         /// Module types whose credentials the service writes (ZKTeco terminals, Alphadigi cameras).
@@ -103,6 +103,11 @@ namespace Integrador.Controller
                                 case 130:
                                     if (GlobalVariables.IntelbrasFacialAtivo())
                                         EscreverDispositivosIntelbrasBioT(listDispositivoEscrita, modulo.modulo, sincronizar);
+                                    break;
+                                case 140:
+                                case 141:
+                                    if (GlobalVariables.VirdiModuloAtivo())
+                                        EscreverDispositivosVirdi(listDispositivoEscrita, modulo.modulo, sincronizar);
                                     break;
                                 case 160:
                                     if (GlobalVariables.ForAcessoAtivo() && GlobalVariables.forAcessoController != null)
@@ -506,6 +511,54 @@ namespace Integrador.Controller
                     catch (Exception ex)
                     {
                         LogManager.Add(bravas.GetControladora(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
+                    }
+                    finally
+                    {
+                        if (sincronizar)
+                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the entries to the Virdi terminal through the shared controller: the person as the terminal's user
+        /// (the userid of its MoradorModulo for the module) with the card or fingerprint, or the user's deletion.
+        /// The controller records the terminal's answer on the entry; each command waits for it.
+        /// </summary>
+        private static void EscreverDispositivosVirdi(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
+        {
+            var virdi = GlobalVariables.listVirdiModuloController?.FirstOrDefault();
+            if (virdi == null)
+                return;
+
+            using (var db = new IntegradorDbContext())
+            {
+                var repositorio = new DispositivoModuloRepository(db);
+                foreach (var escrita in listaDispositivosEscrita)
+                {
+                    var dispositivo = escrita.dispositivo;
+                    var dispMod = escrita.dispMod;
+                    try
+                    {
+                        if (escrita.dispositivoControlId == null)
+                        {
+                            MarcarErroMoradorModuloInexistente(db, escrita);
+                            continue;
+                        }
+                        string userId = escrita.dispositivoControlId.userid;
+                        bool biometria = dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA;
+                        var wait = NovoWaitMip1000();
+                        if (dispMod.ultima_operacao == "D")
+                            virdi.DeleteUser(moduloId, int.Parse(userId), dispositivo.id_local, ref wait);
+                        else
+                            virdi.AddEdit(moduloId, dispositivo.identificador, userId, biometria ? "" : dispositivo.serial, biometria && dispositivo.fingerprint1 != null ? Convert.ToBase64String(dispositivo.fingerprint1) : null, 0, 1, dispMod.ultima_operacao, dispositivo.id_local, ref wait);
+                        wait.Wait();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(null, LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
                         repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
                     }
                     finally
