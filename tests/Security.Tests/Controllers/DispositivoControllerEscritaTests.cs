@@ -125,7 +125,7 @@ namespace Security.Tests.Controllers
 
         // A resident's card and password go to the MIP 1000 as one user holding the password and a tag of that
         // user; each entry keeps the panel's id. Deactivating the card removes its tag and the user stays.
-        [Fact(Skip = "intermittent: under a loaded machine the card's tag write sometimes gets no matching answer and stays pending")]
+        [Fact]
         public void Mip1000RecebeCartaoESenhaEApagaOCartao()
         {
             using (var mip = new StandInMip1000("admin", "123456"))

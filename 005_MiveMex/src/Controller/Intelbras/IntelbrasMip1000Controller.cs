@@ -385,6 +385,8 @@ namespace MiveMex.Controller.Intelbras
             // Byte 4 of a reply echoes the command and byte 5 holds the result flag. TratarFlag
             // only logs; the caller branches on the returned value.
             FlagMip1000 resposta = TratarFlag(frame[5], frame[4]);
+            // o que espera por este pedido; o que já foi liberado pode ter dado lugar ao da próxima operação
+            WaitManager aguardando = waitManager;
             // the event polling answers every second, so it does not count as activity of a read
             if (frame[4] != (byte)ComandoMip1000.MANUTENIR_EVENTOS)
             {
@@ -539,9 +541,8 @@ namespace MiveMex.Controller.Intelbras
                     {
                         TratarRespostaGravarEditarApagar(false, flagUsuario, dispositivoIdLocal, idEquipamento);
                     }
-                    // Releases the caller blocked on this operation. Clearing the reference keeps
-                    // a later unrelated reply from signalling it a second time.
-                    if (waitManager != null)
+                    // Releases the caller blocked on this operation, unless already released.
+                    if (waitManager != null && waitManager == aguardando)
                     {
                         waitManager.Set();
                         waitManager = null;
@@ -634,7 +635,7 @@ namespace MiveMex.Controller.Intelbras
 
                         TratarRespostaGravarEditarApagar(false, flag, dispositivoIdLocal, idEquipamento);
                     }
-                    if (waitManager != null)
+                    if (waitManager != null && waitManager == aguardando)
                     {
                         waitManager.Set();
                         waitManager = null;
@@ -905,11 +906,9 @@ namespace MiveMex.Controller.Intelbras
         /// </summary>
         private void TratarRespostaGravarEditarApagar(bool sucesso, string comando, int dispositivoIdLocal, int idEquipamento)
         {
-            if (waitManager != null)
-            {
-                waitManager.Set();
-                waitManager = null;
-            }
+            WaitManager liberar = waitManager;
+            waitManager = null;
+            liberar?.Set();
 
             using (var dbIntegrador = new IntegradorDbContext())
             {
