@@ -57,6 +57,9 @@ namespace Security.Tests.DB
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Registrar()
         {
+            // Os testes rodam em paralelo e muitos esperam em threads do pool (servidores substitutos, leitores
+            // dos controladores): com o mínimo do Mono, um ConnectAsync().Wait de 3 s do programa passa do prazo.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
         }
     }
 
