@@ -132,7 +132,7 @@ namespace Integrador.Controller
             }
         }
 
-        private static void CarregarCondominio(IntegradorDbContext db)
+        internal static void CarregarCondominio(IntegradorDbContext db)
         {
             var condominio = db.Condominio.FirstOrDefault();
             if (condominio == null)

@@ -112,27 +112,7 @@ namespace Integrador.Utility
                     condominio.cor_app = web.APPCor;
                     db.SaveChanges();
 
-                    GlobalVariables.ID_CONDOMINIO = condominio.condominio;
-                    GlobalVariables.COND_PAI = condominio.cond_pai;
-                    GlobalVariables.CARTAO_TIPO = (CartaoTipo)condominio.cartao_tipo;
-                    GlobalVariables.FACILITY_CODE = condominio.facility_code;
-                    GlobalVariables.CADASTRADORA_LINEAR = condominio.cadastradora_linear;
-                    GlobalVariables.TIMEOUT_PASSAGEM = condominio.timeout_passagem ?? 0;
-                    GlobalVariables.UF_PADRAO = condominio.uf_padrao;
-                    GlobalVariables.CONTROLE_ACESSO_ATIVO = condominio.controle_acesso_ativo;
-                    GlobalVariables.AUTORIZACAO_ACESSO_ATIVO = condominio.autorizacao_acesso_ativo;
-                    GlobalVariables.CONTROLE_VAGAS_ATIVO = condominio.controle_vagas_ativo;
-                    GlobalVariables.CONTROLE_VAGAS_ATIVACAO = condominio.controle_vagas_ativacao;
-                    GlobalVariables.CONTROLE_VAGAS_TIPO = condominio.controle_vagas_tipo;
-                    GlobalVariables.SINCRONIZA_RESERVA = condominio.sinc_reserva;
-                    GlobalVariables.QR_CODE_CRIPTOGRAFIA = condominio.qr_code_cript;
-                    GlobalVariables.CARREGA_ULTIMA_VISITA = condominio.carrega_ultima_visita;
-                    GlobalVariables.EDICAO_DOCUMENTO = condominio.edicao_documento;
-                    GlobalVariables.SIGNALR_WEB = condominio.signalr_web;
-                    GlobalVariables.PRE_CADASTRA_VISITANTE = condominio.pre_cadastra_visitante;
-                    GlobalVariables.FUSO_HORARIO = condominio.fuso_horario;
-                    GlobalVariables.INTERFONAR = condominio.interfonar;
-                    GlobalVariables.VAGAS_IGNORAR_MOTO = condominio.vagas_ignorar_moto;
+                    Integrador.Controller.SetUpController.CarregarCondominio(db);
                 }
             });
 
