@@ -20,7 +20,7 @@ namespace Security.Tests.Controllers
         /// os nomes, e a tabela de exibição que o monitoramento lê ganha as duas linhas.
         /// </summary>
         [Fact]
-        public void LeiturasGravadas_SaoPaginadasEExibidas()
+        public void LeiturasGravadasSaoPaginadasEExibidas()
         {
             using (var db = new IntegradorDbContext())
             {

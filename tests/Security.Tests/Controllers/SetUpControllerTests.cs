@@ -32,7 +32,7 @@ namespace Security.Tests.Controllers
         /// cartão de um morador do filho não passa a um visitante e o leitor de código de barras o libera.
         /// </summary>
         [Fact]
-        public void ExecutarPrimeirosPassos_CarregaCondominiosVisiveisEServidor()
+        public void ExecutarPrimeirosPassosCarregaCondominiosVisiveisEServidor()
         {
             var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_config.json");
             var conexao = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_connection_string.json");

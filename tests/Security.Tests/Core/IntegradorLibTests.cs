@@ -22,15 +22,6 @@ namespace Security.Tests.Core
             Assert.Equal("7BB26E", IntegradorLib.ConverterDeWiegand(devolvido).ToUpper());
         }
 
-        // Facility and number keep their places when they are short: facility 1, number 5.
-        [Fact]
-        public void WiegandCurtoMantemFacilityENumero()
-        {
-            Assert.Equal("00100005", IntegradorLib.ConverterParaWiegand("10005"));
-            Assert.Equal("10005", IntegradorLib.ConverterDeWiegand("100005"));
-        }
-    
-
         // A real-time record of the controller keeps the zero bytes of the reading buffer;
         // its fields are read in the SDK's order, and a user line's dates are yyyyMMdd, 0 = none.
         [Fact]

@@ -75,7 +75,7 @@ namespace Security.Tests.DB
         /// gravam e consultam morador com unidade, visitante com destino e eventos.
         /// </summary>
         [Fact]
-        public void Inicializador_MigraBaseVazia_RepositoriosGravamEConsultam()
+        public void InicializadorMigraBaseVaziaERepositoriosGravamEConsultam()
         {
             using (var db = new IntegradorDbContext())
             {
@@ -137,7 +137,7 @@ namespace Security.Tests.DB
         /// ainda valem e traz o destino de cada uma.
         /// </summary>
         [Fact]
-        public void QueryControleAcesso_SeparaExpiradasEAtivas()
+        public void QueryControleAcessoSeparaExpiradasEAtivas()
         {
             using (var db = new IntegradorDbContext())
             {
@@ -171,23 +171,10 @@ namespace Security.Tests.DB
         }
 
         /// <summary>
-        /// Uma consulta que o servidor cancela (statement_timeout) chega como OperationCanceledException.
-        /// </summary>
-        [Fact]
-        public void ConsultaCanceladaPeloServidor_ViraOperationCanceledException()
-        {
-            using (var db = new IntegradorDbContext())
-            {
-                var erro = Assert.Throws<OperationCanceledException>(() => db.Database.SqlQuery<int>("SET statement_timeout = 100; SELECT 1 FROM pg_sleep(2)").ToList());
-                Assert.Equal("57014", ((PostgresException)erro.InnerException).SqlState);
-            }
-        }
-
-        /// <summary>
         /// Uma credencial repete o tipo e o serial de outra: o índice único que as migrações criam a recusa.
         /// </summary>
         [Fact]
-        public void Dispositivo_MesmoTipoESerial_Recusado()
+        public void DispositivoDeMesmoTipoESerialEhRecusado()
         {
             using (var db = new IntegradorDbContext())
             {

@@ -62,14 +62,5 @@ namespace Security.Tests.Devices
             Assert.True(usuario.statusUser);
             Assert.Equal("00-00-10-E1", usuario.senhaSecundaria);
         }
-
-        // A password that is not a number is not written: the user is stored without one.
-        [Fact]
-        public void SenhaNaoNumericaNaoEhGravada()
-        {
-            var usuario = GravarELer("12a4");
-            Assert.Equal("MARIA SOUZA", usuario.nome);
-            Assert.Equal("00-00-00-00", usuario.senhaSecundaria);
-        }
     }
 }

@@ -40,7 +40,7 @@ namespace Security.Tests.Forms
         }
 
         [Fact]
-        public void EveryPackUriOfTheCodeAndXamlIsInTheBuiltResources()
+        public void CadaPackUriDoCodigoEDoXamlEstaNosRecursosGerados()
         {
             var raiz = Raiz();
             var usadas = new HashSet<string>();
@@ -72,7 +72,7 @@ namespace Security.Tests.Forms
         }
 
         [Fact]
-        public void TheEventAlertSoundShipsBesideTheExeAsAWav()
+        public void SomDeAlertaDeEventoVaiAoLadoDoExeComoWav()
         {
             var som = Path.Combine(Path.GetDirectoryName(typeof(Integrador.MoradorForm).Assembly.Location), "Resources", "alerta_evento.wav");
             using (var player = new System.Media.SoundPlayer(som))
@@ -92,7 +92,7 @@ namespace Security.Tests.Forms
         [InlineData("NovoVeiculo")]
         [InlineData("ModuloStatus")]
         [InlineData("View/NovaVisita")]
-        public void EachFieldThatSaveValidatesIsBoundWithARuleToItsFormModel(string tela)
+        public void CadaCampoQueOSalvarValidaTemRegraEBindingNoModeloDaTela(string tela)
         {
             var src = Path.Combine(Raiz(), "004_Integrador/src");
             var codigo = File.ReadAllText(Path.Combine(src, tela + ".xaml.cs"));

@@ -11,7 +11,7 @@ namespace Security.Tests.Forms
     public class WSAcessoV3Tests
     {
         [Fact]
-        public void GetDtHoraPostsTheRequestAndReadsTheServerTime()
+        public void GetDtHoraEnviaOPedidoELeAHoraDoServidor()
         {
             var porta = PortaLivre();
             var listener = new HttpListener();

@@ -17,7 +17,7 @@ namespace Security.Tests.Service
     public class TotemCorsTests
     {
         [Fact]
-        public void PreflightOnAnyKioskPathIsAnsweredWithCorsHeaders()
+        public void PreflightEmQualquerCaminhoDoTotemRecebeCabecalhosCors()
         {
             var porta = new Random().Next(30000, 40000);
             var endereco = new Uri($"http://127.0.0.1:{porta}/TotemService/");

@@ -11,7 +11,7 @@ namespace Security.Tests.Service
     public class ZktecoComandosTests
     {
         [Fact]
-        public void GetrequestListsOnlyTheTerminalsUnsentCommandsNewestFirst()
+        public void GetrequestListaSoOsComandosNaoEnviadosDoTerminalMaisNovosPrimeiro()
         {
             var a = new ZkTecoRegistro("SN-A", "1", "127.0.0.1", null);
             var b = new ZkTecoRegistro("SN-B", "2", "127.0.0.1", null);

@@ -23,7 +23,7 @@ namespace Security.Tests.Sync
         /// cadastrado aqui vai ao servidor com a sua foto.
         /// </summary>
         [Fact]
-        public void Sincronizar_BaseVazia_RecebeCondominioETabelas_DepoisEnviaFotoDoMorador()
+        public void SincronizarBaseVaziaRecebeCondominioETabelasEDepoisEnviaFotoDoMorador()
         {
             var urlOriginal = Integrador.GlobalVariables.URL_API;
             var foto = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
