@@ -13,7 +13,8 @@ namespace Security.Tests.Devices
     /// <summary>
     /// A Hikvision face terminal's ISAPI on 127.0.0.1 for the tests: users (UserInfo/SetUp, UserInfo/Search
     /// with paging), cards (CardInfo/Record, refused for an unknown employee), user deletion and the event
-    /// host (Event/notification/httpHosts, kept as the XML sent). Answers
+    /// host (Event/notification/httpHosts, kept as the XML sent) and the answers to its online checks
+    /// (AccessControl/remoteCheck, kept in RemoteChecks). Answers
     /// {"statusCode":1} on success and HTTP 400 with a statusCode/subStatusCode on a refusal.
     /// </summary>
     public sealed class StandInHikvision : IDisposable
@@ -22,6 +23,7 @@ namespace Security.Tests.Devices
         public readonly SortedDictionary<string, JObject> Usuarios = new SortedDictionary<string, JObject>();
         public readonly List<JObject> Cartoes = new List<JObject>();
         public string HostEventos = "<HttpHostNotificationList/>";
+        public readonly List<JObject> RemoteChecks = new List<JObject>();
 
         public StandInHikvision()
         {
@@ -108,6 +110,9 @@ namespace Security.Tests.Devices
                                 ["UserInfo"] = new JArray(pagina)
                             }
                         };
+                    case "PUT /ISAPI/AccessControl/remoteCheck":
+                        RemoteChecks.Add((JObject)dados["RemoteCheck"]);
+                        return Ok();
                     case "PUT /ISAPI/AccessControl/UserInfo/Delete":
                         foreach (var item in dados["UserInfoDelCond"]["EmployeeNoList"])
                         {
