@@ -8,8 +8,9 @@ namespace MiveMex.Support
     /// <summary>
     /// HTTP client of the access controllers' REST API: each command is a POST to
     /// url + ".fcgi", with the session token in the query string. A string body is sent as it is
-    /// (JSON text), any other object is serialized to JSON. An error reply's body is returned
-    /// like any other, so callers read the device's error message.
+    /// (JSON text), any other object is serialized to JSON. An error reply throws a WebException
+    /// whose Message is the device's JSON error body ({"error":"Invalid session","code":...}),
+    /// which the callers read back (TratarExcecaoControlId).
     /// </summary>
     public static class WebJson
     {
@@ -72,8 +73,10 @@ namespace MiveMex.Support
             }
             catch (WebException ex) when (ex.Response != null)
             {
+                string erro;
                 using (ex.Response)
-                    return Ler(ex.Response);
+                    erro = Encoding.UTF8.GetString(Ler(ex.Response));
+                throw new WebException(string.IsNullOrWhiteSpace(erro) ? ex.Message : erro, ex, ex.Status, null);
             }
         }
 

@@ -11,7 +11,9 @@ namespace Security.Tests.Devices
     /// <summary>
     /// A Control iD terminal's HTTP API on 127.0.0.1 for the tests: login gives a session, system_information
     /// the terminal's device id, create_objects keeps the objects it is sent (by object name) and answers with
-    /// their ids, load_objects gives an empty list; every other call gets {}.
+    /// their ids, load_objects gives an empty list; every other call gets {}. A call with a session other
+    /// than the last login's is answered 401 "Invalid session"; creating or modifying the object named in
+    /// Recusado is answered 400.
     /// </summary>
     public sealed class StandInControlId : IDisposable
     {
@@ -19,6 +21,9 @@ namespace Security.Tests.Devices
         public readonly Dictionary<string, List<string>> Objetos = new Dictionary<string, List<string>>();
 
         private readonly string deviceId;
+        private volatile string sessao;
+        public int Logins;
+        public volatile string Recusado;
 
         public StandInControlId(string deviceId)
         {
@@ -45,9 +50,22 @@ namespace Security.Tests.Devices
                 using (var leitor = new StreamReader(contexto.Request.InputStream))
                     corpo = leitor.ReadToEnd();
                 string resposta = "{}";
-                if (contexto.Request.Url.AbsolutePath == "/login.fcgi")
+                string caminho = contexto.Request.Url.AbsolutePath;
+                string sessaoPedido = contexto.Request.QueryString["session"];
+                if (caminho == "/login.fcgi")
                 {
-                    resposta = "{\"session\":\"sessao1\"}";
+                    sessao = "sessao" + System.Threading.Interlocked.Increment(ref Logins);
+                    resposta = "{\"session\":\"" + sessao + "\"}";
+                }
+                else if (sessaoPedido != null && sessaoPedido != sessao)
+                {
+                    contexto.Response.StatusCode = 401;
+                    resposta = "{\"error\":\"Invalid session\",\"code\":1}";
+                }
+                else if ((caminho == "/create_objects.fcgi" || caminho == "/modify_objects.fcgi") && Recusado != null && (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] == Recusado)
+                {
+                    contexto.Response.StatusCode = 400;
+                    resposta = "{\"error\":\"Constraint failed\",\"code\":2}";
                 }
                 else if (contexto.Request.Url.AbsolutePath == "/system_information.fcgi")
                 {
@@ -73,6 +91,12 @@ namespace Security.Tests.Devices
                 contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 contexto.Response.Close();
             }
+        }
+
+        // The terminal forgets the last login's session, as after a restart.
+        public void ExpirarSessao()
+        {
+            sessao = "expirada";
         }
 
         public void Dispose()

@@ -53,10 +53,15 @@ namespace Security.Tests.Service
         {
             using (var db = new IntegradorDbContext())
             {
-                db.ReceptorSaida.RemoveRange(db.ReceptorSaida.Where(x => x.receptor.modulo_id == MODULO));
-                db.Receptor.RemoveRange(db.Receptor.Where(x => x.modulo_id == MODULO));
-                db.Modulo.RemoveRange(db.Modulo.Where(x => x.modulo == MODULO));
-                db.SaveChanges();
+                // The module stays (its status history refers to it): a later test points it at its own terminal.
+                var existente = db.Modulo.FirstOrDefault(x => x.modulo == MODULO);
+                if (existente != null)
+                {
+                    existente.porta = porta;
+                    existente.identificador_equipamento = identificador;
+                    db.SaveChanges();
+                    return;
+                }
                 db.Modulo.Add(new Modulo { modulo = MODULO, condominio_id = 1, nome = "Facial", ip = "127.0.0.1", porta = porta, modulo_tipo_id = (int)MiveMex.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID, modelo = (int)ControlIdModelo.IDFACE, identificador_equipamento = identificador, servidor_ip = "127.0.0.1", servidor_porta = 2845, ativo = true });
                 db.Receptor.Add(new Receptor { receptor = 90, modulo_id = MODULO, receptor_numero = 1, receptor_tipo = "FC", nome = "Facial", ativo = true });
                 db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 900, receptor_id = 90, numero = 1, nome = "Portão", direcao = "E", identificador = "porta-1", ativo = true });
@@ -96,38 +101,47 @@ namespace Security.Tests.Service
                 return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(corpo);
         }
 
+        private static void Conectar(StandInControlId terminal, string identificador)
+        {
+            Modulo(terminal.Port, identificador);
+            var controladora = new ControladoraControlId("127.0.0.1", terminal.Port.ToString(), false, MODULO, "127.0.0.1", 2845, "admin", "admin", ControlIdModelo.IDFACE);
+            var controller = new ControlIdController(controladora);
+            IntegradorGlobal.listControladoraControlId = new List<ControladoraControlId> { controladora };
+            IntegradorGlobal.listControlIdController = new List<ControlIdController> { controller };
+            controller.Conectar();
+        }
+
+        // A resident's card, its user on the module and its pending write, as a registration leaves them.
+        private static int CartaoDeMorador(int numero, string nome, string userid, string serial)
+        {
+            int dispositivoIdLocal;
+            using (var db = new IntegradorDbContext())
+            {
+                var pessoa = new Pessoa { condominio_id = 1, nome = nome, ativo = true, dt_insert = DateTime.Now };
+                db.Pessoa.Add(pessoa);
+                db.SaveChanges();
+                var morador = new Morador { morador = numero, condominio_id = 1, pessoa_id_local = pessoa.id_local, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
+                db.Morador.Add(morador);
+                db.SaveChanges();
+                db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, modulo_id = MODULO, userid = userid, dt_insert = DateTime.Now });
+                var cartao = new Dispositivo { condominio_id = 1, tipo_id = (int)TipoDispositivo.CARTAO, serial = serial, identificador = nome.ToUpper(), morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
+                db.Dispositivo.Add(cartao);
+                db.SaveChanges();
+                dispositivoIdLocal = cartao.id_local;
+            }
+            DispositivoController.GerenciarDispositivoModulo(dispositivoIdLocal, false, null, new List<int> { MODULO });
+            return dispositivoIdLocal;
+        }
+
         // A resident's card written by DispositivoController to the Control iD terminal (a user and a card of
         // that user) is the card the service finds when the terminal, in online mode, asks about it.
         [Fact]
         public void CartaoGravadoNoControlIdEhEncontradoPeloServico()
         {
-            int dispositivoIdLocal;
             using (var terminal = new StandInControlId("777"))
             {
-                Modulo(terminal.Port, "777");
-                var controladora = new ControladoraControlId("127.0.0.1", terminal.Port.ToString(), false, MODULO, "127.0.0.1", 2845, "admin", "admin", ControlIdModelo.IDFACE);
-                var controller = new ControlIdController(controladora);
-                IntegradorGlobal.listControladoraControlId = new List<ControladoraControlId> { controladora };
-                IntegradorGlobal.listControlIdController = new List<ControlIdController> { controller };
-                controller.Conectar();
-
-                using (var db = new IntegradorDbContext())
-                {
-                    var pessoa = new Pessoa { condominio_id = 1, nome = "Maria Souza", ativo = true, dt_insert = DateTime.Now };
-                    db.Pessoa.Add(pessoa);
-                    db.SaveChanges();
-                    var morador = new Morador { morador = 1, condominio_id = 1, pessoa_id_local = pessoa.id_local, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
-                    db.Morador.Add(morador);
-                    db.SaveChanges();
-                    db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, modulo_id = MODULO, userid = "5000001", dt_insert = DateTime.Now });
-                    var cartao = new Dispositivo { condominio_id = 1, tipo_id = (int)TipoDispositivo.CARTAO, serial = "12345678", identificador = "MARIA SOUZA", morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
-                    db.Dispositivo.Add(cartao);
-                    db.SaveChanges();
-                    dispositivoIdLocal = cartao.id_local;
-                }
-                DispositivoController.GerenciarDispositivoModulo(dispositivoIdLocal, false, null, new List<int> { MODULO });
-
-                DispositivoController.EscreverDispositivos(dispositivoIdLocal);
+                Conectar(terminal, "777");
+                DispositivoController.EscreverDispositivos(CartaoDeMorador(1, "Maria Souza", "5000001", "12345678"));
 
                 Assert.Contains("\"value\":12345678", Assert.Single(terminal.Objetos["cards"]));
                 Assert.Contains("\"user_id\":5000001", terminal.Objetos["cards"][0]);
@@ -145,6 +159,44 @@ namespace Security.Tests.Service
             // 3 is the device's "not identified"; a card that is found is answered by its holder's name
             Assert.NotEqual(3, resposta.result.@event);
             Assert.Equal("MARIA SOUZA", resposta.result.user_name);
+        }
+
+        // A card write that the terminal refuses (an HTTP error carrying its JSON error) stays pending, not
+        // counted as saved.
+        [Fact]
+        public void EscritaRecusadaPeloTerminalNaoContaComoGravada()
+        {
+            using (var terminal = new StandInControlId("779"))
+            {
+                Conectar(terminal, "779");
+                terminal.Recusado = "cards";
+                int dispositivoIdLocal = CartaoDeMorador(2, "Ana Lima", "5000002", "23456789");
+
+                DispositivoController.EscreverDispositivos(dispositivoIdLocal);
+
+                using (var db = new IntegradorDbContext())
+                {
+                    var entrada = db.DispositivoModulo.AsNoTracking().Single(x => x.dispositivo_id_local == dispositivoIdLocal && x.modulo_id == MODULO);
+                    Assert.Equal((false, (int)DispositivoModuloStatus.PENDENTE), (entrada.salvo_modulo, entrada.status));
+                }
+            }
+        }
+
+        // A terminal that lost the session answers "Invalid session": the controller logs in again and the card
+        // goes out on the new session.
+        [Fact]
+        public void SessaoInvalidaFazNovoLoginEACredencialEhGravada()
+        {
+            using (var terminal = new StandInControlId("780"))
+            {
+                Conectar(terminal, "780");
+                terminal.ExpirarSessao();
+
+                DispositivoController.EscreverDispositivos(CartaoDeMorador(3, "Rui Costa", "5000003", "34567890"));
+
+                Assert.True(terminal.Logins >= 2, "no new login after Invalid session");
+                Assert.Contains("\"value\":34567890", Assert.Single(terminal.Objetos["cards"]));
+            }
         }
 
         // A Bravas event of a released passage at a Control iD facial reader's output is recorded as an event
