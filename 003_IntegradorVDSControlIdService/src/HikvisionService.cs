@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.ServiceModel.Web;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -41,6 +42,15 @@ namespace IntegradorVDSControlIdService
             try
             {
                 string corpo = Encoding.UTF8.GetString(RequestHelper.ReadToEnd(stream));
+                // Multipart (event and picture): only the JSON part, so that braces in the JPEG after it
+                // don't count.
+                string contentType = WebOperationContext.Current?.IncomingRequest.ContentType ?? "";
+                int limite = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
+                if (limite >= 0)
+                {
+                    corpo = corpo.Split(new[] { "--" + contentType.Substring(limite + 9).Split(';')[0].Trim().Trim('"') }, StringSplitOptions.None)
+                        .FirstOrDefault(x => x.IndexOf("application/json", StringComparison.OrdinalIgnoreCase) >= 0) ?? corpo;
+                }
                 int inicio = corpo.IndexOf('{'), fim = corpo.LastIndexOf('}');
                 if (inicio < 0 || fim < inicio)
                 {

@@ -1,13 +1,19 @@
 using System;
+using System.IO.Pipes;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
+using Integrador.Connectivity;
 using IntegradorVDSControlIdService;
 using MiveMex.DB;
+using MiveMex.NamedPipeModels;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Security.Tests.Service
@@ -21,19 +27,28 @@ namespace Security.Tests.Service
     [Collection("Banco de dados")]
     public class HikvisionServiceHostTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        [Fact]
-        public void EventosJsonEXmlChegamAosTratadores()
+        public HikvisionServiceHostTests()
         {
             using (var db = new IntegradorDbContext())
             {
-                db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo((int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL, "Hikvision", null));
+                if (!db.ModuloTipo.Any(x => x.modulo_tipo == (int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL))
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo((int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL, "Hikvision", null));
                 db.SaveChanges();
             }
+        }
+
+        private static WebHttpBinding Binding()
+        {
             var config = XDocument.Load(typeof(HikvisionService).Assembly.Location + ".config");
             var nome = (string)config.Descendants("service").Single(s => (string)s.Attribute("name") == typeof(HikvisionService).FullName).Element("endpoint").Attribute("bindingConfiguration");
             var mapper = (string)config.Descendants("binding").Single(b => (string)b.Attribute("name") == nome).Attribute("contentTypeMapper");
-            var binding = new WebHttpBinding { ContentTypeMapper = (WebContentTypeMapper)Activator.CreateInstance(Type.GetType(mapper, true)) };
+            return new WebHttpBinding { ContentTypeMapper = (WebContentTypeMapper)Activator.CreateInstance(Type.GetType(mapper, true)) };
+        }
 
+        [Fact]
+        public void EventosJsonEXmlChegamAosTratadores()
+        {
+            var binding = Binding();
             HostNoMono.Rodar(() =>
             {
                 var porta = new Random().Next(40000, 50000);
@@ -54,6 +69,71 @@ namespace Security.Tests.Service
             {
                 Assert.True(db.Log.Any(l => l.descricao.StartsWith("Recebido evento de terminal Hikvision")));
                 Assert.True(db.Log.Any(l => l.descricao.StartsWith("Recebida placa de câmera Hikvision")));
+            }
+        }
+
+        // A terminal in online validation posts the event as multipart, the JSON and then the picture (whose
+        // bytes hold braces): the service asks the desktop over the pipe for the answer to the terminal and
+        // records the event.
+        [Fact]
+        public void EventoMultipartComFotoEhGravadoEPedeAResposta()
+        {
+            using (var db = new IntegradorDbContext())
+            {
+                db.Modulo.Add(new MiveMex.DB.Model.Modulo { modulo = 31, condominio_id = 1, nome = "Facial Hikvision", ip = "127.0.0.1", porta = 80, modulo_tipo_id = (int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL, validacao_online = true, ativo = true });
+                db.Receptor.Add(new MiveMex.DB.Model.Receptor { receptor = 310, modulo_id = 31, receptor_numero = 1, receptor_tipo = "FC", nome = "Facial", ativo = true });
+                db.ReceptorSaida.Add(new MiveMex.DB.Model.ReceptorSaida { receptor_saida = 3100, receptor_id = 310, numero = 1, nome = "Portão", direcao = "E", ativo = true });
+                db.DispositivoTipo.Add(new MiveMex.DB.Model.DispositivoTipo { dispositivo_tipo = (int)MiveMex.Enumeration.TipoDispositivo.CARTAO });
+                db.Dispositivo.Add(new MiveMex.DB.Model.Dispositivo { condominio_id = 1, tipo_id = (int)MiveMex.Enumeration.TipoDispositivo.CARTAO, serial = "99887766", ativo = true, dt_insert = DateTime.Now });
+                db.SaveChanges();
+            }
+            var binding = Binding();
+            Mensagem pedido = null;
+            try
+            {
+                HostNoMono.Rodar(() =>
+                {
+                    var endereco = new Uri($"http://127.0.0.1:{new Random().Next(40000, 50000)}/HikvisionService/");
+                    using (var host = new ServiceHost(typeof(HikvisionService), endereco))
+                    using (var integrador = new NamedPipeServerStream("IntegradorPipeComunicacao", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                    using (var cliente = new HttpClient())
+                    {
+                        host.AddServiceEndpoint(typeof(IHikvisionService), binding, "").Behaviors.Add(new WebHttpBehavior());
+                        host.Open();
+                        var atendimento = Task.Run(() =>
+                        {
+                            integrador.WaitForConnection();
+                            var ss = new StreamString(integrador);
+                            ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
+                            return JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
+                        });
+                        var foto = new ByteArrayContent(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0x7B, 0x00, 0x7D, 0xC3, 0x7D, 0xFF, 0xD9 });
+                        foto.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
+                        var corpo = new MultipartFormDataContent
+                        {
+                            { new StringContent("{\"dateTime\":\"2026-03-02T08:00:00-03:00\",\"AccessControllerEvent\":{\"cardNo\":\"99887766\",\"subEventType\":1,\"remoteCheck\":true,\"serialNo\":12}}", Encoding.UTF8, "application/json"), "AccessControllerEvent" },
+                            { foto, "Picture", "Picture.jpg" }
+                        };
+                        cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), corpo).Wait();
+                        Assert.True(atendimento.Wait(30000), "the service asked the desktop nothing");
+                        pedido = atendimento.Result;
+                    }
+                });
+
+                Assert.Equal("LiberarAcessoOnlineHikvision", pedido.tipo);
+                var liberacao = JsonConvert.DeserializeObject<LiberacaoAcessoOnlineHikvision>(pedido.parametro.ToString());
+                Assert.Equal((31, 12, "99887766"), (liberacao.ModuloId, liberacao.Serial, liberacao.Identificador));
+                using (var db = new IntegradorDbContext())
+                    Assert.True(db.Evento.Any(x => x.modulo == 31 && x.serial == "99887766" && x.receptor_saida_id == 3100));
+            }
+            finally
+            {
+                // the event of an unknown terminal (the other test) comes from this same address
+                using (var db = new IntegradorDbContext())
+                {
+                    db.Modulo.Single(x => x.modulo == 31).ativo = false;
+                    db.SaveChanges();
+                }
             }
         }
     }
