@@ -27,6 +27,7 @@ namespace MiveMex.Controls
 
         private TipoDispositivo? tipoDispositivo;
         private bool carregando;
+        private string serialWiegand, cartaoNumero;
 
         public event SelectedTipoDispositivoChanged SelectedTipoDispositivoChanged;
         public event Imprimir Imprimir;
@@ -41,8 +42,17 @@ namespace MiveMex.Controls
             set { cbTipoDispositivo.Enabled = !value; }
         }
         public string Serial { get; set; }
-        public string SerialWiegand { get; set; }
-        public string CartaoNumero { get; set; }
+        // A value given stands; otherwise converted from the number entered (Converter).
+        public string SerialWiegand
+        {
+            get { return serialWiegand ?? Converter(Integrador.Utility.Dispositivo.GetSerialWiegand); }
+            set { serialWiegand = value; }
+        }
+        public string CartaoNumero
+        {
+            get { return cartaoNumero ?? Converter(Integrador.Utility.Dispositivo.GetCartaoNumero); }
+            set { cartaoNumero = value; }
+        }
         public string Placa { get; set; }
         public EquipamentoFabricante? EquipamentoFabricante { get; set; }
         public EquipamentoFabricante? CadastradoraFabricante { get; set; }
@@ -138,6 +148,25 @@ namespace MiveMex.Controls
             btImprimir.Visible = tipoDispositivo == Enumeration.TipoDispositivo.QR_CODE;
             if (tipoDispositivo == Enumeration.TipoDispositivo.PLACA && Placa != null)
                 SerialExibicao = Serial = Placa;
+        }
+
+        /// <summary>
+        /// Converts the number as entered the way the WPF registration does (Integrador.Utility.Dispositivo),
+        /// by the group's makers and the entry method; null without both makers, for a QR code, or for a
+        /// number that the conversion doesn't take (a plate).
+        /// </summary>
+        private string Converter(Func<TipoDispositivo, string, EquipamentoFabricante, EquipamentoFabricante, MetodoEntradaDispositivo?, string> conversao)
+        {
+            if (tipoDispositivo == null || tipoDispositivo == Enumeration.TipoDispositivo.QR_CODE || EquipamentoFabricante == null || CadastradoraFabricante == null || string.IsNullOrWhiteSpace(SerialExibicao))
+                return null;
+            try
+            {
+                return conversao(tipoDispositivo.Value, SerialExibicao, EquipamentoFabricante.Value, CadastradoraFabricante.Value, MetodoEntrada);
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException)
+            {
+                return null;
+            }
         }
 
         private void BtImprimir_Click(object sender, EventArgs e)
