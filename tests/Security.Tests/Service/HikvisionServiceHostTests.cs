@@ -100,15 +100,23 @@ namespace Security.Tests.Service
                     {
                         host.AddServiceEndpoint(typeof(IHikvisionService), binding, "").Behaviors.Add(new WebHttpBehavior());
                         host.Open();
+                        // other parts of the service left running by other tests also use the pipe
                         var atendimento = Task.Run(() =>
                         {
-                            integrador.WaitForConnection();
-                            var ss = new StreamString(integrador);
-                            ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
-                            return JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
+                            while (true)
+                            {
+                                integrador.WaitForConnection();
+                                var ss = new StreamString(integrador);
+                                ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
+                                var mensagem = JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
+                                integrador.Disconnect();
+                                if (mensagem?.tipo == "LiberarAcessoOnlineHikvision")
+                                    return mensagem;
+                            }
                         });
                         var foto = new ByteArrayContent(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0x7B, 0x00, 0x7D, 0xC3, 0x7D, 0xFF, 0xD9 });
                         foto.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
+                        // an event of months ago: the later notices to the desktop (CallNamedPipes) stay out of other tests' pipes
                         var corpo = new MultipartFormDataContent
                         {
                             { new StringContent("{\"dateTime\":\"2026-03-02T08:00:00-03:00\",\"AccessControllerEvent\":{\"cardNo\":\"99887766\",\"subEventType\":1,\"remoteCheck\":true,\"serialNo\":12}}", Encoding.UTF8, "application/json"), "AccessControllerEvent" },
@@ -120,7 +128,6 @@ namespace Security.Tests.Service
                     }
                 });
 
-                Assert.Equal("LiberarAcessoOnlineHikvision", pedido.tipo);
                 var liberacao = JsonConvert.DeserializeObject<LiberacaoAcessoOnlineHikvision>(pedido.parametro.ToString());
                 Assert.Equal((31, 12, "99887766"), (liberacao.ModuloId, liberacao.Serial, liberacao.Identificador));
                 using (var db = new IntegradorDbContext())
