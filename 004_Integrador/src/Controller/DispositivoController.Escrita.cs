@@ -3,6 +3,7 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.DB.Repository;
 using MiveMex.Enumeration;
+using MiveMex.Model.Modulo;
 using MiveMex.Support;
 using System;
 using System.Collections.Generic;
@@ -19,7 +20,7 @@ namespace Integrador.Controller
         /// <summary>
         /// Module types whose credentials are written by this class, each by its own writer.
         /// </summary>
-        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 101, 102, 110, 130, 140, 141, 160, 180, 204 };
+        private static readonly int[] TIPOS_MODULO_ESCRITA = { 1, 10, 40, 100, 101, 102, 110, 130, 140, 141, 160, 180, 204 };
 
         /// <summary>
         /// Module types whose credentials the service writes (ZKTeco terminals, Alphadigi cameras).
@@ -84,6 +85,11 @@ namespace Integrador.Controller
                                 case 40:
                                     if (GlobalVariables.ControlIdAtiva())
                                         EscreverDispositivosControlId(listDispositivoEscrita, modulo.modulo, sincronizar);
+                                    break;
+                                case 100:
+                                    // The controller keeps cards.
+                                    if (GlobalVariables.IntelbrasControladoraAtiva())
+                                        EscreverDispositivosIntelbrasControladora(listDispositivoEscrita.Where(x => x.dispositivo.tipo_id == (int)TipoDispositivo.CARTAO || x.dispositivo.tipo_id == (int)TipoDispositivo.TAG_PASSIVA).ToList(), modulo.modulo, sincronizar);
                                     break;
                                 case 101:
                                     // The panel keeps passwords and cards (as tags).
@@ -246,6 +252,39 @@ namespace Integrador.Controller
         }
 
         /// <summary>
+        /// The loop of the per-type writers below: each entry goes to escrever with one context and its repository.
+        /// An exception is logged against the module and records the entry as failed; depois runs after each entry,
+        /// then, with sincronizar, the entry goes to the web. escrever answers false to stop (module not connected).
+        /// </summary>
+        private static void EscreverEntradas(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar, IModulo modulo,
+            Func<IntegradorDbContext, DispositivoModuloRepository, DispositivoEscrita, bool> escrever, Action<DispositivoEscrita> depois = null)
+        {
+            using (var db = new IntegradorDbContext())
+            {
+                var repositorio = new DispositivoModuloRepository(db);
+                foreach (var escrita in listaDispositivosEscrita)
+                {
+                    try
+                    {
+                        if (!escrever(db, repositorio, escrita))
+                            return;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(modulo, LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
+                        repositorio.AtualizarDispositivoModulo(escrita.dispMod.dispositivo_id_local, moduloId, escrita.dispMod.ultima_operacao, false);
+                    }
+                    finally
+                    {
+                        depois?.Invoke(escrita);
+                        if (sincronizar)
+                            SincronizarDispositivoModuloComWeb(escrita.dispMod, moduloId);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Writes the entries to the module's MIP 1000. The panel keeps one user per person (its id on the panel is
         /// the userid of the person's MoradorModulo for the module) holding the password, and each card as a tag of
         /// that user. The controller records the panel's answer on the entry, with the panel's id of the user or tag.
@@ -256,106 +295,83 @@ namespace Integrador.Controller
             if (mip == null)
                 return;
 
-            using (var db = new IntegradorDbContext())
+            EscreverEntradas(listaDispositivosEscrita, moduloId, sincronizar, mip.GetMip1000(), (db, repositorio, escrita) =>
             {
-                var repositorio = new DispositivoModuloRepository(db);
-                foreach (var escrita in listaDispositivosEscrita)
+                var dispositivo = escrita.dispositivo;
+                var dispMod = escrita.dispMod;
+                // Operations on the MIP take turns with the audit's.
+                mip.AddOperacaoNaFila(dispositivo.id_local);
+                if (!mip.Conectado)
                 {
-                    var dispositivo = escrita.dispositivo;
-                    var dispMod = escrita.dispMod;
-                    // Operations on the MIP take turns with the audit's.
-                    mip.AddOperacaoNaFila(dispositivo.id_local);
-                    try
-                    {
-                        if (!mip.Conectado)
-                        {
-                            LogManager.Add(mip.GetMip1000(), LogTipo.ALERTA, "Não foi possível executar escrita de dispositivos pois o modulo não estava conectado!");
-                            return;
-                        }
-                        mip.ObterPermissaoParaOperar(dispositivo.id_local);
-
-                        bool senha = dispositivo.tipo_id == (int)TipoDispositivo.SENHA;
-                        var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
-                        string nome = dispositivo.identificador ?? "", bloco = unidade?.bloco?.nome ?? "", apto = unidade?.nome ?? "";
-                        // read again: an earlier entry of the same person may have just given it a user
-                        int? usuarioMip = int.TryParse(GetMoradorModulo(db, dispositivo, moduloId)?.userid, out int id) ? id : (int?)null;
-                        var wait = NovoWaitMip1000();
-
-                        if (dispMod.ultima_operacao == "D")
-                        {
-                            if (dispMod.equipamento_dispositivo_id == null)
-                            {
-                                // never reached the panel: nothing to delete
-                                repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", true);
-                                continue;
-                            }
-                            if (senha)
-                            {
-                                // the password leaves the user, who stays on the panel with the person's tags
-                                mip.ManutenirUsuarioAlterar(FlagMip1000.ALTERAR_RECURSO, dispMod.equipamento_dispositivo_id.Value, nome, bloco, apto, 0, 0, ref wait, "", 0);
-                                bool respondeu = wait.Wait();
-                                repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", respondeu);
-                                continue;
-                            }
-                            mip.ManutenirTagExcluir(dispMod.equipamento_dispositivo_id.Value, ref wait, dispositivo.id_local);
-                        }
-                        else if (usuarioMip == null || senha)
-                        {
-                            // A person with no user on the panel gets one (holding the password when that is the credential).
-                            if (usuarioMip == null)
-                            {
-                                SincronizarMip1000(mip);
-                                mip.idUsuarioMip = 0;
-                                mip.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, nome, bloco, apto, 0, 0, ref wait, senha ? dispositivo.senha : "", senha ? dispositivo.id_local : 0);
-                                if (!wait.Wait() || mip.idUsuarioMip == 0)
-                                {
-                                    if (!senha)
-                                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false, null, "Não foi possível cadastrar o usuário no MIP 1000");
-                                    continue;
-                                }
-                                usuarioMip = mip.idUsuarioMip;
-                                db.MoradorModulo.Add(new MoradorModulo(null, dispositivo.condominio_id, dispositivo.morador_id, dispositivo.morador_id_local, dispositivo.visitante_id, dispositivo.visitante_id_local,
-                                    usuarioMip.ToString(), DateTime.Now, DateTime.Now, false, null, moduloId, db.Modulo.Where(x => x.modulo == moduloId).Select(x => (int?)x.id_local).FirstOrDefault(),
-                                    dispositivo.autorizacao_acesso_id, dispositivo.autorizacao_acesso_id_local));
-                                db.SaveChanges();
-                                if (senha)
-                                    continue;
-                                wait = NovoWaitMip1000();
-                            }
-                            else
-                            {
-                                mip.ManutenirUsuarioAlterar(FlagMip1000.ALTERAR_RECURSO, usuarioMip.Value, nome, bloco, apto, 0, 0, ref wait, dispositivo.senha, dispositivo.id_local);
-                            }
-                        }
-                        if (!senha && dispMod.ultima_operacao != "D")
-                        {
-                            // a new tag takes the id after the panel's tag count
-                            bool incluir = dispMod.equipamento_dispositivo_id == null;
-                            if (incluir)
-                                SincronizarMip1000(mip);
-                            mip.ManutenirTagAlterar(incluir ? FlagMip1000.INCLUIR_RECURSO : FlagMip1000.ALTERAR_RECURSO, dispMod.equipamento_dispositivo_id ?? 0, usuarioMip.Value, dispositivo.serial, dispositivo.id_local, ref wait);
-                        }
-                        if (!wait.Wait())
-                        {
-                            repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false, null, "Sem resposta do MIP 1000");
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.Add(mip.GetMip1000(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
-                    }
-                    finally
-                    {
-                        mip.RemoverOperacaoDaFila(dispositivo.id_local);
-                        if (sincronizar)
-                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
-                    }
+                    LogManager.Add(mip.GetMip1000(), LogTipo.ALERTA, "Não foi possível executar escrita de dispositivos pois o modulo não estava conectado!");
+                    return false;
                 }
-            }
+                mip.ObterPermissaoParaOperar(dispositivo.id_local);
+
+                bool senha = dispositivo.tipo_id == (int)TipoDispositivo.SENHA;
+                var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
+                string nome = dispositivo.identificador ?? "", bloco = unidade?.bloco?.nome ?? "", apto = unidade?.nome ?? "";
+                // read again: an earlier entry of the same person may have just given it a user
+                int? usuarioMip = int.TryParse(GetMoradorModulo(db, dispositivo, moduloId)?.userid, out int id) ? id : (int?)null;
+                var wait = NovoWaitManager();
+
+                if (dispMod.ultima_operacao == "D")
+                {
+                    if (dispMod.equipamento_dispositivo_id == null)
+                    {
+                        // never reached the panel: nothing to delete
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", true);
+                        return true;
+                    }
+                    if (senha)
+                    {
+                        // the password leaves the user, who stays on the panel with the person's tags
+                        mip.ManutenirUsuarioAlterar(FlagMip1000.ALTERAR_RECURSO, dispMod.equipamento_dispositivo_id.Value, nome, bloco, apto, 0, 0, ref wait, "", 0);
+                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", wait.Wait());
+                        return true;
+                    }
+                    mip.ManutenirTagExcluir(dispMod.equipamento_dispositivo_id.Value, ref wait, dispositivo.id_local);
+                }
+                else if (usuarioMip == null)
+                {
+                    // A person with no user on the panel gets one (holding the password when that is the credential).
+                    SincronizarMip1000(mip);
+                    mip.idUsuarioMip = 0;
+                    mip.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, nome, bloco, apto, 0, 0, ref wait, senha ? dispositivo.senha : "", senha ? dispositivo.id_local : 0);
+                    if (!wait.Wait() || mip.idUsuarioMip == 0)
+                    {
+                        if (!senha)
+                            repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false, null, "Não foi possível cadastrar o usuário no MIP 1000");
+                        return true;
+                    }
+                    usuarioMip = mip.idUsuarioMip;
+                    db.MoradorModulo.Add(new MoradorModulo(null, dispositivo.condominio_id, dispositivo.morador_id, dispositivo.morador_id_local, dispositivo.visitante_id, dispositivo.visitante_id_local,
+                        usuarioMip.ToString(), DateTime.Now, DateTime.Now, false, null, moduloId, db.Modulo.Where(x => x.modulo == moduloId).Select(x => (int?)x.id_local).FirstOrDefault(),
+                        dispositivo.autorizacao_acesso_id, dispositivo.autorizacao_acesso_id_local));
+                    db.SaveChanges();
+                    if (senha)
+                        return true;
+                    wait = NovoWaitManager();
+                }
+                else if (senha)
+                {
+                    mip.ManutenirUsuarioAlterar(FlagMip1000.ALTERAR_RECURSO, usuarioMip.Value, nome, bloco, apto, 0, 0, ref wait, dispositivo.senha, dispositivo.id_local);
+                }
+                if (!senha && dispMod.ultima_operacao != "D")
+                {
+                    // a new tag takes the id after the panel's tag count
+                    bool incluir = dispMod.equipamento_dispositivo_id == null;
+                    if (incluir)
+                        SincronizarMip1000(mip);
+                    mip.ManutenirTagAlterar(incluir ? FlagMip1000.INCLUIR_RECURSO : FlagMip1000.ALTERAR_RECURSO, dispMod.equipamento_dispositivo_id ?? 0, usuarioMip.Value, dispositivo.serial, dispositivo.id_local, ref wait);
+                }
+                if (!wait.Wait())
+                    repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false, null, "Sem resposta do MIP 1000");
+                return true;
+            }, escrita => mip.RemoverOperacaoDaFila(escrita.dispositivo.id_local));
         }
 
-        private static WaitManager NovoWaitMip1000()
+        private static WaitManager NovoWaitManager()
         {
             var handle = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset);
             return new WaitManager(ref handle, GlobalVariables.TEMPO_TIMEOUT_COMANDOS);
@@ -366,7 +382,7 @@ namespace Integrador.Controller
         /// </summary>
         private static void SincronizarMip1000(MiveMex.Controller.Intelbras.IntelbrasMip1000Controller mip)
         {
-            var wait = NovoWaitMip1000();
+            var wait = NovoWaitManager();
             mip.VerificarSincronismo(ref wait);
             wait.Wait();
         }
@@ -382,56 +398,48 @@ namespace Integrador.Controller
             if (ct3000 == null)
                 return;
 
-            using (var db = new IntegradorDbContext())
+            EscreverEntradas(listaDispositivosEscrita, moduloId, sincronizar, ct3000.GetIntelbrasCt3000(), (db, repositorio, escrita) =>
             {
-                var repositorio = new DispositivoModuloRepository(db);
-                foreach (var escrita in listaDispositivosEscrita)
+                var dispositivo = escrita.dispositivo;
+                var dispMod = escrita.dispMod;
+                if (!ct3000.IsConnected())
                 {
-                    var dispositivo = escrita.dispositivo;
-                    var dispMod = escrita.dispMod;
-                    try
+                    LogManager.Add(ct3000.GetIntelbrasCt3000(), LogTipo.ALERTA, "Não foi possível executar escrita de dispositivos pois o modulo não estava conectado!");
+                    return false;
+                }
+                if (escrita.dispositivoControlId == null)
+                {
+                    MarcarErroMoradorModuloInexistente(db, escrita);
+                    return true;
+                }
+                string userId = escrita.dispositivoControlId.userid;
+                bool biometria = dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA;
+                bool sucesso;
+                if (dispMod.ultima_operacao == "D")
+                {
+                    sucesso = biometria ? ct3000.DeletarBiometria(userId) : ct3000.ExcluirCartao(dispositivo.serial);
+                }
+                else
+                {
+                    sucesso = ct3000.InserirAlterarUsuario(dispositivo.identificador, userId, dispMod.ultima_operacao == "I", dispositivo.id_local, dispositivo.dt_inicio, dispositivo.dt_fim);
+                    if (sucesso)
                     {
-                        if (!ct3000.IsConnected())
-                        {
-                            LogManager.Add(ct3000.GetIntelbrasCt3000(), LogTipo.ALERTA, "Não foi possível executar escrita de dispositivos pois o modulo não estava conectado!");
-                            return;
-                        }
-                        if (escrita.dispositivoControlId == null)
-                        {
-                            MarcarErroMoradorModuloInexistente(db, escrita);
-                            continue;
-                        }
-                        string userId = escrita.dispositivoControlId.userid;
-                        bool biometria = dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA;
-                        bool sucesso;
-                        if (dispMod.ultima_operacao == "D")
-                        {
-                            sucesso = biometria ? ct3000.DeletarBiometria(userId) : ct3000.ExcluirCartao(dispositivo.serial);
-                        }
-                        else
-                        {
-                            sucesso = ct3000.InserirAlterarUsuario(dispositivo.identificador, userId, dispMod.ultima_operacao == "I", dispositivo.id_local, dispositivo.dt_inicio, dispositivo.dt_fim);
-                            if (sucesso)
-                            {
-                                sucesso = biometria
-                                    ? ct3000.EscreverBiometria(userId, new[] { dispositivo.fingerprint1, dispositivo.fingerprint2 }.Where(x => x != null).ToList())
-                                    : ct3000.EscreverCartao(dispositivo.serial, userId);
-                            }
-                        }
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, sucesso);
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.Add(ct3000.GetIntelbrasCt3000(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
-                    }
-                    finally
-                    {
-                        if (sincronizar)
-                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
+                        sucesso = biometria
+                            ? ct3000.EscreverBiometria(userId, new[] { dispositivo.fingerprint1, dispositivo.fingerprint2 }.Where(x => x != null).ToList())
+                            : ct3000.EscreverCartao(dispositivo.serial, userId);
                     }
                 }
-            }
+                repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, sucesso);
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// The numbers of the module's outputs that let the credential's group through.
+        /// </summary>
+        private static int[] GetNumerosSaidas(List<ModuloEscrita> saidas, Dispositivo dispositivo)
+        {
+            return saidas.Where(x => x.recSaiGrupo.grupo_id == dispositivo.grupo_id).Select(x => x.recSai.numero).Distinct().ToArray();
         }
 
         /// <summary>
@@ -443,39 +451,21 @@ namespace Integrador.Controller
         {
             var forAcesso = GlobalVariables.forAcessoController;
             var saidas = GetModuloEscrita(moduloId);
-            using (var db = new IntegradorDbContext())
+            EscreverEntradas(listaDispositivosEscrita, moduloId, sincronizar, GlobalVariables.forAcesso, (db, repositorio, escrita) =>
             {
-                var repositorio = new DispositivoModuloRepository(db);
-                foreach (var escrita in listaDispositivosEscrita)
+                var dispositivo = escrita.dispositivo;
+                if (escrita.dispMod.ultima_operacao == "D")
                 {
-                    var dispositivo = escrita.dispositivo;
-                    var dispMod = escrita.dispMod;
-                    try
-                    {
-                        if (dispMod.ultima_operacao == "D")
-                        {
-                            repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, "D", false, null, "O ForAcesso não permite excluir o dispositivo");
-                            continue;
-                        }
-                        var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
-                        var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
-                        var locais = saidas.Where(x => x.recSaiGrupo.grupo_id == dispositivo.grupo_id).Select(x => x.recSai.numero).Distinct().ToArray();
-                        var wait = NovoWaitMip1000();
-                        forAcesso.CadastrarMorador(pessoa?.cpf, locais, dispositivo.morador_id_local?.ToString(), pessoa?.nome ?? dispositivo.identificador,
-                            null, pessoa?.rg, dispositivo.serial, pessoa?.telefone1, null, dispositivo.id_local, ref wait);
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.Add(GlobalVariables.forAcesso, LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
-                    }
-                    finally
-                    {
-                        if (sincronizar)
-                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
-                    }
+                    repositorio.AtualizarDispositivoModulo(dispositivo.id_local, moduloId, "D", false, null, "O ForAcesso não permite excluir o dispositivo");
+                    return true;
                 }
-            }
+                var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
+                var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
+                var wait = NovoWaitManager();
+                forAcesso.CadastrarMorador(pessoa?.cpf, GetNumerosSaidas(saidas, dispositivo), dispositivo.morador_id_local?.ToString(), pessoa?.nome ?? dispositivo.identificador,
+                    null, pessoa?.rg, dispositivo.serial, pessoa?.telefone1, null, dispositivo.id_local, ref wait);
+                return true;
+            });
         }
 
         /// <summary>
@@ -488,38 +478,22 @@ namespace Integrador.Controller
             if (bravas == null)
                 return;
 
-            using (var db = new IntegradorDbContext())
+            EscreverEntradas(listaDispositivosEscrita, moduloId, sincronizar, bravas.GetControladora(), (db, repositorio, escrita) =>
             {
-                var repositorio = new DispositivoModuloRepository(db);
-                foreach (var escrita in listaDispositivosEscrita)
-                {
-                    var dispositivo = escrita.dispositivo;
-                    var dispMod = escrita.dispMod;
-                    try
-                    {
-                        var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
-                        var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
-                        var visitante = db.Visitante.FirstOrDefault(x => x.id_local == dispositivo.visitante_id_local);
-                        var autorizacao = db.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == dispositivo.autorizacao_acesso_id_local);
-                        var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
-                        var resposta = dispMod.ultima_operacao == "D"
-                            ? bravas.DeletarUsuario(dispMod, pessoa, null, visitante, autorizacao)
-                            : bravas.CadastrarOuEditarUsuario(dispMod, db.Condominio.FirstOrDefault(x => x.condominio == dispositivo.condominio_id), unidade, unidade?.bloco, pessoa, null, visitante, autorizacao,
-                                dispMod.ultima_operacao == "I" ? "addUser" : "editUser");
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, resposta.Sucesso, resposta.ErrorCode, resposta.ErrorMessage);
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.Add(bravas.GetControladora(), LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
-                    }
-                    finally
-                    {
-                        if (sincronizar)
-                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
-                    }
-                }
-            }
+                var dispositivo = escrita.dispositivo;
+                var dispMod = escrita.dispMod;
+                var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
+                var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
+                var visitante = db.Visitante.FirstOrDefault(x => x.id_local == dispositivo.visitante_id_local);
+                var autorizacao = db.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == dispositivo.autorizacao_acesso_id_local);
+                var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
+                var resposta = dispMod.ultima_operacao == "D"
+                    ? bravas.DeletarUsuario(dispMod, pessoa, null, visitante, autorizacao)
+                    : bravas.CadastrarOuEditarUsuario(dispMod, db.Condominio.FirstOrDefault(x => x.condominio == dispositivo.condominio_id), unidade, unidade?.bloco, pessoa, null, visitante, autorizacao,
+                        dispMod.ultima_operacao == "I" ? "addUser" : "editUser");
+                repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, resposta.Sucesso, resposta.ErrorCode, resposta.ErrorMessage);
+                return true;
+            });
         }
 
         /// <summary>
@@ -533,41 +507,49 @@ namespace Integrador.Controller
             if (virdi == null)
                 return;
 
-            using (var db = new IntegradorDbContext())
+            EscreverEntradas(listaDispositivosEscrita, moduloId, sincronizar, null, (db, repositorio, escrita) =>
             {
-                var repositorio = new DispositivoModuloRepository(db);
-                foreach (var escrita in listaDispositivosEscrita)
+                var dispositivo = escrita.dispositivo;
+                if (escrita.dispositivoControlId == null)
                 {
-                    var dispositivo = escrita.dispositivo;
-                    var dispMod = escrita.dispMod;
-                    try
-                    {
-                        if (escrita.dispositivoControlId == null)
-                        {
-                            MarcarErroMoradorModuloInexistente(db, escrita);
-                            continue;
-                        }
-                        string userId = escrita.dispositivoControlId.userid;
-                        bool biometria = dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA;
-                        var wait = NovoWaitMip1000();
-                        if (dispMod.ultima_operacao == "D")
-                            virdi.DeleteUser(moduloId, int.Parse(userId), dispositivo.id_local, ref wait);
-                        else
-                            virdi.AddEdit(moduloId, dispositivo.identificador, userId, biometria ? "" : dispositivo.serial, biometria && dispositivo.fingerprint1 != null ? Convert.ToBase64String(dispositivo.fingerprint1) : null, 0, 1, dispMod.ultima_operacao, dispositivo.id_local, ref wait);
-                        wait.Wait();
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.Add(null, LogTipo.ERRO, "Erro ao tentar gravar dispositivo: " + ex.Message + " ----- " + ex.StackTrace);
-                        repositorio.AtualizarDispositivoModulo(dispMod.dispositivo_id_local, moduloId, dispMod.ultima_operacao, false);
-                    }
-                    finally
-                    {
-                        if (sincronizar)
-                            SincronizarDispositivoModuloComWeb(dispMod, moduloId);
-                    }
+                    MarcarErroMoradorModuloInexistente(db, escrita);
+                    return true;
                 }
-            }
+                string userId = escrita.dispositivoControlId.userid;
+                bool biometria = dispositivo.tipo_id == (int)TipoDispositivo.BIOMETRIA;
+                var wait = NovoWaitManager();
+                if (escrita.dispMod.ultima_operacao == "D")
+                    virdi.DeleteUser(moduloId, int.Parse(userId), dispositivo.id_local, ref wait);
+                else
+                    virdi.AddEdit(moduloId, dispositivo.identificador, userId, biometria ? "" : dispositivo.serial, biometria && dispositivo.fingerprint1 != null ? Convert.ToBase64String(dispositivo.fingerprint1) : null, 0, 1, escrita.dispMod.ultima_operacao, dispositivo.id_local, ref wait);
+                wait.Wait();
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Writes the entries to the module's Intelbras controller: each card as a user of the controller under the
+        /// credential's device_id (the pin that the audit reads back for it), authorised at the numbers of the
+        /// module's outputs that let its group through; a deletion removes that user. The controller records its
+        /// answer on the entry.
+        /// </summary>
+        private static void EscreverDispositivosIntelbrasControladora(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
+        {
+            var controladora = GlobalVariables.listIntelbrasControladoraController?.FirstOrDefault(x => x.GetControladora().ModuloId == moduloId);
+            if (controladora == null)
+                return;
+
+            var saidas = GetModuloEscrita(moduloId);
+            EscreverEntradas(listaDispositivosEscrita, moduloId, sincronizar, controladora.GetControladora(), (db, repositorio, escrita) =>
+            {
+                var dispositivo = escrita.dispositivo;
+                var wait = NovoWaitManager();
+                if (escrita.dispMod.ultima_operacao == "D")
+                    controladora.DeleteCardNumber(dispositivo.device_id.ToString(), dispositivo.id_local, "D");
+                else
+                    controladora.CreateCardNumber(dispositivo.device_id.ToString(), dispositivo.serial, GetNumerosSaidas(saidas, dispositivo), dispositivo.id_local, escrita.dispMod.ultima_operacao, ref wait, moduloId);
+                return true;
+            });
         }
 
         /// <summary>
