@@ -1,5 +1,6 @@
 using Integrador.Controller;
 using Integrador.Controller.Intelbras;
+using MiveMex.Controller.ForAcesso;
 using MiveMex.Controller.Intelbras;
 using MiveMex.DB;
 using MiveMex.DB.Model;
@@ -11,6 +12,7 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 using DispositivoModuloStatus = MiveMex.Enumeration.DispositivoModuloStatus;
+using ForAcessoModulo = MiveMex.Model.Modulo.ForAcesso.ForAcesso;
 using IntegradorGlobal = Integrador.GlobalVariables;
 
 namespace Security.Tests.Controllers
@@ -20,7 +22,7 @@ namespace Security.Tests.Controllers
     [Collection("Banco de dados")]
     public class DispositivoControllerEscritaTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private const int MODULO_MIP = 7, MODULO_CT3000 = 8;
+        private const int MODULO_MIP = 7, MODULO_CT3000 = 8, MODULO_FORACESSO = 9;
         private static int proximoMorador = 1;
 
         public DispositivoControllerEscritaTests(Security.Tests.DB.BancoVazio banco)
@@ -38,6 +40,7 @@ namespace Security.Tests.Controllers
                     db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 7 });
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 101 });
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 102 });
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 160 });
                     db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
                     db.SaveChanges();
                 }
@@ -57,8 +60,8 @@ namespace Security.Tests.Controllers
             }
         }
 
-        /// <summary>A resident of unit 101 with the given credentials, queued for the module as the program does.</summary>
-        private static List<int> Credenciais(int modulo, string userId, params (int tipo, string valor)[] credenciais)
+        /// <summary>A resident of unit 101 with the given credentials of the group, queued for the module as the program does.</summary>
+        private static List<int> Credenciais(int modulo, string userId, int? grupo, params (int tipo, string valor)[] credenciais)
         {
             using (var db = new IntegradorDbContext())
             {
@@ -70,7 +73,7 @@ namespace Security.Tests.Controllers
                 var ids = new List<int>();
                 foreach (var (tipo, valor) in credenciais)
                 {
-                    var dispositivo = new Dispositivo { condominio_id = 1, tipo_id = tipo, serial = tipo == 7 ? null : valor, senha = tipo == 7 ? valor : null, identificador = "MARIA SOUZA", morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
+                    var dispositivo = new Dispositivo { condominio_id = 1, tipo_id = tipo, serial = tipo == 7 ? null : valor, senha = tipo == 7 ? valor : null, identificador = "MARIA SOUZA", grupo_id = grupo, morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
                     db.Dispositivo.Add(dispositivo);
                     db.SaveChanges();
                     ids.Add(dispositivo.id_local);
@@ -132,7 +135,7 @@ namespace Security.Tests.Controllers
             {
                 mip.Usuarios[1] = StandInMip1000.Registro(1, "JOSE", "A1", "11");
                 ConectarMip(mip, "123456");
-                var ids = Credenciais(MODULO_MIP, null, (3, "12ABCD"), (7, "4321"));
+                var ids = Credenciais(MODULO_MIP, null, null, (3, "12ABCD"), (7, "4321"));
 
                 Escrever(null);
 
@@ -166,7 +169,7 @@ namespace Security.Tests.Controllers
             using (var mip = new StandInMip1000("admin", "123456"))
             {
                 ConectarMip(mip, "errada");
-                var id = Credenciais(MODULO_MIP, null, (7, "4321")).Single();
+                var id = Credenciais(MODULO_MIP, null, null, (7, "4321")).Single();
 
                 Escrever(id);
 
@@ -192,7 +195,7 @@ namespace Security.Tests.Controllers
                 IntegradorGlobal.listIntelbrasCt3000Controller = new List<IntelbrasCt3000Controller> { controller };
                 // the controller blocks on its own async requests, as on the keep-alive's thread: no synchronisation context
                 System.Threading.Tasks.Task.Run(() => controller.GetTime()).Wait();
-                var id = Credenciais(MODULO_CT3000, "5000001", (3, "12345678")).Single();
+                var id = Credenciais(MODULO_CT3000, "5000001", null, (3, "12345678")).Single();
                 Escrever(id);
 
                 var cartao = Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO);
@@ -205,6 +208,48 @@ namespace Security.Tests.Controllers
                 cartao = Entrada(id, x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
                 Assert.Empty(ct3000.Cartoes);
                 Assert.True(ct3000.Usuarios.ContainsKey("5000001"));
+            }
+        }
+    
+        // A resident's card goes to the ForAcesso server as a "matriculado" with its tag and the numbers of the
+        // module's outputs that let its group through (1 and 3, not 2 of another group). The server keeps no deletion: deactivating
+        // the card leaves its entry pending with the reason. (Bravas answers only over HTTPS with a polled
+        // enrolment, Virdi and the Intelbras controller (100) only through their vendor SDKs: no stand-in here.)
+        [Fact]
+        public void ForAcessoRecebeMoradorComAsSaidasDoGrupo()
+        {
+            using (var servidor = new StandInForAcesso("portaria", "s3nha", "CARD-77"))
+            {
+                Modulo(MODULO_FORACESSO, 160, servidor.Port);
+                using (var db = new IntegradorDbContext())
+                {
+                    db.Grupo.Add(new Grupo { grupo = 5, condominio_id = 1, nome = "Moradores", ativo = true });
+                    db.Grupo.Add(new Grupo { grupo = 6, condominio_id = 1, nome = "Funcionários", ativo = true });
+                    db.Receptor.Add(new Receptor { receptor = 90, modulo_id = MODULO_FORACESSO, modulo_id_local = db.Modulo.Single(x => x.modulo == MODULO_FORACESSO).id_local, receptor_numero = 1, receptor_tipo = "FA", ativo = true });
+                    foreach (var numero in new[] { 1, 2, 3 })
+                        db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 900 + numero, receptor_id = 90, numero = numero, nome = "Catraca " + numero, ativo = true });
+                    foreach (var (saida, grupo) in new[] { (901, 5), (902, 6), (903, 5) })
+                        db.ReceptorSaidaGrupo.Add(new ReceptorSaidaGrupo { receptor_saida_grupo = saida, receptor_saida_id = saida, grupo_id = grupo });
+                    db.SaveChanges();
+                }
+                IntegradorGlobal.forAcesso = new ForAcessoModulo("127.0.0.1", servidor.Port.ToString(), MODULO_FORACESSO, "portaria", "s3nha");
+                IntegradorGlobal.forAcessoController = new ForAcessoController(IntegradorGlobal.forAcesso);
+                var id = Credenciais(MODULO_FORACESSO, null, 5, (3, "CARD-77")).Single();
+
+                Escrever(id);
+
+                Assert.True(Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO).salvo_modulo);
+                var matriculado = Assert.Single(servidor.Matriculados);
+                using (var db = new IntegradorDbContext())
+                    Assert.Equal(db.Dispositivo.Single(x => x.id_local == id).morador_id_local.ToString(), matriculado.Key);
+                Assert.Equal(("MARIA SOUZA", "CARD-77"), ((string)matriculado.Value["nome"], (string)matriculado.Value["tag_ID"]));
+                Assert.Equal(new[] { 1, 3 }, matriculado.Value["localAcesso"].ToObject<int[]>().OrderBy(x => x));
+
+                Desativar(id, MODULO_FORACESSO);
+                Escrever(id);
+                var cartao = Entrada(id, x => x.ultima_operacao == "D" && x.numero_tentativas > 0);
+                Assert.Equal((int)DispositivoModuloStatus.PENDENTE, cartao.status);
+                Assert.Equal("O ForAcesso não permite excluir o dispositivo", cartao.erro_mensagem);
             }
         }
     }

@@ -12,7 +12,8 @@ namespace Security.Tests.Devices
     /// <summary>
     /// A ForAcesso access server on 127.0.0.1 for the tests: /oauth/token grants a bearer token for its one
     /// login (client credentials in Basic auth, user and password in the form), /visita registers a visit
-    /// against its tag, /consultaIdentificacao answers 0 (free), 1 (in use) or 2 (invalid) for a tag.
+    /// against its tag, /matriculado registers (or updates) a resident by its matricula with its tag,
+    /// /consultaIdentificacao answers 0 (free), 1 (in use) or 2 (invalid) for a tag.
     /// </summary>
     public sealed class StandInForAcesso : IDisposable
     {
@@ -20,6 +21,7 @@ namespace Security.Tests.Devices
         private readonly string login, senha, token = Guid.NewGuid().ToString("N");
         private readonly HashSet<string> tagsLivres;
         private readonly Dictionary<string, JObject> visitas = new Dictionary<string, JObject>();
+        private readonly Dictionary<string, JObject> matriculados = new Dictionary<string, JObject>();
 
         public StandInForAcesso(string login, string senha, params string[] tagsLivres)
         {
@@ -38,6 +40,15 @@ namespace Security.Tests.Devices
         public int Port { get; }
 
         public IReadOnlyDictionary<string, JObject> Visitas => visitas;
+
+        public IReadOnlyDictionary<string, JObject> Matriculados => matriculados;
+
+        private bool EmUso(string tag, string matricula = null)
+        {
+            foreach (var m in matriculados.Values)
+                if ((string)m["tag_ID"] == tag && (string)m["matricula"] != matricula) return true;
+            return visitas.ContainsKey(tag);
+        }
 
         private async Task Loop()
         {
@@ -94,7 +105,7 @@ namespace Security.Tests.Devices
             if (path == "/visita")
             {
                 var tag = (string)dados["tag_ID"];
-                if (string.IsNullOrEmpty(tag) || !tagsLivres.Contains(tag) || visitas.ContainsKey(tag))
+                if (string.IsNullOrEmpty(tag) || !tagsLivres.Contains(tag) || EmUso(tag))
                 {
                     Reply(ctx, 422, new JObject { ["status"] = 422, ["error"] = "Unprocessable Entity", ["message"] = "tag indisponível" }.ToString());
                     return;
@@ -104,10 +115,24 @@ namespace Security.Tests.Devices
                 Reply(ctx, 200, dados.ToString());
                 return;
             }
+            if (path == "/matriculado")
+            {
+                var tag = (string)dados["tag_ID"];
+                var matricula = (string)dados["matricula"];
+                if (string.IsNullOrEmpty(matricula) || string.IsNullOrEmpty(tag) || !tagsLivres.Contains(tag) || EmUso(tag, matricula))
+                {
+                    Reply(ctx, 422, new JObject { ["status"] = 422, ["error"] = "Unprocessable Entity", ["message"] = "tag indisponível" }.ToString());
+                    return;
+                }
+                dados["matr_ID"] = matricula;
+                matriculados[matricula] = dados;
+                Reply(ctx, 200, dados.ToString());
+                return;
+            }
             if (path == "/consultaIdentificacao")
             {
                 var tag = (string)dados["idtf_CODIGO"];
-                Reply(ctx, 200, visitas.ContainsKey(tag) ? "1" : tagsLivres.Contains(tag) ? "0" : "2");
+                Reply(ctx, 200, EmUso(tag) ? "1" : tagsLivres.Contains(tag) ? "0" : "2");
                 return;
             }
             Reply(ctx, 404, "{}");
