@@ -470,7 +470,7 @@ namespace Integrador.Controller
 
         /// <summary>
         /// Writes the entries to the module's Bravas controller: the person (resident, visitor or authorisation) with
-        /// the unit, block and condominium, or the deletion of the person. The answer is recorded on the entry.
+        /// the unit, block, condominium and cards, or the deletion of the person. The answer is recorded on the entry.
         /// </summary>
         private static void EscreverDispositivosBravas(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
         {
@@ -487,7 +487,8 @@ namespace Integrador.Controller
                 var visitante = db.Visitante.FirstOrDefault(x => x.id_local == dispositivo.visitante_id_local);
                 var autorizacao = db.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == dispositivo.autorizacao_acesso_id_local);
                 var unidade = db.Unidade.Include("bloco").FirstOrDefault(x => x.unidade == dispositivo.unidade_id);
-                var resposta = dispMod.ultima_operacao == "D"
+                // a deletion leaves the user when it still holds other cards: the edit sends it without this one
+                var resposta = dispMod.ultima_operacao == "D" && !Bravas.BravasController.Config.Tags(pessoa, visitante, autorizacao).Any()
                     ? bravas.DeletarUsuario(dispMod, pessoa, null, visitante, autorizacao)
                     : bravas.CadastrarOuEditarUsuario(dispMod, db.Condominio.FirstOrDefault(x => x.condominio == dispositivo.condominio_id), unidade, unidade?.bloco, pessoa, null, visitante, autorizacao,
                         dispMod.ultima_operacao == "I" ? "addUser" : "editUser");

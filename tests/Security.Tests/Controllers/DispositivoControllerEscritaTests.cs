@@ -1,4 +1,6 @@
 using Integrador.Controller;
+using Integrador.Controller.Bravas;
+using Integrador.Model;
 using Integrador.Controller.Intelbras;
 using MiveMex.Controller.ForAcesso;
 using MiveMex.Controller.Intelbras;
@@ -22,7 +24,7 @@ namespace Security.Tests.Controllers
     [Collection("Banco de dados")]
     public class DispositivoControllerEscritaTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private const int MODULO_MIP = 7, MODULO_CT3000 = 8, MODULO_FORACESSO = 9;
+        private const int MODULO_MIP = 7, MODULO_CT3000 = 8, MODULO_FORACESSO = 9, MODULO_BRAVAS = 10;
         private static int proximoMorador = 1;
 
         public DispositivoControllerEscritaTests(Security.Tests.DB.BancoVazio banco)
@@ -41,6 +43,7 @@ namespace Security.Tests.Controllers
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 101 });
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 102 });
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 160 });
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 180 });
                     db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
                     db.SaveChanges();
                 }
@@ -213,8 +216,7 @@ namespace Security.Tests.Controllers
     
         // A resident's card goes to the ForAcesso server as a "matriculado" with its tag and the numbers of the
         // module's outputs that let its group through (1 and 3, not 2 of another group). The server keeps no deletion: deactivating
-        // the card leaves its entry pending with the reason. (Bravas answers only over HTTPS with a polled
-        // enrolment, Virdi and the Intelbras controller (100) only through their vendor SDKs: no stand-in here.)
+        // the card leaves its entry pending with the reason.
         [Fact]
         public void ForAcessoRecebeMoradorComAsSaidasDoGrupo()
         {
@@ -250,6 +252,52 @@ namespace Security.Tests.Controllers
                 var cartao = Entrada(id, x => x.ultima_operacao == "D" && x.numero_tentativas > 0);
                 Assert.Equal((int)DispositivoModuloStatus.PENDENTE, cartao.status);
                 Assert.Equal("O ForAcesso não permite excluir o dispositivo", cartao.erro_mensagem);
+            }
+        }
+    
+        // A resident's two cards go to the Bravas controller (over HTTPS) as one user, "P" and the person's id, with
+        // the unit and both cards as its tags. Deactivating one card edits the user down to the other; deactivating
+        // the last deletes the user.
+        [Fact]
+        public void BravasRecebeUsuarioComOsCartoes()
+        {
+            using (var bravas = new StandInBravas("t0k3n"))
+            {
+                Modulo(MODULO_BRAVAS, 180, bravas.Port);
+                var modelo = new BravasControladora("127.0.0.1", bravas.Port.ToString(), "t0k3n", MODULO_BRAVAS, null, null);
+                IntegradorGlobal.listBravasControladora = new List<BravasControladora> { modelo };
+                IntegradorGlobal.listBravasController = new List<BravasController> { new BravasController(modelo) };
+                var ids = Credenciais(MODULO_BRAVAS, null, null, (3, "11110001"), (3, "11110002"));
+                using (var db = new IntegradorDbContext())
+                {
+                    var pessoa = new Pessoa { pessoa = 501, condominio_id = 1, nome = "Maria Souza", cpf = "12345678900", ativo = true, dt_insert = DateTime.Now };
+                    db.Pessoa.Add(pessoa);
+                    db.SaveChanges();
+                    var cartao = ids[0];
+                    var morador = db.Dispositivo.Single(x => x.id_local == cartao).morador_id_local;
+                    db.Morador.Single(x => x.id_local == morador).pessoa_id_local = pessoa.id_local;
+                    db.SaveChanges();
+                }
+
+                Escrever(ids[0]);
+                Escrever(ids[1]);
+
+                foreach (var id in ids)
+                    Assert.True(Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO).salvo_modulo);
+                var usuario = Assert.Single(bravas.Usuarios);
+                Assert.Equal("P501", usuario.Key);
+                Assert.Equal(("Maria Souza", "A1", "101"), ((string)usuario.Value["name"], (string)usuario.Value["unit"]["add1"], (string)usuario.Value["unit"]["add2"]));
+                Assert.Equal(new[] { "11110001", "11110002" }, usuario.Value["tags"].ToObject<string[]>().OrderBy(x => x));
+
+                Desativar(ids[0], MODULO_BRAVAS);
+                Escrever(ids[0]);
+                Entrada(ids[0], x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
+                Assert.Equal(new[] { "11110002" }, bravas.Usuarios["P501"]["tags"].ToObject<string[]>());
+
+                Desativar(ids[1], MODULO_BRAVAS);
+                Escrever(ids[1]);
+                Entrada(ids[1], x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
+                Assert.Empty(bravas.Usuarios);
             }
         }
     }
