@@ -445,7 +445,7 @@ namespace Integrador.Controller
         /// <summary>
         /// Writes the entries to the ForAcesso server: each credential as a resident ("matriculado") with its tag and
         /// the numbers of the module's outputs that let its group through. The controller records the server's answer
-        /// on the entry. The server has no deletion: a deletion is left pending with the reason.
+        /// on the entry, a refusal is recorded here. The server has no deletion: a deletion is left pending with the reason.
         /// </summary>
         private static void EscreverDispositivosForAcesso(List<DispositivoEscrita> listaDispositivosEscrita, int moduloId, bool sincronizar = false)
         {
@@ -462,8 +462,10 @@ namespace Integrador.Controller
                 var pessoaId = db.Morador.Where(x => x.id_local == dispositivo.morador_id_local).Select(x => x.pessoa_id_local).FirstOrDefault();
                 var pessoa = db.Pessoa.FirstOrDefault(x => x.id_local == pessoaId);
                 var wait = NovoWaitManager();
-                forAcesso.CadastrarMorador(pessoa?.cpf, GetNumerosSaidas(saidas, dispositivo), dispositivo.morador_id_local?.ToString(), pessoa?.nome ?? dispositivo.identificador,
-                    null, pessoa?.rg, dispositivo.serial, pessoa?.telefone1, null, dispositivo.id_local, ref wait);
+                // a refusal (an error status) comes back as no answer, which the controller leaves unrecorded
+                if (forAcesso.CadastrarMorador(pessoa?.cpf, GetNumerosSaidas(saidas, dispositivo), dispositivo.morador_id_local?.ToString(), pessoa?.nome ?? dispositivo.identificador,
+                    null, pessoa?.rg, dispositivo.serial, pessoa?.telefone1, null, dispositivo.id_local, ref wait) == null)
+                    repositorio.AtualizarDispositivoModulo(dispositivo.id_local, moduloId, escrita.dispMod.ultima_operacao, false, null, "O ForAcesso recusou o dispositivo");
                 return true;
             });
         }

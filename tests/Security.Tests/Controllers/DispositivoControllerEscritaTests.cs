@@ -216,7 +216,7 @@ namespace Security.Tests.Controllers
     
         // A resident's card goes to the ForAcesso server as a "matriculado" with its tag and the numbers of the
         // module's outputs that let its group through (1 and 3, not 2 of another group). The server keeps no deletion: deactivating
-        // the card leaves its entry pending with the reason.
+        // the card leaves its entry pending with the reason; a refused tag is a failed attempt.
         [Fact]
         public void ForAcessoRecebeMoradorComAsSaidasDoGrupo()
         {
@@ -252,6 +252,13 @@ namespace Security.Tests.Controllers
                 var cartao = Entrada(id, x => x.ultima_operacao == "D" && x.numero_tentativas > 0);
                 Assert.Equal((int)DispositivoModuloStatus.PENDENTE, cartao.status);
                 Assert.Equal("O ForAcesso não permite excluir o dispositivo", cartao.erro_mensagem);
+
+                // a tag the server refuses counts as a failed attempt
+                var recusado = Credenciais(MODULO_FORACESSO, null, 5, (3, "CARD-99")).Single();
+                Escrever(recusado);
+                var entrada = Entrada(recusado, x => x.numero_tentativas > 0);
+                Assert.Equal(((int)DispositivoModuloStatus.PENDENTE, 1), (entrada.status, entrada.numero_tentativas));
+                Assert.Single(servidor.Matriculados);
             }
         }
     
