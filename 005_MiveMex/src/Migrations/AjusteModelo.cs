@@ -8,6 +8,7 @@ namespace MiveMex.Migrations
     /// Leva o esquema que a cadeia de migrações deixa ao do modelo atual (IntegradorDbContext): as
     /// migrações que acrescentavam, renomeavam ou removiam estas colunas e tabelas não estão no
     /// programa. Roda antes de DispositivoModulo_IX_pendente_modulo, que já usa DispositivoModulo.status.
+    /// Uma coluna que só muda de tipo é alterada no lugar, com os valores guardados e os índices do modelo.
     /// </summary>
     public sealed class AjusteModelo : DbMigration, IMigrationMetadata
     {
@@ -17,8 +18,7 @@ namespace MiveMex.Migrations
         {
             AddColumn("dbo.Area", "nome", c => c.String());
             DropColumn("dbo.Area", "descricao");
-            DropColumn("dbo.AutorizacaoAcesso", "autorizacao_acesso");
-            AddColumn("dbo.AutorizacaoAcesso", "autorizacao_acesso", c => c.Int(nullable: false));
+            AlterColumn("dbo.AutorizacaoAcesso", "autorizacao_acesso", c => c.Int(nullable: false));
             AddColumn("dbo.AutorizacaoAcesso", "area_id", c => c.Int());
             AlterColumn("dbo.AutorizacaoAcesso", "visitante_tipo_id", c => c.Int());
             AddColumn("dbo.AutorizacaoAcesso", "nome", c => c.String());
@@ -168,8 +168,9 @@ namespace MiveMex.Migrations
             DropColumn("dbo.EncomendaPublica", "status_encomenda");
             DropColumn("dbo.EncomendaPublica", "tipo_encomenda_id");
             DropColumn("dbo.EncomendaPublica", "tipo_embalagem_id");
-            DropColumn("dbo.EntregaEtiqueta", "entregas_etiqueta");
-            AddColumn("dbo.EntregaEtiqueta", "entregas_etiqueta", c => c.Int());
+            AlterColumn("dbo.EntregaEtiqueta", "entregas_etiqueta", c => c.Int());
+            DropIndex("dbo.EntregaEtiqueta", new[] { "entregas_etiqueta" });
+            CreateIndex("dbo.EntregaEtiqueta", "entregas_etiqueta", unique: true);
             AddColumn("dbo.EntregaEtiqueta", "bloco_nome", c => c.String());
             AddColumn("dbo.EntregaEtiqueta", "unidade_nome", c => c.String());
             AddColumn("dbo.EntregaEtiqueta", "pessoa_nome", c => c.String());
@@ -315,8 +316,7 @@ namespace MiveMex.Migrations
             DropColumn("dbo.Ocorrencia", "resolvido");
             DropColumn("dbo.Ocorrencia", "ultima_alteracao");
             DropColumn("dbo.Ocorrencia", "atualizado");
-            DropColumn("dbo.Passagem", "passagem");
-            AddColumn("dbo.Passagem", "passagem", c => c.Int());
+            AlterColumn("dbo.Passagem", "passagem", c => c.Int());
             AddColumn("dbo.Passagem", "morador_id", c => c.Int());
             AddColumn("dbo.Passagem", "dt_entrada", c => c.DateTime());
             AddColumn("dbo.Passagem", "dt_saida", c => c.DateTime());
@@ -530,6 +530,8 @@ namespace MiveMex.Migrations
             DropColumn("dbo.VisitanteTipo", "permanencia_maxima");
             DropColumn("dbo.VisitanteTipo", "permanencia");
             AlterColumn("dbo.ZonaTempo", "zona_tempo", c => c.Int());
+            DropIndex("dbo.ZonaTempo", new[] { "zona_tempo" });
+            CreateIndex("dbo.ZonaTempo", "zona_tempo", unique: true);
             AlterColumn("dbo.ZonaTempo", "grupo_id", c => c.Int());
             AddColumn("dbo.ZonaTempo", "visitante_id", c => c.Int());
             AlterColumn("dbo.ZonaTempo", "visitante_id_local", c => c.Int());
