@@ -23,7 +23,8 @@ namespace Integrador.Controller
 
         /// <summary>
         /// What the system holds for the module: every active credential whose last operation on the module is an
-        /// insert or update, with the user id the module knows its holder by.
+        /// insert or update (status 4 left out), with the user id the module knows its holder by, the id the
+        /// equipment knows the credential by and, on a COM5R, the fingerprint template.
         /// </summary>
         private static List<DispositivoAuditoria> GetDispFromSystem(Modulo modulo)
         {
@@ -44,14 +45,14 @@ namespace Integrador.Controller
             {
                 var entradas = (from dispMod in dbContext.DispositivoModulo
                                 join disp in dbContext.Dispositivo on dispMod.dispositivo_id_local equals disp.id_local
-                                where dispMod.modulo_id == modulo.modulo && disp.ativo
+                                where dispMod.modulo_id == modulo.modulo && disp.ativo && dispMod.status != 4
                                       && (dispMod.ultima_operacao == "I" || dispMod.ultima_operacao == "U")
                                       && (!somentePreCadastro || disp.pre_cadastrado)
                                 select new { disp, dispMod.equipamento_dispositivo_id, unidade = disp.unidade }).ToList();
 
                 var usuarios = dbContext.MoradorModulo.Where(x => x.modulo_id == modulo.modulo).ToList();
 
-                return entradas.Select(x =>
+                var lista = entradas.Select(x =>
                 {
                     var disp = x.disp;
                     var usuario = usuarios.FirstOrDefault(u => (disp.morador_id_local != null && u.morador_id_local == disp.morador_id_local)
@@ -78,6 +79,9 @@ namespace Integrador.Controller
                         unidade_tipo = x.unidade?.tipo
                     };
                 }).ToList();
+                GetIdentificadorEquipamentoId(modulo, ref lista);
+                GetTemplateBiometria(modulo, ref lista);
+                return lista;
             }
         }
     }

@@ -1634,12 +1634,12 @@ namespace Integrador.Controller
             }
 
             /// <summary>
-            /// Compares user ids while ignoring case. Both this user_id and the argument must be
-            /// non-null, because ToLower is called on each.
+            /// Compares user ids while ignoring case. A null id on either side (a credential whose
+            /// holder has no MoradorModulo row for the module) matches nothing.
             /// </summary>
             public bool IdUsuarioIgualA(string userIdComparacao)
             {
-                return this.user_id.ToLower().Equals(userIdComparacao.ToLower());
+                return this.user_id != null && userIdComparacao != null && this.user_id.ToLower().Equals(userIdComparacao.ToLower());
             }
 
             /// <summary>
