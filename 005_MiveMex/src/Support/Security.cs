@@ -71,6 +71,24 @@ namespace MiveMex.Support
             return Encoding.UTF8.GetString(Xor(dados));
         }
 
+        /// <summary>
+        /// A QR code as the printers encrypt it under the condominium's setting
+        /// (Integrador.GlobalVariables.QR_CODE_CRIPTOGRAFIA): GOST, XOR, and AES otherwise. Null when
+        /// the code is not such a cipher.
+        /// </summary>
+        public static string DecryptQRCode(string cifrado)
+        {
+            switch (Integrador.GlobalVariables.QR_CODE_CRIPTOGRAFIA)
+            {
+                case (int)Enumeration.CryptoTipo.GOST:
+                    return Decrypt(cifrado, true);
+                case (int)Enumeration.CryptoTipo.XOR:
+                    return WeakDecrypt(cifrado);
+                default:
+                    return Decrypt(cifrado, false);
+            }
+        }
+
         private static byte[] Xor(byte[] dados)
         {
             byte[] chave = Chave();

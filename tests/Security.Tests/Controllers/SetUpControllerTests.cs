@@ -29,7 +29,8 @@ namespace Security.Tests.Controllers
         /// <summary>
         /// O início do programa numa base migrada, com um condomínio e um filho relacionado: as consultas
         /// filtradas por condomínio acham os registros dos dois, dois visitantes ganham QR codes distintos, o
-        /// cartão de um morador do filho não passa a um visitante e o leitor de código de barras o libera.
+        /// cartão de um morador do filho não passa a um visitante e o leitor de código de barras o libera, como
+        /// libera o QR code impresso de um visitante, cifrado conforme o condomínio.
         /// </summary>
         [Fact]
         public void ExecutarPrimeirosPassos_CarregaCondominiosVisiveisEServidor()
@@ -118,12 +119,22 @@ namespace Security.Tests.Controllers
                     Assert.True(db.Log.Any(x => x.descricao == "Código de barras lido: 00AB12"));
                     Assert.Empty(db.Log.Where(x => x.log_tipo == (int)LogTipo.NEGADO).Select(x => x.descricao).ToList());
                 }
+
+                // O QR impresso sob a cifra GOST do condomínio (CredencialControl) traz o serial cifrado.
+                Integrador.GlobalVariables.QR_CODE_CRIPTOGRAFIA = (int)CryptoTipo.GOST;
+                var qrImpresso = MiveMex.Support.Security.Encrypt(qrAna.serial, true);
+                new LeitorCodBarrasController(new LeitorCodBarras("127.0.0.1", "0", 30, null, null)).TratarMensagem(qrImpresso);
+                using (var db = new IntegradorDbContext())
+                {
+                    Assert.Empty(db.Log.Where(x => x.log_tipo == (int)LogTipo.NEGADO).Select(x => x.descricao).ToList());
+                }
             }
             finally
             {
                 Integrador.GlobalVariables.CONFIG_PATH = configOriginal;
                 Integrador.GlobalVariables.CONNECTION_STRING_PATH = conexaoOriginal;
                 Integrador.GlobalVariables.SERVIDOR = false;
+                Integrador.GlobalVariables.QR_CODE_CRIPTOGRAFIA = null;
                 File.Delete(config);
                 File.Delete(conexao);
             }

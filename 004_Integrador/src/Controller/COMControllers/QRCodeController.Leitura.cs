@@ -12,7 +12,8 @@ namespace Integrador.Controller.COMControllers
     {
         /// <summary>
         /// A code read on the serial port: a repeat of the last code within a minute is dropped; otherwise the code
-        /// is decrypted and recorded as a QR code passage (device type 8) on the module of this server's ip.
+        /// is decrypted as the condominium's setting says and recorded as a QR code passage (device type 8) on the
+        /// module of this server's ip.
         /// </summary>
         private void sport_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -23,7 +24,7 @@ namespace Integrador.Controller.COMControllers
             if (!ValidarEvento(dados))
                 return;
 
-            var codigo = Security.Decrypt(dados, false);
+            var codigo = Security.DecryptQRCode(dados);
 
             LogManager.Add(null, LogTipo.INFORMACAO, "QRCode - Dados recebidos: " + codigo);
 

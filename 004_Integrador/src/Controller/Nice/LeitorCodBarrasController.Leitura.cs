@@ -10,7 +10,8 @@ namespace Integrador.Controller.Nice
     public partial class LeitorCodBarrasController
     {
         /// <summary>
-        /// A code read by the reader (or handed on by the listener): the active credential with that serial is
+        /// A code read by the reader (or handed on by the listener): the active credential with that serial, or with
+        /// the serial that a printed QR code carries encrypted, is
         /// checked online against the reader's output, and when authorized the output that this one triggers
         /// (receptor_saida_acionamento_id) is driven; an output that closes visits marks the holder outside.
         /// </summary>
@@ -23,7 +24,9 @@ namespace Integrador.Controller.Nice
             LogManager.Add(leitorCodBarras, LogTipo.INFORMACAO, "Código de barras lido: " + codigo);
             using (var dbContext = new IntegradorDbContext())
             {
-                var dispositivo = dbContext.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.ativo && x.serial == codigo);
+                // Um QR code impresso traz o serial cifrado conforme a configuração do condomínio
+                var decifrado = Security.DecryptQRCode(codigo);
+                var dispositivo = dbContext.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.ativo && (x.serial == codigo || (decifrado != null && x.serial == decifrado)));
                 if (dispositivo == null)
                 {
                     LogManager.Add(leitorCodBarras, LogTipo.NEGADO, "Código de barras não cadastrado: " + codigo);
