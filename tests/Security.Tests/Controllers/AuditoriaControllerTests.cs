@@ -83,7 +83,7 @@ namespace Security.Tests.Controllers
         /// mesmos cartões nos dois lados, a auditoria não apaga nem reescreve nenhum.
         /// </summary>
         [Fact]
-        public void Auditoria_CredIntelbras_CartoesIguais_NadaMuda()
+        public void AuditoriaDeCredIntelbrasComCartoesIguaisNaoMudaNada()
         {
             Modulo modulo;
             using (var db = new IntegradorDbContext())
@@ -111,7 +111,7 @@ namespace Security.Tests.Controllers
         /// acompanha a credencial.
         /// </summary>
         [Fact]
-        public void Auditoria_Sistema_Status4SemUsuarioEDigital()
+        public void SistemaDeixaStatus4ForaGravaSemUsuarioEAnexaDigital()
         {
             Modulo controlId, com5r;
             using (var db = new IntegradorDbContext())

@@ -37,7 +37,7 @@ namespace Security.Tests.DB
         /// modelo declara únicas têm índice único.
         /// </summary>
         [Fact]
-        public void AjusteModelo_GuardaValoresEIndicesUnicosDoModelo()
+        public void AjusteModeloGuardaValoresEIndicesUnicosDoModelo()
         {
             new DbMigrator(new SemSemente()).Update("202610071738224_entrega_Encomenda");
             using (var db = new IntegradorDbContext())
