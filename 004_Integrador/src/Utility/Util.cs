@@ -1,3 +1,4 @@
+using MiveMex.DB;
 using MiveMex.Enumeration;
 using MiveMex.Support;
 using System;
@@ -33,12 +34,20 @@ namespace Integrador.Utility
         public static string CreateString64(string caminho) => MiveMex.Util.CreateString64(caminho);
 
         /// <summary>
-        /// Whether the permissions of the logged-in level (GlobalVariables.ListaPermissoes) allow the
-        /// action on the function key: CON consult, INS insert, UPD update, DEL delete, DET detail.
+        /// Whether the permissions of the level allow the action on the function key: CON consult,
+        /// INS insert, UPD update, DEL delete, DET detail. They come from GlobalVariables.ListaPermissoes
+        /// when it holds that level, else from the database (the login window checks before
+        /// MainWindow.CarregarPermissoes loads the list).
         /// </summary>
         public static bool VerificarPermissao(int? nivel, string chave, string acao)
         {
-            var permissao = GlobalVariables.ListaPermissoes?.FirstOrDefault(x => x.chave == chave && (nivel == null || x.nivel == nivel));
+            var permissoes = GlobalVariables.ListaPermissoes;
+            if (nivel != null && (permissoes == null || !permissoes.Any(x => x.nivel == nivel)))
+            {
+                using (var db = new IntegradorDbContext())
+                    permissoes = db.Permissao.Where(x => x.nivel == nivel).ToList();
+            }
+            var permissao = permissoes?.FirstOrDefault(x => x.chave == chave && (nivel == null || x.nivel == nivel));
             if (permissao == null)
                 return false;
 
