@@ -583,15 +583,19 @@ namespace Integrador
             }
             int moradorIdLocal = int.Parse(cbMorador.SelectedValue.ToString());
 
-            string serial = null;
+            string serial = null, serialDigitado = null;
             if (tipo == 1 || tipo == 3 || tipo == 6)
             {
-                serial = GetSerial();
-                if (string.IsNullOrWhiteSpace(serial))
+                serialDigitado = GetSerial();
+                if (string.IsNullOrWhiteSpace(serialDigitado))
                 {
                     CarregarMsgTela(true, "Informe o serial da credencial");
                     return;
                 }
+                // Cards and tags are converted as the group's equipment and the entry method ask, as the
+                // visitor's are; a remote control keeps the serial its receiver read (an edit shows it as stored).
+                serial = tipo == 1 ? serialDigitado : Utility.Dispositivo.GetSerial((TipoDispositivo)(byte)tipo, serialDigitado,
+                    equipamentoFabricante.Value, cadastradoraFabricante.Value, GetMetodoEntrada());
             }
             else if (tipo == 7 && dispositivo == null && (string.IsNullOrWhiteSpace(tbSenha.Text) || tbSenha.Text != tbConfirmarSenha.Text))
             {
@@ -639,7 +643,7 @@ namespace Integrador
                     case 3:
                     case 6:
                         disp.serial = serial;
-                        disp.serial_exibicao = serial;
+                        disp.serial_exibicao = serialDigitado;
                         break;
                     case 5:
                         disp.fingerprint_id = ucCadastroBio.DigitalNum;
@@ -659,6 +663,8 @@ namespace Integrador
             }
 
             int dispositivoIdLocal = dispositivo.id_local;
+            // Queued for the modules of its group before the write, which takes the queued entries.
+            DispositivoController.GerenciarDispositivoModulo(dispositivoIdLocal, false);
             Task.Factory.StartNew(() =>
             {
                 if (GlobalVariables.Conectar_equipamentos)

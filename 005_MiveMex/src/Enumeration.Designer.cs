@@ -2322,13 +2322,14 @@ namespace MiveMex.Enumeration
         }
 
         /// <summary>
-        /// How a credential number was entered in a registration form: read by a reader or typed
-        /// through a shortcut.
+        /// How a credential number was entered in a registration form, as its entry-method combos
+        /// give it: typed by hand, read by a reader or taken from a shortcut.
         /// </summary>
         public enum MetodoEntradaDispositivo
         {
-            LEITORA = 1,
-            ATALHO = 2,
+            MANUAL = 1,
+            LEITORA = 2,
+            ATALHO = 3,
         }
 
         /// <summary>

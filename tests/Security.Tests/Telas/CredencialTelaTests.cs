@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using Integrador.Controller;
+using MiveMex.DB;
+using MiveMex.DB.Model;
+using MiveMex.Enumeration;
+using Xunit;
+using IntegradorGlobal = Integrador.GlobalVariables;
+using SerialDispositivo = Integrador.Utility.Dispositivo;
+
+namespace Security.Tests.Telas
+{
+    // Telas de credencial (NovoDispositivo do morador, CredencialControl do visitante): o serial
+    // convertido como o método de entrada escolhido pede e a fila da credencial para os módulos.
+    [Collection("Banco de dados")]
+    public class CredencialTelaTests : IClassFixture<Security.Tests.DB.BancoVazio>
+    {
+        /// <summary>
+        /// Os combos de método de entrada dão 1 entrada manual, 2 leitora e 3 atalho: o número
+        /// Wiegand lido pela leitora é convertido, o digitado fica como foi digitado.
+        /// </summary>
+        [Fact]
+        public void MetodoEntrada_ValoresDosCombos()
+        {
+            var cartaoTipo = IntegradorGlobal.CARTAO_TIPO;
+            IntegradorGlobal.CARTAO_TIPO = CartaoTipo.Linear;
+            try
+            {
+                Assert.Equal("7bb26e", SerialDispositivo.GetSerial(TipoDispositivo.CARTAO, "12345678", EquipamentoFabricante.Intelbras, EquipamentoFabricante.Intelbras, (MetodoEntradaDispositivo)int.Parse("2")));
+                Assert.Equal("12345678", SerialDispositivo.GetSerial(TipoDispositivo.CARTAO, "12345678", EquipamentoFabricante.Intelbras, EquipamentoFabricante.Intelbras, (MetodoEntradaDispositivo)int.Parse("1")));
+                Assert.Equal(MetodoEntradaDispositivo.ATALHO, (MetodoEntradaDispositivo)int.Parse("3"));
+            }
+            finally
+            {
+                IntegradorGlobal.CARTAO_TIPO = cartaoTipo;
+            }
+        }
+
+        /// <summary>
+        /// O cartão que NovoDispositivo.BtSalvar_Click grava para um morador, com o serial convertido
+        /// para o equipamento do grupo, entra na fila ("I", pendente) do módulo cuja saída deixa o
+        /// grupo passar, antes da escrita.
+        /// </summary>
+        [Fact]
+        public void CartaoDoMorador_EntraNaFilaDoModuloDoGrupo()
+        {
+            var cartaoTipo = IntegradorGlobal.CARTAO_TIPO;
+            IntegradorGlobal.CARTAO_TIPO = CartaoTipo.Linear;
+            try
+            {
+                int dispositivoIdLocal;
+                using (var db = new IntegradorDbContext())
+                {
+                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Aurora" });
+                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "Bloco B", ativo = true });
+                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
+                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
+                    db.DispositivoTipo.Add(new DispositivoTipo(3, "Cartão"));
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(40, "Control iD", null));
+                    var modulo = new Modulo { modulo = 9, condominio_id = 1, nome = "Portão", ip = "127.0.0.1", modulo_tipo_id = 40, ativo = true, dt_insert = DateTime.Now };
+                    db.Modulo.Add(modulo);
+                    db.Grupo.Add(new Grupo { grupo = 5, condominio_id = 1, nome = "Moradores", equipamento_fabricante = (int)EquipamentoFabricante.Control, cadastradora_fabricante = (int)EquipamentoFabricante.Control, ativo = true });
+                    db.SaveChanges();
+                    db.Receptor.Add(new Receptor(90, 9, modulo.id_local, "R", 1, "Receptor 1", true));
+                    db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 900, receptor_id = 90, numero = 1, nome = "Portão", ativo = true });
+                    db.ReceptorSaidaGrupo.Add(new ReceptorSaidaGrupo { receptor_saida_grupo = 1, receptor_saida_id = 900, grupo_id = 5 });
+                    var morador = new Morador { morador = 40, condominio_id = 1, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
+                    db.Morador.Add(morador);
+                    db.SaveChanges();
+
+                    var serial = SerialDispositivo.GetSerial(TipoDispositivo.CARTAO, "255", EquipamentoFabricante.Control, EquipamentoFabricante.Control, MetodoEntradaDispositivo.MANUAL);
+                    var cartao = new Dispositivo { ativo = true, dt_insert = DateTime.Now, condominio_id = 1, morador_id_local = morador.id_local, morador_id = 40, unidade_id = 101, tipo_id = 3, grupo_id = 5, serial = serial, serial_exibicao = "255" };
+                    db.Dispositivo.Add(cartao);
+                    db.SaveChanges();
+                    dispositivoIdLocal = cartao.id_local;
+                }
+
+                DispositivoController.GerenciarDispositivoModulo(dispositivoIdLocal, false);
+
+                using (var db = new IntegradorDbContext())
+                {
+                    var entrada = db.DispositivoModulo.Single(x => x.dispositivo_id_local == dispositivoIdLocal);
+                    Assert.Equal(new object[] { 9, "I", (int)DispositivoModuloStatus.PENDENTE, "FF" }, new object[] { entrada.modulo_id, entrada.ultima_operacao, entrada.status, db.Dispositivo.Single(x => x.id_local == dispositivoIdLocal).serial });
+                }
+            }
+            finally
+            {
+                IntegradorGlobal.CARTAO_TIPO = cartaoTipo;
+            }
+        }
+    }
+}
