@@ -466,8 +466,9 @@ namespace MiveMex.DB.Repository
         }
 
         /// <summary>
-        /// Página de eventos da tela de eventos, do mais novo ao mais antigo. Os filtros null (e o
-        /// tipo de dispositivo -1 do item em branco) não restringem; modulos vazio não filtra por
+        /// Página de eventos da tela de eventos, do mais novo ao mais antigo. Os filtros null (e os
+        /// itens em branco dos combos: id 0 de bloco, unidade, receptor, saída e módulo, tipo de
+        /// dispositivo -1) não restringem; modulos vazio não filtra por
         /// módulo. paginar pula skip e toma take no banco; idEventoAntes e idEventoDepois limitam
         /// o IdLocal e maxRecords o número de linhas; visitanteIdLocal/autorizacaoIdLocal trazem os
         /// eventos de um visitante ou autorização e eventoIdLocal um só evento. O total conta as
@@ -485,15 +486,15 @@ namespace MiveMex.DB.Repository
                         || x.PessoaCPF.Contains(nomeDocumento) || x.PessoaRG.Contains(nomeDocumento) || x.VisitanteDocumento.Contains(nomeDocumento) || x.AutorizacaoDocumento.Contains(nomeDocumento));
                 if (!string.IsNullOrWhiteSpace(numeroCartao))
                     eventos = eventos.Where(x => x.EventoSerial.Contains(numeroCartao) || x.DispositivoSerial.Contains(numeroCartao));
-                if (bloco != null)
+                if (bloco != null && bloco != 0)
                     eventos = eventos.Where(x => x.BlocoId == bloco || x.AutorizacaoBlocoId == bloco);
-                if (unidade != null)
+                if (unidade != null && unidade != 0)
                     eventos = eventos.Where(x => x.UnidadeID == unidade || x.AutorizacaoUnidadeID == unidade);
-                if (receptor != null)
+                if (receptor != null && receptor != 0)
                     eventos = eventos.Where(x => x.Receptor == receptor);
-                if (saida != null)
+                if (saida != null && saida != 0)
                     eventos = eventos.Where(x => x.Saida == saida);
-                if (modulo != null)
+                if (modulo != null && modulo != 0)
                     eventos = eventos.Where(x => x.Modulo == modulo);
                 if (dispositivoTipo != null && dispositivoTipo != -1)
                     eventos = eventos.Where(x => x.DispositivoTipo == dispositivoTipo);
