@@ -988,7 +988,7 @@ namespace Integrador
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var novoVisitante = new NovoVisitante(null, null, null, visitanteIdLocal);
+                var novoVisitante = new NovoVisitante(visitanteIdLocal);
                 novoVisitante.Owner = this;
                 novoVisitante.Show();
                 novoVisitante.Closed += (s, x) =>

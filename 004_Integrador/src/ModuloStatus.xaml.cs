@@ -478,7 +478,8 @@ namespace Integrador
 
         private void AdicionarSaida_Click(object sender, RoutedEventArgs e)
         {
-            var win = new SaidaJanela()
+            // The new output belongs to the receptor selected in the receptors tab.
+            var win = new SaidaJanela(null, (LvReceptores.SelectedItem as ReceptorRow)?.Id)
             {
                 Owner = Application.Current.MainWindow
             };

@@ -67,6 +67,7 @@ namespace Integrador
                 // These parse calls throw if no module is selected or if the number field is empty
                 // or not an integer.
                 receptor.modulo_id = int.Parse(cbModulo.SelectedValue.ToString());
+                receptor.modulo_id_local = context.Modulo.Where(x => x.modulo == receptor.modulo_id).Select(x => x.id_local).First();
                 receptor.receptor_tipo = cbTipoReceptor.SelectedValue.ToString();
                 receptor.receptor_numero = int.Parse(tbNumReceptor.Text);
                 receptor.nome = tbNomeReceptor.Text;

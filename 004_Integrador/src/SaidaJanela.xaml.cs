@@ -9,6 +9,7 @@ namespace Integrador
     public partial class SaidaJanela : Window
     {
         private ReceptorSaida receptorSaida;
+        private int? receptorId;
 
         /// <summary>
         /// This is a flat projection of one output and its receptor, used to fill the form.
@@ -39,9 +40,13 @@ namespace Integrador
             }
         }
 
-        public SaidaJanela(int? saidaId = null)
+        /// <summary>
+        /// receptorId is the receptor a new output is saved under.
+        /// </summary>
+        public SaidaJanela(int? saidaId = null, int? receptorId = null)
         {
             InitializeComponent();
+            this.receptorId = receptorId;
 
             CloseButton.Click += (s, e) => Close();
 
@@ -94,10 +99,7 @@ namespace Integrador
                 cbAcionaRele.IsChecked = saidaInfos.AcionaRele;
                 cbAtivo.IsChecked = saidaInfos.BoolAtivo;
 
-                // The box is filled only when a linked output exists, and it shows that linked
-                // output's numero.
-                if (saidaInfos.NumAcionaRele != null)
-                    tbNumRele.Text = saidaInfos.NumAcionaRele.numero.ToString();
+                tbNumRele.Text = saidaInfos.NumRele.ToString();
 
                 cbDirecao.SelectedValue = db.ReceptorSaida.Where(x => x.receptor_saida == saidaInfos.Id)
                     .Select(x => x.direcao)
@@ -146,6 +148,7 @@ namespace Integrador
                 {
                     // A new output is always stored as active, whatever cbAtivo shows.
                     receptorSaida.ativo = true;
+                    receptorSaida.receptor_id = receptorId.Value;
                     db.ReceptorSaida.Add(receptorSaida);
                 }
 
