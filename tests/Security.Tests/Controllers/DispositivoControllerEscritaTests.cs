@@ -1,5 +1,8 @@
 using Integrador.Controller;
+using Integrador.Controller.Bravas;
+using Integrador.Model;
 using Integrador.Controller.Intelbras;
+using MiveMex.Controller.ForAcesso;
 using MiveMex.Controller.Intelbras;
 using MiveMex.DB;
 using MiveMex.DB.Model;
@@ -11,6 +14,7 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 using DispositivoModuloStatus = MiveMex.Enumeration.DispositivoModuloStatus;
+using ForAcessoModulo = MiveMex.Model.Modulo.ForAcesso.ForAcesso;
 using IntegradorGlobal = Integrador.GlobalVariables;
 
 namespace Security.Tests.Controllers
@@ -20,7 +24,7 @@ namespace Security.Tests.Controllers
     [Collection("Banco de dados")]
     public class DispositivoControllerEscritaTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private const int MODULO_MIP = 7, MODULO_CT3000 = 8;
+        private const int MODULO_MIP = 7, MODULO_CT3000 = 8, MODULO_FORACESSO = 9, MODULO_BRAVAS = 10;
         private static int proximoMorador = 1;
 
         public DispositivoControllerEscritaTests(Security.Tests.DB.BancoVazio banco)
@@ -38,6 +42,8 @@ namespace Security.Tests.Controllers
                     db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 7 });
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 101 });
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 102 });
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 160 });
+                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 180 });
                     db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
                     db.SaveChanges();
                 }
@@ -57,8 +63,8 @@ namespace Security.Tests.Controllers
             }
         }
 
-        /// <summary>A resident of unit 101 with the given credentials, queued for the module as the program does.</summary>
-        private static List<int> Credenciais(int modulo, string userId, params (int tipo, string valor)[] credenciais)
+        /// <summary>A resident of unit 101 with the given credentials of the group, queued for the module as the program does.</summary>
+        private static List<int> Credenciais(int modulo, string userId, int? grupo, params (int tipo, string valor)[] credenciais)
         {
             using (var db = new IntegradorDbContext())
             {
@@ -70,7 +76,7 @@ namespace Security.Tests.Controllers
                 var ids = new List<int>();
                 foreach (var (tipo, valor) in credenciais)
                 {
-                    var dispositivo = new Dispositivo { condominio_id = 1, tipo_id = tipo, serial = tipo == 7 ? null : valor, senha = tipo == 7 ? valor : null, identificador = "MARIA SOUZA", morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
+                    var dispositivo = new Dispositivo { condominio_id = 1, tipo_id = tipo, serial = tipo == 7 ? null : valor, senha = tipo == 7 ? valor : null, identificador = "MARIA SOUZA", grupo_id = grupo, morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
                     db.Dispositivo.Add(dispositivo);
                     db.SaveChanges();
                     ids.Add(dispositivo.id_local);
@@ -132,7 +138,7 @@ namespace Security.Tests.Controllers
             {
                 mip.Usuarios[1] = StandInMip1000.Registro(1, "JOSE", "A1", "11");
                 ConectarMip(mip, "123456");
-                var ids = Credenciais(MODULO_MIP, null, (3, "12ABCD"), (7, "4321"));
+                var ids = Credenciais(MODULO_MIP, null, null, (3, "12ABCD"), (7, "4321"));
 
                 Escrever(null);
 
@@ -166,7 +172,7 @@ namespace Security.Tests.Controllers
             using (var mip = new StandInMip1000("admin", "123456"))
             {
                 ConectarMip(mip, "errada");
-                var id = Credenciais(MODULO_MIP, null, (7, "4321")).Single();
+                var id = Credenciais(MODULO_MIP, null, null, (7, "4321")).Single();
 
                 Escrever(id);
 
@@ -192,7 +198,7 @@ namespace Security.Tests.Controllers
                 IntegradorGlobal.listIntelbrasCt3000Controller = new List<IntelbrasCt3000Controller> { controller };
                 // the controller blocks on its own async requests, as on the keep-alive's thread: no synchronisation context
                 System.Threading.Tasks.Task.Run(() => controller.GetTime()).Wait();
-                var id = Credenciais(MODULO_CT3000, "5000001", (3, "12345678")).Single();
+                var id = Credenciais(MODULO_CT3000, "5000001", null, (3, "12345678")).Single();
                 Escrever(id);
 
                 var cartao = Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO);
@@ -205,6 +211,100 @@ namespace Security.Tests.Controllers
                 cartao = Entrada(id, x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
                 Assert.Empty(ct3000.Cartoes);
                 Assert.True(ct3000.Usuarios.ContainsKey("5000001"));
+            }
+        }
+    
+        // A resident's card goes to the ForAcesso server as a "matriculado" with its tag and the numbers of the
+        // module's outputs that let its group through (1 and 3, not 2 of another group). The server keeps no deletion: deactivating
+        // the card leaves its entry pending with the reason; a refused tag is a failed attempt.
+        [Fact]
+        public void ForAcessoRecebeMoradorComAsSaidasDoGrupo()
+        {
+            using (var servidor = new StandInForAcesso("portaria", "s3nha", "CARD-77"))
+            {
+                Modulo(MODULO_FORACESSO, 160, servidor.Port);
+                using (var db = new IntegradorDbContext())
+                {
+                    db.Grupo.Add(new Grupo { grupo = 5, condominio_id = 1, nome = "Moradores", ativo = true });
+                    db.Grupo.Add(new Grupo { grupo = 6, condominio_id = 1, nome = "Funcionários", ativo = true });
+                    db.Receptor.Add(new Receptor { receptor = 90, modulo_id = MODULO_FORACESSO, modulo_id_local = db.Modulo.Single(x => x.modulo == MODULO_FORACESSO).id_local, receptor_numero = 1, receptor_tipo = "FA", ativo = true });
+                    foreach (var numero in new[] { 1, 2, 3 })
+                        db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 900 + numero, receptor_id = 90, numero = numero, nome = "Catraca " + numero, ativo = true });
+                    foreach (var (saida, grupo) in new[] { (901, 5), (902, 6), (903, 5) })
+                        db.ReceptorSaidaGrupo.Add(new ReceptorSaidaGrupo { receptor_saida_grupo = saida, receptor_saida_id = saida, grupo_id = grupo });
+                    db.SaveChanges();
+                }
+                IntegradorGlobal.forAcesso = new ForAcessoModulo("127.0.0.1", servidor.Port.ToString(), MODULO_FORACESSO, "portaria", "s3nha");
+                IntegradorGlobal.forAcessoController = new ForAcessoController(IntegradorGlobal.forAcesso);
+                var id = Credenciais(MODULO_FORACESSO, null, 5, (3, "CARD-77")).Single();
+
+                Escrever(id);
+
+                Assert.True(Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO).salvo_modulo);
+                var matriculado = Assert.Single(servidor.Matriculados);
+                using (var db = new IntegradorDbContext())
+                    Assert.Equal(db.Dispositivo.Single(x => x.id_local == id).morador_id_local.ToString(), matriculado.Key);
+                Assert.Equal(("MARIA SOUZA", "CARD-77"), ((string)matriculado.Value["nome"], (string)matriculado.Value["tag_ID"]));
+                Assert.Equal(new[] { 1, 3 }, matriculado.Value["localAcesso"].ToObject<int[]>().OrderBy(x => x));
+
+                Desativar(id, MODULO_FORACESSO);
+                Escrever(id);
+                var cartao = Entrada(id, x => x.ultima_operacao == "D" && x.numero_tentativas > 0);
+                Assert.Equal((int)DispositivoModuloStatus.PENDENTE, cartao.status);
+                Assert.Equal("O ForAcesso não permite excluir o dispositivo", cartao.erro_mensagem);
+
+                // a tag the server refuses counts as a failed attempt
+                var recusado = Credenciais(MODULO_FORACESSO, null, 5, (3, "CARD-99")).Single();
+                Escrever(recusado);
+                var entrada = Entrada(recusado, x => x.numero_tentativas > 0);
+                Assert.Equal(((int)DispositivoModuloStatus.PENDENTE, 1), (entrada.status, entrada.numero_tentativas));
+                Assert.Single(servidor.Matriculados);
+            }
+        }
+    
+        // A resident's two cards go to the Bravas controller (over HTTPS) as one user, "P" and the person's id, with
+        // the unit and both cards as its tags. Deactivating one card edits the user down to the other; deactivating
+        // the last deletes the user.
+        [Fact]
+        public void BravasRecebeUsuarioComOsCartoes()
+        {
+            using (var bravas = new StandInBravas("t0k3n"))
+            {
+                Modulo(MODULO_BRAVAS, 180, bravas.Port);
+                var modelo = new BravasControladora("127.0.0.1", bravas.Port.ToString(), "t0k3n", MODULO_BRAVAS, null, null);
+                IntegradorGlobal.listBravasControladora = new List<BravasControladora> { modelo };
+                IntegradorGlobal.listBravasController = new List<BravasController> { new BravasController(modelo) };
+                var ids = Credenciais(MODULO_BRAVAS, null, null, (3, "11110001"), (3, "11110002"));
+                using (var db = new IntegradorDbContext())
+                {
+                    var pessoa = new Pessoa { pessoa = 501, condominio_id = 1, nome = "Maria Souza", cpf = "12345678900", ativo = true, dt_insert = DateTime.Now };
+                    db.Pessoa.Add(pessoa);
+                    db.SaveChanges();
+                    var cartao = ids[0];
+                    var morador = db.Dispositivo.Single(x => x.id_local == cartao).morador_id_local;
+                    db.Morador.Single(x => x.id_local == morador).pessoa_id_local = pessoa.id_local;
+                    db.SaveChanges();
+                }
+
+                Escrever(ids[0]);
+                Escrever(ids[1]);
+
+                foreach (var id in ids)
+                    Assert.True(Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO).salvo_modulo);
+                var usuario = Assert.Single(bravas.Usuarios);
+                Assert.Equal("P501", usuario.Key);
+                Assert.Equal(("Maria Souza", "A1", "101"), ((string)usuario.Value["name"], (string)usuario.Value["unit"]["add1"], (string)usuario.Value["unit"]["add2"]));
+                Assert.Equal(new[] { "11110001", "11110002" }, usuario.Value["tags"].ToObject<string[]>().OrderBy(x => x));
+
+                Desativar(ids[0], MODULO_BRAVAS);
+                Escrever(ids[0]);
+                Entrada(ids[0], x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
+                Assert.Equal(new[] { "11110002" }, bravas.Usuarios["P501"]["tags"].ToObject<string[]>());
+
+                Desativar(ids[1], MODULO_BRAVAS);
+                Escrever(ids[1]);
+                Entrada(ids[1], x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
+                Assert.Empty(bravas.Usuarios);
             }
         }
     }
