@@ -20,7 +20,7 @@ namespace Security.Tests.Telas
         /// Wiegand lido pela leitora é convertido, o digitado fica como foi digitado.
         /// </summary>
         [Fact]
-        public void MetodoEntrada_ValoresDosCombos()
+        public void MetodoEntradaSegueOsValoresDosCombos()
         {
             var cartaoTipo = IntegradorGlobal.CARTAO_TIPO;
             IntegradorGlobal.CARTAO_TIPO = CartaoTipo.Linear;
@@ -42,7 +42,7 @@ namespace Security.Tests.Telas
         /// grupo passar, antes da escrita.
         /// </summary>
         [Fact]
-        public void CartaoDoMorador_EntraNaFilaDoModuloDoGrupo()
+        public void CartaoDoMoradorEntraNaFilaDoModuloDoGrupo()
         {
             var cartaoTipo = IntegradorGlobal.CARTAO_TIPO;
             IntegradorGlobal.CARTAO_TIPO = CartaoTipo.Linear;

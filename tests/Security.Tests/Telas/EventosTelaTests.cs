@@ -16,7 +16,7 @@ namespace Security.Tests.Telas
         /// tipo de dispositivo -1): não filtram; um receptor escolhido filtra.
         /// </summary>
         [Fact]
-        public void CombosEmBranco_NaoFiltram()
+        public void CombosEmBrancoNaoFiltram()
         {
             using (var db = new IntegradorDbContext())
             {

@@ -17,7 +17,7 @@ namespace Security.Tests.Telas
         /// responde pelo nível que recebe, lido do banco; com a lista de outro nível carregada, também.
         /// </summary>
         [Fact]
-        public void VerificarPermissao_RespondePeloNivelDado()
+        public void VerificarPermissaoRespondePeloNivelDado()
         {
             using (var db = new IntegradorDbContext())
             {
