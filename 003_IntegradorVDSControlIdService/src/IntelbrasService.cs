@@ -429,7 +429,7 @@ namespace IntegradorVDSControlIdService
                             }
                             else  // Se o evento é de falha na validação
                             {
-                                acessoAutorizado = AcessoController.AutorizarAcesso(dispositivoValidacao.id_local, receptorSaida.receptor_saida, ModuloTipo.INTELBRAS_FACIAL, ip: ip);
+                                acessoAutorizado = dispositivoValidacao != null && AcessoController.AutorizarAcesso(dispositivoValidacao.id_local, receptorSaida.receptor_saida, ModuloTipo.INTELBRAS_FACIAL, ip: ip);
                                 if (acessoAutorizado == true)
                                 {
                                     if (receptorSaida.emprestimo == true)

@@ -107,6 +107,22 @@ namespace Integrador.Controller
                         // Virdi terminals report the card text that was written to them, the credential's serial.
                         dispositivoEncontrado = context.Dispositivo.FirstOrDefault(dispDb => dispDb.ativo && dispDb.tipo_id == (int)tipoDispositivo && dispDb.serial != null && dispDb.serial.ToLower() == serial.ToLower());
                         break;
+                    case ModuloTipo.INTELBRAS_FACIAL:
+                    case ModuloTipo.INTELBRAS_COMPACTO:
+                    {
+                        // The Intelbras writer gives the terminal each person as a user whose UserID is the
+                        // MoradorModulo userid (faces, fingerprints) and each card or QR code as a card number
+                        // equal to the credential's serial, so a card read (a passive tag in the event) or a QR
+                        // code is found by that serial whatever card type the credential has.
+                        moradorModulo = context.MoradorModulo.FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString());
+                        int? moradorIdLocal = moradorModulo?.morador_id_local;
+                        int? visitanteIdLocal = moradorModulo?.visitante_id_local;
+                        int? autorizacaoIdLocal = moradorModulo?.autorizacao_acesso_id_local;
+                        bool morModExiste = moradorModulo != null;
+                        bool porSerial = new[] { TipoDispositivo.TAG, TipoDispositivo.CARTAO, TipoDispositivo.QR_CODE }.Contains(tipoDispositivo);
+                        dispositivoEncontrado = context.Dispositivo.Where(dispositivo => dispositivo.ativo && ((dispositivo.tipo_id == (int)tipoDispositivo && moradorModuloUserId != null && morModExiste && moradorIdLocal == dispositivo.morador_id_local && visitanteIdLocal == dispositivo.visitante_id_local && autorizacaoIdLocal == dispositivo.autorizacao_acesso_id_local) || porSerial && dispositivo.serial != null && dispositivo.serial != "" && dispositivo.serial == serial)).FirstOrDefault();
+                        break;
+                    }
                     default:
                         // Unhandled module types return before any device query runs.
                         return null;

@@ -15,7 +15,8 @@ namespace Security.Tests.Devices
     /// (recordUpdater.cgi insert, answering "RecNo=n", refusing a card number already used;
     /// recordFinder.cgi find by UserID or CardNo, answering "records[0].Field=value" lines) and the
     /// AccessUser / AccessCard searches (startFind with a condition, doFind by offset, stopFind),
-    /// recordUpdater.cgi remove by recno and configManager.cgi setConfig (kept in Config). A refusal
+    /// recordUpdater.cgi remove by recno, AccessCard.cgi insertMulti (cards as records of their UserID),
+    /// global.cgi getCurrentTime and configManager.cgi setConfig (kept in Config). A refusal
     /// is HTTP 400 with "Error".
     /// </summary>
     public sealed class StandInIntelbrasFacial : IDisposable
@@ -80,6 +81,12 @@ namespace Security.Tests.Devices
                     return "RecNo=" + novo["RecNo"] + "\r\n";
                 case "/cgi-bin/recordUpdater.cgi?remove":
                     return registros.RemoveAll(r => r["RecNo"] == q["recno"]) > 0 ? "OK\r\n" : "Error\r\n";
+                case "/cgi-bin/AccessCard.cgi?insertMulti":
+                    foreach (var cartao in JObject.Parse(body)["CardList"])
+                        registros.Add(new Dictionary<string, string> { ["UserID"] = (string)cartao["UserID"], ["CardNo"] = (string)cartao["CardNo"], ["RecNo"] = (registros.Count + 1).ToString() });
+                    return "OK\r\n";
+                case "/cgi-bin/global.cgi?getCurrentTime":
+                    return "result=" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n";
                 case "/cgi-bin/configManager.cgi?setConfig":
                     foreach (var p in q.Where(p => p.Key != "action")) Config[p.Key] = p.Value;
                     return "OK\r\n";
