@@ -89,9 +89,10 @@ namespace Integrador.View
         /// Guests of a common area for one visitor type: the visits addressed to the area (id_local is
         /// the visitor's, visitante_destino_id_local the visit's) and the active access authorizations
         /// for it (visitante_destino_id_local null). A unit id keeps only that unit's guests; the
-        /// authorization being edited (autorizacaoIdLocal) is left out.
+        /// authorization being edited (autorizacaoIdLocal) is left out. A booking id keeps only the
+        /// guests of that booking still inside: its open visits and its active authorizations.
         /// </summary>
-        public static List<ConvidadoArea> GetConvidadosDentroDaArea(int areaId, int visitanteTipoId, int? autorizacaoIdLocal = null, int? unidade_id = null)
+        public static List<ConvidadoArea> GetConvidadosDentroDaArea(int areaId, int visitanteTipoId, int? autorizacaoIdLocal = null, int? unidade_id = null, int? reservaId = null)
         {
             using (var dbContext = new IntegradorDbContext())
             {
@@ -99,10 +100,11 @@ namespace Integrador.View
                                join v in dbContext.Visitante on vd.visitante_id_local equals v.id_local
                                where vd.destino_area_id == areaId && v.visitante_tipo_id == visitanteTipoId
                                    && (unidade_id == null || vd.destino_unidade_id == unidade_id)
+                                   && (reservaId == null || (vd.reserva_id == reservaId && !vd.finalizada))
                                select new { vd, v }).ToList();
 
                 var autorizacoes = dbContext.AutorizacaoAcesso.Where(x => x.ativo && x.area_id == areaId && x.visitante_tipo_id == visitanteTipoId
-                    && (unidade_id == null || x.unidade_id == unidade_id)
+                    && (unidade_id == null || x.unidade_id == unidade_id) && (reservaId == null || x.reserva_id == reservaId)
                     && (autorizacaoIdLocal == null || x.id_local != autorizacaoIdLocal)).ToList();
 
                 var unidadeIds = visitas.Select(x => x.vd.destino_unidade_id).Concat(autorizacoes.Select(x => x.unidade_id)).Where(x => x.HasValue).Select(x => x.Value).Distinct().ToList();
@@ -151,7 +153,7 @@ namespace Integrador.View
 
         /// <summary>
         /// Ends the visitor's credentials that come from access authorizations: each active one is
-        /// deactivated, marked for sync and written off the devices.
+        /// deactivated, marked for sync, queued for deletion on the modules that hold it and written off the devices.
         /// </summary>
         public static void EncerrarDispAutVisitante(int visitanteIdLocal)
         {
@@ -172,6 +174,7 @@ namespace Integrador.View
 
             foreach (var id in encerrados)
             {
+                DispositivoController.GerenciarDispositivoModulo(id, true);
                 DispositivoController.EscreverDispositivos(id, false);
             }
         }

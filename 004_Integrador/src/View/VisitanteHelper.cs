@@ -823,7 +823,7 @@ namespace Integrador.View
                         return "Ilimitado";
                     }
 
-                    int quantidadeUtilizada = GetConvidadosDentroDaArea(areaId, visitanteTipoId, autorizacaoIdLocal, unidadeId).Count();
+                    int quantidadeUtilizada = GetConvidadosDentroDaArea(areaId, visitanteTipoId, autorizacaoIdLocal, unidadeId, reservaId).Count();
                     int quantidadeDisponivel = GetQuantidadeDisponivel(area.num_max_convidados.Value, quantidadeUtilizada);
                     return quantidadeDisponivel > 0 ? quantidadeDisponivel.ToString() : "Limite de visitas atingido para este local.";
                 }

@@ -83,7 +83,8 @@ namespace MiveMex.DB.Repository
                              blocoId = unidadeDestino.bloco_id,
                              unidadeId = unidadeDestino.unidade,
                              ultimaVisitaCondominioId = d.visitante.ultima_visita_condominio_id,
-                             areaId = d.autorizacao_acesso.area_id,
+                             // a área da autorização ou, do visitante, a da sua última visita
+                             areaId = d.autorizacao_acesso.area_id ?? dbContext.VisitanteDestino.Where(v => v.visitante_id_local == d.visitante_id_local).OrderByDescending(v => v.id_local).Select(v => v.destino_area_id).FirstOrDefault(),
                              BlocoNome = unidadeDestino.bloco.nome,
                              UnidadeNome = unidadeDestino.nome,
                              BlocoUnidade = unidadeDestino.bloco.nome + " - " + unidadeDestino.nome,
