@@ -536,10 +536,10 @@ namespace Integrador
                             itens.AddRange(BuscarAutorizacoes(db, texto));
                         if (CarregarModulo && filtro == FiltroBusca.FILTRO_NONE)
                             itens.AddRange(db.Modulo.Where(x => x.ativo && (x.nome.ToLower().Contains(texto) || x.ip.Contains(texto))).OrderBy(x => x.nome).Take(LIMITE_BUSCA).ToList()
-                                .Select(x => new ItenBusca { Nome = x.nome, Linha1Col1 = x.nome, Linha1Col2 = NomeModulo(x), Linha2Col1 = x.ip, Grupo = "MOD" }));
+                                .Select(ItenBusca.DoModulo));
                         if (CarregarClientes && filtro == FiltroBusca.FILTRO_NONE)
                             itens.AddRange(db.Client.Where(x => (x.apelido ?? x.nome_da_maquina).ToLower().Contains(texto) || x.ip.Contains(texto)).Take(LIMITE_BUSCA).ToList()
-                                .Select(x => new ItenBusca { Nome = x.apelido ?? x.nome_da_maquina, Linha1Col1 = x.apelido ?? x.nome_da_maquina, Linha1Col2 = DescricaoTipoClient(x.servidor ?? false), Linha2Col1 = x.ip, Grupo = "CLIE" }));
+                                .Select(ItenBusca.DoClient));
                     }
                 }
             }
@@ -609,21 +609,35 @@ namespace Integrador
             }
         }
 
-        internal static string NomeModulo(MiveMex.DB.Model.Modulo modulo)
-        {
-            if (string.IsNullOrWhiteSpace(modulo.modelo_nome))
-                return ((ModuloTipo)modulo.modulo_tipo_id.GetValueOrDefault(1)).ToString();
-
-            return modulo.modelo_nome;
-        }
-
-        internal static string DescricaoTipoClient(bool servidor)
-        {
-            return servidor ? "Servidor" : "Client";
-        }
-
         public class ItenBusca
         {
+            internal static string NomeModulo(MiveMex.DB.Model.Modulo modulo)
+            {
+                if (string.IsNullOrWhiteSpace(modulo.modelo_nome))
+                    return ((ModuloTipo)modulo.modulo_tipo_id.GetValueOrDefault(1)).ToString();
+
+                return modulo.modelo_nome;
+            }
+
+            internal static string DescricaoTipoClient(bool servidor)
+            {
+                return servidor ? "Servidor" : "Client";
+            }
+
+            /// <summary>
+            /// A module or workstation suggested by the IP search (Logs): the IP comes first, as a pick copies
+            /// Linha1Col1 into the box; the name goes below.
+            /// </summary>
+            public static ItenBusca DoModulo(MiveMex.DB.Model.Modulo x)
+            {
+                return new ItenBusca { Nome = x.nome, Linha1Col1 = x.ip, Linha1Col2 = NomeModulo(x), Linha2Col1 = x.nome, Grupo = "MOD" };
+            }
+
+            public static ItenBusca DoClient(MiveMex.DB.Model.Client x)
+            {
+                return new ItenBusca { Nome = x.apelido ?? x.nome_da_maquina, Linha1Col1 = x.ip, Linha1Col2 = DescricaoTipoClient(x.servidor ?? false), Linha2Col1 = x.apelido ?? x.nome_da_maquina, Grupo = "CLIE" };
+            }
+
             public string Nome { get; set; }
             public string Linha1Col1 { get; set; }
             public string Linha1Col2 { get; set; }

@@ -90,6 +90,10 @@ namespace MiveMex.Support
             {
                 using (var db = new DB.IntegradorDbContext())
                 {
+                    // modulo_tipo_id é chave de ModuloTipo, de onde a tela de logs tira o nome do tipo: um tipo que a
+                    // tabela não tem (o do próprio Integrador, 999, e os a partir de 1001) fica sem tipo
+                    if (moduloTipoId != null && !db.ModuloTipo.Any(x => x.modulo_tipo == moduloTipoId))
+                        moduloTipoId = null;
                     db.Log.Add(new DB.Model.Log
                     {
                         modulo_tipo_id = moduloTipoId,
