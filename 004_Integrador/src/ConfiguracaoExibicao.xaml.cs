@@ -25,7 +25,7 @@ namespace Integrador
 
         private void Configuracoes_Click(object sender, RoutedEventArgs e)
         {
-            // The settings window (config.json and the offline flag), modal; with no FormHome it restarts nothing.
+            // The settings window (config.json and the offline flag), modal; the running program takes the saved values.
             new MiveMex.Configuracoes(null).ShowDialog();
         }
 

@@ -129,6 +129,8 @@ namespace MiveMex
 
             // The global flag is set even when no Condominio row exists to persist it.
             Integrador.GlobalVariables.OPERAR_OFFLINE = GlobalVariables.OPERAR_OFFLINE = cbOperarOffline.Checked;
+            // O Integrador em execução relê o arquivo como no início (token, intervalo, conexão aos equipamentos ...).
+            Integrador.Controller.SetUpController.CarregarConfiguracao();
 
             // This runs only after the file and the flag are saved.
             // No Integrador as catracas em uso estão nas GlobalVariables dele (ModuloController).

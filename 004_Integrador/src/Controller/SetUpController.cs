@@ -89,7 +89,7 @@ namespace Integrador.Controller
             }
         }
 
-        private static void CarregarConfiguracao()
+        internal static void CarregarConfiguracao()
         {
             try
             {
