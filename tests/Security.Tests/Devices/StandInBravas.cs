@@ -53,7 +53,9 @@ namespace Security.Tests.Devices
             Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=127.0.0.1");
             // Mono reads PKCS#12 protected by 3DES, not openssl's AES default
             Openssl("pkcs12 -export -out c.pfx -inkey k.pem -in c.pem -passout pass:x -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-            return new X509Certificate2(Path.Combine(pasta, "c.pfx"), "x");
+            var certificado = new X509Certificate2(File.ReadAllBytes(Path.Combine(pasta, "c.pfx")), "x");
+            Directory.Delete(pasta, true);
+            return certificado;
         }
 
         private async Task Loop()
