@@ -66,6 +66,7 @@ namespace Security.Tests.Service
                     new HikvisionFacialController(new HikvisionFacial("127.0.0.1", terminal.Port.ToString(), true, 12, "admin", "senha", "127.0.0.1", 2845, 19))
                 };
                 var recebidas = new List<string>();
+                NamedPipeServerStream pipe = null;
                 try
                 {
                     // O integrador atende as duas decisões que o serviço lhe manda (e o que outro teste ainda
@@ -76,7 +77,7 @@ namespace Security.Tests.Service
                         {
                             Mensagem mensagem;
                             // Sob o Mono o pipe aceita conexões enquanto existe: fecha antes do despacho.
-                            using (var pipe = new NamedPipeServerStream("IntegradorPipeComunicacao", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                            using (pipe = new NamedPipeServerStream("IntegradorPipeComunicacao", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
                             {
                                 pipe.WaitForConnection();
                                 var ss = new StreamString(pipe);
@@ -109,6 +110,8 @@ namespace Security.Tests.Service
                 }
                 finally
                 {
+                    // um pipe ainda à espera (o teste falhou) ocuparia o nome para os testes seguintes
+                    pipe?.Dispose();
                     Integrador.GlobalVariables.listHikvisionFacialController = listaOriginal;
                 }
 

@@ -23,9 +23,16 @@ namespace Security.Tests.Service
     // The Control iD terminal (module type 40) through its writer and the service's handlers, on an empty
     // database of its own: the values of the credential and module types that both sides name.
     [Collection("Banco de dados")]
-    public class ModuloTipoControlIdTests : IClassFixture<Security.Tests.DB.BancoVazio>
+    public class ModuloTipoControlIdTests : IClassFixture<Security.Tests.DB.BancoVazio>, IDisposable
     {
         private const int MODULO = 9;
+        private readonly (List<ControladoraControlId>, List<ControlIdController>) listasOriginais = (IntegradorGlobal.listControladoraControlId, IntegradorGlobal.listControlIdController);
+
+        // Conectar põe a controladora nas listas do integrador: os testes seguintes não a devem encontrar lá
+        public void Dispose()
+        {
+            (IntegradorGlobal.listControladoraControlId, IntegradorGlobal.listControlIdController) = listasOriginais;
+        }
 
         public ModuloTipoControlIdTests(Security.Tests.DB.BancoVazio banco)
         {

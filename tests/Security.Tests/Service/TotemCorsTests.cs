@@ -21,6 +21,9 @@ namespace Security.Tests.Service
         {
             var porta = new Random().Next(30000, 40000);
             var endereco = new Uri($"http://127.0.0.1:{porta}/TotemService/");
+            // numa thread só sua (HostNoMono): o host aberto deixa na thread uma transação que quebra o banco de quem a reusar
+            HostNoMono.Rodar(() =>
+            {
             using (var host = new ServiceHost(typeof(TotemService), endereco))
             {
                 host.AddServiceEndpoint(typeof(ITotemService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
@@ -42,6 +45,7 @@ namespace Security.Tests.Service
                     Assert.Contains("X-Requested-With", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Headers")));
                 }
             }
+            });
         }
     }
 }
