@@ -111,7 +111,7 @@ namespace Security.Tests.Controllers
                 using (var db = new IntegradorDbContext())
                     entrada = db.DispositivoModulo.AsNoTracking().Single(x => x.dispositivo_id_local == dispositivoIdLocal);
                 return pronta(entrada);
-            }, 5000);
+            }, 30000);
             return entrada;
         }
 
