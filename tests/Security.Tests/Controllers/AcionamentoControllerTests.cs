@@ -5,10 +5,6 @@ using MiveMex.DB.Model;
 using Security.Tests.Devices;
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Security.Tests.Controllers
@@ -21,27 +17,13 @@ namespace Security.Tests.Controllers
         [Fact]
         public void SaidaDoSonoffLigaEDesliga()
         {
-            var livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            int porta = ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
-
             var recebidos = new List<string>();
-            var sonoff = new HttpListener();
-            sonoff.Prefixes.Add("http://127.0.0.1:" + porta + "/");
-            sonoff.Start();
-            Task.Run(() =>
+            var sonoff = new StandInHttp((contexto, corpo) =>
             {
-                while (sonoff.IsListening)
-                {
-                    var contexto = sonoff.GetContext();
-                    using (var leitor = new StreamReader(contexto.Request.InputStream))
-                        lock (recebidos) recebidos.Add(contexto.Request.Url.AbsolutePath + " " + leitor.ReadToEnd());
-                    var resposta = System.Text.Encoding.UTF8.GetBytes("{\"seq\":1,\"error\":0}");
-                    contexto.Response.OutputStream.Write(resposta, 0, resposta.Length);
-                    contexto.Response.Close();
-                }
+                lock (recebidos) recebidos.Add(contexto.Request.Url.AbsolutePath + " " + corpo);
+                return "{\"seq\":1,\"error\":0}";
             });
+            int porta = sonoff.Port;
 
             using (var db = new IntegradorDbContext())
             {
@@ -68,7 +50,7 @@ namespace Security.Tests.Controllers
             finally
             {
                 Integrador.GlobalVariables.listsonoffController = null;
-                sonoff.Close();
+                sonoff.Dispose();
             }
         }
     }

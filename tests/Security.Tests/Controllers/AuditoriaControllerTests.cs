@@ -64,14 +64,7 @@ namespace Security.Tests.Controllers
 
         private static int NovoMorador(IntegradorDbContext db, int morador)
         {
-            if (!db.Unidade.Any())
-            {
-                db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "A", ativo = true });
-                db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                foreach (var tipo in new[] { TipoDispositivo.Tag, TipoDispositivo.Biometria })
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = (int)tipo });
-            }
+            CondominioDeTeste.Semear(new[] { (int)TipoDispositivo.Tag, (int)TipoDispositivo.Biometria });
             var novo = new Morador { morador = morador, condominio_id = 1, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
             db.Morador.Add(novo);
             db.SaveChanges();

@@ -30,24 +30,7 @@ namespace Security.Tests.Controllers
         public DispositivoControllerEscritaTests(Security.Tests.DB.BancoVazio banco)
         {
             IntegradorGlobal.ID_CONDOMINIO = 1;
-            using (var db = new IntegradorDbContext())
-            {
-                db.Database.Initialize(false);
-                if (!db.Condominio.Any())
-                {
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
-                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "A1", ativo = true });
-                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 3 });
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 7 });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 101 });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 102 });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 160 });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 180 });
-                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                    db.SaveChanges();
-                }
-            }
+            Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3, 7 }, 101, 102, 160, 180);
         }
 
         private static void Modulo(int modulo, int tipo, int porta)

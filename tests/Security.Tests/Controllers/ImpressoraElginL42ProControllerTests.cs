@@ -3,8 +3,6 @@ using Integrador.Model;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo;
 using Security.Tests.Devices;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Xunit;
 
@@ -40,12 +38,7 @@ namespace Security.Tests.Controllers
         [Fact]
         public void SemImpressoraEtiquetaFalha()
         {
-            var livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            int porta = ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
-
-            Assert.False(Controller(porta).ImprimirEtiqueta("101", "Maria", "18/12/2026"));
+            Assert.False(Controller(StandInHttp.PortaLivre()).ImprimirEtiqueta("101", "Maria", "18/12/2026"));
         }
     }
 }

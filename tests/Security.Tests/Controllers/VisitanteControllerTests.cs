@@ -24,12 +24,9 @@ namespace Security.Tests.Controllers
         [Fact]
         public void VisitanteCadastradoTemVisitaRegistradaEEncerrada()
         {
+            CondominioDeTeste.Semear(new[] { (int)TipoDispositivo.CARTAO });
             using (var db = new IntegradorDbContext())
             {
-                db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
-                db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "A", ativo = true });
-                db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = (int)TipoDispositivo.CARTAO });
                 db.Grupo.Add(new Grupo { grupo = 7, condominio_id = 1, nome = "Visitantes", ativo = true });
                 db.VisitanteTipo.Add(new VisitanteTipo { visitante_tipo = 4, condominio_id = 1, grupo = 7, ativo = true });
                 db.Pessoa.Add(new Pessoa { pessoa = 5, condominio_id = 1, nome = "Porteiro", ativo = true, dt_insert = DateTime.Now });

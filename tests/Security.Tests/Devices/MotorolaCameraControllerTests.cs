@@ -5,10 +5,6 @@ using MiveMex.Model.Modulo.Motorola;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Security.Tests.Devices
@@ -23,31 +19,11 @@ namespace Security.Tests.Devices
         [Fact]
         public void PlacasLidasViramDecisaoEEvento()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var porta = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
             var leituras = "<config version=\"1.0\" xmlns=\"http://www.ipc.com/ver10\"><vehiclePlates type=\"list\" count=\"2\">"
                 + "<item><keyId>1</keyId><carPlateNumber>ABC-1D23</carPlateNumber></item><item><keyId>2</keyId><carPlateNumber>XYZ9999</carPlateNumber></item></vehiclePlates></config>";
-            using (var camera = new HttpListener())
+            using (var camera = new StandInHttp((ctx, corpo) => leituras))
             {
-                camera.Prefixes.Add("http://127.0.0.1:" + porta + "/");
-                camera.Start();
-                Task.Run(() =>
-                {
-                    while (camera.IsListening)
-                    {
-                        try
-                        {
-                            var ctx = camera.GetContext();
-                            var bytes = Encoding.UTF8.GetBytes(leituras);
-                            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                            ctx.Response.Close();
-                        }
-                        catch (Exception) { return; }
-                    }
-                });
-
+                var porta = camera.Port;
                 using (var db = new IntegradorDbContext())
                 {
                     db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(150, "Câmera", null));

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 
 namespace Security.Tests.Devices
 {
@@ -17,7 +13,7 @@ namespace Security.Tests.Devices
     /// </summary>
     public sealed class StandInControlId : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly StandInHttp servidor;
         public readonly Dictionary<string, List<string>> Objetos = new Dictionary<string, List<string>>();
 
         private readonly string deviceId;
@@ -28,69 +24,52 @@ namespace Security.Tests.Devices
         public StandInControlId(string deviceId)
         {
             this.deviceId = deviceId;
-            var livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            Port = ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
-            listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
-            listener.Start();
-            Task.Run(Atender);
+            servidor = new StandInHttp(Atender);
         }
 
-        public int Port { get; }
+        public int Port => servidor.Port;
 
-        private async Task Atender()
+        private string Atender(HttpListenerContext contexto, string corpo)
         {
-            while (listener.IsListening)
+            string resposta = "{}";
+            string caminho = contexto.Request.Url.AbsolutePath;
+            string sessaoPedido = contexto.Request.QueryString["session"];
+            if (caminho == "/login.fcgi")
             {
-                HttpListenerContext contexto;
-                try { contexto = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                string corpo;
-                using (var leitor = new StreamReader(contexto.Request.InputStream))
-                    corpo = leitor.ReadToEnd();
-                string resposta = "{}";
-                string caminho = contexto.Request.Url.AbsolutePath;
-                string sessaoPedido = contexto.Request.QueryString["session"];
-                if (caminho == "/login.fcgi")
-                {
-                    sessao = "sessao" + System.Threading.Interlocked.Increment(ref Logins);
-                    resposta = "{\"session\":\"" + sessao + "\"}";
-                }
-                else if (sessaoPedido != null && sessaoPedido != sessao)
-                {
-                    contexto.Response.StatusCode = 401;
-                    resposta = "{\"error\":\"Invalid session\",\"code\":1}";
-                }
-                else if ((caminho == "/create_objects.fcgi" || caminho == "/modify_objects.fcgi") && Recusado != null && (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] == Recusado)
-                {
-                    contexto.Response.StatusCode = 400;
-                    resposta = "{\"error\":\"Constraint failed\",\"code\":2}";
-                }
-                else if (contexto.Request.Url.AbsolutePath == "/system_information.fcgi")
-                {
-                    resposta = "{\"device_id\":\"" + deviceId + "\",\"serial\":\"0M0100/000000\"}";
-                }
-                else if (contexto.Request.Url.AbsolutePath == "/load_objects.fcgi")
-                {
-                    resposta = "{\"" + (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] + "\":[]}";
-                }
-                else if (contexto.Request.Url.AbsolutePath == "/create_objects.fcgi")
-                {
-                    var pedido = Newtonsoft.Json.Linq.JObject.Parse(corpo);
-                    lock (Objetos)
-                    {
-                        var nome = (string)pedido["object"];
-                        if (!Objetos.ContainsKey(nome)) Objetos[nome] = new List<string>();
-                        foreach (var valor in pedido["values"]) Objetos[nome].Add(valor.ToString(Newtonsoft.Json.Formatting.None));
-                        resposta = "{\"ids\":[" + Objetos[nome].Count + "]}";
-                    }
-                }
-                var bytes = Encoding.UTF8.GetBytes(resposta);
-                contexto.Response.ContentType = "application/json";
-                contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                contexto.Response.Close();
+                sessao = "sessao" + System.Threading.Interlocked.Increment(ref Logins);
+                resposta = "{\"session\":\"" + sessao + "\"}";
             }
+            else if (sessaoPedido != null && sessaoPedido != sessao)
+            {
+                contexto.Response.StatusCode = 401;
+                resposta = "{\"error\":\"Invalid session\",\"code\":1}";
+            }
+            else if ((caminho == "/create_objects.fcgi" || caminho == "/modify_objects.fcgi") && Recusado != null && (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] == Recusado)
+            {
+                contexto.Response.StatusCode = 400;
+                resposta = "{\"error\":\"Constraint failed\",\"code\":2}";
+            }
+            else if (contexto.Request.Url.AbsolutePath == "/system_information.fcgi")
+            {
+                resposta = "{\"device_id\":\"" + deviceId + "\",\"serial\":\"0M0100/000000\"}";
+            }
+            else if (contexto.Request.Url.AbsolutePath == "/load_objects.fcgi")
+            {
+                resposta = "{\"" + (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] + "\":[]}";
+            }
+            else if (contexto.Request.Url.AbsolutePath == "/create_objects.fcgi")
+            {
+                var pedido = Newtonsoft.Json.Linq.JObject.Parse(corpo);
+                lock (Objetos)
+                {
+                    var nome = (string)pedido["object"];
+                    if (!Objetos.ContainsKey(nome)) Objetos[nome] = new List<string>();
+                    foreach (var valor in pedido["values"]) Objetos[nome].Add(valor.ToString(Newtonsoft.Json.Formatting.None));
+                    resposta = "{\"ids\":[" + Objetos[nome].Count + "]}";
+                }
+            }
+            contexto.Response.ContentType = "application/json";
+            return resposta;
         }
 
         // The terminal forgets the last login's session, as after a restart.
@@ -101,7 +80,7 @@ namespace Security.Tests.Devices
 
         public void Dispose()
         {
-            listener.Close();
+            servidor.Dispose();
         }
     }
 }

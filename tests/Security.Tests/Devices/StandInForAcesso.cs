@@ -1,11 +1,8 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace Security.Tests.Devices
 {
@@ -17,7 +14,7 @@ namespace Security.Tests.Devices
     /// </summary>
     public sealed class StandInForAcesso : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly StandInHttp servidor;
         private readonly string login, senha, token = Guid.NewGuid().ToString("N");
         private readonly HashSet<string> tagsLivres;
         private readonly Dictionary<string, JObject> visitas = new Dictionary<string, JObject>();
@@ -28,16 +25,10 @@ namespace Security.Tests.Devices
             this.login = login;
             this.senha = senha;
             this.tagsLivres = new HashSet<string>(tagsLivres);
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            Port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-            listener.Start();
-            Task.Run(Loop);
+            servidor = new StandInHttp(Handle);
         }
 
-        public int Port { get; }
+        public int Port => servidor.Port;
 
         public IReadOnlyDictionary<string, JObject> Visitas => visitas;
 
@@ -50,31 +41,14 @@ namespace Security.Tests.Devices
             return visitas.ContainsKey(tag);
         }
 
-        private async Task Loop()
+        private static string Reply(HttpListenerContext ctx, int status, string body)
         {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                try { Handle(ctx); }
-                catch (Exception ex) { Reply(ctx, 500, ex.Message); }
-            }
-        }
-
-        private static void Reply(HttpListenerContext ctx, int status, string body)
-        {
-            var bytes = Encoding.UTF8.GetBytes(body);
             ctx.Response.StatusCode = status;
-            ctx.Response.ContentLength64 = bytes.Length;
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+            return body;
         }
 
-        private void Handle(HttpListenerContext ctx)
+        private string Handle(HttpListenerContext ctx, string body)
         {
-            string body;
-            using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
             var auth = ctx.Request.Headers["Authorization"] ?? "";
             var path = ctx.Request.Url.AbsolutePath;
 
@@ -89,58 +63,42 @@ namespace Security.Tests.Devices
                 }
                 string Campo(string nome) => form.TryGetValue(nome, out var valor) ? valor : null;
                 if (cliente != "CLIENT_ID:CLIENT_SECRET" || Campo("grant_type") != "password" || Campo("username") != login || Campo("password") != senha)
-                {
-                    Reply(ctx, 400, "{\"error\":\"invalid_grant\",\"error_description\":\"Bad credentials\"}");
-                    return;
-                }
-                Reply(ctx, 200, new JObject { ["access_token"] = token, ["token_type"] = "bearer", ["expires_in"] = 3600 }.ToString());
-                return;
+                    return Reply(ctx, 400, "{\"error\":\"invalid_grant\",\"error_description\":\"Bad credentials\"}");
+                return new JObject { ["access_token"] = token, ["token_type"] = "bearer", ["expires_in"] = 3600 }.ToString();
             }
             if (auth != "Bearer " + token)
-            {
-                Reply(ctx, 401, "{\"error\":\"unauthorized\"}");
-                return;
-            }
+                return Reply(ctx, 401, "{\"error\":\"unauthorized\"}");
             var dados = JObject.Parse(body);
             if (path == "/visita")
             {
                 var tag = (string)dados["tag_ID"];
                 if (string.IsNullOrEmpty(tag) || !tagsLivres.Contains(tag) || EmUso(tag))
-                {
-                    Reply(ctx, 422, new JObject { ["status"] = 422, ["error"] = "Unprocessable Entity", ["message"] = "tag indisponível" }.ToString());
-                    return;
-                }
+                    return Reply(ctx, 422, new JObject { ["status"] = 422, ["error"] = "Unprocessable Entity", ["message"] = "tag indisponível" }.ToString());
                 dados["vita_ID"] = (visitas.Count + 1).ToString();
                 visitas[tag] = dados;
-                Reply(ctx, 200, dados.ToString());
-                return;
+                return dados.ToString();
             }
             if (path == "/matriculado")
             {
                 var tag = (string)dados["tag_ID"];
                 var matricula = (string)dados["matricula"];
                 if (string.IsNullOrEmpty(matricula) || string.IsNullOrEmpty(tag) || !tagsLivres.Contains(tag) || EmUso(tag, matricula))
-                {
-                    Reply(ctx, 422, new JObject { ["status"] = 422, ["error"] = "Unprocessable Entity", ["message"] = "tag indisponível" }.ToString());
-                    return;
-                }
+                    return Reply(ctx, 422, new JObject { ["status"] = 422, ["error"] = "Unprocessable Entity", ["message"] = "tag indisponível" }.ToString());
                 dados["matr_ID"] = matricula;
                 matriculados[matricula] = dados;
-                Reply(ctx, 200, dados.ToString());
-                return;
+                return dados.ToString();
             }
             if (path == "/consultaIdentificacao")
             {
                 var tag = (string)dados["idtf_CODIGO"];
-                Reply(ctx, 200, EmUso(tag) ? "1" : tagsLivres.Contains(tag) ? "0" : "2");
-                return;
+                return EmUso(tag) ? "1" : tagsLivres.Contains(tag) ? "0" : "2";
             }
-            Reply(ctx, 404, "{}");
+            return Reply(ctx, 404, "{}");
         }
 
         public void Dispose()
         {
-            listener.Close();
+            servidor.Dispose();
         }
     }
 }

@@ -1,12 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 
 namespace Security.Tests.Devices
 {
@@ -19,7 +14,7 @@ namespace Security.Tests.Devices
     /// </summary>
     public sealed class StandInHikvision : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly StandInHttp servidor;
         public readonly SortedDictionary<string, JObject> Usuarios = new SortedDictionary<string, JObject>();
         public readonly List<JObject> Cartoes = new List<JObject>();
         public string HostEventos = "<HttpHostNotificationList/>";
@@ -27,38 +22,15 @@ namespace Security.Tests.Devices
 
         public StandInHikvision()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            Port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-            listener.Start();
-            Task.Run(Loop);
-        }
-
-        public int Port { get; }
-
-        private async Task Loop()
-        {
-            while (listener.IsListening)
+            servidor = new StandInHttp((ctx, body) =>
             {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                try
-                {
-                    string body;
-                    using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-                    var resposta = Tratar(ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, body, out int status);
-                    var bytes = Encoding.UTF8.GetBytes((string)resposta["xml"] ?? resposta.ToString());
-                    ctx.Response.StatusCode = status;
-                    ctx.Response.ContentLength64 = bytes.Length;
-                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    ctx.Response.Close();
-                }
-                catch (Exception) { ctx.Response.StatusCode = 500; ctx.Response.Close(); }
-            }
+                var resposta = Tratar(ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, body, out int status);
+                ctx.Response.StatusCode = status;
+                return (string)resposta["xml"] ?? resposta.ToString();
+            });
         }
+
+        public int Port => servidor.Port;
 
         private static JObject Ok() => new JObject { ["statusCode"] = 1, ["statusString"] = "OK" };
 
@@ -129,7 +101,7 @@ namespace Security.Tests.Devices
 
         public void Dispose()
         {
-            listener.Close();
+            servidor.Dispose();
         }
     }
 }

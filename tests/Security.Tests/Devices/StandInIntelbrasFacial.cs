@@ -1,12 +1,9 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace Security.Tests.Devices
 {
@@ -21,46 +18,24 @@ namespace Security.Tests.Devices
     /// </summary>
     public sealed class StandInIntelbrasFacial : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly StandInHttp servidor;
         private readonly List<Dictionary<string, string>> registros = new List<Dictionary<string, string>>();
         private readonly Dictionary<int, List<Dictionary<string, string>>> buscas = new Dictionary<int, List<Dictionary<string, string>>>();
         public readonly Dictionary<string, string> Config = new Dictionary<string, string>();
 
         public StandInIntelbrasFacial()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            Port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-            listener.Start();
-            Task.Run(Loop);
-        }
-
-        public int Port { get; }
-
-        private async Task Loop()
-        {
-            while (listener.IsListening)
+            servidor = new StandInHttp((ctx, body) =>
             {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
                 string resposta;
-                try
-                {
-                    string body;
-                    using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-                    lock (registros) resposta = Tratar(ctx.Request.Url, body);
-                }
+                try { lock (registros) resposta = Tratar(ctx.Request.Url, body); }
                 catch (Exception ex) { resposta = "Error\r\n" + ex.Message; }
-                var bytes = Encoding.UTF8.GetBytes(resposta);
                 if (resposta.StartsWith("Error")) ctx.Response.StatusCode = 400;
-                ctx.Response.ContentLength64 = bytes.Length;
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
-            }
+                return resposta;
+            });
         }
+
+        public int Port => servidor.Port;
 
         private static Dictionary<string, string> Query(Uri url)
         {
@@ -119,7 +94,7 @@ namespace Security.Tests.Devices
 
         public void Dispose()
         {
-            listener.Close();
+            servidor.Dispose();
         }
     }
 }

@@ -3,9 +3,8 @@ using System.IO.Pipes;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
+using System.ServiceModel;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -48,22 +47,11 @@ namespace Security.Tests.Service
         [Fact]
         public void EventosJsonEXmlChegamAosTratadores()
         {
-            var binding = Binding();
-            HostNoMono.Rodar(() =>
+            HostNoMono.Servico(typeof(HikvisionService), typeof(IHikvisionService), "HikvisionService/", (cliente, endereco) =>
             {
-                var porta = new Random().Next(40000, 50000);
-                var endereco = new Uri($"http://127.0.0.1:{porta}/HikvisionService/");
-                using (var host = new ServiceHost(typeof(HikvisionService), endereco))
-                {
-                    host.AddServiceEndpoint(typeof(IHikvisionService), binding, "").Behaviors.Add(new WebHttpBehavior());
-                    host.Open();
-                    using (var cliente = new HttpClient())
-                    {
-                        cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), new StringContent("{\"AccessControllerEvent\":{\"employeeNoString\":\"7001\",\"subEventType\":75}}", Encoding.UTF8, "application/json")).Wait();
-                        cliente.PostAsync(new Uri(endereco, "EventLpr"), new StringContent("<EventNotificationAlert><ANPR><licensePlate>ABC1D23</licensePlate></ANPR></EventNotificationAlert>", Encoding.UTF8, "application/xml")).Wait();
-                    }
-                }
-            });
+                cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), new StringContent("{\"AccessControllerEvent\":{\"employeeNoString\":\"7001\",\"subEventType\":75}}", Encoding.UTF8, "application/json")).Wait();
+                cliente.PostAsync(new Uri(endereco, "EventLpr"), new StringContent("<EventNotificationAlert><ANPR><licensePlate>ABC1D23</licensePlate></ANPR></EventNotificationAlert>", Encoding.UTF8, "application/xml")).Wait();
+            }, Binding());
 
             using (var db = new IntegradorDbContext())
             {
@@ -87,19 +75,13 @@ namespace Security.Tests.Service
                 db.Dispositivo.Add(new MiveMex.DB.Model.Dispositivo { condominio_id = 1, tipo_id = (int)MiveMex.Enumeration.TipoDispositivo.CARTAO, serial = "99887766", ativo = true, dt_insert = DateTime.Now });
                 db.SaveChanges();
             }
-            var binding = Binding();
             Mensagem pedido = null;
             try
             {
-                HostNoMono.Rodar(() =>
+                HostNoMono.Servico(typeof(HikvisionService), typeof(IHikvisionService), "HikvisionService/", (cliente, endereco) =>
                 {
-                    var endereco = new Uri($"http://127.0.0.1:{new Random().Next(40000, 50000)}/HikvisionService/");
-                    using (var host = new ServiceHost(typeof(HikvisionService), endereco))
                     using (var integrador = new NamedPipeServerStream("IntegradorPipeComunicacao", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
-                    using (var cliente = new HttpClient())
                     {
-                        host.AddServiceEndpoint(typeof(IHikvisionService), binding, "").Behaviors.Add(new WebHttpBehavior());
-                        host.Open();
                         // other parts of the service left running by other tests also use the pipe
                         var atendimento = Task.Run(() =>
                         {
@@ -126,7 +108,7 @@ namespace Security.Tests.Service
                         Assert.True(atendimento.Wait(30000), "the service asked the desktop nothing");
                         pedido = atendimento.Result;
                     }
-                });
+                }, Binding());
 
                 var liberacao = JsonConvert.DeserializeObject<LiberacaoAcessoOnlineHikvision>(pedido.parametro.ToString());
                 Assert.Equal((31, 12, "99887766"), (liberacao.ModuloId, liberacao.Serial, liberacao.Identificador));

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Text;
 using System.Threading.Tasks;
 using Integrador.Connectivity;
@@ -90,22 +89,15 @@ namespace Security.Tests.Service
                         }
                     });
 
-                    HostNoMono.Rodar(() =>
+                    HostNoMono.Servico(typeof(HikvisionService), typeof(IHikvisionService), "HikvisionService/", (cliente, endereco) =>
                     {
-                        var endereco = new Uri($"http://127.0.0.1:{new Random().Next(40000, 50000)}/HikvisionService/");
-                        using (var host = new ServiceHost(typeof(HikvisionService), endereco))
-                        using (var cliente = new HttpClient())
+                        foreach (var (cartao, serialNo) in new[] { ("A1B2C3D4", 17), ("FFEE0011", 18) })
                         {
-                            host.AddServiceEndpoint(typeof(IHikvisionService), new WebHttpBinding { ContentTypeMapper = new RawContentTypeMapper() }, "").Behaviors.Add(new WebHttpBehavior());
-                            host.Open();
-                            foreach (var (cartao, serialNo) in new[] { ("A1B2C3D4", 17), ("FFEE0011", 18) })
-                            {
-                                var evento = "{\"ipAddress\":\"127.0.0.1\",\"eventType\":\"AccessControllerEvent\",\"AccessControllerEvent\":{\"majorEventType\":5,\"subEventType\":1,"
-                                    + "\"cardNo\":\"" + cartao + "\",\"serialNo\":" + serialNo + ",\"remoteCheck\":true}}";
-                                Assert.True(cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), new StringContent(evento, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
-                            }
+                            var evento = "{\"ipAddress\":\"127.0.0.1\",\"eventType\":\"AccessControllerEvent\",\"AccessControllerEvent\":{\"majorEventType\":5,\"subEventType\":1,"
+                                + "\"cardNo\":\"" + cartao + "\",\"serialNo\":" + serialNo + ",\"remoteCheck\":true}}";
+                            Assert.True(cliente.PostAsync(new Uri(endereco, "AccessControllerEvent"), new StringContent(evento, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
                         }
-                    });
+                    }, new WebHttpBinding { ContentTypeMapper = new RawContentTypeMapper() });
                     Assert.True(integrador.Wait(30000), "o integrador não recebeu as decisões do serviço: " + string.Join(", ", recebidas) + "\n" + Logs());
                 }
                 finally

@@ -1,5 +1,8 @@
 using System;
+using System.Net.Http;
 using System.Runtime.ExceptionServices;
+using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 
 namespace Security.Tests.Service
@@ -22,6 +25,26 @@ namespace Security.Tests.Service
             thread.Start();
             thread.Join();
             if (falha != null) ExceptionDispatchInfo.Capture(falha).Throw();
+        }
+
+        /// <summary>
+        /// O serviço hospedado como o programa de serviço o hospeda (endpoint webHttp), em "caminho" numa porta livre
+        /// desta máquina, e os pedidos do teste a ele, numa thread só sua.
+        /// </summary>
+        public static void Servico(Type servico, Type contrato, string caminho, Action<HttpClient, Uri> pedidos, WebHttpBinding binding = null, Action<ServiceHost> configurar = null)
+        {
+            Rodar(() =>
+            {
+                var endereco = new Uri($"http://127.0.0.1:{Devices.StandInHttp.PortaLivre()}/{caminho}");
+                using (var host = new ServiceHost(servico, endereco))
+                using (var cliente = new HttpClient())
+                {
+                    host.AddServiceEndpoint(contrato, binding ?? new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
+                    configurar?.Invoke(host);
+                    host.Open();
+                    pedidos(cliente, endereco);
+                }
+            });
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Text;
 using System.Threading.Tasks;
 using Integrador.Controller;
@@ -38,15 +36,10 @@ namespace Security.Tests.Service
             using (var terminal = new StandInIntelbrasFacial())
             {
                 var ids = new List<int>();
+                Security.Tests.DB.CondominioDeTeste.Semear(new[] { (int)MiveMex.Enumeration.TipoDispositivo.CARTAO, (int)MiveMex.Enumeration.TipoDispositivo.QR_CODE }, (int)MiveMex.Enumeration.ModuloTipo.INTELBRAS_FACIAL);
                 using (var db = new IntegradorDbContext())
                 {
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste", qr_code_cript = (int)MiveMex.Enumeration.CryptoTipo.AES });
-                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "A1", ativo = true });
-                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = (int)MiveMex.Enumeration.ModuloTipo.INTELBRAS_FACIAL });
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = (int)MiveMex.Enumeration.TipoDispositivo.CARTAO });
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = (int)MiveMex.Enumeration.TipoDispositivo.QR_CODE });
+                    db.Condominio.Single().qr_code_cript = (int)MiveMex.Enumeration.CryptoTipo.AES;
                     db.Modulo.Add(new Modulo { modulo = 13, condominio_id = 1, nome = "Facial", ip = "127.0.0.1", porta = terminal.Port, modulo_tipo_id = (int)MiveMex.Enumeration.ModuloTipo.INTELBRAS_FACIAL, validacao_online = true, ativo = true, dt_insert = DateTime.Now });
                     db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 13, receptor_numero = 1, receptor_tipo = "FC", ativo = true });
                     db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, direcao = "E", nome = "Portaria", ativo = true });
@@ -85,31 +78,24 @@ namespace Security.Tests.Service
                 Assert.Equal(new[] { CARTAO, QRCODE }, gravados);
 
                 var respostas = new List<string>();
-                HostNoMono.Rodar(() =>
+                HostNoMono.Servico(typeof(IntelbrasService), typeof(IIntelbrasService), "IntelbrasService/", (cliente, endereco) =>
                 {
-                    var endereco = new Uri($"http://127.0.0.1:{new Random().Next(40000, 50000)}/IntelbrasService/");
-                    using (var host = new ServiceHost(typeof(IntelbrasService), endereco))
-                    using (var cliente = new HttpClient())
+                    // o cartão com o usuário que o terminal conhece; o QR code lido (cifrado, não gravado) e
+                    // um cartão desconhecido, sem usuário
+                    foreach (var (metodo, cardNo, userId) in new[] { (1, CARTAO, USERID), (14, MiveMex.Support.Security.Encrypt(QRCODE), ""), (1, "123456", "") })
                     {
-                        host.AddServiceEndpoint(typeof(IIntelbrasService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
-                        host.Open();
-                        // o cartão com o usuário que o terminal conhece; o QR code lido (cifrado, não gravado) e
-                        // um cartão desconhecido, sem usuário
-                        foreach (var (metodo, cardNo, userId) in new[] { (1, CARTAO, USERID), (14, MiveMex.Support.Security.Encrypt(QRCODE), ""), (1, "123456", "") })
+                        var evento = new JObject
                         {
-                            var evento = new JObject
+                            ["Events"] = new JArray(new JObject { ["Code"] = "AccessControl", ["Action"] = "Pulse", ["Index"] = 0, ["Data"] = new JObject
                             {
-                                ["Events"] = new JArray(new JObject { ["Code"] = "AccessControl", ["Action"] = "Pulse", ["Index"] = 0, ["Data"] = new JObject
-                                {
-                                    ["CardNo"] = cardNo, ["UserID"] = userId, ["Method"] = metodo, ["ErrorCode"] = 96, ["Status"] = 0, ["Door"] = 0, ["Type"] = "Entry"
-                                } }),
-                                ["Time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
-                            }.ToString();
-                            // o terminal posta o evento como uma parte de um corpo multipart
-                            var corpo = new StringContent("--myboundary\r\nContent-Type: text/plain\r\n\r\n" + evento + "\r\n--myboundary--\r\n", Encoding.UTF8);
-                            corpo.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/x-mixed-replace; boundary=myboundary");
-                            respostas.Add((string)JObject.Parse(cliente.PostAsync(new Uri(endereco, "IntelbrasBioTEvent"), corpo).Result.Content.ReadAsStringAsync().Result)["auth"]);
-                        }
+                                ["CardNo"] = cardNo, ["UserID"] = userId, ["Method"] = metodo, ["ErrorCode"] = 96, ["Status"] = 0, ["Door"] = 0, ["Type"] = "Entry"
+                            } }),
+                            ["Time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
+                        }.ToString();
+                        // o terminal posta o evento como uma parte de um corpo multipart
+                        var corpo = new StringContent("--myboundary\r\nContent-Type: text/plain\r\n\r\n" + evento + "\r\n--myboundary--\r\n", Encoding.UTF8);
+                        corpo.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/x-mixed-replace; boundary=myboundary");
+                        respostas.Add((string)JObject.Parse(cliente.PostAsync(new Uri(endereco, "IntelbrasBioTEvent"), corpo).Result.Content.ReadAsStringAsync().Result)["auth"]);
                     }
                 });
 

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.Serialization.Json;
-using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Text;
 using Integrador.Controller;
 using Integrador.Controller.ControlId;
@@ -39,21 +37,7 @@ namespace Security.Tests.Service
             IntegradorGlobal.ID_CONDOMINIO = 1;
             MiveMex.GlobalVariables.ID_CONDOMINIO = 1;
             MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = new List<int> { 1 };
-            using (var db = new IntegradorDbContext())
-            {
-                db.Database.Initialize(false);
-                if (!db.Condominio.Any())
-                {
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
-                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "A1", ativo = true });
-                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 3 });
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = 17 });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 40 });
-                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                    db.SaveChanges();
-                }
-            }
+            Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3, 17 }, 40);
         }
 
         private static void Modulo(int porta, string identificador)
@@ -74,32 +58,6 @@ namespace Security.Tests.Service
                 db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 900, receptor_id = 90, numero = 1, nome = "Portão", direcao = "E", identificador = "porta-1", ativo = true });
                 db.SaveChanges();
             }
-        }
-
-        /// <summary>
-        /// Hosts the service as the service program does (webHttp endpoint) and runs the requests on a thread of
-        /// its own: under Mono, closing a ServiceHost leaves the closing thread without database connections.
-        /// </summary>
-        private static void NoServico(Type servico, Type contrato, Uri endereco, Action<HttpClient> pedidos)
-        {
-            Exception erro = null;
-            var thread = new System.Threading.Thread(() =>
-            {
-                try
-                {
-                    using (var host = new ServiceHost(servico, endereco))
-                    using (var cliente = new HttpClient())
-                    {
-                        host.AddServiceEndpoint(contrato, new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
-                        host.Open();
-                        pedidos(cliente);
-                    }
-                }
-                catch (Exception e) { erro = e; }
-            });
-            thread.Start();
-            thread.Join();
-            if (erro != null) throw new Exception("service request failed", erro);
         }
 
         private static T Ler<T>(HttpResponseMessage resposta)
@@ -154,10 +112,8 @@ namespace Security.Tests.Service
                 Assert.Contains("\"user_id\":5000001", terminal.Objetos["cards"][0]);
             }
 
-            var porta = new Random().Next(40000, 50000);
-            var endereco = new Uri($"http://127.0.0.1:{porta}/ControlIdService/");
             response resposta = null;
-            NoServico(typeof(ControlIdService), typeof(IControlIdService), endereco, cliente =>
+            HostNoMono.Servico(typeof(ControlIdService), typeof(IControlIdService), "ControlIdService/", (cliente, endereco) =>
             {
                 var pedido = new StringContent("card_value=12345678&device_id=777", Encoding.UTF8, "application/x-www-form-urlencoded");
                 resposta = Ler<response>(cliente.PostAsync(new Uri(endereco, "new_card.fcgi?session=sessao1"), pedido).Result);
@@ -212,9 +168,7 @@ namespace Security.Tests.Service
         public void EventoBravasDeLeitoraFacialEhGravado()
         {
             Modulo(2845, "778");
-            var porta = new Random().Next(50000, 60000);
-            var endereco = new Uri($"http://127.0.0.1:{porta}/");
-            NoServico(typeof(BravasService), typeof(IBravasService), endereco, cliente =>
+            HostNoMono.Servico(typeof(BravasService), typeof(IBravasService), "", (cliente, endereco) =>
             {
                 var evento = "{\"event\":{\"type_code\":\"3\",\"name_code\":\"4\",\"user\":\"u1\",\"user_uuid\":\"uu1\",\"data\":\"ABC123\","
                     + "\"target\":{\"uuid\":\"porta-1\"},\"detail\":\"Lado externo\",\"date\":\"2026-03-02\",\"time\":\"08:00:00\"}}";

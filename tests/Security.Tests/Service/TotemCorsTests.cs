@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.ServiceModel;
-using System.ServiceModel.Description;
 using IntegradorVDSControlIdService.API;
 using IntegradorVDSControlIdService.Support;
 using Xunit;
@@ -19,33 +17,20 @@ namespace Security.Tests.Service
         [Fact]
         public void PreflightEmQualquerCaminhoDoTotemRecebeCabecalhosCors()
         {
-            var porta = new Random().Next(30000, 40000);
-            var endereco = new Uri($"http://127.0.0.1:{porta}/TotemService/");
-            // numa thread só sua (HostNoMono): o host aberto deixa na thread uma transação que quebra o banco de quem a reusar
-            HostNoMono.Rodar(() =>
+            HostNoMono.Servico(typeof(TotemService), typeof(ITotemService), "TotemService/", (cliente, endereco) =>
             {
-            using (var host = new ServiceHost(typeof(TotemService), endereco))
-            {
-                host.AddServiceEndpoint(typeof(ITotemService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
-                host.Description.Behaviors.Add(new CorsServiceBehavior());
-                host.Open();
+                var pedido = new HttpRequestMessage(new HttpMethod("OPTIONS"), new Uri(endereco, "Visita"));
+                pedido.Headers.Add("Origin", "http://totem.local");
+                pedido.Headers.Add("Access-Control-Request-Method", "POST");
 
-                using (var cliente = new HttpClient())
-                {
-                    var pedido = new HttpRequestMessage(new HttpMethod("OPTIONS"), new Uri(endereco, "Visita"));
-                    pedido.Headers.Add("Origin", "http://totem.local");
-                    pedido.Headers.Add("Access-Control-Request-Method", "POST");
+                var resposta = cliente.SendAsync(pedido).Result;
 
-                    var resposta = cliente.SendAsync(pedido).Result;
-
-                    Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
-                    Assert.Equal("*", resposta.Headers.GetValues("Access-Control-Allow-Origin").Distinct().Single());
-                    Assert.Contains("POST", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Methods")));
-                    // Only the service behaviour's inspector allows X-Requested-With.
-                    Assert.Contains("X-Requested-With", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Headers")));
-                }
-            }
-            });
+                Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
+                Assert.Equal("*", resposta.Headers.GetValues("Access-Control-Allow-Origin").Distinct().Single());
+                Assert.Contains("POST", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Methods")));
+                // Only the service behaviour's inspector allows X-Requested-With.
+                Assert.Contains("X-Requested-With", string.Join(",", resposta.Headers.GetValues("Access-Control-Allow-Headers")));
+            }, configurar: host => host.Description.Behaviors.Add(new CorsServiceBehavior()));
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Text;
 using IntegradorVDSControlIdService.API;
 using MiveMex.DB;
@@ -31,30 +29,20 @@ namespace Security.Tests.Service
                 db.SaveChanges();
             }
 
-            HostNoMono.Rodar(() =>
+            HostNoMono.Servico(typeof(TotemService), typeof(ITotemService), "TotemService/", (cliente, endereco) =>
             {
-                var porta = new Random().Next(30000, 40000);
-                var endereco = new Uri($"http://127.0.0.1:{porta}/TotemService/");
-                using (var host = new ServiceHost(typeof(TotemService), endereco))
-                {
-                    host.AddServiceEndpoint(typeof(ITotemService), new WebHttpBinding(), "").Behaviors.Add(new WebHttpBehavior());
-                    host.Open();
-                    using (var cliente = new HttpClient())
-                    {
-                        var condominio = JObject.Parse(cliente.GetStringAsync(new Uri(endereco, "Condominio")).Result);
-                        Assert.Equal("Residencial Teste", (string)condominio["Nome"]);
-                        Assert.Equal("", (string)condominio["Foto"]);
+                var condominio = JObject.Parse(cliente.GetStringAsync(new Uri(endereco, "Condominio")).Result);
+                Assert.Equal("Residencial Teste", (string)condominio["Nome"]);
+                Assert.Equal("", (string)condominio["Foto"]);
 
-                        var resposta = cliente.PostAsync(new Uri(endereco, "Destino"), new StringContent("\"Apto 1\"", Encoding.UTF8, "application/json")).Result;
-                        var destinos = JArray.Parse(resposta.Content.ReadAsStringAsync().Result);
-                        var unidade = destinos.Single();
-                        Assert.Equal(101, (int)unidade["Id"]);
-                        Assert.Equal("Torre Norte", (string)unidade["BlocoNome"]);
+                var resposta = cliente.PostAsync(new Uri(endereco, "Destino"), new StringContent("\"Apto 1\"", Encoding.UTF8, "application/json")).Result;
+                var destinos = JArray.Parse(resposta.Content.ReadAsStringAsync().Result);
+                var unidade = destinos.Single();
+                Assert.Equal(101, (int)unidade["Id"]);
+                Assert.Equal("Torre Norte", (string)unidade["BlocoNome"]);
 
-                        resposta = cliente.PostAsync(new Uri(endereco, "Destino"), new StringContent("\"norte 2\"", Encoding.UTF8, "application/json")).Result;
-                        Assert.Equal(102, (int)JArray.Parse(resposta.Content.ReadAsStringAsync().Result).Single()["Id"]);
-                    }
-                }
+                resposta = cliente.PostAsync(new Uri(endereco, "Destino"), new StringContent("\"norte 2\"", Encoding.UTF8, "application/json")).Result;
+                Assert.Equal(102, (int)JArray.Parse(resposta.Content.ReadAsStringAsync().Result).Single()["Id"]);
             });
         }
     }

@@ -23,23 +23,14 @@ namespace Security.Tests.Service
 
         public ZktecoEscritaTests(BancoVazio banco)
         {
+            CondominioDeTeste.Semear(new[] { 3, 5, 7 }, (int)ModuloTipo.ZKTECO);
             using (var db = new IntegradorDbContext())
             {
-                db.Database.Initialize(false);
                 if (db.Modulo.Any(x => x.modulo == 30))
                 {
                     return;
                 }
-                db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
-                db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "Bloco A", ativo = true });
-                db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                foreach (var tipo in new[] { 3, 5, 7 })
-                {
-                    db.DispositivoTipo.Add(new DispositivoTipo { dispositivo_tipo = tipo });
-                }
                 db.Grupo.Add(new Grupo { grupo = 4, condominio_id = 1, nome = "Moradores", ativo = true });
-                db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = (int)ModuloTipo.ZKTECO, nome = "ZKTeco" });
                 var modulo = new Modulo { modulo = 30, condominio_id = 1, nome = "Portão", ip = "127.0.0.1", porta = 4370, modulo_tipo_id = (int)ModuloTipo.ZKTECO, ativo = true, dt_insert = DateTime.Now };
                 db.Modulo.Add(modulo);
                 db.SaveChanges();

@@ -1,8 +1,6 @@
 using System;
 using System.IO.Pipes;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Integrador.Connectivity;
@@ -16,6 +14,7 @@ using MiveMex.DB;
 using MiveMex.NamedPipeModels;
 using Newtonsoft.Json;
 using Security.Tests.DB;
+using Security.Tests.Devices;
 using Xunit;
 
 namespace Security.Tests.Services
@@ -28,21 +27,12 @@ namespace Security.Tests.Services
     [Collection("Banco de dados")]
     public class IntegradorHubTests : IClassFixture<BancoVazio>
     {
-        private static readonly int porta = PortaLivre();
+        private static readonly int porta = StandInHttp.PortaLivre();
 
         public IntegradorHubTests(BancoVazio banco)
         {
             // Sobe uma vez por processo; as chamadas seguintes não fazem nada.
             HubStarter.Start($"http://127.0.0.1:{porta}/");
-        }
-
-        private static int PortaLivre()
-        {
-            var ouvinte = new TcpListener(IPAddress.Loopback, 0);
-            ouvinte.Start();
-            int livre = ((IPEndPoint)ouvinte.LocalEndpoint).Port;
-            ouvinte.Stop();
-            return livre;
         }
 
         private static HubConnection Conectar(Action<IHubProxy> escutar)

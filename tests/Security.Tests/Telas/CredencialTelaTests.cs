@@ -49,14 +49,9 @@ namespace Security.Tests.Telas
             try
             {
                 int dispositivoIdLocal;
+                Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3 }, 40);
                 using (var db = new IntegradorDbContext())
                 {
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Aurora" });
-                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "Bloco B", ativo = true });
-                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
-                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                    db.DispositivoTipo.Add(new DispositivoTipo(3, "Cartão"));
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(40, "Control iD", null));
                     var modulo = new Modulo { modulo = 9, condominio_id = 1, nome = "Portão", ip = "127.0.0.1", modulo_tipo_id = 40, ativo = true, dt_insert = DateTime.Now };
                     db.Modulo.Add(modulo);
                     db.Grupo.Add(new Grupo { grupo = 5, condominio_id = 1, nome = "Moradores", equipamento_fabricante = (int)EquipamentoFabricante.Control, cadastradora_fabricante = (int)EquipamentoFabricante.Control, ativo = true });
