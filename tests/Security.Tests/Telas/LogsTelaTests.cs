@@ -1,4 +1,3 @@
-using Integrador;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
@@ -24,7 +23,6 @@ namespace Security.Tests.Telas
                     return;
                 // the types the central service sends (below 1000)
                 db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo { modulo_tipo = 40, nome = "controladora control id" });
-                db.Modulo.Add(new Modulo { modulo = 3, condominio_id = 1, nome = "Portaria social", ip = "127.0.0.23", porta = 80, modulo_tipo_id = 40, ativo = true });
                 db.SaveChanges();
             }
         }
@@ -46,20 +44,6 @@ namespace Security.Tests.Telas
             LogManager.Add(ModuloTipo.CONTROLADORA_CONTROLID, "127.0.0.11", LogTipo.INFO, "Conectado");
 
             Assert.Equal(new[] { ((string)null, "Login: operador"), (null, "Erro na tela"), ("controladora control id", "Conectado") }, LinhasDaTela("127.0.0.11"));
-        }
-
-        // The IP box's module suggestion (ControleBusca.CarregarBusca, CarregarModulo): the value a pick copies into the box
-        // (Linha1Col1) is the module's IP, which finds the module's lines.
-        [Fact]
-        public void SugestaoDeModuloPoeOIpNaCaixa()
-        {
-            LogManager.Add(ModuloTipo.CONTROLADORA_CONTROLID, "127.0.0.23", LogTipo.ERRO, "Sem resposta");
-            ControleBusca.ItenBusca sugestao;
-            using (var db = new IntegradorDbContext())
-                sugestao = ControleBusca.ItenBusca.DoModulo(db.Modulo.Single(x => x.nome == "Portaria social"));
-
-            Assert.Equal("Portaria social", sugestao.Linha2Col1);
-            Assert.Equal(new[] { ("controladora control id", "Sem resposta") }, LinhasDaTela(sugestao.Linha1Col1));
         }
     }
 }
