@@ -31,7 +31,7 @@ namespace Security.Tests.Devices
         {
             this.token = token;
             listener.Start();
-            Task.Run(Loop);
+            Task.Run(() => StandInTcpDevice.Aceitar(listener, Atender));
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -56,17 +56,6 @@ namespace Security.Tests.Devices
             var certificado = new X509Certificate2(File.ReadAllBytes(Path.Combine(pasta, "c.pfx")), "x");
             Directory.Delete(pasta, true);
             return certificado;
-        }
-
-        private async Task Loop()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try { client = await listener.AcceptTcpClientAsync(); }
-                catch (Exception) { return; }
-                _ = Task.Run(() => Atender(client));
-            }
         }
 
         private void Atender(TcpClient client)

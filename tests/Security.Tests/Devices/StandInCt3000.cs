@@ -26,21 +26,10 @@ namespace Security.Tests.Devices
         public StandInCt3000()
         {
             listener.Start();
-            Task.Run(Accept);
+            Task.Run(() => StandInTcpDevice.Aceitar(listener, Serve));
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
-        private async Task Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try { client = await listener.AcceptTcpClientAsync(); }
-                catch (Exception) { return; }
-                _ = Task.Run(() => Serve(client));
-            }
-        }
 
         private void Serve(TcpClient client)
         {

@@ -25,7 +25,11 @@ namespace Security.Tests.Devices
             this.responder = responder;
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Task.Run(AcceptLoop);
+            Task.Run(() => Aceitar(listener, client =>
+            {
+                lock (clients) { clients.Add(client); Connections++; }
+                Serve(client);
+            }));
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -37,15 +41,15 @@ namespace Security.Tests.Devices
             get { lock (received) return received.ToArray(); }
         }
 
-        private async Task AcceptLoop()
+        /// <summary>Accepts the listener's clients until it stops, each served on a task of its own.</summary>
+        public static async Task Aceitar(TcpListener listener, Action<TcpClient> atender)
         {
             while (true)
             {
                 TcpClient client;
                 try { client = await listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
-                lock (clients) { clients.Add(client); Connections++; }
-                _ = Task.Run(() => Serve(client));
+                _ = Task.Run(() => atender(client));
             }
         }
 

@@ -34,24 +34,16 @@ namespace Security.Tests.Devices
             this.login = login;
             this.senha = senha;
             listener.Start();
-            Task.Run(Accept);
+            Task.Run(() => StandInTcpDevice.Aceitar(listener, client =>
+            {
+                lock (clients) clients.Add(client);
+                Serve(client);
+            }));
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         public bool LoginAceito { get; private set; }
-
-        private async Task Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try { client = await listener.AcceptTcpClientAsync(); }
-                catch (Exception) { return; }
-                lock (clients) clients.Add(client);
-                _ = Task.Run(() => Serve(client));
-            }
-        }
 
         private void Serve(TcpClient client)
         {
