@@ -25,10 +25,9 @@ namespace Security.Tests.Controllers
             });
             int porta = sonoff.Port;
 
+            Security.Tests.DB.CondominioDeTeste.Semear(new int[0], 190);
             using (var db = new IntegradorDbContext())
             {
-                db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(190, "Sonoff", null));
-                db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
                 db.Modulo.Add(new Modulo { modulo = 7, condominio_id = 1, ip = "127.0.0.1", porta = porta, modulo_tipo_id = 190, ativo = true, dt_insert = DateTime.Now });
                 db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 7, receptor_numero = 1, receptor_tipo = "STR", ativo = true });
                 db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, rele = 1, nome = "Lâmpada", aciona_rele = true, ativo = true });

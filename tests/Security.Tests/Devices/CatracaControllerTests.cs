@@ -34,11 +34,9 @@ namespace Security.Tests.Devices
             }))
             {
                 List<ReceptorSaida> saidas;
+                Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3 }, 20);
                 using (var db = new IntegradorDbContext())
                 {
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(20, "Catraca", null));
-                    db.DispositivoTipo.Add(new DispositivoTipo(3, "Cartão"));
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
                     db.Modulo.Add(new Modulo { modulo = 5, condominio_id = 1, ip = "127.0.0.1", porta = turnstile.Port, modulo_tipo_id = 20, validacao_online = true, indice = 1, modo_catraca = "c", ativo = true, dt_insert = DateTime.Now });
                     db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 5, receptor_numero = 1, receptor_tipo = "STR", ativo = true });
                     db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, rele = 2, direcao = "E", nome = "Entrada", aciona_rele = true, ativo = true });

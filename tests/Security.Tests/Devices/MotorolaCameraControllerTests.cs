@@ -24,11 +24,9 @@ namespace Security.Tests.Devices
             using (var camera = new StandInHttp((ctx, corpo) => leituras))
             {
                 var porta = camera.Port;
+                Security.Tests.DB.CondominioDeTeste.Semear(new[] { 9 }, 150);
                 using (var db = new IntegradorDbContext())
                 {
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(150, "Câmera", null));
-                    db.DispositivoTipo.Add(new DispositivoTipo(9, "Placa"));
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
                     db.Modulo.Add(new Modulo { modulo = 7, condominio_id = 1, ip = "127.0.0.1", porta = porta, modulo_tipo_id = 150, ativo = true, dt_insert = DateTime.Now });
                     db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 7, receptor_numero = 1, receptor_tipo = "CAM", ativo = true });
                     db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, direcao = "E", nome = "Portão", ativo = true });

@@ -43,11 +43,9 @@ namespace Security.Tests.Service
         {
             using (var terminal = new StandInHikvision())
             {
+                Security.Tests.DB.CondominioDeTeste.Semear(new[] { (int)CredencialTipo.Cartao }, (int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL);
                 using (var db = new IntegradorDbContext())
                 {
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo((int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL, "Hikvision", null));
-                    db.DispositivoTipo.Add(new DispositivoTipo((int)CredencialTipo.Cartao, "Cartão"));
                     db.Modulo.Add(new Modulo { modulo = 12, condominio_id = 1, nome = "Facial", ip = "127.0.0.1", porta = terminal.Port, modulo_tipo_id = (int)MiveMex.Enumeration.ModuloTipo.HIKVISION_FACIAL, validacao_online = true, ativo = true, dt_insert = DateTime.Now });
                     db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 12, receptor_numero = 1, receptor_tipo = "FC", ativo = true });
                     db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, direcao = "E", nome = "Portaria", ativo = true });

@@ -28,15 +28,14 @@ namespace Security.Tests.Telas
         }
 
         /// <summary>
-        /// Os combos de método de entrada dão 1 entrada manual, 2 leitora e 3 atalho: o número
-        /// Wiegand lido pela leitora é convertido, o digitado fica como foi digitado.
+        /// Os combos de método de entrada dão 1 entrada manual e 2 leitora: o número Wiegand lido
+        /// pela leitora é convertido, o digitado fica como foi digitado.
         /// </summary>
         [Fact]
         public void MetodoEntradaSegueOsValoresDosCombos()
         {
             Assert.Equal("7bb26e", SerialDispositivo.GetSerial(TipoDispositivo.CARTAO, "12345678", EquipamentoFabricante.Intelbras, EquipamentoFabricante.Intelbras, (MetodoEntradaDispositivo)int.Parse("2")));
             Assert.Equal("12345678", SerialDispositivo.GetSerial(TipoDispositivo.CARTAO, "12345678", EquipamentoFabricante.Intelbras, EquipamentoFabricante.Intelbras, (MetodoEntradaDispositivo)int.Parse("1")));
-            Assert.Equal(MetodoEntradaDispositivo.ATALHO, (MetodoEntradaDispositivo)int.Parse("3"));
         }
 
         /// <summary>
