@@ -87,10 +87,7 @@ namespace Security.Tests.Service
                         {
                             while (true)
                             {
-                                integrador.WaitForConnection();
-                                var ss = new StreamString(integrador);
-                                ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
-                                var mensagem = JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
+                                var mensagem = PipeDoIntegrador.Receber(integrador, out _);
                                 integrador.Disconnect();
                                 if (mensagem?.tipo == "LiberarAcessoOnlineHikvision")
                                     return mensagem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Pipes;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using System.Threading.Tasks;
@@ -15,7 +14,6 @@ using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Model.Modulo.Hikvision;
 using MiveMex.NamedPipeModels;
-using Newtonsoft.Json;
 using Security.Tests.Devices;
 using Xunit;
 
@@ -25,8 +23,6 @@ namespace Security.Tests.Service
     /// Um terminal Hikvision em validação online posta cada cartão lido em HikvisionService/AccessControllerEvent;
     /// o serviço decide (AcessoController.AutorizarAcesso) e manda a decisão pelo pipe ao integrador, cujo
     /// PipeServer a entrega ao HikvisionFacialController do módulo, que responde ao terminal (remoteCheck).
-    /// O PipeServer pede ao Windows a identidade do dono do pipe, que o Mono não tem: aqui o pipe é aberto sem
-    /// ela e o atendimento segue pelo despacho do PipeServer.
     /// </summary>
     [Collection("Banco de dados")]
     public class HikvisionValidacaoOnlineTests : IClassFixture<Security.Tests.DB.BancoVazio>
@@ -75,15 +71,10 @@ namespace Security.Tests.Service
                             Mensagem mensagem;
                             // Sob o Mono o pipe aceita conexões enquanto existe: fecha antes do despacho.
                             using (pipe = new NamedPipeServerStream("IntegradorPipeComunicacao", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
-                            {
-                                pipe.WaitForConnection();
-                                var ss = new StreamString(pipe);
-                                ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
-                                mensagem = JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
-                            }
+                                mensagem = PipeDoIntegrador.Receber(pipe, out _);
                             lock (recebidas) recebidas.Add(mensagem.tipo);
                             if (mensagem.tipo == "LiberarAcessoOnlineHikvision")
-                                typeof(PipeServer).GetMethod("TratarMensagem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { mensagem, null });
+                                PipeDoIntegrador.Despachar(mensagem);
                         }
                     });
 

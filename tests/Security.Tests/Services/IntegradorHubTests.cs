@@ -1,7 +1,6 @@
 using System;
 using System.IO.Pipes;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Integrador.Connectivity;
 using Integrador.Connectivity.SignalR.Hub;
@@ -15,6 +14,7 @@ using MiveMex.NamedPipeModels;
 using Newtonsoft.Json;
 using Security.Tests.DB;
 using Security.Tests.Devices;
+using Security.Tests.Service;
 using Xunit;
 
 namespace Security.Tests.Services
@@ -80,7 +80,7 @@ namespace Security.Tests.Services
                 var mensagem = JsonConvert.DeserializeObject<Mensagem>(new StreamString(integrador).ReadString());
                 escrita.Wait();
 
-                typeof(PipeServer).GetMethod("TratarMensagem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { mensagem, null });
+                PipeDoIntegrador.Despachar(mensagem);
 
                 Assert.True(recebido.Task.Wait(15000), "o cartão não identificado não chegou ao cliente");
                 Assert.Equal(Tuple.Create((int)MiveMex.Enumeration.TipoDispositivo.CARTAO, "00123456789"), recebido.Task.Result);
@@ -89,8 +89,6 @@ namespace Security.Tests.Services
 
         // Um comando da web para um ZKTeco fica na fila do integrador como ModuloController o põe; o
         // serviço o busca pelo pipe ao atender o terminal (BuscarComandos) e o põe na fila do terminal.
-        // O PipeServer pede ao Windows a identidade do dono do pipe, que o Mono não tem: aqui o pipe
-        // é aberto sem ela e o atendimento segue pelo despacho do PipeServer.
         [Fact]
         public void ComandoDeZktecoNaFilaChegaAoServicoPeloPipe()
         {
@@ -110,11 +108,8 @@ namespace Security.Tests.Services
                 {
                     var atendimento = Task.Run(() =>
                     {
-                        integrador.WaitForConnection();
-                        var ss = new StreamString(integrador);
-                        ss.WriteString(Integrador.GlobalVariables.CHAVE_NAMED_PIPES);
-                        var mensagem = JsonConvert.DeserializeObject<Mensagem>(ss.ReadString());
-                        typeof(PipeServer).GetMethod("TratarMensagem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { mensagem, ss });
+                        var mensagem = PipeDoIntegrador.Receber(integrador, out var ss);
+                        PipeDoIntegrador.Despachar(mensagem, ss);
                     });
 
                     PipeClient.Start(".", JsonConvert.SerializeObject(new Mensagem { tipo = "BuscarComandos", parametro = 9203 }));
