@@ -73,7 +73,7 @@ namespace Integrador.Controller
                 tokenSource = new CancellationTokenSource();
                 var leitor = reader;
                 var token = tokenSource.Token;
-                Task.Factory.StartNew(() => Ler(leitor, token), TaskCreationOptions.LongRunning);
+                Task.Factory.StartNew(() => Ler(leitor, token, respostas, TratarEvento, catraca), TaskCreationOptions.LongRunning);
                 LogManager.AddLogModuloStatus(catraca, ModuloStatus.CONECTADO, null);
             }
             catch (Exception ex)
@@ -83,7 +83,7 @@ namespace Integrador.Controller
         }
 
         /// <summary>Reads the connection while it stays open: event lines are handled apart, the others answer the command sent.</summary>
-        private void Ler(StreamReader leitor, CancellationToken token)
+        internal static void Ler(StreamReader leitor, CancellationToken token, BlockingCollection<string> respostas, Action<string> tratarEvento, IModulo modulo)
         {
             try
             {
@@ -92,14 +92,14 @@ namespace Integrador.Controller
                 {
                     var linha = lida;
                     if (linha.StartsWith("EVT;"))
-                        Task.Run(() => TratarEvento(linha));
+                        Task.Run(() => tratarEvento(linha));
                     else
                         respostas.Add(linha);
                 }
             }
             catch (Exception) { }
             if (!token.IsCancellationRequested)
-                LogManager.AddLogModuloStatus(catraca, ModuloStatus.DESCONECTADO, null);
+                LogManager.AddLogModuloStatus(modulo, ModuloStatus.DESCONECTADO, null);
         }
 
         /// <summary>Sends one command line and returns the answer line, or null when the controller can't be reached.</summary>

@@ -48,6 +48,7 @@ namespace Integrador.Controller
                 switch (moduloTipo)
                 {
                     case ModuloTipo.BIO_CLOUD:
+                    case ModuloTipo.INTELBRAS_BIOMETRIA:
                     {
                         // Only here is the lookup limited to moduloId and ordered by id_local
                         // descending, so when several rows share a userid the newest one for this

@@ -1,26 +1,34 @@
+using Integrador.Connectivity.SignalR.Hub;
 using Integrador.Sincronismo.Models;
 using Integrador.Utility;
+using MiveMex.DB;
 using MiveMex.Enumeration;
 using MiveMex.Model.Modulo.Intelbras;
 using MiveMex.Support;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller.Intelbras
 {
     using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
+    using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
     /// <summary>
     /// Intelbras fingerprint/card reader (module type 90, models SS311/SS420) on a TCP connection to
     /// Ip:Porta. Commands go out as text lines and the reader answers "OK[;n]" or "ERRO;message";
     /// USUARIOS is answered with one line per user:
     /// "enroll;name;card;enabled(0/1);type(3 card, 5 fingerprint);template(base64)".
+    /// A read is reported at any time as "EVT;enroll;type;card" (enroll 0 when the reader did not
+    /// recognize the credential and so did not release it); it goes to the events as the Catraca's do.
     /// </summary>
     public class IntelbrasBiometriaController : IDisposable
     {
@@ -39,6 +47,9 @@ namespace Integrador.Controller.Intelbras
         private TcpClient client;
         private StreamReader reader;
         private StreamWriter writer;
+        private CancellationTokenSource tokenSource;
+        private readonly BlockingCollection<string> respostas = new BlockingCollection<string>();
+        private const int TIMEOUT_RESPOSTA = 5000;
 
         public IntelbrasBiometriaController(IntelbrasBiometria biometria)
         {
@@ -61,6 +72,10 @@ namespace Integrador.Controller.Intelbras
                     client.Connect(biometria.Ip, int.Parse(biometria.Porta));
                     reader = new StreamReader(client.GetStream(), Encoding.UTF8);
                     writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+                    tokenSource = new CancellationTokenSource();
+                    var leitor = reader;
+                    var token = tokenSource.Token;
+                    Task.Factory.StartNew(() => CatracaController.Ler(leitor, token, respostas, TratarEvento, biometria), TaskCreationOptions.LongRunning);
                     LogManager.AddLogModuloStatus(biometria, ModuloStatus.CONECTADO, null);
                     return true;
                 }
@@ -73,6 +88,12 @@ namespace Integrador.Controller.Intelbras
             }
         }
 
+        private string Receber()
+        {
+            if (respostas.TryTake(out var linha, TIMEOUT_RESPOSTA)) return linha;
+            throw new IOException("sem resposta");
+        }
+
         /// <summary>Sends a command; returns the answer line and, for "OK;n", the n lines that follow.</summary>
         private List<string> Enviar(string comando)
         {
@@ -81,14 +102,15 @@ namespace Integrador.Controller.Intelbras
                 try
                 {
                     if ((client == null || !client.Connected) && !Conectar()) return null;
+                    // uma resposta atrasada de um comando anterior não responde a este
+                    while (respostas.TryTake(out _)) { }
                     writer.WriteLine(comando);
-                    var resposta = reader.ReadLine();
-                    if (resposta == null) throw new IOException("conexão encerrada");
+                    var resposta = Receber();
                     var linhas = new List<string> { resposta };
                     var partes = resposta.Split(';');
                     if (partes[0] == "OK" && partes.Length > 1 && int.TryParse(partes[1], out int total))
                     {
-                        for (int i = 0; i < total; i++) linhas.Add(reader.ReadLine());
+                        for (int i = 0; i < total; i++) linhas.Add(Receber());
                     }
                     else if (partes[0] != "OK")
                     {
@@ -203,8 +225,54 @@ namespace Integrador.Controller.Intelbras
             }
         }
 
+        /// <summary>
+        /// A read: the credential (a card by its serial, a fingerprint by the module's user) is stored as an
+        /// event for its holder, 1 when the passage was released and 30 otherwise, as the Catraca stores its reads.
+        /// </summary>
+        private void TratarEvento(string linha)
+        {
+            var partes = linha.Split(';');
+            if (partes.Length < 3 || !int.TryParse(partes[1], out int enroll)) return;
+            int tipo = int.TryParse(partes[2], out int t) ? t : 0;
+            var cartao = partes.Length > 3 ? partes[3] : "";
+            var serial = tipo == 3 ? cartao : enroll.ToString();
+            try
+            {
+                var dispositivo = DispositivoController.GetDispositivoDB(ModuloTipo.INTELBRAS_BIOMETRIA, tipo == 3 ? TipoDispositivo.TAG : (TipoDispositivo)tipo, cartao, tipo == 3 ? (long?)null : enroll, moduloId: biometria.ModuloId);
+                MiveMex.DB.Model.ReceptorSaida receptorSaida;
+                using (var dbContext = new IntegradorDbContext())
+                    receptorSaida = dbContext.ReceptorSaida.Include("receptor").FirstOrDefault(x => x.receptor.modulo_id == biometria.ModuloId && x.receptor.ativo && x.ativo);
+                bool liberado = ValidarAcionamentoDispositivo(enroll, serial, dispositivo, receptorSaida);
+                EventoController.Add(null, liberado ? 1 : 30, dispositivo?.tipo_id ?? tipo, serial, biometria.ModuloId, receptorSaida?.receptor?.receptor_numero ?? 1,
+                    receptorSaida?.receptor?.receptor_tipo ?? "BIO", receptorSaida?.numero ?? 1, DateTime.Now, true, biometria,
+                    dispositivoIdLocal: dispositivo?.id_local, dispositivoId: dispositivo?.dispositivo, moradorIdLocal: dispositivo?.morador_id_local, moradorId: dispositivo?.morador_id);
+                IntegradorHub.AtualizarEventos();
+            }
+            catch (Exception ex)
+            {
+                LogManager.Add(biometria, LogTipo.ERRO, "Erro ao interpretar evento: " + ex.Message + " ----- " + ex.StackTrace);
+            }
+        }
+
+        private bool ValidarAcionamentoDispositivo(int enroll, string serial, MiveMex.DB.Model.Dispositivo dispositivo, MiveMex.DB.Model.ReceptorSaida receptorSaida)
+        {
+            if (dispositivo == null)
+            {
+                LogManager.Add(biometria, LogTipo.ALERTA, "Dispositivo não cadastrado: " + serial);
+                return false;
+            }
+            // Sem validação online a própria leitora decide: liberou quem ela reconheceu
+            if (!biometria.ValidacaoOnline)
+                return enroll != 0;
+            if (receptorSaida == null || !AcessoController.AutorizarAcesso(dispositivo.id_local, receptorSaida.receptor_saida, ModuloTipo.INTELBRAS_BIOMETRIA, biometria, null))
+                return false;
+            AcionamentoController.AcionarSaida(receptorSaida.receptor_saida_acionamento_id, biometria, dispositivo.id_local, receptorSaida.baixa_visitante);
+            return true;
+        }
+
         private void Fechar()
         {
+            tokenSource?.Cancel();
             try { client?.Close(); } catch { }
             client = null;
             reader = null;
