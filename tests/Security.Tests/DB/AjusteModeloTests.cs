@@ -7,8 +7,28 @@ using Xunit;
 
 namespace Security.Tests.DB
 {
+    /// <summary>
+    /// A base do teste nasce com o lock de migração do programa (IntegradorInitializer) tomado: uma tarefa de
+    /// outro teste que ainda grave log a migraria até a última versão junto com a migração intermediária.
+    /// </summary>
+    public sealed class BancoTravado : BancoVazio
+    {
+        public readonly NpgsqlConnection Trava;
+
+        public BancoTravado() : base(false)
+        {
+            Trava = new NpgsqlConnection(ConnectionString(Database));
+            Trava.Open();
+            using (var comando = new NpgsqlCommand("SELECT pg_advisory_lock(774411001)", Trava))
+            {
+                comando.ExecuteNonQuery();
+            }
+            MiveMex.GlobalVariables.CONNECTION_STRING_PATH = Caminho;
+        }
+    }
+
     [Collection("Banco de dados")]
-    public class AjusteModeloTests : IClassFixture<BancoVazio>
+    public class AjusteModeloTests : IClassFixture<BancoTravado>
     {
         /// <summary>
         /// A configuração das migrações do programa sem a semente, que lê o modelo atual: leva a base a uma
@@ -27,8 +47,11 @@ namespace Security.Tests.DB
             }
         }
 
-        public AjusteModeloTests(BancoVazio banco)
+        private readonly BancoTravado banco;
+
+        public AjusteModeloTests(BancoTravado banco)
         {
+            this.banco = banco;
         }
 
         /// <summary>
@@ -40,9 +63,8 @@ namespace Security.Tests.DB
         public void AjusteModeloGuardaValoresEIndicesUnicosDoModelo()
         {
             new DbMigrator(new SemSemente()).Update("202610071738224_entrega_Encomenda");
-            using (var db = new IntegradorDbContext())
+            using (var conexao = new NpgsqlConnection(banco.ConnectionString(banco.Database)))
             {
-                var conexao = (NpgsqlConnection)db.Database.Connection;
                 conexao.Open();
                 using (var comando = new NpgsqlCommand("INSERT INTO dbo.\"AutorizacaoAcesso\" (id, atualizado, ultima_alteracao, autorizacao_acesso) VALUES (@id, @atualizado, @alteracao, @autorizacao)", conexao))
                 {
@@ -54,6 +76,7 @@ namespace Security.Tests.DB
                 }
             }
 
+            banco.Trava.Close();
             using (var db = new IntegradorDbContext())
             {
                 db.Database.Initialize(false);

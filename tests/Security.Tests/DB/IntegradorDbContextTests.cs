@@ -18,13 +18,18 @@ namespace Security.Tests.DB
     /// Uma base nova e vazia por execução, no servidor que o connection_string.json de exemplo
     /// indica (005_MiveMex/Config); o programa a lê de GlobalVariables.CONNECTION_STRING_PATH.
     /// </summary>
-    public sealed class BancoVazio : IDisposable
+    public class BancoVazio : IDisposable
     {
         public readonly string Database = "integrador_teste_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         private readonly ConnectionStringJson exemplo;
-        private readonly string caminho = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_connection_string.json");
+        public readonly string Caminho = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_connection_string.json");
 
-        public BancoVazio()
+        public BancoVazio() : this(true)
+        {
+        }
+
+        /// <summary>Sem global, a base só passa a ser a do programa quando o teste troca o CONNECTION_STRING_PATH.</summary>
+        protected BancoVazio(bool global)
         {
             var dir = new DirectoryInfo(Path.GetDirectoryName(ArquivoFonte()));
             while (!File.Exists(Path.Combine(dir.FullName, "005_MiveMex", "Config", "connection_string.json")))
@@ -34,8 +39,8 @@ namespace Security.Tests.DB
             exemplo = JsonConvert.DeserializeObject<ConnectionStringJson>(File.ReadAllText(Path.Combine(dir.FullName, "005_MiveMex", "Config", "connection_string.json")));
             Executar("CREATE DATABASE \"" + Database + "\"");
             exemplo.Database = Database;
-            File.WriteAllText(caminho, JsonConvert.SerializeObject(exemplo));
-            MiveMex.GlobalVariables.CONNECTION_STRING_PATH = caminho;
+            File.WriteAllText(Caminho, JsonConvert.SerializeObject(exemplo));
+            if (global) MiveMex.GlobalVariables.CONNECTION_STRING_PATH = Caminho;
         }
 
         private static string ArquivoFonte([System.Runtime.CompilerServices.CallerFilePath] string caminho = null)
@@ -43,10 +48,14 @@ namespace Security.Tests.DB
             return caminho;
         }
 
+        public string ConnectionString(string database)
+        {
+            return new NpgsqlConnectionStringBuilder { Host = exemplo.Server, Port = int.Parse(exemplo.Port), Username = exemplo.UserId, Password = exemplo.Password, Database = database, Pooling = false }.ConnectionString;
+        }
+
         private void Executar(string sql)
         {
-            var builder = new NpgsqlConnectionStringBuilder { Host = exemplo.Server, Port = int.Parse(exemplo.Port), Username = exemplo.UserId, Password = exemplo.Password, Database = "postgres", Pooling = false };
-            using (var conexao = new NpgsqlConnection(builder.ConnectionString))
+            using (var conexao = new NpgsqlConnection(ConnectionString("postgres")))
             using (var comando = new NpgsqlCommand(sql, conexao))
             {
                 conexao.Open();
@@ -58,7 +67,7 @@ namespace Security.Tests.DB
         {
             NpgsqlConnection.ClearAllPools();
             Executar("DROP DATABASE IF EXISTS \"" + Database + "\" WITH (FORCE)");
-            File.Delete(caminho);
+            File.Delete(Caminho);
         }
     }
 
