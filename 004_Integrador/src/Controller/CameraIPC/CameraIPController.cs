@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 
 namespace Integrador.Controller.CameraIPC
 {
-    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
-
     /// <summary>
     /// IP camera (module type 170) whose stream (SetImagemOriger, the module's url_rtsp) is read by an
     /// ffmpeg process: KeepAlive keeps the camera's status from whether the stream's host answers,
@@ -47,29 +45,14 @@ namespace Integrador.Controller.CameraIPC
         /// <summary>Checks every 30 seconds that the stream's host and port (the camera's without a stream url) answer and logs the status.</summary>
         public void KeepAlive()
         {
-            tokenSource?.Cancel();
-            tokenSource = new CancellationTokenSource();
-            var token = tokenSource.Token;
-            Task.Run(async () =>
+            tokenSource = ModuloConexao.Monitorar(tokenSource, cameraIP, 30000, () =>
             {
-                while (!token.IsCancellationRequested)
+                using (var client = new System.Net.Sockets.TcpClient())
                 {
-                    try
-                    {
-                        using (var client = new System.Net.Sockets.TcpClient())
-                        {
-                            if (Uri.TryCreate(urlOrigem, UriKind.Absolute, out Uri stream))
-                                client.Connect(stream.Host, stream.IsDefaultPort || stream.Port < 0 ? 554 : stream.Port);
-                            else
-                                client.Connect(cameraIP.Ip, int.Parse(cameraIP.Porta));
-                        }
-                        LogManager.AddLogModuloStatus(cameraIP, ModuloStatus.CONECTADO, null);
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.AddLogModuloStatus(cameraIP, ModuloStatus.DESCONECTADO, ex);
-                    }
-                    await Task.Delay(30000, token).ContinueWith(t => { });
+                    if (Uri.TryCreate(urlOrigem, UriKind.Absolute, out Uri stream))
+                        client.Connect(stream.Host, stream.IsDefaultPort || stream.Port < 0 ? 554 : stream.Port);
+                    else
+                        client.Connect(cameraIP.Ip, int.Parse(cameraIP.Porta));
                 }
             });
         }

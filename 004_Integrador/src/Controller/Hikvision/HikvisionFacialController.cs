@@ -14,13 +14,9 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
-using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller.Hikvision
 {
-    using ModuloStatus = MiveMex.Enumeration.ModuloStatus;
-
     /// <summary>
     /// Hikvision facial terminal (module type 110) over its ISAPI HTTP interface (digest login):
     /// users (UserInfo), cards (CardInfo), fingerprints (FingerPrint), faces (FDLib), access events
@@ -73,23 +69,7 @@ namespace Integrador.Controller.Hikvision
 
         private string Enviar(string metodo, string caminho, string corpo = null, string contentType = "application/json")
         {
-            var uri = "http://" + facial.Ip + ":" + facial.Porta + caminho;
-            var request = (HttpWebRequest)WebRequest.Create(uri);
-            request.Method = metodo;
-            request.Timeout = 10000;
-            request.Credentials = new CredentialCache { { new Uri(uri), "Digest", new NetworkCredential(facial.Login, facial.Password) } };
-            if (corpo != null)
-            {
-                var bytes = Encoding.UTF8.GetBytes(corpo);
-                request.ContentType = contentType;
-                request.ContentLength = bytes.Length;
-                using (var s = request.GetRequestStream()) s.Write(bytes, 0, bytes.Length);
-            }
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
-            }
+            return ModuloConexao.Enviar(facial, facial.Login, facial.Password, metodo, caminho, corpo, contentType);
         }
 
         /// <summary>Sends a JSON command; true when the terminal answers statusCode 1 (OK).</summary>
@@ -130,26 +110,8 @@ namespace Integrador.Controller.Hikvision
         /// <summary>Checks the terminal every 60 seconds, logs its status and keeps its event host set.</summary>
         public void UserCheck()
         {
-            tokenSource?.Cancel();
-            tokenSource = new CancellationTokenSource();
-            var token = tokenSource.Token;
-            Task.Run(async () =>
-            {
-                while (!token.IsCancellationRequested)
-                {
-                    try
-                    {
-                        Enviar("GET", "/ISAPI/System/deviceInfo");
-                        LogManager.AddLogModuloStatus(facial, ModuloStatus.CONECTADO, null);
-                        if (!string.IsNullOrWhiteSpace(facial.ServidorIp) && GetIpHostEvento() != facial.ServidorIp) SetUpHostEvento();
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.AddLogModuloStatus(facial, ModuloStatus.DESCONECTADO, ex);
-                    }
-                    await Task.Delay(60000, token).ContinueWith(t => { });
-                }
-            });
+            tokenSource = ModuloConexao.Monitorar(tokenSource, facial, 60000, () => Enviar("GET", "/ISAPI/System/deviceInfo"),
+                () => { if (!string.IsNullOrWhiteSpace(facial.ServidorIp) && GetIpHostEvento() != facial.ServidorIp) SetUpHostEvento(); });
         }
 
         public List<UserInfo> LerUsuarios()
@@ -333,31 +295,14 @@ namespace Integrador.Controller.Hikvision
             }
         }
 
-        private Request NovaRequest()
-        {
-            return new Request
-            {
-                token = GlobalVariables.Token,
-                data = DateTime.Now.ToString("s"),
-                versao = GlobalVariables.VERSAO,
-                usuario = GlobalVariables.PessoaLogada?.pessoa,
-                ip = facial.Ip
-            };
-        }
-
         /// <summary>Sends every user of the terminal, with its cards, to the web service, one reading each.</summary>
         public void LerDispositivosCompleto()
         {
             var usuarios = LerUsuarios();
             if (usuarios == null) return;
             var cartoes = LerTodosCartaoes();
-            var request = NovaRequest();
-            foreach (var usuario in usuarios)
-            {
-                var dados = JsonConvert.SerializeObject(new { usuario, cartoes = cartoes.Where(c => string.Equals(c.EmployeeNo, usuario.employeeNo, StringComparison.OrdinalIgnoreCase)) });
-                SincronizacaoDados.postDispositivoLeitura(SincronizacaoDados.getToken(), request,
-                    new DispositivoLeitura { token = SincronizacaoDados.getToken(), ip = facial.Ip, dados = dados });
-            }
+            ModuloConexao.EnviarLeituras(facial.Ip, usuarios.Select(usuario =>
+                JsonConvert.SerializeObject(new { usuario, cartoes = cartoes.Where(c => string.Equals(c.EmployeeNo, usuario.employeeNo, StringComparison.OrdinalIgnoreCase)) })));
             LogManager.Add(facial, LogTipo.INFO, $"Hikvision - {usuarios.Count} usuários enviados");
         }
 
@@ -374,7 +319,7 @@ namespace Integrador.Controller.Hikvision
                     ["endTime"] = fim.ToString("yyyy-MM-ddTHH:mm:ss")
                 };
                 var eventos = Buscar<JObject>("/ISAPI/AccessControl/AcsEvent?format=json", "AcsEventCond", "AcsEvent", "InfoList", filtro);
-                var request = NovaRequest();
+                var request = ModuloConexao.NovaRequest(facial.Ip);
                 foreach (var evento in eventos)
                 {
                     SincronizacaoDados.postEventoLeitura(SincronizacaoDados.getToken(), request,
@@ -412,7 +357,7 @@ namespace Integrador.Controller.Hikvision
                 comando.status = 2;
                 comando.resultado = $"0-{usuarios}|3-{cartoes}|5-{digitais}|11-{faces}";
                 comando.dt_fim = DateTime.Now;
-                SincronizacaoDados.postComandoModulo(SincronizacaoDados.getToken(), NovaRequest(), comando);
+                SincronizacaoDados.postComandoModulo(SincronizacaoDados.getToken(), ModuloConexao.NovaRequest(facial.Ip), comando);
             }
             catch (Exception ex)
             {

@@ -10,10 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
-using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller.Intelbras
 {
@@ -44,23 +41,7 @@ namespace Integrador.Controller.Intelbras
 
         private string Enviar(string metodo, string caminho, string corpo = null)
         {
-            var uri = "http://" + facial.Ip + ":" + facial.Porta + caminho;
-            var request = (HttpWebRequest)WebRequest.Create(uri);
-            request.Method = metodo;
-            request.Timeout = 10000;
-            request.Credentials = new CredentialCache { { new Uri(uri), "Digest", new NetworkCredential(facial.Login, facial.Password) } };
-            if (corpo != null)
-            {
-                var bytes = Encoding.UTF8.GetBytes(corpo);
-                request.ContentType = "application/json";
-                request.ContentLength = bytes.Length;
-                using (var s = request.GetRequestStream()) s.Write(bytes, 0, bytes.Length);
-            }
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
-            }
+            return ModuloConexao.Enviar(facial, facial.Login, facial.Password, metodo, caminho, corpo, "application/json");
         }
 
         private bool EnviarOk(string caminho, string corpo = null)
@@ -117,25 +98,7 @@ namespace Integrador.Controller.Intelbras
         /// <summary>Checks the terminal every 60 seconds and logs its status.</summary>
         public void SetUpConexao()
         {
-            tokenSource?.Cancel();
-            tokenSource = new CancellationTokenSource();
-            var token = tokenSource.Token;
-            Task.Run(async () =>
-            {
-                while (!token.IsCancellationRequested)
-                {
-                    try
-                    {
-                        Enviar("GET", "/cgi-bin/global.cgi?action=getCurrentTime");
-                        LogManager.AddLogModuloStatus(facial, ModuloStatus.CONECTADO, null);
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.AddLogModuloStatus(facial, ModuloStatus.DESCONECTADO, ex);
-                    }
-                    await Task.Delay(60000, token).ContinueWith(t => { });
-                }
-            });
+            tokenSource = ModuloConexao.Monitorar(tokenSource, facial, 60000, () => Enviar("GET", "/cgi-bin/global.cgi?action=getCurrentTime"));
         }
 
         public bool SetDateTime(DateTime dataHora)
@@ -226,30 +189,12 @@ namespace Integrador.Controller.Intelbras
         public bool DeleteBiometria(string userId) { return EnviarOk("/cgi-bin/AccessFingerprint.cgi?action=removeMulti&UserIDList[0]=" + Uri.EscapeDataString(userId)); }
         public bool DeleteAllUsers() { return EnviarOk("/cgi-bin/AccessUser.cgi?action=removeAll"); }
 
-        private Request NovaRequest()
-        {
-            return new Request
-            {
-                token = GlobalVariables.Token,
-                data = DateTime.Now.ToString("s"),
-                versao = GlobalVariables.VERSAO,
-                usuario = GlobalVariables.PessoaLogada?.pessoa,
-                ip = facial.Ip
-            };
-        }
-
         /// <summary>Sends every user of the terminal, with its cards, to the web service, one reading each.</summary>
         public void LerDispositivosToWeb()
         {
             var usuarios = GetAllUsers();
             if (usuarios == null) return;
-            var request = NovaRequest();
-            foreach (var usuario in usuarios)
-            {
-                var dados = JsonConvert.SerializeObject(new { usuario, cartoes = BuscarCartaoFromUser(usuario.UserID).Info });
-                SincronizacaoDados.postDispositivoLeitura(SincronizacaoDados.getToken(), request,
-                    new DispositivoLeitura { token = SincronizacaoDados.getToken(), ip = facial.Ip, dados = dados });
-            }
+            ModuloConexao.EnviarLeituras(facial.Ip, usuarios.Select(usuario => JsonConvert.SerializeObject(new { usuario, cartoes = BuscarCartaoFromUser(usuario.UserID).Info })));
             LogManager.Add(facial, LogTipo.INFO, $"Intelbras facial - {usuarios.Count} usuários enviados");
         }
 
@@ -266,7 +211,7 @@ namespace Integrador.Controller.Intelbras
                 foreach (var grupo in resposta.Split('\n').Where(l => l.StartsWith("records[")).GroupBy(l => l.Substring(0, l.IndexOf(']') + 1)))
                     eventos.Add(string.Join("&", grupo.Select(l => l.Substring(l.IndexOf('.') + 1).Trim())));
                 ultimoEvento = DateTime.Now;
-                var request = NovaRequest();
+                var request = ModuloConexao.NovaRequest(facial.Ip);
                 foreach (var evento in eventos)
                 {
                     SincronizacaoDados.postEventoLeitura(SincronizacaoDados.getToken(), request,

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net;
 using System.Xml.Serialization;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Integrador.Controller.Motorola
 {
@@ -73,26 +72,8 @@ namespace Integrador.Controller.Motorola
         /// <summary>Polls the camera's recent plate reads every 5 seconds until Dispose.</summary>
         public void Events()
         {
-            tokenSource?.Cancel();
-            tokenSource = new CancellationTokenSource();
-            var token = tokenSource.Token;
-            Task.Run(async () =>
-            {
-                while (!token.IsCancellationRequested)
-                {
-                    try
-                    {
-                        var leituras = Get("/api/events");
-                        LogManager.AddLogModuloStatus(camera, ModuloStatus.CONECTADO, null);
-                        TratarLeituras(leituras);
-                    }
-                    catch (Exception ex)
-                    {
-                        LogManager.AddLogModuloStatus(camera, ModuloStatus.DESCONECTADO, ex);
-                    }
-                    await Task.Delay(5000, token).ContinueWith(t => { });
-                }
-            });
+            string leituras = null;
+            tokenSource = ModuloConexao.Monitorar(tokenSource, camera, 5000, () => leituras = Get("/api/events"), () => TratarLeituras(leituras));
         }
 
         /// <summary>The reads of the answer not yet handled (by keyId, or plate and time), each one to TratarPlaca.</summary>
