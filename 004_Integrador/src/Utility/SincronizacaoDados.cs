@@ -253,15 +253,7 @@ namespace Integrador.Utility
 
                 semErros &= Passo("Controle de vagas", () =>
                 {
-                    foreach (var log in db.ControleVagaLog.Where(x => !x.sincronizado).ToList())
-                    {
-                        int id = postLogControleVagas(tokenAPI, request, DBModelWebServiceParser.ParseControleVagaLog(log));
-                        if (id > 0)
-                        {
-                            log.controle_vaga_log = id;
-                            log.sincronizado = true;
-                        }
-                    }
+                    Enviar(db.ControleVagaLog.Where(x => !x.sincronizado), log => postLogControleVagas(tokenAPI, request, DBModelWebServiceParser.ParseControleVagaLog(log)), (log, id) => { log.controle_vaga_log = id; log.sincronizado = true; });
                     db.SaveChanges();
                 });
 
@@ -284,75 +276,40 @@ namespace Integrador.Utility
 
                 semErros &= Passo("Morador x módulo", () =>
                 {
-                    foreach (var moradorModulo in db.MoradorModulo.Where(x => !x.sincronizado && (x.morador_id != null || x.visitante_id != null)).ToList())
-                    {
-                        int id = postMoradorModulo(tokenAPI, request, DBModelWebServiceParser.ParseDispositivoControlId(moradorModulo));
-                        if (id > 0)
-                        {
-                            moradorModulo.morador_modulo = id;
-                            moradorModulo.sincronizado = true;
-                        }
-                    }
+                    Enviar(db.MoradorModulo.Where(x => !x.sincronizado && (x.morador_id != null || x.visitante_id != null)), moradorModulo => postMoradorModulo(tokenAPI, request, DBModelWebServiceParser.ParseDispositivoControlId(moradorModulo)),
+                        (moradorModulo, id) => { moradorModulo.morador_modulo = id; moradorModulo.sincronizado = true; });
                     db.SaveChanges();
                 });
 
                 semErros &= Passo("Unidades", () =>
                 {
-                    foreach (var unidade in db.Unidade.Where(x => !x.sincronizado).ToList())
-                    {
-                        if (postUnidade(tokenAPI, DBModelWebServiceParser.ParseUnidade(unidade)) > 0)
-                            unidade.sincronizado = true;
-                    }
-                    foreach (var ocupante in db.UnidadeOcupante.Where(x => !x.sincronizado).ToList())
-                    {
-                        int id = postUnidadeOcupante(tokenAPI, request, DBModelWebServiceParser.ParseUnidadeOcupante(ocupante));
-                        if (id > 0)
-                        {
-                            ocupante.unidade_ocupante = id;
-                            ocupante.sincronizado = true;
-                        }
-                    }
+                    Enviar(db.Unidade.Where(x => !x.sincronizado), unidade => postUnidade(tokenAPI, DBModelWebServiceParser.ParseUnidade(unidade)), (unidade, id) => unidade.sincronizado = true);
+                    Enviar(db.UnidadeOcupante.Where(x => !x.sincronizado), ocupante => postUnidadeOcupante(tokenAPI, request, DBModelWebServiceParser.ParseUnidadeOcupante(ocupante)), (ocupante, id) => { ocupante.unidade_ocupante = id; ocupante.sincronizado = true; });
                     db.SaveChanges();
                 });
 
                 semErros &= Passo("Módulos", () =>
                 {
                     // The module's IP travels in the request.
-                    foreach (var modulo in db.Modulo.Where(x => !x.sincronizado).ToList())
+                    Enviar(db.Modulo.Where(x => !x.sincronizado), modulo =>
                     {
                         request.ip = modulo.ip;
-                        if (postModulo(tokenAPI, request, DBModelWebServiceParser.ParseModulo(modulo)) > 0)
-                            modulo.sincronizado = true;
-                    }
+                        return postModulo(tokenAPI, request, DBModelWebServiceParser.ParseModulo(modulo));
+                    }, (modulo, id) => modulo.sincronizado = true);
                     request.ip = null;
                     db.SaveChanges();
                 });
 
                 semErros &= Passo("Zonas de tempo", () =>
                 {
-                    foreach (var zonaTempo in db.ZonaTempo.Where(x => !x.sincronizado).ToList())
-                    {
-                        int id = postZonaTempo(tokenAPI, request, DBModelWebServiceParser.ParseZonaTempo(zonaTempo));
-                        if (id > 0)
-                        {
-                            zonaTempo.zona_tempo = id;
-                            zonaTempo.sincronizado = true;
-                        }
-                    }
+                    Enviar(db.ZonaTempo.Where(x => !x.sincronizado), zonaTempo => postZonaTempo(tokenAPI, request, DBModelWebServiceParser.ParseZonaTempo(zonaTempo)), (zonaTempo, id) => { zonaTempo.zona_tempo = id; zonaTempo.sincronizado = true; });
                     db.SaveChanges();
                 });
 
                 semErros &= Passo("Ocorrências", () =>
                 {
-                    foreach (var ocorrencia in db.Ocorrencia.Where(x => !x.sincronizado && (x.visitante_id_local == null || x.visitante_id != null)).ToList())
-                    {
-                        int id = postOcorrencia(tokenAPI, request, DBModelWebServiceParser.ParseOcorrencia(ocorrencia));
-                        if (id > 0)
-                        {
-                            ocorrencia.ocorrencia = id;
-                            ocorrencia.sincronizado = true;
-                        }
-                    }
+                    Enviar(db.Ocorrencia.Where(x => !x.sincronizado && (x.visitante_id_local == null || x.visitante_id != null)), ocorrencia => postOcorrencia(tokenAPI, request, DBModelWebServiceParser.ParseOcorrencia(ocorrencia)),
+                        (ocorrencia, id) => { ocorrencia.ocorrencia = id; ocorrencia.sincronizado = true; });
                     db.SaveChanges();
                 });
 
@@ -483,7 +440,37 @@ namespace Integrador.Utility
                     l.senha = w.senha;
                     l.ativo = w.ativo;
                 }));
-                semErros &= Passo("Recebendo pessoas", () => ReceberPessoas(db, request, ref tokenAPI));
+                // People, residents and credentials are read until an empty page.
+                semErros &= Passo("Recebendo pessoas", () => ReceberPaginas(request, () => (int.MaxValue, getPessoa(request, ref tokenAPI)?.listaPessoa),
+                    lista => Receber(db, db.Pessoa, lista, w => x => x.pessoa == w.pessoa, (w, l) =>
+                    {
+                        if (l.id_local == 0)
+                            l.dt_insert = DateTime.Now;
+                        l.pessoa = w.pessoa;
+                        l.condominio_id = w.cond ?? GlobalVariables.ID_CONDOMINIO;
+                        l.nivel = w.nivel;
+                        l.nome = w.nome;
+                        l.nome_busca = Util.RemoverAcentos(w.nome);
+                        l.foto = w.foto;
+                        l.ativo = w.ativo;
+                        l.rg = w.rg;
+                        l.emissor = w.rg_emissor;
+                        l.cpf = w.cpf;
+                        l.telefone1 = w.telefone1;
+                        l.telefone2 = w.telefone2;
+                        l.email = w.email;
+                        l.dt_nascimento = w.dt_nascimento;
+                        l.atestado_saude = w.atestado_saude ?? false;
+                        l.usuario = w.usuario;
+                        l.senha = w.senha;
+                        l.oculto = w.oculto;
+                        l.matricula = w.matricula;
+                        l.sexo = w.sexo;
+                        l.observacao = w.observacao;
+                        l.pessoa_cadastro = w.pessoa_insercao;
+                        l.dt_update = DateTime.Now;
+                        l.sincronizado = true;
+                    })));
                 semErros &= Passo("Recebendo tipos de veículo", () => Receber(db, db.VeiculoTipo, getVeiculoTipo(request, ref tokenAPI), w => x => x.tipo == w.tipo, (w, l) =>
                 {
                     l.tipo = w.tipo;
@@ -523,7 +510,7 @@ namespace Integrador.Utility
                         l.condominio_id = w.cond ?? GlobalVariables.ID_CONDOMINIO;
                         l.tipo_id = w.tipo;
                         l.proprietario_morador_id = w.proprietario;
-                        l.proprietario_morador_id_local = w.proprietario == null ? null : db.Morador.Where(x => x.morador == w.proprietario).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.proprietario_morador_id_local = IdLocalMorador(db, w.proprietario);
                         l.marca_id = w.marca;
                         l.modelo_id = w.modelo;
                         l.cor_id = w.cor;
@@ -541,12 +528,31 @@ namespace Integrador.Utility
                     l.subgrupo = w.subgrupo;
                     l.ativo = w.ativo;
                 }));
-                semErros &= Passo("Recebendo moradores", () => ReceberMoradores(db, request, ref tokenAPI));
+                semErros &= Passo("Recebendo moradores", () => ReceberPaginas(request, () => (int.MaxValue, getMoradores(request, ref tokenAPI)?.listaMorador),
+                    lista => Receber(db, db.Morador, lista, w => x => x.morador == w.morador, (w, l) =>
+                    {
+                        if (l.id_local == 0)
+                            l.dt_insert = DateTime.Now;
+                        l.morador = w.morador;
+                        l.condominio_id = w.cond ?? GlobalVariables.ID_CONDOMINIO;
+                        l.pessoa_id = w.pessoa;
+                        l.pessoa_id_local = w.pessoa == null ? null : db.Pessoa.Where(x => x.pessoa == w.pessoa).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.veiculo_id = w.veiculo;
+                        l.veiculo_id_local = w.veiculo == null ? null : db.Veiculo.Where(x => x.veiculo == w.veiculo).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.unidade_id = w.unidade;
+                        l.morador_tipo_id = w.tipo;
+                        l.ativo = w.ativo ?? true;
+                        l.ordem_telefone = w.ordem_telefone;
+                        l.pessoa_cadastro = w.origem_pessoa;
+                        l.pessoa_exclusao = w.exclusao_pessoa;
+                        l.dt_update = DateTime.Now;
+                        l.sincronizado = true;
+                    })));
                 semErros &= Passo("Proprietários de veículos", () =>
                 {
                     // Owners that arrived after their vehicles get linked by their local id.
                     foreach (var veiculo in db.Veiculo.Where(x => x.proprietario_morador_id != null && x.proprietario_morador_id_local == null).ToList())
-                        veiculo.proprietario_morador_id_local = db.Morador.Where(x => x.morador == veiculo.proprietario_morador_id).Select(x => (int?)x.id_local).FirstOrDefault();
+                        veiculo.proprietario_morador_id_local = IdLocalMorador(db, veiculo.proprietario_morador_id);
                     db.SaveChanges();
                 });
                 semErros &= Passo("Recebendo grupos", () => Receber(db, db.Grupo, getGrupos(request, ref tokenAPI), w => x => x.grupo == w.ica_grupo, (w, l) =>
@@ -725,11 +731,11 @@ namespace Integrador.Utility
                                 l.dt_insert = DateTime.Now;
                             l.visitante_destino = w.visitante_destino;
                             l.visitante_id = w.visitante;
-                            l.visitante_id_local = db.Visitante.Where(x => x.visitante == w.visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                            l.visitante_id_local = IdLocalVisitante(db, w.visitante);
                             l.tipo_id = w.tipo;
                             l.destino_tipo_id = w.destino_tipo;
                             l.destino_morador_id = w.destino_morador;
-                            l.destino_morador_id_local = w.destino_morador == null ? null : db.Morador.Where(x => x.morador == w.destino_morador).Select(x => (int?)x.id_local).FirstOrDefault();
+                            l.destino_morador_id_local = IdLocalMorador(db, w.destino_morador);
                             l.destino_unidade_id = w.destino_unidade;
                             l.destino_condominio_id = w.destino_condominio;
                             l.destino_area_id = w.destino_area;
@@ -759,7 +765,7 @@ namespace Integrador.Utility
                             l.unidade_id = w.unidade;
                             l.area_id = w.area;
                             l.visitante_id = w.visitante;
-                            l.visitante_id_local = w.visitante == null ? null : db.Visitante.Where(x => x.visitante == w.visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                            l.visitante_id_local = IdLocalVisitante(db, w.visitante);
                             l.reserva_id = w.reserva;
                             l.visitante_tipo_id = w.visitante_tipo;
                             l.nome = w.nome;
@@ -791,11 +797,11 @@ namespace Integrador.Utility
                         l.condominio_id = w.cond ?? GlobalVariables.ID_CONDOMINIO;
                         l.grupo_id = w.ica_grupo;
                         l.visitante_id = w.visitante;
-                        l.visitante_id_local = w.visitante == null ? null : db.Visitante.Where(x => x.visitante == w.visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.visitante_id_local = IdLocalVisitante(db, w.visitante);
                         l.autorizacao_acesso_id = w.autorizacao;
-                        l.autorizacao_acesso_id_local = w.autorizacao == null ? null : db.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == w.autorizacao).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.autorizacao_acesso_id_local = IdLocalAutorizacao(db, w.autorizacao);
                         l.morador_id = w.morador;
-                        l.morador_id_local = w.morador == null ? null : db.Morador.Where(x => x.morador == w.morador).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.morador_id_local = IdLocalMorador(db, w.morador);
                         l.receptor_saida_id = w.saida;
                         // The times travel as text ("08:00"); the TimeSpan fields stay for the older answers.
                         l.inicio = TimeSpan.TryParse(w.str_inicio, out var inicio) ? inicio : w.inicio;
@@ -823,15 +829,15 @@ namespace Integrador.Utility
                         l.unidade_ocupante = w.unidade_ocupante;
                         l.unidade_id = w.unidade;
                         l.ocupante_id = w.ocupante;
-                        l.ocupante_id_local = w.ocupante == null ? null : db.Morador.Where(x => x.morador == w.ocupante).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.ocupante_id_local = IdLocalMorador(db, w.ocupante);
                         l.ocupante_visitante_id = w.ocupante_visitante;
-                        l.ocupante_visitante_id_local = w.ocupante_visitante == null ? null : db.Visitante.Where(x => x.visitante == w.ocupante_visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.ocupante_visitante_id_local = IdLocalVisitante(db, w.ocupante_visitante);
                         l.dt_ocupacao = w.dt_ocupacao;
                         l.dt_liberacao = w.dt_liberacao;
                         l.dt_update = DateTime.Now;
                         l.sincronizado = true;
                     })));
-                semErros &= Passo("Recebendo dispositivos", () => ReceberDispositivos(db, request, ref tokenAPI));
+                semErros &= Passo("Recebendo dispositivos", () => ReceberDispositivos(db, request, () => getDispositivos(request, ref tokenAPI)?.listaDispositivo));
                 semErros &= Passo("Recebendo usuários dos módulos", () => ReceberPaginas(request, () => { var r = getListaMoradorModulo(request, ref tokenAPI); return (r?.numeroRegistro ?? 0, r?.listaMoradorModulo); },
                     lista => Receber(db, db.MoradorModulo, lista, w => x => x.morador_modulo == w.morador_modulo, (w, l) =>
                     {
@@ -840,13 +846,13 @@ namespace Integrador.Utility
                         l.morador_modulo = w.morador_modulo;
                         l.condominio_id = w.cond;
                         l.morador_id = w.morador;
-                        l.morador_id_local = w.morador == null ? null : db.Morador.Where(x => x.morador == w.morador).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.morador_id_local = IdLocalMorador(db, w.morador);
                         l.visitante_id = w.visitante;
-                        l.visitante_id_local = w.visitante == null ? null : db.Visitante.Where(x => x.visitante == w.visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.visitante_id_local = IdLocalVisitante(db, w.visitante);
                         l.modulo_id = w.modulo_id;
                         l.modulo_id_local = w.modulo_id == null ? null : db.Modulo.Where(x => x.modulo == w.modulo_id).Select(x => (int?)x.id_local).FirstOrDefault();
                         l.autorizacao_acesso_id = w.autorizacao_acesso;
-                        l.autorizacao_acesso_id_local = w.autorizacao_acesso == null ? null : db.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == w.autorizacao_acesso).Select(x => (int?)x.id_local).FirstOrDefault();
+                        l.autorizacao_acesso_id_local = IdLocalAutorizacao(db, w.autorizacao_acesso);
                         l.userid = w.user_id ?? w.userid_controlid.ToString();
                         l.dt_update = DateTime.Now;
                         l.sincronizado = true;
@@ -892,111 +898,17 @@ namespace Integrador.Utility
         }
 
         /// <summary>
-        /// People created or changed on the server since request.data, page by page, stored by
-        /// their server id.
-        /// </summary>
-        private static void ReceberPessoas(IntegradorDbContext db, Request request, ref string tokenAPI)
-        {
-            for (request.pagina = 1; ; request.pagina++)
-            {
-                var resposta = getPessoa(request, ref tokenAPI);
-                if (resposta?.listaPessoa == null || resposta.listaPessoa.Count == 0)
-                    break;
-
-                foreach (var web in resposta.listaPessoa)
-                {
-                    var local = db.Pessoa.FirstOrDefault(x => x.pessoa == web.pessoa);
-                    if (local == null)
-                    {
-                        local = new MiveMex.DB.Model.Pessoa { dt_insert = DateTime.Now };
-                        db.Pessoa.Add(local);
-                    }
-                    local.pessoa = web.pessoa;
-                    local.condominio_id = web.cond ?? GlobalVariables.ID_CONDOMINIO;
-                    local.nivel = web.nivel;
-                    local.nome = web.nome;
-                    local.nome_busca = Util.RemoverAcentos(web.nome);
-                    local.foto = web.foto;
-                    local.ativo = web.ativo;
-                    local.rg = web.rg;
-                    local.emissor = web.rg_emissor;
-                    local.cpf = web.cpf;
-                    local.telefone1 = web.telefone1;
-                    local.telefone2 = web.telefone2;
-                    local.email = web.email;
-                    local.dt_nascimento = web.dt_nascimento;
-                    local.atestado_saude = web.atestado_saude ?? false;
-                    local.usuario = web.usuario;
-                    local.senha = web.senha;
-                    local.oculto = web.oculto;
-                    local.matricula = web.matricula;
-                    local.sexo = web.sexo;
-                    local.observacao = web.observacao;
-                    local.pessoa_cadastro = web.pessoa_insercao;
-                    local.dt_update = DateTime.Now;
-                    local.sincronizado = true;
-                }
-                db.SaveChanges();
-            }
-            request.pagina = 0;
-        }
-
-        /// <summary>
-        /// Residents (a person or a vehicle in a unit) created or changed on the server since
-        /// request.data, page by page, stored by their server id with the local id of their person.
-        /// </summary>
-        private static void ReceberMoradores(IntegradorDbContext db, Request request, ref string tokenAPI)
-        {
-            for (request.pagina = 1; ; request.pagina++)
-            {
-                var resposta = getMoradores(request, ref tokenAPI);
-                if (resposta?.listaMorador == null || resposta.listaMorador.Count == 0)
-                    break;
-
-                foreach (var web in resposta.listaMorador)
-                {
-                    var local = db.Morador.FirstOrDefault(x => x.morador == web.morador);
-                    if (local == null)
-                    {
-                        local = new MiveMex.DB.Model.Morador { dt_insert = DateTime.Now };
-                        db.Morador.Add(local);
-                    }
-                    local.morador = web.morador;
-                    local.condominio_id = web.cond ?? GlobalVariables.ID_CONDOMINIO;
-                    local.pessoa_id = web.pessoa;
-                    local.pessoa_id_local = web.pessoa == null ? null : db.Pessoa.Where(x => x.pessoa == web.pessoa).Select(x => (int?)x.id_local).FirstOrDefault();
-                    local.veiculo_id = web.veiculo;
-                    local.veiculo_id_local = web.veiculo == null ? null : db.Veiculo.Where(x => x.veiculo == web.veiculo).Select(x => (int?)x.id_local).FirstOrDefault();
-                    local.unidade_id = web.unidade;
-                    local.morador_tipo_id = web.tipo;
-                    local.ativo = web.ativo ?? true;
-                    local.ordem_telefone = web.ordem_telefone;
-                    local.pessoa_cadastro = web.origem_pessoa;
-                    local.pessoa_exclusao = web.exclusao_pessoa;
-                    local.dt_update = DateTime.Now;
-                    local.sincronizado = true;
-                }
-                db.SaveChanges();
-            }
-            request.pagina = 0;
-        }
-
-        /// <summary>
-        /// Credentials created or changed on the server since request.data, read in pages of the
+        /// Credentials created or changed on the server since request.data, read (ler) in pages of the
         /// server's size until an empty page, stored by their server id with the local ids of their
         /// resident, visitor and authorization; each new or changed credential then gets its device
         /// links, so that the worker writes it to the devices.
         /// </summary>
-        private static void ReceberDispositivos(IntegradorDbContext db, Request request, ref string tokenAPI)
+        private static void ReceberDispositivos(IntegradorDbContext db, Request request, Func<List<Integrador.Sincronismo.Models.Dispositivo>> ler)
         {
-            var alterados = new System.Collections.Generic.List<int>();
-            for (request.pagina = 1; ; request.pagina++)
+            var alterados = new List<int>();
+            ReceberPaginas(request, () => (int.MaxValue, ler()), lista =>
             {
-                var resposta = getDispositivos(request, ref tokenAPI);
-                if (resposta?.listaDispositivo == null || resposta.listaDispositivo.Count == 0)
-                    break;
-
-                foreach (var web in resposta.listaDispositivo)
+                foreach (var web in lista)
                 {
                     var local = db.Dispositivo.FirstOrDefault(x => x.dispositivo == web.dispositivo);
                     // Only a new credential, or one whose writing data changed, goes to the devices
@@ -1010,12 +922,12 @@ namespace Integrador.Utility
                     local.dispositivo = web.dispositivo;
                     local.condominio_id = web.cond ?? GlobalVariables.ID_CONDOMINIO;
                     local.morador_id = web.morador;
-                    local.morador_id_local = web.morador == null ? null : db.Morador.Where(x => x.morador == web.morador).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.morador_id_local = IdLocalMorador(db, web.morador);
                     local.unidade_id = web.unidade;
                     local.visitante_id = web.visitante;
-                    local.visitante_id_local = web.visitante == null ? null : db.Visitante.Where(x => x.visitante == web.visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.visitante_id_local = IdLocalVisitante(db, web.visitante);
                     local.autorizacao_acesso_id = web.autorizacao_acesso;
-                    local.autorizacao_acesso_id_local = web.autorizacao_acesso == null ? null : db.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == web.autorizacao_acesso).Select(x => (int?)x.id_local).FirstOrDefault();
+                    local.autorizacao_acesso_id_local = IdLocalAutorizacao(db, web.autorizacao_acesso);
                     local.tipo_id = web.tipo;
                     local.serial = web.serial;
                     local.serial_wiegand = web.serial_wiegand;
@@ -1046,8 +958,7 @@ namespace Integrador.Utility
                     if (antes == null || !antes.Equals(Tuple.Create(local.serial, local.ativo, local.dt_inicio, local.dt_fim, local.grupo_id, local.senha, local.tipo_id)) || web.fingerprint1 != null)
                         alterados.Add(local.id_local);
                 }
-            }
-            request.pagina = 0;
+            });
 
             foreach (var idLocal in alterados.Distinct())
             {
@@ -1073,6 +984,26 @@ namespace Integrador.Utility
             }
             db.SaveChanges();
         }
+
+        /// <summary>
+        /// Sends each row (enviar); a row that the server answers with a positive id gets it (gravar).
+        /// </summary>
+        private static void Enviar<T>(IEnumerable<T> linhas, Func<T, int> enviar, Action<T, int> gravar)
+        {
+            foreach (var linha in linhas.ToList())
+            {
+                int id = enviar(linha);
+                if (id > 0)
+                    gravar(linha, id);
+            }
+        }
+
+        /// <summary>
+        /// The local id of the row with this server id, or null.
+        /// </summary>
+        private static int? IdLocalMorador(IntegradorDbContext db, int? morador) => morador == null ? null : db.Morador.Where(x => x.morador == morador).Select(x => (int?)x.id_local).FirstOrDefault();
+        private static int? IdLocalVisitante(IntegradorDbContext db, int? visitante) => visitante == null ? null : db.Visitante.Where(x => x.visitante == visitante).Select(x => (int?)x.id_local).FirstOrDefault();
+        private static int? IdLocalAutorizacao(IntegradorDbContext db, int? autorizacao) => autorizacao == null ? null : db.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == autorizacao).Select(x => (int?)x.id_local).FirstOrDefault();
 
         /// <summary>
         /// Reads a paged answer from page 1 on until an empty page or until the server's record
