@@ -15,7 +15,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Request = Integrador.Sincronismo.Models.Request;
 
 namespace Integrador.Controller.Intelbras
 {
@@ -165,29 +164,12 @@ namespace Integrador.Controller.Intelbras
             return EnviarOk("APAGAR_TODOS");
         }
 
-        private Request NovaRequest()
-        {
-            return new Request
-            {
-                token = GlobalVariables.Token,
-                data = DateTime.Now.ToString("s"),
-                versao = GlobalVariables.VERSAO,
-                usuario = GlobalVariables.PessoaLogada?.pessoa,
-                ip = biometria.Ip
-            };
-        }
-
         /// <summary>Sends every credential of the reader to the web service, one reading each.</summary>
         public void LerDispositivoToVDS()
         {
             var usuarios = GetAllUsers();
             if (usuarios == null) return;
-            var request = NovaRequest();
-            foreach (var usuario in usuarios)
-            {
-                SincronizacaoDados.postDispositivoLeitura(SincronizacaoDados.getToken(), request,
-                    new DispositivoLeitura { token = SincronizacaoDados.getToken(), ip = biometria.Ip, dados = JsonConvert.SerializeObject(usuario) });
-            }
+            ModuloConexao.EnviarLeituras(biometria.Ip, usuarios.Select(usuario => JsonConvert.SerializeObject(usuario)));
             LogManager.Add(biometria, LogTipo.INFO, $"Biometria Intelbras - {usuarios.Count} credenciais enviadas");
         }
 
@@ -217,7 +199,7 @@ namespace Integrador.Controller.Intelbras
                 comando.resultado = usuarios == null ? "Não foi possível ler os usuários"
                     : $"0-{usuarios.Select(u => u.idwEnrollNumber).Distinct().Count()}|3-{usuarios.Count(u => u.tipoDispositivo == 3)}|5-{usuarios.Count(u => u.tipoDispositivo == 5)}";
                 comando.dt_fim = DateTime.Now;
-                SincronizacaoDados.postComandoModulo(SincronizacaoDados.getToken(), NovaRequest(), comando);
+                SincronizacaoDados.postComandoModulo(SincronizacaoDados.getToken(), ModuloConexao.NovaRequest(biometria.Ip), comando);
             }
             catch (Exception ex)
             {
