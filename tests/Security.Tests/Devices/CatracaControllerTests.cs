@@ -14,7 +14,7 @@ namespace Security.Tests.Devices
     [Collection("Banco de dados")]
     public class CatracaControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private static string Logs()
+        internal static string Logs()
         {
             using (var db = new IntegradorDbContext()) return string.Join("\n", db.Log.Select(x => x.descricao).ToList());
         }

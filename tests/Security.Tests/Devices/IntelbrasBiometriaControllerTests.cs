@@ -15,11 +15,6 @@ namespace Security.Tests.Devices
     [Collection("Banco de dados")]
     public class IntelbrasBiometriaControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private static string Logs()
-        {
-            using (var db = new IntegradorDbContext()) return string.Join("\n", db.Log.Select(x => x.descricao).ToList());
-        }
-
         // The reader, which decides by itself, reports what it read: a card and a fingerprint of its user 12 are
         // stored as passages (1) for the resident's card and fingerprint, an unknown card as 30; a read that comes
         // between the lines of the USUARIOS answer is handled apart and the answer keeps its two users.
@@ -30,16 +25,9 @@ namespace Security.Tests.Devices
                 ? "OK;2\n12;Ana;1234567;1;3;\nEVT;12;3;1234567\n12;Ana;;1;5;AAAA\n" : "OK\n")))
             {
                 int morador, cartao, digital;
+                Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3, 5, 6 }, 90);
                 using (var db = new IntegradorDbContext())
                 {
-                    db.ModuloTipo.Add(new MiveMex.DB.Model.ModuloTipo(90, "Biometria Intelbras", null));
-                    db.DispositivoTipo.Add(new DispositivoTipo(3, "Cartão"));
-                    db.DispositivoTipo.Add(new DispositivoTipo(5, "Biometria"));
-                    db.DispositivoTipo.Add(new DispositivoTipo(6, "Tag"));
-                    db.MoradorTipo.Add(new MoradorTipo { morador_tipo = 1 });
-                    db.Condominio.Add(new Condominio { condominio = 1, nome = "Residencial Teste" });
-                    db.Bloco.Add(new Bloco { bloco = 10, condominio_id = 1, nome = "Bloco A", ativo = true });
-                    db.Unidade.Add(new Unidade { unidade = 101, bloco_id = 10, nome = "101", cond = 1, ativo = true });
                     db.Modulo.Add(new Modulo { modulo = 9, condominio_id = 1, ip = "127.0.0.1", porta = leitora.Port, modulo_tipo_id = 90, modelo = 1, ativo = true, dt_insert = DateTime.Now });
                     db.Receptor.Add(new Receptor { receptor = 1, modulo_id = 9, receptor_numero = 1, receptor_tipo = "BIO", ativo = true });
                     db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 1, receptor_id = 1, numero = 1, nome = "Portaria", ativo = true });
@@ -64,7 +52,7 @@ namespace Security.Tests.Devices
 
                 leitora.Enviar(Encoding.UTF8.GetBytes("EVT;12;5;\nEVT;0;3;999\n"));
 
-                Assert.True(StandInTcpDevice.WaitFor(() => { using (var db = new IntegradorDbContext()) return db.Evento.Count() == 3; }, 60000), Logs());
+                Assert.True(StandInTcpDevice.WaitFor(() => { using (var db = new IntegradorDbContext()) return db.Evento.Count() == 3; }, 60000), CatracaControllerTests.Logs());
                 using (var db = new IntegradorDbContext())
                 {
                     var porSerial = db.Evento.ToList().ToDictionary(x => x.serial, x => new object[] { x.tipo, x.dispositivo_id_local, x.morador_id_local, x.modulo });
@@ -72,7 +60,7 @@ namespace Security.Tests.Devices
                     Assert.Equal(new object[] { 1, digital, morador, 9 }, porSerial["12"]);
                     Assert.Equal(new object[] { 30, null, null, 9 }, porSerial["999"]);
                 }
-                Assert.Contains("Dispositivo não cadastrado: 999", Logs());
+                Assert.Contains("Dispositivo não cadastrado: 999", CatracaControllerTests.Logs());
                 controller.Dispose();
             }
         }

@@ -3,11 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Security.Tests.Devices;
 
 namespace Security.Tests.Sync
 {
@@ -18,7 +16,7 @@ namespace Security.Tests.Sync
     /// </summary>
     public sealed class ServidorCentralSubstituto : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly StandInHttp servidor;
         public readonly string Url;
         public readonly Dictionary<string, object> Leituras = new Dictionary<string, object>();
         public readonly Dictionary<string, object> Envios = new Dictionary<string, object>();
@@ -26,48 +24,31 @@ namespace Security.Tests.Sync
 
         public ServidorCentralSubstituto()
         {
-            var livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            var porta = ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
-            Url = $"http://127.0.0.1:{porta}/api/";
-            listener.Prefixes.Add(Url);
-            listener.Start();
+            servidor = new StandInHttp(Responder);
+            Url = $"http://127.0.0.1:{servidor.Port}/api/";
             WebRequest.RegisterPrefix(Url, new CriadorGetComCorpo());
-            Task.Run(Atender);
         }
 
-        private async Task Atender()
+        private string Responder(HttpListenerContext ctx, string corpo)
         {
-            while (true)
+            var caminho = ctx.Request.Url.AbsolutePath.Substring(5);
+            object resposta;
+            if (ctx.Request.Headers["X-Metodo"] == "GET")
+                resposta = caminho == "token" ? new { access_token = "tk-central", token_type = "bearer", expires_in = 3600 } : Leituras.TryGetValue(caminho, out var lida) ? lida : null;
+            else
             {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                string corpo;
-                using (var leitor = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                    corpo = leitor.ReadToEnd();
-                var caminho = ctx.Request.Url.AbsolutePath.Substring(5);
-                object resposta;
-                if (ctx.Request.Headers["X-Metodo"] == "GET")
-                    resposta = caminho == "token" ? new { access_token = "tk-central", token_type = "bearer", expires_in = 3600 } : Leituras.TryGetValue(caminho, out var lida) ? lida : null;
-                else
-                {
-                    Recebidos.Enqueue(new KeyValuePair<string, JObject>(caminho, JObject.Parse(corpo)));
-                    resposta = Envios.TryGetValue(caminho, out var envio) ? envio : new { result = true, sucesso = true };
-                }
-                // O cliente lê as leituras com o JavaScriptSerializer, que só entende datas "\/Date(ms)\/".
-                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(resposta, new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat, DateTimeZoneHandling = DateTimeZoneHandling.Utc }));
-                ctx.Response.StatusCode = resposta == null ? 404 : 200;
-                ctx.Response.ContentType = "application/json";
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
+                Recebidos.Enqueue(new KeyValuePair<string, JObject>(caminho, JObject.Parse(corpo)));
+                resposta = Envios.TryGetValue(caminho, out var envio) ? envio : new { result = true, sucesso = true };
             }
+            ctx.Response.StatusCode = resposta == null ? 404 : 200;
+            ctx.Response.ContentType = "application/json";
+            // O cliente lê as leituras com o JavaScriptSerializer, que só entende datas "\/Date(ms)\/".
+            return JsonConvert.SerializeObject(resposta, new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat, DateTimeZoneHandling = DateTimeZoneHandling.Utc });
         }
 
         public void Dispose()
         {
-            listener.Close();
+            servidor.Dispose();
         }
 
         /// <summary>
