@@ -1,0 +1,1 @@
+/* Stand-in for the Intelbras fingerprint module library "NETLH_E" (to be written). */

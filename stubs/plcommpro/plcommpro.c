@@ -1,0 +1,1 @@
+/* Stand-in for the Intelbras controller library "plcommpro" (to be written). */
