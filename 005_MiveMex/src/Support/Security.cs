@@ -44,7 +44,8 @@ namespace MiveMex.Support
             {
                 return Encoding.UTF8.GetString(Cifrar(false, gost, Convert.FromBase64String(cifrado)));
             }
-            catch (Exception ex) when (ex is FormatException || ex is CryptographicException || ex is Org.BouncyCastle.Crypto.CryptoException)
+            // Um tamanho que não é múltiplo do bloco dá CryptographicException no .NET e ArgumentException no Mono
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException || ex is ArgumentException || ex is Org.BouncyCastle.Crypto.CryptoException)
             {
                 return null;
             }

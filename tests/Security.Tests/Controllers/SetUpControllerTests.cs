@@ -72,7 +72,7 @@ namespace Security.Tests.Controllers
                     moradorIdLocal = morador.id_local;
                     moduloIdLocal = modulo.id_local;
 
-                    db.Dispositivo.Add(new Dispositivo { condominio_id = 2, tipo_id = (int)TipoDispositivo.CARTAO, serial = "00AB12", morador_id_local = moradorIdLocal, grupo_id = 7, ativo = true, dt_insert = DateTime.Now });
+                    db.Dispositivo.Add(new Dispositivo { condominio_id = 2, tipo_id = (int)TipoDispositivo.CARTAO, serial = "00A1B2C3", morador_id_local = moradorIdLocal, grupo_id = 7, ativo = true, dt_insert = DateTime.Now });
                     var carla = new Visitante { nome = "Carla", nome_busca = "carla", condominio_id = 2, visitante_tipo_id = 4 };
                     db.Visitante.Add(carla);
                     db.Receptor.Add(new Receptor { receptor = 31, modulo_id = 30, modulo_id_local = moduloIdLocal, ativo = true });
@@ -104,7 +104,7 @@ namespace Security.Tests.Controllers
                 Assert.Equal(new long?[] { 5000000, 5000001 }, new[] { qrAna.device_id, qrBruno.device_id });
 
                 var erro = Assert.Throws<Integrador.Utility.ValidationException>(() =>
-                    VisitanteHelper.SalvarDispositivo(ana, null, null, (int)TipoDispositivo.CARTAO, "00AB12", "00AB12", null, null, null, false, null, null));
+                    VisitanteHelper.SalvarDispositivo(ana, null, null, (int)TipoDispositivo.CARTAO, "00A1B2C3", "00A1B2C3", null, null, null, false, null, null));
                 Assert.Equal("Dispositivo já cadastrado para um morador", erro.Message);
 
                 using (var db = new IntegradorDbContext())
@@ -113,10 +113,10 @@ namespace Security.Tests.Controllers
                     Assert.Equal(new[] { "Ana", "Bruno", "Carla" }, visitas);
                 }
 
-                new LeitorCodBarrasController(new LeitorCodBarras("127.0.0.1", "0", 30, null, null)).TratarMensagem("00AB12\r\n");
+                new LeitorCodBarrasController(new LeitorCodBarras("127.0.0.1", "0", 30, null, null)).TratarMensagem("00A1B2C3\r\n");
                 using (var db = new IntegradorDbContext())
                 {
-                    Assert.True(db.Log.Any(x => x.descricao == "Código de barras lido: 00AB12"));
+                    Assert.True(db.Log.Any(x => x.descricao == "Código de barras lido: 00A1B2C3"));
                     Assert.Empty(db.Log.Where(x => x.log_tipo == (int)LogTipo.NEGADO).Select(x => x.descricao).ToList());
                 }
 
