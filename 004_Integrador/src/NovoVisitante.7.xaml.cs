@@ -365,7 +365,7 @@ namespace Integrador
             miAdicionarListaNegra.Click += BotaoAddListaNegra_Click;
             MenuItem miRemoverListaNegra = new MenuItem { Name = "BotaoExcluirListaNegra", Header = "Remover da lista negra" };
             miRemoverListaNegra.Click += BotaoExcluirListaNegra_Click;
-            MenuItem miExcluir = new MenuItem { Header = "Excluir" };
+            MenuItem miExcluir = new MenuItem { Name = "btExcluir", Header = "Excluir" };
             miExcluir.Click += BtExcluir_Click;
             cmAcoes.Items.Add(miAdicionarListaNegra);
             cmAcoes.Items.Add(miRemoverListaNegra);
