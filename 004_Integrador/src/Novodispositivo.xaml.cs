@@ -652,6 +652,9 @@ namespace Integrador
                         if (tbSenha.Text != "******")
                             disp.senha = tbSenha.Text;
                         break;
+                    case 9:
+                        disp.serial = morador.veiculo?.placa;
+                        break;
                 }
                 bd.SaveChanges();
                 dispositivo = disp;
