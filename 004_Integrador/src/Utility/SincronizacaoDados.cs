@@ -655,6 +655,9 @@ namespace Integrador.Utility
                     l.encomenda_publica = w.encomenda_publica ?? false;
                     l.modulo_camera_id = w.modulo_camera_id;
                 }));
+                // Recarrega a botoeira da janela principal com os botões recebidos, onde a janela existe.
+                if (GlobalVariables.MainWindow != null)
+                    semErros &= Passo("Recarregando botões virtuais", () => System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => GlobalVariables.MainWindow.GerenciarVisibilidadeBotoeira(true, true))));
 
                 // Visitors and their types only where the condominium has access control, and
                 // authorizations only where it has them.
