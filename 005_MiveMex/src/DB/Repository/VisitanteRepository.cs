@@ -76,7 +76,8 @@ namespace MiveMex.DB.Repository
                              Nome = d.visitante != null ? d.visitante.nome : d.autorizacao_acesso != null ? d.autorizacao_acesso.nome : d.morador.veiculo.placa,
                              NomeBusca = d.visitante != null ? d.visitante.nome_busca : d.autorizacao_acesso.nome_busca,
                              placa = d.visitante != null ? d.visitante.veiculo_placa : d.autorizacao_acesso.veiculo_placa,
-                             tipoId = tipoId,
+                             // a linha de uma autorização leva TIPO_AUTORIZACAO, o tipo que o filtro e a janela esperam; o nome abaixo segue o tipo da autorização
+                             tipoId = d.visitante == null && d.autorizacao_acesso != null ? GlobalVariables.TIPO_AUTORIZACAO : tipoId,
                              VisitanteTipoNome = dbContext.VisitanteTipo.Where(t => t.visitante_tipo == tipoId && t.condominio_id == d.condominio_id).Select(t => t.nome).FirstOrDefault(),
                              dispositivo = d.serial_exibicao ?? d.serial,
                              Documento = d.visitante != null ? d.visitante.documento : d.autorizacao_acesso.documento,
