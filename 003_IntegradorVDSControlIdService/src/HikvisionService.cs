@@ -88,7 +88,7 @@ namespace IntegradorVDSControlIdService
                     }
                     else
                     {
-                        var mm = db.MoradorModulo.FirstOrDefault(x => x.userid == employeeNo && x.modulo_id == modulo.modulo);
+                        var mm = db.MoradorModulo.FirstOrDefault(x => x.userid == employeeNo && x.modulo_id == modulo.modulo) ?? db.MoradorModulo.FirstOrDefault(x => x.userid == employeeNo && x.modulo_id == null);
                         dispositivo = mm == null ? null : db.Dispositivo.Where(x => x.ativo && (x.tipo_id == (int)CredencialTipo.Facial || x.tipo_id == (int)CredencialTipo.Biometria)
                             && x.morador_id_local == mm.morador_id_local && x.visitante_id_local == mm.visitante_id_local && x.autorizacao_acesso_id_local == mm.autorizacao_acesso_id_local).OrderByDescending(x => x.tipo_id).FirstOrDefault();
                     }

@@ -34,7 +34,8 @@ namespace IntegradorVDSControlIdService
                         continue;
                     }
 
-                    var pin = db.MoradorModulo.Where(x => x.modulo_id == moduloId && x.morador_id_local == moradorId && x.visitante_id_local == visitanteId && x.autorizacao_acesso_id_local == autorizacaoId).Select(x => x.userid).FirstOrDefault();
+                    // o usuário da pessoa no próprio módulo, senão o seu usuário sem módulo
+                    var pin = db.MoradorModulo.Where(x => (x.modulo_id == moduloId || x.modulo_id == null) && x.morador_id_local == moradorId && x.visitante_id_local == visitanteId && x.autorizacao_acesso_id_local == autorizacaoId).ToList().OrderBy(x => x.modulo_id == null).Select(x => x.userid).FirstOrDefault();
                     if (string.IsNullOrWhiteSpace(pin))
                     {
                         LogManager.Add(ModuloTipo.ZKTECO, zkTeco.ip_adress, LogTipo.INFORMACAO, $"Dispositivos {string.Join(",", pessoa.Select(x => x.dispositivo_id_local))} sem usuário no módulo {moduloId}: escrita ignorada");

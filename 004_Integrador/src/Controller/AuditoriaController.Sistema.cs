@@ -50,7 +50,8 @@ namespace Integrador.Controller
                                       && (!somentePreCadastro || disp.pre_cadastrado)
                                 select new { disp, dispMod.equipamento_dispositivo_id, unidade = disp.unidade }).ToList();
 
-                var usuarios = dbContext.MoradorModulo.Where(x => x.modulo_id == modulo.modulo).ToList();
+                // o usuário da pessoa no próprio módulo antes do seu usuário sem módulo
+                var usuarios = dbContext.MoradorModulo.Where(x => x.modulo_id == modulo.modulo || x.modulo_id == null).ToList().OrderBy(x => x.modulo_id == null).ToList();
 
                 var lista = entradas.Select(x =>
                 {

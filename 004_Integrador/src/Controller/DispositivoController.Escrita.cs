@@ -144,7 +144,7 @@ namespace Integrador.Controller
 
         /// <summary>
         /// The pending entries of the given modules, with their credential and the person's user on the module
-        /// (null when the module has none). Without a credential id, an entry already tried is taken again only
+        /// (else the person's user without a module; null when neither). Without a credential id, an entry already tried is taken again only
         /// once its last attempt is older than dataMin; a credential id takes its entries at once.
         /// </summary>
         private static List<DispositivoEscrita> GetDispositivoEscrita(DateTime dataMin, List<int> modulosIds, int? dispositivoIdLocal)
@@ -152,7 +152,8 @@ namespace Integrador.Controller
             using (var db = new IntegradorDbContext())
             {
                 int pendente = (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE;
-                var consulta = db.DispositivoModulo.Include("dispositivo")
+                // os escritores leem a unidade e o visitante da credencial depois que o contexto fecha
+                var consulta = db.DispositivoModulo.Include("dispositivo.unidade").Include("dispositivo.visitante")
                     .Where(dm => modulosIds.Contains(dm.modulo_id) && dm.status == pendente);
                 if (dispositivoIdLocal != null)
                     consulta = consulta.Where(dm => dm.dispositivo_id_local == dispositivoIdLocal);
@@ -163,12 +164,13 @@ namespace Integrador.Controller
                 {
                     dispMod = dm,
                     dispositivo = dm.dispositivo,
-                    dispositivoControlId = GetMoradorModulo(db, dm.dispositivo, dm.modulo_id)
+                    // o usuário da pessoa no próprio módulo (o MIP 1000 guarda os seus ids), senão o seu usuário sem módulo
+                    dispositivoControlId = GetMoradorModulo(db, dm.dispositivo, dm.modulo_id) ?? GetMoradorModulo(db, dm.dispositivo, null)
                 }).ToList();
             }
         }
 
-        private static MoradorModulo GetMoradorModulo(IntegradorDbContext db, Dispositivo dispositivo, int moduloId)
+        private static MoradorModulo GetMoradorModulo(IntegradorDbContext db, Dispositivo dispositivo, int? moduloId)
         {
             if (dispositivo.morador_id_local != null)
                 return db.MoradorModulo.FirstOrDefault(x => x.modulo_id == moduloId && x.morador_id_local == dispositivo.morador_id_local);

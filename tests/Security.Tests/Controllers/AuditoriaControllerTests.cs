@@ -99,7 +99,7 @@ namespace Security.Tests.Controllers
         }
 
         /// <summary>
-        /// O lado do sistema: a linha de status 4 fica fora; a credencial de quem ainda não tem usuário no
+        /// O lado do sistema: o usuário da pessoa sem módulo é o do equipamento, que nada apaga; a linha de status 4 fica fora; a credencial de quem ainda não tem usuário no
         /// módulo (sem MoradorModulo) vai para a escrita sem derrubar a auditoria; no COM5R a digital guardada
         /// acompanha a credencial.
         /// </summary>
@@ -107,19 +107,21 @@ namespace Security.Tests.Controllers
         public void SistemaDeixaStatus4ForaGravaSemUsuarioEAnexaDigital()
         {
             Modulo controlId, com5r;
+            string usuario;
             using (var db = new IntegradorDbContext())
             {
                 controlId = NovoModulo(db, 40, ModuloTipo.ControlliD);
                 var ana = NovoMorador(db, 2);
                 var bruno = NovoMorador(db, 3);
-                db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = ana, modulo_id = 40, userid = "5000000", dt_insert = DateTime.Now });
+                MiveMex.DB.Repository.DispositivoControlIdRepository.Add(ana, 2, null, null, 1, null);
+                usuario = MiveMex.DB.Repository.DispositivoControlIdRepository.GerarId(ana, null, 1, null);
                 NovoCartao(db, controlId, ana, "aa01", 11, 2);
                 NovoCartao(db, controlId, ana, "aa02", 12, 4);
                 NovoCartao(db, controlId, bruno, "bb01", 13, 1);
                 com5r = NovoModulo(db, 90, ModuloTipo.IntelbrasBiometriaCom5R);
                 NovoCartao(db, com5r, ana, "d1", 14, 2, TipoDispositivo.Biometria, new byte[] { 1, 2, 3 });
             }
-            var equipamento = new List<DispositivoDevice> { new DispositivoDevice { user_id = "5000000", serial = "aa01", tipo_id = (int)TipoDispositivo.Tag } };
+            var equipamento = new List<DispositivoDevice> { new DispositivoDevice { user_id = usuario, serial = "aa01", tipo_id = (int)TipoDispositivo.Tag } };
 
             var (cadastro, exclusao) = Comparar(controlId, equipamento);
 

@@ -24,13 +24,13 @@ namespace Security.Tests.Controllers
     [Collection("Banco de dados")]
     public class DispositivoControllerEscritaTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
-        private const int MODULO_MIP = 7, MODULO_CT3000 = 8, MODULO_FORACESSO = 9, MODULO_BRAVAS = 10;
+        private const int MODULO_MIP = 7, MODULO_CT3000 = 8, MODULO_FORACESSO = 9, MODULO_BRAVAS = 10, MODULO_GUARITA = 11;
         private static int proximoMorador = 1;
 
         public DispositivoControllerEscritaTests(Security.Tests.DB.BancoVazio banco)
         {
             IntegradorGlobal.ID_CONDOMINIO = 1;
-            Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3, 7 }, 101, 102, 160, 180);
+            Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3, 7 }, 1, 101, 102, 160, 180);
         }
 
         private static void Modulo(int modulo, int tipo, int porta)
@@ -46,16 +46,16 @@ namespace Security.Tests.Controllers
             }
         }
 
-        /// <summary>A resident of unit 101 with the given credentials of the group, queued for the module as the program does.</summary>
-        private static List<int> Credenciais(int modulo, string userId, int? grupo, params (int tipo, string valor)[] credenciais)
+        /// <summary>A resident of unit 101 with the given credentials of the group (and her device user, as the credential screens give it), queued for the module as the program does.</summary>
+        private static List<int> Credenciais(int modulo, bool usuario, int? grupo, params (int tipo, string valor)[] credenciais)
         {
             using (var db = new IntegradorDbContext())
             {
                 var morador = new Morador { morador = proximoMorador++, condominio_id = 1, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
                 db.Morador.Add(morador);
                 db.SaveChanges();
-                if (userId != null)
-                    db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, modulo_id = modulo, userid = userId, dt_insert = DateTime.Now });
+                if (usuario)
+                    MiveMex.DB.Repository.DispositivoControlIdRepository.Add(morador.id_local, morador.morador, null, null, 1, null);
                 var ids = new List<int>();
                 foreach (var (tipo, valor) in credenciais)
                 {
@@ -113,7 +113,7 @@ namespace Security.Tests.Controllers
         }
 
         // A resident's card and password go to the MIP 1000 as one user holding the password and a tag of that
-        // user; each entry keeps the panel's id. Deactivating the card removes its tag and the user stays.
+        // user, a user of the panel's own beside her device user; each entry keeps the panel's id. Deactivating the card removes its tag and the user stays.
         [Fact]
         public void Mip1000RecebeCartaoESenhaEApagaOCartao()
         {
@@ -121,7 +121,7 @@ namespace Security.Tests.Controllers
             {
                 mip.Usuarios[1] = StandInMip1000.Registro(1, "JOSE", "A1", "11");
                 ConectarMip(mip, "123456");
-                var ids = Credenciais(MODULO_MIP, null, null, (3, "12ABCD"), (7, "4321"));
+                var ids = Credenciais(MODULO_MIP, true, null, (3, "12ABCD"), (7, "4321"));
 
                 Escrever(null);
 
@@ -155,7 +155,7 @@ namespace Security.Tests.Controllers
             using (var mip = new StandInMip1000("admin", "123456"))
             {
                 ConectarMip(mip, "errada");
-                var id = Credenciais(MODULO_MIP, null, null, (7, "4321")).Single();
+                var id = Credenciais(MODULO_MIP, false, null, (7, "4321")).Single();
 
                 Escrever(id);
 
@@ -181,22 +181,51 @@ namespace Security.Tests.Controllers
                 IntegradorGlobal.listIntelbrasCt3000Controller = new List<IntelbrasCt3000Controller> { controller };
                 // the controller blocks on its own async requests, as on the keep-alive's thread: no synchronisation context
                 System.Threading.Tasks.Task.Run(() => controller.GetTime()).Wait();
-                var id = Credenciais(MODULO_CT3000, "5000001", null, (3, "12345678")).Single();
+                var id = Credenciais(MODULO_CT3000, true, null, (3, "12345678")).Single();
                 Escrever(id);
+                string usuario;
+                using (var db = new IntegradorDbContext())
+                    usuario = MiveMex.DB.Repository.DispositivoControlIdRepository.GerarId(db.Dispositivo.Single(x => x.id_local == id).morador_id_local, null, 1, null);
 
                 var cartao = Entrada(id, x => x.status == (int)DispositivoModuloStatus.PROCESSADO);
                 Assert.True(cartao.salvo_modulo);
-                Assert.Equal("MARIA SOUZA", (string)ct3000.Usuarios["5000001"]["UserName"]);
-                Assert.Equal("5000001", ct3000.Cartoes["00BC614E"]);
+                Assert.Equal("MARIA SOUZA", (string)ct3000.Usuarios[usuario]["UserName"]);
+                Assert.Equal(usuario, ct3000.Cartoes["00BC614E"]);
 
                 Desativar(id, MODULO_CT3000);
                 Escrever(id);
                 cartao = Entrada(id, x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
                 Assert.Empty(ct3000.Cartoes);
-                Assert.True(ct3000.Usuarios.ContainsKey("5000001"));
+                Assert.True(ct3000.Usuarios.ContainsKey(usuario));
             }
         }
     
+        // A resident's card in a group that opens a Guarita (type 1) output is queued for it, and the writers' read of the
+        // queue gives the Guarita writer the credential with its unit and her device user, after the context closes.
+        [Fact]
+        public void FilaDaGuaritaTrazAUnidadeEOUsuarioDaCredencial()
+        {
+            Modulo(MODULO_GUARITA, 1, 9000);
+            using (var db = new IntegradorDbContext())
+            {
+                db.Grupo.Add(new Grupo { grupo = 801, condominio_id = 1, nome = "Moradores", ativo = true });
+                db.Receptor.Add(new Receptor { receptor = 91, modulo_id = MODULO_GUARITA, modulo_id_local = db.Modulo.Single(x => x.modulo == MODULO_GUARITA).id_local, receptor_numero = 1, receptor_tipo = "GU", ativo = true });
+                db.ReceptorSaida.Add(new ReceptorSaida { receptor_saida = 911, receptor_id = 91, numero = 1, nome = "Portão", ativo = true });
+                db.ReceptorSaidaGrupo.Add(new ReceptorSaidaGrupo { receptor_saida_grupo = 911, receptor_saida_id = 911, grupo_id = 801 });
+                db.SaveChanges();
+            }
+            var id = Credenciais(MODULO_GUARITA, true, 801, (3, "ABC123")).Single();
+
+            var leitura = typeof(DispositivoController).GetMethod("GetDispositivoEscrita", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var entrada = Assert.Single(((System.Collections.IEnumerable)leitura.Invoke(null, new object[] { DateTime.Now, new List<int> { MODULO_GUARITA }, id })).Cast<object>());
+            object Campo(string nome) => entrada.GetType().GetProperty(nome).GetValue(entrada);
+            var dispMod = (DispositivoModulo)Campo("dispMod");
+            Assert.Equal(("I", (int)DispositivoModuloStatus.PENDENTE), (dispMod.ultima_operacao, dispMod.status));
+            var dispositivo = (Dispositivo)Campo("dispositivo");
+            Assert.Equal("101", dispositivo.unidade.nome);
+            Assert.Equal(MiveMex.DB.Repository.DispositivoControlIdRepository.GerarId(dispositivo.morador_id_local, null, 1, null), ((MoradorModulo)Campo("dispositivoControlId")).userid);
+        }
+
         // A resident's card goes to the ForAcesso server as a "matriculado" with its tag and the numbers of the
         // module's outputs that let its group through (1 and 3, not 2 of another group). The server keeps no deletion: deactivating
         // the card leaves its entry pending with the reason; a refused tag is a failed attempt.
@@ -219,7 +248,7 @@ namespace Security.Tests.Controllers
                 }
                 IntegradorGlobal.forAcesso = new ForAcessoModulo("127.0.0.1", servidor.Port.ToString(), MODULO_FORACESSO, "portaria", "s3nha");
                 IntegradorGlobal.forAcessoController = new ForAcessoController(IntegradorGlobal.forAcesso);
-                var id = Credenciais(MODULO_FORACESSO, null, 5, (3, "CARD-77")).Single();
+                var id = Credenciais(MODULO_FORACESSO, false, 5, (3, "CARD-77")).Single();
 
                 Escrever(id);
 
@@ -237,7 +266,7 @@ namespace Security.Tests.Controllers
                 Assert.Equal("O ForAcesso não permite excluir o dispositivo", cartao.erro_mensagem);
 
                 // a tag the server refuses counts as a failed attempt
-                var recusado = Credenciais(MODULO_FORACESSO, null, 5, (3, "CARD-99")).Single();
+                var recusado = Credenciais(MODULO_FORACESSO, false, 5, (3, "CARD-99")).Single();
                 Escrever(recusado);
                 var entrada = Entrada(recusado, x => x.numero_tentativas > 0);
                 Assert.Equal(((int)DispositivoModuloStatus.PENDENTE, 1), (entrada.status, entrada.numero_tentativas));
@@ -257,7 +286,7 @@ namespace Security.Tests.Controllers
                 var modelo = new BravasControladora("127.0.0.1", bravas.Port.ToString(), "t0k3n", MODULO_BRAVAS, null, null);
                 IntegradorGlobal.listBravasControladora = new List<BravasControladora> { modelo };
                 IntegradorGlobal.listBravasController = new List<BravasController> { new BravasController(modelo) };
-                var ids = Credenciais(MODULO_BRAVAS, null, null, (3, "11110001"), (3, "11110002"));
+                var ids = Credenciais(MODULO_BRAVAS, false, null, (3, "11110001"), (3, "11110002"));
                 using (var db = new IntegradorDbContext())
                 {
                     var pessoa = new Pessoa { pessoa = 501, condominio_id = 1, nome = "Maria Souza", cpf = "12345678900", ativo = true, dt_insert = DateTime.Now };

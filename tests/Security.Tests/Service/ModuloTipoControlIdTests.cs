@@ -76,8 +76,8 @@ namespace Security.Tests.Service
             controller.Conectar();
         }
 
-        // A resident's card, its user on the module and its pending write, as a registration leaves them.
-        private static int CartaoDeMorador(int numero, string nome, string userid, string serial)
+        // A resident's card, the resident's device user (one for all modules) and its pending write, as a registration leaves them.
+        private static int CartaoDeMorador(int numero, string nome, string serial)
         {
             int dispositivoIdLocal;
             using (var db = new IntegradorDbContext())
@@ -88,7 +88,7 @@ namespace Security.Tests.Service
                 var morador = new Morador { morador = numero, condominio_id = 1, pessoa_id_local = pessoa.id_local, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
                 db.Morador.Add(morador);
                 db.SaveChanges();
-                db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, modulo_id = MODULO, userid = userid, dt_insert = DateTime.Now });
+                MiveMex.DB.Repository.DispositivoControlIdRepository.Add(morador.id_local, morador.morador, null, null, 1, null);
                 var cartao = new Dispositivo { condominio_id = 1, tipo_id = (int)TipoDispositivo.CARTAO, serial = serial, identificador = nome.ToUpper(), morador_id_local = morador.id_local, unidade_id = 101, ativo = true, dt_insert = DateTime.Now };
                 db.Dispositivo.Add(cartao);
                 db.SaveChanges();
@@ -106,10 +106,14 @@ namespace Security.Tests.Service
             using (var terminal = new StandInControlId("777"))
             {
                 Conectar(terminal, "777");
-                DispositivoController.EscreverDispositivos(CartaoDeMorador(1, "Maria Souza", "5000001", "12345678"));
+                int cartao = CartaoDeMorador(1, "Maria Souza", "12345678");
+                DispositivoController.EscreverDispositivos(cartao);
 
+                string usuario;
+                using (var db = new IntegradorDbContext())
+                    usuario = MiveMex.DB.Repository.DispositivoControlIdRepository.GerarId(db.Dispositivo.Single(x => x.id_local == cartao).morador_id_local, null, 1, null);
                 Assert.Contains("\"value\":12345678", Assert.Single(terminal.Objetos["cards"]));
-                Assert.Contains("\"user_id\":5000001", terminal.Objetos["cards"][0]);
+                Assert.Contains("\"user_id\":" + usuario, terminal.Objetos["cards"][0]);
             }
 
             response resposta = null;
@@ -133,7 +137,7 @@ namespace Security.Tests.Service
             {
                 Conectar(terminal, "779");
                 terminal.Recusado = "cards";
-                int dispositivoIdLocal = CartaoDeMorador(2, "Ana Lima", "5000002", "23456789");
+                int dispositivoIdLocal = CartaoDeMorador(2, "Ana Lima", "23456789");
 
                 DispositivoController.EscreverDispositivos(dispositivoIdLocal);
 
@@ -155,7 +159,7 @@ namespace Security.Tests.Service
                 Conectar(terminal, "780");
                 terminal.ExpirarSessao();
 
-                DispositivoController.EscreverDispositivos(CartaoDeMorador(3, "Rui Costa", "5000003", "34567890"));
+                DispositivoController.EscreverDispositivos(CartaoDeMorador(3, "Rui Costa", "34567890"));
 
                 Assert.True(terminal.Logins >= 2, "no new login after Invalid session");
                 Assert.Contains("\"value\":34567890", Assert.Single(terminal.Objetos["cards"]));

@@ -42,7 +42,7 @@ namespace Security.Tests.Service
             }
         }
 
-        // Um morador com usuário "userid" no módulo e as credenciais dadas, pendentes de inclusão; o
+        // Um morador com usuário "userid" (o seu, sem módulo, como o programa o dá) e as credenciais dadas, pendentes de inclusão; o
         // desktop entrega os ids pelo pipe, aqui eles entram direto na lista. Devolve os DispositivoModulo.
         private static int[] Pessoa(string userid, Func<int, ZonaTempo> zona, params Dispositivo[] credenciais)
         {
@@ -51,7 +51,7 @@ namespace Security.Tests.Service
                 var morador = new Morador { morador = int.Parse(userid), condominio_id = 1, unidade_id = 101, morador_tipo_id = 1, ativo = true, dt_insert = DateTime.Now };
                 db.Morador.Add(morador);
                 db.SaveChanges();
-                db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, modulo_id = 30, modulo_id_local = moduloLocal, userid = userid, dt_insert = DateTime.Now });
+                db.MoradorModulo.Add(new MoradorModulo { condominio_id = 1, morador_id_local = morador.id_local, userid = userid, dt_insert = DateTime.Now });
                 if (zona != null)
                 {
                     db.ZonaTempo.Add(zona(morador.id_local));
