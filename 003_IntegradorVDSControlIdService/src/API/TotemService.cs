@@ -269,7 +269,8 @@ namespace IntegradorVDSControlIdService.API
 							.Where(x => x.ativo && x.tipo_id == DISPOSITIVO_TIPO && x.autorizacao_acesso_id_local == visita.Visitante.Id)
 							.FirstOrDefault();
 
-					VisitanteController.RegistrarSaida(visitante.id_local, 22);
+					if (visitante != null)
+						VisitanteController.RegistrarSaida(visitante.id_local, 22);
 
 					if (!visita.Visitante.NovoRegistro() || !visita.Visitante.IsVisitante())
 					{
@@ -484,6 +485,7 @@ namespace IntegradorVDSControlIdService.API
 							using (var stream = new System.IO.StreamReader(response.GetResponseStream()))
 							{
 								var resposta = stream.ReadToEnd();
+								LogManager.Add(null, LogTipo.Erro, "Totem - Erro ao sicronizar visitante: - Resposta do servidor: " + resposta);
 							}
 						}
 					}
