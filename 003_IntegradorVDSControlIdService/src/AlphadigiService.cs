@@ -250,7 +250,8 @@ namespace IntegradorVDSControlIdService
                             {
                                 // Commands are only handled when no plates are pending for this
                                 // camera, so plate writes always come first.
-                                var comandoNaListaGeral = ListComandos.FirstOrDefault(x => x.Item1 == moduloDb.modulo && x.Item3.Equals(false));
+                                System.Tuple<int, ComandoModulo, bool> comandoNaListaGeral;
+                                lock (ListComandos) { comandoNaListaGeral = ListComandos.FirstOrDefault(x => x.Item1 == moduloDb.modulo && x.Item3.Equals(false)); }
 
                                 if (comandoNaListaGeral != null)
                                 {
@@ -283,7 +284,8 @@ namespace IntegradorVDSControlIdService
                         }
                         else
                         {
-                            var comandoNaListaGeral = ListComandos.FirstOrDefault(x => x.Item1 == moduloDb.modulo && x.Item3.Equals(false));
+                            System.Tuple<int, ComandoModulo, bool> comandoNaListaGeral;
+                            lock (ListComandos) { comandoNaListaGeral = ListComandos.FirstOrDefault(x => x.Item1 == moduloDb.modulo && x.Item3.Equals(false)); }
                             if (comandoNaListaGeral != null)
                             {
                                 String retornoMult = "";
@@ -360,7 +362,7 @@ namespace IntegradorVDSControlIdService
 
                                     // Removed from the list right away, whether or not the web
                                     // post in the task succeeds.
-                                    ListComandos.Remove(comandoNaListaGeral);
+                                    lock (ListComandos) { ListComandos.Remove(comandoNaListaGeral); }
 
                                 }
 
@@ -594,7 +596,7 @@ namespace IntegradorVDSControlIdService
 
         public void IncluirComandoNaLista(int modulo_id, ComandoModulo comando)
         {
-            ListComandos.Add(Tuple.Create<int, ComandoModulo, Boolean>(modulo_id, comando, false));
+            lock (ListComandos) { ListComandos.Add(Tuple.Create<int, ComandoModulo, Boolean>(modulo_id, comando, false)); }
         }
 
         /// <summary>
