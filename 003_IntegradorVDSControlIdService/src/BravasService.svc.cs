@@ -56,7 +56,7 @@ namespace IntegradorVDSControlIdService
                         {
                             //CODIGO 4 FECHADURA DISPARADA RELE 1 - LIBERAR PASSAGEM
                             case (int)TipoEventoBravas.LIBERARPASSAGEM:
-                                if (ValidarEventoBravas(ip, (int)DispositivoIntegradorTipo.Visitante, @event.Event.user, DateTime.Parse($"{@event.Event.date} {@event.Event.time}"), saida.numero))
+                                if (ValidarEventoBravas(ip, (int)DispositivoIntegradorTipo.Visitante, @event.Event.user, DateTime.Parse($"{@event.Event.date} {@event.Event.time}"), saida?.numero ?? 0))
                                 {
                                     EventoController.Add(null,
                                                          int.Parse(@event.Event.name_code),
@@ -65,7 +65,7 @@ namespace IntegradorVDSControlIdService
                                                          (int)modulo.modulo,
                                                          (int)OrigemTipo.Interno,
                                                          "BR",
-                                                         saida.numero,
+                                                         saida?.numero ?? 0,
                                                          DateTime.Parse($"{@event.Event.date} {@event.Event.time}"),
                                                          true);
 
@@ -96,7 +96,7 @@ namespace IntegradorVDSControlIdService
 
                             //CODIGO 7 BIOMETRIA LIDA COM SUCESSO
                             case (int)TipoEventoBravas.BIOMETRIAOK:
-                                if (ValidarEventoBravas(ip, (int)DispositivoIntegradorTipo.Biometria, @event.Event.user, DateTime.Parse($"{@event.Event.date} {@event.Event.time}"), saida.numero))
+                                if (ValidarEventoBravas(ip, (int)DispositivoIntegradorTipo.Biometria, @event.Event.user, DateTime.Parse($"{@event.Event.date} {@event.Event.time}"), saida?.numero ?? 0))
                                 {
                                     EventoController.Add(null,
                                                          int.Parse(@event.Event.name_code),                                                         
@@ -105,7 +105,7 @@ namespace IntegradorVDSControlIdService
                                                          (int)modulo.modulo,
                                                          (int)OrigemTipo.Interno,
                                                          "BR",
-                                                         saida.numero,
+                                                         saida?.numero ?? 0,
                                                          DateTime.Parse($"{@event.Event.date} {@event.Event.time}"),
                                                          true);
 
@@ -135,7 +135,7 @@ namespace IntegradorVDSControlIdService
 
                             //CODIGO 9 USUÁRIO VISITANTE IDENTIFICADO
                             case (int)TipoEventoBravas.USUARIOIDENTIFICADO:
-                                if (ValidarEventoBravas(ip, (int)TipoEventoBravas.USUARIOIDENTIFICADO, @event.Event.user, DateTime.Parse($"{@event.Event.date} {@event.Event.time}"), saida.numero))
+                                if (ValidarEventoBravas(ip, (int)TipoEventoBravas.USUARIOIDENTIFICADO, @event.Event.user, DateTime.Parse($"{@event.Event.date} {@event.Event.time}"), saida?.numero ?? 0))
                                 {                                    
                                     EventoController.Add(null,
                                                          int.Parse(@event.Event.name_code),
@@ -144,7 +144,7 @@ namespace IntegradorVDSControlIdService
                                                          (int)modulo.modulo,
                                                          (int)OrigemTipo.Interno,
                                                          "BR",
-                                                         saida.numero,
+                                                         saida?.numero ?? 0,
                                                          DateTime.Parse($"{@event.Event.date} {@event.Event.time}"),
                                                          true);
 
@@ -187,6 +187,8 @@ namespace IntegradorVDSControlIdService
         /// </summary>        
         public bool ValidarEventoBravas(string ip, int tipoDispositivo, string userId, DateTime dataEvento, int saidaNumero)
         {
+            lock (ultimosEventos)
+            {
             if (ultimosEventos.ContainsKey(ip))
             {
                 if (ultimosEventos[ip]?.Item1 == userId)
@@ -204,6 +206,7 @@ namespace IntegradorVDSControlIdService
 
             ultimosEventos[ip] = new Tuple<string, DateTime, int>(userId, dataEvento, saidaNumero);
             return true;
+            }
         }
 
         public MiveMex.DB.Model.ReceptorSaida GetReceptorSaida(string portaAcionada, string direcaoAcionada)
