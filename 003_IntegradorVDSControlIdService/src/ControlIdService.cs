@@ -361,6 +361,8 @@ namespace IntegradorVDSControlIdService
                 {
                     if (tipoDispositivo == 3 || tipoDispositivo == 6)
                     {
+                        lock (ultimosEventos)
+                        {
                         if (ultimosEventos.ContainsKey(identificadorEquipamento))
                         {
                             if (ultimosEventos[identificadorEquipamento]?.Item1 == serial)
@@ -376,6 +378,7 @@ namespace IntegradorVDSControlIdService
                         }
 
                         ultimosEventos[identificadorEquipamento] = new Tuple<string, DateTime>(serial, data);
+                        }
                     }
                 }
 
@@ -720,7 +723,7 @@ namespace IntegradorVDSControlIdService
                             }
 
                             if ((modulo != null && modulo.modelo == (int)ControlIdModelo.TILE_LITE_CATRACA)
-                                || (modulo.modelo == (int)ControlIdModelo.BIO_ID_KIT && (string.IsNullOrWhiteSpace(modulo.firmware) || new Version(modulo.firmware).CompareTo(new Version("6.22.1")) < 0)))
+                                || (modulo != null && modulo.modelo == (int)ControlIdModelo.BIO_ID_KIT && (string.IsNullOrWhiteSpace(modulo.firmware) || new Version(modulo.firmware).CompareTo(new Version("6.22.1")) < 0)))
                             {
                                 NotificationManager.Instance.items[device_id] = new Tuple<Int64, Model.Dispositivo>(dao_event.object_changes[0].values.id, dispositivo);
 
@@ -773,7 +776,7 @@ namespace IntegradorVDSControlIdService
 
                             Model.ReceptorSaida receptorSaida = taskDbContext.ReceptorSaida.FirstOrDefault(x => x.ativo && x.receptor_id == receptorId && x.numero == saida);
 
-                            if (dispositivo?.morador != null && receptorSaida.avisa_correspondencia)
+                            if (dispositivo?.morador != null && receptorSaida != null && receptorSaida.avisa_correspondencia)
                             {
                                 long userCorr = long.Parse(taskDbContext.MoradorModulo.Where(x => x.morador_id_local == dispositivo.morador_id_local).Select(y => y.userid).FirstOrDefault());
 
@@ -899,7 +902,7 @@ namespace IntegradorVDSControlIdService
                     String originalIp = httpReqProp.Headers["X-Forwarded-For"];
                     if (originalIp != null)
                     {
-                        ip = originalIp.Split(':').LastOrDefault();
+                        ip = originalIp.Split(',').LastOrDefault().Split(':').LastOrDefault().Trim();
                     }
                 }
             }
@@ -1112,7 +1115,7 @@ namespace IntegradorVDSControlIdService
                         {
                             ip = modulo.ip; 
 
-                            if (!modulo.validacao_online.GetValueOrDefault())
+                            if (!modulo.validacao_online.GetValueOrDefault() && !string.IsNullOrWhiteSpace(modulo.firmware))
                             {
                                 Version vrFirmwareModulo = new Version(modulo.firmware);
                                 Version vrFirmwareCompare = new Version("6.22.1");
@@ -1129,7 +1132,7 @@ namespace IntegradorVDSControlIdService
                         }
 
                         var tupla = NotificationManager.Instance.items[catra_event.device_id] as Tuple<long, Model.Dispositivo>;
-                        if (tupla == null && catra_event == null)
+                        if (tupla == null && disp_identificado == null)
                         {
                             LogManager.Add(ModuloTipo.CATRACA, ip, LogTipo.INFORMACAO, string.Format("Evento giro ControlId: Evento de giro {0} recebido, porém não havia nenhum evento de liberação pendente, device_id do evento: {1}", catra_event.@event.name, catra_event?.device_id));
                             return;
