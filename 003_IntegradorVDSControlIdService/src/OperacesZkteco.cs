@@ -33,7 +33,9 @@ namespace IntegradorVDSControlIdService
         {
             // Marks the first command with this ID as sent, which drops it from the list
             // GetListComandoFromSN returns.
-            ListUltimoComando.Where(x => x != null && x.id_comando == command_id).FirstOrDefault().enviado= true;
+            OperacaoZkteco comando = ListUltimoComando.Where(x => x != null && x.id_comando == command_id).FirstOrDefault();
+            if (comando != null)
+                comando.enviado = true;
         }
        
         /// <summary>
