@@ -134,11 +134,17 @@ namespace IntegradorVDSControlIdService
                 {
                     if (args[0].Equals("-i", StringComparison.OrdinalIgnoreCase))
                     {
-                        SelfInstaller.InstallMe();
+                        if (!SelfInstaller.InstallMe())
+                        {
+                            Console.WriteLine("Falha ao instalar o serviço.");
+                        }
                     }
                     else if (args[0].Equals("-u", StringComparison.OrdinalIgnoreCase))
                     {
-                        SelfInstaller.UninstallMe();
+                        if (!SelfInstaller.UninstallMe())
+                        {
+                            Console.WriteLine("Falha ao desinstalar o serviço.");
+                        }
                     }
                     else
                     {
