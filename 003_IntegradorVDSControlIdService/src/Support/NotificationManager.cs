@@ -11,6 +11,8 @@ namespace IntegradorVDSControlIdService.Support
     {
         private static NotificationManager instance;
 
+        private static readonly object instanceLock = new object();
+
         public readonly IDictionary items;
 
         private NotificationManager()
@@ -22,7 +24,10 @@ namespace IntegradorVDSControlIdService.Support
         {
             get
             {
-                return instance ?? (instance = new NotificationManager());
+                lock (instanceLock)
+                {
+                    return instance ?? (instance = new NotificationManager());
+                }
             }
         }
     }
