@@ -65,8 +65,8 @@ namespace IntegradorVDSControlIdService.Support
         }
 
         /// <summary>
-        /// Takes the last ':'-separated segment of X-Forwarded-For, else the socket's remote
-        /// address.
+        /// Takes the last ','-separated entry of X-Forwarded-For, and of it the last ':'-separated
+        /// segment (an IPv4 address mapped as ::ffff:a.b.c.d), else the socket's remote address.
         /// </summary>
         public static string GetIpRequest() {
             var properties = System.ServiceModel.OperationContext.Current.IncomingMessageProperties;
@@ -78,7 +78,7 @@ namespace IntegradorVDSControlIdService.Support
             {
                 var httpRequest = properties[System.ServiceModel.Channels.HttpRequestMessageProperty.Name] as System.ServiceModel.Channels.HttpRequestMessageProperty;
                 if (httpRequest != null && httpRequest.Headers["X-Forwarded-For"] != null)
-                    ip = httpRequest.Headers["X-Forwarded-For"].Split(':').LastOrDefault();
+                    ip = httpRequest.Headers["X-Forwarded-For"].Split(',').LastOrDefault().Split(':').LastOrDefault().Trim();
             }
 
             if (string.IsNullOrEmpty(ip))
