@@ -329,7 +329,7 @@ namespace IntegradorVDSControlIdService
 
         private bool filtrarEventFromType(int eventCode)
         {
-            return !new int[] { 0, 1, 2, 3, 4, 5, 6, 12, 14, 16, 17, 18, 19, 32, 103, 207, 208, 216, 215, 23, 33, 35, 39, 53, 59, 62, 34, 202 }.Contains(eventCode);
+            return !new int[] { 0, 1, 2, 3, 4, 5, 6, 12, 14, 16, 17, 18, 19, 32, 103, 207, 208, 216, 215, 23, 33, 35, 39, 53, 59, 62, 34, 202, 223 }.Contains(eventCode);
         }
 
         private string GerarNumeroDe32Bits()
@@ -395,11 +395,11 @@ namespace IntegradorVDSControlIdService
                     {
                         if (opInativa.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_INATIVA)
                         {
-                            comandoValidacao += $"C:{opInativa.id_comando}:SET OPTIONS AutoServerFunOn=0,AutoServerMode=0,Reader2OfflineRefuse=0,Reader1OfflineRefuse=0";
+                            comandoValidacao += $"C:{opInativa.id_comando}:SET OPTIONS AutoServerFunOn=0,AutoServerMode=0,Reader2OfflineRefuse=0,Reader1OfflineRefuse=0\n";
                         }
                         else if (opInativa.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_ATIVA)
                         {
-                            comandoValidacao += $"C:{opInativa.id_comando}:SET OPTIONS AutoServerFunOn=1,AutoServerMode=1,Reader2OfflineRefuse=1,Reader1OfflineRefuse=1";
+                            comandoValidacao += $"C:{opInativa.id_comando}:SET OPTIONS AutoServerFunOn=1,AutoServerMode=1,Reader2OfflineRefuse=1,Reader1OfflineRefuse=1\n";
                         }
                     }
                     return new MemoryStream(Encoding.UTF8.GetBytes(comandoValidacao));
