@@ -172,13 +172,12 @@ namespace Integrador
 
             foreach (var digital in listFeatures)
             {
-                // The count goes up before the copy, so the first template lands at offset 256 and
-                // slot 0 stays zeroed.
-                count++;
+                // The count goes up after the copy, so the first template lands at offset 0.
                 for (var i = 0; i < 256; i++)
                 {
                     digitaisArray[(count * 256) + i] = digital[i];
                 }
+                count++;
             }
             int result = Win32.AvzMatchN(feature, digitaisArray, count, 9, 60);
             return result >= 0;
@@ -261,7 +260,7 @@ namespace Integrador
                 bufDestino[i] = template[i + 8];
 
             for (i = 0; i < 338 / 2; i++) //// Metade restante de bytes do fingerData[]
-                bufDestino[i + 338 / 2] = template[i + 360 / 2 - 2 + 8];
+                bufDestino[i + 338 / 2] = template[i + 360 / 2 + 8];
 
             // Returns the unescaped length, not 338.
             return cont;
