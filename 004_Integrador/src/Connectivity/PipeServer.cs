@@ -147,10 +147,18 @@ namespace Integrador.Connectivity
                 var threadId = Thread.CurrentThread.ManagedThreadId;
 
                 // Wait for a client to connect
-                pipeServer.WaitForConnection();
+                try
+                {
+                    pipeServer.WaitForConnection();
+                }
+                catch
+                {
+                    pipeServer.Close();
+                    throw;
+                }
 
                 // Create new wait server
-                var serverThread = new Thread(ServerThread);
+                var serverThread = new Thread(Restart);
                 serverThread.Start();
 
                 Console.WriteLine("Client connected on thread[{0}].", threadId);
@@ -308,6 +316,11 @@ namespace Integrador.Connectivity
                                 {
                                     var id_local_int = (int)id_local;
                                     var disp = context.Dispositivo.FirstOrDefault(x => x.id_local == id_local_int);
+                                    if (disp == null)
+                                    {
+                                        LogManager.Add(null, LogTipo.Aviso, "Dispositivo não encontrado, id_local: " + id_local_int);
+                                        return;
+                                    }
                                     foreach (var item in context.Dispositivo.Where(x => x.autorizacao_acesso_id_local == disp.autorizacao_acesso_id_local && x.visitante_id_local == disp.visitante_id_local && x.morador_id_local == disp.morador_id_local && x.ativo).ToList())
                                     {
                                         LogManager.Add(null, LogTipo.Informacao, string.Format("Dando baixa: tipo: {0}, id_local: {1}, serial: {2}, identificador: {3}", (TipoDispositivo)item.tipo_id, item.id_local, item.serial, item.identificador));
