@@ -44,6 +44,13 @@ namespace Integrador.Connectivity.SignalR.Client
                     return null;
                 }
 
+                if (connection != null)
+                {
+                    connection.Closed -= Connection_Closed;
+                    connection.StateChanged -= Connection_StateChanged;
+                    connection.Dispose();
+                }
+
                 connection = new HubConnection("http://" + GlobalVariables.Ip_servidor + ":10057/");
 
                 hub = connection.CreateHubProxy("IntegradorHub");
@@ -74,7 +81,7 @@ namespace Integrador.Connectivity.SignalR.Client
                 {
                     string ipMachine = Util.GetIPMachine();
                     MiveMex.Support.LogManager.Add(null, MiveMex.Enumeration.LogTipo.Informativo,
-                        $"Captura de digital, status: template recebido na Client com ip: {ipMachine}, id da captura :{user_id}, cadastrado por {GlobalVariables.PessoaLogada?.nome}, base 64: {image64}");
+                        $"Captura de digital, status: template recebido na Client com ip: {ipMachine}, id da captura :{user_id}, cadastrado por {GlobalVariables.PessoaLogada?.nome}, tamanho base 64: {image64?.Length}");
 
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -170,6 +177,9 @@ namespace Integrador.Connectivity.SignalR.Client
                     {
                         MiveMex.Support.LogManager.Add(ModuloTipo.Integrador, Util.GetIPMachine(), LogTipo.Informativo, "SignalR client - Iniciando nova conexão");
 
+                        if (await Task.WhenAny(connectTask, Task.Delay(Timeout.Infinite, cancellationToken.Token)) != connectTask)
+                            throw new OperationCanceledException(cancellationToken.Token);
+
                         await connectTask;
                     }
                     catch (OperationCanceledException)
@@ -224,7 +234,8 @@ namespace Integrador.Connectivity.SignalR.Client
             {
                 MiveMex.Support.LogManager.Add(ModuloTipo.Integrador, Util.GetIPMachine(), LogTipo.Informativo, "SignalR client - Tentando reconectar");
                 await ConnectAsync();
-                Thread.Sleep(60000);
+                if (!conectado)
+                    await Task.Delay(60000);
             } while (!conectado);
 
             reconectando = false;
@@ -491,7 +502,10 @@ namespace Integrador.Connectivity.SignalR.Client
 
                 using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(task.Result)))
                 {
-                    return Image.FromStream(ms).Clone() as Image;
+                    using (Image imagem = Image.FromStream(ms))
+                    {
+                        return imagem.Clone() as Image;
+                    }
                 }
             }
             catch (Exception ex)
