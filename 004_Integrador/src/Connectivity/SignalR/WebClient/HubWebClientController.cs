@@ -453,8 +453,9 @@ namespace Integrador.Connectivity.SignalR.WebClient
                         // the file is uploaded and the record is synced.
                         if (encomenda.status == 1)
                         {
-                            AcionamentoController.AcionarSaida(saidas.receptor_saida);
-                            camera.IniciarGravacao(GlobalVariables.PATH_RECORDS, encomenda.encomenda_publica.ToString()).DoNotAwait();
+                            if (saidas != null)
+                                AcionamentoController.AcionarSaida(saidas.receptor_saida);
+                            camera?.IniciarGravacao(GlobalVariables.PATH_RECORDS, encomenda.encomenda_publica.ToString()).DoNotAwait();
                             if (_integradorDbContext.EncomendaPublica.FirstOrDefault(x => x.encomenda_publica == encomenda.encomenda_publica) == null)
                             {
                                 var enco = new MiveMex.DB.Model.EncomendaPublica
