@@ -314,6 +314,8 @@ namespace Integrador
         {
             // handledEventsToo is true so the outside-click still closes the results when another
             // element already handled the press.
+            this.RemoveHandler(Mouse.PreviewMouseDownOutsideCapturedElementEvent,
+              new MouseButtonEventHandler(HandleClickOutsideOfControl));
             this.AddHandler(Mouse.PreviewMouseDownOutsideCapturedElementEvent,
               new MouseButtonEventHandler(HandleClickOutsideOfControl), true);
         }
