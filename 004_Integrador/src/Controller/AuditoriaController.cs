@@ -207,7 +207,7 @@ namespace Integrador.Controller
                         user_id = rf.idUsuario.ToString(),
                         identificador_equipamento_id = rf.id,
                         ativo = rf.statusRf,
-                        nome = dispositivosDentroDoMip.listUsuario.FirstOrDefault(x =>  x.id == rf.idUsuario).nome
+                        nome = dispositivosDentroDoMip.listUsuario.FirstOrDefault(x =>  x.id == rf.idUsuario)?.nome
                     }).ToList();
 
                     listDevice.AddRange(tags.ToList());
@@ -870,9 +870,11 @@ namespace Integrador.Controller
                                 var wait1 = new Support.WaitManager(ref waitHandle1, GlobalVariables.TEMPO_TIMEOUT_COMANDOS);
 
                                 // Cards
+                                var cardsDevice = controlId.LoadCards();
                                 foreach (var disp in listaExcluir.Where(x => x.tipo_id == (int)TipoDispositivo.Tag).ToList())
                                 {
-                                    controlId.DestroyCard(new Card() { id = disp.identificador_equipamento_id }, ref wait1);
+                                    foreach (var card in cardsDevice.cards.Where(c => disp.IdUsuarioIgualA(c.user_id.ToString()) && disp.CompararSerialIgual(c.value.ToString())).ToList())
+                                        controlId.DestroyCard(new Card() { id = card.id }, ref wait1);
                                 }
 
                                 // Facial
@@ -882,9 +884,11 @@ namespace Integrador.Controller
                                 }
 
                                 // Digital
-                                foreach (var disp in listaExcluir.Where(x => x.tipo_id == (int)TipoDispositivo.Biometria).ToList())
+                                var templatesDevice = controlId.LoadTemplates();
+                                foreach (var disp in listaExcluir.Where(x => x.tipo_id == (int)TipoDispositivo.Biometria).GroupBy(x => x.user_id).Select(g => g.First()).ToList())
                                 {
-                                    controlId.DestroyTemplate(new Template() { id = disp.identificador_equipamento_id }, null, ref wait1);
+                                    foreach (var template in templatesDevice.templates.Where(t => disp.IdUsuarioIgualA(t.user_id.ToString())).ToList())
+                                        controlId.DestroyTemplate(new Template() { id = template.id }, null, ref wait1);
                                 }
 
                                 // User
@@ -914,7 +918,7 @@ namespace Integrador.Controller
                                 // Removendo os usuarios que nao existem na maquina ou que não existem mais no sistema
                                 foreach(var userOrfao in listaExcluir.Where(x => x.tipo_id == null || x.exclui_usuario).ToList())
                                 {
-                                    intelbrasFacial.DeleteUser(userOrfao.identificador_equipamento_id.ToString());
+                                    intelbrasFacial.DeleteUser(intelbrasFacial.GetUserInfo(userOrfao.user_id, false)?.RecNo ?? "");
                                     // Credential entries belonging to the deleted user are dropped
                                     // from the list, so the loop below does not try to delete them
                                     // again.
