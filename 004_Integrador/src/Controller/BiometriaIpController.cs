@@ -130,6 +130,34 @@ namespace Integrador.Controller
             }
         }
 
+        private void EnviarComandoDispositivo(uint usuarioId, byte[] frameHex)
+        {
+            lock (filaComandosDispositivosPendentes)
+            {
+                filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            }
+            try
+            {
+                this.enviarComando(frameHex);
+            }
+            catch
+            {
+                lock (filaComandosDispositivosPendentes)
+                {
+                    var pendentes = filaComandosDispositivosPendentes.ToList();
+                    int indice = pendentes.LastIndexOf(usuarioId);
+                    if (indice >= 0)
+                    {
+                        pendentes.RemoveAt(indice);
+                        filaComandosDispositivosPendentes.Clear();
+                        pendentes.ForEach(filaComandosDispositivosPendentes.Enqueue);
+                    }
+                }
+                throw;
+            }
+            IniciarTimerComandoDispositivo(true);
+        }
+
         private void IniciarTimerComandoDispositivo(bool habilitar)
         {
             timerComandoDispositivo.Enabled = false;
@@ -419,6 +447,7 @@ namespace Integrador.Controller
                             WSAcessoV3 wsAcesso = new WSAcessoV3();
                             Task.Factory.StartNew(() =>
                             {
+                                bool todosEnviados = true;
                                 foreach (var evento in listEventoBiometria)
                                 {
                                     try
@@ -427,15 +456,26 @@ namespace Integrador.Controller
                                     }
                                     catch (Exception ex)
                                     {
+                                        todosEnviados = false;
                                         LogManager.Add(biometriaIp, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
                                     }
                                 }
 
 
                                 listEventoBiometria = null;
-                            }).DoNotAwait();
 
-                            this.MarcarEventosComoLido(1);
+                                if (todosEnviados)
+                                {
+                                    try
+                                    {
+                                        this.MarcarEventosComoLido(1);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        LogManager.Add(biometriaIp, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+                                    }
+                                }
+                            }).DoNotAwait();
 
                         }
 
@@ -668,7 +708,7 @@ namespace Integrador.Controller
                         Task.Factory.StartNew(async () =>
                         {
                             WSAcessoV3 wsAcesso = new WSAcessoV3();
-                            foreach (var usuario in listUsuarioBiometria)
+                            foreach (var usuario in listUsuarioBiometria ?? new List<string>())
                             {
                                 try
                                 {
@@ -680,7 +720,7 @@ namespace Integrador.Controller
                                 }
                             }
 
-                            foreach (var usuario in listUsuarioBiometria)
+                            foreach (var usuario in listUsuarioBiometria ?? new List<string>())
                             {
                                 var usuarioBiometria = IntegradorLib.InterpretarUsuarioBiometria(usuario);
                                 usuarioDigital = usuarioBiometria.UsuarioId;
@@ -716,6 +756,7 @@ namespace Integrador.Controller
                 }
                 else
                 {
+                    obtendoUsuarios = false;
                     LogManager.Add(biometriaIp, LogTipo.Warn, "Ocorreu um problema ao ler usuários na biometria: " + frameHex[6], DateTime.Now);
                 }
             }
@@ -747,7 +788,16 @@ namespace Integrador.Controller
             {
                 using (var dispositivoDbRepository = new DispositivoModuloRepository(db))
                 {
-                    int usuarioId = Convert.ToInt32(filaComandosDispositivosPendentes.Dequeue());
+                    uint usuarioPendente;
+                    lock (filaComandosDispositivosPendentes)
+                    {
+                        if (filaComandosDispositivosPendentes.Count == 0)
+                        {
+                            return;
+                        }
+                        usuarioPendente = filaComandosDispositivosPendentes.Dequeue();
+                    }
+                    int usuarioId = Convert.ToInt32(usuarioPendente);
 
                     IniciarTimerComandoDispositivo(false);
 
@@ -1049,9 +1099,7 @@ namespace Integrador.Controller
                 frameHex[38] = 0xBE;
             }
 
-            filaComandosDispositivosPendentes.Enqueue(usuarioId);
-            this.enviarComando(frameHex);
-            IniciarTimerComandoDispositivo(true);
+            EnviarComandoDispositivo(usuarioId, frameHex);
         }
 
         public void DeletarDadosUsuario(uint usuarioId, byte tipo, ref WaitManager waitManager)
@@ -1073,9 +1121,7 @@ namespace Integrador.Controller
             frameHex[12] = (byte)(usuarioId >> 0);
             frameHex[13] = tipo;
 
-            filaComandosDispositivosPendentes.Enqueue(usuarioId);
-            this.enviarComando(frameHex);
-            IniciarTimerComandoDispositivo(true);
+            EnviarComandoDispositivo(usuarioId, frameHex);
         }
         public void MarcarEventosComoLido(byte tipo)
         {
@@ -1138,9 +1184,7 @@ namespace Integrador.Controller
                 }
             }
 
-            filaComandosDispositivosPendentes.Enqueue(usuarioId);
-            this.enviarComando(frameHex);
-            IniciarTimerComandoDispositivo(true);
+            EnviarComandoDispositivo(usuarioId, frameHex);
         }
         public void GetDeviceTypeCode()
         {
@@ -1172,7 +1216,7 @@ namespace Integrador.Controller
 
             this.enviarComando(frameHex);
 
-            obtendoUsuarios = true;
+            obtendoUsuarios = false;
         }
         //Comando operacionais - fim
 
@@ -1216,10 +1260,13 @@ namespace Integrador.Controller
             {
                 toutComando(false, 1);
                 Application.UseWaitCursor = false;
-                if (csTCP != null && csTCP.Connected)
+                if (csTCP != null)
                 {
-                    csTCP.Shutdown(SocketShutdown.Both);
-                    Thread.Sleep(1000);
+                    if (csTCP.Connected)
+                    {
+                        csTCP.Shutdown(SocketShutdown.Both);
+                        Thread.Sleep(1000);
+                    }
                     csTCP.Close();
                 }
                 conectado = false;
