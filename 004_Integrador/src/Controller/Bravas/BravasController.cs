@@ -586,9 +586,6 @@ namespace Integrador.Controller.Bravas
                     var dataSetupContent = Encoding.UTF8.GetBytes(requestSetupContent);
                     requestSetupUser.ContentLength = dataSetupContent.Length;
                     requestSetupUser.Proxy = null;
-                    Stream streamSetupContent = requestSetupUser.GetRequestStream();
-                    streamSetupContent.Write(dataSetupContent, 0, dataSetupContent.Length);
-                    streamSetupContent.Close();
                     filaBravas.dt_inicio = DateTime.Now;
 
                     // Adicionando a fila e salvando
@@ -605,6 +602,7 @@ namespace Integrador.Controller.Bravas
                         TimeSpan ts = stopWatch.Elapsed;
                         if (ts.Seconds > tempoDeEspera)
                         {
+                            requestSetupUser.Abort();
                             // Salvando no banco
                             filaBravas.sucesso = false;
                             filaBravas.dt_fim = DateTime.Now;
@@ -619,6 +617,10 @@ namespace Integrador.Controller.Bravas
 
                     // Parando timer
                     stopWatch.Stop();
+
+                    Stream streamSetupContent = requestSetupUser.GetRequestStream();
+                    streamSetupContent.Write(dataSetupContent, 0, dataSetupContent.Length);
+                    streamSetupContent.Close();
 
                     //Obtendo resposta da controladora
                     var responsetStartInfo = requestSetupUser.GetResponse() as HttpWebResponse;
@@ -1021,8 +1023,8 @@ namespace Integrador.Controller.Bravas
         }
         public void ConfigurarEventosAPI()
         {
-            //Caso não tenha servidor e porta carregado na aplicação, não irá executar o método
-            if (GetControladora().ServidorIp == null && GetControladora().ServidorPorta == null)
+            //Caso não tenha servidor carregado na aplicação, não irá executar o método
+            if (GetControladora().ServidorIp == null)
             {
                 return;
             }
@@ -1130,9 +1132,12 @@ namespace Integrador.Controller.Bravas
                 using (var streamReader = new StreamReader(responseMoradorExistente.GetResponseStream()))
                 {
                     var resultContent = streamReader.ReadToEnd();
-                    var deserializer = serializer.Deserialize<Morador>(resultContent);
+                    var deserializer = serializer.Deserialize<ResponseAddUser>(resultContent);
+                    if (deserializer?.config?.status == "failed")
+                        LogManager.Add(Controladora, LogTipo.ERROR, "Não foi possivel cadastrar unidade no equipameto: " + resultContent);
+                    else
+                        LogManager.Add(Controladora, LogTipo.INFO, "Sucesso ao cadastrar unidade");
                 }
-                LogManager.Add(Controladora, LogTipo.INFO, "Sucesso ao cadastrar unidade");
                 if (responseMoradorExistente != null) responseMoradorExistente.Close();
                 if (webRequestCriarUnidade != null) webRequestCriarUnidade.Abort();
             }
@@ -1308,9 +1313,9 @@ namespace Integrador.Controller.Bravas
                     usuariosControladora.config.users.AddRange(GetConfiguracaoUsuarios(listIdUsuarios).config.users);
                 }
             }
-            LogManager.Add(GetControladora(), LogTipo.DEBUG, $"Leitura retornou:{usuariosControladora.config.users.Count()} usuários." + GetControladora().Ip, DateTime.Now);
+            LogManager.Add(GetControladora(), LogTipo.DEBUG, $"Leitura retornou:{usuariosControladora?.config?.users?.Count() ?? 0} usuários." + GetControladora().Ip, DateTime.Now);
 
-            if (usuariosControladora.config.users != null)
+            if (usuariosControladora?.config?.users != null)
             {
                 List<Fingers> listPessoaDigital = new List<Fingers>();
 
@@ -1381,7 +1386,7 @@ namespace Integrador.Controller.Bravas
                         {
                             for (int i = 0; i < user.groups.Count(); i++)
                             {
-                                if (i <= user.groups.Count() && user.groups.Count() != 1)
+                                if (i < user.groups.Count() - 1)
                                 {
                                     dispositivoBravas.Grupo += user.groups[i] + "|";
                                 }
@@ -1482,7 +1487,7 @@ namespace Integrador.Controller.Bravas
                             listPessoaDigital.AddRange(user.fingers);
                         }
 
-                        if (!user.fingers.Any() && !user.passwords.Any() && !user.tags.Any() && !user.remotes.Any() && string.IsNullOrEmpty(user.info.picture_url))
+                        if (user.fingers?.Any() != true && user.passwords?.Any() != true && user.tags?.Any() != true && user.remotes?.Any() != true && string.IsNullOrEmpty(user.info.picture_url))
                         {
                             if (comandoModulo.ica_comando == "SD" || comandoModulo.ica_comando == "SD-T")
                             {
