@@ -77,6 +77,10 @@ namespace Integrador.Controller.COMControllers
                         if (!conectado)
                         {
                             Conectar();
+                            if (serialPort == null || !serialPort.IsOpen)
+                            {
+                                throw new InvalidOperationException("Porta serial não aberta");
+                            }
                         }
                         else
                         {
@@ -106,6 +110,11 @@ namespace Integrador.Controller.COMControllers
         public void serialport_connect(string port, int baudrate, Parity parity, int databits, StopBits stopbits)
         {
             // Each connect replaces the SerialPort field with a new instance.
+            if (serialPort != null)
+            {
+                serialPort.DataReceived -= sport_DataReceived;
+                serialPort.Close();
+            }
             serialPort = new SerialPort(port, baudrate, parity, databits, stopbits);
 
             try
