@@ -78,7 +78,11 @@ namespace Integrador.Controller.Commbox
                     DefinirDataMio400();
                 }
 
-                MioInfo();
+                if (MioInfo())
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        GlobalVariables.MainWindow.GerenciarVisibilidadeBotoeira(true, false);
+                    }));
 
                 // Every 30 seconds the module clock is set again and the connection is probed.
                 while (true)
