@@ -94,6 +94,7 @@ namespace Integrador.Controller.ControlId
 
                     try
                     {
+                        if (resp_obj != null)
                         using (var dbContext = new IntegradorDbContext())
                         {
                             if(!string.IsNullOrWhiteSpace(resp_obj.serial))
@@ -141,7 +142,7 @@ namespace Integrador.Controller.ControlId
                         throw;
                     }
 
-                    if (!this.reconectando)
+                    if (!this.reconectando && (this.taskKeepAlive == null || this.taskKeepAlive.IsCompleted))
                         KeepAlive();
 
                     if (VerificarServidor())
@@ -216,7 +217,7 @@ namespace Integrador.Controller.ControlId
                         this.LerInformacoes(true);
                         await Task.Delay(10000);
                     } while (this.conectado);
-                });
+                }).Unwrap();
                 
             }
             catch (Exception e)
@@ -234,7 +235,10 @@ namespace Integrador.Controller.ControlId
                 {
                     var devicesRtn = this.GetDevices();
 
-                    if (!moduloCc.servidor_id.HasValue || !devicesRtn.devices.Any(x => x.id == moduloCc.servidor_id.Value && x.ip == moduloCc.servidor_ip))
+                    if (devicesRtn == null || devicesRtn.devices == null)
+                        return false;
+
+                    if (!moduloCc.servidor_id.HasValue || !devicesRtn.devices.Any(x => x.id == moduloCc.servidor_id.Value && x.ip == "http://" + moduloCc.servidor_ip + ":" + moduloCc.servidor_porta + "/ControlIdService"))
                     {
 
                         var resp = CriarDevice("Servidor " + moduloCc.servidor_ip, moduloCc.servidor_ip, (int)moduloCc.servidor_porta, moduloCc.public_key);
@@ -744,7 +748,8 @@ namespace Integrador.Controller.ControlId
             }
             catch (Exception e) when (e.Message.Contains("Image too short"))
             {
-                TratarRespostaGravarEditarApagar(false, "I", dispositivoIdLocal.Value, DispositivoErroEscrita.TamanhoFacialCurto, "Image too short. Minimum size expected is 160x160.", true);
+                if (dispositivoIdLocal.HasValue)
+                    TratarRespostaGravarEditarApagar(false, "I", dispositivoIdLocal.Value, DispositivoErroEscrita.TamanhoFacialCurto, "Image too short. Minimum size expected is 160x160.", true);
             }
             catch (Exception e)
             {
@@ -1003,7 +1008,7 @@ namespace Integrador.Controller.ControlId
             string resp = null;
             try
             {
-                string cmd = "{\"get_timestamp \": 0}";
+                string cmd = "{\"get_timestamp\": 0}";
                 resp = WebJson.Send(urlDevice + "user_list_images", cmd, session);
                 if (resp != null)
                 {
@@ -1140,7 +1145,7 @@ namespace Integrador.Controller.ControlId
             string resp = null;
             try
             {
-                string cmd = "{\"object\": \"card\", \"where\": {\"card\": {\"value\": " + card.value + " }}}";
+                string cmd = "{\"object\": \"cards\", \"where\": {\"cards\": {\"value\": " + card.value + " }}}";
                 resp = WebJson.Send(urlDevice + "destroy_objects", cmd, session);
                 if (resp != null)
                 {
@@ -1374,8 +1379,9 @@ namespace Integrador.Controller.ControlId
                 if (resp != null)
                 {
                     using (var ms = new MemoryStream(resp))
+                    using (var img = Image.FromStream(ms))
                     {
-                        return (Bitmap)Image.FromStream(ms);
+                        return new Bitmap(img);
                     }
                 }
             }
@@ -1434,11 +1440,17 @@ namespace Integrador.Controller.ControlId
                     var dispoControlId = new DispositivoModuloRepository(dbContext);
 
                     var resultado = this.LoadUsers();
+                    if (resultado == null)
+                        return null;
+
                     var usuarios = resultado.users.Where(x => !string.IsNullOrWhiteSpace(x.password)).ToList();
 
                     var cartoes = this.LoadCards();
 
                     var templates = this.LoadTemplates();
+
+                    if (cartoes == null || templates == null)
+                        return null;
 
                     var listaUsuarios = new List<ControlIdController.Usuario>();
 
@@ -1634,7 +1646,7 @@ namespace Integrador.Controller.ControlId
                     DateTime? data = modulo.data_ultima_leitura;
 
                     if (!data.HasValue)
-                        data = new DateTime?(dbContext.Evento.Where(x => x.modulo == modulo.modulo).Select(x => x.data).OrderBy(x => x).ToList().FirstOrDefault());
+                        data = dbContext.Evento.Where(x => x.modulo == modulo.modulo).Select(x => (DateTime?)x.data).OrderBy(x => x).ToList().FirstOrDefault();
 
                     LogManager.Add(controladora, LogTipo.Info, $"Evento - Iniciando leitura de evento com data superior a {data}");
 
@@ -1679,7 +1691,10 @@ namespace Integrador.Controller.ControlId
                             if (evento.@event != 11 && evento.@event != 12)
                             {
                                 String origem = this.GetOrigemEvento(evento.identifier_id);
-                                int tipoDispositivo = (int)this.GetTipoDispositivoFromIdentifierId(origem, evento.identifier_id);
+                                TipoDispositivo? tipoOrigem = this.GetTipoDispositivoFromIdentifierId(origem, evento.identifier_id);
+                                if (!tipoOrigem.HasValue)
+                                    continue;
+                                int tipoDispositivo = (int)tipoOrigem.Value;
 
                                 if (tipoDispositivo != (int)TipoDispositivo.Push)
                                 {
