@@ -39,7 +39,7 @@ namespace Integrador.Controller
 
             using (var db = new IntegradorDbContext())
             {
-                var listDispositivoModuloIdLocal = listaDispositivosEscrita.Select(x => x.dispMod.dispositivo_modulo).ToList();
+                var listDispositivoModuloIdLocal = listaDispositivosEscrita.Select(x => x.dispMod.id_local).ToList();
 
                 // Loads all tracking rows in one query so the fingerprint branches can update them
                 // without a query per entry.
@@ -49,7 +49,7 @@ namespace Integrador.Controller
                 {
                     try
                     {
-                        Integrador.Utility.Dispositivo.GerarIdentificadorPrimeiroUltimoNome(dispositivoEscrita.dispositivo.identificador);
+                        dispositivoEscrita.dispositivo.identificador = Integrador.Utility.Dispositivo.GerarIdentificadorPrimeiroUltimoNome(dispositivoEscrita.dispositivo.identificador) ?? dispositivoEscrita.dispositivo.identificador;
 
                         // Names longer than 18 characters are cut before being sent to the
                         // gatehouse.
@@ -318,7 +318,7 @@ namespace Integrador.Controller
                             if (GlobalVariables.ID_CONDOMINIO == 1251 && dispositivoEscrita.dispositivo.tipo_id == 3 && guaritaController.apagar(
                                 5,
                                 dispositivoEscrita.dispositivo.serial,
-                                dispositivoEscrita.dispositivo.contador,
+                                dispositivoEscrita.dispMod.equipamento_dispositivo_id != null ? dispositivoEscrita.dispMod.equipamento_dispositivo_id.ToString() : dispositivoEscrita.dispositivo.contador,
                                 int.Parse(dispositivoEscrita.dispositivo.unidade.nome_ca),
                                 ref waitManager
                             )) { waitManager.Wait(); };
