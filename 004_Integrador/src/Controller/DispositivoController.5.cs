@@ -133,9 +133,9 @@ namespace Integrador.Controller
                             // Deleting one credential removes the whole user. If the owner still
                             // has other active credentials, the user is added back without the
                             // removed one. For example, with two cards where one is deleted, the
-                            // user is re-added with no cards at all. The card array is emptied
-                            // whenever the removed item is a card, so the remaining card is
-                            // dropped too. For other types, only the removed type is left out.
+                            // user is re-added with the other card only. Only the removed card's
+                            // serial is left out of the card array. For other types, only the
+                            // removed type is left out.
                             if (dispositivoIntegrar.dispMod.ultima_operacao == "D")
                             {
                                 var resultDeleteUser = xpe.DeleteUser(dispositivoIntegrar.dispositivoControlId.userid, dispositivoIntegrar.dispMod.equipamento_dispositivo_id?.ToString());
@@ -146,7 +146,7 @@ namespace Integrador.Controller
                                     if (resultDeleteUser.Sucesso)
                                     {
                                         resultDeleteUser = xpe.AddUser(dispositivoIntegrar.dispositivo.identificador,
-                                            dispositivoIntegrar.dispositivo.tipo_id == (int)TipoDispositivo.CARTAO ? new List<string>().ToArray() : cartoes.Where(x => x != dispositivoIntegrar.dispositivo.serial).ToArray(),
+                                            cartoes.Where(x => x != dispositivoIntegrar.dispositivo.serial).ToArray(),
                                             dispositivoIntegrar.dispositivo.tipo_id == (int)TipoDispositivo.SENHA ? string.Empty : senha,
                                             dispositivoIntegrar.dispositivoControlId.userid,
                                             dispositivoIntegrar.dispositivo.tipo_id == (int)TipoDispositivo.FACIAL ? string.Empty : facial);
