@@ -112,9 +112,9 @@ namespace Integrador.Controller
                                 {
                                     LogManager.Add(bioT.GetFacial(), LogTipo.Error, "Não foi possivel obter o recno", DateTime.Now);
                                     // This line runs only when RecNo is blank. That includes the
-                                    // case where response itself is null, and then the assignment
-                                    // throws a NullReferenceException. The outer catch records
-                                    // that as a failed write for this item.
+                                    // case where response itself is null, and then an empty user
+                                    // is used so the RecNo found by card is kept.
+                                    response ??= new FacialUser();
                                     response.RecNo = bioT.GetRecnoByCard(
                                         dispositivoIntegrar.dispositivoControlId.userid.ToString());
 
@@ -266,9 +266,9 @@ namespace Integrador.Controller
                                 if (string.IsNullOrWhiteSpace(user?.RecNo))
                                 {
                                     LogManager.Add(bioT.GetFacial(), LogTipo.Error, "Não foi possivel obter o recno", DateTime.Now);
-                                    // Same as in the insert path: a null user makes this
-                                    // assignment throw, and the outer catch marks the delete as
-                                    // failed.
+                                    // Same as in the insert path: a null user is replaced by an
+                                    // empty one so the RecNo found by card is kept.
+                                    user ??= new FacialUser();
                                     user.RecNo = bioT.GetRecnoByCard(
                                         dispositivoIntegrar.dispositivoControlId.userid.ToString());
                                     LogManager.Add(bioT.GetFacial(), LogTipo.Error,
@@ -279,6 +279,12 @@ namespace Integrador.Controller
                                 {
                                     LogManager.Add(bioT.GetFacial(), LogTipo.Info, $"RecNo obtido durante a delecao: {user.RecNo}");
 
+                                    var dispMod = ctx.DispositivoModulo.FirstOrDefault(x =>
+                                        x.id_local == dispositivoIntegrar.dispMod.id_local);
+
+                                    dispMod.equipamento_dispositivo_id = int.Parse(user.RecNo);
+                                    dispMod.dt_update = DateTime.Now;
+                                    dispMod.sincronizado = false;
                                     dispositivoIntegrar.dispMod.equipamento_dispositivo_id = int.Parse(user.RecNo);
                                     dispositivoIntegrar.dispMod.dt_update = DateTime.Now;
                                     dispositivoIntegrar.dispMod.sincronizado = false;
