@@ -47,17 +47,16 @@ namespace Integrador.Controller
                 // matching the first local resident row whose resident id is also null.
                 var moradorDb = db.Morador.FirstOrDefault(x => x.morador != null && x.morador == dispositivoRecebido.morador);
                 var visitanteDb = db.Visitante.FirstOrDefault(x => x.visitante == visitanteRecebido.visitante);
-                // The device lookup keys on device id, the visitor id sent with the visitor, and
-                // the device type together. A device already stored under another visitor or type
-                // is not found here, so it is inserted again.
-                var dispositivoDb = db.Dispositivo.FirstOrDefault(x => x.dispositivo == dispositivoRecebido.dispositivo && x.visitante_id == visitanteRecebido.visitante && x.tipo_id == dispositivoRecebido.tipo);
+                // The device lookup keys on device id alone. A device already stored under another
+                // visitor or type is found here and updated.
+                var dispositivoDb = db.Dispositivo.FirstOrDefault(x => x.dispositivo == dispositivoRecebido.dispositivo);
                 // The resident link is searched by resident when the device's resident is known
                 // locally, otherwise by visitor. When neither is known locally it stays null, and
                 // a new link is inserted further down.
                 var moradorModuloDb = moradorDb != null
-                    ? db.MoradorModulo.FirstOrDefault(x => x.morador_id == moradorDb.morador.Value || x.morador_id == dispositivoRecebido.morador)
+                    ? db.MoradorModulo.FirstOrDefault(x => (x.morador_id == moradorDb.morador.Value || x.morador_id == dispositivoRecebido.morador) && x.modulo_id == moradorModuloRecebido.modulo_id)
                     : visitanteDb != null
-                        ? db.MoradorModulo.FirstOrDefault(x => x.visitante_id == visitanteDb.visitante.Value || x.visitante_id == dispositivoRecebido.visitante)
+                        ? db.MoradorModulo.FirstOrDefault(x => (x.visitante_id == visitanteDb.visitante.Value || x.visitante_id == dispositivoRecebido.visitante) && x.modulo_id == moradorModuloRecebido.modulo_id)
                         : null;
                 var autorizacaoAcessoDb = db.AutorizacaoAcesso.FirstOrDefault(x => x.autorizacao_acesso == dispositivoRecebido.autorizacao_acesso);
                 var ocorrenciaDb = db.Ocorrencia.FirstOrDefault(x => x.ocorrencia == ocorrenciaRecebida.ocorrencia);
@@ -289,8 +288,8 @@ namespace Integrador.Controller
                     db.SaveChanges();
                 }
 
-                // This reload uses only the device id, without the visitor and type filters of the
-                // first lookup. With duplicate rows it may return a different row than the one
+                // This reload uses only the device id, like the first lookup. With duplicate rows
+                // it may return a different row than the one
                 // just written.
                 dispositivoDb = db.Dispositivo.FirstOrDefault(x => x.dispositivo == dispositivoRecebido.dispositivo);
 
@@ -485,11 +484,11 @@ namespace Integrador.Controller
                         visitanteDb.ultima_visita_condominio_id = ocorrenciaDb.condominio_id.Value;
                         visitanteDb.ultima_visita_unidade_id = null;
                     }
-                    // Marks the visitor as currently inside: open visit, no end time. The sync
+                    // Copies the visit's start, end and finished state to the visitor. The sync
                     // flag is cleared so this state is sent back to the server.
                     visitanteDb.ult_visita_dt_ini = ocorrenciaDb.dt_chegada;
-                    visitanteDb.ult_visita_dt_fim = null;
-                    visitanteDb.ult_visita_finalizada = false;
+                    visitanteDb.ult_visita_dt_fim = ocorrenciaDb.dt_saida;
+                    visitanteDb.ult_visita_finalizada = ocorrenciaDb.finalizada == true;
                     visitanteDb.sincronizado = false;
                     visitanteDb.dt_update = DateTime.Now;
                     db.SaveChanges();
