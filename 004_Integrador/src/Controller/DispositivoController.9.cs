@@ -50,7 +50,7 @@ namespace Integrador.Controller
                     case ModuloTipo.BIO_CLOUD:
                     case ModuloTipo.INTELBRAS_BIOMETRIA:
                     {
-                        // Only here is the lookup limited to moduloId and ordered by id_local
+                        // Here the lookup is limited to moduloId and ordered by id_local
                         // descending, so when several rows share a userid the newest one for this
                         // module wins.
                         moradorModulo = context.MoradorModulo.OrderByDescending(x => x.id_local).FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString() && x.modulo_id == moduloId);
@@ -71,9 +71,9 @@ namespace Integrador.Controller
                     case ModuloTipo.CENTRAL_AGL_BRX:
                     case ModuloTipo.ZKTECO:
                     {
-                        // Unlike BIO_CLOUD, this lookup ignores modulo_id and has no ordering, so
-                        // any row with this userid may be returned.
-                        moradorModulo = context.MoradorModulo.FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString());
+                        // Unlike BIO_CLOUD, this lookup has no ordering. Given moduloId, it is limited
+                        // to that module's users and the users without a module, as the writers use.
+                        moradorModulo = context.MoradorModulo.FirstOrDefault(x => moradorModuloUserId != null && x.userid == moradorModuloUserId.ToString() && (moduloId == null || x.modulo_id == moduloId || x.modulo_id == null));
                         int? moradorIdLocal = moradorModulo?.morador_id_local;
                         int? visitanteIdLocal = moradorModulo?.visitante_id_local;
                         int? autorizacaoIdLocal = moradorModulo?.autorizacao_acesso_id_local;
