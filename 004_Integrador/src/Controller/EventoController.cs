@@ -814,8 +814,10 @@ namespace Integrador.Controller
             // The window is symmetric: an event counts as a duplicate when an earlier record
             // matches device type, serial, module, output and event type and lies within INTERVALO
             // (30) seconds either side. Example: a record at 10:00:00 rejects matches stamped from
-            // 09:59:30 through 10:00:30 inclusive. ToArray takes a snapshot so the scan does not
-            // enumerate the list while another thread adds under the lock.
+            // 09:59:30 through 10:00:30 inclusive. The scan and the add run under the same lock,
+            // so two threads cannot both accept the same event.
+            lock (_lockEvents)
+            {
             if (listHistoricoEvento.ToArray().Any(x => x.TipoDispositivo == tipoDispositivo && x.Serial == serial && x.Modulo == modulo.modulo && x.Saida == saida && (x.Horario.AddSeconds(-INTERVALO) <= horario && x.Horario.AddSeconds(INTERVALO) >= horario) && x.TipoEvento == tipoEvento))
             {
                 LogManager.Add(null, LogTipo.Geral, $"Evento para dispositivo do tipo {tipoDispositivo}, serial {serial} descartado, possível caso de evento múltiplo");
@@ -839,6 +841,7 @@ namespace Integrador.Controller
 
                     }
                 }
+            }
             }
 
             return true;
