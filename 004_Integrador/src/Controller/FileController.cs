@@ -114,8 +114,8 @@ namespace Integrador.Controller
                      $"Host={host};Port={port};Database={database};Username={username};Password={password}";
 
                 // The free-space check runs before pg_dump, so a full disk skips the backup
-                // instead of leaving a partial file. The check also returns false on any error,
-                // which means an unreachable database shows up as insufficient space.
+                // instead of leaving a partial file. An error during the check is rethrown and
+                // logged below as a backup error.
                 if (!TemEspacoParaBackup(connectionString))
                 {
                     RegistrarInformacao("Backup automático não executado: espaço em disco insuficiente.");
@@ -182,7 +182,7 @@ namespace Integrador.Controller
             }
             catch
             {
-                return false;
+                throw;
             }
         }
 
@@ -247,9 +247,9 @@ namespace Integrador.Controller
 
             if (!string.IsNullOrWhiteSpace(excluirTabela))
             {
-                // The table name is passed without quotes because it already carries its own
-                // escaped quotes around Galeria.
-                args.Append($"--exclude-table {excluirTabela} ");
+                // The table name is wrapped in quotes and its own inner quotes are escaped, so
+                // the quotes around Galeria reach pg_dump and keep its case.
+                args.Append($"--exclude-table \"{EscaparArgumento(excluirTabela)}\" ");
             }
 
             args.Append($"--file \"{caminhoArquivo}\" ");
@@ -376,11 +376,13 @@ namespace Integrador.Controller
         }
 
         /// <summary>
-        /// Being async void, any exception such as a missing folder escapes to the synchronization
-        /// context instead of reaching the caller, and callers cannot await completion.
+        /// Being async void, callers cannot await completion. Any exception such as a missing
+        /// folder is logged instead of escaping.
         /// </summary>
         public static async void ApagarArquivosAntigos()
         {
+            try
+            {
             // Photos older than 30 days are removed, except those under FOTO_PATH_CONDOMINIO.
             // Recordings are removed after 1 day.
             DateTime cutoff = DateTime.Now.AddDays(-30);
@@ -429,6 +431,11 @@ namespace Integrador.Controller
             if (batch.Any())
             {
                 await DeleteBatchAsync(batch);
+            }
+            }
+            catch (Exception ex)
+            {
+                MiveMex.Support.LogManager.Add(ModuloTipo.COINTEGRADOR_ADM, Integrador.Utility.Util.GetIPMachine(), LogTipo.ERRO, "Deleção de fotos - Erro: " + ex.Message + "------" + ex.StackTrace);
             }
         }
 
