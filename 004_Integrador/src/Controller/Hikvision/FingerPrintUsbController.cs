@@ -196,10 +196,13 @@ namespace Integrador.Controller.Hikvision
                     _ultimaMensagemColeta = $"Sucesso\u00A0ao\u00A0coletar\u00A0digital!\u00A0Qualidade\u00A0biométrica: {_ultimaQualidade}";
                     GlobalVariables.MainWindow?.novoDispositivo?.CarregarMsgTela(false, _ultimaMensagemColeta, false, true);
                     
-                    // Once nTemp reaches 1000 this copy throws, and the catch below returns null
-                    // after the success message was already shown.
-                    Buffer.BlockCopy(fpTemplate, 0, tempArray, nTemp * FPutils.FP_FTP_MAX, FPutils.FP_FTP_MAX);
-                    nTemp++;
+                    // The template is kept in tempArray only while it has room; the result is
+                    // returned either way.
+                    if ((nTemp + 1) * FPutils.FP_FTP_MAX <= tempArray.Length)
+                    {
+                        Buffer.BlockCopy(fpTemplate, 0, tempArray, nTemp * FPutils.FP_FTP_MAX, FPutils.FP_FTP_MAX);
+                        nTemp++;
+                    }
                     return Convert.ToBase64String(fpTemplate);
                 }
                 else
