@@ -30,6 +30,8 @@ namespace Integrador.Controller.Impressora
         /// DymoLabel.Instance) are singletons; every call into them is made under this lock.
         /// </summary>
         private static readonly object lockSdk = new object();
+        // Última impressão enviada ao SDK; pode seguir rodando depois que a espera esgota.
+        private static Task<bool> tarefaImpressaoPendente = null;
         private static bool sdkIniciado = false;
         private static bool skiaSharpCarregado = false;
         private bool conectado = false;
@@ -312,6 +314,13 @@ namespace Integrador.Controller.Impressora
                 // run under the lock, or another print could replace the loaded XML in between.
                 lock (lockSdk)
                 {
+                    // A previous print that timed out may still be using the shared label.
+                    if (tarefaImpressaoPendente != null && Task.WaitAny(new Task[] { tarefaImpressaoPendente }, TIMEOUT_IMPRESSAO_MS) < 0)
+                    {
+                        LogManager.Add(impressora, LogTipo.Alerta, "A impressão anterior na Dymo ainda não terminou.");
+                        return false;
+                    }
+
                     IDymoLabel etiqueta = DymoLabel.Instance;
                     etiqueta.LoadLabelFromXML(conteudo);
 
@@ -320,6 +329,7 @@ namespace Integrador.Controller.Impressora
 
                     Task<bool> tarefaImpressao = Task.Run(() =>
                         DymoPrinter.Instance.PrintLabel(etiqueta, impressora.NomeImpressora, 1, false, false, 0, false, false));
+                    tarefaImpressaoPendente = tarefaImpressao;
 
                     // Se o DYMO Connect travar, o PrintLabel trava junto: a espera tem limite
                     // para o programa seguir vivo.
