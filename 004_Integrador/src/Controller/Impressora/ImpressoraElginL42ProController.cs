@@ -38,6 +38,7 @@ namespace Integrador.Controller.Impressora
         /// </summary>
         private bool etiquetaPreparada;
         private static readonly object lockDll = new object();
+        private readonly object lockConexao = new object();
 
         // Timeouts de comunicação direta com a impressora
         private const int TIMEOUT_TCP_MS = 3000;
@@ -179,9 +180,9 @@ namespace Integrador.Controller.Impressora
                 return ElginL42Pro.TipoConexaoL42.RS232;
             }
             var ipDaMaquina = Integrador.Utility.Util.GetIPMachine();
-            // Substring test against the machine's own IP text. A configured address found there
+            // Whole-address test against the machine's own IP. A configured address equal to it
             // is treated as a local USB printer.
-            if (!string.IsNullOrEmpty(ipDaMaquina) && ipDaMaquina.Contains(ip.Trim()))
+            if (!string.IsNullOrEmpty(ipDaMaquina) && ipDaMaquina == ip.Trim())
             {
                 return ElginL42Pro.TipoConexaoL42.USB;
             }
@@ -290,6 +291,7 @@ namespace Integrador.Controller.Impressora
                 return false;
             }
 
+            lock (lockConexao)
             try
             {
                 InterfaceElginL42Pro.CarregarBiblioteca();
@@ -405,8 +407,8 @@ namespace Integrador.Controller.Impressora
             {
                 return;
             }
-            // The check and the set are separate steps, so this flag alone does not exclude two
-            // threads entering together.
+            // Called only from Conectar while it holds lockConexao, so the check and the set are
+            // not interleaved between threads.
             reconectando = true;
             Task.Factory.StartNew(() =>
             {
@@ -453,7 +455,7 @@ namespace Integrador.Controller.Impressora
             AplicarConfiguracaoPadrao();
             // media_power_up is read after the defaults were applied, and the defaults set it to
             // "none". The result is normally false, so a Feed is issued at the end.
-            bool avancouEtiqueta = LerConfiguracao(CHAVE_ACAO_AO_LIGAR).Equals(ACAO_FEED, System.StringComparison.OrdinalIgnoreCase);
+            bool avancouEtiqueta = ACAO_FEED.Equals(LerConfiguracao(CHAVE_ACAO_AO_LIGAR), System.StringComparison.OrdinalIgnoreCase);
             using (var dbContext = new IntegradorDbContext())
             {
                 Modulo modulo = dbContext.Modulo.FirstOrDefault(x => x.modulo == this.GetImpressora.ModuloId);
