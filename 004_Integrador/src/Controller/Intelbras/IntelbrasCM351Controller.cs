@@ -23,6 +23,7 @@ namespace Integrador.Controller.Intelbras
         const int MESSAGE_CAPTURED_OK = 1030;
         int mfpWidth = 0;
         int mfpHeight = 0;
+        Task disconnectTask;
 
         Image _picture;
         Image _picture2;
@@ -31,6 +32,8 @@ namespace Integrador.Controller.Intelbras
         public string fingerBase64 { get; set; }
         public bool Conecta()
         {
+            if (disconnectTask != null)
+                disconnectTask.Wait();
             int ret = zkfp.ZKFP_ERR_OK;
             if ((ret = fpInstance.Initialize()) == zkfp.ZKFP_ERR_OK || ret == zkfp.ZKFP_ERR_ALREADY_INIT)
             {
@@ -44,6 +47,7 @@ namespace Integrador.Controller.Intelbras
                 if (zkfp.ZKFP_ERR_OK != opened)
                 {
                     LogManager.Add(null, MiveMex.Enumeration.LogTipo.Erro, string.Format("Uable to connect with the device! (Return Code: {0}", opened));
+                    fpInstance.Finalize();
                     return false;
                 }
 
@@ -84,7 +88,7 @@ namespace Integrador.Controller.Intelbras
             try
             {
                 // can() sleeps for about two seconds, so it runs off the calling thread.
-                Task.Factory.StartNew(can);
+                disconnectTask = Task.Factory.StartNew(can);
             }
             catch (Exception ex)
             {
