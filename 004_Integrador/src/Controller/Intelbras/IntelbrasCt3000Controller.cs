@@ -375,12 +375,15 @@ namespace Integrador.Controller.Intelbras
         {
             try
             {
-                // The flag only prevents re-entry; it is a plain bool with no lock, so two threads
-                // can both pass this check at the same time.
-                if (reconectando)
-                    return;
+                // The flag only prevents re-entry; it is tested and set under a lock, so only one
+                // thread can pass this check at a time.
+                lock (lokkObject)
+                {
+                    if (reconectando)
+                        return;
 
-                reconectando = true;
+                    reconectando = true;
+                }
                 conectado = false;
 
                 do
@@ -452,9 +455,8 @@ namespace Integrador.Controller.Intelbras
             var registro = jss.Serialize(new UsuarioCadastro { UserList = new List<UserList> { usuario } });
             var resultado = EnviarComando(comandoUsuario, "POST", registro);
 
-            // Success is judged by substring: any reply containing RECNO, CODE or OK counts,
-            // including an error body that carries an error "code" field.
-            if (resultado.ToUpper().Contains("RECNO") || resultado.ToUpper().Contains("CODE") || resultado.ToUpper().Contains("OK"))
+            // Success is judged by substring: any reply containing RECNO or OK counts.
+            if (resultado.ToUpper().Contains("RECNO") || resultado.ToUpper().Contains("OK"))
             {
                 LogManager.Add(ct3000, LogTipo.Informativo, "Usuário cadastrado com sucesso");
                 return true;
@@ -691,9 +693,9 @@ namespace Integrador.Controller.Intelbras
         /// <returns>True se evento não é repetição.</returns>
         private bool ValidarEvento(string tipoEvento, int tipoDispositivo, string serial, int saida, DateTime data)
         {
-            // Only face (6) and card (3) credential types are de-duplicated. Every other type
+            // Only face (0) and card (5) credential types are de-duplicated. Every other type
             // always counts as a new event.
-            if (tipoDispositivo != 6 && tipoDispositivo != 3) //Só trata eventos faciais e cartão
+            if (tipoDispositivo != 5 && tipoDispositivo != 0) //Só trata eventos faciais e cartão
                 return true;
 
             // A serial of five characters or fewer is treated as a face read with no badge, and
@@ -1062,18 +1064,16 @@ namespace Integrador.Controller.Intelbras
                                                 dispositivoCartao.senha = null;
                                                 dispositivoCartao.Foto = null;
 
-                                                // The serial comes from the user record's CardNo,
-                                                // not from item.CardNo, so every card found for the
-                                                // user is posted with the same serial; only ativo
-                                                // varies. Hex is converted to decimal, as in event
+                                                // The serial comes from each card's own CardNo.
+                                                // Hex is converted to decimal, as in event
                                                 // handling.
-                                                if (long.TryParse(facialUser.CardNo, System.Globalization.NumberStyles.HexNumber, null, out long cardNo))
+                                                if (long.TryParse(item.CardNo, System.Globalization.NumberStyles.HexNumber, null, out long cardNo))
                                                 {
                                                     dispositivoCartao.serial = cardNo.ToString();
                                                 }
                                                 else
                                                 {
-                                                    dispositivoCartao.serial = facialUser.CardNo;
+                                                    dispositivoCartao.serial = item.CardNo;
                                                 }
 
                                                 dispositivoCartao.ativo = item.CardStatus == 0;
@@ -1360,10 +1360,9 @@ namespace Integrador.Controller.Intelbras
                     // because the length is measured before AppendLine adds the newline.
                     requestBuilder.AppendLine(body);
 
-                    // The request is encoded as ASCII but the Content-Length above is counted in
-                    // UTF-8 bytes. Any non-ASCII character in the body, such as an accented user
-                    // name, makes the two disagree.
-                    byte[] request = Encoding.ASCII.GetBytes(requestBuilder.ToString());
+                    // The request is encoded as UTF-8, matching the Content-Length above, which is
+                    // counted in UTF-8 bytes.
+                    byte[] request = Encoding.UTF8.GetBytes(requestBuilder.ToString());
 
                     try
                     {
@@ -1376,20 +1375,23 @@ namespace Integrador.Controller.Intelbras
 
                     byte[] buffer = new byte[4096];
                     int bytesRead;
+                    MemoryStream resposta = new MemoryStream();
 
                     try
                     {
-                        // Only one read of up to 4096 bytes is made. A reply longer than that, or
-                        // one that arrives in several TCP segments, comes back truncated, so
-                        // callers only ever search for substrings in what did arrive.
-                        bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length);
+                        // Reads in chunks of up to 4096 bytes until the device closes the
+                        // connection, as requested by "Connection: close".
+                        while ((bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                        {
+                            resposta.Write(buffer, 0, bytesRead);
+                        }
                     }
                     catch (System.IO.IOException ex)
                     {
                         throw new Exception("Erro ao ler resposta: " + ex.Message);
                     }
 
-                    return Encoding.UTF8.GetString(buffer, 0, bytesRead);
+                    return Encoding.UTF8.GetString(resposta.ToArray());
                 }
             }
         }
@@ -1583,9 +1585,8 @@ namespace Integrador.Controller.Intelbras
                         try
                         {
                             int bytesRead2 = await networkStream.ReadAsync(localBuffer, 0, localBuffer.Length);
-                            // A read of zero bytes means the peer closed the connection, but the
-                            // loop only checks tcp.Connected, so it can keep spinning on zero-byte
-                            // reads until that flag changes.
+                            // A read of zero bytes means the peer closed the connection, so the
+                            // loop ends there.
                             if (bytesRead2 > 0)
                             {
                                 string message2 = Encoding.UTF8.GetString(localBuffer, 0, bytesRead2);
@@ -1595,6 +1596,8 @@ namespace Integrador.Controller.Intelbras
                                 if (!string.IsNullOrWhiteSpace(message2))
                                     ProcessarResposta(message2);
                             }
+                            else
+                                break;
                         }
                         catch (Exception ex)
                         {
@@ -1615,14 +1618,16 @@ namespace Integrador.Controller.Intelbras
         {
             if (!string.IsNullOrWhiteSpace(resposta))
             {
-                // Any chunk containing "OK" marks the unit as connected and calls KeepAlive again,
-                // so each such chunk starts another keep-alive loop alongside the ones already
-                // running.
+                // Any chunk containing "OK" marks the unit as connected. KeepAlive is started only
+                // when the unit was not connected and no reconnect is under way, so no second
+                // keep-alive loop runs alongside one already running.
                 if (resposta.Contains("OK"))
                 {
                     ModuloController.AddLogModuloStatus(GetIntelbrasCt3000(), ModuloStatus.Conectado);
+                    bool iniciarKeepAlive = !conectado && !reconectando;
                     conectado = true;
-                    KeepAlive();
+                    if (iniciarKeepAlive)
+                        KeepAlive();
                 }
 
                 // Events are parsed only when online validation is off. When it is on, this method
@@ -1671,9 +1676,8 @@ namespace Integrador.Controller.Intelbras
                         if (name == "AccessControl")
                         {
                             var JSONString = JsonConvert.DeserializeObject<ResponseEvent>(json);
-                            // Only the last event in a batch is handled; earlier events in the
-                            // same message are discarded.
-                            var evento = JSONString.Events.LastOrDefault();
+                            // Every event in a batch is handled in turn.
+                            foreach (var evento in JSONString.Events)
                             // check for initial call
                             if (JSONString != null && evento.Data.UserID != "FFFFFF")
                             {
@@ -1720,9 +1724,8 @@ namespace Integrador.Controller.Intelbras
                             else if (evento.Code == "_FingerPrintCollect_")
                             {
                                 int quantidadeCaptura = evento.Data.CaptureTimes;
-                                // The {0} is a literal zero, so this message always shows "0 de
-                                // 3"; quantidadeCaptura is read but not used.
-                                string mensagem = $"Posicione a digital no leitor ({0} de 3)";
+                                // The message shows the capture count reported by the device.
+                                string mensagem = $"Posicione a digital no leitor ({quantidadeCaptura} de 3)";
                                 IntegradorHub.AtualizarStatusBiometriaCapturada(userIDRemoteCaptureBio, mensagem, false);
                             }
                             else if (evento.Code == "Fingerprint")
