@@ -28,6 +28,7 @@ namespace Integrador.Controller.Intelbras
         private Task taskKeepAlive;
         private bool conectado = false;
         private bool reconectando = false;
+        private volatile bool encerrado = false;
 
         public XpeIntelbrasControler(XpeIntelbras xpeIntelbras)
         {
@@ -83,7 +84,7 @@ namespace Integrador.Controller.Intelbras
             {
                 taskKeepAlive = Task.Factory.StartNew(async () =>
                 {
-                    while(true)
+                    while(!encerrado)
                     {
                         Conectar();
 
@@ -107,7 +108,7 @@ namespace Integrador.Controller.Intelbras
                 {
                     Thread.Sleep(20 * 1000);
                     Conectar();
-                } while (!conectado);
+                } while (!conectado && !encerrado);
                 reconectando = false;
             }
             catch (Exception ex)
@@ -119,6 +120,7 @@ namespace Integrador.Controller.Intelbras
 
         public void Dispose()
         {
+            encerrado = true;
         }
 
         public bool IsConnected()
@@ -322,7 +324,10 @@ namespace Integrador.Controller.Intelbras
             {
                 using (var ms = new MemoryStream(Convert.FromBase64String(response.data.snapshot.Split(',')[1])))
                 {
-                    image = (Image)Image.FromStream(ms).Clone();
+                    using (var original = Image.FromStream(ms))
+                    {
+                        image = (Image)original.Clone();
+                    }
                 }
             }
             else
@@ -720,7 +725,7 @@ namespace Integrador.Controller.Intelbras
                                         ""Config.DoorSetting.RTSP.Enable"": ""1"",
                                         ""Config.DoorSetting.RTSP.VideoCrop"": ""0"",
                                         ""Config.Features.ACTIONURL.DoorLog"": """+serverUri+@""",
-                                        ""Config.Features.ACTIONURL.AlarmLog"": """ + serverUri+@""",
+                                        ""Config.Features.ACTIONURL.AlarmLog"": """ + serverUri+@"""
                                     }
                                     }";
 
