@@ -884,6 +884,8 @@ namespace Integrador.Controller
         /// </summary>
         public void KeepAlive()
         {
+            if (taskKeepAlive != null && !taskKeepAlive.IsCompleted)
+                return;
             taskKeepAlive = Task.Factory.StartNew(async () =>
             {
                 // The body runs at least once even if conectado has already dropped. The loop then
@@ -895,7 +897,7 @@ namespace Integrador.Controller
                 } while (conectado);
                 return;
 
-            });
+            }).Unwrap();
         }
 
         /// <summary>
@@ -1127,13 +1129,18 @@ namespace Integrador.Controller
                 string resposta = Send(urlComp, null);
                 id = GetRespostaId(resposta);
 
-                // Runs only when Send did not throw. On an exception the waitManager stays stored
-                // and is not set here.
+                // Runs only when Send did not throw. On an exception the catch below releases the
+                // waitManager instead.
                 TratarRespostaGravarEditarApagar((id != null && id > 0), "I", dispositivoIdLocal);
             }
             catch (Exception ex)
             {
                 LogManager.Add(camera, LogTipo.LOG_ERRO, "Falha ao inserir placa: " + ex.Message + " ----- " + ex.StackTrace);
+                if (this.waitManager != null)
+                {
+                    this.waitManager.Set();
+                    this.waitManager = null;
+                }
             }
             return id;
         }
@@ -1157,6 +1164,11 @@ namespace Integrador.Controller
             catch (Exception ex)
             {
                 LogManager.Add(camera, LogTipo.LOG_ERRO, "Falha ao atualizar placa: " + ex.Message + " ----- " + ex.StackTrace);
+                if (this.waitManager != null)
+                {
+                    this.waitManager.Set();
+                    this.waitManager = null;
+                }
             }
         }
         /// <summary>
@@ -1270,7 +1282,7 @@ namespace Integrador.Controller
                 using (var streamR = tcp.GetStream())
                 {
 
-                    // The short timeouts make the CopyToAsync below stop soon after the challenge
+                    // The short timeouts make the CopyTo below stop soon after the challenge
                     // arrives, instead of waiting for a connection that the camera might keep
                     // open.
                     tcp.SendTimeout = 500;
@@ -1290,7 +1302,15 @@ namespace Integrador.Controller
                     await streamR.WriteAsync(send, 0, send.Length);
                     using (var memory = new MemoryStream())
                     {
-                        await streamR.CopyToAsync(memory);
+                        // A synchronous copy is used because ReceiveTimeout only bounds synchronous
+                        // reads. The timeout ends the copy with an IOException.
+                        try
+                        {
+                            streamR.CopyTo(memory);
+                        }
+                        catch (IOException)
+                        {
+                        }
                         memory.Position = 0;
                         byte[] bytes = memory.ToArray();
 
@@ -1306,7 +1326,8 @@ namespace Integrador.Controller
                 }
 
                 // Kept in the field so that ReadCallback_TCP1, Reconectar and Desconectar all work
-                // on this same socket. Opening a new one replaces the previous reference.
+                // on this same socket. The previous socket is closed before it is replaced.
+                this.tcp?.Close();
                 this.tcp = new System.Net.Sockets.TcpClient(camera.Ip, int.Parse(this.camera.Porta));
                 var stream = this.tcp.GetStream();
 
@@ -1373,20 +1394,21 @@ namespace Integrador.Controller
             try
             {
                 byte[] arrBufferReceive = result.AsyncState as byte[];
-                // EndRead returns 0 when the camera closes the stream. An empty string then takes
-                // the final else branch, matches no event, and the read is re-armed while tcp
-                // still reports Connected.
+                // EndRead returns 0 when the camera closes the stream. That is handled as a lost
+                // connection by the catch below, which starts the reconnect.
                 int intLength = stream.EndRead(result);
+                if (intLength == 0)
+                    throw new IOException("Conexão encerrada pela câmera");
                 byte[] arrReceived = new byte[intLength];
                 for (int i = 0; i < intLength; i++)
                     arrReceived[i] = arrBufferReceive[i];
 
                 string strReceived = System.Text.Encoding.UTF8.GetString(arrReceived);
 
-                // Order matters here. Any chunk containing "OK" takes this branch before the
+                // Order matters here. The HTTP 200 OK reply to the attach takes this branch before the
                 // Unauthorized, Heartbeat and event tests. It marks the link as connected and
-                // starts a new keep-alive task each time.
-                if (strReceived.Contains("OK"))
+                // starts a keep-alive task unless one is still running.
+                if (strReceived.StartsWith("HTTP/") && strReceived.Contains(" 200 OK"))
                 {
                     LogManager.Add(camera, LogTipo.LOG_SUCESSO, "Conectado à Câmera Intelbras");
                     ModuloController.AddLogModuloStatus(camera, ModuloStatus.LIGADO);
