@@ -31,6 +31,8 @@ namespace Integrador.Controller
         private Timer timerEventos = new Timer();
         private Task taskKeepAlive;
         private bool reconectando;
+        private readonly object lockEventos = new object();
+        private int keepAliveGeracao;
         private EventoIntelbrasControladora ultimoEvento;                               
 
         public IntelbrasControladoraController(IntelbrasControladora intelbrasControladora)
@@ -43,12 +45,15 @@ namespace Integrador.Controller
 
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a pool thread every 5 seconds even while a
-        /// previous read is still running, so GetRTLogs can run concurrently with itself and with
-        /// the command methods using the same handle.
+        /// previous read is still running; a tick that finds a read in progress is skipped, but
+        /// GetRTLogs can still run concurrently with the command methods using the same handle.
         /// </summary>
         private void timerEventos_OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-           GetRTLogs();
+           if (!System.Threading.Monitor.TryEnter(lockEventos))
+               return;
+           try { GetRTLogs(); }
+           finally { System.Threading.Monitor.Exit(lockEventos); }
         }   
         
         public IntelbrasControladora GetControladora()
@@ -114,8 +119,7 @@ namespace Integrador.Controller
                     conectado = true;
                     this.timerEventos.Enabled = true;
                     // KeepAlive is started on every successful connect; a loop left over from an
-                    // earlier connection keeps running if conectado is set back to true before it
-                    // checks the flag.
+                    // earlier connection stops at its next check.
                     KeepAlive();
 
                     LogManager.Add(intelbrasControladora, LogTipo.INFO, "Conectado à controladora");
@@ -145,10 +149,12 @@ namespace Integrador.Controller
 
             if (IntPtr.Zero != h)
             {
-                // conectado and the timer are left as they are here, so the keep-alive loop and
-                // the event timer keep running against a zero handle and return without work.
+                // conectado and the timer are cleared here, so the keep-alive loop and the event
+                // timer stop until the next connect.
                 Disconnect(h);
                 h = IntPtr.Zero;
+                conectado = false;
+                this.timerEventos.Enabled = false;
 
                 LogManager.Add(intelbrasControladora, LogTipo.INFO, "Desconectado da controladora");
                 ModuloController.AddLogModuloStatus(intelbrasControladora, ModuloStatus.ERRO_CONEXAO);
@@ -246,10 +252,14 @@ namespace Integrador.Controller
 
                         conectado = false;
 
-                        // The handle is dropped without calling Disconnect, then Reconectar runs
-                        // on the keep-alive task thread, so that loop stays blocked until
-                        // reconnection succeeds.
-                        h = IntPtr.Zero;
+                        // The handle is released with Disconnect, after any event read that is
+                        // still using it, then Reconectar runs on the keep-alive task thread, so
+                        // that loop stays blocked until reconnection succeeds.
+                        lock (lockEventos)
+                        {
+                            Disconnect(h);
+                            h = IntPtr.Zero;
+                        }
                         Reconectar();
                     }
                 }
@@ -302,11 +312,12 @@ namespace Integrador.Controller
                     // The timezone is written before authorizing because the authorization below
                     // refers to TimezoneId 2; its return value is not checked.
                     SetTimeZone(); // Criar o intervalo
-                    // GetAuthorizeDoorId may return null, and the cast to int then throws
-                    // InvalidOperationException instead of sending a request. The flag is set when
+                    // GetAuthorizeDoorId may return null, and then no request is sent and the
+                    // authorization counts as failed. The flag is set when
                     // authorization fails and then negated, so sucesso is true only when
                     // SetUserauthorize returned true.
-                    if (!SetUserauthorize(idwEnrollNumber, (int)GetAuthorizeDoorId(saidas), moduloID)) // Autorizar consumidor nas saidas
+                    var saida = GetAuthorizeDoorId(saidas);
+                    if (saida == null || !SetUserauthorize(idwEnrollNumber, (int)saida, moduloID)) // Autorizar consumidor nas saidas
                         autorizacaoSucesso = true;
                     TratarRespostaGravarEditarApagar(!autorizacaoSucesso, comando, dispositivoIdLocal);
                 }
@@ -386,14 +397,14 @@ namespace Integrador.Controller
             int ret;
             string tablename = "timezone";
             // Time 2359 in slot 1 of each weekday, with slots 2 and 3 zero, stands for access all
-            // day; holiday slots are all zero. MonTime2 is sent twice and MonTime3 is never set.
+            // day; holiday slots are all zero.
             string data = "TimezoneId=2" + 
                           "\tSunTime1=2359" +
                           "\tSunTime2=0" +
                           "\tSunTime3=0" +
                           "\tMonTime1=2359" +
                           "\tMonTime2=0" +
-                          "\tMonTime2=0" +
+                          "\tMonTime3=0" +
                           "\tTueTime1=2359" +
                           "\tTueTime2=0" +
                           "\tTueTime3=0" +
@@ -1076,10 +1087,11 @@ namespace Integrador.Controller
         /// <summary>
         /// The lambda is async, so StartNew returns a Task&lt;Task&gt; and taskKeepAlive completes
         /// as soon as the first await is reached, not when the loop ends. The loop runs at least
-        /// one probe and stops only after conectado becomes false.
+        /// one probe and stops once conectado becomes false or a newer loop has been started.
         /// </summary>
         public void KeepAlive()
         {
+            int geracao = ++keepAliveGeracao;
             taskKeepAlive = Task.Factory.StartNew(async () =>
             {
 
@@ -1087,7 +1099,7 @@ namespace Integrador.Controller
                 {
                     GetDeviceParam();
                     await Task.Delay(10000);
-                } while (conectado);
+                } while (conectado && geracao == keepAliveGeracao);
             });
         }
 
@@ -1113,8 +1125,8 @@ namespace Integrador.Controller
         }
 
         /// <summary>
-        /// Dispose only closes the device handle; the timer and the keep-alive task are left
-        /// running.
+        /// Dispose closes the device handle, which also stops the event timer and the keep-alive
+        /// loop.
         /// </summary>
         public void Dispose()
         {
