@@ -104,6 +104,12 @@ namespace Integrador.Controller
                 return;
             }
 
+            foreach (Modulo moduloItem in listModulos)
+            {
+                if (Util.IsUri(moduloItem.ip))
+                    moduloItem.ip = Util.GetIPForUri(moduloItem.ip);
+            }
+
             if (GlobalVariables.BiometriaIpAtiva())
             {
                 // ToList takes a snapshot because the loop removes items from the same list.
@@ -113,9 +119,9 @@ namespace Integrador.Controller
                 foreach (BiometriaIp biometria in GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == 10 && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList())
                 {
                     var biometriaController = GetBiometriaIpController(biometria.Ip, biometria.Porta);
-                    biometriaController.desconectar();
                     if (biometriaController != null)
                     {
+                        biometriaController.desconectar();
                         GlobalVariables.listBiometriaIpController.Remove(biometriaController);
                     }
                     GlobalVariables.listBiometrias.Remove(biometria);
@@ -325,6 +331,7 @@ namespace Integrador.Controller
                     if (!GlobalVariables.listVirdiModulo.Any() && GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any())
                     {
                         GlobalVariables.listVirdiModuloController.FirstOrDefault().Disconnect();
+                        GlobalVariables.listVirdiModuloController = null;
                     }
                     LogManager.Add(digifort, LogTipo.CONTROLLER, $"Módulo com ip {digifort.Ip} e porta {digifort.Porta} removido", DateTime.Now);
                 }
@@ -388,7 +395,6 @@ namespace Integrador.Controller
                     if (dadosXpeIntelbras != null)
                     {
                         GlobalVariables.listXpeIntelbrasControler.Remove(dadosXpeIntelbras);
-                        GlobalVariables.listXpeIntelbrasControler = null;
                         dadosXpeIntelbras.Dispose();
                     }
                     GlobalVariables.listXpeIntelbras.Remove(xpe);
