@@ -138,13 +138,15 @@ namespace Integrador.Controller
                                         if (comando.ica_comando == "SD-T") continue;
                                         // The whole ControlId read runs on a task that is never
                                         // awaited. The loop moves on to the next command at once,
-                                        // and any exception thrown inside this task is not seen by
-                                        // the catch around it. The lambda captures m and
+                                        // and an exception thrown inside this task is logged by the
+                                        // task's own catch. The lambda captures m and
                                         // controlIdController. m is declared inside the foreach
                                         // body, so each task gets its own module.
                                         Task.Factory.StartNew(state =>
                                         {
                                             MiveMex.WSAcesso.Requisicao req = (MiveMex.WSAcesso.Requisicao)state;
+                                            try
+                                            {
                                             ControlIdController controlIdController = GetControlIdController(m.modulo, m.porta.ToString());
                                             if (controlIdController != null)
                                             {
@@ -309,6 +311,11 @@ namespace Integrador.Controller
                                                 // Logged when every batch has been dispatched, not
                                                 // when the face uploads have finished.
                                                 LogManager.Add(controlIdController.GetControladoraControlId(), LogTipo.INFO, $"Finalizada leitura de dispositivos da Control Id");
+                                            }
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                             }
                                         }, newRequisicao);
                                     }
