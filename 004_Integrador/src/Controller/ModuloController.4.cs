@@ -131,6 +131,7 @@ namespace Integrador.Controller
                             // Only the first Condominio row is sent, as the single entry flagged
                             // as principal, with its parking-control setting.
                             var condominio = dbContext.Condominio.FirstOrDefault();
+                            if (condominio != null)
                             configuracoes.Add(new ConfigCondominio()
                             {
                                 condominio = condominio.condominio,
