@@ -28,6 +28,8 @@ namespace Integrador.Controller.Monuv
         /// </summary>
         private static List<Tuple<string, DateTime>> ultimosEventos = new List<Tuple<string, DateTime>>();
 
+        private static readonly object ultimosEventosLock = new object();
+
         private bool encerrarConsulta = false;
 
         private bool mostrarLog = true;
@@ -71,7 +73,7 @@ namespace Integrador.Controller.Monuv
                     {
                         LogManager.Add(GetMonuv(), LogTipo.Warning, $"Não foi possivel obter eventos do Monuv", DateTime.Now);                        
                     }
-                    else if (eventos.message.Any())
+                    else if (eventos.message != null && eventos.message.Any())
                     {
                         using (var db = new IntegradorDbContext())
                         {
@@ -80,8 +82,9 @@ namespace Integrador.Controller.Monuv
                                 // created_at is parsed here with DateTime.Parse, and with
                                 // DateTimeOffset.Parse for dataOcorrencia, so the duplicate check
                                 // and the stored event time can differ when the string carries an
-                                // offset. A malformed value throws and ends the polling loop.
-                                if (ValidarEvento(eventoMonuv.plate_number, DateTime.Parse(eventoMonuv.created_at)))
+                                // offset. A malformed value skips the event.
+                                DateTime dataEvento;
+                                if (DateTime.TryParse(eventoMonuv.created_at, out dataEvento) && ValidarEvento(eventoMonuv.plate_number, dataEvento))
                                 {
                                     // The event is recorded only when an active device of type 9
                                     // has the recognised plate as its serial, within the current
@@ -121,12 +124,12 @@ namespace Integrador.Controller.Monuv
         {
             // The query window runs from 3 minutes before to 3 minutes after now, and is polled
             // every 10 seconds, so the same detection is returned many times; ValidarEvento
-            // filters the repeats. The date part is taken from today, so near midnight the start
-            // time can fall after the end time on the same date. %20 is the encoded space between
+            // filters the repeats. The date part is taken from the same shifted time, so a window
+            // crossing midnight spans two dates. %20 is the encoded space between
             // date and time.
-            string dataInicio = $"{DateTime.Now.ToString("yyyy-MM-dd")}%20{DateTime.Now.AddMinutes(-3).ToString("HH:mm")}";
+            string dataInicio = $"{DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd")}%20{DateTime.Now.AddMinutes(-3).ToString("HH:mm")}";
 
-            string dataFim = $"{DateTime.Now.ToString("yyyy-MM-dd")}%20{DateTime.Now.AddMinutes(3).ToString("HH:mm")}";
+            string dataFim = $"{DateTime.Now.AddMinutes(3).ToString("yyyy-MM-dd")}%20{DateTime.Now.AddMinutes(3).ToString("HH:mm")}";
 
             try
             {
@@ -143,7 +146,7 @@ namespace Integrador.Controller.Monuv
                         string responseContent = await response.Content.ReadAsStringAsync();
                         var ResponsePlate = jss.Deserialize<ResponsePlate>(responseContent);
                         // A successful status alone marks the service as connected, even if the
-                        // body deserialises to null; a null message list then throws in the loop.
+                        // body deserialises to null; a null message list is then skipped in the loop.
                         conectado = true;
                         return ResponsePlate;
                     }
@@ -195,7 +198,10 @@ namespace Integrador.Controller.Monuv
                     await Task.Delay(60000);
 
                     // A cada minuto expurgar lista so ultimos eventos para eventos com mais de 5 minutos
-                    ultimosEventos = ultimosEventos.Where(x => x.Item2 >= DateTime.Now.AddMinutes(-5)).ToList();
+                    lock (ultimosEventosLock)
+                    {
+                        ultimosEventos = ultimosEventos.Where(x => x.Item2 >= DateTime.Now.AddMinutes(-5)).ToList();
+                    }
 
                 } while (!encerrarConsulta);
             });
@@ -214,17 +220,20 @@ namespace Integrador.Controller.Monuv
         private bool ValidarEvento(string placa, DateTime dateTime)
         {
             bool valid = false;
-            if (!ultimosEventos.Any(x => (x.Item1 == placa) && (x.Item2.AddSeconds(-15) <= dateTime) && (x.Item2.AddSeconds(15) >= dateTime)))
+            lock (ultimosEventosLock)
             {
-                ultimosEventos.Add(new Tuple<string, DateTime>(placa, dateTime));
-                valid = true;
-            }
+                if (!ultimosEventos.Any(x => (x.Item1 == placa) && (x.Item2.AddSeconds(-15) <= dateTime) && (x.Item2.AddSeconds(15) >= dateTime)))
+                {
+                    ultimosEventos.Add(new Tuple<string, DateTime>(placa, dateTime));
+                    valid = true;
+                }
 
-            // Entries older than 4 minutes are dropped, which is longer than the 3 minutes the
-            // query looks back, so detections still inside the query window remain suppressed.
-            foreach (var item in ultimosEventos.Where(x => x.Item2 <= DateTime.Now.AddMinutes(-4)).ToList())
-            {
-                ultimosEventos.Remove(item);
+                // Entries older than 4 minutes are dropped, which is longer than the 3 minutes the
+                // query looks back, so detections still inside the query window remain suppressed.
+                foreach (var item in ultimosEventos.Where(x => x.Item2 <= DateTime.Now.AddMinutes(-4)).ToList())
+                {
+                    ultimosEventos.Remove(item);
+                }
             }
             return valid;
         }
