@@ -39,6 +39,9 @@ namespace Integrador.Controller.Nice
         // Thread signal.  
         public ManualResetEvent allDone = new ManualResetEvent(false);
 
+        // Incremented by each StartListening call; an older accept loop exits when it sees a newer value.
+        private int geracaoEscuta;
+
         public AsynchronousSocketListenerLeitorCodBarras(LeitorCodBarras leitorCodBarras)
         {
             this.leitorCodBarras = leitorCodBarras;
@@ -77,13 +80,16 @@ namespace Integrador.Controller.Nice
         }
 
         /// <summary>
-        /// Blocks the calling thread forever in the accept loop. With reconectar the socket is
+        /// Blocks the calling thread in the accept loop until a later call replaces it. With reconectar the socket is
         /// reused without Bind, because it is already bound.
         /// </summary>
         public void StartListening(bool reconectar)
         {
             IPAddress ipAddress = IPAddress.Parse(leitorCodBarras.ServidorIp);
             IPEndPoint localEndPoint = new IPEndPoint(ipAddress, leitorCodBarras.ServidorPorta.Value);
+
+            int geracao = Interlocked.Increment(ref geracaoEscuta);
+            allDone.Set();
 
             if (listener == null)
             {
@@ -120,6 +126,11 @@ namespace Integrador.Controller.Nice
 
                     // Wait until a connection is made before continuing.  
                     allDone.WaitOne();
+
+                    if (geracao != Thread.VolatileRead(ref geracaoEscuta))
+                    {
+                        return;
+                    }
                 }
 
             }
@@ -164,10 +175,20 @@ namespace Integrador.Controller.Nice
             Socket handler = state.workSocket;
 
             // Read data from the client socket.  
-            int bytesRead = handler.EndReceive(ar);
+            int bytesRead;
+            try
+            {
+                bytesRead = handler.EndReceive(ar);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+                handler.Close();
+                return;
+            }
 
             // A read of zero bytes means the peer closed; no new receive is posted, and the socket
-            // is left as it is.
+            // is closed.
             if (bytesRead > 0)
             {
                 // Every read is handled as a whole message; a message split across reads, or two
@@ -230,6 +251,10 @@ namespace Integrador.Controller.Nice
                 IniciarTimerReconexao(true);
                 handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
 
+            }
+            else
+            {
+                handler.Close();
             }
         }
 
