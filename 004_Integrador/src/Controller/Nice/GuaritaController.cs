@@ -105,6 +105,7 @@ namespace Integrador.Controller.Nice
         private Task taskKeepAlive;
 
         bool reconectando = false;
+        private readonly object travaReconectar = new object();
         /// <summary>
         /// This polls date and time every 60 seconds. The reply (code 12) is logged as Online, and
         /// the loop ends once Conectado turns false.
@@ -333,6 +334,7 @@ namespace Integrador.Controller.Nice
             {
                 try
                 {
+                    csTCP?.Close();
                     csTCP = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(guarita.Ip), Int32.Parse(guarita.Porta));
                     // SendTimeout and ReceiveTimeout do not apply to non-blocking and Begin/End
@@ -493,9 +495,12 @@ namespace Integrador.Controller.Nice
         /// </summary>
         void Reconectar()
         {
-            if (reconectando)
-                return;
-            reconectando = true;
+            lock (travaReconectar)
+            {
+                if (reconectando)
+                    return;
+                reconectando = true;
+            }
             do
             {
                 Conectar();
@@ -584,10 +589,9 @@ namespace Integrador.Controller.Nice
                                     if (t_disp == 7) //senha
                                     {
                                         var senha = ev.Serial.TrimStart('0');
-                                        // Both conditions compare senha: the trimmed password and
-                                        // the raw serial must be equal. A serial with leading
-                                        // zeros therefore never matches.
-                                        var dispositivo = dbContext.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.ativo && x.tipo_id == t_disp && x.senha == senha && x.senha == ev.Serial);
+                                        // A device matches when its senha equals either the
+                                        // trimmed password or the raw serial.
+                                        var dispositivo = dbContext.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.ativo && x.tipo_id == t_disp && (x.senha == senha || x.senha == ev.Serial));
                                         if (dispositivo != null)
                                             ev.Serial = dispositivo.serial;
                                         else
@@ -722,10 +726,9 @@ namespace Integrador.Controller.Nice
                 {
                     leituraEventos += aux + "|";
 
-                    // The web service gets events in batches of 100, joined by '|'. The check runs
-                    // before the counter increments, so the first batch holds only the first
-                    // event.
-                    if (gl_contaEvento % 100 == 0)
+                    // The web service gets events in batches of 100, joined by '|'. The check
+                    // counts the current event, so each full batch holds 100 events.
+                    if ((gl_contaEvento + 1) % 100 == 0)
                     {
                         var leituraEventosTask = leituraEventos.Clone().ToString();
                         Task.Factory.StartNew(() =>
@@ -1171,8 +1174,8 @@ namespace Integrador.Controller.Nice
                     {
                         enviaComando(new byte[] { 0x00, 0x2B });
                         LogManager.Add(guarita, LogTipo.Sucesso, $"Leitura finalizada");
-                        // The final record is added a second time here with the finalize flag, so
-                        // the list holds the last device twice.
+                        // The finalize flag only completes the list; the final record was already
+                        // added above.
                         CriarListaDispModulo(aux, true);
                     }
                     else
@@ -1260,7 +1263,8 @@ namespace Integrador.Controller.Nice
         /// </summary>
         public void CriarListaDispModulo(string dispositivo, bool finalizado = false)
         {
-            listaDispositivos.Add(IntegradorLib.interpretarDadosDispositivo(dispositivo));
+            if (!finalizado)
+                listaDispositivos.Add(IntegradorLib.interpretarDadosDispositivo(dispositivo));
             if (listaDispositivos.Count % 100 == 0)
             {
                 LogManager.Add(ModuloTipo.Guarita, guarita.Ip, LogTipo.Informacao, $"Processando leitura de usuários, usuários lidos: {listaDispositivos.Count().ToString()}", DateTime.Now);
@@ -1936,9 +1940,9 @@ namespace Integrador.Controller.Nice
             using (var dbContext = new IntegradorDbContext())
             using (var rep = new DispositivoModuloRepository(dbContext))
             {
-                // Dequeue throws on an empty queue, for example a late reply after the timeout
-                // already dequeued. The null check never fires.
-                var dispositivo = filaComandosDispositivosPendentes.Dequeue();
+                // An empty queue, for example a late reply after the timeout already dequeued,
+                // gives null and nothing is updated.
+                var dispositivo = filaComandosDispositivosPendentes.Count > 0 ? filaComandosDispositivosPendentes.Dequeue() : null;
                 IniciarTimerComandoDispositivo(false);
 
                 if (dispositivo != null)
