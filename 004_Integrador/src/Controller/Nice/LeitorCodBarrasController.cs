@@ -27,6 +27,8 @@ namespace Integrador.Controller.Nice
 
         private bool AguardandoRetornoCallback;
 
+        private bool descartado;
+
         public LeitorCodBarrasController(LeitorCodBarras leitorCodBarras)
         {
             this.leitorCodBarras = leitorCodBarras;
@@ -41,6 +43,11 @@ namespace Integrador.Controller.Nice
         {
             try
             {
+                if (descartado)
+                {
+                    return;
+                }
+
                 if (AguardandoRetornoCallback)
                 {
                     LogManager.Add(leitorCodBarras, LogTipo.SENTINELLA, "Leitor QR - Aguardando retorno da conexão com o equipamento");
@@ -71,6 +78,7 @@ namespace Integrador.Controller.Nice
             }
             catch (Exception ex)
             {
+                AguardandoRetornoCallback = false;
                 LogManager.Add(leitorCodBarras, LogTipo.SENTINELLA, $"Leitor QR - Erro durante a tentativa de conexão: {ex.Message}----- {ex.StackTrace}");
                 ModuloController.AddLogModuloStatus(leitorCodBarras, ModuloStatus.OFFLINE, ex);
 
@@ -89,6 +97,7 @@ namespace Integrador.Controller.Nice
 
         public void Desconectar()
         {
+            conectado = false;
             try
             {
                 tcpClient.GetStream().Close();
@@ -130,6 +139,7 @@ namespace Integrador.Controller.Nice
                         conectado = false;
                         LogManager.Add(leitorCodBarras, LogTipo.INFO, $"Não foi possível conectar ao leitor de código de barras");
                         ModuloController.AddLogModuloStatus(leitorCodBarras, ModuloStatus.OFFLINE);
+                        AguardandoRetornoCallback = false;
                         Reconectar();
                     }
                 }
@@ -146,6 +156,7 @@ namespace Integrador.Controller.Nice
                     LogManager.Add(leitorCodBarras, LogTipo.SENTINELLA, $"Leitor QR - Falha na tentativa de conexão com o leitor de código de barras: {ex.Message} ----- {ex.StackTrace}");
                 }
                 ModuloController.AddLogModuloStatus(leitorCodBarras, ModuloStatus.OFFLINE);
+                AguardandoRetornoCallback = false;
                 Reconectar();
             }
             finally
@@ -182,10 +193,15 @@ namespace Integrador.Controller.Nice
             try
             {
                 byte[] read = result.AsyncState as byte[];
-                // EndRead returns 0 when the reader closes the connection; buf is then empty, an
-                // empty string is passed on, and a new read is still queued while Connected stays
-                // true.
+                // EndRead returns 0 when the reader closes the connection; the module is then
+                // logged offline and reconnecting starts.
                 int length = networkStream.EndRead(result);
+                if (length == 0)
+                {
+                    ModuloController.AddLogModuloStatus(leitorCodBarras, ModuloStatus.OFFLINE);
+                    Reconectar();
+                    return;
+                }
 
                 //Copia os dados lidos em um buffer
                 byte[] buf = new byte[length];
@@ -247,17 +263,19 @@ namespace Integrador.Controller.Nice
         public void KeepAlive()
         {
             // Runs as a background loop sending one byte every 10 seconds; it exits on the first
-            // check after conectado turns false, so up to 10 seconds may pass before it stops.
+            // check after conectado turns false or the client is replaced, so up to 10 seconds
+            // may pass before it stops.
+            TcpClient cliente = tcpClient;
             taskKeepAlive = Task.Factory.StartNew(async () =>
             {
                 do
                 {
-                    // A send error here triggers Reconectar from this task, while the do-while
-                    // keeps this task looping until that reconnect finishes.
+                    // A send error here triggers Reconectar from this task; once that reconnect
+                    // replaces the client, the do-while ends this task.
                     enviarMensagem(new byte[] { 0x01 });
                     await Task.Delay(10000);
                 }
-                while (conectado);
+                while (conectado && tcpClient == cliente);
             });
         }
 
@@ -358,8 +376,8 @@ namespace Integrador.Controller.Nice
 
             conectado = false;
             // Blocks the calling thread, which may be a socket callback, retrying every 10 seconds
-            // until ConnectCallback sets conectado. Conectar returns after its 500 ms wait without
-            // awaiting the outcome, so the sleep gives the callback time to run.
+            // until ConnectCallback sets conectado or Dispose is called. Conectar returns after its
+            // 500 ms wait without awaiting the outcome, so the sleep gives the callback time to run.
             do
             {
                 // A throw inside Conectar calls Reconectar, which returns at once because
@@ -367,18 +385,19 @@ namespace Integrador.Controller.Nice
                 Conectar();
                 System.Threading.Thread.Sleep(10000);
             }
-            while (!conectado);
+            while (!conectado && !descartado);
 
             reconectando = false;
         }
 
         public void Dispose()
         {
-            // Closes only while connected; a controller still retrying is left to its reconnect
-            // loop.
-            if (conectado)
+            // Closes any existing client and ends a running reconnect loop.
+            descartado = true;
+            if (tcpClient != null)
             {
                 Desconectar();
+                tcpClient.Close();
             }
         }
     }
