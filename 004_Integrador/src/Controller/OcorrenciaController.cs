@@ -72,10 +72,12 @@ namespace Integrador.Controller
             int? dispositivo_id_local, int? dispositivo_id, string identificador, string autorizadoPor,
             int? condominioOrigem, DateTime? data_inicio = null)
         {
+            Ocorrencia ocorrencia = null;
+            bool salva = false;
             try
             {
                 if (data_inicio == null) data_inicio = DateTime.Now;
-                Ocorrencia ocorrencia = new Ocorrencia()
+                ocorrencia = new Ocorrencia()
                 {
                     dt_chegada = data_inicio,
                     visitante_id_local = visitante_id_local,
@@ -95,6 +97,7 @@ namespace Integrador.Controller
                 {
                     db.Ocorrencia.Add(ocorrencia);
                     db.SaveChanges();
+                    salva = true;
                     Visitante x = db.Visitante.FirstOrDefault(q => q.id_local == visitante_id_local);
                     if (x != null)
                     {
@@ -125,9 +128,10 @@ namespace Integrador.Controller
             }
             catch (Exception ex)
             {
-                // Any failure, including after the visit was saved, is logged and turned into a
-                // null return, so callers cannot tell whether a row was inserted.
+                // Any failure is logged; once the visit was saved it is still returned, otherwise
+                // the result is null.
                 LogManager.Add(null, MiveMex.Enumeration.LogTipo.ERROR, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                if (salva) return ocorrencia;
             }
 
             return null;
