@@ -94,9 +94,8 @@ namespace Integrador.Controller.Sonoff
                 ModuloController.AddLogModuloStatus(sonoff, ModuloStatus.Offline);
                 conectado = false;
                 // Reconectar calls SonoffInfo again, so this is recursion guarded by the
-                // reconectando flag; the first failing caller blocks here until the device
-                // answers.
-                Reconectar();
+                // reconectando flag; it runs in the background so the caller is not blocked.
+                Task.Run(() => Reconectar());
 
                 return false;
             }
@@ -158,8 +157,8 @@ namespace Integrador.Controller.Sonoff
         }
 
         /// <summary>
-        /// Polls every 30 seconds while connected. Once a check fails, the failing call itself
-        /// retries every 20 seconds through Reconectar before the loop condition is tested again.
+        /// Polls every 30 seconds. Once a check fails, Reconectar retries every 20 seconds in
+        /// the background while polling continues.
         /// </summary>
         public void KeepAlive()
         {
@@ -173,7 +172,7 @@ namespace Integrador.Controller.Sonoff
                     SonoffInfo();
 
                     await Task.Delay(30000);
-                } while (conectado);
+                } while (true);
             });
         }
 
