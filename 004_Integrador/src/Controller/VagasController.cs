@@ -188,9 +188,8 @@ namespace Integrador.Controller
                         return true;
                     }
                     
-                    // visitante.ultima_visita_unidade is read without a null check when
-                    // ultima_visita_condominio_id is null.
-                    if (visitante != null && (visitante.ultima_visita_condominio_id != null || visitante.ultima_visita_unidade.tipo == 4))
+                    // A visitor without a last visited unit is not treated as tipo 4 here.
+                    if (visitante != null && (visitante.ultima_visita_condominio_id != null || visitante.ultima_visita_unidade?.tipo == 4))
                     {
                         AddLog(LogTipo.INFO, "Passagem liberada para visitante do condomínio");
                         return true;
@@ -309,10 +308,10 @@ namespace Integrador.Controller
                             {
                                 // Occupants whose resident or visitor is no longer active are
                                 // released as a SAIDA before looking for a free row.
-                                // ocupante_visitante.ativo.Value throws if that flag is null.
-                                if (unidadeOcupantesGeral.Any(x => (x.ocupante_id_local != null && !x.ocupante.ativo) || (x.ocupante_visitante_id_local != null && !x.ocupante_visitante.ativo.Value)))
+                                // A visitor whose active flag is null is not released.
+                                if (unidadeOcupantesGeral.Any(x => (x.ocupante_id_local != null && !x.ocupante.ativo) || (x.ocupante_visitante_id_local != null && x.ocupante_visitante.ativo == false)))
                                 {
-                                    foreach (UnidadeOcupante ocupanteInvalido in unidadeOcupantesGeral.Where(x => (x.ocupante_id_local != null && !x.ocupante.ativo) || (x.ocupante_visitante_id_local != null && !x.ocupante_visitante.ativo.Value)).ToList())
+                                    foreach (UnidadeOcupante ocupanteInvalido in unidadeOcupantesGeral.Where(x => (x.ocupante_id_local != null && !x.ocupante.ativo) || (x.ocupante_visitante_id_local != null && x.ocupante_visitante.ativo == false)).ToList())
                                     {
                                         SalvarOcupante(dbContext, ocupanteInvalido, null, null, null, null, ControleVagaAcao.SAIDA);
                                     }
@@ -323,7 +322,7 @@ namespace Integrador.Controller
 
                         // Queried again from the database after the releases above were saved, so
                         // a space just freed can be chosen here.
-                        UnidadeOcupante unidadeOcupanteLivre = dbContext.UnidadeOcupante.FirstOrDefault(x => x.unidade.ativo && ((x.unidade.unidade_pai == unidadeId && x.unidade.unidade_locadora == null) || x.unidade.unidade_locadora == unidadeId) && x.unidade.tipo >= 5 && (x.ocupante_id_local == null || x.ocupante_visitante_id_local != null));
+                        UnidadeOcupante unidadeOcupanteLivre = dbContext.UnidadeOcupante.FirstOrDefault(x => x.unidade.ativo && ((x.unidade.unidade_pai == unidadeId && x.unidade.unidade_locadora == null) || x.unidade.unidade_locadora == unidadeId) && x.unidade.tipo >= 5 && (x.ocupante_id_local == null && x.ocupante_visitante_id_local == null));
 
                         if (unidadeOcupanteLivre != null)
                         {
@@ -516,10 +515,9 @@ namespace Integrador.Controller
                 }
                 else
                 {
-                    // The key uses the credential's own unit_id, not unidadeId, and .Value throws
-                    // when the credential has no unit. The pending record stores the chosen space,
-                    // or null on an exit with no space.
-                    AcessosPendentes[(dispositivo.unidade_id.Value, acao)] = new AcessoPendente(unidadeOcupante?.id_local, unidadeId, dispositivo.id_local, acao, DateTime.Now);
+                    // The key uses unidadeId, the same key the marking reader looks up. The
+                    // pending record stores the chosen space, or null on an exit with no space.
+                    AcessosPendentes[(unidadeId, acao)] = new AcessoPendente(unidadeOcupante?.id_local, unidadeId, dispositivo.id_local, acao, DateTime.Now);
 
                     mensagem += " - Aguardando confirmação";
 
