@@ -128,6 +128,7 @@ namespace Integrador.Controller.Virdi
                 if (nRet != 0)
                 {
                     LogManager.Add(null, LogTipo.Erro, "Failed to execute! " + nRet.ToString());
+                    m_SmartCard.RFPowerOff();
                     return;
                 }
 
@@ -141,8 +142,8 @@ namespace Integrador.Controller.Virdi
                     strSerial += strHex;
                 }
 
-                // RF is powered off only on the success path; the early returns after RFPowerOn
-                // leave it on.
+                // RF is powered off here after a successful read; a failed read powers it off
+                // before returning.
                 m_SmartCard.RFPowerOff();
             }
 
