@@ -273,7 +273,7 @@ namespace Integrador.Controller
             VirdiModulo virdiModulo = GetVirdiModuloByTerminalId(TerminalID);
             LogManager.Add(virdiModulo, LogTipo.INFO, $"Módulo desconectado {TerminalID}");
             ModuloController.AddLogModuloStatus(virdiModulo, ModuloStatus.OFFLINE);
-            listTaskKeepAlive.RemoveAll(x => x.IsCompleted);
+            listTaskKeepAlive?.RemoveAll(x => x.IsCompleted);
         }
 
         private void UCSCOMObj_EventGetTerminalOption(int TerminalID, int TerminalIP)
@@ -459,7 +459,11 @@ namespace Integrador.Controller
 
         public void GetUserCount(int moduloId, Integrador.Sincronismo.Models.ComandoModulo comandoModulo = null)
         {
-            listComandoModulo.Add(comandoModulo);
+            lock (listComandoModulo)
+            {
+                if (comandoModulo != null)
+                    listComandoModulo.Add(comandoModulo);
+            }
             VirdiModulo virdiModulo = GetVirdiModuloByModuloId(moduloId);
 
             if (virdiModulo == null)
@@ -695,7 +699,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                filaComandosDispositivosPendentes.Enqueue(new Tuple<int, string, int>(dispositivoIdLocal, operacao, virdiModulo.TerminalId));
+                lock (filaComandosDispositivosPendentes) { filaComandosDispositivosPendentes.Enqueue(new Tuple<int, string, int>(dispositivoIdLocal, operacao, virdiModulo.TerminalId)); }
 
                 serveruserData.SetDuressFinger(1, 1);
 
@@ -722,7 +726,7 @@ namespace Integrador.Controller
 
             this.waitManager = waitManager;
 
-            filaComandosDispositivosPendentes.Enqueue(new Tuple<int, string, int>(dispositivoIdLocal, "D", virdiModulo.TerminalId));
+            lock (filaComandosDispositivosPendentes) { filaComandosDispositivosPendentes.Enqueue(new Tuple<int, string, int>(dispositivoIdLocal, "D", virdiModulo.TerminalId)); }
             terminalUserData.DeleteUserFromTerminal(0, virdiModulo.TerminalId, UserID);
             IniciarTimerComandoDispositivo(true);
 
@@ -870,7 +874,7 @@ namespace Integrador.Controller
             if ((tipoDispositivo == TipoDispositivo.CARTAO || tipoDispositivo == TipoDispositivo.CHAVEIRO) && String.IsNullOrWhiteSpace(carNo) ||
                         (tipoDispositivo == TipoDispositivo.BIOMETRIA && fingerData == null))
             {
-                serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), 770);
+                serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), 770);
                 LogManager.Add(GetVirdiModuloByTerminalId(terminalId), LogTipo.WARNING, "Evento descartado, tipo de dispositivo nao havia dados complementares");
                 return;
             }
@@ -888,7 +892,7 @@ namespace Integrador.Controller
 
             if (dispositivoDB == null)
             {
-                serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), 769);
+                serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), 769);
                 LogManager.Add(GetVirdiModuloByTerminalId(terminalId), LogTipo.WARNING, "Evento descartado, dispositivo nao encontrado");
                 return;
             }
@@ -896,6 +900,13 @@ namespace Integrador.Controller
             using (MiveMex.DB.IntegradorDbContext _i = new MiveMex.DB.IntegradorDbContext())
             {
                 var receptorSaida = _i.ReceptorSaida.FirstOrDefault(x => x.ativo && x.numero == door && x.receptor.ativo && x.receptor.modulo.ativo && x.receptor.modulo_id == moduloVirdi.ModuloId);
+
+                if (receptorSaida == null)
+                {
+                    serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), 769);
+                    LogManager.Add(moduloVirdi, LogTipo.WARNING, "Evento descartado, saida nao encontrada");
+                    return;
+                }
 
                 if (AcessoController.AutorizarAcesso(dispositivoDB.id_local, receptorSaida.receptor_saida, moduloVirdi.Tipo, moduloVirdi, moduloVirdi.Ip, true))
                 {
@@ -906,11 +917,11 @@ namespace Integrador.Controller
                         visitanteId: dispositivoDB.visitante_id, visitanteIdLocal: dispositivoDB.visitante_id_local,
                         AutorizacaoId: dispositivoDB.autorizacao_acesso_id, AutorizacaoIdLocal: dispositivoDB.autorizacao_acesso_id_local);
 
-                    serverAuthentication.SendAuthResultToTerminal(terminalId, -1, 1, 1, 1, DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), 0);
+                    serverAuthentication.SendAuthResultToTerminal(terminalId, -1, 1, 1, 1, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), 0);
                 }
                 else
                 {
-                    serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), 769);
+                    serverAuthentication.SendAuthResultToTerminal(terminalId, 0, 0, 0, 0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), 769);
                 }
 
                 IntegradorHub.AtualizarEventos();
@@ -1014,14 +1025,23 @@ namespace Integrador.Controller
             string mensagem = $"99-{UserCount}";
 
             // ENVIAR DADOS
-            if (listComandoModulo.Any(x => x.ica_modulo == virdiModulo.ModuloId))
+            bool possuiComando;
+            lock (listComandoModulo)
+            {
+                possuiComando = listComandoModulo.Any(x => x.ica_modulo == virdiModulo.ModuloId);
+            }
+            if (possuiComando)
             {
                 Task.Factory.StartNew(() =>
                 {
                     try
                     {
-                        var comandoModulo = listComandoModulo.FirstOrDefault(x => x.ica_modulo == virdiModulo.ModuloId);
-                        listComandoModulo.Remove(comandoModulo);
+                        Integrador.Sincronismo.Models.ComandoModulo comandoModulo;
+                        lock (listComandoModulo)
+                        {
+                            comandoModulo = listComandoModulo.FirstOrDefault(x => x.ica_modulo == virdiModulo.ModuloId);
+                            listComandoModulo.Remove(comandoModulo);
+                        }
 
                         new WSAcessoV3();
 
@@ -1078,14 +1098,16 @@ namespace Integrador.Controller
 
         private void ucsAPI_EventFingerImageData(int TerminalID)
         {
-            FileStream fstream = new FileStream(@"C:\foto.jpg", FileMode.Create);
-            int nLength = accessLogData.FingerImageLength;
-            var bytes = new byte[nLength];
+            using (FileStream fstream = new FileStream(@"C:\foto.jpg", FileMode.Create))
+            {
+                int nLength = accessLogData.FingerImageLength;
+                var bytes = new byte[nLength];
 
-            byte[] fullArr = ObjectToByteArray(accessLogData.FingerImageData);
+                byte[] fullArr = ObjectToByteArray(accessLogData.FingerImageData);
 
-            fstream.Write(fullArr, 27, nLength);
-            fstream.Close();
+                fstream.Write(fullArr, 27, nLength);
+                fstream.Close();
+            }
         }
 
         private byte[] ObjectToByteArray(Object obj)
@@ -1179,7 +1201,11 @@ namespace Integrador.Controller
             {
                 using (DispositivoModuloRepository dispositivoModuloRepository = new DispositivoModuloRepository(integradorDbContext))
                 {
-                    var comandoFila = filaComandosDispositivosPendentes.Count > 0 ? filaComandosDispositivosPendentes.Dequeue() : null;
+                    Tuple<int, string, int> comandoFila;
+                    lock (filaComandosDispositivosPendentes)
+                    {
+                        comandoFila = filaComandosDispositivosPendentes.Count > 0 ? filaComandosDispositivosPendentes.Dequeue() : null;
+                    }
                     IniciarTimerComandoDispositivo(false);
 
                     if (comandoFila != null)
