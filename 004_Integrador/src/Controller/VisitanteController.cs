@@ -215,7 +215,7 @@ namespace Integrador.Controller
                         if (documento.Length > 0 && documento.Distinct().Count() > 1)
                         {
                             var documentoAlphanumeric = Util.GetAlphanumeric(documento);
-                            visitante = dbContext.Visitante.Where(x => (x.documento_tipo == documentoTipo && x.documento == documentoAlphanumeric) && ((documentoTipo != "rg") || (documentoTipo == "rg" && ((documentoEstado != null && x.documento_uf_id == documentoEstado) || (documentoPais != null && x.pais.nome == documentoPais))))).WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).OrderByDescending(x => x.ativo == true).ThenByDescending(x => x.dt_insert).FirstOrDefault(); //buscar todos os visitantes com o documento e ordernar por ativo true
+                            visitante = dbContext.Visitante.Where(x => (x.documento_tipo == documentoTipo && x.documento == documentoAlphanumeric) && ((documentoTipo != "rg") || (documentoTipo == "rg" && ((documentoEstado != null && x.documento_uf_id == documentoEstado) || (documentoPais != null && x.pais_id == documentoPais))))).WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).OrderByDescending(x => x.ativo == true).ThenByDescending(x => x.dt_insert).FirstOrDefault(); //buscar todos os visitantes com o documento e ordernar por ativo true
                         }
 
                         if (visitante == null)
@@ -826,7 +826,7 @@ namespace Integrador.Controller
 
                     if (GlobalVariables.ID_CONDOMINIO != 303)
                     {
-                        EventoController.RegistrarEventoAcesso(EventoTipoGeral.VISITANTE_ENTRADA, GlobalVariables.PessoaLogada.id_local, ocorrencia?.id_local, visitante.id_local);
+                        EventoController.RegistrarEventoAcesso(EventoTipoGeral.VISITANTE_ENTRADA, GlobalVariables.PessoaLogada?.id_local ?? pessoaCadastro ?? GlobalVariables.PESSOA_REGISTRO_AUTOMATICO, ocorrencia?.id_local, visitante.id_local);
                     }
 
                     BaixarCredencialAutVisitante(visitante.id_local);
@@ -916,7 +916,7 @@ namespace Integrador.Controller
                         x.sincronizado = false;
                         x.dt_update = DateTime.Now;
                     }
-                    if (x.dt_fim != periodo.DtFimMaisLonga || (x.dt_inicio != null && x.dt_inicio > periodo.DtInicioMaisAntiga))
+                    if (periodo != null && (x.dt_fim != periodo.DtFimMaisLonga || (x.dt_inicio != null && x.dt_inicio > periodo.DtInicioMaisAntiga)))
                     {
                         x.dt_fim = periodo.DtFimMaisLonga;
                         x.dt_inicio = periodo.DtInicioMaisAntiga.AddHours(-1);
