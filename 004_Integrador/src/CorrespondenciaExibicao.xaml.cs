@@ -274,11 +274,11 @@ namespace Integrador
             totalWidth = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
             totalWidth = totalWidth - 5;
 
-            // ActualWidth may still hold the previous widths until the next layout pass, so column
-            // 0 can lag one resize behind.
+            // Uses Width, which already holds the values set above, rather than ActualWidth,
+            // which may still hold the previous layout's values.
             for (int i = 1; i < view.Columns.Count; ++i)
             {
-                totalWidth -= view.Columns[i].ActualWidth;
+                totalWidth -= view.Columns[i].Width;
             }
 
             // If the other columns already fill the space, column 0 keeps its previous width.
@@ -384,7 +384,7 @@ namespace Integrador
 
         private void tbCodigo_KeyUp(object sender, KeyEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
 
         private void btNovaCorrespondencia_Click(object sender, RoutedEventArgs e)
@@ -430,33 +430,33 @@ namespace Integrador
 
         private void CbUnidade_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
 
         private void cbCorrespondenciaAtivas_Click(object sender, RoutedEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
 
         private void cbCorrespondenciaInativas_Click(object sender, RoutedEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
 
         #region "Botões De Radio"
         private void RadioComCorrespondencia_click(object sender, RoutedEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
 
         private void RadioBtTodos_click(object sender, RoutedEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
 
         private void RadioSemCorrespondencia_click(object sender, RoutedEventArgs e)
         {
-            CarregarCorrespondencia();
+            CarregarCorrespondencia(true);
         }
         #endregion
 
