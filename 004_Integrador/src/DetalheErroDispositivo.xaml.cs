@@ -581,6 +581,16 @@ namespace Integrador
 
                 }).ContinueWith(_ =>
                 {
+                    if (_.IsFaulted)
+                    {
+                        consultaAtiva = false;
+                        Dispatcher.Invoke(() =>
+                        {
+                            btClose.Visibility = Visibility.Visible;
+                            gifAguarde.Visibility = Visibility.Collapsed;
+                        });
+                        return;
+                    }
                     acionaMensagem?.Invoke(TrataMensagem());
 
                     Dispatcher.Invoke(async () =>
@@ -765,7 +775,7 @@ namespace Integrador
                     dispositivo.CorStatus = COR_ERRO;
                 }
                 else if (dispositivo.ErroId == 1 && dispositivo.ModuloTipo == (int)ModuloTipoResolverEnum.Face_Hikvision_
-                    && dispositivo.ErroMensagem.ToLower().Contains("too many face templates for insertion".ToLower()))
+                    && dispositivo.ErroMensagem?.ToLower().Contains("too many face templates for insertion".ToLower()) == true)
                 {
                     dispositivo.ErroMensagem = "O Limite de cadastro do \requipamento foi atingido!";
                     dispositivo.CorStatus = COR_ERRO;
@@ -776,7 +786,7 @@ namespace Integrador
                     {
                         dispositivo.ErroMensagem = $"Pré-cadastrado";
                     }
-                    else if (!string.IsNullOrEmpty(dispositivo.TipoDispositivoLabel.ToString()))
+                    else if (!string.IsNullOrEmpty(dispositivo.TipoDispositivoLabel))
                     {
                         dispositivo.ErroMensagem = $"Sucesso ao {dispositivo.OperacaoLabel} {dispositivo.TipoDispositivoLabel.ToString()}";
                     }
@@ -985,14 +995,16 @@ namespace Integrador
             {
                 var dispositivoModuloRepository = new DispositivoModuloRepository(dbContext);
                 // Requeues the last operation for this module as a non-extra write, then restarts
-                // polling and keeps the window open so the new result can be watched.
+                // polling if it has stopped and keeps the window open so the new result can be watched.
                 dispositivoModuloRepository.InsertOrUpdate(this.dispositivo.id_local, dispositivo.ModuloId, dispositivo.UltimaOperacao, null, extra: false);
+                bool consultaEmAndamento = consultaAtiva;
                 consultaAtiva = true;
                 visivelSempre = true;
-                _ = Task.Factory.StartNew(() =>
-                {
-                    CarregarDispositivoModulo();
-                });
+                if (!consultaEmAndamento)
+                    _ = Task.Factory.StartNew(() =>
+                    {
+                        CarregarDispositivoModulo();
+                    });
 
                 // With direct equipment connection the device is written locally. Otherwise the
                 // write is delegated through the SignalR hub client with a freshly loaded entity.
