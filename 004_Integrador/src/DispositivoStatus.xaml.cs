@@ -201,19 +201,26 @@ namespace Integrador
         {
             // With equipment connection enabled, the integrator writes to the device directly;
             // otherwise the device record is sent through the hub.
-            if (GlobalVariables.Conectar_equipamentos == true)
+            try
             {
-                await Task.Factory.StartNew(() => { Integrador.Controller.DispositivoController.EscreverDispositivos(dispositivoIdLocal, false); });
-            }
-            else
-            {
-                await Task.Factory.StartNew(() =>
+                if (GlobalVariables.Conectar_equipamentos == true)
                 {
-                    using (var context = new IntegradorDbContext())
+                    await Task.Factory.StartNew(() => { Integrador.Controller.DispositivoController.EscreverDispositivos(dispositivoIdLocal, false); });
+                }
+                else
+                {
+                    await Task.Factory.StartNew(() =>
                     {
-                        Integrador.Connectivity.SignalR.Client.HubClientController.CadastrarDispositivo(context.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal));
-                    }
-                });
+                        using (var context = new IntegradorDbContext())
+                        {
+                            Integrador.Connectivity.SignalR.Client.HubClientController.CadastrarDispositivo(context.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal));
+                        }
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
             }
             // This runs after the resend, so the list and the error view in the monitor show its
             // result.
