@@ -30,6 +30,7 @@ namespace Integrador
         private int totalRegistros = 0;
         private const int PAGINA_TAMANHO = 30;
         private bool digitado = false;
+        private int versaoCarga = 0;
 
         private class EventoRow
         {
@@ -130,9 +131,12 @@ namespace Integrador
                 this.paginaAtual = 0;
             }
 
+            int pagina = this.paginaAtual;
+            int versao = ++versaoCarga;
+
             // Only the values captured above are read inside this task, because WPF controls may
-            // only be touched on the UI thread. paginaAtual is a field and is read when the task
-            // runs, not when it is queued.
+            // only be touched on the UI thread. The page index is captured as well, so each load
+            // keeps the page it was queued for.
             Task.Factory.StartNew(() =>
             {
 
@@ -142,7 +146,7 @@ namespace Integrador
                     // and takes 30.
                     var result = new EventoRepository(dbContext).GetEventos(
 
-                            this.paginaAtual * PAGINA_TAMANHO, PAGINA_TAMANHO, nomeDocumento, numeroCartao,
+                            pagina * PAGINA_TAMANHO, PAGINA_TAMANHO, nomeDocumento, numeroCartao,
                             comboBlocoValue != null ? int.Parse(comboBlocoValue.ToString()) : (int?)null,
                             comboUnidadeValue != null ? int.Parse(comboUnidadeValue.ToString()) : (int?)null,
                             comboReceptorValue != null ? int.Parse(comboReceptorValue.ToString()) : (int?)null,
@@ -157,17 +161,20 @@ namespace Integrador
                             null // MaxRecords
                         );
 
-                    listaEventos = result.listaEventos;
-
-                    totalRegistros = result.totalRegistros;
-
                     // The list and the page label are controls, so they are updated through the
                     // Dispatcher. For example, page 2 holding 30 rows shows "60 - 90 de N".
                     Dispatcher.Invoke(() =>
                     {
+                        if (versao != versaoCarga)
+                            return;
+
+                        listaEventos = result.listaEventos;
+
+                        totalRegistros = result.totalRegistros;
+
                         lvEventos.ItemsSource = listaEventos;
 
-                        tbPagina.Text = (this.paginaAtual * PAGINA_TAMANHO).ToString() + " - " + (this.paginaAtual * PAGINA_TAMANHO + listaEventos.Count).ToString() + " de " + result.totalRegistros.ToString();
+                        tbPagina.Text = (pagina * PAGINA_TAMANHO).ToString() + " - " + (pagina * PAGINA_TAMANHO + listaEventos.Count).ToString() + " de " + result.totalRegistros.ToString();
 
                     });
                 }
@@ -187,7 +194,7 @@ namespace Integrador
                 });
 
 
-            });
+            }).ContinueWith(t => Dispatcher.Invoke(() => MessageBox.Show(t.Exception.GetBaseException().Message)), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void CarregarComboTipoDispositivos()
@@ -498,7 +505,8 @@ namespace Integrador
                     else if (DateTime.TryParse(valor, out DateTime dataCompleta))
                     {
                         // Formato: dd/mm/yyyy
-                        dtpFim.SelectedDate = dataCompleta;
+                        if (dataCompleta != dtpFim.SelectedDate?.Date)
+                            dtpFim.SelectedDate = dataCompleta;
                     }
                     else
                     {
