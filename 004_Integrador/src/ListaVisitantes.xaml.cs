@@ -233,6 +233,15 @@ namespace Integrador
                                 }
                             }
                         }
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            MessageBoxPersonalizada.Show(
+                                Application.Current?.MainWindow,
+                                "Não foi possível exportar o relatório.",
+                                "Exportação",
+                                "info"
+                            );
+                        });
                         return;
                     }
                 }
@@ -244,6 +253,7 @@ namespace Integrador
         public void SetFiltroECarregaBusca(bool? iniciaComVisitantasAtivas = false, bool? iniciaComVisitantasExpiradas = false)
         {
             LimparCamposVisita();
+            IsLoading = true;
 
             Carregar();
             DefinirFoco();
@@ -259,6 +269,7 @@ namespace Integrador
                 cbVisitaExpirada.IsChecked = true;
             }
 
+            IsLoading = false;
             CarregarControleAcesso(true);
         }
 
@@ -393,6 +404,7 @@ namespace Integrador
 
             tbNomeDocumento.Text = "";
             tbNumCartao.Text = "";
+            tbNumAtalho.Text = "";
 
             cbTipoVisitante.SelectedIndex = -1;
 
@@ -502,8 +514,9 @@ namespace Integrador
 
             var dentroDoCondominio = cbDentroCond.IsChecked ?? false;
 
-            // Each load takes a new token, so results from an older load that finish late are
-            // discarded by the cancellation checks below.
+            // Each load cancels the latest search or export and takes a new token, so results
+            // from an older load that finish late are discarded by the cancellation checks below.
+            CancelQuery();
             var token = NovoTokenDeBusca();
 
             Task.Factory.StartNew(() =>
@@ -939,11 +952,10 @@ namespace Integrador
         private void dtpEntrada_LostFocus(object sender, RoutedEventArgs e)
         {
             DatePicker datePicker = sender as DatePicker;
-            // Text typed as dd/MM/yyyy is rewritten as MM/dd/yyyy.
+            // Text typed as dd/MM/yyyy is applied as the selected date.
             if (datePicker != null && DateTime.TryParseExact(datePicker.Text, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime parsedDate))
             {
-                string convertedDate = parsedDate.ToString("MM/dd/yyyy");
-                datePicker.Text = convertedDate;
+                datePicker.SelectedDate = parsedDate;
             }
         }
         private void PART_TextBox_LostFocus_saida(object sender, RoutedEventArgs e)
@@ -958,7 +970,7 @@ namespace Integrador
 
                 // Uses the same shorthand as the entry box: "15" means day 15 of the current
                 // month, and "15/3" means 15 March of this year. Unparseable text clears the date.
-                if (dateParts.Length == 1 && int.TryParse(dateParts[0], out int day))
+                if (dateParts.Length == 1 && int.TryParse(dateParts[0], out int day) && day >= 1 && day <= DateTime.DaysInMonth(currentDate.Year, currentDate.Month))
                 {
                     dtpSaida.SelectedDate = new DateTime(currentDate.Year, currentDate.Month, day);
                 }
@@ -968,9 +980,7 @@ namespace Integrador
                 }
                 else if (DateTime.TryParse(inputDate, out DateTime parsedDate))
                 {
-                    string convertedDate = parsedDate.ToString("MM/dd/yyyy");
-
-                    dtpSaida.SelectedDate = DateTime.Parse(convertedDate);
+                    dtpSaida.SelectedDate = parsedDate;
                 }
                 else
                 {
@@ -1010,11 +1020,7 @@ namespace Integrador
                         }
                         else if (DateTime.TryParse(inputDate, out DateTime parsedDate))
                         {
-                            // The parsed date is formatted as MM/dd/yyyy and then parsed back, so
-                            // the result depends on the current culture.
-                            string convertedDate = parsedDate.ToString("MM/dd/yyyy");
-
-                            dtpEntrada.SelectedDate = DateTime.Parse(convertedDate);
+                            dtpEntrada.SelectedDate = parsedDate;
                         }
                         else
                         {
