@@ -223,16 +223,18 @@ namespace Integrador
                 using (IntegradorDbContext db = new IntegradorDbContext())
                 {
                     var dadosModulo = db.Modulo
-                        .Join(db.ModuloTipo,
+                        .GroupJoin(db.ModuloTipo,
                             mod => mod.modulo_tipo_id,
                             modTipo => modTipo.modulo_tipo,
-                            (mod, modTipo) => new { mod, modTipo })
+                            (mod, modTipos) => new { mod, modTipos })
+                        .SelectMany(x => x.modTipos.DefaultIfEmpty(), (x, modTipo) => new { x.mod, modTipo })
                         .Where(x => x.mod.modulo == ModuloIdLocal)
                         .Select(x => new { x.mod, x.modTipo })
                         .FirstOrDefault();
 
-                    // This assumes the join finds a ModuloTipo row. A module whose modulo_tipo_id
-                    // has no match leaves dadosModulo null.
+                    // The join is a left join, so a module whose modulo_tipo_id has no match
+                    // leaves modTipo null.
+                    if (dadosModulo == null) return;
                     this.tbNome.Text = dadosModulo.mod.nome;
                     this.tbIp.Text = dadosModulo.mod.ip;
                     this.tbPorta.Text = dadosModulo.mod.porta.ToString();
@@ -248,14 +250,14 @@ namespace Integrador
                     this.tbSenha.Text = dadosModulo.mod.senha;
                     this.senhaModulo = dadosModulo.mod.senha;
 
-                    if (dadosModulo.mod.modulo_tipo_id != null)
+                    if (dadosModulo.modTipo != null)
                     {
-                        if (dadosModulo.mod.modulo_tipo.fabricante != null)
+                        if (dadosModulo.modTipo.fabricante != null)
                         {
                             // Setting the manufacturer first fires cbFabricante_SelectionChanged,
                             // which fills cbTipo. Only after that can the type and then the model
                             // be selected by value.
-                            cbFabricante.SelectedValue = dadosModulo.mod.modulo_tipo.fabricante;
+                            cbFabricante.SelectedValue = dadosModulo.modTipo.fabricante;
                         }
                     }
 
@@ -303,12 +305,21 @@ namespace Integrador
                 return;
             }
 
-            // This accepts dotted IPv4 with each octet from 0 to 255. The separator is an
-            // unescaped dot, so it matches any character.
-            System.Text.RegularExpressions.Regex regexIp = new System.Text.RegularExpressions.Regex(@"^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5]).){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
+            // This accepts dotted IPv4 with each octet from 0 to 255. The separator is a
+            // literal dot.
+            System.Text.RegularExpressions.Regex regexIp = new System.Text.RegularExpressions.Regex(@"^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
             if (!regexIp.IsMatch(this.tbIp.Text))
             {
                 MessageBoxPersonalizada.Show(this, "Digite um IP válido", "Não foi possível salvar", "error");
+                return;
+            }
+
+            int portaValor = 0, indiceValor = 0, portaServidorValor = 0;
+            if ((tbPorta.Text != "" && !int.TryParse(tbPorta.Text, out portaValor))
+                || !int.TryParse(this.tbIndice.Text, out indiceValor)
+                || (this.tbPortaServidor.Text != "" && !int.TryParse(this.tbPortaServidor.Text, out portaServidorValor)))
+            {
+                MessageBoxPersonalizada.Show(this, "Digite valores numéricos válidos", "Não foi possível salvar", "error");
                 return;
             }
 
@@ -335,9 +346,9 @@ namespace Integrador
 
                 if (tbPorta.Text != "")
                 {
-                    // An empty port keeps the previous value. A non-numeric port throws, because
-                    // it is not in the validated list.
-                    modulo.porta = int.Parse(tbPorta.Text);
+                    // An empty port keeps the previous value. The numeric value was checked
+                    // above.
+                    modulo.porta = portaValor;
                 }
 
                 modulo.url_rtsp = tbUrl.Text;
@@ -356,13 +367,13 @@ namespace Integrador
                 modulo.cartao_virtual = false;
                 modulo.id_biometria = 0;
                 modulo.modo_catraca = "";
-                // tbIndice is in the required list, so it is non-empty here. int.Parse still
-                // throws on non-numeric text.
-                modulo.indice = int.Parse(this.tbIndice.Text);
+                // tbIndice is in the required list, so it is non-empty here, and its numeric
+                // value was checked above.
+                modulo.indice = indiceValor;
                 modulo.servidor_ip = this.tbIpServidor.Text;
                 if (this.tbPortaServidor.Text != "")
                 {
-                    modulo.servidor_porta = int.Parse(this.tbPortaServidor.Text);
+                    modulo.servidor_porta = portaServidorValor;
                 }
                 modulo.login = this.tbUsuario.Text;
                 // The password comes from senhaModulo and not from the boxes, so it holds whatever
@@ -374,7 +385,7 @@ namespace Integrador
                 // will be pushed again.
                 modulo.sincronizado = false;
                 modulo.sincronizado_edicao = false;
-                modulo.pessoa_criacao = GlobalVariables.PessoaLogada.pessoa;
+                if (novoModulo) modulo.pessoa_criacao = GlobalVariables.PessoaLogada.pessoa;
 
 
                 if (novoModulo)
