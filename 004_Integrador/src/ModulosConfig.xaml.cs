@@ -134,9 +134,9 @@ namespace Integrador
             restanteWorkingWidth -= 45;
             for (int i = 1; i < gridView.Columns.Count; i++) // inicia do 1 pois a coluna 0 é a que esta com proporção
             {
-                // Uses ActualWidth, which may still hold the previous layout's values right after
-                // Width was set above.
-                restanteWorkingWidth -= gridView.Columns[i].ActualWidth;
+                // Uses Width, which already holds the values set above, rather than ActualWidth,
+                // which may still hold the previous layout's values.
+                restanteWorkingWidth -= gridView.Columns[i].Width;
             }
 
             if (restanteWorkingWidth < 0)
