@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.Entity;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -34,6 +35,7 @@ namespace Integrador
         private List<EventoRepository.EventoConsulta> listaEventos = new List<EventoRepository.EventoConsulta>();
         public EventoRepository.EventoConsulta eventoPrincipal = new EventoRepository.EventoConsulta();
         public int? unidadeEventoPrincial;
+        private int versaoCarregamento;
 
 
         private readonly BackgroundWorker bgwEventos = new BackgroundWorker();
@@ -567,6 +569,7 @@ namespace Integrador
             }
 
 
+            int versao = Interlocked.Increment(ref versaoCarregamento);
             Task.Factory.StartNew(() =>
             {
                 using (var dbContext = new IntegradorDbContext())
@@ -593,14 +596,14 @@ namespace Integrador
                     foreach (var fotoAntiga in listaEventos ?? new List<EventoRepository.EventoConsulta>())
                         cacheImagem[fotoAntiga.IdLocal] = fotoAntiga;
 
-                    listaEventos = resultado.listaEventos;
-                    if (listaEventos.Count > 0)
+                    var eventos = resultado.listaEventos;
+                    if (eventos.Count > 0)
                     {
                         // The first event returned is treated as the latest and becomes the main
                         // card.
-                        var ultimoEvento = listaEventos.FirstOrDefault();
+                        var ultimoEvento = eventos.FirstOrDefault();
 
-                        foreach (var eventoAtual in listaEventos)
+                        foreach (var eventoAtual in eventos)
                         {
                             EventoRepository.EventoConsulta eventoComFoto;
                             // Tenta recuperar a foto do evento antigo
@@ -621,9 +624,28 @@ namespace Integrador
                         var correspondenciaAtiva = ConsultarCorrespondenciaAtiva(ultimoEvento.UnidadeID);
                         this.Dispatcher.Invoke(() =>
                         {
+                            if (versao != versaoCarregamento)
+                                return;
+                            listaEventos = eventos;
                             lvEvento.ItemsSource = listaEventos;
                             ExibirResidentes(ultimoEvento, residentes);
                             CarregarEventoPrincipal(ultimoEvento, correspondenciaAtiva);
+                        });
+                    }
+                    else
+                    {
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            if (versao != versaoCarregamento)
+                                return;
+                            listaEventos = eventos;
+                            lvEvento.ItemsSource = listaEventos;
+                            var eventoVazio = new EventoRepository.EventoConsulta();
+                            ExibirResidentes(eventoVazio, new List<Residente>());
+                            CarregarEventoPrincipal(eventoVazio, false);
+                            unidadeEventoPrincial = null;
+                            btCorrespondencia.Visibility = Visibility.Collapsed;
+                            btAbrirCadastro.Visibility = Visibility.Collapsed;
                         });
                     }
                 }
@@ -1085,10 +1107,21 @@ namespace Integrador
                 // resident form. Otherwise a visitor or authorisation opens the visitor form.
                 if (dispositivo.morador_id_local != null && dispositivo.morador?.pessoa_id_local != null)
                 {
-                    window = (dispositivo.morador?.veiculo_id_local != null) ? new NovoVeiculo((int)dispositivo.morador_id_local) : new NovoMorador(dispositivo.morador_id_local);
+                    bool abreVeiculo = dispositivo.morador?.veiculo_id_local != null;
+                    if (!Util.VerificarPermissao(GlobalVariables.PessoaLogada.nivel, abreVeiculo ? "VDS.COND.AUTOMOVEL" : "VDS.COND.MORADOR", abreVeiculo ? "CON" : "DET"))
+                    {
+                        MessageBoxPersonalizada.Show(Window.GetWindow(this), "Seu perfil de acesso não possui autorização para abrir este cadastro. Caso essa funcionalidade seja necessária, solicite a liberação ao administrador do sistema.", "Acesso negado", "warning", "OK", null);
+                        return;
+                    }
+                    window = abreVeiculo ? new NovoVeiculo((int)dispositivo.morador_id_local) : new NovoMorador(dispositivo.morador_id_local);
                 }
                 else if (dispositivo.visitante_id_local != null || dispositivo.autorizacao_acesso_id_local != null)
                 {
+                    if (!Util.VerificarPermissao(GlobalVariables.PessoaLogada.nivel, "VDS.COND.VISITANTE", "CON"))
+                    {
+                        MessageBoxPersonalizada.Show(Window.GetWindow(this), "Seu perfil de acesso não possui autorização para abrir este cadastro. Caso essa funcionalidade seja necessária, solicite a liberação ao administrador do sistema.", "Acesso negado", "warning", "OK", null);
+                        return;
+                    }
                     window = new NovoVisitante(dispositivo.visitante_id_local, dispositivo.autorizacao_acesso_id_local);
                 }
 
@@ -1227,7 +1260,7 @@ namespace Integrador
             }
 
 
-            // Pessoa is checked first. When it is set, the vehicle permission is not checked.
+            // Pessoa is checked first, then Veiculo; each needs its own permission.
             if (eventoConsulta.Pessoa != null)
             {
                 if (!Util.VerificarPermissao(GlobalVariables.PessoaLogada?.nivel, "VDS.COND.MORADOR", "DET"))
@@ -1236,7 +1269,7 @@ namespace Integrador
                     return;
                 }
             }
-            else if (eventoConsulta.Veiculo != null)
+            if (eventoConsulta.Veiculo != null)
             {
                 if (!Util.VerificarPermissao(GlobalVariables.PessoaLogada.nivel, "VDS.COND.AUTOMOVEL", "CON"))
                 {
