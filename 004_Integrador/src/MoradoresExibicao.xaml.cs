@@ -126,6 +126,8 @@ namespace Integrador
                 return;
             }
 
+            paginaAtual = 0;
+
             var condominioFiltroId = condominioSelecionado;
 
             var ativoMorador = cbAtivo.IsChecked.GetValueOrDefault();
@@ -206,7 +208,7 @@ namespace Integrador
                                                                                                 disp.cartao_numero.Contains(numeroCartao) ||
                                                                                                 disp.cartao_numero.Contains(cartaoNumero.ToLower()) ||
                                                                                                 disp.serial.ToLower().Contains(cartaoNumero.ToLower()) ||
-                                                                                                disp.serial.ToLower().Contains(serial.ToLower())) &&
+                                                                                                (serial != "" && disp.serial.ToLower().Contains(serial.ToLower()))) &&
                                                                                                 disp.morador_id_local == mor.mor.id_local));
                     }
 
@@ -287,8 +289,8 @@ namespace Integrador
 
                         // Rows are filtered by the operator's CON permissions. With both
                         // permissions every row is kept. With only the resident permission,
-                        // vehicle rows are removed. In every other case, including when neither
-                        // permission is held, only vehicle rows are kept.
+                        // vehicle rows are removed. With only the vehicle permission, only vehicle
+                        // rows are kept, and with neither permission no rows are kept.
                         bool morador = Utility.Util.VerificarPermissao(GlobalVariables.PessoaLogada?.nivel, "VDS.COND.MORADOR", "CON");
                         bool veiculo = Utility.Util.VerificarPermissao(GlobalVariables.PessoaLogada?.nivel, "VDS.COND.AUTOMOVEL", "CON");
 
@@ -304,14 +306,13 @@ namespace Integrador
                         }
                         else
                         {
-                            listaMoradores = listaMoradores.Where(x => x.Veiculo).OrderBy(x => x.Nome).ToList();
+                            listaMoradores = listaMoradores.Where(x => x.Veiculo && veiculo).OrderBy(x => x.Nome).ToList();
 
                             Dispatcher.Invoke(() => lvMoradores.ItemsSource = listaMoradores);
                         }
 
                         // This replaces the full list just assigned to ItemsSource with the slice
-                        // for paginaAtual. The page is not reset here, so a reload can show a
-                        // later page of the new list.
+                        // for paginaAtual, which was reset to 0 when this load started.
                         PaginacaoCarregarRegistrosPaginaAtual();
                 }
 
@@ -494,6 +495,13 @@ namespace Integrador
             var item = sender as Button;
             var cell = item.DataContext as MoradorRow;
             var morId = cell.IdMorador;
+
+            if (cell.Veiculo == false && Utility.Util.VerificarPermissao(GlobalVariables.PessoaLogada?.nivel, "VDS.COND.MORADOR", "DET") == false)
+            {
+                MessageBoxPersonalizada.Show(Window.GetWindow(this), "Seu perfil de acesso não possui autorização para abrir este cadastro. Caso essa funcionalidade seja necessária, solicite a liberação ao administrador do sistema.",
+                "Acesso negado", "warning", "OK");
+                return;
+            }
 
             Morador morador;
             using (var db = new IntegradorDbContext())
