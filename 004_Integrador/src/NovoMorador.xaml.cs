@@ -392,6 +392,10 @@ namespace Integrador
                     }
                     pessoa.dt_nascimento = dataNascimento;
                 }
+                else if (String.IsNullOrWhiteSpace(Util.GetOnlyNumbers(mtbDataNascimento.Text)))
+                {
+                    pessoa.dt_nascimento = null;
+                }
 
 
                 if (!string.IsNullOrWhiteSpace(caminhoNovaFoto))
@@ -411,6 +415,7 @@ namespace Integrador
                     pessoa.pessoa_cadastro = GlobalVariables.PessoaLogada?.pessoa;
                     pessoa.condominio_id = idCondominio;
                     db.Pessoa.Add(pessoa);
+                    db.SaveChanges();
                     morador.pessoa_id_local = pessoa.id_local;
                 }
                 else
