@@ -238,6 +238,7 @@ namespace Integrador
                 case 32: rbMoto.IsChecked = true; break;
                 case 33: rbBicicleta.IsChecked = true;
                     tbPlaca.Text = "Número de série";
+                    maskTbPlaca.Mask = "";
                     break;
             }
         }
