@@ -462,9 +462,10 @@ namespace Integrador
 
         private void CbDestino_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // int.Parse throws if the selection is cleared. The destination is looked up in the
+            // A cleared selection leaves no destination. The destination is looked up in the
             // current search results.
-            destinoSelecionado = listaBuscaDestino.FirstOrDefault(x => x.Id == int.Parse(cbDestino.SelectedValue.ToString()));
+            destinoSelecionado = cbDestino.SelectedValue == null ? null : listaBuscaDestino.FirstOrDefault(x => x.Id == int.Parse(cbDestino.SelectedValue.ToString()));
+            if (destinoSelecionado == null) return;
             if (destinoSelecionado.Tipo == VisitanteHelper.BuscaTipo.CONDOMINIO || destinoSelecionado.Tipo == VisitanteHelper.BuscaTipo.AREA)
                 btContatos.Visibility = Visibility.Hidden;
             else
