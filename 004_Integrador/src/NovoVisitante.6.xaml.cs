@@ -420,8 +420,9 @@ namespace Integrador
         }
         private void TbTelefone_GotFocus(object sender, RoutedEventArgs e)
         {
-            // Focusing the phone field always clears it. Any stored number must be retyped.
-            tbTelefone.Text = "";
+            // Focusing the phone field clears it only when it holds no digits, so a stored number is kept.
+            if (string.IsNullOrWhiteSpace(Util.GetOnlyNumbers(tbTelefone.Text)))
+                tbTelefone.Text = "";
         }
 
         private void TbDocumento_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -560,6 +561,8 @@ namespace Integrador
 
             foreach (var zt in zonasTempo)
             {
+                dias.Clear();
+
                 if (zt.domingo == true)
                     dias.AddRange(new List<int>() { (int)DayOfWeek.Sunday });
 
@@ -581,8 +584,8 @@ namespace Integrador
                 if (zt.sabado == true)
                     dias.AddRange(new List<int>() { (int)DayOfWeek.Saturday });
 
-                // A zone counts only when today's weekday is in the accumulated day list; days are
-                // gathered from this zone and from every zone before it.
+                // A zone counts only when today's weekday is in the day list; days are
+                // gathered from this zone only.
                 if (dias.Contains((int)DateTime.Now.DayOfWeek))
                 {
                     // fim deve ser maior que o anterior, caso a condição seja verdadeira, remove todos os elementos da lista
