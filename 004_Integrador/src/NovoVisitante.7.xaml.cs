@@ -42,7 +42,13 @@ namespace Integrador
         private void tbNome_KeyDown(object sender, KeyEventArgs e)
         {
             // Typed text passes through PreviewTextInput, but Ctrl+V does not, so a pasted value
-            // is checked here and blocked as a whole if any character is not a letter.
+            // is checked here and blocked as a whole if any character is not a letter, unless the
+            // document type is "pr".
+            if (cbTipoDocumento.SelectedValue?.ToString() == "pr")
+            {
+                return;
+            }
+
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
                 if (e.Key == Key.V)
@@ -247,8 +253,9 @@ namespace Integrador
         private void tbPlaca_LostFocus(object sender, RoutedEventArgs e)
         {
             // Device type 9 uses the plate as its serial, so leaving the plate field copies it
-            // into the credential; this throws if no device type is selected.
-            if (int.Parse(credencialControl.cbTipoDispositivo.SelectedValue.ToString()) == 9)
+            // into the credential; nothing is copied if no device type is selected.
+            if (credencialControl.cbTipoDispositivo.SelectedValue != null &&
+                int.Parse(credencialControl.cbTipoDispositivo.SelectedValue.ToString()) == 9)
             {
                 credencialControl.tbSerial.Text = tbPlaca.Text;
             }
