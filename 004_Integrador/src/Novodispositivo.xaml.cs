@@ -127,7 +127,7 @@ namespace Integrador
             if (GlobalVariables.DispositivoTipo != null)
                 cbTipoDispositivo.SelectedValue = GlobalVariables.DispositivoTipo;
 
-            CarregarTipoDispositivo((int?)cbTipoDispositivo.SelectedValue);
+            CarregarTipoDispositivo(cbTipoDispositivo.SelectedValue == null ? (int?)null : int.Parse(cbTipoDispositivo.SelectedValue.ToString()));
             if (GlobalVariables.MetodoEntradaDispositivo != null)
             {
                 cbMetodoEntradaCartao.SelectedValue = (int?)GlobalVariables.MetodoEntradaDispositivo;
@@ -882,6 +882,18 @@ namespace Integrador
             ucCadastroBio.CancelarCaptura();
             Thread.Sleep(200);
             ucCadastroBio.FecharLeitoresBiometria();
+
+            if (GlobalVariables.listGuaritaController != null)
+                foreach (GuaritaController guarita in GlobalVariables.listGuaritaController)
+                    guarita.EventoDispositivoNaoCadastradoGuarita -= GuaritaController_EventoDispositivoNaoCadastrado;
+
+            if (GlobalVariables.listIntelbrasMip1000Controller != null)
+                foreach (var mip1000o in GlobalVariables.listIntelbrasMip1000Controller)
+                    mip1000o.EventoDispositivoNaoCadastradoMip -= Mip1000Controller_EventoDispositivoNaoCadastrado;
+
+            if (GlobalVariables.listCatracaController != null)
+                foreach (var catraca in GlobalVariables.listCatracaController)
+                    catraca.EventoDispositivoNaoCadastrado -= CatracaController_EventoDispositivoNaoCadastrado;
         }
 
         private void NovaFoto_Click(object sender, RoutedEventArgs e)
@@ -950,6 +962,11 @@ namespace Integrador
 
                             //Passa ip e porta para o mip em questão ler o controle e carregar no campo serial e contador
                             var mip1000o = GlobalVariables.listIntelbrasMip1000Controller.FirstOrDefault(x => mip1000.ip == x.GetMip1000().Ip && mip1000.porta.ToString() == x.GetMip1000().Porta);
+                            if (mip1000o == null)
+                            {
+                                CarregarMsgTela(true, "Não foi possivel ler o controle, tente novamente");
+                                return;
+                            }
                             {
                                 // The read blocks, so it runs off the UI thread. The continuation
                                 // runs on the UI synchronization context, so it can write to the
@@ -959,7 +976,7 @@ namespace Integrador
                                     return mip1000o.LerControleRf();
                                 }).ContinueWith(x =>
                                 {
-                                    if (x.Result == null)
+                                    if (x.IsFaulted || x.Result == null)
                                     {
                                         this.CarregarMsgTela(true, "Não foi possivel ler o controle, tente novamente");
                                         return;
@@ -1088,8 +1105,8 @@ namespace Integrador
             }
             else // pode ser entrada do leitor com 10 digitos ou entrada manual com 3 digitos a mais
             {
-                // The same stopwatch runs from the first key and is never restarted, so every key
-                // in one burst is measured against the first key, not against the key before it.
+                // The stopwatch is restarted on each queued key, so every key in one burst is
+                // measured against the key before it.
                 if (swKeyDispositivo.ElapsedMilliseconds < tempoEntreCaracteres)
                 {
                     EntradaSerialManual = false;
@@ -1105,6 +1122,7 @@ namespace Integrador
 
                 // preenche o queue para quando for definido que é entrada do leitor usar essa fila
                 filaKeyDispositivo.Enqueue(e.Key);
+                swKeyDispositivo.Restart();
 
                 // Monta serial e contador, usando fila
                 if (filaKeyDispositivo.Count == 13)
@@ -1237,10 +1255,10 @@ namespace Integrador
             bool setup = false;
             // When the group's registering device is SUPREMA, the card field is held to 8
             // characters, except for condominium 349. This query runs on every key press and casts
-            // cbGrupo.SelectedValue, so a group must be selected first.
+            // cbGrupo.SelectedValue, so it is skipped while no group is selected.
             using (var bd = new IntegradorDbContext())
             {
-                setup = bd.Grupo.Where(x => x.ativo && x.grupo == (int)cbGrupo.SelectedValue).Any(y => y.cadastradora_fabricante == (int)EquipamentoFabricante.SUPREMA);
+                setup = cbGrupo.SelectedValue != null && bd.Grupo.Where(x => x.ativo && x.grupo == (int)cbGrupo.SelectedValue).Any(y => y.cadastradora_fabricante == (int)EquipamentoFabricante.SUPREMA);
                 if (setup == true && GlobalVariables.ID_CONDOMINIO != 349)
                 {
                     tbSerialCartao.MaxLength = 8;
@@ -1284,6 +1302,7 @@ namespace Integrador
 
                 // preenche o queue para quando for definido que é entrada do leitor usar essa fila
                 filaKeyDispositivo.Enqueue(e.Key);
+                swKeyDispositivo.Restart();
 
                 // Monta serial e contador, usando fila
                 if (filaKeyDispositivo.Count == 13 & setup == true)
