@@ -29,8 +29,8 @@ namespace Integrador
         /// </summary>
         private static int? idRecSaiSelecionado;
         /// <summary>
-        /// Static and never reset here, so an event that does not match still reports the last
-        /// visitor found, by any instance.
+        /// Static and cleared at the start of each event, so an event that does not match
+        /// reports null.
         /// </summary>
         private static int? VisitanteIdLocal;
         public event RetornoPesquisaFacial RetornoPesquisaFacial;
@@ -73,17 +73,19 @@ namespace Integrador
         /// </summary>
         public void TratarEvento(int? visitanteIdLocal, int? receptorSaida)
         {
+            VisitanteIdLocal = null;
+
             using (var db = new IntegradorDbContext())
             {
                 if (idRecSaiSelecionado == receptorSaida)
                 {
                     if (db.ReceptorSaida.FirstOrDefault(x => x.receptor_saida == receptorSaida).pre_cadastra_visitante)
                     {
-                        // A visitanteIdLocal with no local Visitante gives null here, and the next
-                        // line then throws.
+                        // A visitanteIdLocal with no local Visitante gives null here, and null is
+                        // then reported.
                         var visitante = db.Visitante.FirstOrDefault(x => x.id_local == visitanteIdLocal);
 
-                        VisitanteIdLocal = visitante.id_local;
+                        VisitanteIdLocal = visitante?.id_local;
                     }
                 }
             }
