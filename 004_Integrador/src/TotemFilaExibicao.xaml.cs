@@ -35,10 +35,11 @@ namespace Integrador
         };
 
         /// <summary>
-        /// Zero-based page index. It is read and written both on the UI thread and inside the load
-        /// task.
+        /// Zero-based page index. It is written on the UI thread and read both there and inside
+        /// the load task.
         /// </summary>
         private int paginaAtual;
+        private int cargaAtual;
         private int totalRegistros;
         private const int PAGINA_TAMANHO = 30;
 
@@ -108,17 +109,19 @@ namespace Integrador
             var dataInicio = dtpDataInicio.SelectedDate;
             var dataFim = dtpDataFim.SelectedDate;
 
-            // The query runs off the UI thread. Overlapping calls are not ordered, so whichever
-            // finishes last sets the list.
+            // Set before the task, so the offset below always uses the reset value.
+            if (reiniciarPaginacao)
+                paginaAtual = 0;
+
+            // A requested load cancels any pending name debounce.
+            timerBusca.Enabled = false;
+
+            var carga = ++cargaAtual;
+
+            // The query runs off the UI thread. Overlapping calls are not ordered, so only the
+            // most recently requested one sets the list.
             Task.Factory.StartNew(() =>
             {
-                // Set inside the task, so the offset below always uses the reset value.
-                if (reiniciarPaginacao)
-                    paginaAtual = 0;
-
-                // A load that has started cancels any pending name debounce.
-                timerBusca.Enabled = false;
-
                 try
                 {
                     (List<VisitaFila> lista, int total) result = VisitanteController.GetVisitaFila(
@@ -137,13 +140,14 @@ namespace Integrador
                         dataFim
                     );
 
-                    // Both fields are written on the worker thread before the dispatcher call
-                    // reads them.
-                    totalRegistros = result.total;
-                    listVisitaFila = result.lista;
-
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (carga != cargaAtual)
+                            return;
+
+                        totalRegistros = result.total;
+                        listVisitaFila = result.lista;
+
                         lvVisitaFila.ItemsSource = listVisitaFila;
 
                         // Example: page 2 (index 1) with 12 rows and 42 total shows "30 - 42 de
@@ -393,10 +397,10 @@ namespace Integrador
             double widthUltimaColuna = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
             widthUltimaColuna = widthUltimaColuna - 5; // 5 de margin
 
-            // Uses ActualWidth, which may still reflect the previous layout pass right after the
-            // widths above are set.
+            // Uses Width, which already holds the values set above, rather than ActualWidth,
+            // which may still reflect the previous layout pass.
             for (int i = 1; i < gridView.Columns.Count; i++)
-                widthUltimaColuna = widthUltimaColuna - gridView.Columns[i].ActualWidth;
+                widthUltimaColuna = widthUltimaColuna - gridView.Columns[i].Width;
 
             if (widthUltimaColuna < 0)
                 return;
