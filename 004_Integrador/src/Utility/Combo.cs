@@ -615,8 +615,8 @@ namespace Integrador.Utility
         }
 
         /// <summary>
-        /// Same list as the parameterless overload. blankValue is not read, so the blank entry is
-        /// always added.
+        /// Same list as the parameterless overload. The blank entry is added only when blankValue
+        /// is true.
         /// </summary>
         public static void CarregarModulos(ref ComboBox comboBox, bool blankValue = true)
         {
@@ -626,7 +626,8 @@ namespace Integrador.Utility
                     .Select(x => new ComboValues() { id = x.modulo, nome = x.nome })
                     .ToList().OrderBy(x => x.nome, new NaturalComparer()).ToList();
 
-                list.Insert(0, new ComboValues() { id = 0, nome = "" });
+                if (blankValue)
+                    list.Insert(0, new ComboValues() { id = 0, nome = "" });
 
                 comboBox.SelectedValuePath = "id";
                 comboBox.DisplayMemberPath = "nome";
