@@ -541,6 +541,8 @@ namespace Integrador.Utility
                 {
                     int valor = Int32.Parse(serialInserido);                   
                     string hexadecimal = valor.ToString("X");
+                    if (hexadecimal.Length % 2 != 0)
+                        hexadecimal = "0" + hexadecimal;
 
                     int comprimento = hexadecimal.Length;
                     char[] reverso = new char[comprimento];
@@ -583,6 +585,9 @@ namespace Integrador.Utility
                         {
                             return hexadecimal;
                         }
+
+                        if (hexadecimal.Length % 2 != 0)
+                            hexadecimal = "0" + hexadecimal;
 
                         int comprimento = hexadecimal.Length;
                         char[] reverso = new char[comprimento];
