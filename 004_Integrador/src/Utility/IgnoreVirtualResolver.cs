@@ -17,7 +17,7 @@ namespace Integrador.Utility
 
             // Sealed overrides are virtual but final, so they stay serialized; only getters that
             // can still be overridden are skipped.
-            if (pInfo != null && pInfo.GetGetMethod().IsVirtual && !pInfo.GetGetMethod().IsFinal)
+            if (pInfo != null && pInfo.GetGetMethod() != null && pInfo.GetGetMethod().IsVirtual && !pInfo.GetGetMethod().IsFinal)
             {
                 jProperty.Ignored = true;
             }
