@@ -36,8 +36,11 @@ namespace Integrador.Utility
                 // offline.
                 var _timeout = 500;
                 var _pingOptions = new PingOptions();
-                var _reply = _Ping.Send(_IpWanServerOnline, _timeout, _buffer, _pingOptions);
-                return (_reply.Status == IPStatus.Success);
+                using (_Ping)
+                {
+                    var _reply = _Ping.Send(_IpWanServerOnline, _timeout, _buffer, _pingOptions);
+                    return (_reply.Status == IPStatus.Success);
+                }
             }
             catch (Exception)
             {
@@ -106,7 +109,7 @@ namespace Integrador.Utility
                 if (ipByte.Length > 3)
                     return false;
 
-                if (!int.TryParse(ipByte, out var octeto) || octeto > maxAddress)
+                if (!int.TryParse(ipByte, out var octeto) || octeto < 0 || octeto > maxAddress)
                     return false;
             }
 
