@@ -434,9 +434,9 @@ namespace Integrador.Utility
             WebRequest webRequest;
             webRequest = WebRequest.Create(GlobalVariables.URL_API + "DispositivoCA");
             webRequest.Headers.Add("Authorization: Bearer " + tokenAPI);
-            // Asks the server for a gzip response. The body is then read as plain text by
-            // StreamReader.
-            webRequest.Headers[HttpRequestHeader.AcceptEncoding] = "gzip";
+            // Asks the server for a gzip response. The body is decompressed before StreamReader
+            // reads it as plain text.
+            ((HttpWebRequest)webRequest).AutomaticDecompression = DecompressionMethods.GZip;
             webRequest.ContentType = "application/json";
             webRequest.Method = "Post";
 
@@ -499,6 +499,8 @@ namespace Integrador.Utility
             {
                 LogManager.Add(null, LogTipo.Erro, "Erro ao sincronizar dispositivos pré-cadastrados: " + response.StatusCode);
             }
+
+            response.Close();
         }
 
         /// <summary>
