@@ -362,10 +362,9 @@ namespace Integrador.Utility
 
                     IEnumerable<int?> listAreaFilhosIds = ReceptorService.GetAreaRecursivoDB(dbContext, new List<int>() { recSaiAre.area });
 
-                    // Only a lookup that yields exactly one non-null id is added; a result with
-                    // several ids is ignored.
-                    if (listAreaFilhosIds?.Count() == 1 && listAreaFilhosIds?.FirstOrDefault() != null)
-                        listAreaIds = listAreaIds.Concat(listAreaFilhosIds);
+                    // Every non-null id the lookup yields is added, including all child areas.
+                    if (listAreaFilhosIds?.Any(x => x != null) == true)
+                        listAreaIds = listAreaIds.Concat(listAreaFilhosIds.Where(x => x != null));
                 }
 
                 // A receiver counts as opened only when at least one door/receiver was triggered
@@ -596,14 +595,14 @@ namespace Integrador.Utility
             foreach (Integrador.Sincronismo.Models.Pessoa perWS in listaPesWS)
             {        //Ato: apenas a pessoa eh populada no envio (WS); Se "apar_" null, sera populada somente no progress db (progress.WSPessoa)
 
-                // raw is computed here but the Pessoa constructor below still receives perWS.raw.
+                // raw is computed here and passed to the Pessoa constructor below.
                 string numerico = Util.EntendeNumericoNulo(perWS.raw, 14);
 
                 string raw = numerico != "" ? numerico : perWS.raw;
 
                 Pessoa bdPes = dbContext.Pessoa.FirstOrDefault(x => x.pessoa == perWS.pessoa);
 
-                Pessoa pesNova = new Pessoa(perWS.pessoa, bdPes?.id_local, perWS.cond, perWS.nome, Util.RemoverAcentos(perWS.nome), perWS.raw, perWS.apar_pessoa, perWS.apar_nome, Util.RemoverAcentos(perWS.apar_nome), perWS.apar_cpf, perWS.apar_fone1, perWS.apar_fone2,
+                Pessoa pesNova = new Pessoa(perWS.pessoa, bdPes?.id_local, perWS.cond, perWS.nome, Util.RemoverAcentos(perWS.nome), raw, perWS.apar_pessoa, perWS.apar_nome, Util.RemoverAcentos(perWS.apar_nome), perWS.apar_cpf, perWS.apar_fone1, perWS.apar_fone2,
                     perWS.apar_email, perWS.grupo, perWS.tipo, perWS.foto, perWS.ativo, perWS.integrador, perWS.pre_cadastro, perWS.pre_cad_obs, perWS.pre_cad_dt_inicio, perWS.pre_cad_dt_fim, perWS.dt_hora_inclusao_relogio, perWS.dt_hora_update_relogio, perWS.apar_pessoa, perWS.foto_mobile,
                     bdPes != null ? bdPes.foto_atz : true, bdPes != null ? bdPes.dt_insert : DateTime.Now, DateTime.Now, DateTime.Now, true, perWS.integradora,
                     perWS.senha, perWS.auth_mode, perWS.foto, perWS.foto_alteracao, perWS.foto_atz, perWS.tipo_vaga, perWS.processada, perWS.nao_cadastrar_face, perWS.cnh, perWS.cnh_expiracao);
@@ -912,9 +911,10 @@ namespace Integrador.Utility
             }
             catch (Exception e)
             {
-                // A failure here leaves the occupant lists partly or wholly empty, and the
-                // destination cleanup below then returns early.
+                // A failure here returns before the cleanup and before the sync marks advance,
+                // so the rows are fetched again on the next run.
                 IntegradorLog.WriteFile("_1 Exception" + e.Message + " .... " + e.InnerException?.Message);
+                return;
             }
 
             try
@@ -936,8 +936,7 @@ namespace Integrador.Utility
             }
 
 
-            // The sync marks are advanced even when the steps above failed, so failed rows are not
-            // fetched again.
+            // The sync marks are advanced even when the destination cleanup above failed.
             SincronizacaoController.dataTabelaUltimaInsercaoUandcupa = dtUoWS;
 
             // An unparsable date stores DateTime.MinValue as the person mark.
