@@ -95,7 +95,7 @@ namespace Integrador.Utility
         }
 
         /// <summary>
-        /// Keeps only links whose device already exists locally, and skips links that still have
+        /// Keeps only links whose device and module already exist locally, and skips links that still have
         /// unsynchronised local changes so the web service copy does not overwrite them.
         /// </summary>
         static List<DispositivoModulo> converterDispositivosModulo(List<WsModels.DispositivoModulo> listaDispositivoModuloWs, List<Dispositivo> listaDispostivoDB, List<DispositivoModulo> listaDispositivoModuloDB, List<Modulo> listaModulosIdDB)
@@ -103,11 +103,11 @@ namespace Integrador.Utility
             return listaDispositivoModuloWs
                 .Where(disModWs => listaDispostivoDB.Any(disDB => disDB.dispositivo == disModWs.ica_dispositivo))
                 .Where(disModWs => !listaDispositivoModuloDB.Where(disModDB => !disModDB.sincronizado).Select(disModDB => disModDB.dispositivo_modulo).Contains(disModWs.ica_dispositivos_modulo))
+                .Where(disModWs => listaModulosIdDB.Any(modDB => modDB.modulo == disModWs.ica_modulo))
                 .Select(dispMod =>
                 {
-                    // dispDB is never null because of the first filter, but moduloDB can be null
-                    // if the module is not in the local list, which would throw when reading
-                    // id_local.
+                    // dispDB and moduloDB are never null because of the filters above: a link
+                    // whose module is not in the local list is skipped.
                     var dispModDB = listaDispositivoModuloDB.FirstOrDefault(x => x.dispositivo_modulo == dispMod.ica_dispositivos_modulo);
                     var dispDB = listaDispostivoDB.FirstOrDefault(x => x.dispositivo == dispMod.ica_dispositivo);
                     var moduloDB = listaModulosIdDB.FirstOrDefault(y => y.modulo == dispMod.ica_modulo);
@@ -145,8 +145,8 @@ namespace Integrador.Utility
             return listaDispositivoControlIdWs.Select(dispControlId =>
             {
                 var moradorModuloDB = listaDispositivoControlIdDB.FirstOrDefault(x => x.morador_modulo == dispControlId.morador_modulo);
-                var morador = listaMoradorDB.FirstOrDefault(x => x.morador == dispControlId.morador);
-                var visitante = listaVisitanteDB.FirstOrDefault(x => x.visitante == dispControlId.visitante);
+                var morador = listaMoradorDB.FirstOrDefault(x => dispControlId.morador.HasValue && x.morador == dispControlId.morador);
+                var visitante = listaVisitanteDB.FirstOrDefault(x => dispControlId.visitante.HasValue && x.visitante == dispControlId.visitante);
                 var autorizacaoAcesso = listAutorizacaoAcessoDB.FirstOrDefault(x => x.autorizacao_acesso == dispControlId.autorizacao_acesso);
                 // The HasValue guard stops a link with no module from matching a local module
                 // whose id is null.
