@@ -52,11 +52,11 @@ namespace Integrador.View
                 }
             }
             catch{
-
+                MessageBoxPersonalizada.Show(this, "Não foi possível salvar o apelido.", "Erro", "error");
             }
             finally
             {
-                // Runs after any failure too, since the empty catch swallows it, so the window
+                // Runs after any failure too, since the catch only reports it, so the window
                 // closes even when nothing was saved.
                 Close();
             }
