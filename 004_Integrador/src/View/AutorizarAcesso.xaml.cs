@@ -226,8 +226,9 @@ namespace Integrador.View
             }
 
             // The controller call runs off the UI thread, so every control access goes through the
-            // dispatcher. The button is disabled from inside the task, so a fast second click can
-            // start before it turns off.
+            // dispatcher. The button is disabled before the task starts, so a second click cannot
+            // start another registration.
+            btRegistrar.IsEnabled = false;
             Task.Run(() => { 
                 try
                 {
