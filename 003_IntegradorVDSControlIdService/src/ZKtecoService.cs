@@ -79,7 +79,7 @@ namespace IntegradorVDSControlIdService
                                 long? eventPin = !string.IsNullOrWhiteSpace(evento.pin) ? long.Parse(evento.pin) : 0;
                                 string eventCredential = eventVerifyType == (int)CredencialTipo.Cartao ? evento.cardNo : evento.pin;
 
-                                dispositivo = DispositivoController.GetDispositivoDB(ModuloTipo.ZkTeco, (TipoDispositivo)eventVerifyType, eventCredential, eventPin == 0 ? null : eventPin);
+                                dispositivo = DispositivoController.GetDispositivoDB(ModuloTipo.ZkTeco, (TipoDispositivo)eventVerifyType, eventCredential, eventPin == 0 ? null : eventPin, moduloId: moduloEmMemoria.modulo.ModuloId);
 
                                 hasOpenDevice = DispositivoFoiAcionado((int)evento.eventCode);
 
