@@ -545,6 +545,8 @@ namespace Integrador.View
 
             foreach (var zt in zonasTempo)
             {
+                diasSemana.Clear();
+
                 if (zt.domingo)
                 {
                     diasSemana.AddRange(new List<int>() { 0 });
