@@ -130,5 +130,41 @@ namespace Security.Tests.Controllers
             var digital = Assert.Single((List<DispositivoAuditoria>)Privado("GetDispFromSystem", com5r));
             Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 3 }), digital.str_finger_print_template);
         }
+
+        // issue 33: o usuário órfão do facial Intelbras Bio é apagado pelo seu RecNo, lido pelo UserID; o
+        // usuário "1" (RecNo 2), que o sistema mantém, fica no equipamento.
+        [Fact]
+        public void FacialIntelbrasApagaUsuarioOrfaoPeloRecNo()
+        {
+            using (var terminal = new Security.Tests.Devices.StandInIntelbrasFacial())
+            {
+                var facial = new MiveMex.Model.Modulo.Intelbras.IntelbrasFacial("127.0.0.1", terminal.Port.ToString(), 13, "admin", "senha", false, "127.0.0.1", 2845, ModuloModeloIntelbras.Bio);
+                var controller = new Integrador.Controller.Intelbras.IntelbrasFacialController(facial);
+                var handle = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset);
+                var wait = new MiveMex.Support.WaitManager(ref handle, 1000);
+                controller.CreateUser("2", "0", "Orfao", "2", ref wait, "", null, null);
+                controller.CreateUser("1", "0", "Mantido", "1", ref wait, "", null, null);
+                Modulo modulo;
+                using (var db = new IntegradorDbContext())
+                {
+                    modulo = NovoModulo(db, 131, ModuloTipo.FacialIntelbrasBio);
+                    modulo.porta = terminal.Port;
+                    db.SaveChanges();
+                }
+                var original = Integrador.GlobalVariables.listIntelbrasFacialController;
+                Integrador.GlobalVariables.listIntelbrasFacialController = new List<Integrador.Controller.Intelbras.IntelbrasFacialController> { controller };
+                try
+                {
+                    var orfao = new List<DispositivoDevice> { new DispositivoDevice { user_id = "2", serial = "2", exclui_usuario = true } };
+                    Privado("ExecutarEscritaEDelecao", modulo.modulo, new List<DispositivoAuditoria>(), orfao, null);
+                }
+                finally
+                {
+                    Integrador.GlobalVariables.listIntelbrasFacialController = original;
+                }
+                Assert.Null(controller.GetUserInfo("2", false));
+                Assert.NotNull(controller.GetUserInfo("1", false));
+            }
+        }
     }
 }

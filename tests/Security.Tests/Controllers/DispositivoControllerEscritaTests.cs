@@ -319,5 +319,29 @@ namespace Security.Tests.Controllers
                 Assert.Empty(bravas.Usuarios);
             }
         }
+
+        // Biometria IP: the terminal's answer to a user write that comes after the write's timeout, when nothing
+        // is pending any more, is dropped; it does not throw out of the receive handler.
+        [Fact]
+        public void BiometriaIpRespostaForaDoPrazoEhDescartada()
+        {
+            var controller = new BiometriaIpController(new MiveMex.Model.Modulo.BiometriaIp(1, "127.0.0.1", "5005", 12, false));
+            var resposta = new byte[16];
+            resposta[0] = 0xA5;
+            resposta[5] = 0x73 | 0x80; // resposta ao cadastro de usuário
+            resposta[6] = 0x00; // sucesso
+            controller.recepcaoRespostaAsync(resposta.Length, resposta);
+        }
+
+        // --- issue 33, revisão F: respostas da Guarita aos comandos de credencial ---
+
+        // A Guarita's "ID não encontrado" reply (0x4A, 0x03) that comes after the timeout already failed its command
+        // finds no pending command: nothing is updated and the receive goes on, with no error that would drop the link.
+        [Fact]
+        public void RespostaAtrasadaDaGuaritaNaoDerrubaARecepcao()
+        {
+            var guarita = new Integrador.Controller.Nice.GuaritaController(new MiveMex.Model.Modulo.Guarita("127.0.0.1", "9000", MODULO_GUARITA, false, false));
+            guarita.recepcaoResposta(4, new byte[] { 0x00, 0x4A, 0x03, 0x00 });
+        }
     }
 }

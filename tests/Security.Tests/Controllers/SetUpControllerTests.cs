@@ -139,5 +139,26 @@ namespace Security.Tests.Controllers
                 File.Delete(conexao);
             }
         }
+
+        // issue 33: uma biometria IP que saiu da base e não tem controlador é tirada da lista, e a
+        // reconciliação dos módulos segue.
+        [Fact]
+        public void ConfigurarModulosTiraBiometriaSemControlador()
+        {
+            var (biometrias, controladores, condominio, relacionados) = (Integrador.GlobalVariables.listBiometrias, Integrador.GlobalVariables.listBiometriaIpController, Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.LISTA_CONDOMINIO_ID);
+            Integrador.GlobalVariables.listBiometrias = new System.Collections.Generic.List<BiometriaIp> { new BiometriaIp(1, "127.0.0.1", "1", 1, false) };
+            Integrador.GlobalVariables.listBiometriaIpController = null;
+            Integrador.GlobalVariables.ID_CONDOMINIO = 987654;
+            Integrador.GlobalVariables.LISTA_CONDOMINIO_ID = null;
+            try
+            {
+                ModuloController.ConfigurarModulos();
+                Assert.Empty(Integrador.GlobalVariables.listBiometrias);
+            }
+            finally
+            {
+                (Integrador.GlobalVariables.listBiometrias, Integrador.GlobalVariables.listBiometriaIpController, Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.LISTA_CONDOMINIO_ID) = (biometrias, controladores, condominio, relacionados);
+            }
+        }
     }
 }

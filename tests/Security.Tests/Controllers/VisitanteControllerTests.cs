@@ -47,6 +47,36 @@ namespace Security.Tests.Controllers
             }
         }
 
+        /// <summary>
+        /// Sem operador logado, a entrada do visitante fica como evento da pessoa de registro automático,
+        /// em vez de falhar depois de já ter aberto o destino e a ocorrência.
+        /// </summary>
+        [Fact]
+        public void AcessoSemOperadorLogadoRegistraEntrada()
+        {
+            CondominioDeTeste.Semear(new[] { (int)TipoDispositivo.CARTAO });
+            using (var db = new IntegradorDbContext())
+            {
+                if (!db.VisitanteTipo.Any(x => x.visitante_tipo == 4))
+                {
+                    db.Grupo.Add(new Grupo { grupo = 7, condominio_id = 1, nome = "Visitantes", ativo = true });
+                    db.VisitanteTipo.Add(new VisitanteTipo { visitante_tipo = 4, condominio_id = 1, grupo = 7, ativo = true });
+                    db.SaveChanges();
+                }
+            }
+            Integrador.GlobalVariables.ID_CONDOMINIO = MiveMex.GlobalVariables.ID_CONDOMINIO = 1;
+            Integrador.GlobalVariables.COND_PAI = null;
+            MiveMex.GlobalVariables.LISTA_CONDOMINIOS_VISIVEIS = new List<int> { 1 };
+            Integrador.GlobalVariables.PessoaLogada = null;
+            var destino = new VisitanteHelper.BuscaDestinoItem { Tipo = VisitanteHelper.BuscaTipo.UNIDADE, Id = 101, Unidade = 101 };
+            var visitante = VisitanteController.SalvarRegistroVisitante(null, 4, "cpf", "987.654.321-00", null, null, "bia rocha", null, null,
+                null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, destino, null, null);
+
+            var (ocorrencia, _) = VisitanteController.RegistrarAcesso(visitante.id_local, 4, destino, "Morador do 101", DateTime.Now, DateTime.Now.AddHours(4), null, null);
+
+            Assert.True(StandInTcpDevice.WaitFor(() => { using (var db = new IntegradorDbContext()) return db.Evento.Any(x => x.tipo == (int)EventoTipoGeral.VISITANTE_ENTRADA && x.visitante_id_local == visitante.id_local && x.ocorrencia_id_local == ocorrencia.id_local); }, 10000));
+        }
+
         private static void Registrar()
         {
             var destino = new VisitanteHelper.BuscaDestinoItem { Tipo = VisitanteHelper.BuscaTipo.UNIDADE, Id = 101, Unidade = 101 };

@@ -7,7 +7,7 @@ namespace Security.Tests.Devices
     /// <summary>
     /// A Control iD terminal's HTTP API on 127.0.0.1 for the tests: login gives a session, system_information
     /// the terminal's device id, create_objects keeps the objects it is sent (by object name) and answers with
-    /// their ids, load_objects gives an empty list; every other call gets {}. A call with a session other
+    /// their ids, load_objects gives an empty list (access_logs: AccessLogs, when set); every other call gets {}. A call with a session other
     /// than the last login's is answered 401 "Invalid session"; creating or modifying the object named in
     /// Recusado is answered 400.
     /// </summary>
@@ -20,6 +20,7 @@ namespace Security.Tests.Devices
         private volatile string sessao;
         public int Logins;
         public volatile string Recusado;
+        public volatile string AccessLogs;
 
         public StandInControlId(string deviceId)
         {
@@ -55,7 +56,8 @@ namespace Security.Tests.Devices
             }
             else if (contexto.Request.Url.AbsolutePath == "/load_objects.fcgi")
             {
-                resposta = "{\"" + (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"] + "\":[]}";
+                var objeto = (string)Newtonsoft.Json.Linq.JObject.Parse(corpo)["object"];
+                resposta = objeto == "access_logs" && AccessLogs != null ? "{\"access_logs\":" + AccessLogs + "}" : "{\"" + objeto + "\":[]}";
             }
             else if (contexto.Request.Url.AbsolutePath == "/create_objects.fcgi")
             {

@@ -191,5 +191,53 @@ namespace Security.Tests.Service
             Assert.Equal("ABC123", gravado.serial);
             Assert.Equal(new DateTime(2026, 3, 2, 8, 0, 0), gravado.data);
         }
+
+        // A Bravas event at a door side with no output registered is still recorded, with no output.
+        [Fact]
+        public void EventoBravasSemSaidaCadastradaEhGravado()
+        {
+            Modulo(2845, "778");
+            HostNoMono.Servico(typeof(BravasService), typeof(IBravasService), "", (cliente, endereco) =>
+            {
+                var evento = "{\"event\":{\"type_code\":\"3\",\"name_code\":\"4\",\"user\":\"u2\",\"user_uuid\":\"uu2\",\"data\":\"SEMSAIDA\","
+                    + "\"target\":{\"uuid\":\"porta-1\"},\"detail\":\"Lado interno\",\"date\":\"2026-03-02\",\"time\":\"09:00:00\"}}";
+                Assert.True(cliente.PostAsync(endereco, new StringContent(evento, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
+            });
+            MiveMex.DB.Model.Evento gravado = null;
+            StandInTcpDevice.WaitFor(() =>
+            {
+                using (var db = new IntegradorDbContext())
+                    gravado = db.Evento.AsNoTracking().FirstOrDefault(x => x.serial == "SEMSAIDA");
+                return gravado != null;
+            }, 10000);
+            using (var db = new IntegradorDbContext())
+            {
+                // the other Bravas test reads the first event of the module: this one goes
+                db.Evento.RemoveRange(db.Evento.Where(x => x.serial == "SEMSAIDA"));
+                db.SaveChanges();
+            }
+            Assert.NotNull(gravado);
+            Assert.Null(gravado.receptor_saida_id);
+        }
+
+        // The terminal's stored events are read into the events: one whose reader the code does not know is
+        // passed over, and the card read after it is still recorded.
+        [Fact]
+        public void EventoDeLeitorDesconhecidoNaoImpedeALeituraDosEventos()
+        {
+            using (var terminal = new StandInControlId("781"))
+            {
+                Conectar(terminal, "781");
+                long agora = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+                // identifier_id: three letters of the reader ("xyz", then "rfi") and the reader's number
+                terminal.AccessLogs = "[{\"id\":9101,\"time\":" + agora + ",\"event\":7,\"identifier_id\":" + 0x78797A00 + ",\"portal_id\":1},"
+                    + "{\"id\":9102,\"time\":" + agora + ",\"event\":3,\"identifier_id\":" + 0x72666900 + ",\"card_value\":55555,\"portal_id\":1}]";
+
+                IntegradorGlobal.listControlIdController[0].CarregarEventosOff();
+
+                using (var db = new IntegradorDbContext())
+                    Assert.Contains(db.Evento.AsNoTracking().Where(x => x.modulo == MODULO).Select(x => x.serial).ToList(), x => x == "55555");
+            }
+        }
     }
 }

@@ -134,5 +134,26 @@ namespace Security.Tests.Telas
                 Assert.Equal(("D", (int)DispositivoModuloStatus.PENDENTE, 71), (entrada.ultima_operacao, entrada.status, entrada.modulo_id));
             }
         }
+
+        // Visitor-type validity (NovoVisitante, NovaVisita): only the group's time zones that cover the start day count,
+        // so a later zone of other weekdays does not give the pass its end.
+        [Fact]
+        public void ValidadeUsaSoAZonaDoDiaDoInicio()
+        {
+            var inicio = DateTime.Today.AddHours(9);
+            var dias = Enumerable.Range(0, 7).Select(d => d != (int)inicio.DayOfWeek).ToArray();
+            using (var db = new IntegradorDbContext())
+            {
+                db.Grupo.Add(new Grupo { grupo = 40, condominio_id = CONDOMINIO, nome = "Visitantes", visitante = true, ativo = true });
+                db.ZonaTempo.Add(new ZonaTempo(null, CONDOMINIO, 40, null, null, null, null, null, TimeSpan.FromHours(8), TimeSpan.FromHours(18), true, true, true, true, true, true, true, false, true, null, DateTime.Now, null, true, null, null, null, null));
+                db.SaveChanges();
+                db.ZonaTempo.Add(new ZonaTempo(null, CONDOMINIO, 40, null, null, null, null, null, TimeSpan.FromHours(8), TimeSpan.FromHours(22), dias[0], dias[1], dias[2], dias[3], dias[4], dias[5], dias[6], false, true, null, DateTime.Now, null, true, null, null, null, null));
+                db.SaveChanges();
+            }
+
+            var validade = VisitanteHelper.DefinirValidade(new VisitanteTipo { visitante_tipo = 41, grupo = 40 }, inicio);
+
+            Assert.Equal(inicio.Date.AddHours(18), validade.ValidadeFim);
+        }
     }
 }
