@@ -123,11 +123,11 @@ namespace Integrador.Controller.Impressora
         {
             try
             {
-                // The configured address is used as the port name, unless it is one of this
-                // machine's own addresses, in which case the printer is opened on USB.
+                // The configured address is used as the port name, unless it is blank or this
+                // machine's own address, in which case the printer is opened on USB.
                 string porta = impressoraIp.Ip;
 
-                if (Util.GetIPMachine().Contains(porta))
+                if (string.IsNullOrEmpty(porta) || Util.GetIPMachine() == porta)
                     porta = "USB";
 
                 int retorno = IniciaPorta(porta);
