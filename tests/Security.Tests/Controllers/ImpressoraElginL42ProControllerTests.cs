@@ -34,6 +34,15 @@ namespace Security.Tests.Controllers
             }
         }
 
+        // A network printer whose address lies inside the machine's own (27.0.0.1 beside 127.0.0.1) is
+        // reached over TCP/IP; only the machine's own address means the local USB printer.
+        [Fact]
+        public void ImpressoraDeRedeComIpDentroDoDaMaquinaUsaTcp()
+        {
+            var impressoraIp = new ImpressoraIp(Integrador.Utility.Util.GetIPMachine().Substring(1), "9100", 1, ImpressoraModelo.Zebra42477a);
+            Assert.Equal(ElginL42Pro.TipoConexaoL42.TCP_IP, new ImpressoraElginL42ProController(impressoraIp, true).GetImpressora.TipoConexao);
+        }
+
         // With no printer listening the label is not sent and the print reports failure.
         [Fact]
         public void SemImpressoraEtiquetaFalha()
