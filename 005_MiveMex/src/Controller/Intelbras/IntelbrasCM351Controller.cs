@@ -25,6 +25,7 @@ namespace MiveMex.Controller.Intelbras
 
         zkfp fpInstance = new zkfp();
         private bool bIsTimeToDie = false;
+        private Task disconnectTask;
 
         #region identificar digital
         bool bIdentify = true;
@@ -61,6 +62,7 @@ namespace MiveMex.Controller.Intelbras
         {
             this._picture = picture;
             this._picture2 = picture2;
+            disconnectTask?.Wait();
             int ret = zkfp.ZKFP_ERR_OK;
 
 
@@ -85,6 +87,7 @@ namespace MiveMex.Controller.Intelbras
             if (ret != zkfp.ZKFP_ERR_OK)
             {
                 MessageBox.Show(string.Format("Uable to connect with the device! (Return Code: {0} )", ret));
+                fpInstance.Finalize();
 
                 return false;
             }
@@ -126,7 +129,7 @@ namespace MiveMex.Controller.Intelbras
 
         public void Desconecta()
             {
-                Task.Factory.StartNew(() =>
+                disconnectTask = Task.Factory.StartNew(() =>
             {
                 // DoCapture checks this flag between passes of its 100 ms sleep; the one-second
                 // wait lets the loop stop before the device closes.
