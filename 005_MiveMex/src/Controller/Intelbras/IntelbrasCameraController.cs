@@ -84,8 +84,10 @@ namespace MiveMex.Controller.Intelbras
 
         public void KeepAlive()
         {
-            // StartNew with an async lambda returns the outer task, which completes at the first
-            // await; the stored task does not track the loop itself.
+            // Unwrap makes the stored task track the loop itself, so a loop that is still running
+            // is not started twice.
+            if (taskKeepAlive != null && !taskKeepAlive.IsCompleted)
+                return;
             taskKeepAlive = Task.Factory.StartNew(async () =>
             {
                 // The clock query runs at least once even if conectado is already false, and the
@@ -95,7 +97,7 @@ namespace MiveMex.Controller.Intelbras
                     GetTime();
                     await Task.Delay(10 * 1000);
                 } while (conectado);
-            });
+            }).Unwrap();
         }
 
         /// <summary>
@@ -375,14 +377,15 @@ namespace MiveMex.Controller.Intelbras
                         await streamR.WriteAsync(headerBytes, 0, headerBytes.Count());
                         using (var ms = new MemoryStream())
                         {
-                            await streamR.CopyToAsync(ms);
+                            try { streamR.CopyTo(ms); }
+                            catch (IOException) { }
                             ms.Position = 0;
                             byte[] arr = ms.ToArray();
                             string retorno = Encoding.UTF8.GetString(arr);
                             // The first connection only collects the camera's Digest challenge;
                             // the stream is read to its end, so this step relies on the camera
                             // closing the connection after answering 401 (or on the one-second
-                            // receive timeout ending the read).
+                            // receive timeout ending the read, which bounds synchronous reads only).
                             auth = new HttpDigestAuth().getDigestHeader("GET", retorno, "/cgi-bin/eventManager.cgi", camera.Login, camera.Password);
 
                         }
@@ -392,6 +395,7 @@ namespace MiveMex.Controller.Intelbras
                 // A second connection is opened and kept in the field because the event stream
                 // must stay open; the first client was disposed by its using block and cannot
                 // carry the authenticated request.
+                this.tcp?.Close();
                 this.tcp = new TcpClient(camera.Ip, int.Parse(camera.Porta));
                 NetworkStream stream = this.tcp.GetStream();
 
@@ -454,15 +458,17 @@ namespace MiveMex.Controller.Intelbras
             {
                 byte[] data = result.AsyncState as byte[];
                 int bytesRead = tcpStream.EndRead(result);
+                if (bytesRead == 0)
+                    throw new IOException("Conexão encerrada pela câmera");
                 byte[] responseBytes = new byte[bytesRead];
                 for (int i = 0; i < bytesRead; i++)
                 {
                     responseBytes[i] = data[i];
                 }
                 string response = Encoding.UTF8.GetString(responseBytes);
-                // Any chunk containing "OK" is taken as the attach acknowledgement and starts a
-                // new keep-alive loop, so each such chunk adds one more loop while connected.
-                if (response.Contains("OK"))
+                // The HTTP 200 OK reply is taken as the attach acknowledgement and starts a
+                // keep-alive loop unless one is still running.
+                if (response.StartsWith("HTTP/") && response.Contains(" 200 OK"))
                 {
                     LogManager.Add(camera, Enumeration.LogTipo.INFORMACAO, "Conectado à Câmera Intelbras");
                     LogManager.AddLogModuloStatus(camera, Enumeration.ModuloStatus.CONECTADO);
