@@ -237,8 +237,9 @@ namespace Integrador
                             // The terminal returns the face as base64. Clone keeps the image
                             // usable after the MemoryStream is disposed.
                             using (var ms = new System.IO.MemoryStream(Convert.FromBase64String(facialController.ObterFacePeloTerminal())))
+                            using (var original = System.Drawing.Image.FromStream(ms))
                             {
-                                System.Drawing.Image img = (System.Drawing.Image)System.Drawing.Image.FromStream(ms).Clone();
+                                System.Drawing.Image img = (System.Drawing.Image)original.Clone();
                                 return img;
                             }
                         }

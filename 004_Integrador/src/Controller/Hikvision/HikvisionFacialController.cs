@@ -503,8 +503,9 @@ namespace Integrador.Controller.Hikvision
             var base64 = ObterFacePeloTerminal();
             if (base64 == null) return null;
             using (var ms = new MemoryStream(Convert.FromBase64String(base64)))
+            using (var original = System.Drawing.Image.FromStream(ms))
             {
-                return (System.Drawing.Image)System.Drawing.Image.FromStream(ms).Clone();
+                return (System.Drawing.Image)original.Clone();
             }
         }
 
