@@ -199,6 +199,18 @@ namespace Security.Tests.Controllers
                 Assert.True(ct3000.Usuarios.ContainsKey(usuario));
             }
         }
+
+        // A name with an accent reaches the CT3000 as it is written, in UTF-8 as its Content-Length counts it.
+        [Fact]
+        public void Ct3000RecebeNomeComAcento()
+        {
+            using (var ct3000 = new StandInCt3000())
+            {
+                var controller = new IntelbrasCt3000Controller(new IntelbrasCt3000("127.0.0.1", ct3000.Port.ToString(), false, MODULO_CT3000, "admin", "admin", null, null));
+                Assert.True(System.Threading.Tasks.Task.Run(() => controller.InserirAlterarUsuario("JOÃO SILVA", "5000900", true, 0)).Result);
+                Assert.Equal("JOÃO SILVA", (string)ct3000.Usuarios["5000900"]["UserName"]);
+            }
+        }
     
         // A resident's card in a group that opens a Guarita (type 1) output is queued for it, and the writers' read of the
         // queue gives the Guarita writer the credential with its unit and her device user, after the context closes.

@@ -58,7 +58,7 @@ namespace Security.Tests.Devices
                     var linha = texto.Substring(0, texto.IndexOf("\n", StringComparison.Ordinal)).Split(' ');
                     var (status, corpo) = Responder(linha[1], texto.Substring(fimCabecalho + 2).Trim());
                     var resposta = Encoding.UTF8.GetBytes($"HTTP/1.1 {status}\r\nContent-Type: text/plain\r\nContent-Length: {Encoding.UTF8.GetByteCount(corpo)}\r\nConnection: close\r\n\r\n{corpo}");
-                    // the client reads one buffer: the reply goes out in one write
+                    // the reply goes out in one write
                     stream.Write(resposta, 0, resposta.Length);
                 }
                 catch (Exception) { }
