@@ -76,6 +76,27 @@ namespace Security.Tests.Service
             controller.Conectar();
         }
 
+        // A Bravas event of user usuario at porta-1, side lado, posted to the service of the module's terminal; gives
+        // the event then recorded for the module with that serial, or null.
+        private static MiveMex.DB.Model.Evento EventoBravas(string usuario, string serial, string lado, string hora)
+        {
+            Modulo(2845, "778");
+            HostNoMono.Servico(typeof(BravasService), typeof(IBravasService), "", (cliente, endereco) =>
+            {
+                var evento = "{\"event\":{\"type_code\":\"3\",\"name_code\":\"4\",\"user\":\"" + usuario + "\",\"user_uuid\":\"u" + usuario + "\",\"data\":\"" + serial + "\","
+                    + "\"target\":{\"uuid\":\"porta-1\"},\"detail\":\"" + lado + "\",\"date\":\"2026-03-02\",\"time\":\"" + hora + "\"}}";
+                Assert.True(cliente.PostAsync(endereco, new StringContent(evento, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
+            });
+            MiveMex.DB.Model.Evento gravado = null;
+            StandInTcpDevice.WaitFor(() =>
+            {
+                using (var db = new IntegradorDbContext())
+                    gravado = db.Evento.AsNoTracking().FirstOrDefault(x => x.modulo == MODULO && x.serial == serial);
+                return gravado != null;
+            }, 10000);
+            return gravado;
+        }
+
         // A resident's card, the resident's device user (one for all modules) and its pending write, as a registration leaves them.
         private static int CartaoDeMorador(int numero, string nome, string serial)
         {
@@ -171,21 +192,7 @@ namespace Security.Tests.Service
         [Fact]
         public void EventoBravasDeLeitoraFacialEhGravado()
         {
-            Modulo(2845, "778");
-            HostNoMono.Servico(typeof(BravasService), typeof(IBravasService), "", (cliente, endereco) =>
-            {
-                var evento = "{\"event\":{\"type_code\":\"3\",\"name_code\":\"4\",\"user\":\"u1\",\"user_uuid\":\"uu1\",\"data\":\"ABC123\","
-                    + "\"target\":{\"uuid\":\"porta-1\"},\"detail\":\"Lado externo\",\"date\":\"2026-03-02\",\"time\":\"08:00:00\"}}";
-                var resposta = cliente.PostAsync(endereco, new StringContent(evento, Encoding.UTF8, "application/json")).Result;
-                Assert.True(resposta.IsSuccessStatusCode);
-            });
-            MiveMex.DB.Model.Evento gravado = null;
-            StandInTcpDevice.WaitFor(() =>
-            {
-                using (var db = new IntegradorDbContext())
-                    gravado = db.Evento.AsNoTracking().FirstOrDefault(x => x.modulo == MODULO);
-                return gravado != null;
-            }, 10000);
+            var gravado = EventoBravas("u1", "ABC123", "Lado externo", "08:00:00");
             Assert.NotNull(gravado);
             Assert.Equal(900, gravado.receptor_saida_id);
             Assert.Equal("ABC123", gravado.serial);
@@ -196,26 +203,7 @@ namespace Security.Tests.Service
         [Fact]
         public void EventoBravasSemSaidaCadastradaEhGravado()
         {
-            Modulo(2845, "778");
-            HostNoMono.Servico(typeof(BravasService), typeof(IBravasService), "", (cliente, endereco) =>
-            {
-                var evento = "{\"event\":{\"type_code\":\"3\",\"name_code\":\"4\",\"user\":\"u2\",\"user_uuid\":\"uu2\",\"data\":\"SEMSAIDA\","
-                    + "\"target\":{\"uuid\":\"porta-1\"},\"detail\":\"Lado interno\",\"date\":\"2026-03-02\",\"time\":\"09:00:00\"}}";
-                Assert.True(cliente.PostAsync(endereco, new StringContent(evento, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
-            });
-            MiveMex.DB.Model.Evento gravado = null;
-            StandInTcpDevice.WaitFor(() =>
-            {
-                using (var db = new IntegradorDbContext())
-                    gravado = db.Evento.AsNoTracking().FirstOrDefault(x => x.serial == "SEMSAIDA");
-                return gravado != null;
-            }, 10000);
-            using (var db = new IntegradorDbContext())
-            {
-                // the other Bravas test reads the first event of the module: this one goes
-                db.Evento.RemoveRange(db.Evento.Where(x => x.serial == "SEMSAIDA"));
-                db.SaveChanges();
-            }
+            var gravado = EventoBravas("u2", "SEMSAIDA", "Lado interno", "09:00:00");
             Assert.NotNull(gravado);
             Assert.Null(gravado.receptor_saida_id);
         }
