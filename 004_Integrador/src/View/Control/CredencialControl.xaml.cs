@@ -98,12 +98,12 @@ namespace Integrador.View.Control
             }
             if (GlobalVariables.MetodoEntradaDispositivo != null)
             {
-                // The stored entry method is applied as an int. The combo values are strings, so
-                // this may not select an item.
+                // The stored entry method is applied as the string form of its int value, to
+                // match the combo values.
                 this.cbTipoEntrada.SelectedValue =
                     GlobalVariables.MetodoEntradaDispositivo == null
                     ? null
-                    : (int?)GlobalVariables.MetodoEntradaDispositivo;
+                    : ((int?)GlobalVariables.MetodoEntradaDispositivo).ToString();
             }
             _loading = false;
         }
@@ -742,9 +742,10 @@ namespace Integrador.View.Control
                     // The printer module is looked up by the id the QR window passes. The rest of
                     // this method assumes that it and the other lookups return rows.
                     MiveMex.DB.Model.Modulo modulo = dbContext.Modulo.FirstOrDefault(x => x.modulo == impressoraSelecionada);
-                    Ocorrencia oco = OcorrenciaController.GetOcorrenciaAbertaVisitante(_vis.id_local);
+                    Ocorrencia oco = _vis != null ? OcorrenciaController.GetOcorrenciaAbertaVisitante(_vis.id_local) : null;
                     MiveMex.DB.Model.Dispositivo disp = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == dispIdLocal);
-                    VisitanteTipo visTipo = dbContext.VisitanteTipo.FirstOrDefault(x => x.visitante_tipo == _vis.visitante_tipo_id);
+                    int? visTipoId = _vis != null ? _vis.visitante_tipo_id : _aut.visitante_tipo_id;
+                    VisitanteTipo visTipo = dbContext.VisitanteTipo.FirstOrDefault(x => x.visitante_tipo == visTipoId);
                     NovoVisitante win = Window.GetWindow(this) as NovoVisitante;
 
                     if (modulo.modelo == (int)ImpressoraModelo.ARGOX)
@@ -757,24 +758,24 @@ namespace Integrador.View.Control
                         string unCliente = null;
                         string blCliente = null;
                         string cndCliente = null;
-                        if (oco.unidade_id != null)
+                        if (oco?.unidade_id != null)
                         {
                             MiveMex.DB.Model.Unidade unidade = dbContext.Unidade.FirstOrDefault(x => x.unidade == oco.unidade_id);
                             unCliente = unidade.nome;
                             blCliente = unidade.bloco.nome;
                         }
-                        else if (oco.condominio_id != null)
+                        else if (oco?.condominio_id != null)
                         {
                             cndCliente = dbContext.Condominio.FirstOrDefault(x => x.condominio == oco.condominio_id).nome;
                         }
-                        impressoraController.ImprimirTemplateVisitante(disp.serial, _vis.nome, unCliente, blCliente, cndCliente, DateTime.Now);
+                        impressoraController.ImprimirTemplateVisitante(disp.serial, _vis?.nome ?? _aut.nome, unCliente, blCliente, cndCliente, DateTime.Now);
                         impressoraController.Desconectar();
                     }
                     else if (modulo.modelo == (int)ImpressoraModelo.SNBC_I9)
                     {
                         var impressoraController = new MiveMex.Controller.Impressora.ImpressoraElginI9Controller(new MiveMex.Model.Modulo.ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, ImpressoraModelo.SNBC_I9));
                         impressoraController.Conectar();
-                        string condNomeCurto = dbContext.Condominio.Select(x => x.nome_curto).FirstOrDefault();
+                        string condNomeCurto = dbContext.Condominio.Where(x => x.condominio == GlobalVariables.ID_CONDOMINIO).Select(x => x.nome_curto).FirstOrDefault();
                         string cipher = "";
                         // A null setting uses AES. GOST and XOR use their own routines. Any other
                         // value leaves the cipher empty in this branch and the Epson branch, while
@@ -793,8 +794,8 @@ namespace Integrador.View.Control
                                 break;
                         }
 
-                        impressoraController.ImprimirTemplateVisitanteQRCode(cipher, condNomeCurto, _vis.nome, disp.dt_fim,
-                            visTipo.nome, win.destinoSelecionado?.Nome, GlobalVariables.PessoaLogada.nome,
+                        impressoraController.ImprimirTemplateVisitanteQRCode(cipher, condNomeCurto, _vis?.nome ?? _aut.nome, disp.dt_fim,
+                            visTipo?.nome, win.destinoSelecionado?.Nome, GlobalVariables.PessoaLogada.nome,
                             GlobalVariables.VERSAO, GlobalVariables.SISTEMA_NOME);
                         impressoraController.Desconectar();
                     }
@@ -809,7 +810,7 @@ namespace Integrador.View.Control
                         string cndCliente = null;
                         string autUn = null;
 
-                        cndCliente = dbContext.Condominio.Select(x => x.nome_curto).FirstOrDefault();
+                        cndCliente = dbContext.Condominio.Where(x => x.condominio == GlobalVariables.ID_CONDOMINIO).Select(x => x.nome_curto).FirstOrDefault();
                         // With an open occurrence, the unit and block come from the occurrence and
                         // the name from the visitor. Without one, they come from the
                         // authorization.
@@ -850,7 +851,7 @@ namespace Integrador.View.Control
                         }
 
                         impressoraController.ImprimirTemplateVisitante(cipher, autUn, unCliente, blCliente, cndCliente, DateTime.Now, (DateTime)disp.dt_fim,
-                            visTipo.nome, GlobalVariables.PessoaLogada.nome, GlobalVariables.VERSAO,
+                            visTipo?.nome, GlobalVariables.PessoaLogada.nome, GlobalVariables.VERSAO,
                             GlobalVariables.SISTEMA_NOME);
                         impressoraController.Desconectar();
                         LogManager.Add(null, LogTipo.INFO, "Finalizada impressão pela Control Id");
@@ -858,7 +859,7 @@ namespace Integrador.View.Control
                     else if (modulo.modelo == (int)ImpressoraModelo.EPSON)
                     {
                         var printerController = new Integrador.Controller.Impressora.ImpressoraEpsonController(new MiveMex.Model.Modulo.ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, ImpressoraModelo.EPSON));
-                        string condNomeCurto = dbContext.Condominio.Select(x => x.nome_curto).FirstOrDefault();
+                        string condNomeCurto = dbContext.Condominio.Where(x => x.condominio == GlobalVariables.ID_CONDOMINIO).Select(x => x.nome_curto).FirstOrDefault();
 
                         string cipher = "";
                         switch (GlobalVariables.QR_CODE_CRIPTOGRAFIA)
@@ -877,8 +878,8 @@ namespace Integrador.View.Control
 
                         if (printerController.Conectar())
                         {
-                            printerController.ImprimirTemplateVisitanteQRCode(cipher, condNomeCurto, _vis.nome, disp.dt_fim,
-                                visTipo.nome, win.destinoSelecionado?.Nome, GlobalVariables.PessoaLogada.nome,
+                            printerController.ImprimirTemplateVisitanteQRCode(cipher, condNomeCurto, _vis?.nome ?? _aut.nome, disp.dt_fim,
+                                visTipo?.nome, win.destinoSelecionado?.Nome, GlobalVariables.PessoaLogada.nome,
                                 GlobalVariables.VERSAO, GlobalVariables.SISTEMA_NOME);
 
                             printerController.Desconectar();
@@ -944,9 +945,9 @@ namespace Integrador.View.Control
                                 if (GlobalVariables.MainWindow != null)
                                     GlobalVariables.MainWindow.nvControl.GetCurrentView<Monitoramento>()?.CarregarEventos(false);
 
-                                // The device is reloaded by its server key in this context so that
+                                // The device is reloaded by its local id in this context so that
                                 // the presence flags are saved to the database.
-                                var dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.dispositivo == disp.dispositivo);
+                                var dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == disp.id_local);
                                 if (dispositivo != null)
                                 {
                                     dispositivo.dentro_condominio = true;
@@ -1015,6 +1016,7 @@ namespace Integrador.View.Control
             {
                 LogManager.Add(null, LogTipo.EXCECAO,
                    $"Erro ao imprimir código de barras: {ex.Message} ----- {ex.StackTrace}");
+                MessageBoxPersonalizada.Show(Window.GetWindow(this), "Não foi possível imprimir o código.", "Erro", "error", "OK");
             }
         }
 
@@ -1098,6 +1100,7 @@ namespace Integrador.View.Control
                         if (dispositivo == null)
                         {
                             MessageBoxPersonalizada.Show(Window.GetWindow(this), "Informe a biometria.", "Erro", "error", "OK");
+                            novaBioJanela?.Close();
                             novaBioJanela = new NovaBioJanela();
                             novaBioJanela.ucCadastroBio.BiometriaFabricante = equipamentoFabricante;
                             novaBioJanela.Owner = Window.GetWindow(this);
@@ -1122,10 +1125,10 @@ namespace Integrador.View.Control
                         {
                             if (tipoEntrada == (int)MetodoEntradaDispositivo.ATALHO)
                             {
-                                // The shortcut name and its displayed serial must both match an
-                                // existing shortcut record, so a serial typed by hand under a
-                                // known name is rejected.
-                                var dispositivoAtivo = dbContext.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.tipo_id == (int)TipoDispositivo.ATALHO && x.atalho_nome == tbAtalho.Text && x.serial_exibicao == tbSerial.Text);
+                                // The shortcut name and its displayed serial (or raw serial when
+                                // none is displayed) must both match an existing shortcut record,
+                                // so a serial typed by hand under a known name is rejected.
+                                var dispositivoAtivo = dbContext.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.tipo_id == (int)TipoDispositivo.ATALHO && x.atalho_nome.ToLower() == tbAtalho.Text.ToLower() && (x.serial_exibicao == tbSerial.Text || ((x.serial_exibicao == null || x.serial_exibicao.Trim() == "") && x.serial == tbSerial.Text)));
 
                                 if (dispositivoAtivo == null)
                                 {
