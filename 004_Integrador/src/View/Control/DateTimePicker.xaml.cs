@@ -22,31 +22,33 @@ namespace Integrador.View.Control
             nameof(SelectedDate),
             typeof(DateTime?),
             typeof(DateTimePicker),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((DateTimePicker)d).OnSelectedDateChanged()));
         public DateTime? SelectedDate
         {
             get => (DateTime?)GetValue(SelectedDateProperty);
-            // Bindings and SetValue do not run this setter. The text boxes and SelectedDateChanged
-            // update only when the property is assigned through this accessor.
-            set
+            // The text boxes and SelectedDateChanged update whenever the value changes, whether
+            // through this accessor, bindings or SetValue.
+            set => SetValue(SelectedDateProperty, value);
+        }
+
+        private void OnSelectedDateChanged()
+        {
+            // Assigning null stores it but leaves the calendar and text boxes showing the
+            // previous value, and raises no event.
+            if (SelectedDate != null)
             {
-                SetValue(SelectedDateProperty, value);
-                // Assigning null stores it but leaves the calendar and text boxes showing the
-                // previous value, and raises no event.
-                if (SelectedDate != null)
-                {
-                    SelectedDateChanged?.Invoke(this, EventArgs.Empty);
+                SelectedDateChanged?.Invoke(this, EventArgs.Empty);
 
-                    // Hour zero is padded by hand and other hours are not: 00:07 gives "00:07",
-                    // 9:05 gives "9:05", 14:30 gives "14:30".
-                    if (SelectedDate.Value.Hour != 0)
-                        tbHora.Text = SelectedDate.Value.Hour.ToString() + ":" + (SelectedDate.Value.Minute < 10 ? "0" : "") + SelectedDate.Value.Minute.ToString();
-                    else
-                        tbHora.Text = SelectedDate.Value.Hour.ToString() + "0:" + (SelectedDate.Value.Minute < 10 ? "0" : "") + SelectedDate.Value.Minute.ToString();
+                // Hour zero is padded by hand and other hours are not: 00:07 gives "00:07",
+                // 9:05 gives "9:05", 14:30 gives "14:30".
+                if (SelectedDate.Value.Hour != 0)
+                    tbHora.Text = SelectedDate.Value.Hour.ToString() + ":" + (SelectedDate.Value.Minute < 10 ? "0" : "") + SelectedDate.Value.Minute.ToString();
+                else
+                    tbHora.Text = SelectedDate.Value.Hour.ToString() + "0:" + (SelectedDate.Value.Minute < 10 ? "0" : "") + SelectedDate.Value.Minute.ToString();
 
-                    CalDisplay.SelectedDate = SelectedDate.Value;
-                    DateDisplay.Text = SelectedDate.Value.ToString(DateTimeFormat);
-                }
+                CalDisplay.SelectedDate = SelectedDate.Value;
+                DateDisplay.Text = SelectedDate.Value.ToString(DateTimeFormat);
             }
         }
 
@@ -100,7 +102,9 @@ namespace Integrador.View.Control
                 time = new TimeSpan(23, 59, 59);
             }
 
-            // Expects a date to be selected in the calendar, since .Value is read without a check.
+            // Nothing is combined until a date is selected in the calendar.
+            if (CalDisplay.SelectedDate == null)
+                return;
             var dateTime = CalDisplay.SelectedDate.Value.Date + time;
             DateDisplay.Text = dateTime.ToString(DateTimeFormat);
             SelectedDate = dateTime;
@@ -129,16 +133,27 @@ namespace Integrador.View.Control
             }
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         internal static BitmapSource ConverterBitmap(System.Drawing.Bitmap bm)
         {
-            var source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                bm.GetHbitmap(),
-                IntPtr.Zero,
-                Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
-            // Freezing makes the image immutable and usable from any thread.
-            source.Freeze();
-            return source;
+            var hBitmap = bm.GetHbitmap();
+            try
+            {
+                var source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap,
+                    IntPtr.Zero,
+                    Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
+                // Freezing makes the image immutable and usable from any thread.
+                source.Freeze();
+                return source;
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
     }
 }
