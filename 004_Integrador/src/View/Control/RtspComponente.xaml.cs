@@ -181,7 +181,7 @@ namespace Integrador.View.Control
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (cameraSelecionada.tipo != CameraItem.CameraTipo.USB)
+                    if (cameraSelecionada?.tipo != CameraItem.CameraTipo.USB)
                     {
                         imMascara.Visibility = Visibility.Collapsed;
                         TratarCrop(mostrar);
@@ -266,7 +266,7 @@ namespace Integrador.View.Control
                     }
                     else
                     {
-                        rtsp = "rtsp://" + cam.cameraIp.usuario + ":" +
+                        rtsp = "rtsp://" + WebUtility.UrlEncode(cam.cameraIp.usuario) + ":" +
                                    WebUtility.UrlEncode(cam.cameraIp.senha) + "@" + cam.cameraIp.ip + ":" +
                                    cam.cameraIp.porta + cam.cameraIp.sufixo;
                     }
@@ -399,8 +399,7 @@ namespace Integrador.View.Control
                     }
                     if (cameraSelecionada.tipo == CameraItem.CameraTipo.USB)
                     {
-                        RegistrarImagemUSB(path);
-                        return true;
+                        return RegistrarImagemUSB(path);
                     }
                     else
                     {
@@ -595,8 +594,11 @@ namespace Integrador.View.Control
             }
             catch (Exception ex)
             {
+                LogManager.Add(null,
+                    LogTipo.ERROR, "Erro ao iniciar VLC: " + ex.Message + " ----- " + ex.StackTrace);
                 FinalizarGifAguarde();
                 vcFoto.Visibility = Visibility.Collapsed;
+                MostrarErro();
             }
         }
 
@@ -737,7 +739,7 @@ namespace Integrador.View.Control
         /// </summary>
         private bool RegistrarImagemVLC_CortandoOriginal(string destinoFinal)
         {
-            var tempFile = Path.GetTempFileName() + ".png";
+            var tempFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
             try
             {
                 vcFoto.SourceProvider.MediaPlayer.TakeSnapshot(new FileInfo(tempFile));
@@ -1059,11 +1061,17 @@ namespace Integrador.View.Control
             }
 
             var windowsImage = ImageUtils.BitmapImageToBitmap(bitmapImage);
-            using (Bitmap image = new Bitmap(windowsImage))
+            try
             {
-                image.Save(caminhoImagem, System.Drawing.Imaging.ImageFormat.Jpeg);
+                using (Bitmap image = new Bitmap(windowsImage))
+                {
+                    image.Save(caminhoImagem, System.Drawing.Imaging.ImageFormat.Jpeg);
+                }
             }
-            windowsImage.Dispose();
+            finally
+            {
+                windowsImage.Dispose();
+            }
 
             return true;
         }
@@ -1125,6 +1133,7 @@ namespace Integrador.View.Control
             imFoto.Source = _writeableBitmap;
         }
         private DateTime _lastCropPreviewUpdate = DateTime.MinValue;
+        private bool _cropPreviewPendente;
         private DateTime _lastPreviewUpdate = DateTime.MinValue;
         /// <summary>
         /// Runs on the AForge capture thread. The raw frame kept for saving and the UI preview are
@@ -1311,7 +1320,19 @@ namespace Integrador.View.Control
         {
             // Throttle preview updates to ~15 FPS
             if ((DateTime.Now - _lastCropPreviewUpdate).TotalMilliseconds < 66)
+            {
+                if (!_cropPreviewPendente)
+                {
+                    _cropPreviewPendente = true;
+                    Task.Delay(66).ContinueWith(_ => Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        _cropPreviewPendente = false;
+                        if (cropAdorner != null)
+                            CropChanged(sender, e);
+                    })));
+                }
                 return;
+            }
             _lastCropPreviewUpdate = DateTime.Now;
 
             BitmapSource preview = cropAdorner.BpsCrop();
@@ -1512,7 +1533,7 @@ namespace Integrador.View.Control
             if (_aspectReady) return;
 
             // usa snapshot nativo pra obter W/H real da fonte
-            var tempFile = Path.GetTempFileName() + ".png";
+            var tempFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
             try
             {
                 vcFoto.SourceProvider.MediaPlayer.TakeSnapshot(new FileInfo(tempFile));
