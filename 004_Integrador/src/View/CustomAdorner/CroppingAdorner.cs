@@ -150,7 +150,7 @@ namespace Integrador.View.CustomAdorner
 
         public static readonly DependencyProperty MaskStretchProperty =
             DependencyProperty.Register("MaskStretch", typeof(Stretch), typeof(CroppingAdorner),
-                new PropertyMetadata(Stretch.UniformToFill, OnMaskStretchChanged));
+                new PropertyMetadata(Stretch.Fill, OnMaskStretchChanged));
 
         public static readonly DependencyProperty IsMaskVisibleProperty =
             DependencyProperty.Register("IsMaskVisible", typeof(bool), typeof(CroppingAdorner),
@@ -399,6 +399,12 @@ namespace Integrador.View.CustomAdorner
 
                 if (LivePreviewAlways && !_liveTimer.IsEnabled)
                     _liveTimer.Start();
+
+                if (this.AdornedElement is FrameworkElement afe)
+                {
+                    afe.SizeChanged -= AdornedElement_SizeChanged;
+                    afe.SizeChanged += AdornedElement_SizeChanged;
+                }
             };
 
             // The timer stops on Unloaded. Loaded restarts it only when LivePreviewAlways is set;
@@ -407,6 +413,9 @@ namespace Integrador.View.CustomAdorner
             {
                 _isDragging = false;
                 _liveTimer.Stop();
+
+                if (this.AdornedElement is FrameworkElement afe)
+                    afe.SizeChanged -= AdornedElement_SizeChanged;
             };
         }
         #endregion
@@ -924,7 +933,7 @@ namespace Integrador.View.CustomAdorner
 
         public void SetInitialCrop(Rect rc)
         {
-            ApplyCrop(ClampToVideo(rc));
+            ApplyCrop(VideoBounds.Width > 0 && VideoBounds.Height > 0 ? ClampToVideo(rc) : rc);
         }
 
         void ApplyMove(Rect rc)
