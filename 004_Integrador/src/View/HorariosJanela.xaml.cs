@@ -685,17 +685,17 @@ namespace Integrador.View
                 listViewItem = VisualTreeHelper.GetParent(listViewItem);
             SetEditTemplate(listViewItem, false);
 
-            if (!item.BoolSegunda || !item.BoolTerca || !item.BoolQuarta || !item.BoolQuinta || !item.BoolSexta || !item.BoolSabado || !item.BoolDomingo || !item.BoolFeriado)
+            var itens = lvZonaTempo.ItemsSource as System.Collections.IList;
+            if (itens != null && itens.Count > 0) 
             {
-                var itens = lvZonaTempo.ItemsSource as System.Collections.IList;
-                if (itens != null && itens.Count > 0) 
-                {
+                // Reloading from the database drops an unsaved new row, the last item, and discards
+                // the cancelled edits of a stored row.
+                if (item.IdLocal == 0)
                     itens.RemoveAt(itens.Count - 1);
-                    lvZonaTempo.ItemsSource = null;
-                    lvZonaTempo.ItemsSource = itens;
-                    MostrarNovoCadastro(false);
-                    CarregarListView();
-                }
+                lvZonaTempo.ItemsSource = null;
+                lvZonaTempo.ItemsSource = itens;
+                MostrarNovoCadastro(false);
+                CarregarListView();
             }
         }
 
@@ -807,12 +807,21 @@ namespace Integrador.View
                 };
             }
 
+            if (zona.DtFim.Value.Date < zona.DtInicio.Value.Date)
+            {
+                return new RetornoValidacao
+                {
+                    isValid = false,
+                    msg = "A data de início deve ser menor ou igual à data de fim.",
+                };
+            }
+
             // Validação de horário (inicio deve ser menor que fim quando DtInicio == DtFim)
             if (TimeSpan.TryParse(zona.Inicio, out var ini) && TimeSpan.TryParse(zona.Fim, out var fim))
             {
-                // Start must be before end only when both dates are the same DateTime value.
+                // Start must be before end only when both dates fall on the same calendar day.
                 // Different dates allow, for example, 22:00 to 06:00.
-                if (ini >= fim && zona.DtInicio == zona.DtFim)
+                if (ini >= fim && zona.DtInicio.Value.Date == zona.DtFim.Value.Date)
                 {
                     return new RetornoValidacao
                     {
