@@ -150,9 +150,9 @@ namespace Integrador.View
 
                 if (destinoSelecionado.AreaId != null)
                 {
-                    // This dereferences unidade without a null check, so reaching an area
-                    // destination requires unidade to have been set in the constructor.
-                    var convidadosJaAutorizadosArea = VisitanteHelper.GetConvidadosDentroDaArea((int)destinoSelecionado.AreaId, int.Parse(cbTipoVisitante.SelectedValue.ToString()), unidade_id: unidade.unidade);
+                    // This uses unidadeid, which stays null when no unit was set in the
+                    // constructor.
+                    var convidadosJaAutorizadosArea = VisitanteHelper.GetConvidadosDentroDaArea((int)destinoSelecionado.AreaId, int.Parse(cbTipoVisitante.SelectedValue.ToString()), unidade_id: unidadeid);
 
                     // Rejects a second invitation for the same visitor whose window covers the
                     // current moment; dt_fim null is treated as open-ended.
@@ -271,14 +271,18 @@ namespace Integrador.View
             }
         }
 
+        private int mensagemVersao;
+
         /// <summary>
-        /// Not awaited by the caller. Each message starts its own timer, so an earlier timer can
-        /// hide a later message before its own three seconds pass.
+        /// Not awaited by the caller. Each message starts its own timer, and only the timer of
+        /// the latest message hides it.
         /// </summary>
         private async Task HideMessageAfterDelay()
         {
+            int versao = ++mensagemVersao;
             await Task.Delay(3000);
-            spMensagemErro.Visibility = Visibility.Hidden;
+            if (versao == mensagemVersao)
+                spMensagemErro.Visibility = Visibility.Hidden;
         }
 
         private void TextBlock_MouseEnter(object sender, MouseEventArgs e)
@@ -343,12 +347,12 @@ namespace Integrador.View
                 // Permissao Pausar Visitante
                 if (Visitante != null && Visitante.ult_visita_finalizada == true)
                 {
-                    // Assumes the previous type exists for this condominium; a missing row throws
-                    // on .perfil. Profiles are comma-separated integers, and a non-numeric entry
+                    // When the previous type does not exist for this condominium, the check is
+                    // skipped. Profiles are comma-separated integers, and a non-numeric entry
                     // throws in int.Parse.
                     var tipoVisitantePreenchido = db.VisitanteTipo.FirstOrDefault(x => x.visitante_tipo == Visitante.visitante_tipo_id && x.condominio_id == GlobalVariables.ID_CONDOMINIO);
 
-                    if (!string.IsNullOrWhiteSpace(tipoVisitantePreenchido.perfil) && GlobalVariables.PessoaLogada != null)
+                    if (tipoVisitantePreenchido != null && !string.IsNullOrWhiteSpace(tipoVisitantePreenchido.perfil) && GlobalVariables.PessoaLogada != null)
                     {
                         IEnumerable<int?> perfis = tipoVisitantePreenchido.perfil.Split(',').Select(x => (int?)int.Parse(x));
                         if (perfis.Contains(GlobalVariables.PessoaLogada?.nivel))
@@ -360,6 +364,7 @@ namespace Integrador.View
                                 if (!perfisVisitanteSelecionado.Contains(GlobalVariables.PessoaLogada?.nivel))
                                 {
                                     btRegistrarVisita.Visibility = Visibility.Collapsed;
+                                    MostrarConvitesDisponives();
                                     return;
                                 }
                             }
