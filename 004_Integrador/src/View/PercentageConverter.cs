@@ -12,6 +12,10 @@ namespace Integrador.View
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
+            if (!(values[0] is double) || !(values[1] is string))
+            {
+                return Binding.DoNothing;
+            }
             double tamanho = (double)values[0];
             double percent = double.Parse((string)values[1]);
             // A zero size or zero percent leaves the target untouched instead of setting it to
