@@ -33,10 +33,17 @@ namespace Integrador
 
         private void CarregarDados()
         {
-            // With no visit, the fields stay empty and the buttons keep their XAML state, visible
-            // and enabled.
+            // With no visit, the fields stay empty, the approve and cancel buttons are hidden
+            // and disabled, and the visitor button is disabled.
             if (visitaFila == null)
+            {
+                btVisitante.IsEnabled = false;
+                btAprovar.Visibility = Visibility.Collapsed;
+                btCancelar.Visibility = Visibility.Collapsed;
+                btAprovar.IsEnabled = false;
+                btCancelar.IsEnabled = false;
                 return;
+            }
 
             tbNome.Text = visitaFila.Nome;
             tbDestino.Text = visitaFila.Destino;
