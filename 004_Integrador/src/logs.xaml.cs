@@ -153,9 +153,10 @@ namespace Integrador
                 var limite = 1000;
                 if (!string.IsNullOrWhiteSpace(tbCarregarUltimos.Text))
                 {
-                    // If the text is not a number, TryParse sets limite to 0, so Take(0) loads no
-                    // rows; a negative number also yields no rows.
-                    int.TryParse(tbCarregarUltimos.Text, out limite);
+                    // If the text is not a number, the default limite is kept; a negative number
+                    // yields no rows.
+                    if (int.TryParse(tbCarregarUltimos.Text, out var tmpLimite))
+                        limite = tmpLimite;
                 }
 
                 var temp = lista.Select(x => new LogRow
