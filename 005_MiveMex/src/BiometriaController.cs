@@ -92,7 +92,12 @@ namespace MiveMex
             imagemCarregadaDisco.Dispose();
 
 
-            Image imagemCarregada = Image.FromStream(ms);
+            ms.Position = 0;
+            Image imagemCarregada;
+            using (Image imagemStream = Image.FromStream(ms))
+            {
+                imagemCarregada = new Bitmap(imagemStream);
+            }
             ms.Close();
 
 
@@ -176,13 +181,13 @@ namespace MiveMex
             uint num = 0u;
             foreach (byte[] bytes in listFeatures)
             {
-                // The counter is incremented before the copy, so the first feature lands at offset
-                // 256 and slot zero stays empty; with 3 features the data fills bytes 256 to 1023.
-                num += 1u;
+                // The counter is incremented after the copy, so the first feature lands at offset
+                // 0; with 3 features the data fills bytes 0 to 767.
                 for (int x = 0; x < 256; x++)
                 {
                     Desc_Dedo2[(int)(num * 256u) + x] = bytes[x];
                 }
+                num += 1u;
             }
             // A non-negative result is taken as a match with some feature in the list.
             return Win32.AvzMatchN(feature, Desc_Dedo2, num, 9, 60) >= 0;
