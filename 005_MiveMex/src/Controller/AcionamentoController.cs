@@ -35,6 +35,12 @@ namespace MiveMex.Controller
                     return;
                 }
 
+                if (dispositivoObj == null)
+                {
+                    LogManager.Add(modulo, Enumeration.LogTipo.ERRO, "Dispositivo não encontrado para o acionamento");
+                    return;
+                }
+
                 // A device that has only an access authorization, with no resident or visitor, may
                 // fire this output only when the output allows authorization-only activations.
                 if (dispositivoObj.morador_id_local == null && dispositivoObj.visitante_id_local == null && dispositivoObj.autorizacao_acesso_id_local != null)
@@ -200,6 +206,12 @@ namespace MiveMex.Controller
                     }
                     else if(moduloAcionamento.modo_catraca.ToLower() == "p")
                     {
+                        if (catraca.ReceptorSaidaAmbos == null)
+                        {
+                            LogManager.AddErroPassagem(catraca, Enumeration.LogTipo.ERRO, "Negada passagem para dispositivo com serial " + dispositivoObj.serial + ": não há saídas configuradas");
+                            return;
+                        }
+
                         LogManager.Add(controller.GetCatraca(), Enumeration.LogTipo.INFORMACAO, "Liberada passagem no modo porta com serial " + dispositivoObj.serial);
 
                         controller.AcionarSaidaComIdentificacao(dispositivoObj, (byte)moduloAcionamento.indice, (byte)catraca.ReceptorSaidaAmbos.rele);
