@@ -91,6 +91,7 @@ namespace MiveMex.Controller
                 }
                 else
                 {
+                    sock.Close();
                     conectado = false;
                     LogManager.Add(biometriaIp, Enumeration.LogTipo.ERRO, "Falha de conexão TCP - Impossível conectar ao equipamento!", DateTime.Now);
                     LogManager.AddLogModuloStatus(biometriaIp, Enumeration.ModuloStatus.DESCONECTADO);
@@ -318,9 +319,11 @@ namespace MiveMex.Controller
                         {
                            
                                 WSAcessoV3 wsAcesso = new WSAcessoV3();
+                                List<string> listaEnvio = listEventoBiometria;
+                                listEventoBiometria = null;
                                 Task.Factory.StartNew(() =>
                                 {
-                                    foreach (string linha in listEventoBiometria)
+                                    foreach (string linha in listaEnvio)
                                     {
                                         try
                                         {
@@ -331,10 +334,9 @@ namespace MiveMex.Controller
                                             LogManager.Add(biometriaIp, Enumeration.LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
                                         }
                                     }
-                                    // The list is cleared from the background task, after every
-                                    // line has been sent. A new download that starts before then
-                                    // would append to the list that is still being sent.
-                                    listEventoBiometria = null;
+                                    // The list being sent was detached before the task started,
+                                    // so a new download fills a fresh list instead of this one.
+                                    listaEnvio = null;
                                 }).DoNotAwait();
                             
 
@@ -589,6 +591,10 @@ namespace MiveMex.Controller
                     if (frameHex[9] == 0x00)
                     {
                         obtendoUsuarios = false;
+                        if (listUsuarioBiometria == null)
+                        {
+                            listUsuarioBiometria = new List<string>();
+                        }
 
                         Task.Factory.StartNew(async () => {
                             WSAcessoV3 wsAcesso = new WSAcessoV3();
@@ -703,7 +709,11 @@ namespace MiveMex.Controller
                     // reply or timeout removes one in order. Replies are assumed to arrive in send
                     // order. Dequeue throws when the queue is empty, for example when a reply
                     // arrives after its timeout has already removed the entry.
-                    String usuario = filaComandosDispositivosPendentes.Dequeue().ToString();
+                    String usuario;
+                    lock (filaComandosDispositivosPendentes)
+                    {
+                        usuario = filaComandosDispositivosPendentes.Dequeue().ToString();
+                    }
                     IniciarTimerComandoDispositivo(false);
 
                     // The module is looked up by IP, port and type. The result is null when
@@ -1203,7 +1213,10 @@ namespace MiveMex.Controller
 
             // The user is queued before sending so the reply handler can match it. If the send
             // fails, the entry stays in the queue until the timeout removes it.
-            filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            lock (filaComandosDispositivosPendentes)
+            {
+                filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            }
 
             enviarComando(frame);
 
@@ -1234,7 +1247,10 @@ namespace MiveMex.Controller
             frame[12] = (byte)(usuarioId);
             frame[13] = tipo;
 
-            filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            lock (filaComandosDispositivosPendentes)
+            {
+                filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            }
 
             enviarComando(frame);
             IniciarTimerComandoDispositivo(true);
@@ -1302,7 +1318,10 @@ namespace MiveMex.Controller
                 }
             }
 
-            filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            lock (filaComandosDispositivosPendentes)
+            {
+                filaComandosDispositivosPendentes.Enqueue(usuarioId);
+            }
          
             enviarComando(frame);
             IniciarTimerComandoDispositivo(true);
