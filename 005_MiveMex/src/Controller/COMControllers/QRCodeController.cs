@@ -52,7 +52,7 @@ namespace MiveMex.Controller.COMControllers
 
         public async void KeepAlive()
         {
-            tokenSource = new CancellationTokenSource();
+            var cts = tokenSource = new CancellationTokenSource();
             CancellationToken ct = tokenSource.Token;
             var task = Task.Run(async () =>
             {
@@ -94,12 +94,17 @@ namespace MiveMex.Controller.COMControllers
             }
             finally
             {
-                tokenSource.Dispose();
+                cts.Dispose();
             }
         }
 
         public void serialport_connect(string port, int baudrate, Parity parity, int databits, StopBits stopbits)
         {
+            if (serialPort != null)
+            {
+                serialPort.DataReceived -= this.sport_DataReceived;
+                serialPort.Dispose();
+            }
             serialPort = new System.IO.Ports.SerialPort(port, baudrate, parity, databits, stopbits);
             try
             {
