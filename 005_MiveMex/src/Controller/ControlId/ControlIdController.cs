@@ -50,6 +50,10 @@ namespace MiveMex.Controller.ControlId
 
         private bool reconectando;
 
+        private readonly object lockReconexao = new object();
+
+        private int geracaoKeepAlive;
+
         public void Conectar()
         {
             try
@@ -147,12 +151,15 @@ namespace MiveMex.Controller.ControlId
         /// </summary>
         private void Reconectar()
         {
-            if (reconectando)
+            lock (lockReconexao)
             {
-                return;
-            }
+                if (reconectando)
+                {
+                    return;
+                }
 
-            reconectando = true;
+                reconectando = true;
+            }
 
             do
             {
@@ -168,14 +175,16 @@ namespace MiveMex.Controller.ControlId
             // StartNew with an async lambda returns a Task<Task>. taskKeepAlive holds the outer
             // task, which completes at the first await, not when polling stops. The loop polls
             // every 10 seconds while conectado is true. A failed poll clears conectado and
-            // reconnects, and that successful Conectar starts a new KeepAlive loop.
+            // reconnects, and that successful Conectar starts a new KeepAlive loop, which ends
+            // this one.
+            int geracao = Interlocked.Increment(ref geracaoKeepAlive);
             taskKeepAlive = Task.Factory.StartNew(async () =>
             {
                 do
                 {
                     LerInformacoes();
                     await Task.Delay(10000);
-                } while (conectado);
+                } while (conectado && geracao == Volatile.Read(ref geracaoKeepAlive));
             });
         }
 
@@ -912,8 +921,8 @@ namespace MiveMex.Controller.ControlId
             try
             {
                 var jsonObject = "{" +
-                    "\"object\": \"card\"," +
-                    "\"where\": {\"card\": {\"value\": " + card.value + " }}" +
+                    "\"object\": \"cards\"," +
+                    "\"where\": {\"cards\": {\"value\": " + card.value + " }}" +
                     "}";
 
                 response1 = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
@@ -1191,8 +1200,9 @@ namespace MiveMex.Controller.ControlId
                 if (response1 != null)
                 {
                     using (var ms = new MemoryStream(response1))
+                    using (var img = Image.FromStream(ms))
                     {
-                        Bitmap bmp = (Bitmap)Image.FromStream(ms);
+                        Bitmap bmp = new Bitmap(img);
                         return bmp;
                     }
                 }
@@ -1263,7 +1273,7 @@ namespace MiveMex.Controller.ControlId
                     }
 
 
-                    foreach (var c in cards.cards.Where(x => x.id == usr.IDUsuario).ToList())
+                    foreach (var c in cards.cards.Where(x => x.user_id == usr.IDUsuario).ToList())
                     {
                         Credencial cred = new Credencial();
                         cred.Tipo = 3;
@@ -1498,7 +1508,9 @@ namespace MiveMex.Controller.ControlId
         }
         
         public void Dispose()
-        {           
+        {
+            conectado = false;
+            Interlocked.Increment(ref geracaoKeepAlive);
         }
     }
 }
