@@ -22,8 +22,7 @@ namespace MiveMex.Controller
         private static DateTime ultimaSincronizacaoDB;
 
         /// <summary>
-        /// Guards only the removal of an existing entry from listDispositivo; the Add that follows
-        /// it runs outside this lock.
+        /// Guards every read and change of listDispositivo made after the static constructor.
         /// </summary>
         private static object objectLock = new object();
 
@@ -124,8 +123,8 @@ namespace MiveMex.Controller
                                         {
                                             listDispositivo.Remove(listDispositivo.FirstOrDefault(x => x.id_local == disp.id_local));
                                         }
+                                        listDispositivo?.Add(disp);
                                     }
-                                    listDispositivo.Add(disp);
                                     if (disp.fingerprint1 != null)
                                     {
                                         IDKit.ImportUserTemplate(user, TemplateFormat.INTERNAL, disp.fingerprint1);
@@ -157,9 +156,9 @@ namespace MiveMex.Controller
                                 LogManager.Add(null, Enumeration.LogTipo.EXCECAO, "Erro ao tratar dispositivo da Fenlaza: " + ex.Message + " ----- " + ex.StackTrace); continue;
                             }
                         }
-                        // Catches records whose end date has passed since their last change, which
-                        // the first query excludes.
-                        foreach (var disp in db.Dispositivo.Where(x => x.tipo_id == 5 && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == 2 && (x.dt_insert > ultimaSincronizacaoDB || x.dt_update > ultimaSincronizacaoDB) && (x.dt_fim != null && x.dt_fim < dtUpdateLista)).ToList())
+                        // Catches records whose end date has passed since the last sync or since
+                        // their last change, which the first query excludes.
+                        foreach (var disp in db.Dispositivo.Where(x => x.tipo_id == 5 && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == 2 && (x.dt_insert > ultimaSincronizacaoDB || x.dt_update > ultimaSincronizacaoDB || x.dt_fim >= ultimaSincronizacaoDB) && (x.dt_fim != null && x.dt_fim < dtUpdateLista)).ToList())
                         {
                             try
                             {
@@ -201,16 +200,26 @@ namespace MiveMex.Controller
             {
                 CarregarUltimasBiometrias();
                 User User = IDKit.InitUser();
-                IDKit.AddFingerprintRAW(User, Fenlaza.Sdk.Commons.Enums.FingerPosition.UNKNOWN, image, width, height);
-                SearchResult findResult = connection.FindUser(User);
-                // An id of 0 or below is taken as no match.
-                int userId = findResult.Best.Id;
-                LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Resultado busca usuario id: " + userId);
-                if (userId > 0)
+                try
                 {
-                    LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Validação Fenlaza - Usuario " + userId + " validado com score " + findResult.Best.Score);
-                    // A match whose id is not in listDispositivo still returns null.
-                    return listDispositivo.FirstOrDefault(x => x.id_local == userId);
+                    IDKit.AddFingerprintRAW(User, Fenlaza.Sdk.Commons.Enums.FingerPosition.UNKNOWN, image, width, height);
+                    SearchResult findResult = connection.FindUser(User);
+                    // An id of 0 or below is taken as no match.
+                    int userId = findResult.Best.Id;
+                    LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Resultado busca usuario id: " + userId);
+                    if (userId > 0)
+                    {
+                        LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Validação Fenlaza - Usuario " + userId + " validado com score " + findResult.Best.Score);
+                        // A match whose id is not in listDispositivo still returns null.
+                        lock (objectLock)
+                        {
+                            return listDispositivo.FirstOrDefault(x => x.id_local == userId);
+                        }
+                    }
+                }
+                finally
+                {
+                    IDKit.FreeUser(User);
                 }
             }
             catch (Exception ex)
@@ -228,19 +237,33 @@ namespace MiveMex.Controller
         {
             IDKit.InitModule();
             User User = IDKit.InitUser();
-            IDKit.AddFingerprintRAW(User, Fenlaza.Sdk.Commons.Enums.FingerPosition.UNKNOWN, image, width, height);
+            try
+            {
+                IDKit.AddFingerprintRAW(User, Fenlaza.Sdk.Commons.Enums.FingerPosition.UNKNOWN, image, width, height);
 
-            return IDKit.ExportUserTemplate(User, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL);
+                return IDKit.ExportUserTemplate(User, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL);
+            }
+            finally
+            {
+                IDKit.FreeUser(User);
+            }
         }
 
         public static int GetTemplateQuality(byte[] template)
         {
             IDKit.InitModule();
             User User = IDKit.InitUser();
-            IDKit.ImportUserTemplate(User, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL, template);
-            // Reports the quality of the fingerprint at index 0 only, which is the first one
-            // imported.
-            return IDKit.GetFingerprintQuality(User, 0);
+            try
+            {
+                IDKit.ImportUserTemplate(User, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL, template);
+                // Reports the quality of the fingerprint at index 0 only, which is the first one
+                // imported.
+                return IDKit.GetFingerprintQuality(User, 0);
+            }
+            finally
+            {
+                IDKit.FreeUser(User);
+            }
         }
 
         public static int MatchTemplates(byte[] template1, byte[] template2)
@@ -249,14 +272,23 @@ namespace MiveMex.Controller
             Connection conn = new Connection();
 
             User User = IDKit.InitUser();
-            IDKit.ImportUserTemplate(User, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL, template1);
-
             User User2 = IDKit.InitUser();
-            IDKit.ImportUserTemplate(User2, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL, template2);
+            try
+            {
+                IDKit.ImportUserTemplate(User, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL, template1);
 
-            // Compares the first fingerprint of each template on a separate connection and returns
-            // only the score.
-            return conn.MatchFingerprints(User, 0, User2, 0).Score;
+                IDKit.ImportUserTemplate(User2, Fenlaza.IDKit.Enums.TemplateFormat.INTERNAL, template2);
+
+                // Compares the first fingerprint of each template on a separate connection and returns
+                // only the score.
+                return conn.MatchFingerprints(User, 0, User2, 0).Score;
+            }
+            finally
+            {
+                IDKit.FreeUser(User);
+                IDKit.FreeUser(User2);
+                conn.Dispose();
+            }
         }
     }
 }
