@@ -331,6 +331,10 @@ namespace MiveMex.Controller.ForAcesso
                 else
                 {
                     var token = TokenPost();
+                    if (token == null)
+                    {
+                        throw new Exception("Falha ao obter token");
+                    }
                     request.Headers.Add("Authorization", "Bearer " + token.access_token);
                 }
 
