@@ -63,6 +63,7 @@ namespace MiveMex.Controller.Impressora
 
         private ImpressoraIp impressoraIp;
         private Task taskKeepAlive;
+        private static readonly object lockImpressao = new object();
 
         public ImpressoraElginI9Controller(ImpressoraIp impressoraIp)
         {
@@ -79,9 +80,12 @@ namespace MiveMex.Controller.Impressora
                 while (true)
                 {
                     // Opens and immediately closes a connection only to log CONECTADO or
-                    // DESCONECTADO; it can close a connection a print is using.
-                    Conectar();
-                    Desconectar();
+                    // DESCONECTADO; the lock keeps it from closing a connection a print is using.
+                    lock (lockImpressao)
+                    {
+                        Conectar();
+                        Desconectar();
+                    }
                     await Task.Delay(300000);
                 }
             });
@@ -153,6 +157,7 @@ namespace MiveMex.Controller.Impressora
         public void ImprimirTemplateVisitanteQRCode(string serial, string condominioNome, string visitanteNome, DateTime? validade, string tipoVisitante, string destino
             ,string pessoaLogada, string versao, string nomeSistema)
         {
+            lock (lockImpressao)
             try
             {
                 LogManager.Add(null, Enumeration.LogTipo.INFO, "Imprimindo visitante");
@@ -200,9 +205,10 @@ namespace MiveMex.Controller.Impressora
                 encoder.QRCodeVersion = 2;
 
                 Directory.CreateDirectory(GlobalVariables.QR_CODE_TEMP_PATH);
-                // The image is overwritten at the same file each time, so two prints running at
-                // once would share one file.
-                encoder.Encode(serial).Save(GlobalVariables.QR_CODE_TEMP_PATH + "\\qr.jpeg", ImageFormat.Jpeg);
+                // The image is overwritten at the same file each time; the lock keeps two prints
+                // from running at once on it.
+                using (var imagemQr = encoder.Encode(serial))
+                    imagemQr.Save(GlobalVariables.QR_CODE_TEMP_PATH + "\\qr.jpeg", ImageFormat.Jpeg);
                 ImprimeImagem(GlobalVariables.QR_CODE_TEMP_PATH + "\\qr.jpeg");
 
 
