@@ -22,6 +22,8 @@ namespace MiveMex.Controller
 
         private Task taskKeepAlive;
 
+        private readonly object lockCliente = new object();
+
         public ImpressoraController(ImpressoraIp impressoraIp)
         {
             this.impressoraIp = impressoraIp;
@@ -41,7 +43,14 @@ namespace MiveMex.Controller
             {
                 while (true)
                 {
-                    Conectar();
+                    try
+                    {
+                        Conectar();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(impressoraIp, LogTipo.EXCECAO, "Falha na tentativa de conexão com impressora: " + ex.Message + " ----- " + ex.StackTrace);
+                    }
                     Thread.Sleep(10000);
                     Desconectar();
                     await Task.Delay(300000).ConfigureAwait(false);
@@ -53,21 +62,30 @@ namespace MiveMex.Controller
         {
             // A new client replaces the field on every call, so callbacks from an earlier
             // connection read whichever client is current.
-            tcpClient = new TcpClient(AddressFamily.InterNetwork);
-            // Convert.ToUInt16 throws for ports outside 0 to 65535.
-            tcpClient.BeginConnect(System.Net.IPAddress.Parse(impressoraIp.Ip), Convert.ToUInt16(impressoraIp.Porta), new AsyncCallback(ConnectCallback), tcpClient);
+            lock (lockCliente)
+            {
+                tcpClient = new TcpClient(AddressFamily.InterNetwork);
+                // Convert.ToUInt16 throws for ports outside 0 to 65535.
+                tcpClient.BeginConnect(System.Net.IPAddress.Parse(impressoraIp.Ip), Convert.ToUInt16(impressoraIp.Porta), new AsyncCallback(ConnectCallback), tcpClient);
+            }
         }
 
         public void Desconectar()
         {
-            try
+            lock (lockCliente)
             {
-                tcpClient.GetStream().Close();
-                tcpClient.Close();
-            }
-            catch (Exception ex)
-            {
-                LogManager.Add(impressoraIp, LogTipo.EXCECAO, "Falha ao encerrar conexão com a impressora: " + ex.Message + " ----- " + ex.StackTrace);
+                try
+                {
+                    if (tcpClient.Connected)
+                    {
+                        tcpClient.GetStream().Close();
+                    }
+                    tcpClient.Close();
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Add(impressoraIp, LogTipo.EXCECAO, "Falha ao encerrar conexão com a impressora: " + ex.Message + " ----- " + ex.StackTrace);
+                }
             }
         }
 
@@ -76,6 +94,7 @@ namespace MiveMex.Controller
             conexaoAsyncResult = result;
             try
             {
+                ((TcpClient)result.AsyncState).EndConnect(result);
                 if (tcpClient != null && tcpClient.Connected)
                 {
                     LogManager.Add(impressoraIp, LogTipo.INFORMACAO, "Impressora conectada");
@@ -243,19 +262,22 @@ namespace MiveMex.Controller
 
         public void EnviarComando(byte[] comando)
         {
-            try
+            lock (lockCliente)
             {
-                if (tcpClient != null && tcpClient.Connected)
+                try
                 {
-                    tcpClient.Client.Send(comando);
-                    // The 30 ms pause spaces out the commands, so a full pass takes at least 30 ms
-                    // times the number of commands.
-                    Thread.Sleep(30);
+                    if (tcpClient != null && tcpClient.Connected)
+                    {
+                        tcpClient.Client.Send(comando);
+                        // The 30 ms pause spaces out the commands, so a full pass takes at least 30 ms
+                        // times the number of commands.
+                        Thread.Sleep(30);
+                    }
                 }
-            }
-            catch (Exception ex)
-            {
-                LogManager.Add(impressoraIp, Enumeration.LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace);
+                catch (Exception ex)
+                {
+                    LogManager.Add(impressoraIp, Enumeration.LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace);
+                }
             }
         }
 
@@ -266,35 +288,38 @@ namespace MiveMex.Controller
         /// </summary>
         public void ImprimirTemplateVisitante(string codigoBarras, string nomeVisitante, string unidadeNome, string blocoNome, string condominioNome, DateTime data)
         {
-            CancelarAtributosImpressao();
-            AtivarExpandido();
-            AtivarLinhaDupla();
-            AtivarEnfatizado();
-            ImprimirTexto("     Visitante");
-            CancelarAtributosImpressao();
-            AvancarLinha();
-            AtivarEnfatizado();
-            ImprimirTexto(nomeVisitante);
-            CancelarAtributosImpressao();
-            // When there is no unit, the condominium name is printed as the destination and the
-            // block is left out.
-            if (unidadeNome != null)
+            lock (lockCliente)
             {
-                ImprimirTexto("Destino: " + blocoNome + " - " + unidadeNome);
+                CancelarAtributosImpressao();
+                AtivarExpandido();
+                AtivarLinhaDupla();
+                AtivarEnfatizado();
+                ImprimirTexto("     Visitante");
+                CancelarAtributosImpressao();
+                AvancarLinha();
+                AtivarEnfatizado();
+                ImprimirTexto(nomeVisitante);
+                CancelarAtributosImpressao();
+                // When there is no unit, the condominium name is printed as the destination and the
+                // block is left out.
+                if (unidadeNome != null)
+                {
+                    ImprimirTexto("Destino: " + blocoNome + " - " + unidadeNome);
+                }
+                else
+                {
+                    ImprimirTexto("Destino: " + condominioNome);
+                }
+                AvancarLinha();
+                AtivarEnfatizado();
+                // The "G" format follows the current culture, so the date layout depends on the
+                // machine's settings.
+                ImprimirTexto(data.ToString("G"));
+                AvancarLinha();
+                ImprimirCodigoBarras_EAN13(codigoBarras);
+                CortarParcial();
+                LogManager.Add(impressoraIp, LogTipo.INFORMACAO, "Finalização de impressão de código de barras.");
             }
-            else
-            {
-                ImprimirTexto("Destino: " + condominioNome);
-            }
-            AvancarLinha();
-            AtivarEnfatizado();
-            // The "G" format follows the current culture, so the date layout depends on the
-            // machine's settings.
-            ImprimirTexto(data.ToString("G"));
-            AvancarLinha();
-            ImprimirCodigoBarras_EAN13(codigoBarras);
-            CortarParcial();
-            LogManager.Add(impressoraIp, LogTipo.INFORMACAO, "Finalização de impressão de código de barras.");
         }
     }
 }
