@@ -82,9 +82,10 @@ namespace MiveMex.Controller
         {
             using (var ctx = new IntegradorDbContext())
             {
-                // Open means both no exit time and not finalized. With several matches, which one
-                // comes first is not fixed, since no order is applied.
-                return ctx.Ocorrencia.Where(x => x.visitante_id_local == visitanteIdLocal && x.dt_saida == null && x.finalizada == false).FirstOrDefault();
+                // Open means both no exit time and not finalized. With several matches, the one
+                // with the latest arrival (insert time when arrival is null, then highest id_local)
+                // is returned.
+                return ctx.Ocorrencia.Where(x => x.visitante_id_local == visitanteIdLocal && x.dt_saida == null && x.finalizada == false).OrderByDescending(x => x.dt_chegada ?? x.dt_insert).ThenByDescending(x => x.id_local).FirstOrDefault();
             }
 
         }
