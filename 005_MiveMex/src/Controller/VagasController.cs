@@ -26,8 +26,8 @@ namespace MiveMex.Controller
         }
 
         /// <summary>
-        /// Shared by every call to ValidarEventoAcesso; the list is not synchronized, so concurrent
-        /// callers touch it without a lock.
+        /// Shared by every call to ValidarEventoAcesso; concurrent callers access it under a lock
+        /// on the list itself.
         /// </summary>
         private static List<AcessoVaga> ultimosAcessos = new List<AcessoVaga>();
 
@@ -295,7 +295,7 @@ namespace MiveMex.Controller
                     if (ValidarEventoAcesso((int)dispositivo.morador_id_local, receptorSaidaId, DateTime.Now))
                     {
                         AddAcessoVagaLog(unidade.unidade, null, (int)dispositivo.morador_id_local, dispositivo.morador_id, dispositivo_id_local, dispositivo.dispositivo,
-                                acao, true, receptorSaidaId, descricaoErro, null, null, DateTime.Now);
+                                acao, false, receptorSaidaId, descricaoErro, null, null, DateTime.Now);
 
                         // The configuration-error event is raised only when the throttle allows,
                         // unlike the full-unit event.
@@ -474,29 +474,32 @@ namespace MiveMex.Controller
         /// </summary>
         private static bool ValidarEventoAcesso(int moradorId, int saidaId, DateTime data)
         {
-            // At most one entry per pair exists because an accepted repeat removes the old entry
-            // before adding the new one; entries are never pruned otherwise, so the list grows
-            // with every distinct pair seen.
-            var acesso = ultimosAcessos.FirstOrDefault(x => x.moradorId == moradorId && x.saidaId == saidaId);
-
-            if (acesso != null)
+            lock (ultimosAcessos)
             {
-                // The comparison is inclusive, so exactly 180 seconds after the last accepted
-                // record is already allowed. Rejected calls do not refresh the stored time, so a
-                // stream of passes still yields one record per interval.
-                if (acesso.data.AddSeconds(INTERVALO) <= data)
+                // At most one entry per pair exists because an accepted repeat removes the old entry
+                // before adding the new one; entries are never pruned otherwise, so the list grows
+                // with every distinct pair seen.
+                var acesso = ultimosAcessos.FirstOrDefault(x => x.moradorId == moradorId && x.saidaId == saidaId);
+
+                if (acesso != null)
                 {
-                    ultimosAcessos.Remove(acesso);
+                    // The comparison is inclusive, so exactly 180 seconds after the last accepted
+                    // record is already allowed. Rejected calls do not refresh the stored time, so a
+                    // stream of passes still yields one record per interval.
+                    if (acesso.data.AddSeconds(INTERVALO) <= data)
+                    {
+                        ultimosAcessos.Remove(acesso);
+                        ultimosAcessos.Add(new AcessoVaga(moradorId, saidaId, data));
+                        return true;
+                    }
+                }
+                else
+                {
                     ultimosAcessos.Add(new AcessoVaga(moradorId, saidaId, data));
                     return true;
                 }
+                return false;
             }
-            else
-            {
-                ultimosAcessos.Add(new AcessoVaga(moradorId, saidaId, data));
-                return true;
-            }
-            return false;
         }
     }
 }
