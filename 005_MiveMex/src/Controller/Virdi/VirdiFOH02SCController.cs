@@ -80,6 +80,7 @@ namespace MiveMex.Controller.Virdi
                 if (nRet != UCBioAPI.Error.NO_ERROR)
                 {
                     LogManager.Add(null, Enumeration.LogTipo.ERRO, "Failed to execute! " + nRet);
+                    m_SmartCard.RFPowerOff();
                     return;
                 }
                 string szRandom = null;
