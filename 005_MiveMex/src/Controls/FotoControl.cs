@@ -186,8 +186,16 @@ namespace MiveMex.Controls
             try
             {
                 ///A imagem é exibida na PictureBox através do evento NewFrame que faz a transferência rapida..
-                pbFoto.Image = (Image)eventArgs.Frame.Clone();
-                AjustarImagem();
+                Bitmap quadro = (Bitmap)eventArgs.Frame.Clone();
+                Util.InvokeIfRequired(pbFoto, () =>
+                {
+                    // Only the previous frame is released: pbFoto may also hold a loaded photo or
+                    // its shared loading and error images.
+                    Bitmap anterior = image;
+                    pbFoto.Image = image = quadro;
+                    anterior?.Dispose();
+                    AjustarImagem();
+                });
             }
             catch (Exception ex)
             {
@@ -382,8 +390,11 @@ namespace MiveMex.Controls
                 {
                     System.IO.Directory.CreateDirectory(GlobalVariables.FOTO_PATH);
                     // Copies the displayed frame, because the next NewFrame replaces pbFoto.Image.
-                    Bitmap novaImagem = new Bitmap((Image)pbFoto.Image.Clone());
-                    novaImagem.Save(caminhoImagem, ImageFormat.Jpeg);
+                    using (Image copia = (Image)pbFoto.Image.Clone())
+                    using (Bitmap novaImagem = new Bitmap(copia))
+                    {
+                        novaImagem.Save(caminhoImagem, ImageFormat.Jpeg);
+                    }
                     setFoto(caminhoImagem);
                     FotoCapturada?.Invoke(caminhoImagem);
                     NovaFoto = true;
@@ -414,7 +425,9 @@ namespace MiveMex.Controls
                 }).ContinueWith(x =>
                 {
                     System.IO.Directory.CreateDirectory(GlobalVariables.FOTO_PATH);
-                    Image result = x.Result;
+                    if (x.IsFaulted)
+                        LogManager.Add(null, LogTipo.EXCECAO, "Erro ao obter foto: " + x.Exception.GetBaseException().Message);
+                    Image result = x.IsFaulted ? null : x.Result;
                     SetLoading(false);
                     if(result == null)
                     {
@@ -530,7 +543,7 @@ namespace MiveMex.Controls
             }
         }
 
-        private void cbCameras_SelectedIndexChanged(object sender, EventArgs e)
+        private async void cbCameras_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (!this.Enabled)
                 return;
@@ -542,12 +555,13 @@ namespace MiveMex.Controls
 
             // The first non-placeholder selection, including the automatic one in CarregarCameras,
             // only clears the flag and starts nothing. Later changes stop the current stream and
-            // start the new one. The one-second sleep on the UI thread gives the background stop
-            // in CancelarFotoAsync time to run first.
+            // start the new one. Without blocking the UI thread, it waits up to 10 s for
+            // CancelarFotoAsync to finish and return the button to "Nova foto" first.
             if (!inicializacao)
             {
                 CancelarFotoAsync();
-                Thread.Sleep(1000);
+                for (int i = 0; salvarImagem && i < 10000; i += 100)
+                    await Task.Delay(100);
                 IniciarCamera();
             }
             else
@@ -586,6 +600,8 @@ namespace MiveMex.Controls
         {
             if (this.Visible)
             {
+                if (_owner != null)
+                    _owner.FormClosing -= _owner_FormClosing;
                 _owner = this.FindForm();
                 _owner.FormClosing += _owner_FormClosing;
             }
