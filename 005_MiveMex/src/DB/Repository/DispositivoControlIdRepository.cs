@@ -25,10 +25,9 @@ namespace MiveMex.DB.Repository
 
             using (IntegradorDbContext db = new IntegradorDbContext())
             {
-                // The && binds tighter than ||, so the modulo_id == null test applies only to the
-                // resident branch; a visitor match is accepted whatever its modulo_id.
+                // The modulo_id == null test applies to both the resident and the visitor branch.
                 var moradorModuloIdExistente = db.MoradorModulo.Where(x => x.modulo_id == null &&
-                    (morador_id_local.HasValue && morador_id_local == x.morador_id_local) || (visitante_id_local.HasValue && visitante_id_local == x.visitante_id_local))
+                    ((morador_id_local.HasValue && morador_id_local == x.morador_id_local) || (visitante_id_local.HasValue && visitante_id_local == x.visitante_id_local)))
                 .Select(x => x.userid).FirstOrDefault();
 
                 if (!String.IsNullOrEmpty(moradorModuloIdExistente))
@@ -59,7 +58,7 @@ namespace MiveMex.DB.Repository
                 // This uses the same operator grouping as the lookup in GerarId, so the two decide
                 // existence the same way.
                 var itemExists = db.MoradorModulo.Any(x => x.modulo_id == null &&
-                    (morador_id_local.HasValue && morador_id_local == x.morador_id_local) || (visitante_id_local.HasValue && visitante_id_local == x.visitante_id_local));
+                    ((morador_id_local.HasValue && morador_id_local == x.morador_id_local) || (visitante_id_local.HasValue && visitante_id_local == x.visitante_id_local)));
 
                 if (itemExists)
                 {
