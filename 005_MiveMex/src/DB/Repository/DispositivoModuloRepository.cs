@@ -87,8 +87,9 @@ namespace MiveMex.DB.Repository
         public void AtualizarDispositivoModulo(int condominioId, int? condPaiId, int tipoId, string serial, int moduloId, string comando, bool sucesso, int? erroId = null, string erroMensagem = null, bool marcarErro = false)
         {
             // Parses the serial as hexadecimal, so "1A" gives 26. A serial with non-hex characters
-            // throws here, before any lookup.
-            var serialLong = long.Parse(serial, System.Globalization.NumberStyles.HexNumber);
+            // does not take part in the userid route below.
+            long serialLong;
+            bool serialHexValido = long.TryParse(serial, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out serialLong);
             string serialHex = "";
             int serialNumber = 0;
             // Only a serial that is also a decimal integer gets a hex form: "255" gives "ff".
@@ -107,7 +108,7 @@ namespace MiveMex.DB.Repository
                 // device matches only when its pending entry's last operation is "D". With no
                 // match, 0 is passed on below.
                 int disp = dbContext.Dispositivo.WhereCondominioId(condominioId, condPaiId, null)
-                    .Where(x => ((x.tipo_id == tipoId && x.serial.ToUpper() == serial.ToUpper()) || (x.tipo_id == tipoId && x.serial.ToUpper() == serialHex.ToUpper()) || (x.tipo_id == 5 && x.grupo.equipamento_fabricante == 2 && dbContext.MoradorModulo.Where(y => y.morador_id_local == x.morador_id_local).Select(y => y.userid).FirstOrDefault() == serialLong.ToString()) || (x.tipo_id == 7 && serial.ToUpper() == x.senha.ToUpper())) && dbContext.DispositivoModulo.Any(dispMod => dispMod.dispositivo_id_local == x.id_local && dispMod.modulo_id == moduloId && dispMod.status == (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE && (x.ativo || dispMod.ultima_operacao == "D"))).Select(x => x.id_local).FirstOrDefault();
+                    .Where(x => ((x.tipo_id == tipoId && x.serial.ToUpper() == serial.ToUpper()) || (x.tipo_id == tipoId && x.serial.ToUpper() == serialHex.ToUpper()) || (serialHexValido && x.tipo_id == 5 && x.grupo.equipamento_fabricante == 2 && dbContext.MoradorModulo.Where(y => y.morador_id_local == x.morador_id_local).Select(y => y.userid).FirstOrDefault() == serialLong.ToString()) || (x.tipo_id == 7 && serial.ToUpper() == x.senha.ToUpper())) && dbContext.DispositivoModulo.Any(dispMod => dispMod.dispositivo_id_local == x.id_local && dispMod.modulo_id == moduloId && dispMod.status == (int)MiveMex.Enumeration.DispositivoModuloStatus.PENDENTE && (x.ativo || dispMod.ultima_operacao == "D"))).Select(x => x.id_local).FirstOrDefault();
                 AtualizarDispositivoModulo(disp, moduloId, comando, sucesso, erroId, erroMensagem, marcarErro);
             }
         }
