@@ -199,7 +199,7 @@ namespace MiveMex.DB.Repository
                 var sHex = long.Parse(serial).ToString("X2").Substring(2);
                 serial = " H: " + sHex;
             }
-            else if (serial.Length == 11 && int.TryParse(serial, out _))
+            else if (serial.Length == 11 && long.TryParse(serial, out _))
             {
                 var serialc = IntegradorLib.ConverterParaWiegandControlId(serial);
                 var sHex = IntegradorLib.ConverterDeWiegand(serialc.ToString());
@@ -217,7 +217,7 @@ namespace MiveMex.DB.Repository
                 // Convert.ToInt32 throw.
                 int number = Convert.ToInt32(serial, 16);
                 string hex = number.ToString("X2");
-                serial = "D:" + serial + " H:" + hex;
+                serial = "D:" + number + " H:" + hex;
             }
 
             return serial;
