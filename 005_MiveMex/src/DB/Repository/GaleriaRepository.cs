@@ -409,6 +409,11 @@ namespace MiveMex.DB.Repository
 
                     throw ex;
                 }
+                finally
+                {
+                    if (File.Exists(tempPath))
+                        File.Delete(tempPath);
+                }
             }
         }
 
