@@ -207,7 +207,7 @@ namespace MiveMex.Enumeration
             accessControlErrorEraseCardFalha = 286064916,
             accessControlErrorNoRecords = 286064917,
             accessControlErrorNoMoreRecords = 286064918,
-            accessControlErrorDuplicateRecord = 286064918,
+            accessControlErrorDuplicateRecord = 286064919,
             accessControlErrorExceedMaxImpressõesDigitaisPorUsuario = 286064920,
             accessControlErrorExceedMaxCardsPorUsuario = 286064921,
             accessControlErrorExtractFaceEigenvalueFalha = 286064922,
@@ -2143,10 +2143,10 @@ namespace MiveMex.Enumeration
             CREDENCIAL_QRCODE = 27,
             RELE_ACIONADO = 28,
             RELE_LIBERADO = 29,
-            ESTADO_DE_ENTRADA_PGM = 20,
-            CREDENCIAL_CTRLID = 21,
-            CREDENCIAL_INCOMPATIVEL = 22,
-            CREDENCIAL_REMOTA = 23
+            ESTADO_DE_ENTRADA_PGM = 30,
+            CREDENCIAL_CTRLID = 31,
+            CREDENCIAL_INCOMPATIVEL = 32,
+            CREDENCIAL_REMOTA = 33
         }
 
         public static class ComandosBravas
