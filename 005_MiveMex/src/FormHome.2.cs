@@ -158,7 +158,8 @@ namespace MiveMex
                         // Intervalo_execucao is in minutes. For example, 0.5 gives (int)(0.5 *
                         // 1000 * 60) = 30000 ms. The sleep runs in finally, so it also applies
                         // after an exception, which keeps failures from retrying in a tight loop.
-                        System.Threading.Thread.Sleep((int)(GlobalVariables.Intervalo_execucao * 1000 * 60));
+                        if (!e.Cancel)
+                            System.Threading.Thread.Sleep((int)(GlobalVariables.Intervalo_execucao * 1000 * 60));
                     }
                     catch (Exception ex)
                     {
