@@ -107,9 +107,11 @@ namespace MiveMex
                             {
                                 // This branch runs on a background task, so ExecutarComandos
                                 // returns before the ControlId read finishes. Exceptions thrown
-                                // inside the task are not caught by the surrounding try/catch and
-                                // are not logged by it.
+                                // inside the task are not caught by the surrounding try/catch, so
+                                // the task logs them itself.
                                 Task.Factory.StartNew(() => {
+                                    try
+                                    {
                                     ControlIdController controller = GetControlIdController(modulo.ip, modulo.porta.ToString());
                                     if (controller != null)
                                     {
@@ -240,6 +242,11 @@ namespace MiveMex
                                         }
 
                                         LogManager.Add(controller.GetControladoraControlId(), LogTipo.INFORMACAO, "Finalizada leitura de dispositivos da Control Id");
+                                    }
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        LogManager.Add(null, LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
                                     }
                                 });
                             }
