@@ -64,7 +64,7 @@ namespace MiveMex
 
                         // Nothing is uploaded or downloaded without a server time. The last-sync
                         // marker stays unchanged, so the next pass retries the same window.
-                        return;
+                        goto ReconstruirTemplates;
                     }
 
                     // The expected pattern is literal, e.g. "2024-03-05T14:07:09". A reply with
@@ -1292,8 +1292,8 @@ namespace MiveMex
                         requisicao.pagina = 1;
                         var responseDispositivo = acessoPortaria.getDispositivos(requisicao);
                         int numRegistro = responseDispositivo.NumeroRegistro;
-                        // Shortcut entries are dropped from the first page only. Later pages,
-                        // fetched at the end of the loop, are kept whole.
+                        // Shortcut entries are dropped from every page, including later pages
+                        // fetched at the end of the loop.
                         listaDispositivo = responseDispositivo.ListaDispositivo.Where(x => x.atalho != true).ToList();
 
                         Util.ToolStripStatusLabelText(tsslMensagem, $"Sincronizando dispositivos ({ numRegistro })...");
@@ -1394,7 +1394,7 @@ namespace MiveMex
                                         DB.Model.Dispositivo dispDB = listaDispostivoDB.FirstOrDefault(x => x.dispositivo == disp.dispositivo);
                                         var moradorIdLocal = listaMoradorIdLocal.FirstOrDefault(x => x.morador != null && x.morador == disp.morador);
                                         var visitanteIdLocal = listaVisitanteIdLocal.FirstOrDefault(x => x.visitante != null && x.visitante == disp.visitante);
-                                        var autorizacaoAcessoIdLocal = listaAutorizacaoAcessoIdLocal.FirstOrDefault(x => x.autorizacao_acesso == disp.autorizacao_acesso);
+                                        var autorizacaoAcessoIdLocal = listaAutorizacaoAcessoIdLocal.FirstOrDefault(x => x.autorizacao_acesso != null && x.autorizacao_acesso == disp.autorizacao_acesso);
 
                                         return new DB.Model.Dispositivo(
                                             dispositivo: disp.dispositivo,
@@ -1457,7 +1457,7 @@ namespace MiveMex
                             } while (counter * 100 < listaDispositivo.Count);
 
                             requisicao.pagina++;
-                            listaDispositivo = acessoPortaria.getDispositivos(requisicao).ListaDispositivo.ToList();
+                            listaDispositivo = acessoPortaria.getDispositivos(requisicao).ListaDispositivo.Where(x => x.atalho != true).ToList();
                         }
                     }
 
@@ -1674,6 +1674,7 @@ namespace MiveMex
             }
 
 
+            ReconstruirTemplates:
             try
             {
                 using (IntegradorDbContext _db = new IntegradorDbContext())
@@ -1712,11 +1713,12 @@ namespace MiveMex
                             nome = x.mor.pessoa.nome
                         }).ToList();
 
-                    // A new list is assigned instead of clearing the old one, so readers holding
-                    // the previous reference are not affected while it fills.
-                    GlobalVariables.ListaBiometriaTemplates = new List<GlobalVariables.BiometriaComparacao>();
-                    GlobalVariables.ListaBiometriaTemplates.AddRange(biometriaTemplateDispositivoMorador);
-                    GlobalVariables.ListaBiometriaTemplates.AddRange(biometriaTemplateDispositivoMorador2);
+                    // A new list is filled and then assigned instead of clearing the old one, so
+                    // readers never see it while it fills.
+                    var listaBiometriaTemplates = new List<GlobalVariables.BiometriaComparacao>();
+                    listaBiometriaTemplates.AddRange(biometriaTemplateDispositivoMorador);
+                    listaBiometriaTemplates.AddRange(biometriaTemplateDispositivoMorador2);
+                    GlobalVariables.ListaBiometriaTemplates = listaBiometriaTemplates;
                     
                     CarregarDadosCondominio();
 
