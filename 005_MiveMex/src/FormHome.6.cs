@@ -119,9 +119,9 @@ namespace MiveMex
             var dispDB = GlobalVariables.listaDispostivoDB.FirstOrDefault(x => x.dispositivo == disp.dispositivo);
             var moradorLocal = GlobalVariables.listaMoradorIdLocal.FirstOrDefault(x => x.morador != null && x.morador == disp.morador);
             var visitanteLocal = GlobalVariables.listaVisitanteIdLocal.FirstOrDefault(x => x.visitante != null && x.visitante == disp.visitante);
-            // Unlike the morador and visitante lookups, this match has no null guard, so a null
-            // authorization can pair with a cached entry whose authorization is null.
-            var acessoLocal = GlobalVariables.listaAutorizacaoAcessoIdLocal.FirstOrDefault(x => x.autorizacao_acesso == disp.autorizacao_acesso);
+            // Like the morador and visitante lookups, this match skips cached entries whose
+            // authorization is null.
+            var acessoLocal = GlobalVariables.listaAutorizacaoAcessoIdLocal.FirstOrDefault(x => x.autorizacao_acesso != null && x.autorizacao_acesso == disp.autorizacao_acesso);
 
             var dispositivo = new DB.Model.Dispositivo(
                 disp.dispositivo,
