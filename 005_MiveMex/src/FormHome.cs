@@ -75,9 +75,13 @@ namespace MiveMex
                 foreach (BiometriaIp biometria in listBiometoriasRemover)
                 {
                     BiometriaIpController biometriaController = GetBiometriaIpController(biometria.Ip, biometria.Porta);
-                    // The controller is taken out of the list without being disposed, unlike the
-                    // other device types below.
-                    if (biometriaController != null) GlobalVariables.listBiometriaIpController.Remove(biometriaController);
+                    // The controller is taken out of the list and disconnected, like the other device
+                    // types below.
+                    if (biometriaController != null)
+                    {
+                        GlobalVariables.listBiometriaIpController.Remove(biometriaController);
+                        biometriaController.desconectar();
+                    }
                     GlobalVariables.listBiometrias.Remove(biometria);
                     LogManager.Add(biometria, LogTipo.INFORMACAO, $"Biometria com ip {biometria.Ip} e porta {biometria.Porta} removida", DateTime.Now);
                 }
@@ -260,9 +264,9 @@ namespace MiveMex
                     GlobalVariables.listVirdiModulo.Remove(virdiModulo);
                     // All Virdi devices share one controller. It is disconnected only after the
                     // last Virdi device has gone; while any Virdi device remains, the shared
-                    // connection stays up. The controller list itself is left in place, so the add
-                    // branch below will not make a new controller while that list exists.
-                    if (!GlobalVariables.listVirdiModulo.Any() && GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any()) GlobalVariables.listVirdiModuloController.FirstOrDefault().Disconnect();
+                    // connection stays up. The controller list is then cleared to null, so the add
+                    // branch below makes a new controller when a Virdi row comes back.
+                    if (!GlobalVariables.listVirdiModulo.Any() && GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any()) { GlobalVariables.listVirdiModuloController.FirstOrDefault().Disconnect(); GlobalVariables.listVirdiModuloController = null; }
                     LogManager.Add(virdiModulo, LogTipo.INFORMACAO, $"Módulo com ip {virdiModulo.Ip} e porta {virdiModulo.Porta} removido", DateTime.Now);
                 }
             }
@@ -316,13 +320,18 @@ namespace MiveMex
                         BiometriaIpController pluginBiometriaIp = new BiometriaIpController(biometriaIp);
                         // Unlike the other types, the connection is made on this thread. The
                         // controller is registered only if ConectarCommandProtocol returns true.
-                        // On false the device stays in listBiometrias without a controller, and
-                        // the existence check above means later calls only refresh its flag and do
-                        // not try to connect again.
+                        // False comes only after the controller's own retry loop has connected,
+                        // so that controller is disconnected and the device taken out of
+                        // listBiometrias again; a later call connects once more and registers it.
                         if (pluginBiometriaIp.ConectarCommandProtocol())
                         {
                             if (GlobalVariables.listBiometriaIpController == null) GlobalVariables.listBiometriaIpController = new List<BiometriaIpController>();
                             GlobalVariables.listBiometriaIpController.Add(pluginBiometriaIp);
+                        }
+                        else
+                        {
+                            pluginBiometriaIp.desconectar();
+                            GlobalVariables.listBiometrias.Remove(biometriaIp);
                         }
                     }
                 }
@@ -384,11 +393,9 @@ namespace MiveMex
 
                                 SerialPortDevice device = new SerialPortDevice(new SerialPort(gpsConfiguration.Port, gpsConfiguration.BaudRate));
                                 device.MessageReceived += device_NmeaMessageReceived;
-                                // OpenAsync is not awaited, so "GPS - Conectado" is logged before
-                                // the port has actually opened, and an open failure is not caught
-                                // by the surrounding try.
-                                device.OpenAsync();
-                                LogManager.Add(null, LogTipo.INFORMACAO, "GPS - Conectado");
+                                // OpenAsync is not awaited; the outcome is logged when the open
+                                // completes, so a failure is logged instead of "GPS - Conectado".
+                                device.OpenAsync().ContinueWith(t => LogManager.Add(null, t.IsFaulted ? LogTipo.EXCECAO : LogTipo.INFORMACAO, t.IsFaulted ? "GPS - Erro ao conectar: " + t.Exception.GetBaseException().Message : "GPS - Conectado"));
                             }
                             var qrCodeConfiguration = COMDevices.FirstOrDefault(x => x.Type == Support.Config.COMDevice.COMType.QR_CODE);
                             // The QR reader is likewise created once and only for a non-blank
