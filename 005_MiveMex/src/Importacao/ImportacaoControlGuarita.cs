@@ -102,8 +102,8 @@ namespace MiveMex.Importacao
                             morador.sem_tipo_dispositivo = 99;
                         }
 
-                        // A failed send is swallowed so that one rejected record does not stop the
-                        // rest of the rows from being sent.
+                        // A failed send is logged and skipped so that one rejected record does not
+                        // stop the rest of the rows from being sent.
                         try
                         {
                             ws.gravarDadosDispositivoIntegrador(new Requisicao { token = GlobalVariables.Token }, morador);
@@ -111,7 +111,7 @@ namespace MiveMex.Importacao
                         }
                         catch (Exception e)
                         {
-
+                            Support.LogManager.Add(null, Enumeration.LogTipo.EXCECAO, "Dispositivo não gravado (" + morador.nome + ", serial " + morador.serial + "): " + e.Message + " ----- " + e.StackTrace);
                         }
                     }
                 }
