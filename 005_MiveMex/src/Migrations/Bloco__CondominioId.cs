@@ -20,6 +20,7 @@ namespace MiveMex.Migrations
         public override void Down()
         {
             AddColumn("dbo.Bloco", "condominio", c => c.Int());
+            Sql("update dbo.\"Bloco\" set condominio = condominio_id");
             DropColumn("dbo.Bloco", "condominio_id");
         }
     }
