@@ -6,18 +6,19 @@ namespace MiveMex.Migrations
     public partial class CamposObrigatoriosVisitanteNomeCerto : DbMigration
     {
         /// <summary>
-        /// Adds the new name before dropping the old one. Nothing copies values across, so any
-        /// stored setting is lost on upgrade.
+        /// Adds the new name and copies stored settings across before dropping the old one,
+        /// so values are kept on upgrade.
         /// </summary>
         public override void Up()
         {
             AddColumn("dbo.Condominio", "campos_obrigatorios_visitante", c => c.String());
+            Sql("UPDATE dbo.\"Condominio\" SET campos_obrigatorios_visitante = \"camposObrigatoriosVisitante\"");
             DropColumn("dbo.Condominio", "camposObrigatoriosVisitante");
         }
         
         /// <summary>
-        /// Restores the old column name, again without copying data, so values are lost on
-        /// downgrade too.
+        /// Restores the old column name without copying data, so values are lost on
+        /// downgrade.
         /// </summary>
         public override void Down()
         {
