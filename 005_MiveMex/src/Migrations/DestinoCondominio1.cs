@@ -9,6 +9,7 @@ namespace MiveMex.Migrations
             // The old primary key cannot be dropped while this key references it. The key is
             // recreated only after the new primary key exists.
             DropForeignKey("dbo.Ocorrencia", "condominio_id", "dbo.Condominio");
+            Sql("UPDATE dbo.\"Ocorrencia\" o SET condominio_id = c.condominio FROM dbo.\"Condominio\" c WHERE o.condominio_id = c.id_local");
             DropPrimaryKey("dbo.Condominio");
             AddPrimaryKey("dbo.Condominio", "condominio");
             AddForeignKey("dbo.Ocorrencia", "condominio_id", "dbo.Condominio", "condominio");
@@ -21,6 +22,7 @@ namespace MiveMex.Migrations
             // the identity column.
             AddColumn("dbo.Condominio", "id_local", c => c.Int(nullable: false, identity: true));
             DropForeignKey("dbo.Ocorrencia", "condominio_id", "dbo.Condominio");
+            Sql("UPDATE dbo.\"Ocorrencia\" o SET condominio_id = c.id_local FROM dbo.\"Condominio\" c WHERE o.condominio_id = c.condominio");
             DropPrimaryKey("dbo.Condominio");
             AddPrimaryKey("dbo.Condominio", "id_local");
             AddForeignKey("dbo.Ocorrencia", "condominio_id", "dbo.Condominio", "id_local");
