@@ -10,7 +10,7 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Galeria", "nome", c => c.String());
             // The uuid-ossp extension supplies uuid_generate_v4. Every existing photo without a
             // name receives a distinct generated UUID.
-            Sql("CREATE EXTENSION \"uuid-ossp\"; UPDATE dbo.\"Galeria\" SET nome = uuid_generate_v4() WHERE nome IS NULL");
+            Sql("CREATE EXTENSION IF NOT EXISTS \"uuid-ossp\"; UPDATE dbo.\"Galeria\" SET nome = uuid_generate_v4() WHERE nome IS NULL");
         }
         
         public override void Down()
