@@ -75,11 +75,12 @@ namespace MiveMex.Migrations
         }
         
         /// <summary>
-        /// Restores the Grupo.cond column but not its values, so its earlier contents are lost.
+        /// Restores the Grupo.cond column and copies its values back from condominio_id.
         /// </summary>
         public override void Down()
         {
             AddColumn("dbo.Grupo", "cond", c => c.Int(nullable: false));
+            Sql("UPDATE dbo.\"Grupo\" SET cond = condominio_id");
             DropColumn("dbo.ZonaTempo", "condominio_id");
             DropColumn("dbo.MoradorModulo", "condominio_id");
             DropColumn("dbo.Grupo", "condominio_id");
