@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Data.Entity;
 using System.Data.Entity.Migrations;
 
@@ -16,8 +17,9 @@ namespace MiveMex.Migrations
             DropColumn("dbo.Client", "dt_hora");
             DropColumn("dbo.Client", "cond");
             // Every existing row gets the same stamp: the migrating machine's local time,
-            // formatted by its current culture.
-            Sql($"UPDATE dbo.\"Client\" SET dt_insert = '{DateTime.Now}'");
+            // written as an ISO 8601 literal independent of its current culture.
+            var stamp = DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+            Sql($"UPDATE dbo.\"Client\" SET dt_insert = '{stamp}'");
         }
         
         public override void Down()
