@@ -24,6 +24,11 @@ namespace MiveMex.Model.Modulo.Virdi
 
         public VirdiBiometria(string ip, string porta, int moduloId, int terminalId, bool validacaoOnline, int tipoModulo) : base(ip, porta, moduloId, terminalId, validacaoOnline, tipoModulo)
         {
+            Ip = ip;
+            Porta = porta;
+            ModuloId = moduloId;
+            TerminalId = terminalId;
+            ValidacaoOnline = validacaoOnline;
            
         }
     }
