@@ -24,7 +24,14 @@ namespace MiveMex.NamedPipes
                 return "";
             
             var inBuffer = new byte[len];
-            ioStream.Read(inBuffer, 0, len);
+            int read = 0;
+            while (read < len)
+            {
+                int n = ioStream.Read(inBuffer, read, len - read);
+                if (n <= 0)
+                    break;
+                read += n;
+            }
 
             return streamEncoding.GetString(inBuffer);
         }
@@ -34,13 +41,13 @@ namespace MiveMex.NamedPipes
             byte[] outBuffer = streamEncoding.GetBytes(outString);
             int len = outBuffer.Length;
             if (len > ushort.MaxValue)
-                len = ushort.MaxValue;
+                len = ushort.MaxValue - 1;
             ioStream.WriteByte((byte)(len / 256));
             ioStream.WriteByte((byte)(len & 255));
             ioStream.Write(outBuffer, 0, len);
             ioStream.Flush();
 
-            return outBuffer.Length + 2;
+            return len + 2;
         }
     }
 }
