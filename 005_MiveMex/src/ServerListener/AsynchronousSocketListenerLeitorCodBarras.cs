@@ -24,7 +24,7 @@ namespace MiveMex.ServerListener
 
         /// <summary>
         /// This is the inactivity timeout. It restarts on every pass of the accept loop and on
-        /// every received chunk. When it fires, a timeout is logged and listening restarts.
+        /// every received chunk. When it fires, a timeout is logged and the countdown starts again.
         /// </summary>
         private System.Timers.Timer timerReconexao = new System.Timers.Timer();
 
@@ -40,11 +40,11 @@ namespace MiveMex.ServerListener
 
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-            // Disabled first so it does not fire again while StartListening sleeps and then blocks
-            // this thread in its accept loop.
+            // Disabled first so it does not fire again while the timeout is logged. The accept loop
+            // already running keeps listening.
             timerReconexao.Enabled = false;
             LogManager.Add(leitorCodBarras, Enumeration.LogTipo.ERRO, "Erro de conexão: Timeout - O leitor não se conectou", DateTime.Now);
-            this.StartListening(true);
+            IniciarTimerReconexao(true);
         }
 
         private void IniciarTimerReconexao(bool habilitar)
@@ -144,8 +144,8 @@ namespace MiveMex.ServerListener
         }
 
         /// <summary>
-        /// Handles one received chunk. When 0 bytes arrive (peer closed), no new BeginReceive is
-        /// posted and reading on that socket stops.
+        /// Handles one received chunk. When 0 bytes arrive (peer closed) or the connection drops,
+        /// no new BeginReceive is posted and the socket is closed.
         /// </summary>
         public void ReadCallback(IAsyncResult ar)
         {
@@ -155,7 +155,16 @@ namespace MiveMex.ServerListener
             StateObject state = (StateObject)ar.AsyncState;
             Socket handler = state.workSocket;
             // Read data from the client socket.
-            int bytesRead = handler.EndReceive(ar);
+            int bytesRead;
+            try
+            {
+                bytesRead = handler.EndReceive(ar);
+            }
+            catch (SocketException)
+            {
+                handler.Close();
+                return;
+            }
             if (bytesRead > 0)
             {
                 // content holds only this chunk, and nothing carries over from earlier reads.
@@ -215,6 +224,10 @@ namespace MiveMex.ServerListener
                 // Any received data restarts the five-minute timeout.
                 IniciarTimerReconexao(true);
                 handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);                
+            }
+            else
+            {
+                handler.Close();
             }
         }
 
