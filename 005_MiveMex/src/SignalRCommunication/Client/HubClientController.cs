@@ -16,13 +16,20 @@ namespace MiveMex.SignalRCommunication.Client
 
         static bool reconectando;
         static bool conectado;
+        static Thread threadReconexao;
 
         public static IHubProxy Connect()
         {
             try
             {
                 if (hub != null && !reconectando) { return hub; }
+                if (reconectando && Thread.CurrentThread != threadReconexao) { return null; }
                 
+                if (connection != null)
+                {
+                    connection.Closed -= Connection_Closed;
+                    connection.Dispose();
+                }
                 connection = new HubConnection("http://" + GlobalVariables.Ip_servidor + ":10057/");
                 hub = connection.CreateHubProxy("IntegradorHub");
 
@@ -91,14 +98,19 @@ namespace MiveMex.SignalRCommunication.Client
 
             connection.Closed -= Connection_Closed;
 
-            do
+            threadReconexao = new Thread(() =>
             {
-                LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "SignalR - Tentando reconectar");
-                Connect();
-                Thread.Sleep(60000);
-            } while (!conectado);
+                do
+                {
+                    LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "SignalR - Tentando reconectar");
+                    Connect();
+                    if (!conectado) { Thread.Sleep(60000); }
+                } while (!conectado);
 
-            reconectando = false;
+                reconectando = false;
+            });
+            threadReconexao.IsBackground = true;
+            threadReconexao.Start();
         }
 
         public static void AcionarBotaoVirtual(BotaoVirtual botaoVirtual)
@@ -133,7 +145,7 @@ namespace MiveMex.SignalRCommunication.Client
                     return;
                 }
 
-                hub.Invoke("SalvarImagemString64", nome, imagemString64);
+                hub.Invoke("SalvarImagemString64", nome, imagemString64).Wait();
             }
             catch (Exception e)
             {
