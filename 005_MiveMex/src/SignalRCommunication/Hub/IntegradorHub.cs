@@ -29,6 +29,8 @@ namespace MiveMex.SignalRCommunication.Hub
             using (var context = new IntegradorDbContext())
             {
                 ReceptorSaida receptorSaida = context.ReceptorSaida.FirstOrDefault(x => x.receptor_saida == botaoVirtual.receptor_saida_id);
+                if (receptorSaida == null)
+                    return;
                 Modulo modulo = receptorSaida.receptor.modulo;
 
                 if (modulo.modulo_tipo_id == 20) // Acionar saída da catraca
