@@ -32,7 +32,7 @@ namespace MiveMex.Support
             using (var db = new DB.IntegradorDbContext())
             {
                 var lastId = db.Dispositivo.Where(x => x.device_id != null && x.tipo_id == 8 && x.device_id <= 9999999).Select(x => x.device_id).OrderByDescending(x => x).FirstOrDefault() ?? 0;
-                return lastId >= 5000000 ? (lastId + 1) : 5000000;
+                return lastId >= 5000000 && lastId < 9999999 ? (lastId + 1) : 5000000;
             }
         }
     }
