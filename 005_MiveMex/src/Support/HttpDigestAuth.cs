@@ -80,9 +80,12 @@ namespace MiveMex.Support
         /// </summary>
         private string getMD5Hash(string Text)
         {
-            var md5 = System.Security.Cryptography.MD5.Create();
-            byte[] inputBytes = Encoding.ASCII.GetBytes(Text);
-            var hash = md5.ComputeHash(inputBytes);
+            byte[] hash;
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                byte[] inputBytes = Encoding.ASCII.GetBytes(Text);
+                hash = md5.ComputeHash(inputBytes);
+            }
 
             _sb.Clear();
             foreach (byte a in hash)
