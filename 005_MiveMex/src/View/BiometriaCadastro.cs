@@ -10,6 +10,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
+using HubClientController = Integrador.Connectivity.SignalR.Client.HubClientController;
 
 namespace MiveMex.View
 {
@@ -268,6 +269,8 @@ namespace MiveMex.View
                     }
                     // Liga o LED indicador
                     OA99_PLUS_DEMO.Win32.AvzOpenLED((Int16)dispositivoConectado);
+                    try
+                    {
                     // Coloca o dedo no sensor para gerar impressão 1
                     while (biometria1 == null || biometria1.Qualidade.GetValueOrDefault() < BIOMETRIA_QUALIDADE_MINIMA)
                     {
@@ -284,7 +287,7 @@ namespace MiveMex.View
                         // Each pass replaces the previous reading; only the last one, at or above
                         // the threshold, survives the loop.
                         biometria1 = biometriaController.CapturarDigital(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL1, 1);
-                        pbDigital1.Image = biometria1.DigitalImage;
+                        Util.InvokeIfRequired(this, () => pbDigital1.Image = biometria1.DigitalImage);
                         if(!this.IsDisposed)
                         {
                             Util.ProgressBarSetValue(this, prbDigital1, biometria1.Qualidade.GetValueOrDefault());
@@ -326,15 +329,19 @@ namespace MiveMex.View
                         System.Threading.Thread.Sleep(50);
 
                         biometria2 = biometriaController.CapturarDigital(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL2, 2);
-                        pbDigital2.Image = biometria2.DigitalImage;
+                        Util.InvokeIfRequired(this, () => pbDigital2.Image = biometria2.DigitalImage);
                         if (!this.IsDisposed)
                         {
                             Util.ProgressBarSetValue(this, prbDigital2, biometria2.Qualidade.GetValueOrDefault());
                         }
                     }
 
-                    // Desliga LED 
-                    OA99_PLUS_DEMO.Win32.AvzCloseLED((Int16)dispositivoConectado);
+                    }
+                    finally
+                    {
+                        // Desliga LED 
+                        OA99_PLUS_DEMO.Win32.AvzCloseLED((Int16)dispositivoConectado);
+                    }
                 }
                 else if (biometriaFabricante == Enumeration.EquipamentoFabricante.CONTROL_ID)
                 {
@@ -374,8 +381,9 @@ namespace MiveMex.View
                                 // && binds tighter than ||, so this reads as
                                 // (Conectar_equipamentos && ControlIdOnline()) or any active
                                 // Control iD module with online validation. Online builds the
-                                // template and quality with IDKit from the raw image. Offline uses
-                                // the reader's own base64 template and quality.
+                                // template and quality with IDKit from the raw image, here or,
+                                // without equipment connection, on the server through the hub.
+                                // Offline uses the reader's own base64 template and quality.
                                 if (GlobalVariables.Conectar_equipamentos && GlobalVariables.ControlIdOnline()
                                     || dbContext.Modulo.Where(x => x.ativo && x.modulo_tipo_id == (int)Enumeration.ModuloTipo.ControlId && x.validacao_online == true).Any())
                                 {
@@ -387,6 +395,10 @@ namespace MiveMex.View
                                         byte[] template = Controller.FenlazaIDKitController.GetTemplate(img, (int)imgWidth, (int)imgHeight);
                                         int qualidadeControlId = FenlazaIDKitController.GetTemplateQuality(template);
                                         biometria1 = new BiometriaControlId(img, Util.ImageBufferToBitmap(img, imgWidth, imgHeight), template, qualidadeControlId);
+                                    }
+                                    else
+                                    {
+                                        biometria1 = HubClientController.GetTemplateControlId(img, imgWidth, imgHeight);
                                     }
                                 }
                                 else
@@ -400,7 +412,7 @@ namespace MiveMex.View
                             // Each write replaces the previous file.
                             SalvarImagem(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL1, biometria1.DigitalImage);
 
-                            pbDigital1.Image = biometria1.DigitalImage;
+                            Util.InvokeIfRequired(this, () => pbDigital1.Image = biometria1.DigitalImage);
                             if (!IsDisposed)
                             {
                                 Util.ProgressBarSetValue(this, prbDigital1, biometria1.Qualidade.GetValueOrDefault());
@@ -439,6 +451,10 @@ namespace MiveMex.View
                                         int qualidadeControlId = FenlazaIDKitController.GetTemplateQuality(template);
                                         biometria2 = new BiometriaControlId(img, Util.ImageBufferToBitmap(img, imgWidth, imgHeight), template, qualidadeControlId);
                                     }
+                                    else
+                                    {
+                                        biometria2 = HubClientController.GetTemplateControlId(img, imgWidth, imgHeight);
+                                    }
                                 }
                                 else
                                 {
@@ -448,7 +464,7 @@ namespace MiveMex.View
 
                             SalvarImagem(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL2, biometria2.DigitalImage);
 
-                            pbDigital2.Image = biometria2.DigitalImage;
+                            Util.InvokeIfRequired(this, () => pbDigital2.Image = biometria2.DigitalImage);
                             if (!IsDisposed)
                             {
                                 Util.ProgressBarSetValue(this, prbDigital2, biometria2.Qualidade.GetValueOrDefault());
