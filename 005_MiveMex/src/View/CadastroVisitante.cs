@@ -271,6 +271,7 @@ namespace MiveMex.View
             timerBusca.Interval = 700;
             timerBusca.Elapsed += OnTimedEvent;
             timerBusca.AutoReset = true;
+            FormClosed += (s, args) => { timerBusca.Stop(); timerBusca.Dispose(); };
         }
 
         /// <summary>
@@ -296,7 +297,7 @@ namespace MiveMex.View
 
         public void btVincularBiometria_Click(object sender, EventArgs e)
         {
-            AbrirCadastroDispositivo();
+            AbrirCadastroDispositivo((int)Enumeration.TipoDispositivo.FACIAL);
         }
 
         #endregion
@@ -334,8 +335,11 @@ namespace MiveMex.View
         public void ReiniciarForm(Visitante visitante, Dispositivo dispositivo)
         {
             Visitante = visitante;
+            Dispositivo = dispositivo;
+            Ocorrencia = null;
             carregarDados(dispositivo);
             CaregarDadosDispositivo(dispositivo);
+            ConfigurarDadosTipoRegistro();
         }
 
         /// <summary>
@@ -739,8 +743,15 @@ namespace MiveMex.View
 				if (Autorizacao != null)
 				{
 					var autorizacao2 = dbContext.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == Autorizacao.id_local);
-					autorizacao2.visitante_id = visitante.visitante;
-					autorizacao2.visitante_id_local = visitante.id_local;
+					if (autorizacao2 != null)
+					{
+						autorizacao2.visitante_id = visitante.visitante;
+						autorizacao2.visitante_id_local = visitante.id_local;
+						autorizacao2.dt_update = DateTime.Now;
+						autorizacao2.sincronizado = false;
+
+						dbContext.SaveChanges();
+					}
 				}
 
 				VisitanteCadastrado?.Invoke(visitante);
@@ -1150,14 +1161,14 @@ namespace MiveMex.View
 
         private void BuscarDestino()
         {
-            if (tbDestino.Text.Length < 2) return;
-
             if (lcDestino.InvokeRequired)
             {
                 lcDestino.Invoke(new BuscaDestino(BuscarDestino));
             }
             else
             {
+                if (tbDestino.Text.Length < 2) return;
+
 				using (IntegradorDbContext dbContext = new IntegradorDbContext())
 				{
 					listaBuscaDestino = new List<BuscaDestinoItem>();
@@ -1526,7 +1537,7 @@ namespace MiveMex.View
                             else if (moduloAcionamento.modo_catraca.ToLower() == "p")
                             {
                                 catracaController.AcionarSaida((byte)moduloAcionamento.indice, (byte)rs.rele, 0);
-                                EventoController.Add(null, 1, 8, Dispositivo.serial, moduloId, 1, "QR", 1, DateTime.Now, true, catracaController.GetCatraca(), false, null, null, null, null, null, null, null, null);
+                                EventoController.Add(null, 1, 8, Dispositivo.serial, moduloAcionamento.modulo, 1, "QR", 1, DateTime.Now, true, catracaController.GetCatraca(), false, null, null, null, null, null, null, null, null);
                             }
                         }
                     }
