@@ -596,6 +596,7 @@ namespace MiveMex.View
                 this.cbDentroCondominio.Checked = false;
             }
             this.pnlBuscaVisitas.Visible = this.cbHistoricoVisitas.Checked;
+            this.CarregarControleAcesso(true);
         }
 
         private void dgvVisitantes_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
