@@ -26,6 +26,7 @@ using MiveMex.Controller.Hikvision;
 using Dispositivo = MiveMex.DB.Model.Dispositivo;
 using CatracaController = Integrador.Controller.CatracaController;
 using GuaritaController = Integrador.Controller.Nice.GuaritaController;
+using HubClientController = Integrador.Connectivity.SignalR.Client.HubClientController;
 
 namespace MiveMex.View
 {
@@ -558,7 +559,7 @@ namespace MiveMex.View
 
             if (biometriaFabricante == Enumeration.EquipamentoFabricante.LINEAR || biometriaFabricante == Enumeration.EquipamentoFabricante.CONTROL_ID)
             {
-                if (biometriaFabricante == Enumeration.EquipamentoFabricante.CONTROL_ID && (listBiometriaLeituraDevice == null))
+                if (biometriaFabricante == Enumeration.EquipamentoFabricante.CONTROL_ID && (listBiometriaLeituraDevice == null || cbDispositivos.SelectedIndex < 0))
                 {
                     LogManager.Add(null, Enumeration.LogTipo.ERRO, "Não há leitoras conectadas no momento");
                     return;
@@ -959,8 +960,8 @@ namespace MiveMex.View
                             // Offline mode keeps the reader's own base64 template and quality.
                             if ((GlobalVariables.Conectar_equipamentos && GlobalVariables.ControlIdOnline()) || db.Modulo.Where(x => x.ativo && x.modulo_tipo_id == (int)Enumeration.ModuloTipo.REST_API_CONTROL_ID && x.validacao_online == true).Any())
                             {
-                                // The IDKit template is built only when equipment connection is
-                                // enabled. Otherwise biometria1 is left as it was on this pass.
+                                // The IDKit template is built here only when equipment connection
+                                // is enabled. Otherwise the server builds it through the hub.
                                 if (GlobalVariables.Conectar_equipamentos)
                                 {
                                     LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Captura de digitais - Modo online");
@@ -968,6 +969,10 @@ namespace MiveMex.View
                                     byte[] template = Controller.FenlazaIDKitController.GetTemplate(nitgenQ300, (int)width, (int)height);
                                     int qualidade = Controller.FenlazaIDKitController.GetTemplateQuality(template);
                                     biometria1 = new BiometriaControlId(nitgenQ300, Util.ImageBufferToBitmap(nitgenQ300, width, height), template, qualidade);
+                                }
+                                else
+                                {
+                                    biometria1 = HubClientController.GetTemplateControlId(nitgenQ300, width, height);
                                 }
                             }
                             else
@@ -1012,6 +1017,10 @@ namespace MiveMex.View
                                         byte[] template = Controller.FenlazaIDKitController.GetTemplate(nitgenQ300, (int)width, (int)height);
                                         int qualidade = Controller.FenlazaIDKitController.GetTemplateQuality(template);
                                         biometria2 = new BiometriaControlId(nitgenQ300, Util.ImageBufferToBitmap(nitgenQ300, width, height), template, qualidade);
+                                    }
+                                    else
+                                    {
+                                        biometria2 = HubClientController.GetTemplateControlId(nitgenQ300, width, height);
                                     }
                                 }
                                 else
@@ -1091,7 +1100,7 @@ namespace MiveMex.View
         {
             AtualizarSelecaoTipoDispositivo(tipoDispositivo);
 
-            if (dcDispositivo.TipoDispositivo == Enumeration.TipoDispositivo.QR_CODE)
+            if (dcDispositivo.TipoDispositivo == Enumeration.TipoDispositivo.QR_CODE && moradorSelecionado != null)
             {
                 // Uses the resident's server id, or the local id when the server id is null.
                 dcDispositivo.SerialExibicao = (moradorSelecionado.id ?? moradorSelecionado.id_local).ToString();
