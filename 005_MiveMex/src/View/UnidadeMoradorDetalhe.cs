@@ -425,9 +425,9 @@ namespace MiveMex.View
                     {
                         serial = cartaoBusca;
 
-                        // Keeps only the last six characters, so cartaoBusca needs at least six
-                        // characters here.
-                        serial = serial.Substring(serial.Length - 6, 6);
+                        // Keeps only the last six characters when cartaoBusca has at least six
+                        // characters.
+                        if (serial.Length > 6) serial = serial.Substring(serial.Length - 6, 6);
                     }
 
                     // A device matches if the searched text equals any of these fields, ignoring
