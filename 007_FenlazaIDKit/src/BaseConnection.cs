@@ -95,7 +95,10 @@ namespace Fenlaza.IDKit
                 var exists = 0;
                 HandleNativeCall(() => Native.IEngine_GetUserIfExists(user, id, out exists));
                 if (exists == 0)
+                {
+                    IDKit.FreeUser(user);
                     return null;
+                }
             }
             catch
             {
