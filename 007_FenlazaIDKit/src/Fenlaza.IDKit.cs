@@ -30,6 +30,7 @@ namespace Fenlaza.IDKit
         public const int CRYPT_KEY_LENGTH = 32;
 
         private static BaseConnection _baseBaseConnection;
+        private static readonly object _baseConnectionLock = new object();
 
 
         public static int GetFingerprintPresence(byte[] image)
@@ -264,7 +265,10 @@ namespace Fenlaza.IDKit
         /// <param name="withImages">indicate whether to copy all user tag fields as well, apart from fingerprints and faces</param>
         public static void CopyUser(User srcUser, User dstUser, bool withImages)
         {
-            HandleStaticUserNativeCall(srcUser.WriteLock, () => Native.IEngine_CopyUser(srcUser, dstUser, withImages));
+            using (srcUser.WriteLock.AcquireLock())
+            {
+                HandleStaticUserNativeCall(dstUser.WriteLock, () => Native.IEngine_CopyUser(srcUser, dstUser, withImages));
+            }
         }
 
         /// <summary>
@@ -296,12 +300,15 @@ namespace Fenlaza.IDKit
 
         public static BaseConnection GetDefaultConnection()
         {
-            if (_baseBaseConnection == null)
+            lock (_baseConnectionLock)
             {
-                _baseBaseConnection = new BaseConnection();
-            }
+                if (_baseBaseConnection == null)
+                {
+                    _baseBaseConnection = new BaseConnection();
+                }
 
-            return _baseBaseConnection;
+                return _baseBaseConnection;
+            }
         }
 
         #region Static Native call helpers
@@ -1339,7 +1346,7 @@ namespace Fenlaza.IDKit
         {
             using (BufferWrapper dataBuffer = new BufferWrapper(buffer))
             {
-                HandleStaticNativeCall(() => Native.IEngine_DeserializeUser(user, dataBuffer.Buffer));
+                HandleStaticUserNativeCall(user.WriteLock, () => Native.IEngine_DeserializeUser(user, dataBuffer.Buffer));
             }
         }
 
