@@ -85,6 +85,7 @@ namespace Integrador
             origImage.Save(memoryStream, ImageFormat.Bmp);
             origImage.Dispose();
 
+            memoryStream.Position = 0;
             Image image = Image.FromStream(memoryStream);
 
             var biometria = new BiometriaLinear();
