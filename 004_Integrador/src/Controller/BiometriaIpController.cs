@@ -445,10 +445,12 @@ namespace Integrador.Controller
                         if (listEventoBiometria != null)
                         {
                             WSAcessoV3 wsAcesso = new WSAcessoV3();
+                            var listaEnvio = listEventoBiometria;
+                            listEventoBiometria = null;
                             Task.Factory.StartNew(() =>
                             {
                                 bool todosEnviados = true;
-                                foreach (var evento in listEventoBiometria)
+                                foreach (var evento in listaEnvio)
                                 {
                                     try
                                     {
@@ -460,9 +462,6 @@ namespace Integrador.Controller
                                         LogManager.Add(biometriaIp, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
                                     }
                                 }
-
-
-                                listEventoBiometria = null;
 
                                 if (todosEnviados)
                                 {
