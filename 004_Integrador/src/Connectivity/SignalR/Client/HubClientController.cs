@@ -28,12 +28,16 @@ namespace Integrador.Connectivity.SignalR.Client
         private static bool reconectando = false;
         private static bool conectado = false;
 
-        public static async Task<IHubProxy> ConnectAsync()
+        public static async Task<IHubProxy> ConnectAsync(bool reconexao = false)
         {
             try
             {
                 if (hub != null && !reconectando)
                     return hub;
+
+                // Enquanto o laço de reconexão roda, só ele abre uma nova conexão
+                if (reconectando && !reconexao)
+                    return null;
 
                 string serverIp = GlobalVariables.Ip_servidor; // seu IP
 
@@ -233,7 +237,7 @@ namespace Integrador.Connectivity.SignalR.Client
             do
             {
                 MiveMex.Support.LogManager.Add(ModuloTipo.Integrador, Util.GetIPMachine(), LogTipo.Informativo, "SignalR client - Tentando reconectar");
-                await ConnectAsync();
+                await ConnectAsync(true);
                 if (!conectado)
                     await Task.Delay(60000);
             } while (!conectado);
@@ -308,7 +312,7 @@ namespace Integrador.Connectivity.SignalR.Client
                     return;
                 }
 
-                proxy.Invoke("SalvarImagemString64", nome, imagemString64);
+                proxy.Invoke("SalvarImagemString64", nome, imagemString64).Wait();
             }
             catch (Exception ex)
             {
