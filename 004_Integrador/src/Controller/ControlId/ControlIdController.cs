@@ -33,6 +33,7 @@ namespace Integrador.Controller.ControlId
         private string urlDevice;
         private bool conectado = false;
         private bool reconectando = false;
+        private readonly object lockReconexao = new object();
         private WaitManager waitManager = null;
         private string session = null;
         private Task taskKeepAlive;
@@ -186,10 +187,13 @@ namespace Integrador.Controller.ControlId
         {
             try
             {
-                if (this.reconectando)
-                    return;
+                lock (this.lockReconexao)
+                {
+                    if (this.reconectando)
+                        return;
 
-                this.reconectando = true;
+                    this.reconectando = true;
+                }
 
                 do
                 {
@@ -1863,6 +1867,7 @@ namespace Integrador.Controller.ControlId
 
         public void Dispose()
         {
+            this.conectado = false;
         }
         #endregion
 
