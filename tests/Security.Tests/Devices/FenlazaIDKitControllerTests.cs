@@ -4,6 +4,7 @@ using MiveMex.DB.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Security.Tests.Devices
@@ -90,6 +91,40 @@ namespace Security.Tests.Devices
             }
             Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(1, 6, -5, true), Largura, Altura));
             Assert.Equal(ids[2], FenlazaIDKitController.ValidarBiometria(Digital(2, -9, 4, true), Largura, Altura)?.id_local);
+        }
+
+        // A credential whose end date passes after it was enrolled, with its row left unchanged, is no
+        // longer identified once that date is past.
+        [Fact]
+        public void DigitalComValidadeVencidaDeixaDeSerIdentificada()
+        {
+            int id;
+            using (var db = new IntegradorDbContext())
+            {
+                if (db.Grupo.Find(GrupoFenlaza) == null)
+                    db.Grupo.Add(new Grupo { grupo = GrupoFenlaza, condominio_id = 1, nome = "Biometria Fenlaza", equipamento_fabricante = 2, cadastradora_fabricante = 2, ativo = true });
+                if (db.DispositivoTipo.Find(5) == null)
+                    db.DispositivoTipo.Add(new DispositivoTipo(5, "Biometria"));
+                var digital = new Dispositivo
+                {
+                    condominio_id = 1,
+                    tipo_id = 5,
+                    serial = Prefixo + "validade",
+                    identificador = "Usuario validade",
+                    fingerprint1 = FenlazaIDKitController.GetTemplate(Digital(3), Largura, Altura),
+                    grupo_id = GrupoFenlaza,
+                    ativo = true,
+                    dt_insert = DateTime.Now,
+                    dt_fim = DateTime.Now.AddSeconds(3)
+                };
+                db.Dispositivo.Add(digital);
+                db.SaveChanges();
+                id = digital.id_local;
+            }
+
+            Assert.Equal(id, FenlazaIDKitController.ValidarBiometria(Digital(3, 6, -5, true), Largura, Altura)?.id_local);
+            Thread.Sleep(3500);
+            Assert.Null(FenlazaIDKitController.ValidarBiometria(Digital(3, 6, -5, true), Largura, Altura));
         }
     }
 }
