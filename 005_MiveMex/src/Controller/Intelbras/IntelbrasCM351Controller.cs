@@ -287,11 +287,31 @@ namespace MiveMex.Controller.Intelbras
             // Scan 1 goes to the first box; every later scan goes to the second.
             if (nImage == 1)
             {
-                _picture.Image = (Image)bmp;
+                SetImage(_picture, (Image)bmp);
             }
             else
             {
-                _picture2.Image = (Image)bmp;
+                SetImage(_picture2, (Image)bmp);
+            }
+        }
+
+        /// <summary>
+        /// DoCapture runs off the UI thread, so the box is set through its own thread; the image it
+        /// replaces is disposed.
+        /// </summary>
+        private static void SetImage(PictureBox box, Image img)
+        {
+            if (box.InvokeRequired)
+            {
+                box.BeginInvoke((Action)(() => SetImage(box, img)));
+                return;
+            }
+
+            Image old = box.Image;
+            box.Image = img;
+            if (old != null)
+            {
+                old.Dispose();
             }
         }
 
