@@ -570,6 +570,8 @@ namespace MiveMex.Controller.Intelbras
 
         private void Desconectar()
         {
+            // Dropping the flag ends the keep-alive loop at its next check.
+            conectado = false;
             try
             {
                 tcp.GetStream().Close();
