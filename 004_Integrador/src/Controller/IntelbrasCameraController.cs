@@ -1590,6 +1590,8 @@ namespace Integrador.Controller
         /// </summary>
         private void Desconectar()
         {
+            // Dropping the flag ends the keep-alive loop at its next check.
+            conectado = false;
             try
             {
                 tcp.GetStream().Close();
