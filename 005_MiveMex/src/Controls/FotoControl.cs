@@ -272,8 +272,8 @@ namespace MiveMex.Controls
                 Uri myUri = null;
 
                 // Only condominium 480 uses the templated query-string URL. Everywhere else the
-                // user name goes in the userinfo part unencoded, the password URL-encoded, and
-                // sufixo follows the IP directly.
+                // user name and password go URL-encoded in the userinfo part, and sufixo follows
+                // the IP directly.
                 if (GlobalVariables.ID_CONDOMINIO == 480){
                     myUri = new Uri("rtsp://#IP:#PORTA/user=#USUARIO&password=#SENHA&channel=1&stream=0.sdp?"
                     .Replace("#IP", cameraSelecionada.cameraIp.ip)
@@ -281,7 +281,7 @@ namespace MiveMex.Controls
                     .Replace("#USUARIO", WebUtility.UrlEncode(cameraSelecionada.cameraIp.usuario))
                     .Replace("#SENHA", WebUtility.UrlEncode(cameraSelecionada.cameraIp.senha)));
                 }else{
-                    myUri = new Uri("rtsp://" + cameraSelecionada.cameraIp.usuario + ":" + WebUtility.UrlEncode(cameraSelecionada.cameraIp.senha) + "@" + cameraSelecionada.cameraIp.ip + cameraSelecionada.cameraIp.sufixo);
+                    myUri = new Uri("rtsp://" + WebUtility.UrlEncode(cameraSelecionada.cameraIp.usuario) + ":" + WebUtility.UrlEncode(cameraSelecionada.cameraIp.senha) + "@" + cameraSelecionada.cameraIp.ip + cameraSelecionada.cameraIp.sufixo);
                 }
                 
                 spcFoto.StartPlay(myUri);
