@@ -1434,8 +1434,8 @@ namespace MiveMex.View
                         var impressoraElginI9 = new ImpressoraElginI9Controller(new ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, ImpressoraModelo.ELGIN_I9));
 
                         impressoraElginI9.Conectar();
-                        // Takes the first condominium name found, whatever the destination.
-                        var condominioNome = dbContext.Condominio.Select(x => x.nome).FirstOrDefault();
+                        // Takes the name of the current condominium, whatever the destination.
+                        var condominioNome = dbContext.Condominio.Where(x => x.condominio == GlobalVariables.ID_CONDOMINIO).Select(x => x.nome).FirstOrDefault();
 
                         // For this model the printed code holds the serial passed through
                         // Security.Encrypt; the other models print the serial as stored.
