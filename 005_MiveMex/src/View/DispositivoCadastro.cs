@@ -866,6 +866,8 @@ namespace MiveMex.View
                     }
 
                     OA99_PLUS_DEMO.Win32.AvzOpenLED(dispositivoConectado.Value);
+                    try
+                    {
 
                     // Repeats until the accepted print reaches BIOMETRIA_QUALIDADE_MINIMA: a
                     // reading of 49 is retried, 50 is kept. CancellationPending is checked before
@@ -880,7 +882,7 @@ namespace MiveMex.View
                         }
                         Thread.Sleep(50);
                         biometria1 = biometriaController.CapturarDigital(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL1, 1);
-                        pbDigital1.Image = biometria1.DigitalImage;
+                        Util.InvokeIfRequired(this, () => pbDigital1.Image = biometria1.DigitalImage);
                         if (!this.IsDisposed)
                         {
                             Util.ProgressBarSetValue(this, prbDigital1, biometria1.Qualidade.GetValueOrDefault());
@@ -913,14 +915,18 @@ namespace MiveMex.View
                         }
                         Thread.Sleep(50);
                         biometria2 = biometriaController.CapturarDigital(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL2, 2);
-                        pbDigital2.Image = biometria2.DigitalImage;
+                        Util.InvokeIfRequired(this, () => pbDigital2.Image = biometria2.DigitalImage);
                         if (!this.IsDisposed)
                         {
                             Util.ProgressBarSetValue(this, prbDigital2, biometria2.Qualidade.GetValueOrDefault());
                         }
                     }
 
-                    OA99_PLUS_DEMO.Win32.AvzCloseLED(dispositivoConectado.Value);
+                    }
+                    finally
+                    {
+                        OA99_PLUS_DEMO.Win32.AvzCloseLED(dispositivoConectado.Value);
+                    }
 
                 }
                 else if (biometriaFabricante == Enumeration.EquipamentoFabricante.CONTROL_ID)
@@ -983,7 +989,7 @@ namespace MiveMex.View
                             }
                         }
                         SalvarImagem(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL1, biometria1.DigitalImage);
-                        pbDigital1.Image = biometria1.DigitalImage;
+                        Util.InvokeIfRequired(this, () => pbDigital1.Image = biometria1.DigitalImage);
                         if (!this.IsDisposed)
                         {
                             Util.ProgressBarSetValue(this, prbDigital1, biometria1.Qualidade.GetValueOrDefault());
@@ -1029,7 +1035,7 @@ namespace MiveMex.View
                                 }
                             }
                             SalvarImagem(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL2, biometria2.DigitalImage);
-                            pbDigital2.Image = biometria2.DigitalImage;
+                            Util.InvokeIfRequired(this, () => pbDigital2.Image = biometria2.DigitalImage);
                             if (!this.IsDisposed)
                             {
                                 Util.ProgressBarSetValue(this, prbDigital2, biometria2.Qualidade.GetValueOrDefault());
