@@ -296,9 +296,9 @@ namespace Integrador.View
                         }
 
                         // A plain number is read as minutes from the start. For example "90" with
-                        // a 14:00 start gives 15:30. A value that does not parse as a whole number
-                        // leaves the end unset here.
-                        return (dt.Value, validadeFixa, apenasDT, liberarCalendario);
+                        // a 14:00 start gives 15:30. A value of zero or one that does not parse as a
+                        // whole number ends at 23:59:59 of the start date.
+                        return (dt ?? dtInicio.Date.AddDays(1).AddSeconds(-1), validadeFixa, liberarCalendario, apenasDT);
                     }
 
                     // With "D+X", a whole-number X is read as minutes. For example "0+30" with a
@@ -335,7 +335,7 @@ namespace Integrador.View
                 }
             }
 
-            return (dt.Value, validadeFixa, apenasDT, liberarCalendario);
+            return (dt.Value, validadeFixa, liberarCalendario, apenasDT);
         }
 
         /// <summary>
@@ -371,10 +371,10 @@ namespace Integrador.View
                     var grupoDB = dbContext.Grupo
                         .WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI)
                         .FirstOrDefault(x => x.grupo == visitanteTipoDb.grupo);
-                    var zonasTempoGrupo = dbContext.ZonaTempo.Where(x => x.grupo_id == visitanteTipoDb.grupo).ToList();
+                    var zonasTempoGrupo = dbContext.ZonaTempo.Where(x => x.grupo_id == visitanteTipoDb.grupo && x.ativo).ToList();
 
                     // This group id gets its own fixed text and the narrower popup.
-                    if(grupoDB.grupo == 1599)
+                    if(grupoDB?.grupo == 1599)
                     {
                         paragrafo.Inlines.Add(new Run("Lista de pessoas com "));
                         paragrafo.Inlines.Add(new Bold(new Run(" acesso bloqueado "))); 
@@ -387,12 +387,12 @@ namespace Integrador.View
                         AbrirPopUp(infoIcon, popup, dt, tempoDeVisualizacao);
                         return;
                     }
-                    else if (grupoDB.baixa_cofre || zonasTempoGrupo.Count > 0 || (!string.IsNullOrEmpty(visitanteTipoDb.validade) && visitanteTipoDb.validade.ToLower().Contains("b")))
+                    else if (grupoDB?.baixa_cofre == true || zonasTempoGrupo.Count > 0 || (!string.IsNullOrEmpty(visitanteTipoDb.validade) && visitanteTipoDb.validade.ToLower().Contains("b")))
                     {
                         paragrafo.Inlines.Add(new Run("Autorização para "));
                         paragrafo.Inlines.Add(new Bold(new Run(visitanteTipoDb.nome)));
 
-                        if (grupoDB.baixa_cofre)
+                        if (grupoDB?.baixa_cofre == true)
                         {
                             paragrafo.Inlines.Add(new Run(" dá direito a "));
                             paragrafo.Inlines.Add(new Bold(new Run("uma ENTRADA ")));
@@ -820,7 +820,7 @@ namespace Integrador.View
                     var reserva = dbContext.Reserva.FirstOrDefault(x => x.reserva == reservaId);
 
                     // A cap of zero means unlimited.
-                    if (area.num_max_convidados.Value == 0)
+                    if ((area.num_max_convidados ?? 0) == 0)
                     {
                         return "Ilimitado";
                     }
@@ -886,7 +886,7 @@ namespace Integrador.View
                 if (area.qtd_reserva_mes > 0)
                 {
                     int quantidadeDisponivel = GetQuantidadeDisponivel(area.qtd_reserva_mes.Value,
-                        convidadosNoLocal.Where(x => x.dt_inicio.Value.Month == dtInicio.Month && x.dt_inicio.Value.Year == dtInicio.Year).Count());
+                        convidadosNoLocal.Where(x => x.dt_inicio.HasValue && x.dt_inicio.Value.Month == dtInicio.Month && x.dt_inicio.Value.Year == dtInicio.Year).Count());
 
                     limiteMesAtingido = quantidadeDisponivel <= 0;
                     quantiadadeUtilizadaMes = quantidadeDisponivel;
@@ -1536,7 +1536,7 @@ namespace Integrador.View
 
                     if (autorizacaoIdLocal != null)
                     {
-                        visitante.interfonar = dbContext.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == autorizacaoIdLocal).Select(x => x.interfonar).FirstOrDefault();
+                        visitante.interfonar = dbContext.AutorizacaoAcesso.Where(x => x.id_local == autorizacaoIdLocal).Select(x => x.interfonar).FirstOrDefault();
                     }
 
                     if (destinoSelecionado != null)
