@@ -185,10 +185,11 @@ namespace Integrador
         {
             CancelarFotoAsync();
             var indexCamera = Dispatcher.Invoke(() => cbCameras.SelectedIndex);
-            // Covers both -1 (nothing selected) and 0 (the blank entry). The component is started
-            // with null in that case.
+            // Covers both -1 (nothing selected) and 0 (the blank entry). The selection becomes no
+            // camera and the component is started with null in that case.
             if (indexCamera <= 0)
             {
+                cameraSelecionada = new CameraItem();
                 await RtspComponente.IniciarVideoFromCam(null);
                 return;
             }
@@ -251,18 +252,24 @@ namespace Integrador
                     }).ContinueWith(x =>
                     {
                         SetAguardeVisible(false);
-                        if (x.Result != null)
+                        if (!x.IsFaulted)
                         {
                             Directory.CreateDirectory(GlobalVariables.FOTO_PATH);
                             System.Drawing.Image image = x.Result;
                             if (image == null)
                             {
                                 LogManager.Add(null, LogTipo.ALERTA, $"Erro ao obter foto: Terminal facial não retornou foto");
-                                MessageBoxPersonalizada.Show(this, "Não foi possível obter a foto, tente novamente.", "Atenção", "warning");
+                                Dispatcher.Invoke(() =>
+                                {
+                                    MessageBoxPersonalizada.Show(this, "Não foi possível obter a foto, tente novamente.", "Atenção", "warning");
+                                });
                                 return;
                             }
-                            Bitmap BmpThumbnail = new Bitmap(image);
-                            BmpThumbnail.Save(caminhoImagem, System.Drawing.Imaging.ImageFormat.Jpeg);
+                            using (image)
+                            using (Bitmap BmpThumbnail = new Bitmap(image))
+                            {
+                                BmpThumbnail.Save(caminhoImagem, System.Drawing.Imaging.ImageFormat.Jpeg);
+                            }
                             Dispatcher.InvokeAsync(async () =>
                             {
                                 SetImagemView(caminhoImagem);
