@@ -292,8 +292,8 @@ namespace Integrador.View
             if (visivel)
             {
                 spMensagemErro.Visibility = Visibility.Visible;
-                // Fire-and-forget: every call starts its own 6 s timer, so an earlier timer can
-                // hide a message shown again later.
+                // Fire-and-forget: every call starts its own 6 s timer, and only the timer of the
+                // latest message hides it.
                 _ = HideMessageAfterDelay();
             }
             else
@@ -302,12 +302,16 @@ namespace Integrador.View
             }
         }
 
+        private int mensagemVersao;
+
         private async Task HideMessageAfterDelay()
         {
+            int versao = ++mensagemVersao;
             await Task.Delay(6000);
             // Hidden, unlike the Collapsed used in TratarMensagem, keeps the row's space reserved
             // after the message fades.
-            spMensagemErro.Visibility = Visibility.Hidden;
+            if (versao == mensagemVersao)
+                spMensagemErro.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
