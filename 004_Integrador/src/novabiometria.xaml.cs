@@ -841,6 +841,7 @@ namespace Integrador
 
 				}));
 			}
+			digitalFoto.Dispose();
 		}
 
 		/// <summary>
