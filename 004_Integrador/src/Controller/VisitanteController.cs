@@ -289,7 +289,7 @@ namespace Integrador.Controller
 
                     if (autorizacaoIdLocal != null)
                     {
-                        visitante.interfonar = dbContext.AutorizacaoAcesso.Where(x => x.autorizacao_acesso == autorizacaoIdLocal).Select(x => x.interfonar).FirstOrDefault();
+                        visitante.interfonar = dbContext.AutorizacaoAcesso.Where(x => x.id_local == autorizacaoIdLocal).Select(x => x.interfonar).FirstOrDefault();
                     }
 
                     if (destinoSelecionado != null && visitante.ult_visita_finalizada != true)
