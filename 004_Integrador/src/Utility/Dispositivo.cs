@@ -429,7 +429,7 @@ namespace Integrador.Utility
                     .FirstOrDefault().GetValueOrDefault();
 
                 // Apenas id maior que 5000000
-                return idVirtual >= 5000000 ? (idVirtual + 1) : 5000000;
+                return idVirtual >= 5000000 && idVirtual < 9999999 ? (idVirtual + 1) : 5000000;
             }
         }
 
