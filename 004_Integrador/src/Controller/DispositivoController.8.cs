@@ -58,7 +58,7 @@ namespace Integrador.Controller
                     : visitanteDb != null
                         ? db.MoradorModulo.FirstOrDefault(x => (x.visitante_id == visitanteDb.visitante.Value || x.visitante_id == dispositivoRecebido.visitante) && x.modulo_id == moradorModuloRecebido.modulo_id)
                         : null;
-                var autorizacaoAcessoDb = db.AutorizacaoAcesso.FirstOrDefault(x => x.autorizacao_acesso == dispositivoRecebido.autorizacao_acesso);
+                var autorizacaoAcessoDb = db.AutorizacaoAcesso.FirstOrDefault(x => x.autorizacao_acesso != null && x.autorizacao_acesso == dispositivoRecebido.autorizacao_acesso);
                 var ocorrenciaDb = db.Ocorrencia.FirstOrDefault(x => x.ocorrencia == ocorrenciaRecebida.ocorrencia);
 
 
