@@ -66,13 +66,11 @@ namespace Integrador.Controller
 
 
                     // A second reader on the same port and baud rate feeds NMEA sentences to
-                    // device_NmeaMessageReceived. OpenAsync is not awaited, so the log line below
-                    // is written before the port has opened.
+                    // device_NmeaMessageReceived. OpenAsync is not awaited; the outcome is logged
+                    // when the open completes, so a failure is logged instead of "Conectado".
                     var device2 = new SerialPortDevice(new SerialPort(device.Port, device.BaudRate));
                     device2.MessageReceived += device_NmeaMessageReceived;
-                    device2.OpenAsync();
-
-                    LogManager.Add(null, LogTipo.INTEGRACAO, $"GPS na saida COM{receptor.numero}- Conectado");
+                    device2.OpenAsync().ContinueWith(t => LogManager.Add(null, t.IsFaulted ? LogTipo.ERRO : LogTipo.INTEGRACAO, t.IsFaulted ? $"GPS na saida COM{receptor.numero}- Erro ao conectar: {t.Exception.GetBaseException().Message}" : $"GPS na saida COM{receptor.numero}- Conectado"));
                 }
             }
         }
