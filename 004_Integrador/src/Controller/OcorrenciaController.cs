@@ -63,8 +63,8 @@ namespace Integrador.Controller
             using (IntegradorDbContext db = new IntegradorDbContext())
             {
                 // Only a visit with no exit date and not finalized counts as open; with several
-                // open visits, FirstOrDefault has no ordering, so which one returns is not fixed.
-                return db.Ocorrencia.Where(x => x.visitante_id_local == visitante_id_local && x.dt_saida == null && x.finalizada == false).FirstOrDefault();
+                // open visits, the latest by dt_chegada (dt_insert when arrival is null) returns.
+                return db.Ocorrencia.Where(x => x.visitante_id_local == visitante_id_local && x.dt_saida == null && x.finalizada == false).OrderByDescending(x => x.dt_chegada ?? x.dt_insert).ThenByDescending(x => x.id_local).FirstOrDefault();
             }
         }
 
