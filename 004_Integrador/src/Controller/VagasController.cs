@@ -35,8 +35,8 @@ namespace Integrador.Controller
         }
         /// <summary>
         /// Static and never cleared by age, so it holds one entry per morador/visitante/output
-        /// combination for the life of the process. List is not synchronized, so concurrent calls
-        /// share it unguarded.
+        /// combination for the life of the process. Concurrent calls access it under a lock on the
+        /// list itself.
         /// </summary>
         private static List<AcessoVaga> ultimosAcessos = new List<AcessoVaga>();
 
@@ -419,7 +419,7 @@ namespace Integrador.Controller
 
                         if (ValidarEventoAcesso(morador?.id_local, visitante?.id_local, receptorSaidaId, DateTime.Now))
                         {
-                            AddAcessoVagaLog(unidadeId, null, morador?.id_local, morador?.morador, visitante?.id_local, visitante?.visitante, dispositivo.id_local, dispositivo.dispositivo, acao, true, receptorSaidaId, mensagem, null, null, null, null, DateTime.Now);
+                            AddAcessoVagaLog(unidadeId, null, morador?.id_local, morador?.morador, visitante?.id_local, visitante?.visitante, dispositivo.id_local, dispositivo.dispositivo, acao, false, receptorSaidaId, mensagem, null, null, null, null, DateTime.Now);
                             EventoController.Add(152, null, dispositivo.tipo_id, identificador, receptorSaida.receptor.modulo_id, receptorSaida.receptor.receptor_numero, receptorSaida.receptor.receptor_tipo, receptorSaida.numero, DateTime.Now, true, null, null, null, null, null, null, null, "Erro de configuração", null, null, null, null, null, null, null);
                         }
 
@@ -719,30 +719,33 @@ namespace Integrador.Controller
         /// </summary>
         private static bool ValidarEventoAcesso(int? moradorIdLocal, int? visitanteIdLocal, int saidaId, DateTime data)
         {
-            // Match is on morador, visitante and output together. Nulls compare equal, so two
-            // visitors-less residents differ only by morador id.
-            AcessoVaga acessoVaga = ultimosAcessos.FirstOrDefault(x => x.moradorIdLocal == moradorIdLocal && x.visitanteIdLocal == visitanteIdLocal && x.saidaId == saidaId);
-            if (acessoVaga != null)
+            lock (ultimosAcessos)
             {
-                // At exactly 180 seconds the entry is renewed and logging allowed. Before that it
-                // returns false and the old timestamp is kept, so the window is not extended by
-                // repeats.
-                if (acessoVaga.data.AddSeconds(INTERVALO) <= data)
+                // Match is on morador, visitante and output together. Nulls compare equal, so two
+                // visitors-less residents differ only by morador id.
+                AcessoVaga acessoVaga = ultimosAcessos.FirstOrDefault(x => x.moradorIdLocal == moradorIdLocal && x.visitanteIdLocal == visitanteIdLocal && x.saidaId == saidaId);
+                if (acessoVaga != null)
                 {
-                    ultimosAcessos.Remove(acessoVaga);
+                    // At exactly 180 seconds the entry is renewed and logging allowed. Before that it
+                    // returns false and the old timestamp is kept, so the window is not extended by
+                    // repeats.
+                    if (acessoVaga.data.AddSeconds(INTERVALO) <= data)
+                    {
+                        ultimosAcessos.Remove(acessoVaga);
 
+                        ultimosAcessos.Add(new AcessoVaga(moradorIdLocal, visitanteIdLocal, saidaId, data));
+
+                        return true;
+                    }
+                }
+                else
+                {
                     ultimosAcessos.Add(new AcessoVaga(moradorIdLocal, visitanteIdLocal, saidaId, data));
-
                     return true;
                 }
-            }
-            else
-            {
-                ultimosAcessos.Add(new AcessoVaga(moradorIdLocal, visitanteIdLocal, saidaId, data));
-                return true;
-            }
 
-            return false;
+                return false;
+            }
         }
 
         private static string GetNome(Morador morador)
