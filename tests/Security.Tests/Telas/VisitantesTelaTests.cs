@@ -72,6 +72,13 @@ namespace Security.Tests.Telas
             Assert.Equal("1", VisitanteHelper.ValidarLimiteArea(AREA_SALAO, 901, TIPO_CONVIDADO, UNIDADE, DateTime.Now.AddHours(5)));
         }
 
+        // A booked area with no guest cap set admits guests without limit, as a cap of zero does.
+        [Fact]
+        public void ReservaDeAreaSemLimiteDeConvidadosEIlimitada()
+        {
+            Assert.Equal("Ilimitado", VisitanteHelper.ValidarLimiteArea(AREA_CHURRASQUEIRA, 902, TIPO_CONVIDADO, UNIDADE, DateTime.Now.AddHours(5)));
+        }
+
         // Visitor list (ListaVisitantes): an area chosen in the Destino search finds the visitors whose visit is to that
         // area, and only them.
         [Fact]
@@ -154,6 +161,20 @@ namespace Security.Tests.Telas
             var validade = VisitanteHelper.DefinirValidade(new VisitanteTipo { visitante_tipo = 41, grupo = 40 }, inicio);
 
             Assert.Equal(inicio.Date.AddHours(18), validade.ValidadeFim);
+        }
+
+        // Visitor-type validity without time zones: an F rule ends within the access day without opening the calendar,
+        // and a plain zero ends at the close of the start day.
+        [Fact]
+        public void ValidadeFFechaODiaEZeroTerminaNoFimDoDia()
+        {
+            var inicio = DateTime.Today.AddHours(9);
+
+            var validadeF = VisitanteHelper.DefinirValidade(new VisitanteTipo { visitante_tipo = 42, validade = "1+18:00F" }, inicio);
+            var validadeZero = VisitanteHelper.DefinirValidade(new VisitanteTipo { visitante_tipo = 43, validade = "0" }, inicio);
+
+            Assert.Equal((false, true), (validadeF.liberarCalendario, validadeF.ApenasDT));
+            Assert.Equal(inicio.Date.AddDays(1).AddSeconds(-1), validadeZero.ValidadeFim);
         }
     }
 }
