@@ -355,5 +355,28 @@ namespace Security.Tests.Controllers
             var guarita = new Integrador.Controller.Nice.GuaritaController(new MiveMex.Model.Modulo.Guarita("127.0.0.1", "9000", MODULO_GUARITA, false, false));
             guarita.recepcaoResposta(4, new byte[] { 0x00, 0x4A, 0x03, 0x00 });
         }
+
+        // A visitor who already has a user on the MIP 1000 (a row of that module) gets a device user of his own
+        // for the terminals, not the panel's user number.
+        [Fact]
+        public void VisitanteComUsuarioDoMipGanhaUsuarioProprio()
+        {
+            int visitante;
+            using (var db = new IntegradorDbContext())
+            {
+                var novo = new Visitante { condominio_id = 1, nome = "Igor Prado", documento = "998877", dt_insert = DateTime.Now };
+                db.Visitante.Add(novo);
+                db.SaveChanges();
+                visitante = novo.id_local;
+                db.MoradorModulo.Add(new MoradorModulo(null, 1, null, null, null, visitante, "3", DateTime.Now, null, false, null, MODULO_MIP, null, null, null));
+                db.SaveChanges();
+            }
+
+            Assert.True(MiveMex.DB.Repository.DispositivoControlIdRepository.Add(null, null, visitante, null, 1, null));
+            var usuario = MiveMex.DB.Repository.DispositivoControlIdRepository.GerarId(null, visitante, 1, null);
+            Assert.True(long.Parse(usuario) >= 5000000, usuario);
+            using (var db = new IntegradorDbContext())
+                Assert.Equal(usuario, db.MoradorModulo.Single(x => x.visitante_id_local == visitante && x.modulo_id == null).userid);
+        }
     }
 }
