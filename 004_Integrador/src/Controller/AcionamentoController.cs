@@ -44,6 +44,12 @@ namespace Integrador.Controller
                     LogManager.Add(modulo, LogTipo.NEGADO, "Não há saída configurada para o acionamento");
                     return;
                 }
+
+                if (dispositivo == null)
+                {
+                    LogManager.Add(modulo, LogTipo.ERRO, "Dispositivo não encontrado para o acionamento");
+                    return;
+                }
                 // A device linked only to an access authorization, with no resident or visitor,
                 // may trigger only outputs that allow authorization-only access.
                 if (dispositivo.morador_id_local == null && dispositivo.visitante_id_local == null && dispositivo.autorizacao_acesso_id_local != null)
