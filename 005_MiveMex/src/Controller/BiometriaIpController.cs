@@ -334,9 +334,6 @@ namespace MiveMex.Controller
                                             LogManager.Add(biometriaIp, Enumeration.LogTipo.EXCECAO, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
                                         }
                                     }
-                                    // The list being sent was detached before the task started,
-                                    // so a new download fills a fresh list instead of this one.
-                                    listaEnvio = null;
                                 }).DoNotAwait();
                             
 
