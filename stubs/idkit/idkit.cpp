@@ -1,4 +1,4 @@
-// Stand-in for the native fingerprint engine "idkit" that 007_FenlazaIDKit/src/Native.cs P/Invokes
+// Stand-in for the native fingerprint engine "idkit" that Fenlaza.IDKit/src/Native.cs P/Invokes
 // (the vendor's engine is not available here). It is a plain engine, written from the callers only:
 // a template is the ridge field of the image it was made from (for each 8x8-pixel block the ridge
 // orientation, period and phase), and two templates are matched by aligning their fields (shift, then

@@ -16,7 +16,7 @@ namespace Security.Tests.DB
 {
     /// <summary>
     /// Uma base nova e vazia por execução, no servidor que o connection_string.json de exemplo
-    /// indica (005_MiveMex/Config); o programa a lê de GlobalVariables.CONNECTION_STRING_PATH.
+    /// indica (MiveMex/Config); o programa a lê de GlobalVariables.CONNECTION_STRING_PATH.
     /// </summary>
     public class BancoVazio : IDisposable
     {
@@ -32,11 +32,11 @@ namespace Security.Tests.DB
         protected BancoVazio(bool global)
         {
             var dir = new DirectoryInfo(Path.GetDirectoryName(ArquivoFonte()));
-            while (!File.Exists(Path.Combine(dir.FullName, "005_MiveMex", "Config", "connection_string.json")))
+            while (!File.Exists(Path.Combine(dir.FullName, "MiveMex", "Config", "connection_string.json")))
             {
                 dir = dir.Parent;
             }
-            exemplo = JsonConvert.DeserializeObject<ConnectionStringJson>(File.ReadAllText(Path.Combine(dir.FullName, "005_MiveMex", "Config", "connection_string.json")));
+            exemplo = JsonConvert.DeserializeObject<ConnectionStringJson>(File.ReadAllText(Path.Combine(dir.FullName, "MiveMex", "Config", "connection_string.json")));
             Executar("CREATE DATABASE \"" + Database + "\"");
             exemplo.Database = Database;
             File.WriteAllText(Caminho, JsonConvert.SerializeObject(exemplo));

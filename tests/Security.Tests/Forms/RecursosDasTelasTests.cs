@@ -44,7 +44,7 @@ namespace Security.Tests.Forms
         {
             var raiz = Raiz();
             var usadas = new HashSet<string>();
-            foreach (var pasta in new[] { "004_Integrador/src", "005_MiveMex/src" })
+            foreach (var pasta in new[] { "Integrador/src", "MiveMex/src" })
             {
                 var src = Path.Combine(raiz, pasta);
                 foreach (var arquivo in Directory.GetFiles(src, "*.*", SearchOption.AllDirectories).Where(a => a.EndsWith(".cs") || a.EndsWith(".xaml")))
@@ -94,7 +94,7 @@ namespace Security.Tests.Forms
         [InlineData("View/NovaVisita")]
         public void CadaCampoQueOSalvarValidaTemRegraEBindingNoModeloDaTela(string tela)
         {
-            var src = Path.Combine(Raiz(), "004_Integrador/src");
+            var src = Path.Combine(Raiz(), "Integrador/src");
             var codigo = File.ReadAllText(Path.Combine(src, tela + ".xaml.cs"));
             var xaml = XDocument.Load(Path.Combine(src, tela + ".xaml"));
             var lista = Regex.Match(codigo, @"Control\[\]\s+(\w+)\s*=\s*(?:new\s+Control\[\]\s*)?\{([^}]*)\};(?:(?!\}).)*?Validation\.Validate\(ref \1\)", RegexOptions.Singleline);
