@@ -87,7 +87,7 @@ namespace Integrador.Controller
                     //Faz o cancelamento do worker caso necessite ( Motivo: Alguma falha na primeira execução ) 
                     if (bw.CancellationPending)
                     {
-                        LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.INFORMATION, "Do work do integrador parou!!", DateTime.Now);
+                        LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.INFORMATION, "Do work do integrador parou!!", DateTime.Now);
                         e.Cancel = true;
                         break;
                     }
@@ -157,7 +157,7 @@ namespace Integrador.Controller
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"Erro do work: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                    LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"Erro do work: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                 }
                 finally
                 {
@@ -166,7 +166,7 @@ namespace Integrador.Controller
                     ProcessarDemandasNoturnas();
                     // The wait is guarded separately so that an error while waiting is logged
                     // instead of ending the loop.
-                    try { AguardarIntervaloDoCiclo(bw, sw); } catch (Exception ex2) { LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao esperar processo: {ex2.Message} ----- {ex2.StackTrace}", DateTime.Now); }
+                    try { AguardarIntervaloDoCiclo(bw, sw); } catch (Exception ex2) { LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao esperar processo: {ex2.Message} ----- {ex2.StackTrace}", DateTime.Now); }
                 }
             }
         }
@@ -230,7 +230,7 @@ namespace Integrador.Controller
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                        LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                     }
                 }
 
@@ -253,13 +253,13 @@ namespace Integrador.Controller
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
-                    LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao executar verificação de versão com o servidor: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                    LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao executar verificação de versão com o servidor: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                 }
                 finally
                 {
                     // The version check repeats every 60 seconds, and the wait also runs after a
                     // failed check.
-                    try { Thread.Sleep(60000); } catch (Exception ex) { LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao esperar processo: {ex.Message} ----- {ex.StackTrace}", DateTime.Now); }
+                    try { Thread.Sleep(60000); } catch (Exception ex) { LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao esperar processo: {ex.Message} ----- {ex.StackTrace}", DateTime.Now); }
                 }
             }
         }
@@ -304,7 +304,7 @@ namespace Integrador.Controller
                 // after 1,800,000 ms pass without UpdateInteracao being called.
                 if ((Stopwatch.GetTimestamp() - GetUltimoTick()) * 1000d / Stopwatch.Frequency > TimeSpan.FromMinutes(_minuteToleranciaWatchDog).TotalMilliseconds)
                 {
-                    LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"Work parou, erro pego pelo watchdog, iniciando novo cliclo de vida", DateTime.Now);
+                    LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"Work parou, erro pego pelo watchdog, iniciando novo cliclo de vida", DateTime.Now);
 
                     if (bgwSincronismo != null)
                         bgwSincronismo.CancelAsync();
@@ -365,7 +365,7 @@ namespace Integrador.Controller
             GlobalVariables.MainWindow.AtualizarStatusRotina(msg);
 
             if (registra_log)
-                LogManager.Add((ModuloTipo)999, Util.GetIPMachine(), LogTipo.INFORMATION, $"WORK - {msg}");
+                LogManager.Add(ModuloTipo.INTEGRADOR, Util.GetIPMachine(), LogTipo.INFORMATION, $"WORK - {msg}");
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace Integrador.Controller
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Add((ModuloTipo)_minuteToleranciaWatchDog, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao processar demandas pós-work: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                    LogManager.Add(ModuloTipo.SERVIDOR, Util.GetIPMachine(), LogTipo.ERROR, $"Erro ao processar demandas pós-work: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                 }
             });
         }
