@@ -518,7 +518,7 @@ namespace Integrador.Controller.Nice
         public void recepcaoResposta(int tam, byte[] frameHex)
         {
             byte[] frameAux = new byte[2000];
-            byte[] array2 = new byte[16];
+            byte[] dadosEvento = new byte[16];
             String aux = "";
             ushort res = 0;
 
@@ -532,10 +532,10 @@ namespace Integrador.Controller.Nice
                 for (int i = 0; i < 16; i++)
                 {
                     aux += frameAux[i + 3].ToString("X2");
-                    array2[i] = frameAux[i + 3];
+                    dadosEvento[i] = frameAux[i + 3];
                 }
 
-                Byte t_disp = (Byte)((array2[10] >> 4) & 0x0F);
+                Byte t_disp = (Byte)((dadosEvento[10] >> 4) & 0x0F);
 
                 String leitorAux;
 
@@ -545,13 +545,13 @@ namespace Integrador.Controller.Nice
                 {
                     leitorAux = aux.Substring(4, 7);
                 }
-                else if ((t_disp == 3) && ((array2[0] & 0x0F) == 5))
+                else if ((t_disp == 3) && ((dadosEvento[0] & 0x0F) == 5))
                 {
-                    leitorAux = $"{array2[6]:X2}{array2[5]:X2}{array2[4]:X2}";
+                    leitorAux = $"{dadosEvento[6]:X2}{dadosEvento[5]:X2}{dadosEvento[4]:X2}";
                 }
                 else
                 {
-                    leitorAux = $"{ array2[1]:X2}{ array2[2]:X2}{ array2[3]:X2}";
+                    leitorAux = $"{ dadosEvento[1]:X2}{ dadosEvento[2]:X2}{ dadosEvento[3]:X2}";
                 }
 
                 MiveMexLibrary.Evento ev;
@@ -1372,27 +1372,26 @@ namespace Integrador.Controller.Nice
         public bool cadastrar(string acao, byte tipoDispositivo, string serial, string contador, int unidade, int bloco, int permissao, string receptor, string identificacao, byte marca, byte cor, string placa, ref WaitManager waitManager)
         {
             this.waitManager = waitManager;
-            byte[] array = new byte[39];
-            byte num = tipoDispositivo;
+            byte[] dados = new byte[39];
+            byte tipoEnviado = tipoDispositivo;
             // When a biometric IP device with a virtual card is active, tipo 5 is sent with type
             // code 3. The queue entry still keeps the original tipoDispositivo, so the database
             // update matches the type the caller passed in.
             if (tipoDispositivo == 5 && GlobalVariables.BiometriaIpAtiva() && GlobalVariables.listBiometrias.Any(x => x.CartaoVirtual))
             {
-                num = 3;
+                tipoEnviado = 3;
             }
-            byte b = num;
             // The unpadded serial is kept for the pending queue, because
             // AtualizarDispositivoModulo compares it with the serial stored in the database, and
             // the padded value would not match.
             string auxSerialHex = serial.Clone().ToString();
             // The serial is left-padded to 7 hex digits. For tipo 1, bits 24 to 27 go into the low
-            // nibble of array[0], and bits 0 to 23 go into array[1..3].
+            // nibble of dados[0], and bits 0 to 23 go into dados[1..3].
             while (serial.Length < 7)
             {
                 serial = "0" + serial;
             }
-            long num2 = long.Parse(serial, System.Globalization.NumberStyles.HexNumber);
+            long serialNumero = long.Parse(serial, System.Globalization.NumberStyles.HexNumber);
             if (contador != null)
             {
                 // The contador is left-padded to 4 digits. A null contador becomes "000", which
@@ -1406,49 +1405,49 @@ namespace Integrador.Controller.Nice
             {
                 contador = "000";
             }
-            int num2Aux;
+            int contadorNumero;
             // This mirrors apagar: tipo 5 reads the contador as decimal, the other types as hex.
             // Example: "0012" gives 12 for tipo 5 and 18 for any other type.
-            if (b == 5)
+            if (tipoEnviado == 5)
             {
-                num2Aux = Int32.Parse(contador);
+                contadorNumero = Int32.Parse(contador);
             }
             else
             {
-                num2Aux = Int32.Parse(contador, System.Globalization.NumberStyles.HexNumber);
+                contadorNumero = Int32.Parse(contador, System.Globalization.NumberStyles.HexNumber);
             }
             // A credential is only sent when its key field is non-zero: the serial for most types,
             // the contador for tipo 5. A zero key is logged as invalid and nothing is queued.
-            if ((b != 5 && num2 != 0) || (b == 5 && num2Aux != 0))
+            if ((tipoEnviado != 5 && serialNumero != 0) || (tipoEnviado == 5 && contadorNumero != 0))
             {
                 // The high nibble of byte 0 holds the type code. For types 5 and 7 the low nibble
                 // is always 3. For type 1 it carries the top serial nibble.
-                array[0] = (byte)((uint)((uint)b << 4) & 0xF0u);
-                if (b == 5 || b == 7)
+                dados[0] = (byte)(((uint)tipoEnviado << 4) & 0xF0u);
+                if (tipoEnviado == 5 || tipoEnviado == 7)
                 {
-                    array[0] |= 0x03;
+                    dados[0] |= 0x03;
                 }
-                else if (b == 1)
+                else if (tipoEnviado == 1)
                 {
-                    array[0] |= (byte)((num2 & 0x0F000000) >> 24);
+                    dados[0] |= (byte)((serialNumero & 0x0F000000) >> 24);
                 }
                 else
                 {
-                    array[0] |= 0x00;
+                    dados[0] |= 0x00;
                 }
-                array[1] = (byte)((num2 & 0x00FF0000) >> 16);
-                array[2] = (byte)((num2 & 0x0000FF00) >> 8);
-                array[3] = (byte)(num2 & 0x000000FF);
-                array[4] = (byte)((num2Aux & 0xFF00) >> 8);
-                array[5] = (byte)(num2Aux & 0xFF);
+                dados[1] = (byte)((serialNumero & 0x00FF0000) >> 16);
+                dados[2] = (byte)((serialNumero & 0x0000FF00) >> 8);
+                dados[3] = (byte)(serialNumero & 0x000000FF);
+                dados[4] = (byte)((contadorNumero & 0xFF00) >> 8);
+                dados[5] = (byte)(contadorNumero & 0xFF);
                 // The unit number is split into two bytes by hundreds. Example: unit 1204 becomes
                 // 12 and 4. A value of 25600 or more overflows the byte cast.
-                array[6] = (byte)(unidade / 100);
-                array[7] = (byte)(unidade % 100);
+                dados[6] = (byte)(unidade / 100);
+                dados[7] = (byte)(unidade % 100);
                 // The block number is stored zero-based in the frame, so block 1 is sent as 0.
                 bloco -= 1;
-                array[8] = (byte)bloco;
-                array[9] = (byte)permissao;
+                dados[8] = (byte)bloco;
+                dados[9] = (byte)permissao;
 
                 // Each 'S' in the receptor string sets one bit, with the first character as bit 0.
                 // Example: "SNSN" gives 0b0101, which is 5. Only the first 8 characters fit into
@@ -1458,7 +1457,7 @@ namespace Integrador.Controller.Nice
                 byte[] receptorByte = new byte[1];
                 recptorArray.CopyTo(receptorByte, 0);
 
-                array[10] = receptorByte[0];
+                dados[10] = receptorByte[0];
                 if (identificacao != null)
                 {
                     // The identification is stored in 18 ASCII bytes padded with spaces. Longer
@@ -1469,17 +1468,17 @@ namespace Integrador.Controller.Nice
                 {
                     if (identificacao != null && i < identificacao.Length)
                     {
-                        array[11 + i] = (byte)identificacao[i];
+                        dados[11 + i] = (byte)identificacao[i];
                     }
                     else
                     {
-                        array[11 + i] = 32;
+                        dados[11 + i] = 32;
                     }
                 }
-                array[29] = 0x00;
+                dados[29] = 0x00;
 
-                array[30] = marca;
-                array[31] = cor;
+                dados[30] = marca;
+                dados[31] = cor;
                 // The plate is stored in 7 bytes with dashes removed and padded with spaces.
                 // Example: "ABC-1234" becomes "ABC1234".
                 if (placa != null)
@@ -1488,11 +1487,11 @@ namespace Integrador.Controller.Nice
                 {
                     if (placa != null && i < placa.Length)
                     {
-                        array[32 + i] = (byte)placa[i];
+                        dados[32 + i] = (byte)placa[i];
                     }
                     else
                     {
-                        array[32 + i] = 32;
+                        dados[32 + i] = 32;
                     }
                 }
                 Byte[] frame = new Byte[42];
@@ -1506,7 +1505,7 @@ namespace Integrador.Controller.Nice
                 {
                     frame[2] = 0x00;  //CADASTRAR
                 }
-                Buffer.BlockCopy(array, 0, frame, 3, 39);
+                Buffer.BlockCopy(dados, 0, frame, 3, 39);
 
 
                 // The entry is queued before the frame is sent. Every reply (0x43 or 0x4A) and the
@@ -1529,38 +1528,38 @@ namespace Integrador.Controller.Nice
 
         public bool lerDispositivo(byte tipoDispositivo, String serial, int idBiometria = 0)
         {
-            Byte[] array = new Byte[39];
+            Byte[] dados = new Byte[39];
             byte lTipo = tipoDispositivo;
-            array[0] = (byte)((lTipo << 4) & 0xF0);
+            dados[0] = (byte)((lTipo << 4) & 0xF0);
 
             while (serial.Length < 7)
                 serial = "0" + serial;
 
-            long num2 = long.Parse(serial, System.Globalization.NumberStyles.HexNumber);
+            long serialNumero = long.Parse(serial, System.Globalization.NumberStyles.HexNumber);
             if (lTipo == 5 || lTipo == 7)
             {
-                array[0] |= 0x03;
+                dados[0] |= 0x03;
             }
             else if (lTipo == 1)
             {
-                array[0] |= (byte)((num2 & 0x0F000000) >> 24);
+                dados[0] |= (byte)((serialNumero & 0x0F000000) >> 24);
             }
             else
             {
-                array[0] |= 0;
+                dados[0] |= 0;
             }
 
-            array[1] = (byte)((num2 & 0x00FF0000) >> 16);
-            array[2] = (byte)((num2 & 0x0000FF00) >> 8);
-            array[3] = (byte)(num2 & 0x000000FF);
+            dados[1] = (byte)((serialNumero & 0x00FF0000) >> 16);
+            dados[2] = (byte)((serialNumero & 0x0000FF00) >> 8);
+            dados[3] = (byte)(serialNumero & 0x000000FF);
 
-            array[4] = (byte)((idBiometria & 0xFF00) >> 8);
-            array[5] = (byte)(idBiometria & 0xFF);
+            dados[4] = (byte)((idBiometria & 0xFF00) >> 8);
+            dados[5] = (byte)(idBiometria & 0xFF);
             Byte[] frame = new Byte[42];
             frame[0] = 0x00;
             frame[1] = 0x43;
             frame[2] = 0x03;
-            Buffer.BlockCopy(array, 0, frame, 3, 39);
+            Buffer.BlockCopy(dados, 0, frame, 3, 39);
 
             toutComando(true, 5);
             enviaComando(frame);
@@ -1578,13 +1577,12 @@ namespace Integrador.Controller.Nice
         {
             this.waitManager = waitManager;
 
-            Byte[] array = new Byte[39];
-            byte num = tipoDispositivo;
+            Byte[] dados = new Byte[39];
+            byte tipoEnviado = tipoDispositivo;
             if (tipoDispositivo == 5 && GlobalVariables.BiometriaIpAtiva() && GlobalVariables.listBiometrias.Any(x => x.CartaoVirtual))
             {
-                num = 3;
+                tipoEnviado = 3;
             }
-            byte b = num;
             string auxSerialHex = serial.Clone().ToString();
             // For tipo 7 (senha) the serial is a decimal password and is not padded. All other
             // types are padded to 7 hex digits.
@@ -1592,14 +1590,14 @@ namespace Integrador.Controller.Nice
             {
                 serial = "0" + serial;
             }
-            int num2;
+            int serialNumero;
             if (tipoDispositivo != 7)
             {
-                num2 = int.Parse(serial, System.Globalization.NumberStyles.HexNumber);
+                serialNumero = int.Parse(serial, System.Globalization.NumberStyles.HexNumber);
             }
             else
             {
-                num2 = int.Parse(serial);
+                serialNumero = int.Parse(serial);
             }
 
             if (string.IsNullOrWhiteSpace(contador))
@@ -1608,51 +1606,51 @@ namespace Integrador.Controller.Nice
             while (contador.Length < 4)
                 contador = "0" + contador;
 
-            int num2Aux;
-            if (b == 5)
+            int contadorNumero;
+            if (tipoEnviado == 5)
             {
-                num2Aux = Int32.Parse(contador);
+                contadorNumero = Int32.Parse(contador);
             }
             else
             {
-                num2Aux = Int32.Parse(contador, System.Globalization.NumberStyles.HexNumber);
+                contadorNumero = Int32.Parse(contador, System.Globalization.NumberStyles.HexNumber);
             }
 
-            if ((b != 5 && num2 != 0) || (b == 5 && num2Aux != 0))
+            if ((tipoEnviado != 5 && serialNumero != 0) || (tipoEnviado == 5 && contadorNumero != 0))
             {
-                array[0] = (byte)((uint)((uint)b << 4) & 0xF0u);
-                if (b == 5 || b == 7)
+                dados[0] = (byte)(((uint)tipoEnviado << 4) & 0xF0u);
+                if (tipoEnviado == 5 || tipoEnviado == 7)
                 {
-                    array[0] |= 0x03;
+                    dados[0] |= 0x03;
                 }
-                else if (b == 1)
+                else if (tipoEnviado == 1)
                 {
-                    array[0] |= (byte)((num2 & 0x0F000000) >> 24);
+                    dados[0] |= (byte)((serialNumero & 0x0F000000) >> 24);
                 }
                 else
                 {
-                    array[0] |= 0x00;
+                    dados[0] |= 0x00;
                 }
-                array[1] = (byte)((num2 & 0x00FF0000) >> 16);
-                array[2] = (byte)((num2 & 0x0000FF00) >> 8);
-                array[3] = (byte)(num2 & 0x000000FF);
-                array[4] = (byte)((num2Aux & 0xFF00) >> 8);
-                array[5] = (byte)(num2Aux & 0xFF);
-                array[6] = (byte)(unidade / 100);
-                array[7] = (byte)(unidade % 100);
+                dados[1] = (byte)((serialNumero & 0x00FF0000) >> 16);
+                dados[2] = (byte)((serialNumero & 0x0000FF00) >> 8);
+                dados[3] = (byte)(serialNumero & 0x000000FF);
+                dados[4] = (byte)((contadorNumero & 0xFF00) >> 8);
+                dados[5] = (byte)(contadorNumero & 0xFF);
+                dados[6] = (byte)(unidade / 100);
+                dados[7] = (byte)(unidade % 100);
                 // With receptor byte 0 the controller treats this as a delete. Unit and
                 // identification are kept only as filler.
-                array[10] = (byte)0;  //RECEPTORES = 0 PARA APAGAR
+                dados[10] = 0;  //RECEPTORES = 0 PARA APAGAR
 
                 Byte[] frame = new Byte[42];
                 frame[0] = 0x00;
                 frame[1] = 0x43;
                 frame[2] = 0x04;  //  APAGAR CREDEN
-                Buffer.BlockCopy(array, 0, frame, 3, 39);
+                Buffer.BlockCopy(dados, 0, frame, 3, 39);
 
                 // Deletes are queued as action "D" so the database update can tell them apart from
                 // the "U" and insert actions.
-                filaComandosDispositivosPendentes.Enqueue(new Tuple<string, int, string>("D", (int)tipoDispositivo, auxSerialHex));
+                filaComandosDispositivosPendentes.Enqueue(new Tuple<string, int, string>("D", tipoDispositivo, auxSerialHex));
                 toutComando(true, 5);
                 enviaComando(frame);
                 IniciarTimerComandoDispositivo(true);
