@@ -33,7 +33,7 @@ namespace Integrador.Utility
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Add((IModulo)null, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace);
+                    LogManager.Add(null, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace);
                 }
             });
         }

@@ -95,7 +95,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
 
                     if (GlobalVariables.Abertura_Automatica_Cadastro && GlobalVariables.MainWindow != null)
@@ -104,7 +104,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
 
@@ -132,7 +132,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ($"{ex.Message} ----- {ex.StackTrace}"));
+                LogManager.Add(null, LogTipo.LogErro, ($"{ex.Message} ----- {ex.StackTrace}"));
             }
 
         }
@@ -143,7 +143,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             {
                 if (GlobalVariables.Conectar_equipamentos)
                 {
-                    LogManager.Add((IModulo)null, LogTipo.LogGeral, "Biometria capturada");
+                    LogManager.Add(null, LogTipo.LogGeral, "Biometria capturada");
                     try
                     {
                         var context = GlobalHost.ConnectionManager.GetHubContext<IntegradorHub>();
@@ -152,7 +152,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
 
                     Application.Current.Dispatcher.Invoke(delegate
@@ -163,7 +163,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
         public static void EventoPreCadastro(int visitanteIdLocal, int receptorSaida)
@@ -183,7 +183,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
 
                     GlobalVariables.MainWindow.EventoPreCadastro(visitanteIdLocal, receptorSaida);
@@ -191,7 +191,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
         public static void AtualizarStatusBiometriaCapturada(long user_id, string image64, bool erro = false)
@@ -209,7 +209,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
 
                     Application.Current.Dispatcher.Invoke(delegate
@@ -220,7 +220,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
 
@@ -230,7 +230,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             {
                 if (GlobalVariables.Conectar_equipamentos)
                 {
-                    LogManager.Add((IModulo)null, LogTipo.LogGeral, "Cartão não identificado: " + serial);
+                    LogManager.Add(null, LogTipo.LogGeral, "Cartão não identificado: " + serial);
 
                     var context = GlobalHost.ConnectionManager.GetHubContext<IntegradorHub>();
                     context.Clients.All.CartaoNaoIdentificado(tipo, serial);
@@ -238,7 +238,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
 
@@ -249,21 +249,21 @@ namespace Integrador.Connectivity.SignalR.Hub
             {
                 if (GlobalVariables.Conectar_equipamentos)
                 {
-                    LogManager.Add((IModulo)null, LogTipo.LogGeral, "Capturando biometria");
+                    LogManager.Add(null, LogTipo.LogGeral, "Capturando biometria");
                     try
                     {
                         if (moduloTipo == 40)
                         {
                             if (!GlobalVariables.ControlIdAtiva())
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Não há terminais Control Id ativos no sistema");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Não há terminais Control Id ativos no sistema");
                                 return null;
                             }
 
                             var controladora = GlobalVariables.listControlIdController.FirstOrDefault(x => x.GetControladoraControlId().ModuloId == moduloId);
                             if (controladora == null)
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Terminal Control Id selecionado não está ativo no sistema");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Terminal Control Id selecionado não está ativo no sistema");
                                 return null;
                             }
 
@@ -273,14 +273,14 @@ namespace Integrador.Connectivity.SignalR.Hub
                         {
                             if (!GlobalVariables.HikvisionFacialAtivo())
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Não há terminais Hikvision ativos no sistema");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Não há terminais Hikvision ativos no sistema");
                                 return null;
                             }
 
                             var controladora = GlobalVariables.listHikvisionFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == moduloId);
                             if (controladora == null)
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Terminal Hikvision selecionado não está ativo no sistema");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Terminal Hikvision selecionado não está ativo no sistema");
                                 return null;
                             }
 
@@ -290,13 +290,13 @@ namespace Integrador.Connectivity.SignalR.Hub
                         {
                             if(!GlobalVariables.IntelbrasFacialAtivo())
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Não há terminais intelbras ativos no sistema");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Não há terminais intelbras ativos no sistema");
                                 return null;
                             }
                             var controladora = GlobalVariables.listIntelbrasFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == moduloId);
                             if (controladora == null)
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Terminal intelbras selecionado não está ativo no sistema");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Terminal intelbras selecionado não está ativo no sistema");
                                 return null;
                             }
                             return controladora.RemoteBioCapture(idCapturaBiometria);
@@ -305,13 +305,13 @@ namespace Integrador.Connectivity.SignalR.Hub
                         {
                             if (!GlobalVariables.IntelbrasCt3000Ativo())
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Cliente solicitou cadastro biometrico pela ct 3000, mas não há ct300 ativos no sistema para fazer a coleta de digital");
+                                LogManager.Add(null, LogTipo.LogAlerta, "Cliente solicitou cadastro biometrico pela ct 3000, mas não há ct300 ativos no sistema para fazer a coleta de digital");
                                 return null;
                             }
                             var controladora = GlobalVariables.listIntelbrasCt3000Controller.FirstOrDefault(x => x.GetIntelbrasCt3000().ModuloId == moduloId);
                             if (controladora == null)
                             {
-                                LogManager.Add((IModulo)null, LogTipo.LogAlerta, "ct3000 selecionado não está ativo no sistema, cadastro biometrico cancelado!");
+                                LogManager.Add(null, LogTipo.LogAlerta, "ct3000 selecionado não está ativo no sistema, cadastro biometrico cancelado!");
                                 return null;
                             }
 
@@ -321,14 +321,14 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
                 }
 
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
 
             return IdBiometria;
@@ -344,7 +344,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     return null;
                 }
 
-                LogManager.Add((IModulo)null, LogTipo.LogGeral, "Capturando biometria");
+                LogManager.Add(null, LogTipo.LogGeral, "Capturando biometria");
                 try
                 {
                     if (moduloTipo == 40)
@@ -354,14 +354,14 @@ namespace Integrador.Connectivity.SignalR.Hub
                     {
                         if (!GlobalVariables.HikvisionFacialAtivo())
                         {
-                            LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Não há terminais Hikvision ativos no sistema");
+                            LogManager.Add(null, LogTipo.LogAlerta, "Não há terminais Hikvision ativos no sistema");
                             return null;
                         }
 
                         var controladora = GlobalVariables.listHikvisionFacialController.FirstOrDefault(x => x.GetFacial().ModuloId == moduloId);
                         if (controladora == null)
                         {
-                            LogManager.Add((IModulo)null, LogTipo.LogAlerta, "Terminal Hikvision selecionado não está ativo no sistema");
+                            LogManager.Add(null, LogTipo.LogAlerta, "Terminal Hikvision selecionado não está ativo no sistema");
                             return null;
                         }
 
@@ -370,13 +370,13 @@ namespace Integrador.Connectivity.SignalR.Hub
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                    LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                 }
 
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
 
             return IdBiometria;
@@ -441,7 +441,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
 
                     if (GlobalVariables.MainWindow != null)
@@ -455,7 +455,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
 
@@ -473,7 +473,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                        LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
                     }
 
                     if (GlobalVariables.MainWindow != null)
@@ -491,7 +491,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
         public static void AtualizarMonitoramentoDeModulo()
@@ -511,7 +511,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
+                LogManager.Add(null, LogTipo.LogErro, ex.Message + " ----- " + ex.StackTrace);
             }
         }
         #endregion
@@ -600,7 +600,7 @@ namespace Integrador.Connectivity.SignalR.Hub
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Add((IModulo)null, LogTipo.LogErro, ("Erro ao enviar serial de controle capturado por chave prog para as clients:" + ex.Message + " ----- " + ex.StackTrace));
+                    LogManager.Add(null, LogTipo.LogErro, ("Erro ao enviar serial de controle capturado por chave prog para as clients:" + ex.Message + " ----- " + ex.StackTrace));
                 }
             }
         }
@@ -648,7 +648,7 @@ namespace Integrador.Connectivity.SignalR.Hub
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.LogErro,
+                LogManager.Add(null, LogTipo.LogErro,
                     $"Erro ao repassar etiqueta para os clients: {ex.Message} ----- {ex.StackTrace}");
                 return (false, "Falha na impressão, entre em contato com o suporte do sistema");
             }
