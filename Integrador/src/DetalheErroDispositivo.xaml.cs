@@ -185,9 +185,9 @@ namespace Integrador
                         modulo = x.receptor_saida.receptor.modulo.modulo,
                         id_local = x.receptor_saida.receptor.modulo.id_local,
                         nome = x.receptor_saida.receptor.modulo.nome,
-                        status = (int?)x.receptor_saida.receptor.modulo.status,
-                        modulo_tipo_id = (int?)x.receptor_saida.receptor.modulo.modulo_tipo_id,
-                        validacao_online = (bool?)x.receptor_saida.receptor.modulo.validacao_online
+                        status = x.receptor_saida.receptor.modulo.status,
+                        modulo_tipo_id = x.receptor_saida.receptor.modulo.modulo_tipo_id,
+                        validacao_online = x.receptor_saida.receptor.modulo.validacao_online
                     }) 
                     .OrderBy(x => x.Key.nome)
                     .Select(x => new
@@ -208,7 +208,7 @@ namespace Integrador
                         ModuloNome = x.ModuloNome,
                         IdLocalDispositivo = 0,
                         StatusDispositivoModulo = 1,
-                        StatusModulo = (int?)x.StatusModulo,
+                        StatusModulo = x.StatusModulo,
                         Tentativas = 0,
                         UltimaOperacao = "I",
                         Envio = null,
@@ -262,7 +262,7 @@ namespace Integrador
                         ModuloNome = m.nome,
                         IdLocalDispositivo = 0,
                         StatusDispositivoModulo = 1,
-                        StatusModulo = (int?)m.status,
+                        StatusModulo = m.status,
                         Tentativas = 0,
                         UltimaOperacao = "I",
                         Envio = null,

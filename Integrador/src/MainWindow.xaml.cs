@@ -779,38 +779,38 @@ namespace Integrador
                 case (int)ModuloTipo.DEVICE_CONTROLLER_STAND_ALONE:
                     switch (recTipo)
                     {
-                        case (string)ModuloReceptorTipo.BIOMETRICO:
+                        case ModuloReceptorTipo.BIOMETRICO:
                             retorno = "fingerprint";
                             break;
-                        case (string)ModuloReceptorTipo.FACIAL:
+                        case ModuloReceptorTipo.FACIAL:
                             retorno = "face";
                             break;
-                        case (string)ModuloReceptorTipo.FECHADURA:
+                        case ModuloReceptorTipo.FECHADURA:
                             retorno = "sensor_door";
                             break;
-                        case (string)ModuloReceptorTipo.CARTAO:
+                        case ModuloReceptorTipo.CARTAO:
                             retorno = "credit_card";
                             break;
-                        case (string)ModuloReceptorTipo.CONTROLE:
+                        case ModuloReceptorTipo.CONTROLE:
                             retorno = "settings_remote";
                             break;
-                        case (string)ModuloReceptorTipo.QRCODE:
+                        case ModuloReceptorTipo.QRCODE:
                             retorno = "qr_code";
                             break;
-                        case (string)ModuloReceptorTipo.TAG:
-                        case (string)ModuloReceptorTipo.TAG_ALARME:
+                        case ModuloReceptorTipo.TAG:
+                        case ModuloReceptorTipo.TAG_ALARME:
                             retorno = "directions_car";
                             break;
-                        case (string)ModuloReceptorTipo.CAMERA:
+                        case ModuloReceptorTipo.CAMERA:
                             retorno = "videocam";
                             break;
-                        case (string)ModuloReceptorTipo.SEM_RECONHECIMENTO:
+                        case ModuloReceptorTipo.SEM_RECONHECIMENTO:
                             retorno = "sensor_door";
                             break;
-                        case (string)ModuloReceptorTipo.EQUIPAMENTO_INTEGRADOR:
+                        case ModuloReceptorTipo.EQUIPAMENTO_INTEGRADOR:
                             retorno = "sensor_door";
                             break;
-                        case (string)ModuloReceptorTipo.SEM_COMPLETEMENTO:
+                        case ModuloReceptorTipo.SEM_COMPLETEMENTO:
                             retorno = "sensor_door";
                             break;
                         default:
@@ -1427,7 +1427,7 @@ namespace Integrador
         private void btAtualizarIntegrador_Click(object sender, RoutedEventArgs e)
         {
             var result = MessageBoxPersonalizada.Show(this, "Deseja atualizar o integrador para última versão disponível?", "Atenção", "warning", "YesNo", null);
-            if ((System.Windows.MessageBoxResult)result == System.Windows.MessageBoxResult.Yes)
+            if (result == System.Windows.MessageBoxResult.Yes)
             {
                 UpdateController.ExecutarAtualizacaoServer();
             }

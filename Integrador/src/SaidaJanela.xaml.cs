@@ -75,7 +75,7 @@ namespace Integrador
                 // The join with Receptor supplies BoolAtivo, which is the receptor's ativo flag
                 // rather than the output's own.
                 var saidaInfos = (db.Receptor.Join(db.ReceptorSaida, rec => rec.receptor, recSai => recSai.receptor_id, (rec, recSai) => new {rec, recSai})
-                  .Where(x => (((int?) x.recSai.receptor_saida) == saidaIdLocal))).Select(
+                  .Where(x => (x.recSai.receptor_saida == saidaIdLocal))).Select(
                         x => new SaidaInfo
                         {
                             AcionaRele = x.recSai.aciona_rele,

@@ -1006,7 +1006,7 @@ namespace Integrador
 									LogManager.Add(null, LogTipo.INTEGRACAO, "Captura de digitais - Modo online");
 									var rawData = FenlazaIDKitController.GetTemplate(image, (int)width, (int)height);
 									int qtdQualidade = FenlazaIDKitController.GetTemplateQuality(rawData);
-									biometria1 = new BiometriaControlId(image, (System.Drawing.Image)ImageUtils.ImageBufferToBitmap(image, width, height), rawData, qtdQualidade);
+									biometria1 = new BiometriaControlId(image, ImageUtils.ImageBufferToBitmap(image, width, height), rawData, qtdQualidade);
 								}
 								else
 								{
@@ -1017,7 +1017,7 @@ namespace Integrador
 							else
 							{
 								LogManager.Add(null, LogTipo.INTEGRACAO, "Captura de digitais - Modo offline");
-								biometria1 = new BiometriaControlId(image, (System.Drawing.Image)ImageUtils.ImageBufferToBitmap(image, width, height), Convert.FromBase64String(template), quality);
+								biometria1 = new BiometriaControlId(image, ImageUtils.ImageBufferToBitmap(image, width, height), Convert.FromBase64String(template), quality);
 							}
 						}
 
@@ -1072,7 +1072,7 @@ namespace Integrador
 								{
 									var rawData = FenlazaIDKitController.GetTemplate(image, (int)width, (int)height);
 									int qtdQualidade = FenlazaIDKitController.GetTemplateQuality(rawData);
-									biometria2 = new BiometriaControlId(image, (System.Drawing.Image)ImageUtils.ImageBufferToBitmap(image, width, height), rawData, qtdQualidade);
+									biometria2 = new BiometriaControlId(image, ImageUtils.ImageBufferToBitmap(image, width, height), rawData, qtdQualidade);
 								}
 								else
 								{
@@ -1082,7 +1082,7 @@ namespace Integrador
 							}
 							else
 							{
-								biometria2 = new BiometriaControlId(image, (System.Drawing.Image)ImageUtils.ImageBufferToBitmap(image, width, height), Convert.FromBase64String(template), quality);
+								biometria2 = new BiometriaControlId(image, ImageUtils.ImageBufferToBitmap(image, width, height), Convert.FromBase64String(template), quality);
 							}
 						}
 
@@ -1142,7 +1142,7 @@ namespace Integrador
 		/// </summary>
 		private void CarregarQualidadeBiometria(ref ProgressBar progressBar, int value)
 		{
-			progressBar.Value = (Double)value;
+			progressBar.Value = value;
 			progressBar.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString((value >= BIOMETRIA_QUALIDADE_MINIMA) ? "#349E36" : "#EB4034"));
 		}
 

@@ -373,7 +373,7 @@ namespace Integrador.Utility
                     var list = idb.Morador.Where(x => x.ativo && (todos || x.pessoa_id_local != null) && x.unidade_id == unidade)
                         .Select(x => new ComboValues()
                         {
-                            id = (int)x.id_local,
+                            id = x.id_local,
                             nome = x.pessoa_id_local != null ? x.pessoa.nome : x.veiculo.marca.nome + " - " + x.veiculo.modelo.nome + " - " + x.veiculo.cor.nome + " - " + x.veiculo.placa
                         })
                         .ToList().OrderBy(x => x.nome, new NaturalComparer()).ToList();
@@ -390,7 +390,7 @@ namespace Integrador.Utility
                     var list = idb.Morador.Where(x => x.ativo && (todos || x.pessoa_id_local != null) && x.unidade_id == unidade && x.pessoa_id_local != null)
                     .Select(x => new ComboValues()
                     {
-                        id = (int)x.id_local,
+                        id = x.id_local,
                         nome = x.pessoa_id_local != null ? x.pessoa.nome : x.veiculo.marca.nome + " - " + x.veiculo.modelo.nome + " - " + x.veiculo.cor.nome + " - " + x.veiculo.placa
                     })
                         .ToList().OrderBy(x => x.nome, new NaturalComparer()).ToList();
@@ -407,7 +407,7 @@ namespace Integrador.Utility
                     var list = idb.Morador.Where(x => x.ativo && (todos || x.pessoa_id_local != null) && x.unidade_id == unidade && x.veiculo_id_local != null)
                         .Select(x => new ComboValues()
                         {
-                            id = (int)x.id_local,
+                            id = x.id_local,
                             nome = x.pessoa_id_local != null ? x.pessoa.nome : x.veiculo.marca.nome + " - " + x.veiculo.modelo.nome + " - " + x.veiculo.cor.nome + " - " + x.veiculo.placa
                         })
                         .ToList().OrderBy(x => x.nome, new NaturalComparer()).ToList();

@@ -219,7 +219,7 @@ namespace Integrador.View
                 // The reservation found for the area is passed as the destination group; it is
                 // null for non-area destinations.
                 VisitanteController.RegistrarAcesso(
-                    visitanteIdLocal: (int)Visitante.id_local,
+                    visitanteIdLocal: Visitante.id_local,
                     visitante_tipo_id: int.Parse(cbTipoVisitante.SelectedValue.ToString()),
                     buscaDestinoItem,
                     autorizadoPor: tbAutorizadoPor.Text,
@@ -761,7 +761,7 @@ namespace Integrador.View
 
             // Ending the visit with this destination removes it from the used count, so the
             // counters are refreshed afterwards.
-            VisitanteController.RegistrarSaidaComDestino((int)destinoSelecionado.id_local, (int)destinoSelecionado.visitante_destino_id_local, GlobalVariables.PessoaLogada.pessoa);
+            VisitanteController.RegistrarSaidaComDestino(destinoSelecionado.id_local, (int)destinoSelecionado.visitante_destino_id_local, GlobalVariables.PessoaLogada.pessoa);
 
             MostrarConvitesDisponives();
 

@@ -202,11 +202,11 @@ namespace Integrador.View.CustomAdorner
 
             // An alpha of 80 out of 255 makes the default fill about 31% opaque red over the area
             // outside the crop.
-            baseCor.A = (byte)80;
+            baseCor.A = 80;
             CroppingAdorner.FillProperty = Shape.FillProperty.AddOwner(typeof(CroppingAdorner));
 
             CroppingAdorner.FillProperty.OverrideMetadata(typeof(CroppingAdorner),
-              new PropertyMetadata((object)(Brush)new SolidColorBrush(baseCor),
+              new PropertyMetadata(new SolidColorBrush(baseCor),
                 new PropertyChangedCallback(CroppingAdorner.FillPropChanged)));
         }
 
@@ -218,7 +218,7 @@ namespace Integrador.View.CustomAdorner
         public Brush Fill
         {
             get => (Brush)this.GetValue(CroppingAdorner.FillProperty);
-            set => this.SetValue(CroppingAdorner.FillProperty, (object)value);
+            set => this.SetValue(CroppingAdorner.FillProperty, value);
         }
         private static void FillPropChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
@@ -262,18 +262,18 @@ namespace Integrador.View.CustomAdorner
         public CroppingAdorner(UIElement adornedElement, Rect rcInit) : base(adornedElement)
         {
 
-            this._vc = new VisualCollection((Visual)this);
+            this._vc = new VisualCollection(this);
             this._prCropMask = new PuncturedRect();
             // The mask takes no mouse input, so it never intercepts drags meant for the thumbs.
             this._prCropMask.IsHitTestVisible = false;
             this._prCropMask.RectInterior = rcInit;
             this._prCropMask.Fill = this.Fill;
-            this._vc.Add((Visual)this._prCropMask);
+            this._vc.Add(this._prCropMask);
 
             this._cnvThumbs = new Canvas();
             this._cnvThumbs.HorizontalAlignment = HorizontalAlignment.Stretch;
             this._cnvThumbs.VerticalAlignment = VerticalAlignment.Stretch;
-            this._vc.Add((Visual)this._cnvThumbs);
+            this._vc.Add(this._cnvThumbs);
 
 
 
@@ -291,12 +291,12 @@ namespace Integrador.View.CustomAdorner
             this._thMove = new Thumb()
             {
                 Cursor = Cursors.SizeAll,
-                Background = (Brush)Brushes.Transparent
+                Background = Brushes.Transparent
                ,
                 Opacity = 0.01
             };
-            this._cnvThumbs.Children.Add((UIElement)this._thMove);
-            Canvas.SetZIndex((UIElement)this._thMove, 1);
+            this._cnvThumbs.Children.Add(this._thMove);
+            Canvas.SetZIndex(this._thMove, 1);
 
 
             this._crtBottomLeft.DragDelta += new DragDeltaEventHandler(this.HandleBottomLeft);
@@ -319,8 +319,8 @@ namespace Integrador.View.CustomAdorner
                 Stretch = System.Windows.Media.Stretch.Fill, // ← preenche 100% do crop
                 Opacity = 1.0
             };
-            this._cnvThumbs.Children.Add((UIElement)this._imgMask);
-            Canvas.SetZIndex((UIElement)this._imgMask, 1);
+            this._cnvThumbs.Children.Add(this._imgMask);
+            Canvas.SetZIndex(this._imgMask, 1);
 
 
 
@@ -368,7 +368,7 @@ namespace Integrador.View.CustomAdorner
             {
                 if (_isDragging || LivePreviewAlways)
                 {
-                    RaiseEvent(new RoutedEventArgs(CroppingAdorner.CropChangedEvent, (object)this));
+                    RaiseEvent(new RoutedEventArgs(CroppingAdorner.CropChangedEvent, this));
                 }
             };
 
@@ -1190,8 +1190,8 @@ namespace Integrador.View.CustomAdorner
                 return;
             crt = new CroppingAdorner.CropThumb(_cpxThumbWidth);
             crt.Cursor = crs;
-            this._cnvThumbs.Children.Add((UIElement)crt);
-            Canvas.SetZIndex((UIElement)crt, 3);
+            this._cnvThumbs.Children.Add(crt);
+            Canvas.SetZIndex(crt, 3);
         }
 
 
@@ -1292,15 +1292,15 @@ namespace Integrador.View.CustomAdorner
 
             internal CropThumb(int cpx) => this._cpx = cpx;
 
-            protected override Visual GetVisualChild(int index) => (Visual)null;
+            protected override Visual GetVisualChild(int index) => null;
 
             protected override void OnRender(DrawingContext drawingContext)
             {
-                var size = new Size((double)this._cpx, (double)this._cpx);
+                var size = new Size(this._cpx, this._cpx);
                 var rect = new Rect(new System.Windows.Point(0, 0), size);
                 var solidColorBrush = new SolidColorBrush(Color.FromRgb(90, 161, 159));
-                drawingContext.DrawRoundedRectangle((Brush)solidColorBrush,
-                  new System.Windows.Media.Pen((Brush)solidColorBrush, 2.0), rect, 0.0, 0.0);
+                drawingContext.DrawRoundedRectangle(solidColorBrush,
+                  new System.Windows.Media.Pen(solidColorBrush, 2.0), rect, 0.0, 0.0);
             }
 
 
@@ -1309,8 +1309,8 @@ namespace Integrador.View.CustomAdorner
             {
                 // This centres the square thumb on the point. _cpx / 2 is integer division, giving
                 // 3 for the default width of 6.
-                Canvas.SetTop((UIElement)this, y - (double)(this._cpx / 2));
-                Canvas.SetLeft((UIElement)this, x - (double)(this._cpx / 2));
+                Canvas.SetTop(this, y - (this._cpx / 2));
+                Canvas.SetLeft(this, x - (this._cpx / 2));
             }
         }
 

@@ -356,7 +356,7 @@ namespace Integrador.Connectivity.SignalR.Client
                 task.Wait();
 
                 BiometriaControlId result = task.Result;
-                result.DigitalImage = (Image)MiveMex.Util.ImageBufferToBitmap(imageBuf, width, height);
+                result.DigitalImage = MiveMex.Util.ImageBufferToBitmap(imageBuf, width, height);
 
                 return result;
             }
