@@ -563,9 +563,9 @@ namespace Integrador
                             // Rows whose GrupoId is 1599 get the dark background, light font and
                             // dark hover colours. All other rows use the light scheme. The
                             // ListView item style binds to these three properties.
-                            x.CorFundo = x.GrupoId == 1599 ? "#232423" : "Transparent";
-                            x.CorFonte = x.GrupoId == 1599 ? "#EEEEEE" : "#666666";
-                            x.CorMouseOver = x.GrupoId == 1599 ? "#565755" : "#f0f0f0";
+                            x.CorFundo = x.GrupoId == GlobalVariables.GRUPO_LISTA_NEGRA_ID ? "#232423" : "Transparent";
+                            x.CorFonte = x.GrupoId == GlobalVariables.GRUPO_LISTA_NEGRA_ID ? "#EEEEEE" : "#666666";
+                            x.CorMouseOver = x.GrupoId == GlobalVariables.GRUPO_LISTA_NEGRA_ID ? "#565755" : "#f0f0f0";
 
                             // When LISTA_CONDOMINIO_ID has entries, the destination shows the
                             // condominium name on line 1 and "block - unit" on line 2. Otherwise

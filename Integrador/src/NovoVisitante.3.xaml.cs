@@ -224,7 +224,7 @@ namespace Integrador
             {
                 // Type 214 is treated as the blacklist: the add action is hidden and the window
                 // switches to the dark colours.
-                if (Visitante.visitante_tipo_id == 214)
+                if (Visitante.visitante_tipo_id == GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
                 {
                     addItem.Visibility = Visibility.Collapsed;
 
@@ -237,7 +237,7 @@ namespace Integrador
             if(Visitante != null && removerListaNegra != null)
             {
                 // The remove action is shown only for a visitor already of type 214.
-                if (Visitante.visitante_tipo_id != 214)
+                if (Visitante.visitante_tipo_id != GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
                 {
                     removerListaNegra.Visibility = Visibility.Collapsed;
                 }

@@ -203,7 +203,7 @@ namespace Integrador
                 }
                 // Type 214 is treated as the blacklist and is blocked here and again in
                 // RegistrarAcesso.
-                if (tipoSelecionado == 214)
+                if (tipoSelecionado == GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
                 {
                     MessageBoxPersonalizada.Show(this, "Não é possível registrar acesso para um visitante na lista negra", "Não foi possível registrar acesso", "error", "OK");
                     return false;
@@ -334,7 +334,7 @@ namespace Integrador
                 if (Visitante == null) return;
 
                 int? visitanteTipov = Visitante.visitante_tipo_id;
-                if (visitanteTipov == 214)
+                if (visitanteTipov == GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
                 {
                     MessageBoxPersonalizada.Show(this, "Não é possível registrar acesso para um visitante na lista negra", "Não foi possível registrar acesso", "error", "OK");
                     return;

@@ -118,7 +118,7 @@ namespace Integrador
                         // Blacklisting moves each device into group 1599 and marks it
                         // unsynchronized so it is sent again; removal does not restore the
                         // previous group.
-                        dispositivo.grupo_id = 1599;
+                        dispositivo.grupo_id = GlobalVariables.GRUPO_LISTA_NEGRA_ID;
                         dispositivo.dt_update = DateTime.Now;
                         dispositivo.sincronizado = false;
                         dispositivo.pre_cadastrado = false;
@@ -170,7 +170,7 @@ namespace Integrador
                     Visitante visitante = _dbContext.Visitante.FirstOrDefault(x => x.id_local == Visitante.id_local);
                     // 214 tags the visitor as blacklisted; RemoverListaNegra clears it back to
                     // null, so the tag holds no other value to restore.
-                    visitante.visitante_tipo_id = 214;
+                    visitante.visitante_tipo_id = GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID;
                     visitante.dt_update = DateTime.Now;
                     visitante.sincronizado = false;
                 

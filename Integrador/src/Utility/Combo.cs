@@ -103,7 +103,7 @@ namespace Integrador.Utility
 
                 // This removal comes after the authorisation entry is added, so it also drops that
                 // entry if TIPO_AUTORIZACAO is 214.
-                list3 = list3.Where(x => x.id != 214).ToList();
+                list3 = list3.Where(x => x.id != GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID).ToList();
 
                 if (blankValue)
                     list3.Insert(0, new ComboValues() { id = 0, nome = "" });
@@ -222,7 +222,7 @@ namespace Integrador.Utility
             using (IntegradorDbContext idb = new IntegradorDbContext())
             {
                 // Only active resident groups are listed; visitor groups are left out.
-                var list = idb.Grupo.Where(x => x.ativo && !x.visitante && x.grupo != 1599)
+                var list = idb.Grupo.Where(x => x.ativo && !x.visitante && x.grupo != GlobalVariables.GRUPO_LISTA_NEGRA_ID)
                     .Select(x => new ComboValues() { id = x.grupo, nome = x.nome })
                     .ToList().OrderBy(x => x.nome, new NaturalComparer()).ToList();
 

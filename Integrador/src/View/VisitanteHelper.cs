@@ -374,7 +374,7 @@ namespace Integrador.View
                     var zonasTempoGrupo = dbContext.ZonaTempo.Where(x => x.grupo_id == visitanteTipoDb.grupo && x.ativo).ToList();
 
                     // This group id gets its own fixed text and the narrower popup.
-                    if(grupoDB?.grupo == 1599)
+                    if(grupoDB?.grupo == GlobalVariables.GRUPO_LISTA_NEGRA_ID)
                     {
                         paragrafo.Inlines.Add(new Run("Lista de pessoas com "));
                         paragrafo.Inlines.Add(new Bold(new Run(" acesso bloqueado "))); 
