@@ -74,7 +74,7 @@ namespace Integrador
                         if (ucCadastroBio.BiometriaFabricante == MiveMex.Enumeration.EquipamentoFabricante.GUARITA_VIRTUAL && (!ucCadastroBio.biometriaController.CompararDigitais(ucCadastroBio.biometria1.DigitalBytes, ucCadastroBio.biometria2.DigitalBytes))
                             || ucCadastroBio.BiometriaFabricante == MiveMex.Enumeration.EquipamentoFabricante.CONTROLID
                                 && ((!GlobalVariables.Conectar_equipamentos || !GlobalVariables.ControlIdBiometriaOnline())
-                                    && !_dbcontextLocal.Modulo.Where(x => x.ativo == true && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == 40 && x.validacao_online == true).Any()
+                                    && !_dbcontextLocal.Modulo.Where(x => x.ativo == true && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)MiveMex.Enumeration.ModuloTipo.CONTROLADORA_CONTROLID && x.validacao_online == true).Any()
                                     ? ucCadastroBio.idbio.MatchTemplates(Convert.ToBase64String(template1.Template), Convert.ToBase64String(template2.Template), out int m) != ControliD.RetCode.SUCCESS || m < 10000
                                     : (GlobalVariables.Conectar_equipamentos ? MiveMex.Controller.FenlazaIDKitController.MatchTemplates(template1.Template, template2.Template) : Connectivity.SignalR.Client.HubClientController.MatchTemplates(template1.Template, template2.Template, "")) < 150))
                         {

@@ -268,7 +268,7 @@ namespace Integrador
                     {
                         // Status 2 paints the name in the same red used by the error filter
                         // underline.
-                        if (dadosModulo.mod.status == 2)
+                        if (dadosModulo.mod.status == (int)MiveMex.Enumeration.ModuloStatus.DESCONECTADO)
                         {
                             this.tbNome.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#f23c52"));
                         }

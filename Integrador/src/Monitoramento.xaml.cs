@@ -393,7 +393,7 @@ namespace Integrador
                 var lista = (from dm in dbContext.DispositivoModulo
                              join d in dbContext.Dispositivo on dm.dispositivo_id_local equals d.id_local
                              join m in dbContext.Modulo on dm.modulo_id equals m.modulo
-                             where dm.status == 3 && d.ativo && m.ativo
+                             where dm.status == (int)DispositivoStatusEscrita.ERRO && d.ativo && m.ativo
                              orderby dm.dt_update descending
                              select new
                              {

@@ -31,7 +31,7 @@ namespace Integrador
             {
                 // The list is only loaded when at least one active printer of this complex exists;
                 // otherwise lvImpressora keeps no ItemsSource.
-                var impressoras = db.Modulo.Where(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == 50).ToList().Count;
+                var impressoras = db.Modulo.Where(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)MiveMex.Enumeration.ModuloTipo.IMPRESSORA).ToList().Count;
                 if (impressoras > 0)
                 {
                     CarregarImpressoras();
@@ -44,7 +44,7 @@ namespace Integrador
             using (var db = new IntegradorDbContext())
             {
                 // Same filter as the constructor's count: active, current complex, module type 50.
-                var impressoras = db.Modulo.Where(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == 50).Select(x => new ImpressoraRow()
+                var impressoras = db.Modulo.Where(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)MiveMex.Enumeration.ModuloTipo.IMPRESSORA).Select(x => new ImpressoraRow()
                 {
                     ModuloId = x.modulo,
                     Nome = x.nome

@@ -569,7 +569,7 @@ namespace Integrador.View.Control
                         // when equipment connection is on, or through the SignalR hub otherwise.
                         // In that path a score below 150 counts as a mismatch.
                         if (GlobalVariables.Conectar_equipamentos && GlobalVariables.ControlIdBiometriaOnline() ||
-                            dbContext.Modulo.Any(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == 40 && x.validacao_online == true))
+                            dbContext.Modulo.Any(x => x.ativo && x.condominio_id == GlobalVariables.ID_CONDOMINIO && x.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID && x.validacao_online == true))
                         {
                             var pontuacao = GlobalVariables.Conectar_equipamentos
                                 ? FenlazaIDKitController.MatchTemplates(template1, template2)
