@@ -550,7 +550,7 @@ namespace MiveMex.Controller.ControlId
 
         public Model.ControlId.Response CreateUserImage(long user_id, string image_path, ref WaitManager waitManager)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -566,10 +566,10 @@ namespace MiveMex.Controller.ControlId
                         stream.CopyTo(ms);
                         string jsonObject = "{\"user_images\": [{\"user_id\": " + user_id + ", \"image\": \""+ Convert.ToBase64String(ms.ToArray()) + "\"}]}";
 
-                        response1 = WebJson.Send(urlDevice + "user_set_image_list", jsonObject, session: session);
-                        if (response1 != null)
+                        strResponse = WebJson.Send(urlDevice + "user_set_image_list", jsonObject, session: session);
+                        if (strResponse != null)
                         {
-                            var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                            var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                             return response;
                         }
                     }
@@ -622,9 +622,9 @@ namespace MiveMex.Controller.ControlId
                     parameter += "&timestamp=" + (DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).Ticks / 10000000 + "&match=1";
                 }
 
-                string response1 = WebJson.SendImage(urlDevice + "user_set_image", parameter, fileBytes, session: session);
+                string strResponse = WebJson.SendImage(urlDevice + "user_set_image", parameter, fileBytes, session: session);
 
-                var response = (ResponseFace)JsonConvert.DeserializeObject(response1, typeof(ResponseFace));
+                var response = (ResponseFace)JsonConvert.DeserializeObject(strResponse, typeof(ResponseFace));
 
                 // Without dispositivoIdLocal, the result is only returned and nothing is recorded
                 // in the database.
@@ -674,23 +674,23 @@ namespace MiveMex.Controller.ControlId
 
         public Model.ControlId.Response DestroyFacialImage(long? id, int? dispositivoIdLocal, ref WaitManager waitManager)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
                 // A null id produces "user_id": with no value after it.
                 string jsonObject = "{\"user_id\": " + id + "}";
 
-                response1 = WebJson.Send(urlDevice + "user_destroy_image", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "user_destroy_image", jsonObject, session: session);
 
                 if (dispositivoIdLocal != null)
                 {
                     TratarRespostaGravarEditarApagar(true, "D", (int)dispositivoIdLocal);
                 }
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                     return response;
                 }
             }
@@ -716,7 +716,7 @@ namespace MiveMex.Controller.ControlId
 
         public ResponseFaceRead GetFacialImageList(long[] ids)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -725,11 +725,11 @@ namespace MiveMex.Controller.ControlId
 
                 string jsonObject = "{\"user_ids\": ["+ sids + "]}";
 
-                response1 = WebJson.Send(urlDevice + "user_get_image_list", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "user_get_image_list", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (ResponseFaceRead)JsonConvert.DeserializeObject(response1, typeof(ResponseFaceRead));
+                    var response = (ResponseFaceRead)JsonConvert.DeserializeObject(strResponse, typeof(ResponseFaceRead));
                     return response;
                 }
             }
@@ -744,17 +744,17 @@ namespace MiveMex.Controller.ControlId
 
         public ResponseUserListImage GetUserListImages()
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
                 string jsonObject = "{\"get_timestamp \": 0}";
 
-                response1 = WebJson.Send(urlDevice + "user_list_images", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "user_list_images", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (ResponseUserListImage)JsonConvert.DeserializeObject(response1, typeof(ResponseUserListImage));
+                    var response = (ResponseUserListImage)JsonConvert.DeserializeObject(strResponse, typeof(ResponseUserListImage));
                     return response;
                 }
             }
@@ -771,7 +771,7 @@ namespace MiveMex.Controller.ControlId
         {
             this.waitManager = waitManager;
 
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -780,7 +780,7 @@ namespace MiveMex.Controller.ControlId
                     "\"values\": [" + JsonConvert.SerializeObject(obj, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }) + "]" +
                     "}";
 
-                response1 = WebJson.Send(urlDevice + "create_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "create_objects", jsonObject, session: session);
 
                 // Success is recorded as soon as Send returns without throwing, before the reply
                 // is parsed or its ids are checked.
@@ -789,9 +789,9 @@ namespace MiveMex.Controller.ControlId
                     TratarRespostaGravarEditarApagar(true, "I", (int)dispositivoIdLocal);
                 }
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                     return response;
                 }
             }
@@ -821,7 +821,7 @@ namespace MiveMex.Controller.ControlId
 
         private Model.ControlId.Response ModifyObject(string tipo, object obj, long id, ref WaitManager waitManager, int? dispositivoIdLocal = null)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -831,16 +831,16 @@ namespace MiveMex.Controller.ControlId
                     ", \"where\": {\"" + tipo + "\": {\"id\": " + id + " }}" +
                     "}";
 
-                response1 = WebJson.Send(urlDevice + "modify_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "modify_objects", jsonObject, session: session);
 
                 if (dispositivoIdLocal != null)
                 {
                     TratarRespostaGravarEditarApagar(true, "U", (int)dispositivoIdLocal);
                 }
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                     return response;
                 }
             }
@@ -875,7 +875,7 @@ namespace MiveMex.Controller.ControlId
 
         private Model.ControlId.Response DestroyObject(string tipo, long? id, ref WaitManager waitManager, int? dispositivoIdLocal = null)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -884,11 +884,11 @@ namespace MiveMex.Controller.ControlId
                     "\"where\": {\"" + tipo + "\": {\"id\": " + id.GetValueOrDefault() + " }}" +
                     "}";
 
-                response1 = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
 
                     // Deletion counts as successful only when the terminal reports at least one
                     // changed row. Deleting an id that is already gone is therefore recorded as a
@@ -916,7 +916,7 @@ namespace MiveMex.Controller.ControlId
 
         public Model.ControlId.Response DestroyCardByNumber(Card card, ref WaitManager waitManager, int? dispositivoIdLocal = null)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -925,11 +925,11 @@ namespace MiveMex.Controller.ControlId
                     "\"where\": {\"cards\": {\"value\": " + card.value + " }}" +
                     "}";
 
-                response1 = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
 
                     // As in DestroyObject, zero changes is recorded as a failure.
                     if (dispositivoIdLocal != null)
@@ -1002,11 +1002,11 @@ namespace MiveMex.Controller.ControlId
                 // When no last event date has been stored, nothing is loaded and null is returned.
                 if (modulo.data_ultimo_evento != null)
                 {
-                    var l = modulo.data_ultimo_evento.Value;
-                    var s = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    var dataUltimoEvento = modulo.data_ultimo_evento.Value;
+                    var unixStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     // The subtraction ignores DateTimeKind, so the stored date is used exactly as
                     // it is, with no time-zone conversion.
-                    var timestamp = (long)(l - s).TotalSeconds;
+                    var timestamp = (long)(dataUltimoEvento - unixStart).TotalSeconds;
 
                     return LoadEvents<ResponseAccessLogs>("access_logs", timestamp);
                 }
@@ -1017,7 +1017,7 @@ namespace MiveMex.Controller.ControlId
 
         private T LoadEvents<T>(string tipo, long? dataUltimoEvento)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -1025,11 +1025,11 @@ namespace MiveMex.Controller.ControlId
                 // again, so callers must tolerate one repeated event.
                 var jsonObject = "{\"object\": \"" + tipo + "\", \"where\": {\"access_logs\": {\"time\": {\">=\":" + dataUltimoEvento +"} }}}";
 
-                response1 = WebJson.Send(urlDevice + "load_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "load_objects", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (T)JsonConvert.DeserializeObject(response1, typeof(T));
+                    var response = (T)JsonConvert.DeserializeObject(strResponse, typeof(T));
                     return response;
                 }
             }
@@ -1044,17 +1044,17 @@ namespace MiveMex.Controller.ControlId
 
         private T LoadObjects<T>(string tipo)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
                 var jsonObject = "{\"object\": \"" + tipo + "\"}";
 
-                response1 = WebJson.Send(urlDevice + "load_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "load_objects", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (T)JsonConvert.DeserializeObject(response1, typeof(T));
+                    var response = (T)JsonConvert.DeserializeObject(strResponse, typeof(T));
                     return response;
                 }
             }
@@ -1075,11 +1075,11 @@ namespace MiveMex.Controller.ControlId
                     "\"password\": \"" + senha + "\"" +
                     "}";
 
-                string response1 = WebJson.Send(urlDevice + "user_hash_password", jsonObject, session: session);
+                string strResponse = WebJson.Send(urlDevice + "user_hash_password", jsonObject, session: session);
 
                 // A null reply reaches DeserializeObject; the outcome of that is decided by the
                 // catch below.
-                return (ResponseSenhaHash)JsonConvert.DeserializeObject(response1, typeof(ResponseSenhaHash));
+                return (ResponseSenhaHash)JsonConvert.DeserializeObject(strResponse, typeof(ResponseSenhaHash));
             }
             catch (Exception ex)
             {
@@ -1152,18 +1152,18 @@ namespace MiveMex.Controller.ControlId
 
         public Model.ControlId.Response RemoteCapture(string tipo, long user_id)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
                 // "save": false asks for the capture without storing it on the terminal.
                 var jsonObject = "{\"type\": \"" + tipo + "\", \"save\": false, \"user_id\": " + user_id + " }";
 
-                response1 = WebJson.Send(urlDevice + "remote_enroll", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "remote_enroll", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                     return response;
                 }
             }
@@ -1189,21 +1189,20 @@ namespace MiveMex.Controller.ControlId
 
         public Bitmap SaveScreenshot()
         {
-            byte[] response1 = null;
+            byte[] responseBytes = null;
 
             try
             {
                 var jsonObject = "{\"frame_type\": \"camera\", \"camera\": \"rgb\" }";
 
-                response1 = WebJson.SendGetBytes(urlDevice + "save_screenshot", jsonObject, session: session);
+                responseBytes = WebJson.SendGetBytes(urlDevice + "save_screenshot", jsonObject, session: session);
 
-                if (response1 != null)
+                if (responseBytes != null)
                 {
-                    using (var ms = new MemoryStream(response1))
+                    using (var ms = new MemoryStream(responseBytes))
                     using (var img = Image.FromStream(ms))
                     {
-                        Bitmap bmp = new Bitmap(img);
-                        return bmp;
+                        return new Bitmap(img);
                     }
                 }
             }
@@ -1218,17 +1217,17 @@ namespace MiveMex.Controller.ControlId
 
         public Model.ControlId.Response CancelRemoteCapture()
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
                 string jsonObject = "";
 
-                response1 = WebJson.Send(urlDevice + "cancel_remote_enroll", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "cancel_remote_enroll", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                     return response;
                 }
             }
@@ -1328,7 +1327,7 @@ namespace MiveMex.Controller.ControlId
 
         public Model.ControlId.Response DestroyAllObjects(string tipo)
         {
-            string response1 = null;
+            string strResponse = null;
 
             try
             {
@@ -1336,11 +1335,11 @@ namespace MiveMex.Controller.ControlId
                 // is how the whole table is cleared in one request.
                 var jsonObject = "{\"object\": \"" + tipo + "\", \"where\": {\"" + tipo + "\": {\"id\": {\"!=\": 0} }}}";
 
-                response1 = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
+                strResponse = WebJson.Send(urlDevice + "destroy_objects", jsonObject, session: session);
 
-                if (response1 != null)
+                if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(response1, typeof(Model.ControlId.Response));
+                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                     return response;
                 }
             }
