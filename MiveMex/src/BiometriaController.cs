@@ -178,19 +178,19 @@ namespace MiveMex
             // Holds up to 10000 features of 256 bytes each; every feature must be at least 256
             // bytes long.
             byte[] Desc_Dedo2 = new byte[2560000];
-            uint num = 0u;
+            uint count = 0u;
             foreach (byte[] bytes in listFeatures)
             {
                 // The counter is incremented after the copy, so the first feature lands at offset
                 // 0; with 3 features the data fills bytes 0 to 767.
                 for (int x = 0; x < 256; x++)
                 {
-                    Desc_Dedo2[(int)(num * 256u) + x] = bytes[x];
+                    Desc_Dedo2[(int)(count * 256u) + x] = bytes[x];
                 }
-                num += 1u;
+                count += 1u;
             }
             // A non-negative result is taken as a match with some feature in the list.
-            return Win32.AvzMatchN(feature, Desc_Dedo2, num, 9, 60) >= 0;
+            return Win32.AvzMatchN(feature, Desc_Dedo2, count, 9, 60) >= 0;
         }
 
 
@@ -222,7 +222,7 @@ namespace MiveMex
             ushort index;
 
             byte bTemp = 0;
-            bool boolTemp = false;
+            bool escapePendente = false;
 
             byte[] bufTemp = new byte[512];
             byte[] bufSource = new byte[512];
@@ -236,14 +236,14 @@ namespace MiveMex
                 // while unescaped 0xDC and 0xDD pass through unchanged.
                 if (bTemp == 0xDB)
                 {
-                    boolTemp = true;
+                    escapePendente = true;
                     continue;
                 }
                 if (bTemp == 0xDC)
                 {
-                    if (boolTemp)
+                    if (escapePendente)
                     {
-                        boolTemp = false;
+                        escapePendente = false;
                         bufTemp[nDestinationIndex++] = 0xC0;
                     }
                     else
@@ -254,9 +254,9 @@ namespace MiveMex
                 }
                 if (bTemp == 0xDD)
                 {
-                    if (boolTemp)
+                    if (escapePendente)
                     {
-                        boolTemp = false;
+                        escapePendente = false;
                         bufTemp[nDestinationIndex++] = 0xDB;
                     }
                     else

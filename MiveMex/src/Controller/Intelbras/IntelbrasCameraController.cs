@@ -493,10 +493,10 @@ namespace MiveMex.Controller.Intelbras
                         // brace, and the brace is put back before parsing; a payload with nested
                         // objects would be truncated there and fail to deserialize into the
                         // exception branch below.
-                        string data2 = Regex.Match(response, "(?s)(?<=data=).+?(?=})").Value;
-                        if (!string.IsNullOrWhiteSpace(data2))
+                        string eventoJson = Regex.Match(response, "(?s)(?<=data=).+?(?=})").Value;
+                        if (!string.IsNullOrWhiteSpace(eventoJson))
                         {
-                            Evento evento = JsonConvert.DeserializeObject<IntelbrasCameraController.Evento>(data2 + "}");
+                            Evento evento = JsonConvert.DeserializeObject<IntelbrasCameraController.Evento>(eventoJson + "}");
                             if (evento != null)
                             {
                                 LogManager.Add(camera, Enumeration.LogTipo.INFORMACAO, "Passagem de veículo com placa " + evento.PlateNumber);
@@ -517,7 +517,7 @@ namespace MiveMex.Controller.Intelbras
                                                                                 && x.porta.ToString() == camera.Porta
                                                                                     && x.ativo);
 
-                                    LogManager.Add(camera, Enumeration.LogTipo.INFORMACAO, "Evento: " + data2 + "}");
+                                    LogManager.Add(camera, Enumeration.LogTipo.INFORMACAO, "Evento: " + eventoJson + "}");
 
                                     EventoController.Add(null, 1, 9, evento.PlateNumber, modulo.modulo, 1, "CAM", 1, DateTime.Now, true, camera);
                                 }
