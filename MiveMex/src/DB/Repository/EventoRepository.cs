@@ -38,7 +38,7 @@ namespace MiveMex.DB.Repository
             // This rule runs before the name checks. With no device, no operator name and an event
             // that is not type 6, the text is "Não Cadastrado" even when a person or visitor name
             // is present.
-            if (!idDispositivo.HasValue && string.IsNullOrEmpty(AcionamentoNome) && tipoEvento != 6)
+            if (!idDispositivo.HasValue && string.IsNullOrEmpty(AcionamentoNome) && tipoEvento != (int)Enumeration.EventoTipoGeral.BOTOEIRA)
                 return "Não Cadastrado";
 
             // The priority order is person, then visitor, then authorization, then vehicle. The
@@ -52,7 +52,7 @@ namespace MiveMex.DB.Repository
                 return autorizacaoNome;
             else if (!string.IsNullOrEmpty(marcaNome))
                 return marcaNome + " - " + modeloNome + " - " + corNome + " - " + placa;
-            else if (tipoEvento == 6)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.BOTOEIRA)
                 return "Botoeira";
             else
                 return "";
@@ -205,12 +205,12 @@ namespace MiveMex.DB.Repository
                 var sHex = IntegradorLib.ConverterDeWiegand(serialc.ToString());
                 serial = "W: " + serialc + " H: " + sHex;
             }
-            else if (moduloTipo == 40)
+            else if (moduloTipo == (int)Enumeration.ModuloTipo.CONTROLADORA_CONTROLID)
             {
                 var sHex = IntegradorLib.ConverterDeWiegand(IntegradorLib.ConverterParaWiegandControlId(serial));
                 serial = "H:" + sHex + " S:" + serial;
             }
-            else if (moduloTipo == 102)
+            else if (moduloTipo == (int)Enumeration.ModuloTipo.INTELBRAS_CT3000)
             {
                 // When moduloTipo is 102, the serial is read as hexadecimal and written back in
                 // hex, with the decimal form shown as "D:". An empty or non-hex serial makes
@@ -234,83 +234,83 @@ namespace MiveMex.DB.Repository
             {
                 return "Evento NI";
             }
-            else if (tipoEvento == 0 && !inadiplente)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.DISPOSITIVO_ACIONADO && !inadiplente)
             {
                 return "Acionamento";
             }
-            else if (tipoEvento == 30 && dispositivoStatus == false)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.NAO_CADASTRADO && dispositivoStatus == false)
             {
                 return "Credencial inativa";
             }
-            else if (tipoEvento == 30)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.NAO_CADASTRADO)
             {
                 return "Não cadastrado";
             }
-            else if (tipoEvento == 31 || inadiplente)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.ACESSO_NEGADO || inadiplente)
             {
                 return "Acesso negado";
             }
-            else if (tipoEvento == 152)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.CONTROLE_VAGAS_RECUSADO)
             {
                 return "Bloqueio controle de vagas";
             }
-            else if (tipoEvento == 6)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.BOTOEIRA)
             {
                 return "Botoeira";
             }
-            else if (tipoEvento == 153)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.ANTIPASSBACK_RECUSADO)
             {
                 return "Intervalo curto";
             }
-            else if (tipoEvento == 154)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.ZONA_TEMPO_RECUSADO)
             {
                 return "Horário invalido";
             }
-            else if (tipoEvento == 155)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.INTERFONE_RECUSADO)
             {
                 return "Interfonar";
             }
-            else if (tipoEvento == 156)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.LISTA_NEGRA)
             {
                 return "Lista negra";
             }
-            else if (tipoEvento == 158)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.AGUARDANDO_LIBERACAO)
             {
                 return "Aguardando liberação";
             }
-            else if (tipoEvento == 159)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.ANTICLONAGEM)
             {
                 return "Anticlonagem";
             }
-            else if (tipoEvento == 160)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.NEGADO_ADMINISTRACAO)
             {
                 return "Inadimplente";
             }
-            else if (tipoEvento == 161)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.PORTA_ABERTA)
             {
                 return "Porta aberta";
             }
-            else if (tipoEvento == 162)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.PORTA_FECHADA)
             {
                 return "Porta fechada";
             }
-            else if (tipoEvento == 163)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.PORTA_ABERTA_TIME_OUT)
             {
                 return "Porta aberta timeout";
             }
-            else if (tipoEvento == 164)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.ENTRADA_REGISTRADA_PORTEIRO)
             {
                 return "Entrada registrada";
             }
-            else if (tipoEvento == 165)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.SAIDA_REGISTRADA_PORTEIRO)
             {
                 return "Saída registrada";
             }
-            else if (tipoEvento == 166)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.MARCO_SAIDA)
             {
                 return "Marcou saída";
             }
-            else if (tipoEvento == 1)
+            else if (tipoEvento == (int)Enumeration.EventoTipoGeral.PASSAGEM)
             {
                 return "Confirmação de passagem";
             }
@@ -331,7 +331,7 @@ namespace MiveMex.DB.Repository
         )
         {
             // Events of type 6 get no icon and no person type, whatever links they carry.
-            if (tipoEvento == 6)
+            if (tipoEvento == (int)Enumeration.EventoTipoGeral.BOTOEIRA)
                 return "";
 
             // A vehicle link wins over a person link. Visitor and authorization share one icon.
@@ -363,7 +363,7 @@ namespace MiveMex.DB.Repository
             int? tipoEvento
         )
         {
-            if (tipoEvento == 6)
+            if (tipoEvento == (int)Enumeration.EventoTipoGeral.BOTOEIRA)
                 return "";
 
             if (Morador != null)
@@ -388,14 +388,14 @@ namespace MiveMex.DB.Repository
             // flag turns the background red even for an otherwise neutral type such as 0.
             if (EventoTipo == null)
                 return "white";
-            else if (EventoTipo == 31 || EventoTipo == 30 || EventoTipo == 152 || EventoTipo == 154 || EventoTipo == 153 || // Configuraveis.
+            else if (EventoTipo == (int)Enumeration.EventoTipoGeral.ACESSO_NEGADO || EventoTipo == (int)Enumeration.EventoTipoGeral.NAO_CADASTRADO || EventoTipo == (int)Enumeration.EventoTipoGeral.CONTROLE_VAGAS_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.ZONA_TEMPO_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.ANTIPASSBACK_RECUSADO || // Configuraveis.
                 Inadiplente || // Flag inadiplencia.
-                EventoTipo == 159 || EventoTipo == 160 // Anticlonagem ou unidade inadiplente.
+                EventoTipo == (int)Enumeration.EventoTipoGeral.ANTICLONAGEM || EventoTipo == (int)Enumeration.EventoTipoGeral.NEGADO_ADMINISTRACAO // Anticlonagem ou unidade inadiplente.
                 )
                 return "#FC6868";
-            else if (EventoTipo == 155 || EventoTipo == 158)
+            else if (EventoTipo == (int)Enumeration.EventoTipoGeral.INTERFONE_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.AGUARDANDO_LIBERACAO)
                 return "#FE8B5B";
-            else if (EventoTipo == 156)
+            else if (EventoTipo == (int)Enumeration.EventoTipoGeral.LISTA_NEGRA)
                 return "#232423";
             else
                 return "white";
@@ -412,9 +412,9 @@ namespace MiveMex.DB.Repository
             // here must also be made in getCorFundo and getCorFonteForte.
             if (EventoTipo != null)
             {
-                if (EventoTipo == 31 || EventoTipo == 30 || EventoTipo == 152 || EventoTipo == 154 || EventoTipo == 153 || EventoTipo == 155 || // Configuraveis
+                if (EventoTipo == (int)Enumeration.EventoTipoGeral.ACESSO_NEGADO || EventoTipo == (int)Enumeration.EventoTipoGeral.NAO_CADASTRADO || EventoTipo == (int)Enumeration.EventoTipoGeral.CONTROLE_VAGAS_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.ZONA_TEMPO_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.ANTIPASSBACK_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.INTERFONE_RECUSADO || // Configuraveis
                     Inadiplente || // Flag de inadiplencia
-                    EventoTipo == 156 || EventoTipo == 158 || EventoTipo == 159 || EventoTipo == 160) // Listanegra ou painel ou Anticlonagem.
+                    EventoTipo == (int)Enumeration.EventoTipoGeral.LISTA_NEGRA || EventoTipo == (int)Enumeration.EventoTipoGeral.AGUARDANDO_LIBERACAO || EventoTipo == (int)Enumeration.EventoTipoGeral.ANTICLONAGEM || EventoTipo == (int)Enumeration.EventoTipoGeral.NEGADO_ADMINISTRACAO) // Listanegra ou painel ou Anticlonagem.
                 {
                     return "#EEEEEE";
                 }
@@ -434,9 +434,9 @@ namespace MiveMex.DB.Repository
         {
             if (EventoTipo != null)
             {
-                if (EventoTipo == 31 || EventoTipo == 30 || EventoTipo == 152 || EventoTipo == 154 || EventoTipo == 153 || EventoTipo == 155 || // Configuraveis
+                if (EventoTipo == (int)Enumeration.EventoTipoGeral.ACESSO_NEGADO || EventoTipo == (int)Enumeration.EventoTipoGeral.NAO_CADASTRADO || EventoTipo == (int)Enumeration.EventoTipoGeral.CONTROLE_VAGAS_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.ZONA_TEMPO_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.ANTIPASSBACK_RECUSADO || EventoTipo == (int)Enumeration.EventoTipoGeral.INTERFONE_RECUSADO || // Configuraveis
                     Inadiplente || // Flag de inadiplencia
-                    EventoTipo == 156 || EventoTipo == 158 || EventoTipo == 159 || EventoTipo == 160) // Listanegra ou painel ou Anticlonagem.
+                    EventoTipo == (int)Enumeration.EventoTipoGeral.LISTA_NEGRA || EventoTipo == (int)Enumeration.EventoTipoGeral.AGUARDANDO_LIBERACAO || EventoTipo == (int)Enumeration.EventoTipoGeral.ANTICLONAGEM || EventoTipo == (int)Enumeration.EventoTipoGeral.NEGADO_ADMINISTRACAO) // Listanegra ou painel ou Anticlonagem.
                 {
                     return "#EEEEEE";
                 }
@@ -925,7 +925,7 @@ namespace MiveMex.DB.Repository
 
             public Visibility TratarControleVagas(int? tipoEvento)
             {
-                if (tipoEvento == 152)
+                if (tipoEvento == (int)Enumeration.EventoTipoGeral.CONTROLE_VAGAS_RECUSADO)
                 {
                     return Visibility.Visible;
                 }
