@@ -25,7 +25,7 @@ namespace MiveMex.Controller
                 // stored "ABC-2" matches input "abc", and comparison ignores case.
                 var dispositivo = dbContext.Dispositivo.Where(x => x.ativo == true
                 && x.tipo_id == tipo
-                && (tipo == 11
+                && (tipo == (int)Enumeration.TipoDispositivo.FACIAL
                     ? dbContext.MoradorModulo.Where(y => (y.morador_id_local.HasValue && y.morador_id_local == x.morador_id_local)
                         || (y.visitante_id_local.HasValue && y.visitante_id_local == x.visitante_id_local))
                         .Select(y => y.userid).FirstOrDefault().ToString()

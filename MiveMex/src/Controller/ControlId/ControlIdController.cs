@@ -1265,7 +1265,7 @@ namespace MiveMex.Controller.ControlId
                     if (userControlId != null) //Só adiciona senha se houver uma no controlId
                     {
                         Credencial credSenha = new Credencial();
-                        credSenha.Tipo = 7;
+                        credSenha.Tipo = (int)TipoDispositivo.SENHA;
                         credSenha.Valor = userControlId.password;
 
                         usr.Credencial.Add(credSenha);
@@ -1275,7 +1275,7 @@ namespace MiveMex.Controller.ControlId
                     foreach (var c in cards.cards.Where(x => x.user_id == usr.IDUsuario).ToList())
                     {
                         Credencial cred = new Credencial();
-                        cred.Tipo = 3;
+                        cred.Tipo = (int)TipoDispositivo.CARTAO;
                         cred.Valor = c.value.ToString();
 
                         usr.Credencial.Add(cred);
@@ -1284,7 +1284,7 @@ namespace MiveMex.Controller.ControlId
                     foreach (var t in templates.templates.Where(x => x.user_id == usr.IDUsuario).ToList())
                     {
                         Credencial cred = new Credencial();
-                        cred.Tipo = 5;
+                        cred.Tipo = (int)TipoDispositivo.BIOMETRIA;
                         cred.Valor = t.id.ToString();
 
                         usr.Credencial.Add(cred);

@@ -558,7 +558,7 @@ namespace MiveMex.Controller.Virdi
                     // Modules of type 141 always record passive tags. Otherwise a fingerprint
                     // image takes precedence over an RFID value. When neither is present, the type
                     // stays BIOMETRIA.
-                    if (model.modulo_tipo_id == 141)
+                    if (model.modulo_tipo_id == (int)Enumeration.ModuloTipo.VIRDI_CONTROLADORA)
                     {
                         tipoDispositivo = Enumeration.TipoDispositivo.TAG_PASSIVO;
                     }
@@ -703,7 +703,7 @@ namespace MiveMex.Controller.Virdi
                     dispositivo.id_digital = fingerId;
                     dispositivo.fingerprint1 = terminalUserData.get_FPSampleData(fingerId, 0) as byte[];
                     dispositivo.fingerprint2 = terminalUserData.get_FPSampleData(fingerId, 1) as byte[];
-                    dispositivo.tipo = 5;
+                    dispositivo.tipo = (int)Enumeration.TipoDispositivo.BIOMETRIA;
                     dispositivo.ativo = true;
 
                     try
@@ -730,7 +730,7 @@ namespace MiveMex.Controller.Virdi
                     dispositivo.dt_fim = DateTime.TryParse(terminalUserData.EndAccessDate, out dataFim) ? dataFim : (DateTime?)null;
                     dispositivo.senha = terminalUserData.Password;
                     dispositivo.card_number = terminalUserData.CardNumber.ToString();
-                    dispositivo.tipo = 3;
+                    dispositivo.tipo = (int)Enumeration.TipoDispositivo.CARTAO;
                     dispositivo.ativo = true;
 
                     try
@@ -1044,7 +1044,7 @@ namespace MiveMex.Controller.Virdi
         private bool ValidarEvento(Evento evento)
         {
             //para não duplicar registros. O controlador Virdi possui duas entradas de usuário identificado
-            if (evento.TipoDispositivo == 6 || evento.TipoDispositivo == 3)
+            if (evento.TipoDispositivo == (int)Enumeration.TipoDispositivo.TAG_PASSIVO || evento.TipoDispositivo == (int)Enumeration.TipoDispositivo.CARTAO)
             {
                 // Deduplication ignores ModuloId: two modules reporting the same serial on the
                 // same exit with the same type inside the window count as one event. Saida is
