@@ -284,7 +284,7 @@ namespace MiveMex.Controller
                             try
                             {
                                 WSAcessoV3 wsAcesso = new WSAcessoV3();
-                                comandoModulo.status = 2;
+                                comandoModulo.status = (int)Enumeration.ComandoModuloStatus.SUCESSO;
                                 comandoModulo.resultado = result;
                                 comandoModulo.dt_fim = DateTime.Now;
 

@@ -787,7 +787,7 @@ namespace MiveMex.Controller.Virdi
                         ComandoModulo comandoModulo = listComandoModulo.FirstOrDefault(x => x.ica_modulo == virdiModulo.ModuloId);
                         listComandoModulo.Remove(comandoModulo);
                         WSAcessoV3 wsAcesso = new WSAcessoV3();
-                        comandoModulo.status = 2;
+                        comandoModulo.status = (int)Enumeration.ComandoModuloStatus.SUCESSO;
                         comandoModulo.resultado = mensagem;
                         comandoModulo.dt_fim = DateTime.Now;
                         wsAcesso.atualizaComandoModulo(
