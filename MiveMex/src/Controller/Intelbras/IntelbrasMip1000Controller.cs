@@ -796,7 +796,7 @@ namespace MiveMex.Controller.Intelbras
                         }
 
                         // Events of these two types are counted but not logged or forwarded.
-                        if (e.tipoEvento != 39 && e.tipoEvento != 40)
+                        if (e.tipoEvento != (int)EventoTipoMip1000.EVENTO_ATUALIZACAO_ARQUIVO && e.tipoEvento != (int)EventoTipoMip1000.EVENTO_CHAMADA)
                         {
                             LogManager.Add(intelbrasMip1000, LogTipo.INFORMACAO, "Evento com id " + e.id + ", tipo " + e.tipoEvento + " e serial " + e.codigo);
                             int? idQuaviTix = null;
