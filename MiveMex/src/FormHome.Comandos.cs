@@ -36,6 +36,7 @@ using IntelbrasControladoraController = Integrador.Controller.IntelbrasControlad
 using HikvisionFacialController = Integrador.Controller.Hikvision.HikvisionFacialController;
 using IntelbrasFacialController = Integrador.Controller.Intelbras.IntelbrasFacialController;
 using MotorolaCameraController = Integrador.Controller.Motorola.MotorolaCameraController;
+using EModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace MiveMex
 {
@@ -76,7 +77,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 1)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                             {
                                 GuaritaController controller = GetGuaritaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -85,7 +86,7 @@ namespace MiveMex
                                     controller.lerDispositivos(false);
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 10)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                             {
                                 BiometriaIpController controller = GetBiometriaIpController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -94,7 +95,7 @@ namespace MiveMex
                                     controller.GetUsuarios();
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 20)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA)
                             {
                                 CatracaController controller = GetCatracaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -103,7 +104,7 @@ namespace MiveMex
                                     controller.LerDispositivos();
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 40)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID)
                             {
                                 // This branch runs on a background task, so ExecutarComandos
                                 // returns before the ControlId read finishes. Exceptions thrown
@@ -250,7 +251,7 @@ namespace MiveMex
                                     }
                                 });
                             }
-                            else if (modulo.modulo_tipo_id == 80)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_CAMERA)
                             {
                                 IntelbrasCameraController controller = GetIntelbrasCameraController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -259,7 +260,7 @@ namespace MiveMex
                                     controller.GetTrafficListRecord(false);
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 90)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_BIOMETRIA)
                             {
                                 IntelbrasBiometriaController controller = GetIntelbrasBiometriaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -268,7 +269,7 @@ namespace MiveMex
                                     controller.GetAllUsers();
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 100)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_CONTROLADORA)
                             {
                                 IntelbrasControladoraController controller = GetIntelbrasControladoraController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -277,7 +278,7 @@ namespace MiveMex
                                     controller.GetDeviceData("user");
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 110)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.HIKVISION_FACIAL)
                             {
                                 HikvisionFacialController controller = GetHikvisionFacialController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -286,7 +287,7 @@ namespace MiveMex
                                     controller.LerDispositivos(2000);
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 130)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_FACIAL)
                             {
                                 IntelbrasFacialController controller = GetIntelbrasFacialController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -295,9 +296,9 @@ namespace MiveMex
                                     controller.GetAllUsers();
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 140 || modulo.modulo_tipo_id == 141)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_CONTROLADORA)
                             {
-                                // Types 140 and 141 both go through the first controller in the
+                                // Both Virdi types go through the first controller in the
                                 // global list, passing the module number, rather than getting a
                                 // controller per module.
                                 if (GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any())
@@ -319,7 +320,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 1)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                             {
                                 GuaritaController controller = GetGuaritaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -332,7 +333,7 @@ namespace MiveMex
                                     controller.lerEventosProgressivo();
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 10)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                             {
                                 BiometriaIpController controller = GetBiometriaIpController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -341,7 +342,7 @@ namespace MiveMex
                                     controller.GetEventos();
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 20)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA)
                             {
                                 CatracaController controller = GetCatracaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -362,7 +363,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 1)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                             {
                                 GuaritaController controller = GetGuaritaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -378,7 +379,7 @@ namespace MiveMex
                                     }
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 10)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                             {
                                 BiometriaIpController controller = GetBiometriaIpController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -390,7 +391,7 @@ namespace MiveMex
                                     }
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 20)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA)
                             {
                                 CatracaController controller = GetCatracaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -402,7 +403,7 @@ namespace MiveMex
                                     }
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 40)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID)
                             {
                                 ControlIdController controller = GetControlIdController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -414,7 +415,7 @@ namespace MiveMex
                                     }
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 90)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_BIOMETRIA)
                             {
                                 IntelbrasBiometriaController controller = GetIntelbrasBiometriaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -426,7 +427,7 @@ namespace MiveMex
                                     }
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 100)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_CONTROLADORA)
                             {
                                 IntelbrasControladoraController controller = GetIntelbrasControladoraController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -438,7 +439,7 @@ namespace MiveMex
                                     }
                                 }
                             }
-                            else if (modulo.modulo_tipo_id == 130)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_FACIAL)
                             {
                                 IntelbrasFacialController controller = GetIntelbrasFacialController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -461,7 +462,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 10)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                             {
                                 BiometriaIpController controller = GetBiometriaIpController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
@@ -481,7 +482,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 10)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                             {
                                 BiometriaIpController controller = GetBiometriaIpController(modulo.ip, modulo.porta.ToString());
                                 // Unlike the other branches, this call has no null check on the
@@ -500,7 +501,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 1)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                             {
                                 // dt_inicio is stamped before the device is queried, so the
                                 // command records when the count started.
@@ -509,18 +510,18 @@ namespace MiveMex
                                 // count back against this command.
                                 GetGuaritaController(modulo.ip, modulo.porta.ToString()).lerDispositivos(true, comando);
                             }
-                            else if (modulo.modulo_tipo_id == 10)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA)
                             {
                                 BiometriaIpController controller = GetBiometriaIpController(modulo.ip, modulo.porta.ToString());
                                 comando.dt_inicio = DateTime.Now;
                                 controller.GetRecordInformation(comando);
                             }
-                            else if (modulo.modulo_tipo_id == 20)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA)
                             {
                                 comando.dt_inicio = DateTime.Now;
                                 GetCatracaController(modulo.ip, modulo.porta.ToString()).LerQuantidadeDispositivos(0, true, comando);
                             }
-                            else if (modulo.modulo_tipo_id == 40)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID)
                             {
                                 comando.dt_inicio = DateTime.Now;
                                 ControlIdController controller = GetControlIdController(modulo.ip, modulo.porta.ToString());
@@ -548,10 +549,10 @@ namespace MiveMex
                                     {
                                         var requestComando = comando;
                                         var wsAcessoComando = new WSAcessoV3();
-                                        // Status 2 is written together with the result and dt_fim.
+                                        // Concluido is written together with the result and dt_fim.
                                         // For the other device types, the called controller is
                                         // given the command instead.
-                                        requestComando.status = 2;
+                                        requestComando.status = (int)ComandoModuloStatus.Concluido;
                                         requestComando.resultado = result;
                                         requestComando.dt_fim = DateTime.Now;
                                         wsAcessoComando.atualizaComandoModulo(new Requisicao()
@@ -568,28 +569,28 @@ namespace MiveMex
                                     }
                                 }));
                             }
-                            else if (modulo.modulo_tipo_id == 110)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.HIKVISION_FACIAL)
                             {
                                 var controller = GetHikvisionFacialController(modulo.ip, modulo.porta.ToString());
                                 comando.dt_inicio = DateTime.Now;
                                 controller.GetRecordCount(comando);
                             }
-                            else if (modulo.modulo_tipo_id == 80)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_CAMERA)
                             {
                                 comando.dt_inicio = DateTime.Now;
                                 GetIntelbrasCameraController(modulo.ip, modulo.porta.ToString()).GetTrafficListRecord(true, comando);
                             }
-                            else if (modulo.modulo_tipo_id == 100)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_CONTROLADORA)
                             {
                                 comando.dt_inicio = DateTime.Now;
                                 GetIntelbrasControladoraController(modulo.ip, modulo.porta.ToString()).GetDeviceDataCount("user", comando);
                             }
-                            else if (modulo.modulo_tipo_id == 130)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_FACIAL)
                             {
                                 comando.dt_inicio = DateTime.Now;
                                 GetIntelbrasFacialController(modulo.ip, modulo.porta.ToString()).GetTotalNumberUsers(comando);
                             }
-                            else if (modulo.modulo_tipo_id == 140 || modulo.modulo_tipo_id == 141)
+                            else if (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_CONTROLADORA)
                             {
                                 if (GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any())
                                 {
@@ -609,7 +610,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 1)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                             {
                                 GetGuaritaController(modulo.ip, modulo.porta.ToString()).AtualizarReceptores();
                             }
@@ -624,7 +625,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 20)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.CATRACA)
                             {
                                 GetCatracaController(modulo.ip, modulo.porta.ToString()).Restart();
                             }
@@ -639,9 +640,9 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 140 || modulo.modulo_tipo_id == 141)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)EModuloTipo.VIRDI_CONTROLADORA)
                             {
-                                // This branch, like the earlier 140/141 branches, depends on the
+                                // This branch, like the earlier Virdi branches, depends on the
                                 // global controller list having at least one entry, but here it is
                                 // used without the Any check. If the list is null or empty, the
                                 // resulting exception is logged by the catch.
@@ -658,7 +659,7 @@ namespace MiveMex
                     {
                         try
                         {
-                            if (modulo.modulo_tipo_id == 1)
+                            if (modulo.modulo_tipo_id == (int)EModuloTipo.GUARITA)
                             {
                                 GuaritaController controller = GetGuaritaController(modulo.ip, modulo.porta.ToString());
                                 if (controller != null)
