@@ -70,9 +70,9 @@ namespace MiveMex
                 // A device is kept only while some active row has the same type, ip and port. The
                 // port is compared as text, e.g. a row with porta 4370 matches a device whose
                 // Porta is "4370", but not one whose Porta is "04370".
-                List<BiometriaIp> listBiometoriasRemover = GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList();
+                List<BiometriaIp> listBiometriasRemover = GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.BIOMETRIA && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList();
 
-                foreach (BiometriaIp biometria in listBiometoriasRemover)
+                foreach (BiometriaIp biometria in listBiometriasRemover)
                 {
                     BiometriaIpController biometriaController = GetBiometriaIpController(biometria.Ip, biometria.Porta);
                     // The controller is taken out of the list and disconnected, like the other device
@@ -121,7 +121,7 @@ namespace MiveMex
 
             if (GlobalVariables.ControlIdAtiva())
             {
-                List<ControladoraControlId> listControlIdsRemover = GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList();
+                List<ControladoraControlId> listControlIdsRemover = GlobalVariables.listControladoraControlId.Where(controlId => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.CONTROLADORA_CONTROLID && modulo.ip == controlId.Ip && modulo.porta.ToString() == controlId.Porta)).ToList();
 
                 foreach (ControladoraControlId controlId in listControlIdsRemover)
                 {
@@ -172,9 +172,9 @@ namespace MiveMex
 
             if (GlobalVariables.IntelbrasBiometriaAtiva())
             {
-                List<IntelbrasBiometria> listIntelbrasBiometriRemover = GlobalVariables.listIntelbrasBiometria.Where(intelbrasBiometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_BIOMETRIA && modulo.ip == intelbrasBiometria.Ip && modulo.porta.ToString() == intelbrasBiometria.Porta)).ToList();
+                List<IntelbrasBiometria> listIntelbrasBiometriaRemover = GlobalVariables.listIntelbrasBiometria.Where(intelbrasBiometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)EModuloTipo.INTELBRAS_BIOMETRIA && modulo.ip == intelbrasBiometria.Ip && modulo.porta.ToString() == intelbrasBiometria.Porta)).ToList();
 
-                foreach (IntelbrasBiometria intelbrasBiometria in listIntelbrasBiometriRemover)
+                foreach (IntelbrasBiometria intelbrasBiometria in listIntelbrasBiometriaRemover)
                 {
                     IntelbrasBiometriaController intelbrasBiometriaController = GetIntelbrasBiometriaController(intelbrasBiometria.Ip, intelbrasBiometria.Porta);
                     if (intelbrasBiometriaController != null)
@@ -412,10 +412,10 @@ namespace MiveMex
                             // 8N1. Because of the IsNullOrWhiteSpace checks above, neither device
                             // starts until a port is filled in, and the file is not rewritten once
                             // it exists.
-                            List<Support.Config.COMDevice> gpsConfiguration = new List<Support.Config.COMDevice>();
-                            gpsConfiguration.Add(new Support.Config.COMDevice() { Type = Support.Config.COMDevice.COMType.GPS, Port = "", BaudRate = 9600, Parity = System.IO.Ports.Parity.None, Databits = 8, Stopbits = System.IO.Ports.StopBits.One });
-                            gpsConfiguration.Add(new Support.Config.COMDevice() { Type = Support.Config.COMDevice.COMType.QR_CODE, Port = "", BaudRate = 9600, Parity = System.IO.Ports.Parity.None, Databits = 8, Stopbits = System.IO.Ports.StopBits.One });
-                            Util.WriteToJsonFile<List<Support.Config.COMDevice>>(GlobalVariables.SERVER_COM_DEVICES_PATH, gpsConfiguration, false);
+                            List<Support.Config.COMDevice> configuracaoPadrao = new List<Support.Config.COMDevice>();
+                            configuracaoPadrao.Add(new Support.Config.COMDevice() { Type = Support.Config.COMDevice.COMType.GPS, Port = "", BaudRate = 9600, Parity = System.IO.Ports.Parity.None, Databits = 8, Stopbits = System.IO.Ports.StopBits.One });
+                            configuracaoPadrao.Add(new Support.Config.COMDevice() { Type = Support.Config.COMDevice.COMType.QR_CODE, Port = "", BaudRate = 9600, Parity = System.IO.Ports.Parity.None, Databits = 8, Stopbits = System.IO.Ports.StopBits.One });
+                            Util.WriteToJsonFile<List<Support.Config.COMDevice>>(GlobalVariables.SERVER_COM_DEVICES_PATH, configuracaoPadrao, false);
                         }
 
                         using (IntegradorDbContext ctx = new IntegradorDbContext())
@@ -424,9 +424,9 @@ namespace MiveMex
                             // context is opened because the first was disposed after loading.
                             // FirstOrDefault can return null if the row was deleted in between;
                             // the NullReferenceException is then caught and logged.
-                            DB.Model.Modulo modulo2 = ctx.Modulo.FirstOrDefault(x => x.modulo == modulo.modulo);
-                            modulo2.data_ultima_interacao = DateTime.Now;
-                            modulo2.sincronizado = false;
+                            DB.Model.Modulo moduloServidor = ctx.Modulo.FirstOrDefault(x => x.modulo == modulo.modulo);
+                            moduloServidor.data_ultima_interacao = DateTime.Now;
+                            moduloServidor.sincronizado = false;
                             ctx.SaveChanges();
                         }
                     }
@@ -575,7 +575,7 @@ namespace MiveMex
                 {
                     if (GlobalVariables.VirdiModuloAtivo() && GlobalVariables.listVirdiModulo.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any()) continue;
                     // The row's modulo_tipo_id is passed on, so a Virdi entry keeps track of
-                    // whether it came from VIRDI_BIOMETRIA or VIRDI_BIOTOKEN.
+                    // whether it came from VIRDI_BIOMETRIA or VIRDI_CONTROLADORA.
                     VirdiBiometria virdiBiometria = new VirdiBiometria(modulo.ip, modulo.porta.ToString(), modulo.modulo, modulo.indice.GetValueOrDefault(), modulo.validacao_online.GetValueOrDefault(), (int)modulo.modulo_tipo_id);
                     if (!GlobalVariables.VirdiModuloAtivo()) GlobalVariables.listVirdiModulo = new List<VirdiModulo>();
                     GlobalVariables.listVirdiModulo.Add(virdiBiometria);
