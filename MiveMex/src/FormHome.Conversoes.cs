@@ -20,7 +20,7 @@ namespace MiveMex
             // the local id is null rather than an error.
             var proprietario = GlobalVariables.listaMorProprietarios.FirstOrDefault(y => y.morador == veicWS.proprietario);
 
-            var veiculo = new DB.Model.Veiculo(
+            return new DB.Model.Veiculo(
                 veicWS.veiculo,
                 0,
                 veicWS.tipo,
@@ -38,8 +38,6 @@ namespace MiveMex
                 veicDB != null ? veicDB.origem : "WEB",
                 veicDB?.pessoa_cadastro
             );
-
-            return veiculo;
         }
 
         /// <summary>
@@ -50,7 +48,7 @@ namespace MiveMex
         {
             var autDB = dbContext.AutorizacaoAcesso.FirstOrDefault(x => x.autorizacao_acesso == autWS.autorizacao);
 
-            var autorizacaoAcesso = new DB.Model.AutorizacaoAcesso(
+            return new DB.Model.AutorizacaoAcesso(
                 autWS.autorizacao,
                 0,
                 autWS.unidade,
@@ -78,8 +76,6 @@ namespace MiveMex
                 null,
                 null
             );
-
-            return autorizacaoAcesso;
         }
 
         /// <summary>
@@ -92,7 +88,7 @@ namespace MiveMex
             var veiDB = GlobalVariables.listaMorVeiculos.FirstOrDefault(y => y.veiculo == morWS.veiculo);
             var moraDB = dbContext.Morador.FirstOrDefault(x => x.morador == morWS.morador);
 
-            var morador = new DB.Model.Morador(
+            return new DB.Model.Morador(
                 morWS.morador,
                 0,
                 morWS.pessoa,
@@ -110,8 +106,6 @@ namespace MiveMex
                 null,
                 null
             );
-
-            return morador;
         }
 
         private DB.Model.Dispositivo DispToDispDB(WSAcesso.Dispositivo disp)
@@ -123,7 +117,7 @@ namespace MiveMex
             // authorization is null.
             var acessoLocal = GlobalVariables.listaAutorizacaoAcessoIdLocal.FirstOrDefault(x => x.autorizacao_acesso != null && x.autorizacao_acesso == disp.autorizacao_acesso);
 
-            var dispositivo = new DB.Model.Dispositivo(
+            return new DB.Model.Dispositivo(
                 disp.dispositivo,
                 0,
                 moradorLocal?.id_local,
@@ -163,8 +157,6 @@ namespace MiveMex
                 disp.atalho_nome,
                 false
             );
-
-            return dispositivo;
         }
 
         private bool existeModuloDispositivo(WSAcesso.DispositivoModulo disModWs)
@@ -188,7 +180,7 @@ namespace MiveMex
             // whose device is missing throws here.
             var disp = GlobalVariables.listaDispostivoDB.FirstOrDefault(x => x.dispositivo == dispMod.ica_dispositivo);
 
-            var dispositivoModulo = new DB.Model.DispositivoModulo(
+            return new DB.Model.DispositivoModulo(
                 dispMod.ica_dispositivos_modulo,
                 dispMod.ica_dispositivo,
                 disp.id_local,
@@ -208,8 +200,6 @@ namespace MiveMex
                 dispMod.erro_msg,
                 false
             );
-
-            return dispositivoModulo;
         }
 
         private DB.Model.MoradorModulo DisControlIdToMorMod(WSAcesso.DispositivoControlId dispControlId)
@@ -220,7 +210,7 @@ namespace MiveMex
 
             var visitanteLocal = GlobalVariables.listaVisitanteDB.FirstOrDefault(x => x.visitante == dispControlId.visitante);
 
-            var moradorModulo = new DB.Model.MoradorModulo(
+            return new DB.Model.MoradorModulo(
                 dispControlId.ica_dispositivo_control_id,
                 0,
                 dispControlId.morador,
@@ -237,8 +227,6 @@ namespace MiveMex
                 null,
                 null
             );
-
-            return moradorModulo;
         }
 
         /// <summary>
