@@ -212,11 +212,11 @@ namespace MiveMex.ServerListener
                     // none matches, the content is dropped.
                     if (GlobalVariables.listLeitorCodBarrasController != null)
                     {
-                        var leitorCodBarras = GlobalVariables.listLeitorCodBarrasController.FirstOrDefault(x => x.GetLeitorCodBarras().Ip == iPEndPoint.Address.ToString());
+                        var leitorCodBarrasController = GlobalVariables.listLeitorCodBarrasController.FirstOrDefault(x => x.GetLeitorCodBarras().Ip == iPEndPoint.Address.ToString());
 
-                        if (leitorCodBarras != null)
+                        if (leitorCodBarrasController != null)
                         {
-                            leitorCodBarras.TratarMensagem(content);
+                            leitorCodBarrasController.TratarMensagem(content);
                         }
                     }
                 }
