@@ -120,8 +120,8 @@ namespace MiveMex.View
             // Paging stops on the last page that has rows. With 60 records, 60/30 = 2 and 60%30 =
             // 0, so page 1 is last. With 61 records, pages 0 to 2 exist and page 2 is last. With 0
             // records, 0 >= 0 blocks any move.
-            if ((this.cbHistoricoVisitas.Checked && (this.paginaAtual >= this.totalRegistros / 30 || (this.paginaAtual == this.totalRegistros / 30 - 1 && this.totalRegistros % 30 == 0))) 
-                || (!this.cbHistoricoVisitas.Checked && (this.paginaAtual >= this.totalRegistros / 30 || (this.paginaAtual == this.totalRegistros / 30 - 1 && this.totalRegistros % 30 == 0))))
+            if ((this.cbHistoricoVisitas.Checked && (this.paginaAtual >= this.totalRegistros / PAGINA_TAMANHO || (this.paginaAtual == this.totalRegistros / PAGINA_TAMANHO - 1 && this.totalRegistros % PAGINA_TAMANHO == 0))) 
+                || (!this.cbHistoricoVisitas.Checked && (this.paginaAtual >= this.totalRegistros / PAGINA_TAMANHO || (this.paginaAtual == this.totalRegistros / PAGINA_TAMANHO - 1 && this.totalRegistros % PAGINA_TAMANHO == 0))))
             {
                 return;
             }
@@ -251,13 +251,13 @@ namespace MiveMex.View
                         dispositivo_id_local = (int?)x.disp.id_local,
                         nome = x.vis.nome,
                         tipo = "",
-                        dispositivo = (x.disp != null) ? (x.disp.tipo_id == 8 ? x.disp.tipo.nome : x.disp.tipo.nome + " - " + x.disp.serial) : "",
+                        dispositivo = (x.disp != null) ? (x.disp.tipo_id == (int)Enumeration.TipoDispositivo.QR_CODE ? x.disp.tipo.nome : x.disp.tipo.nome + " - " + x.disp.serial) : "",
                         documento = x.vis.documento + (x.vis.documento_uf_id != null ? "/" + x.vis.documento_uf_id : ""),
                     };
 
                 // Entity Framework only allows Skip after an ordering, so OrderBy must stay before
                 // Skip/Take. Page n covers rows n*30 to n*30+29.
-                var consultaVisitantesOrdenada = resposta.OrderBy(x => x.nome).Skip(this.paginaAtual * 30).Take(30).ToList();
+                var consultaVisitantesOrdenada = resposta.OrderBy(x => x.nome).Skip(this.paginaAtual * PAGINA_TAMANHO).Take(PAGINA_TAMANHO).ToList();
 
                 // The count uses the filtered query before projection and paging. It counts joined
                 // rows, so a visitor with two active devices counts twice, just as they appear
@@ -312,7 +312,7 @@ namespace MiveMex.View
             // The label shows the zero-based offset, then the offset plus rows shown, then the
             // total. A last page of 61 records reads "60 - 61 de 61". An empty result reads "0 - 0
             // de 0".
-            lbPagina.Text = (paginaAtual * 30).ToString() + " - " + (paginaAtual * 30 + this.listaVisitantes.Count).ToString() + " de " + this.totalRegistros.ToString();
+            lbPagina.Text = (paginaAtual * PAGINA_TAMANHO).ToString() + " - " + (paginaAtual * PAGINA_TAMANHO + this.listaVisitantes.Count).ToString() + " de " + this.totalRegistros.ToString();
         }
 
         public void CarregarVisitas(bool inicializacao = false, bool reiniciarPaginacao = true)
@@ -417,7 +417,7 @@ namespace MiveMex.View
                     };
 
                 // Newest entry comes first.
-                var consulta2 = resposta.OrderByDescending(x => x.entrada).Skip(paginaAtual * 30).Take(30).ToList();
+                var consulta2 = resposta.OrderByDescending(x => x.entrada).Skip(paginaAtual * PAGINA_TAMANHO).Take(PAGINA_TAMANHO).ToList();
 
                 totalRegistros = consulta.Count();
 
@@ -471,7 +471,7 @@ namespace MiveMex.View
                 if (this.formHome != null)
                     this.formHome.tsslNumRegistros.Text = this.totalRegistros.ToString() + " registros";
 
-                this.lbPagina.Text = (paginaAtual * 30).ToString() + " - " + (paginaAtual * 30 + this.listaVisitas.Count).ToString() + " de " + this.totalRegistros.ToString();
+                this.lbPagina.Text = (paginaAtual * PAGINA_TAMANHO).ToString() + " - " + (paginaAtual * PAGINA_TAMANHO + this.listaVisitas.Count).ToString() + " de " + this.totalRegistros.ToString();
             }
         }
 
