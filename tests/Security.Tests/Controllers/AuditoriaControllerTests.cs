@@ -131,7 +131,7 @@ namespace Security.Tests.Controllers
             Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 3 }), digital.str_finger_print_template);
         }
 
-        // issue 33: o usuário órfão do facial Intelbras Bio é apagado pelo seu RecNo, lido pelo UserID; o
+        // O usuário órfão do facial Intelbras Bio é apagado pelo seu RecNo, lido pelo UserID; o
         // usuário "1" (RecNo 2), que o sistema mantém, fica no equipamento.
         [Fact]
         public void FacialIntelbrasApagaUsuarioOrfaoPeloRecNo()

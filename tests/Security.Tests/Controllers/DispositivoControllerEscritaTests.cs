@@ -345,7 +345,7 @@ namespace Security.Tests.Controllers
             controller.recepcaoRespostaAsync(resposta.Length, resposta);
         }
 
-        // --- issue 33, revisão F: respostas da Guarita aos comandos de credencial ---
+        // --- respostas da Guarita aos comandos de credencial ---
 
         // A Guarita's "ID não encontrado" reply (0x4A, 0x03) that comes after the timeout already failed its command
         // finds no pending command: nothing is updated and the receive goes on, with no error that would drop the link.

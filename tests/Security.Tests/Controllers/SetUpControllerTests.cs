@@ -140,7 +140,7 @@ namespace Security.Tests.Controllers
             }
         }
 
-        // issue 33: uma biometria IP que saiu da base e não tem controlador é tirada da lista, e a
+        // Uma biometria IP que saiu da base e não tem controlador é tirada da lista, e a
         // reconciliação dos módulos segue.
         [Fact]
         public void ConfigurarModulosTiraBiometriaSemControlador()
