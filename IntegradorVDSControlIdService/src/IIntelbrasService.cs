@@ -39,7 +39,7 @@ namespace IntegradorVDSControlIdService
 
 
         /// <summary>
-        /// CT3000 events, posted by the controller to the path 004 configures.
+        /// CT3000 events, posted by the controller to the path the Integrador configures.
         /// </summary>
         [OperationContract]
         [WebInvoke(Method = "POST",

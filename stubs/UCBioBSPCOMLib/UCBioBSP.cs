@@ -1,5 +1,5 @@
 // Stand-in for the Virdi UCBioBSP COM library (UCBioBSPCOMLib), which only exists on Windows as a COM server.
-// Only the types that the interop interfaces in 004 src/UCBioBSPCOMLib do not already hold: the UCBioBSP object
+// Only the types that the interop interfaces in Integrador/src/UCBioBSPCOMLib do not already hold: the UCBioBSP object
 // and the fast-search and matching interfaces. No fingerprint reader is attached here: the device, extraction and
 // data objects are absent (null) and ErrorCode reports "device not opened".
 namespace UCBioBSPCOMLib

@@ -1,5 +1,5 @@
 // Stand-in for the Virdi UCSAPI COM server library (UCSAPICOMLib), which only exists on Windows as a COM server.
-// Only the types that the interop interfaces in 004 src/UCSAPICOMLib do not already hold: the UCSAPI server
+// Only the types that the interop interfaces in Integrador/src/UCSAPICOMLib do not already hold: the UCSAPI server
 // object and the terminal user-data interface. No Virdi terminal can reach this machine: ServerStart listens for
 // none, commands to a terminal set ErrorCode to "terminal not connected", and the terminal user data stays empty.
 using System;
