@@ -116,7 +116,7 @@ namespace IntegradorVDSControlIdService
 
                             int? saida = null;
 
-                            if (modulo.modelo == 3)
+                            if (modulo.modelo == (int)ControlIdModelo.TILE_LITE_CATRACA)
                             {
 
                                 if (grupo.antipassback != 0 && dispositivo.dentro_condominio != null)
@@ -344,9 +344,9 @@ namespace IntegradorVDSControlIdService
             {
                 Model.Modulo modulo = dbContext.Modulo.FirstOrDefault(x => x.identificador_equipamento == identificadorEquipamento.ToString() && x.ativo == true);
 
-                if (modulo.modelo == 8 || modulo.modelo == 4)
+                if (modulo.modelo == (int)ControlIdModelo.IDUHF || modulo.modelo == (int)ControlIdModelo.IDBOX)
                 {
-                    if (new int[] { 3, 6 }.Contains(tipoDispositivo))
+                    if (new int[] { (int)TipoDispositivo.CONTROLE_REMOTO_RFID, (int)TipoDispositivo.TAG_PASSIVA }.Contains(tipoDispositivo))
                     {
                         if (serial == null || serial?.Trim().Length < 5)
                         {
@@ -357,9 +357,9 @@ namespace IntegradorVDSControlIdService
                     }
                 }
 
-                if (modulo.modelo == 4 || modulo.modelo == 8)
+                if (modulo.modelo == (int)ControlIdModelo.IDBOX || modulo.modelo == (int)ControlIdModelo.IDUHF)
                 {
-                    if (tipoDispositivo == 3 || tipoDispositivo == 6)
+                    if (tipoDispositivo == (int)TipoDispositivo.CONTROLE_REMOTO_RFID || tipoDispositivo == (int)TipoDispositivo.TAG_PASSIVA)
                     {
                         lock (ultimosEventos)
                         {
@@ -385,7 +385,7 @@ namespace IntegradorVDSControlIdService
                 System.Threading.Tasks.Task.Factory.StartNew((() =>
                 {
 
-                    Integrador.Controller.EventoController.Add(null, tipoEvento, tipoDispositivo, serial, modulo.modulo, 1, modulo.modelo == 9 ? "FC" : "STR", saida, data, true, null, null, null, null, null, null, null, null, idEventoEquipamento, null, null, null, null, null, null);
+                    Integrador.Controller.EventoController.Add(null, tipoEvento, tipoDispositivo, serial, modulo.modulo, 1, modulo.modelo == (int)ControlIdModelo.IDFACE ? "FC" : "STR", saida, data, true, null, null, null, null, null, null, null, null, idEventoEquipamento, null, null, null, null, null, null);
 
                     NamedPipes.PipeClient.Start(".", JsonConvert.SerializeObject(new MiveMex.NamedPipeModels.Mensagem { tipo = "AtualizarEventos" }));
 
@@ -425,7 +425,7 @@ namespace IntegradorVDSControlIdService
                 if (dao_event.object_changes[0].@object != "access_logs" || dao_event.object_changes[0].values == null)
                     return;
 
-                if (dao_event.object_changes[0].values.@event == 3 && tipoDispositivo == 3)
+                if (dao_event.object_changes[0].values.@event == (int)EventoIdentificacaoControlId.NAO_IDENTIFICADO && tipoDispositivo == (int)TipoDispositivo.CONTROLE_REMOTO_RFID)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew((() =>
                     {
@@ -547,7 +547,7 @@ namespace IntegradorVDSControlIdService
                                 return;
                             }
 
-                            if (dao_event.object_changes[0].values.@event != 3)
+                            if (dao_event.object_changes[0].values.@event != (int)EventoIdentificacaoControlId.NAO_IDENTIFICADO)
                             {
                                 VerificarVisitante(dispositivo?.tipo_id ?? 0, dispositivo?.serial, device_id.ToString(), saida);
                             }
@@ -764,7 +764,7 @@ namespace IntegradorVDSControlIdService
                                 return;
                             }
 
-                            if (dao_event.object_changes[0].values.@event != 3)
+                            if (dao_event.object_changes[0].values.@event != (int)EventoIdentificacaoControlId.NAO_IDENTIFICADO)
                             {
                                 VerificarVisitante(dispositivo?.tipo_id ?? 0, dispositivo?.serial, device_id.ToString(), saida);
                             }
