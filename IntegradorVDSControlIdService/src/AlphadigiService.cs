@@ -95,7 +95,7 @@ namespace IntegradorVDSControlIdService
 
                             // Active vehicles are ordered first, so an inactive entry for the same
                             // plate is used only when no active one exists.
-                            dispositivo = db.Dispositivo.WhereCondominioId(Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.COND_PAI, null).Where(disp => disp.tipo_id == 9 && (disp.serial.Trim().Replace(" ", "").ToUpper() == placaSemTraco || disp.serial.Trim().Replace(" ", "").ToUpper() == placaComTraco)).OrderBy(x => x.ativo ? 0 : 1).FirstOrDefault();
+                            dispositivo = db.Dispositivo.WhereCondominioId(Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.COND_PAI, null).Where(disp => disp.tipo_id == (int)TipoDispositivo.PLACA && (disp.serial.Trim().Replace(" ", "").ToUpper() == placaSemTraco || disp.serial.Trim().Replace(" ", "").ToUpper() == placaComTraco)).OrderBy(x => x.ativo ? 0 : 1).FirstOrDefault();
                             // The camera sends Unix seconds; these are turned into local time for
                             // São Paulo's time zone.
                             dtEvt = GetTimeEvent(AlphaEvent.AlarmInfoPlate.result.PlateResult.timeStamp.Timeval.sec);

@@ -175,7 +175,7 @@ namespace IntegradorVDSControlIdService
                         return;
                     }
 
-                    dispositivo = db.Dispositivo.Where(x => x.tipo_id == 9 && x.serial.Trim().Replace("-", "").Replace(" ", "").ToUpper() == placa).OrderBy(x => x.ativo ? 0 : 1).FirstOrDefault();
+                    dispositivo = db.Dispositivo.Where(x => x.tipo_id == (int)TipoDispositivo.PLACA && x.serial.Trim().Replace("-", "").Replace(" ", "").ToUpper() == placa).OrderBy(x => x.ativo ? 0 : 1).FirstOrDefault();
                     receptorSaida = db.ReceptorSaida.FirstOrDefault(x => x.numero == 1 && x.receptor.receptor_numero == 1 && x.receptor.modulo_id == modulo.modulo && x.receptor.ativo && x.ativo);
 
                     if (dispositivo != null && dispositivo.ativo && receptorSaida != null)

@@ -58,7 +58,7 @@ namespace IntegradorVDSControlIdService
 
                         if (lastEvento != null)
                         {
-                            if (lastEvento.tipo == 161)
+                            if (lastEvento.tipo == (int)EventoTipoGeral.PORTA_ABERTA)
                             {
                                 eventosCarrinho[saida.ip] = new EventoCarrinho("DoorStatus", "Open", lastEvento.data, lastEvento.dispositivo_tipo.Value, 
                                     lastEvento.serial, lastEvento.modulo.Value, saida.numero, lastEvento.dispositivo_id_local, 
@@ -531,7 +531,7 @@ namespace IntegradorVDSControlIdService
 
                 if (reservaAtual != null && reservaAtual.dt_inicio <= dtEventoAnterior && dtEventoAnterior <= lastConn)
                 {
-                    return reservaAtual != null && (reservaAtual.status == 12 || reservaAtual.status == 13);
+                    return reservaAtual != null && (reservaAtual.status == (int)ReservaStatus.EMPRESTADO || reservaAtual.status == (int)ReservaStatus.DEVOLUCAO_ATRASADA);
                 }
 
                 if (tipoEventoAnterior == "DoorStatus" && subtipoEventoAnterior == "Open")
