@@ -189,8 +189,8 @@ namespace IntegradorAtualizador.Controller
         /// </summary>
         public static void AtualizarJson(bool atualizacaoEmAndamentoValue)
         {
-            var tokenCrisf = new Atualizacao { AtualizacaoEmAndamento = atualizacaoEmAndamentoValue };
-            Util.WriteToJsonFile(GlobalVariables.ATUALIZACAO_JSON_PATH, tokenCrisf);
+            var atualizacao = new Atualizacao { AtualizacaoEmAndamento = atualizacaoEmAndamentoValue };
+            Util.WriteToJsonFile(GlobalVariables.ATUALIZACAO_JSON_PATH, atualizacao);
         }
     }
 
