@@ -90,7 +90,7 @@ namespace IntegradorTray
             }
         }
 
-        private static double intervalo = 30000;
+        private static double intervalo = INTERVALO_DEFAULT;
         public void Run(string[] args)
         {
             // A missing file gives null. Malformed JSON throws here, outside any handler, so the
