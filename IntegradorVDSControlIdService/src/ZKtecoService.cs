@@ -64,7 +64,7 @@ namespace IntegradorVDSControlIdService
 
                             evento = GetEventFromStream(requestBody, clientIpAddress);
 
-                            if (evento.eventCode == 222 || evento.eventCode == 44 || evento.eventCode == 45 || filtrarEventFromType(evento.eventCode.GetValueOrDefault()))
+                            if (evento.eventCode == (int)EventoTipoZkteco.IDENTIFICACAO_REMOTA_COM_SUCESSO || evento.eventCode == (int)EventoTipoZkteco.IDENTIFICACAO_REMOTA_FALHOU || evento.eventCode == (int)EventoTipoZkteco.IDENTIFICACAO_REMOTA_TEMPO_ESGOTADO || filtrarEventFromType(evento.eventCode.GetValueOrDefault()))
                             {
                                 LogManager.Add(ModuloTipo.ZkTeco, clientIpAddress, LogTipo.Trace, "Evento descartado: " + requestBody);
                                 return new MemoryStream(Encoding.UTF8.GetBytes("OK"));
@@ -84,7 +84,7 @@ namespace IntegradorVDSControlIdService
                                 hasOpenDevice = DispositivoFoiAcionado((int)evento.eventCode);
 
                                 LiberarAcesso liberarAcesso = null;
-                                if (evento.eventCode == 223)
+                                if (evento.eventCode == (int)EventoTipoZkteco.IDENTIFICACAO_REMOTA)
                                 {
                                     forceFlowToAcesso = hasOpenDevice = AcessoController.AutorizarAcesso(dispositivo.id_local, receptorSaida.receptor_saida, ModuloTipo.ZkTeco, moduloEmMemoria.modulo, clientIpAddress);
                                     liberarAcesso = new LiberarAcesso(hasOpenDevice ? "SUCCESS" : "FAILED", requestBody);
@@ -105,7 +105,7 @@ namespace IntegradorVDSControlIdService
                         catch (Exception ex)
                         {
                             LogManager.Add(ModuloTipo.ZkTeco, clientIpAddress, LogTipo.Error, "Erro ao tratar evento: " + ex.Message + "------" + ex.StackTrace);
-                            if (evento?.eventCode == 223)
+                            if (evento?.eventCode == (int)EventoTipoZkteco.IDENTIFICACAO_REMOTA)
                             {
                                 return new MemoryStream(Encoding.UTF8.GetBytes(new LiberarAcesso("FAILED", requestBody).ToString()));
                             }
@@ -645,17 +645,17 @@ namespace IntegradorVDSControlIdService
         private int GetTipoCredencialEvent(string verifyType)
         {
             if (verifyType == "0")
-                return 5;
+                return (int)CredencialTipo.Biometria;
 
             int.TryParse(verifyType, out int verifyTypeInt);
             switch (verifyTypeInt)
             {
                 case 4:
-                    return 3;
+                    return (int)CredencialTipo.Cartao;
                 case 15: //Face
-                    return 11;
+                    return (int)CredencialTipo.Facial;
                 default:
-                    return 11;
+                    return (int)CredencialTipo.Facial;
             }
         }
 
@@ -860,7 +860,7 @@ namespace IntegradorVDSControlIdService
                     {
                         var ws = new MiveMex.WSAcesso.WSAcessoV3();
 
-                        comandoWeb.status = 2;
+                        comandoWeb.status = (int)ComandoModuloStatus.Concluido;
                         comandoWeb.resultado = num;
                         comandoWeb.dt_fim = DateTime.Now;
                         var api = SincronizacaoDados.getToken();
