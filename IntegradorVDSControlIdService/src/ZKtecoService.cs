@@ -391,15 +391,15 @@ namespace IntegradorVDSControlIdService
                 {
                     var operacoesValidacao = operacoes_registradas.Where(x => x.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_INATIVA || x.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_ATIVA).ToList();
                     string comandoValidacao = "";
-                    foreach (var opInativa in operacoesValidacao)
+                    foreach (var opValidacao in operacoesValidacao)
                     {
-                        if (opInativa.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_INATIVA)
+                        if (opValidacao.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_INATIVA)
                         {
-                            comandoValidacao += $"C:{opInativa.id_comando}:SET OPTIONS AutoServerFunOn=0,AutoServerMode=0,Reader2OfflineRefuse=0,Reader1OfflineRefuse=0\n";
+                            comandoValidacao += $"C:{opValidacao.id_comando}:SET OPTIONS AutoServerFunOn=0,AutoServerMode=0,Reader2OfflineRefuse=0,Reader1OfflineRefuse=0\n";
                         }
-                        else if (opInativa.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_ATIVA)
+                        else if (opValidacao.operacao == ComandoZkteco.CONFIGURAR_VALICAO_REMOTA_ATIVA)
                         {
-                            comandoValidacao += $"C:{opInativa.id_comando}:SET OPTIONS AutoServerFunOn=1,AutoServerMode=1,Reader2OfflineRefuse=1,Reader1OfflineRefuse=1\n";
+                            comandoValidacao += $"C:{opValidacao.id_comando}:SET OPTIONS AutoServerFunOn=1,AutoServerMode=1,Reader2OfflineRefuse=1,Reader1OfflineRefuse=1\n";
                         }
                     }
                     return new MemoryStream(Encoding.UTF8.GetBytes(comandoValidacao));
