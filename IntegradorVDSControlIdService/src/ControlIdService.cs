@@ -140,9 +140,7 @@ namespace IntegradorVDSControlIdService
 
                             Model.MoradorModulo mm = taskDbContext.MoradorModulo.FirstOrDefault(x => x.morador_id_local == dispositivo.morador_id_local);
                             int? receptorId = taskDbContext.ReceptorSaida.Where(x => x.ativo && x.receptor.modulo_id == modulo.modulo).Select(x => x.acionamento_tipo).FirstOrDefault();
-                            response respObj = new response() { result = new result { @event = 7, user_id = int.Parse(mm?.userid ?? "0"), user_name = moradorBiometria.pessoa.nome, message = "Acesso liberado", actions = AcaoAbrir(true, null, (ControlIdModelo)modulo.modelo, receptorId, dispositivo, ip, modulo.modelo == (int)ControlIdModelo.TILE_LITE_CATRACA ? (CatracaSentido?)saida : null, null, true, device_id), user_image = !string.IsNullOrWhiteSpace(moradorBiometria.pessoa.foto), user_image_hash = GerarHash(DB.Repository.GaleriaRepository.GetImagePath(moradorBiometria.id_local, null, null, false)), portal_id = 0 } };
-
-                            return respObj;
+                            return new response() { result = new result { @event = 7, user_id = int.Parse(mm?.userid ?? "0"), user_name = moradorBiometria.pessoa.nome, message = "Acesso liberado", actions = AcaoAbrir(true, null, (ControlIdModelo)modulo.modelo, receptorId, dispositivo, ip, modulo.modelo == (int)ControlIdModelo.TILE_LITE_CATRACA ? (CatracaSentido?)saida : null, null, true, device_id), user_image = !string.IsNullOrWhiteSpace(moradorBiometria.pessoa.foto), user_image_hash = GerarHash(DB.Repository.GaleriaRepository.GetImagePath(moradorBiometria.id_local, null, null, false)), portal_id = 0 } };
                         }
                         else
                         {
@@ -175,9 +173,7 @@ namespace IntegradorVDSControlIdService
 
                                     Model.MoradorModulo mm = taskDbContext.MoradorModulo.FirstOrDefault(x => x.morador_id_local == dispositivo.morador_id_local && x.visitante_id_local == dispositivo.visitante_id_local && x.autorizacao_acesso_id_local == dispositivo.autorizacao_acesso_id_local);
                                     int? receptorId = taskDbContext.ReceptorSaida.Where(x => x.ativo && x.receptor.modulo_id == modulo.modulo).Select(x => x.acionamento_tipo).FirstOrDefault();
-                                    response respObj = new response() { result = new result { @event = 7, user_id = int.Parse(mm?.userid ?? "0"), user_name = visitanteBiometria.nome, message = "Acesso liberado", actions = AcaoAbrir(true, null, (ControlIdModelo)modulo.modelo, receptorId, dispositivo, ip, (CatracaSentido)saida.Value, null, true, device_id), user_image = !string.IsNullOrWhiteSpace(visitanteBiometria.foto), user_image_hash = GerarHash(DB.Repository.GaleriaRepository.GetImagePath(null, visitanteBiometria.id_local, null, false)), portal_id = 0 } };
-
-                                    return respObj;
+                                    return new response() { result = new result { @event = 7, user_id = int.Parse(mm?.userid ?? "0"), user_name = visitanteBiometria.nome, message = "Acesso liberado", actions = AcaoAbrir(true, null, (ControlIdModelo)modulo.modelo, receptorId, dispositivo, ip, (CatracaSentido)saida.Value, null, true, device_id), user_image = !string.IsNullOrWhiteSpace(visitanteBiometria.foto), user_image_hash = GerarHash(DB.Repository.GaleriaRepository.GetImagePath(null, visitanteBiometria.id_local, null, false)), portal_id = 0 } };
                                 }
                             }
 
@@ -267,8 +263,7 @@ namespace IntegradorVDSControlIdService
         {
             LogManager.Add(null, LogTipo.INFORMACAO, "Novo template de biometria");
             LogManager.Add(null, LogTipo.ALERTA, "new_biometric_template");
-            response respObj = new response() { result = new result { @event = 2, user_name = "", message = "", actions = new actions[0], user_image_hash = "", portal_id = 0 } };
-            return respObj;
+            return new response() { result = new result { @event = 2, user_name = "", message = "", actions = new actions[0], user_image_hash = "", portal_id = 0 } };
 
         }
 
@@ -283,9 +278,7 @@ namespace IntegradorVDSControlIdService
         {
             LogManager.Add(null, LogTipo.INFORMACAO, "Nova senha");
 
-            response respObj = new response() { result = new result { @event = 3, user_name = "", message = "", actions = new actions[0], user_image_hash = "", portal_id = 0 } };
-
-            return respObj;
+            return new response() { result = new result { @event = 3, user_name = "", message = "", actions = new actions[0], user_image_hash = "", portal_id = 0 } };
         }
 
         /// <summary>
