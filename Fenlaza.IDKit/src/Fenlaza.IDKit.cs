@@ -29,7 +29,7 @@ namespace Fenlaza.IDKit
         internal const int MAX_CRITICAL_POINT_COUNT = 16;
         public const int CRYPT_KEY_LENGTH = 32;
 
-        private static BaseConnection _baseBaseConnection;
+        private static BaseConnection _baseConnection;
         private static readonly object _baseConnectionLock = new object();
 
 
@@ -302,12 +302,12 @@ namespace Fenlaza.IDKit
         {
             lock (_baseConnectionLock)
             {
-                if (_baseBaseConnection == null)
+                if (_baseConnection == null)
                 {
-                    _baseBaseConnection = new BaseConnection();
+                    _baseConnection = new BaseConnection();
                 }
 
-                return _baseBaseConnection;
+                return _baseConnection;
             }
         }
 
