@@ -5,7 +5,7 @@ namespace Fenlaza.Sdk.Commons
 {
     public class BufferWrapper : IDisposable
     {
-        private nint _nativeBuffer = IntPtr.Zero;
+        private IntPtr _nativeBuffer = IntPtr.Zero;
         private bool _disposed;
         private int _nativeSize;
         
@@ -50,7 +50,7 @@ namespace Fenlaza.Sdk.Commons
             GC.SuppressFinalize(this);
         }
 
-        public nint Buffer
+        public IntPtr Buffer
         {
             get
             {
