@@ -362,7 +362,7 @@ namespace IntegradorVDSControlIdService.API
 						}))));
 					}
 
-					if (modoLiberacao == 2)
+					if (modoLiberacao == (int)TotemLiberacaoModo.APLICATIVO)
 					{
 						// Sincronizar o visitante com os dados do destino preenchidos
 						SincronizarVisitante(visitante, visitanteDestino);
