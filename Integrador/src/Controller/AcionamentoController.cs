@@ -348,7 +348,7 @@ namespace Integrador.Controller
                     var virdi = GlobalVariables.listVirdiModuloController?.FirstOrDefault();
                     var virdiModulo = virdi?.GetVirdiModuloByModuloId(modulo.modulo);
                     if (virdiModulo == null) return null;
-                    if (modulo.modulo_tipo_id == 141)
+                    if (modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_CONTROLADORA)
                         virdi.AcionarSaidaMCP(modulo.modulo, receptorSaida.numero);
                     else
                         virdi.AcionarSaida(modulo.modulo);

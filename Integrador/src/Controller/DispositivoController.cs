@@ -11,6 +11,7 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Threading.Tasks;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {
@@ -36,10 +37,10 @@ namespace Integrador.Controller
                             mod.condominio_id == GlobalVariables.ID_CONDOMINIO &&
                             mod.ativo &&
                             (
-                            mod.modulo_tipo_id == 40 ||
-                            mod.modulo_tipo_id == 110 ||
-                            mod.modulo_tipo_id == 204 ||
-                            mod.modulo_tipo_id == 130
+                            mod.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID ||
+                            mod.modulo_tipo_id == (int)ModuloTipo.HIKVISION_FACIAL ||
+                            mod.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_XPE ||
+                            mod.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_FACIAL
                             )
                         ).Select(mod => new ModuloEscrita { mod = mod }).ToList();
 
@@ -71,32 +72,32 @@ namespace Integrador.Controller
                             {
                                listDispositivoEscrita = GetDispositivoEscrita(dataMin, new List<int> { mod.mod.modulo }, dispositivoIdLocal);   
                             }                                                       
-                            if (GlobalVariables.ModuloGuaritaAtivo()&& mod.mod.modulo_tipo_id == 1)
+                            if (GlobalVariables.ModuloGuaritaAtivo()&& mod.mod.modulo_tipo_id == (int)ModuloTipo.GUARITA)
                             {
                                 // The lambda captures the loop variable mod; in C# 5 and later
                                 // foreach gives each iteration its own variable, so each task sees
                                 // its own module.
                                 tasks.Add(Task.Run(() => EscreverDispositivosGuarita(listDispositivoEscrita, mod.mod.modulo, new List<DispositivoController.ModuloEscrita>() { mod }, sincronizar)));
                             }
-                            if(GlobalVariables.BiometriaIpAtiva()&& mod.mod.modulo_tipo_id == 10){
+                            if(GlobalVariables.BiometriaIpAtiva()&& mod.mod.modulo_tipo_id == (int)ModuloTipo.BIOMETRIA){
                                 tasks.Add(Task.Run(() => EscreverDispositivosBiometriaNice(listDispositivoEscrita, mod.mod.modulo,sincronizar)));
                             }
-                            if (GlobalVariables.ControlIdAtiva() && mod.mod.modulo_tipo_id == 40)
+                            if (GlobalVariables.ControlIdAtiva() && mod.mod.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID)
                             {
                                 tasks.Add(Task.Run(() => EscreverDispositivosControlId(listDispositivoEscrita, mod.mod.modulo, sincronizar)));
                             }
-                            if (GlobalVariables.HikvisionFacialAtivo() && mod.mod.modulo_tipo_id == 110)
+                            if (GlobalVariables.HikvisionFacialAtivo() && mod.mod.modulo_tipo_id == (int)ModuloTipo.HIKVISION_FACIAL)
                             {
                                 // Devices of tipo_id 9 are dropped before the list is passed to
                                 // the Hikvision writer; the other writers get the list unfiltered.
                                 listDispositivoEscrita = listDispositivoEscrita.Where(x => x.dispositivo.tipo_id != 9).ToList();
                                 tasks.Add(Task.Run(() => EscreverDispositivosHikvision(listDispositivoEscrita, mod.mod.modulo, sincronizar)));                                
                             }
-                            if(GlobalVariables.XpeIntelbrasAtivo() && mod.mod.modulo_tipo_id == 204)
+                            if(GlobalVariables.XpeIntelbrasAtivo() && mod.mod.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_XPE)
                             {
                                 tasks.Add(Task.Run(() => EscreverDispositivosXPE(listDispositivoEscrita, mod.mod.modulo, sincronizar)));
                             }
-                            if (GlobalVariables.IntelbrasFacialAtivo() && mod.mod.modulo_tipo_id == 130)
+                            if (GlobalVariables.IntelbrasFacialAtivo() && mod.mod.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_FACIAL)
                             {
                                 tasks.Add(Task.Run(() => EscreverDispositivosIntelbrasBioT(listDispositivoEscrita, mod.mod.modulo, sincronizar)));
                             }

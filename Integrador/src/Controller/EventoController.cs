@@ -108,7 +108,7 @@ namespace Integrador.Controller
                         // Receptor type only narrows the match when the stored module type is 1.
                         // moduloDB is read here without a null check, so the module row must
                         // exist.
-                        receptorId = db.Receptor.Where(x => x.ativo == true && x.modulo_id == moduloId && x.receptor_numero == numReceptor && (moduloDB.modulo_tipo_id != 1 || x.receptor_tipo == tipoReceptor)).Select(x => x.receptor).FirstOrDefault();
+                        receptorId = db.Receptor.Where(x => x.ativo == true && x.modulo_id == moduloId && x.receptor_numero == numReceptor && (moduloDB.modulo_tipo_id != (int)ModuloTipo.GUARITA || x.receptor_tipo == tipoReceptor)).Select(x => x.receptor).FirstOrDefault();
                     }
 
                     if (!receptorSaidaId.HasValue)
@@ -792,16 +792,16 @@ namespace Integrador.Controller
         {
             // Only these module types are checked for repeated events; every other type is
             // accepted without touching the history.
-            if (modulo.modulo_tipo_id != 110
-                && modulo.modulo_tipo_id != 101
-                && modulo.modulo_tipo_id != 205
-                && modulo.modulo_tipo_id != 130
-                && modulo.modulo_tipo_id != 204
-                && modulo.modulo_tipo_id != 102
-                && modulo.modulo_tipo_id != 203
-                && modulo.modulo_tipo_id != 140
-                && modulo.modulo_tipo_id != 40
-                && modulo.modulo_tipo_id != 141)
+            if (modulo.modulo_tipo_id != (int)ModuloTipo.HIKVISION_FACIAL
+                && modulo.modulo_tipo_id != (int)ModuloTipo.INTELBRAS_MIP1000
+                && modulo.modulo_tipo_id != (int)ModuloTipo.ALPHADIGI
+                && modulo.modulo_tipo_id != (int)ModuloTipo.INTELBRAS_FACIAL
+                && modulo.modulo_tipo_id != (int)ModuloTipo.INTELBRAS_XPE
+                && modulo.modulo_tipo_id != (int)ModuloTipo.INTELBRAS_CT3000
+                && modulo.modulo_tipo_id != (int)ModuloTipo.ZKTECO
+                && modulo.modulo_tipo_id != (int)ModuloTipo.VIRDI_BIOMETRIA
+                && modulo.modulo_tipo_id != (int)ModuloTipo.CONTROLADORA_CONTROLID
+                && modulo.modulo_tipo_id != (int)ModuloTipo.VIRDI_CONTROLADORA)
             {
                 return true;
             }

@@ -116,7 +116,7 @@ namespace Integrador.Controller
                 // Enumerating a List while removing from it throws InvalidOperationException. A
                 // device is kept only if an active module of the matching type has the same ip and
                 // the same port, compared as text.
-                foreach (BiometriaIp biometria in GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == 10 && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList())
+                foreach (BiometriaIp biometria in GlobalVariables.listBiometrias.Where(biometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.BIOMETRIA && modulo.ip == biometria.Ip && modulo.porta.ToString() == biometria.Porta)).ToList())
                 {
                     var biometriaController = GetBiometriaIpController(biometria.Ip, biometria.Porta);
                     if (biometriaController != null)
@@ -131,7 +131,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.ModuloGuaritaAtivo())
             {
-                foreach (Guarita guarita in GlobalVariables.listGuaritas.Where(guarita => !listModulos.Any(modulo => modulo.modulo_tipo_id == 1 && modulo.ip == guarita.Ip && modulo.porta.ToString() == guarita.Porta)).ToList())
+                foreach (Guarita guarita in GlobalVariables.listGuaritas.Where(guarita => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.GUARITA && modulo.ip == guarita.Ip && modulo.porta.ToString() == guarita.Porta)).ToList())
                 {
                     var guaritaController = GetGuaritaController(guarita.Ip, guarita.Porta);
                     if (guaritaController != null)
@@ -145,7 +145,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.ControladoraCatracaAtiva())
             {
-                foreach (ControladoraCatraca catraca in GlobalVariables.listCatracas.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == 20 && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList())
+                foreach (ControladoraCatraca catraca in GlobalVariables.listCatracas.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.CATRACA && modulo.ip == catraca.Ip && modulo.porta.ToString() == catraca.Porta)).ToList())
                 {
                     var catracaController = GetCatracaController(catraca.Ip, catraca.Porta);
                     if (catracaController != null)
@@ -162,7 +162,7 @@ namespace Integrador.Controller
             {
                 // ControlId devices are matched by module id and port, not by ip. Changing only
                 // the ip of a module therefore does not remove it here.
-                foreach (var cat20 in GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == 40 && modulo.modulo == catraca.ModuloId && modulo.porta.ToString() == catraca.Porta)).ToList())
+                foreach (var cat20 in GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID && modulo.modulo == catraca.ModuloId && modulo.porta.ToString() == catraca.Porta)).ToList())
                 {
                     var controlIdJarvis = GetControlIdController(cat20.ModuloId, cat20.Porta);
                     if (controlIdJarvis != null)
@@ -177,7 +177,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.LeitorCodBarrasAtivo())
             {
-                foreach (LeitorCodBarras leitorVeicular in GlobalVariables.listLeitorCodBarras.Where(leitorCodBarras => !listModulos.Any(modulo => modulo.modulo_tipo_id == 60 && modulo.ip == leitorCodBarras.Ip && modulo.porta.ToString() == leitorCodBarras.Porta)).ToList())
+                foreach (LeitorCodBarras leitorVeicular in GlobalVariables.listLeitorCodBarras.Where(leitorCodBarras => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.LEITOR_COD_BARRAS && modulo.ip == leitorCodBarras.Ip && modulo.porta.ToString() == leitorCodBarras.Porta)).ToList())
                 {
                     var leitorVeicularController = GetLeitorCodBarrasController(leitorVeicular.Ip, leitorVeicular.Porta);
                     if (leitorVeicularController != null)
@@ -192,7 +192,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.IntelbrasCameraAtiva())
             {
-                foreach (IntelbrasCamera camera in GlobalVariables.listIntelbrasCamera.Where(intelbrasCamera => !listModulos.Any(modulo => modulo.modulo_tipo_id == 80 && modulo.ip == intelbrasCamera.Ip && modulo.porta.ToString() == intelbrasCamera.Porta)).ToList())
+                foreach (IntelbrasCamera camera in GlobalVariables.listIntelbrasCamera.Where(intelbrasCamera => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CAMERA && modulo.ip == intelbrasCamera.Ip && modulo.porta.ToString() == intelbrasCamera.Porta)).ToList())
                 {
                     var cameraController = GetIntelbrasCameraController(camera.Ip, camera.Porta);
                     if (cameraController != null)
@@ -207,7 +207,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.IntelbrasBiometriaAtiva())
             {
-                foreach (IntelbrasBiometria biometria in GlobalVariables.listIntelbrasBiometria.Where(intelbrasBiometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == 90 && modulo.ip == intelbrasBiometria.Ip && modulo.porta.ToString() == intelbrasBiometria.Porta)).ToList())
+                foreach (IntelbrasBiometria biometria in GlobalVariables.listIntelbrasBiometria.Where(intelbrasBiometria => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_BIOMETRIA && modulo.ip == intelbrasBiometria.Ip && modulo.porta.ToString() == intelbrasBiometria.Porta)).ToList())
                 {
                     var biometriaController = GetIntelbrasBiometriaController(biometria.Ip, biometria.Porta);
                     if (biometriaController != null)
@@ -222,7 +222,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.IntelbrasControladoraAtiva())
             {
-                foreach (IntelbrasControladora controladora300 in GlobalVariables.listIntelbrasControladora.Where(intelbrasControladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == 100 && modulo.ip == intelbrasControladora.Ip && modulo.porta.ToString() == intelbrasControladora.Porta)).ToList())
+                foreach (IntelbrasControladora controladora300 in GlobalVariables.listIntelbrasControladora.Where(intelbrasControladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CONTROLADORA && modulo.ip == intelbrasControladora.Ip && modulo.porta.ToString() == intelbrasControladora.Porta)).ToList())
                 {
                     var controladoraController = GetIntelbrasControladoraController(controladora300.Ip, controladora300.Porta);
                     if (controladoraController != null)
@@ -237,7 +237,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.IntelbrasCt3000Ativo())
             {
-                foreach (var controladora300 in GlobalVariables.listIntelbrasCt3000.Where(controladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == 102 && modulo.ip == controladora.Ip && modulo.porta.ToString() == controladora.Porta)).ToList())
+                foreach (var controladora300 in GlobalVariables.listIntelbrasCt3000.Where(controladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CT3000 && modulo.ip == controladora.Ip && modulo.porta.ToString() == controladora.Porta)).ToList())
                 {
                     var controladoraController = GetIntelbrasCt3000Controller(controladora300.Ip, controladora300.Porta);
                     if (controladoraController != null)
@@ -254,7 +254,7 @@ namespace Integrador.Controller
             {
                 // Alphadigi devices are matched by module id alone and have no controller, so only
                 // the list entry is dropped.
-                foreach (var Alphadigi in GlobalVariables.listAlphadigi.Where(Alphadigi => !listModulos.Any(modulo => modulo.modulo_tipo_id == 205 && modulo.modulo == Alphadigi.ModuloId)).ToList())
+                foreach (var Alphadigi in GlobalVariables.listAlphadigi.Where(Alphadigi => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.ALPHADIGI && modulo.modulo == Alphadigi.ModuloId)).ToList())
                 {
                     GlobalVariables.listAlphadigi.Remove(Alphadigi);
                     LogManager.Add(Alphadigi, LogTipo.CONTROLLER, $"Alphadigi {Alphadigi.Ip} removida", DateTime.Now);
@@ -265,7 +265,7 @@ namespace Integrador.Controller
             {
                 // Zkteco devices are matched by module id alone and have no controller, so only
                 // the list entry is dropped.
-                foreach (var zkteco in GlobalVariables.listZkteco.Where(zk => !listModulos.Any(modulo => modulo.modulo_tipo_id == 203 && modulo.modulo == zk.ModuloId)).ToList())
+                foreach (var zkteco in GlobalVariables.listZkteco.Where(zk => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.ZKTECO && modulo.modulo == zk.ModuloId)).ToList())
                 {
                     GlobalVariables.listZkteco.Remove(zkteco);
                     LogManager.Add(zkteco, LogTipo.CONTROLLER, $"Alphadigi {zkteco.Ip} removido com sucesso", DateTime.Now);
@@ -277,7 +277,7 @@ namespace Integrador.Controller
                 // Hikvision facial devices are matched by module id and port. Their controller is
                 // also held in _controllers, so it must be taken out of both lists before it is
                 // disposed.
-                foreach (HikvisionFacial facial in GlobalVariables.listHikvisionFacial.Where(hikvisionFacial => !listModulos.Any(modulo => modulo.modulo_tipo_id == 110 && modulo.modulo == hikvisionFacial.ModuloId && modulo.porta.ToString() == hikvisionFacial.Porta)).ToList())
+                foreach (HikvisionFacial facial in GlobalVariables.listHikvisionFacial.Where(hikvisionFacial => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.HIKVISION_FACIAL && modulo.modulo == hikvisionFacial.ModuloId && modulo.porta.ToString() == hikvisionFacial.Porta)).ToList())
                 {
                     var facialController = GetHikvisionFacialController(facial.ModuloId, facial.Porta);
                     if (facialController != null)
@@ -293,7 +293,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.IntelbrasFacialAtivo())
             {
-                foreach (IntelbrasFacial intelbrasFacial in GlobalVariables.listIntelbrasFacial.Where(intelbrasFacial => !listModulos.Any(modulo => modulo.modulo_tipo_id == 130 && modulo.ip == intelbrasFacial.Ip && modulo.porta.ToString() == intelbrasFacial.Porta)).ToList())
+                foreach (IntelbrasFacial intelbrasFacial in GlobalVariables.listIntelbrasFacial.Where(intelbrasFacial => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_FACIAL && modulo.ip == intelbrasFacial.Ip && modulo.porta.ToString() == intelbrasFacial.Porta)).ToList())
                 {
                     var facialController = GetIntelbrasFacialController(intelbrasFacial.Ip, intelbrasFacial.Porta);
                     if (facialController != null)
@@ -308,7 +308,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.MotorolaCameraAtiva())
             {
-                foreach (MotorolaCamera motorolaCamera in GlobalVariables.listMotorolaCamera.Where(motorolaCamera => !listModulos.Any(modulo => modulo.modulo_tipo_id == 150 && modulo.ip == motorolaCamera.Ip && modulo.porta.ToString() == motorolaCamera.Porta)).ToList())
+                foreach (MotorolaCamera motorolaCamera in GlobalVariables.listMotorolaCamera.Where(motorolaCamera => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.MOTOROLA_CAMERA && modulo.ip == motorolaCamera.Ip && modulo.porta.ToString() == motorolaCamera.Porta)).ToList())
                 {
                     var cameraController = GetMotorolaCameraController(motorolaCamera.Ip, motorolaCamera.Porta);
                     if (cameraController != null)
@@ -325,7 +325,7 @@ namespace Integrador.Controller
             {
                 // Modules of types 140 and 141 share one controller. That controller is
                 // disconnected only once the last Virdi module has gone from the list.
-                foreach (var digifort in GlobalVariables.listVirdiModulo.Where(virdiModulo => !listModulos.Any(modulo => (modulo.modulo_tipo_id == 140 || modulo.modulo_tipo_id == 141) && modulo.ip == virdiModulo.Ip && modulo.porta.ToString() == virdiModulo.Porta)).ToList())
+                foreach (var digifort in GlobalVariables.listVirdiModulo.Where(virdiModulo => !listModulos.Any(modulo => (modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_CONTROLADORA) && modulo.ip == virdiModulo.Ip && modulo.porta.ToString() == virdiModulo.Porta)).ToList())
                 {
                     GlobalVariables.listVirdiModulo.Remove(digifort);
                     if (!GlobalVariables.listVirdiModulo.Any() && GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any())
@@ -340,7 +340,7 @@ namespace Integrador.Controller
             if (GlobalVariables.CameraIPAtiva())
             {
                 // IP cameras are kept only when the ip, type 170 and module id all match.
-                foreach (var cameraIP in GlobalVariables.listCameraIP.Where(cameraModulo => !listModulos.Any(modulo => modulo.ip == cameraModulo.Ip && modulo.modulo_tipo_id == 170 && modulo.modulo == cameraModulo.ModuloId)).ToList())
+                foreach (var cameraIP in GlobalVariables.listCameraIP.Where(cameraModulo => !listModulos.Any(modulo => modulo.ip == cameraModulo.Ip && modulo.modulo_tipo_id == (int)ModuloTipo.CAMERA_IP && modulo.modulo == cameraModulo.ModuloId)).ToList())
                 {
                     var dtDados = GetCameraIpController(cameraIP.ModuloId);
                     if (dtDados != null)
@@ -358,7 +358,7 @@ namespace Integrador.Controller
             {
                 // Monuv cameras are matched by indice together with url_rtsp, which is stored on
                 // the model as Digest.
-                foreach (var Monuv in GlobalVariables.listMonuv.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == 200 && modulo.indice == x.Indice && modulo.url_rtsp == x.Digest)).ToList())
+                foreach (var Monuv in GlobalVariables.listMonuv.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.MONUV && modulo.indice == x.Indice && modulo.url_rtsp == x.Digest)).ToList())
                 {
                     var monuvController = GetMonuvController(Monuv.Indice, Monuv.Digest);
                     if (monuvController != null)
@@ -373,7 +373,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.QrCodeAtivo())
             {
-                foreach (Servidor server in GlobalVariables.listQrCode.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == 30 && modulo.ip == x.Ip && modulo.porta.ToString() == x.Porta)).ToList())
+                foreach (Servidor server in GlobalVariables.listQrCode.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.SERVIDOR && modulo.ip == x.Ip && modulo.porta.ToString() == x.Porta)).ToList())
                 {
                     var serverQrController = getServidorController(server.Ip, server.Porta);
                     if (serverQrController != null)
@@ -389,7 +389,7 @@ namespace Integrador.Controller
 
             if (GlobalVariables.XpeIntelbrasAtivo())
             {
-                foreach (var xpe in GlobalVariables.listXpeIntelbras.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == 204 && modulo.ip == x.Ip && modulo.porta.ToString() == x.Porta)).ToList())
+                foreach (var xpe in GlobalVariables.listXpeIntelbras.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_XPE && modulo.ip == x.Ip && modulo.porta.ToString() == x.Porta)).ToList())
                 {
                     var dadosXpeIntelbras = getXpeController(xpe.Ip, xpe.Porta);
                     if (dadosXpeIntelbras != null)
@@ -406,7 +406,7 @@ namespace Integrador.Controller
             {
                 // Only Zebra42477a (modelo 5) and Dymo (modelo 6) printers are removed here. Each
                 // printer is disconnected before its controller is taken out of the list.
-                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Zebra42477a && !listModulos.Any(modulo => modulo.modulo_tipo_id == 50 && modulo.modelo == 5 && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
+                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Zebra42477a && !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA && modulo.modelo == 5 && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
                 {
                     var controller = GetImpressoraElginL42ProController(impressora.Ip, impressora.Porta);
                     if (controller != null)
@@ -417,7 +417,7 @@ namespace Integrador.Controller
                     GlobalVariables.listImpressoras.Remove(impressora);
                     LogManager.Add(impressora, LogTipo.CONTROLLER, $"Impressora Elgin L42 PRO com ip {impressora.Ip} e porta {impressora.Porta} removida", DateTime.Now);
                 }
-                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Dymo && !listModulos.Any(modulo => modulo.modulo_tipo_id == 50 && modulo.modelo == 6 && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
+                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Dymo && !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA && modulo.modelo == 6 && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
                 {
                     var controller = GetImpressoraDymoController(impressora.Ip, impressora.Porta);
                     if (controller != null)
@@ -437,7 +437,7 @@ namespace Integrador.Controller
                 if (Util.IsUri(modulo.ip))
                     modulo.ip = Util.GetIPForUri(modulo.ip);
 
-                if (modulo.modulo_tipo_id == 1)
+                if (modulo.modulo_tipo_id == (int)ModuloTipo.GUARITA)
                 {
                     // If the list is not built yet, or no guarita has this ip and port, a device
                     // and its controller are created. Otherwise the existing one is updated in
@@ -468,7 +468,7 @@ namespace Integrador.Controller
                         GlobalVariables.listGuaritas.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).FirstOrDefault().ValidacaoOnline = modulo.validacao_online.GetValueOrDefault();
                     }
                 }
-                else if (modulo.modulo_tipo_id == 10)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.BIOMETRIA)
                 {
                     if (!GlobalVariables.BiometriaIpAtiva() || !GlobalVariables.listBiometrias.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -497,7 +497,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 190)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.SONOFF)
                 {
                     if (!GlobalVariables.SonoffAtivo() || !GlobalVariables.listSonoffs.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -528,7 +528,7 @@ namespace Integrador.Controller
                         GlobalVariables.listBiometrias.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).FirstOrDefault().ValidacaoOnline = modulo.validacao_online.GetValueOrDefault();
                     }
                 }
-                else if (modulo.modulo_tipo_id == 202)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.ARDUINO)
                 {
                     if (!GlobalVariables.ArduinoAtivo() || !GlobalVariables.listArduinos.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -553,7 +553,7 @@ namespace Integrador.Controller
                         GlobalVariables.listarduinoController.Add(arduinoController);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 206)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.MIO400)
                 {
                     if (!GlobalVariables.Mio400Ativo() || !GlobalVariables.listMio400.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -578,7 +578,7 @@ namespace Integrador.Controller
                         GlobalVariables.listMio400Controller.Add(mio400controller);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 20)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.CATRACA)
                 {
                     if (!GlobalVariables.ControladoraCatracaAtiva() || !GlobalVariables.listCatracas.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -616,7 +616,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 30)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.SERVIDOR)
                 {
                     // Failures are logged, and the loop moves on to the next module.
                     try
@@ -663,7 +663,7 @@ namespace Integrador.Controller
                         LogManager.Add(null, LogTipo.ERROR, "Erro ao configurar módulo do tipo servidor: " + ex.Message + "------" + ex.StackTrace);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 40)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID)
                 {
                     if (!GlobalVariables.ControlIdAtiva() || !GlobalVariables.listControladoraControlId.Where(a => a.ModuloId.Equals(modulo.modulo) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -690,7 +690,7 @@ namespace Integrador.Controller
                         item.ValidacaoOnline = modulo.validacao_online.GetValueOrDefault();
                     }
                 }
-                else if (modulo.modulo_tipo_id == 50)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA)
                 {
                     // A Dymo printer (modelo 6) is created only when its ip is one of this
                     // machine's own addresses. Each such check does a DNS lookup of the local
@@ -740,7 +740,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 60)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.LEITOR_COD_BARRAS)
                 {
                     if (!GlobalVariables.LeitorCodBarrasAtivo() || !GlobalVariables.listLeitorCodBarras.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -774,7 +774,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 80)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CAMERA)
                 {
                     if (!GlobalVariables.IntelbrasCameraAtiva() || !GlobalVariables.listIntelbrasCamera.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -795,7 +795,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 90)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_BIOMETRIA)
                 {
                     if (!GlobalVariables.IntelbrasBiometriaAtiva() || !GlobalVariables.listIntelbrasBiometria.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -816,7 +816,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 100)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CONTROLADORA)
                 {
                     if (!GlobalVariables.IntelbrasControladoraAtiva() || !GlobalVariables.listIntelbrasControladora.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -836,7 +836,7 @@ namespace Integrador.Controller
                         GlobalVariables.listIntelbrasControladoraController.Add(controller);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 101)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_MIP1000)
                 {
                     if (!GlobalVariables.IntelbrasMip1000Ativo() || !GlobalVariables.listIntelbrasMip1000.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -860,7 +860,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 110)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.HIKVISION_FACIAL)
                 {
                     if (!GlobalVariables.HikvisionFacialAtivo() || !GlobalVariables.listHikvisionFacial.Where(a => a.ModuloId.Equals(modulo.modulo) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -885,7 +885,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 130)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_FACIAL)
                 {
                     if (!GlobalVariables.IntelbrasFacialAtivo() || !GlobalVariables.listIntelbrasFacial.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -906,7 +906,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 150)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.MOTOROLA_CAMERA)
                 {
                     if (!GlobalVariables.MotorolaCameraAtiva() || !GlobalVariables.listMotorolaCamera.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -931,7 +931,7 @@ namespace Integrador.Controller
                     }
                 }
 
-                else if (modulo.modulo_tipo_id == 140 || modulo.modulo_tipo_id == 141)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_CONTROLADORA)
                 {
                     if (!GlobalVariables.VirdiModuloAtivo() || !GlobalVariables.listVirdiModulo.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -956,7 +956,7 @@ namespace Integrador.Controller
                         }
                     }
                 }
-                else if (modulo.modulo_tipo_id == 160)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.FOR_ACESSO)
                 {
                     // ForAcesso holds a single global instance. It is left alone when the ip and
                     // port are unchanged, and replaced by a new instance and controller otherwise.
@@ -970,7 +970,7 @@ namespace Integrador.Controller
                     GlobalVariables.forAcessoController = new ForAcessoController(GlobalVariables.forAcesso);
                     Task.Factory.StartNew(() => GlobalVariables.forAcessoController.Conectar());
                 }
-                else if (modulo.modulo_tipo_id == 180)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.BRAVAS)
                 {
                     if (!GlobalVariables.BravasControladoraAtivo() || !GlobalVariables.listBravasControladora.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -993,7 +993,7 @@ namespace Integrador.Controller
                         GlobalVariables.listBravasController.Add(bravasController);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 200)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.MONUV)
                 {
                     // Monuv is keyed by indice and url_rtsp rather than ip and port. indice.Value
                     // below throws when indice is null.
@@ -1017,7 +1017,7 @@ namespace Integrador.Controller
                         GlobalVariables.listMonuvController.Add(monuvController);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 170)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.CAMERA_IP)
                 {
                     // Here an IP camera counts as present by module id alone. An existing camera
                     // only gets its fps refreshed from indice.
@@ -1058,7 +1058,7 @@ namespace Integrador.Controller
                         Process.GetProcessesByName("ffmpeg").Where(x => !listPIDTransmissao.Contains(x.Id)).ToList().ForEach(x => x.Kill());
                     }
                 }
-                else if (modulo.modulo_tipo_id == 204)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_XPE)
                 {
                     if (!GlobalVariables.XpeIntelbrasAtivo() || !GlobalVariables.listXpeIntelbras.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -1085,7 +1085,7 @@ namespace Integrador.Controller
                         GlobalVariables.listXpeIntelbrasControler.Add(xpeIntelbrasControler);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 102)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CT3000)
                 {
                     if (!GlobalVariables.IntelbrasCt3000Ativo() || !GlobalVariables.listIntelbrasCt3000.Where(a => a.ModuloId.Equals(modulo.modulo) && a.Porta.Equals(modulo.porta.ToString())).Any())
                     {
@@ -1109,7 +1109,7 @@ namespace Integrador.Controller
                         GlobalVariables.listIntelbrasCt3000Controller.Add(intelbrasCt3000Controller);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 205)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.ALPHADIGI)
                 {
                     if (!GlobalVariables.AlphadigiAtiva() || !GlobalVariables.listAlphadigi.Where(a => a.ModuloId.Equals(modulo.modulo)).Any())
                     {
@@ -1123,7 +1123,7 @@ namespace Integrador.Controller
                         LogManager.Add(alphadigi, LogTipo.CONTROLLER, $"Alphadigi com ip{alphadigi.Ip} e porta {alphadigi.Porta} adicionado", DateTime.Now);
                     }
                 }
-                else if (modulo.modulo_tipo_id == 203)
+                else if (modulo.modulo_tipo_id == (int)ModuloTipo.ZKTECO)
                 {
                     if (!GlobalVariables.ZktecoAtiva() || !GlobalVariables.listZkteco.Where(a => a.ModuloId.Equals(modulo.modulo)).Any())
                     {

@@ -55,7 +55,7 @@ namespace Integrador.Controller
                 // being enumerated.
                 List<ImpressoraIp> removerimpressorasWindows = GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.ImpressoraDymo && !modulos.Any(modulo =>
                 {
-                    if (modulo.modulo_tipo_id == 50)
+                    if (modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA)
                     {
                         if (modulo.modelo == (int)MiveMex.Enumeration.ImpressoraModelo.ImpressoraDymo && modulo.ip == impressora.Ip)
                         {
@@ -86,7 +86,7 @@ namespace Integrador.Controller
 
             foreach (Modulo modulo in modulos)
             {
-                if (modulo.modulo_tipo_id == 50)
+                if (modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA)
                 {
                     // Only Dymo modules whose ip matches one of this machine's own addresses are
                     // taken up, so each host registers just the printers attached to it and leaves

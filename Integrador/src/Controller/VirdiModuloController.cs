@@ -20,6 +20,7 @@ using Newtonsoft.Json;
 using Dispositivo = MiveMex.WSAcesso.Dispositivo;
 using Request = Integrador.Sincronismo.Models.Request;
 using UserInfo = MiveMex.Controller.Virdi.UserInfo;
+using ModuloTipo = MiveMex.Enumeration.ModuloTipo;
 
 namespace Integrador.Controller
 {
@@ -752,7 +753,7 @@ namespace Integrador.Controller
 
                     TipoDispositivo tipoDispositivo = TipoDispositivo.BIOMETRIA;
 
-                    if (modulo.modulo_tipo_id == 141)
+                    if (modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_CONTROLADORA)
                     {
                         tipoDispositivo = TipoDispositivo.CHAVEIRO;
                     }
