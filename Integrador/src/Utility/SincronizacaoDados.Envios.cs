@@ -536,8 +536,7 @@ namespace Integrador.Utility
             using (var reader = new StreamReader(responseStream))
             {
                 responseText = reader.ReadToEnd();
-                var aux = JsonConvert.DeserializeObject<ZonaTempo>(responseText).zona_tempo;
-                return (int)aux;
+                return (int)JsonConvert.DeserializeObject<ZonaTempo>(responseText).zona_tempo;
             }
         }
 

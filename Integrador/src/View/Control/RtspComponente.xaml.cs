@@ -608,8 +608,7 @@ namespace Integrador.View.Control
         {
             try
             {
-                var temp = vcFoto.SourceProvider.MediaPlayer.TakeSnapshot(new FileInfo(caminhoImagem));
-                return temp;
+                return vcFoto.SourceProvider.MediaPlayer.TakeSnapshot(new FileInfo(caminhoImagem));
             }
             catch (Exception ex)
             {
