@@ -307,8 +307,8 @@ namespace Integrador
 
         private void TextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var teste = sender as TextBlock;
-            if (teste != null)
+            var textBlock = sender as TextBlock;
+            if (textBlock != null)
             {
                 var numeroTelefone = ((TextBlock)sender).Text;
                 // The "tel:" URI is handed to whatever program the system has registered for that

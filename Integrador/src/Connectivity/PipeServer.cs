@@ -356,8 +356,8 @@ namespace Integrador.Connectivity
                             break;
 
                         case "TratarCorrespondecia":
-                            var obj = (TratarCorrespondecia)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(TratarCorrespondecia), settings);
-                            EventoController.TratarCorrespondecia(obj.UserID, obj.SaidaId);
+                            var objCorrespondencia = (TratarCorrespondecia)JsonConvert.DeserializeObject(mensagem.parametro.ToString(), typeof(TratarCorrespondecia), settings);
+                            EventoController.TratarCorrespondecia(objCorrespondencia.UserID, objCorrespondencia.SaidaId);
                             break;
 
                         case "EventoPreCadastro":

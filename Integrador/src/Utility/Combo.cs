@@ -56,21 +56,21 @@ namespace Integrador.Utility
                 // logged in; otherwise perfil is a comma-separated list of levels, e.g. "1,3"
                 // admits levels 1 and 3. Each entry goes through int.Parse, so a non-numeric entry
                 // throws FormatException while the list loads.
-                var list2 = list.Where(x => x.ativo && (x.perfil == null || x.perfil == "" || nivel == null || x.perfil.Split(',').Select(y => int.Parse(y)).ToArray().Contains(nivel.Value)) && x.condominio_id == GlobalVariables.ID_CONDOMINIO).ToList();
+                var tiposDisponiveis = list.Where(x => x.ativo && (x.perfil == null || x.perfil == "" || nivel == null || x.perfil.Split(',').Select(y => int.Parse(y)).ToArray().Contains(nivel.Value)) && x.condominio_id == GlobalVariables.ID_CONDOMINIO).ToList();
 
                 // Puts the type already chosen on the record back in the list even when it is
                 // inactive, belongs to another condominium or is outside the user's profile, so
                 // the combo can still show it. When selecionado is null, no visitante_tipo equals
                 // it and nothing is added.
-                if (!list2.Any(x => x.visitante_tipo == selecionado))
+                if (!tiposDisponiveis.Any(x => x.visitante_tipo == selecionado))
                 {
-                    list2.AddRange(list.Where(x => x.visitante_tipo == selecionado).ToList());
+                    tiposDisponiveis.AddRange(list.Where(x => x.visitante_tipo == selecionado).ToList());
                 }
 
                 // areas is compared as strings after splitting on commas, so "3,12" matches area 3
                 // or 12 but not "03" or " 12". A type with null areas is excluded only while an
                 // area is given.
-                var list3 = list2.Where(x => (areaId == null || (x.areas != null && (x.areas.Split(',').ToList().Contains(areaId.ToString()))))).Select(x => new ComboValues()
+                var itens = tiposDisponiveis.Where(x => (areaId == null || (x.areas != null && (x.areas.Split(',').ToList().Contains(areaId.ToString()))))).Select(x => new ComboValues()
                 {
                     id = x.visitante_tipo,
                     nome = x.nome
@@ -78,9 +78,9 @@ namespace Integrador.Utility
 
                 // When no type fits the area, every type from the profile step is offered instead,
                 // so the combo is never empty just because no type names that area.
-                if (!(list3.Any()) && areaId != null)
+                if (!(itens.Any()) && areaId != null)
                 {
-                    list3 = list2.Select(x => new ComboValues()
+                    itens = tiposDisponiveis.Select(x => new ComboValues()
                     {
                         id = x.visitante_tipo,
                         nome = x.nome
@@ -91,7 +91,7 @@ namespace Integrador.Utility
                 // for every area.
                 if (autorizacao)
                 {
-                    list3.Add(new ComboValues()
+                    itens.Add(new ComboValues()
                     {
                         id = GlobalVariables.TIPO_AUTORIZACAO,
                         nome = "Autorização"
@@ -99,18 +99,18 @@ namespace Integrador.Utility
                 }
                 // NaturalComparer sorts before the blank entry is inserted, so the blank always
                 // stays first whatever the names are.
-                list3 = list3.OrderBy(x => x.nome, new NaturalComparer()).ToList();
+                itens = itens.OrderBy(x => x.nome, new NaturalComparer()).ToList();
 
                 // This removal comes after the authorisation entry is added, so it also drops that
                 // entry if TIPO_AUTORIZACAO is 214.
-                list3 = list3.Where(x => x.id != GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID).ToList();
+                itens = itens.Where(x => x.id != GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID).ToList();
 
                 if (blankValue)
-                    list3.Insert(0, new ComboValues() { id = 0, nome = "" });
+                    itens.Insert(0, new ComboValues() { id = 0, nome = "" });
 
                 comboBox.SelectedValuePath = "id";
                 comboBox.DisplayMemberPath = "nome";
-                comboBox.ItemsSource = list3;
+                comboBox.ItemsSource = itens;
 
                 // Seleciona o único item da lista diferente de "", caso exista
                 if (comboBox.Items.OfType<ComboValues>().Count() == 2)

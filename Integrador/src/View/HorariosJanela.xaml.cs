@@ -486,8 +486,8 @@ namespace Integrador.View
 
         private void btExcluirHorario_Click(object sender, RoutedEventArgs e)
         {
-            var obj = (sender as System.Windows.Controls.Button).DataContext as ZonaTempoForm;
-            int zonaTempoIdLocal = obj.IdLocal;
+            var zonaTempoForm = (sender as System.Windows.Controls.Button).DataContext as ZonaTempoForm;
+            int zonaTempoIdLocal = zonaTempoForm.IdLocal;
             MostrarNovoCadastro(false);
             using (var db = new IntegradorDbContext())
             {

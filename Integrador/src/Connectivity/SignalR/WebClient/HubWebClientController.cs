@@ -419,12 +419,12 @@ namespace Integrador.Connectivity.SignalR.WebClient
         /// mean the gate opened or the recording succeeded. Nothing happens unless IP cameras are
         /// active.
         /// </summary>
-        private async Task<bool> ProcessarEncomendaPublica(string obj)
+        private async Task<bool> ProcessarEncomendaPublica(string objJson)
         {
             try
             {
                 JavaScriptSerializer ser = new JavaScriptSerializer();
-                var encomenda = ser.Deserialize<Integrador.Sincronismo.Models.EncomendaPublica>(obj);
+                var encomenda = ser.Deserialize<Integrador.Sincronismo.Models.EncomendaPublica>(objJson);
 
                 hub.Invoke("ResponderConfirmacao", new ResultCommand()
                 {
@@ -531,7 +531,7 @@ namespace Integrador.Connectivity.SignalR.WebClient
             return false;
         }
 
-        private async Task<bool> ImprimirEtiqueta(string obj)
+        private async Task<bool> ImprimirEtiqueta(string objJson)
         {
             try
             {
@@ -541,7 +541,7 @@ namespace Integrador.Connectivity.SignalR.WebClient
                 {
                     DateTimeZoneHandling = Newtonsoft.Json.DateTimeZoneHandling.Local // Converte para horário local
                 };
-                Integrador.Sincronismo.Models.EntregaEtiqueta etiqueta = JsonConvert.DeserializeObject<Integrador.Sincronismo.Models.EntregaEtiqueta>(obj, settings);
+                Integrador.Sincronismo.Models.EntregaEtiqueta etiqueta = JsonConvert.DeserializeObject<Integrador.Sincronismo.Models.EntregaEtiqueta>(objJson, settings);
 
                 using (var _integradorDbContext = new IntegradorDbContext())
                 {
