@@ -717,23 +717,23 @@ namespace Integrador
                 // These event types, or a unit in default, give the card an alert background with
                 // white text. Types 155 and 158 are orange and 156 is dark; the rest are red.
                 if (
-                ev.EventoTipo == 31 ||
-                ev.EventoTipo == 155 ||
-                ev.EventoTipo == 30 ||
-                ev.EventoTipo == 152 ||
-                ev.EventoTipo == 154 ||
-                ev.EventoTipo == 153 ||
+                ev.EventoTipo == (int)EventoTipoGeral.ACESSO_NEGADO ||
+                ev.EventoTipo == (int)EventoTipoGeral.INTERFONE_RECUSADO ||
+                ev.EventoTipo == (int)EventoTipoGeral.NAO_CADASTRADO ||
+                ev.EventoTipo == (int)EventoTipoGeral.CONTROLE_VAGAS_RECUSADO ||
+                ev.EventoTipo == (int)EventoTipoGeral.ZONA_TEMPO_RECUSADO ||
+                ev.EventoTipo == (int)EventoTipoGeral.ANTIPASSBACK_RECUSADO ||
                 ev.UnidadeInadiplente == true ||
-                ev.EventoTipo == 156 ||
-                ev.EventoTipo == 158 ||
-                ev.EventoTipo == 159 ||
-                ev.EventoTipo == 160)
+                ev.EventoTipo == (int)EventoTipoGeral.LISTA_NEGRA ||
+                ev.EventoTipo == (int)EventoTipoGeral.AGUARDANDO_LIBERACAO ||
+                ev.EventoTipo == (int)EventoTipoGeral.ANTICLONAGEM ||
+                ev.EventoTipo == (int)EventoTipoGeral.NEGADO_ADMINISTRACAO)
                 {
-                    if (ev.EventoTipo == 155 || ev.EventoTipo == 158)
+                    if (ev.EventoTipo == (int)EventoTipoGeral.INTERFONE_RECUSADO || ev.EventoTipo == (int)EventoTipoGeral.AGUARDANDO_LIBERACAO)
                     {
                         bdPrincipal.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FE8B5B"));
                     }
-                    else if (ev.EventoTipo == 156)
+                    else if (ev.EventoTipo == (int)EventoTipoGeral.LISTA_NEGRA)
                     {
                         bdPrincipal.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#232423"));
                     }
@@ -800,11 +800,11 @@ namespace Integrador
             if (EventoTipo != null)
             {
                 if (
-                EventoTipo == 31 ||
-                EventoTipo == 30 ||
-                EventoTipo == 152 ||
-                EventoTipo == 154 ||
-                EventoTipo == 153 ||
+                EventoTipo == (int)EventoTipoGeral.ACESSO_NEGADO ||
+                EventoTipo == (int)EventoTipoGeral.NAO_CADASTRADO ||
+                EventoTipo == (int)EventoTipoGeral.CONTROLE_VAGAS_RECUSADO ||
+                EventoTipo == (int)EventoTipoGeral.ZONA_TEMPO_RECUSADO ||
+                EventoTipo == (int)EventoTipoGeral.ANTIPASSBACK_RECUSADO ||
                 Inadiplente
                 )
                 {
@@ -874,7 +874,7 @@ namespace Integrador
 
             tbResidentesUnidade.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#666666"));
             tbResidentesUnidade.Text = "Residentes da unidade";
-            if (ev.EventoTipo == 31 || ev.EventoTipo == 30 || ev.EventoTipo == 152 || ev.EventoTipo == 154 || ev.EventoTipo == 153 || ev.UnidadeInadiplente == true)
+            if (ev.EventoTipo == (int)EventoTipoGeral.ACESSO_NEGADO || ev.EventoTipo == (int)EventoTipoGeral.NAO_CADASTRADO || ev.EventoTipo == (int)EventoTipoGeral.CONTROLE_VAGAS_RECUSADO || ev.EventoTipo == (int)EventoTipoGeral.ZONA_TEMPO_RECUSADO || ev.EventoTipo == (int)EventoTipoGeral.ANTIPASSBACK_RECUSADO || ev.UnidadeInadiplente == true)
             {
                 tbResidentesUnidade.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
             }
