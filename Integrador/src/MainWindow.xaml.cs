@@ -352,7 +352,7 @@ namespace Integrador
                 correspondenciaLinha2.Height = new System.Windows.GridLength(0);
             }
 
-            var rUnidade = db.Unidade.Where(x => x.totem_liberacao_modo == 2);
+            var rUnidade = db.Unidade.Where(x => x.totem_liberacao_modo == (int)TotemLiberacaoModo.APLICATIVO);
             if (rUnidade.Any())
             {
                 btTotemFila.Visibility = Visibility.Visible;
