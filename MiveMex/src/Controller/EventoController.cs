@@ -61,7 +61,7 @@ namespace MiveMex.Controller
                     Evento evento = new Evento();
                     // Device type 0 is always classified as a system event, ignoring
                     // tipoEventoGeral and tipoEvento.
-                    if(tipoDispositivo == 0)
+                    if(tipoDispositivo == (int)Enumeration.TipoDispositivo.NAO_DEFINIDO)
                     {
                         evento.tipo = (int)Enumeration.EventoTipoGeral.SISTEMA;
                     }

@@ -29,7 +29,7 @@ namespace MiveMex.Support
             {
                 uint serial;
                 int geniusId = (int)context.Dispositivo
-                    .Where(x => (x.tipo_id == 5 || x.tipo_id == 11) && x.serial != null && x.serial != "")
+                    .Where(x => (x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA || x.tipo_id == (int)Enumeration.TipoDispositivo.FACIAL) && x.serial != null && x.serial != "")
                     .ToList()
                     .Where(x =>
                     {

@@ -18,7 +18,7 @@ namespace MiveMex.Support
             {
                 // Read then increment with no lock, so two callers running at once can get the
                 // same number.
-                var lastId = db.Dispositivo.Where(x => x.device_id != null && x.tipo_id != 9).Select(x => x.device_id).OrderByDescending(x => x).FirstOrDefault() ?? 0;
+                var lastId = db.Dispositivo.Where(x => x.device_id != null && x.tipo_id != (int)Enumeration.TipoDispositivo.PLACA).Select(x => x.device_id).OrderByDescending(x => x).FirstOrDefault() ?? 0;
                 return lastId >= 5000000 ? (lastId + 1) : 5000000;
             }
         }
@@ -31,7 +31,7 @@ namespace MiveMex.Support
         {
             using (var db = new DB.IntegradorDbContext())
             {
-                var lastId = db.Dispositivo.Where(x => x.device_id != null && x.tipo_id == 8 && x.device_id <= 9999999).Select(x => x.device_id).OrderByDescending(x => x).FirstOrDefault() ?? 0;
+                var lastId = db.Dispositivo.Where(x => x.device_id != null && x.tipo_id == (int)Enumeration.TipoDispositivo.QR_CODE && x.device_id <= 9999999).Select(x => x.device_id).OrderByDescending(x => x).FirstOrDefault() ?? 0;
                 return lastId >= 5000000 && lastId < 9999999 ? (lastId + 1) : 5000000;
             }
         }

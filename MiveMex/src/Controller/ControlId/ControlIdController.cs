@@ -194,7 +194,7 @@ namespace MiveMex.Controller.ControlId
             {
                 // The port is compared as text, so the stored port must print exactly as
                 // controladora.Porta is written; for example "80" does not match "080".
-                Modulo modulo = dbContext.Modulo.FirstOrDefault(x => x.ativo && x.ip == controladora.Ip && x.porta.ToString() == controladora.Porta && x.modulo_tipo_id == 40);
+                Modulo modulo = dbContext.Modulo.FirstOrDefault(x => x.ativo && x.ip == controladora.Ip && x.porta.ToString() == controladora.Porta && x.modulo_tipo_id == (int)Enumeration.ModuloTipo.CONTROLADORA_CONTROLID);
 
                 if (modulo != null)
                 {
