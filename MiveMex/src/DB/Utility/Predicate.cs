@@ -21,11 +21,9 @@ namespace MiveMex.DB.Utility
             var right = Expression.Constant(Convert.ChangeType(idCondominio, left.Type));
             var equalLeft = Expression.Equal(left, right);
             var notEqualLeft = Expression.NotEqual(Expression.Constant(pai), Expression.Constant(null));
-            var notEqualRight = Expression.NotEqual(Expression.Property(x, "condominio_id"), Expression.Constant(12));
+            var notEqualRight = Expression.NotEqual(Expression.Property(x, "condominio_id"), Expression.Constant(GlobalVariables.CONDOMINIO_INTEGRACAO_ID));
             var condition = Expression.AndAlso(Expression.OrElse(notEqualLeft, equalLeft), notEqualRight);
-            var lambda = Expression.Lambda<Func<T, bool>>(condition, x);
-
-            return lambda;
+            return Expression.Lambda<Func<T, bool>>(condition, x);
         }
 
         /// <summary>
@@ -49,7 +47,7 @@ namespace MiveMex.DB.Utility
             MemberExpression condominioIdMember = Expression.Property(x, "condominio_id");
 
             //Is Central
-            var notEqualCentralLeft = Expression.NotEqual(condominioIdMember, Expression.Constant(12));
+            var notEqualCentralLeft = Expression.NotEqual(condominioIdMember, Expression.Constant(GlobalVariables.CONDOMINIO_INTEGRACAO_ID));
 
             // Se na tela de configuração for passado o filtro de condomínio != selecionados (0) e  = Geral (-1)
             if (condominioIdFiltro == null) {
