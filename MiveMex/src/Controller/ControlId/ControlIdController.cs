@@ -473,8 +473,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (responseServer != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(responseServer, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(responseServer, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)
@@ -569,8 +568,7 @@ namespace MiveMex.Controller.ControlId
                         strResponse = WebJson.Send(urlDevice + "user_set_image_list", jsonObject, session: session);
                         if (strResponse != null)
                         {
-                            var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                            return response;
+                            return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                         }
                     }
                 }
@@ -690,8 +688,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)
@@ -729,8 +726,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (ResponseFaceRead)JsonConvert.DeserializeObject(strResponse, typeof(ResponseFaceRead));
-                    return response;
+                    return (ResponseFaceRead)JsonConvert.DeserializeObject(strResponse, typeof(ResponseFaceRead));
                 }
             }
             catch (Exception ex)
@@ -754,8 +750,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (ResponseUserListImage)JsonConvert.DeserializeObject(strResponse, typeof(ResponseUserListImage));
-                    return response;
+                    return (ResponseUserListImage)JsonConvert.DeserializeObject(strResponse, typeof(ResponseUserListImage));
                 }
             }
             catch (Exception ex)
@@ -791,8 +786,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)
@@ -840,8 +834,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)
@@ -1029,8 +1022,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (T)JsonConvert.DeserializeObject(strResponse, typeof(T));
-                    return response;
+                    return (T)JsonConvert.DeserializeObject(strResponse, typeof(T));
                 }
             }
             catch (Exception ex)
@@ -1054,8 +1046,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (T)JsonConvert.DeserializeObject(strResponse, typeof(T));
-                    return response;
+                    return (T)JsonConvert.DeserializeObject(strResponse, typeof(T));
                 }
             }
             catch (Exception ex)
@@ -1163,8 +1154,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)
@@ -1227,8 +1217,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)
@@ -1339,8 +1328,7 @@ namespace MiveMex.Controller.ControlId
 
                 if (strResponse != null)
                 {
-                    var response = (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
-                    return response;
+                    return (Model.ControlId.Response)JsonConvert.DeserializeObject(strResponse, typeof(Model.ControlId.Response));
                 }
             }
             catch (Exception ex)

@@ -119,9 +119,7 @@ namespace MiveMex.Controller.ForAcesso
                     "&grant_type=password&username=" + WebUtility.UrlEncode(forAcesso.Login);
 
                 var response = Send(url, body, "application/x-www-form-urlencoded");
-                var token = JsonConvert.DeserializeObject<Token>(response);
-
-                return token;
+                return JsonConvert.DeserializeObject<Token>(response);
             }
             catch (Exception ex)
             {
@@ -361,7 +359,7 @@ namespace MiveMex.Controller.ForAcesso
 
                     Console.WriteLine("Error code: {0}", httpResponse.StatusCode);
 
-                    using (Stream data2 = result.GetResponseStream())
+                    using (Stream responseStream = result.GetResponseStream())
                     {
                         using (var reader = new StreamReader(data2))
                         {
