@@ -361,7 +361,7 @@ namespace MiveMex.Controller.ForAcesso
 
                     using (Stream responseStream = result.GetResponseStream())
                     {
-                        using (var reader = new StreamReader(data2))
+                        using (var reader = new StreamReader(responseStream))
                         {
                             throw new Exception(reader.ReadToEnd());
                         }
