@@ -49,7 +49,7 @@ namespace MiveMex.Controller
                     listDispositivo = new List<Dispositivo>();
                     // Only active rows of type 5 whose group has manufacturer 2, that hold at
                     // least one template and whose end date is in the future or absent are loaded.
-                    foreach (var disp in db.Dispositivo.Where(x => x.ativo && x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == 2 && (x.dt_fim > dtUpdateLista || x.dt_fim == null)).ToList())
+                    foreach (var disp in db.Dispositivo.Where(x => x.ativo && x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == (int)Enumeration.EquipamentoFabricante.CONTROL_ID && (x.dt_fim > dtUpdateLista || x.dt_fim == null)).ToList())
                     {
                         try
                         {
@@ -107,7 +107,7 @@ namespace MiveMex.Controller
                     {
                         // Inactive rows pass this filter on purpose, so the ativo check below can
                         // remove them from the matcher.
-                        foreach (var disp in db.Dispositivo.Where(x => x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == 2 && (x.dt_insert > ultimaSincronizacaoDB || x.dt_update > ultimaSincronizacaoDB) && (x.dt_fim > dtUpdateLista || x.dt_fim == null)).ToList())
+                        foreach (var disp in db.Dispositivo.Where(x => x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == (int)Enumeration.EquipamentoFabricante.CONTROL_ID && (x.dt_insert > ultimaSincronizacaoDB || x.dt_update > ultimaSincronizacaoDB) && (x.dt_fim > dtUpdateLista || x.dt_fim == null)).ToList())
                         {
                             try
                             {
@@ -158,7 +158,7 @@ namespace MiveMex.Controller
                         }
                         // Catches records whose end date has passed since the last sync or since
                         // their last change, which the first query excludes.
-                        foreach (var disp in db.Dispositivo.Where(x => x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == 2 && (x.dt_insert > ultimaSincronizacaoDB || x.dt_update > ultimaSincronizacaoDB || x.dt_fim >= ultimaSincronizacaoDB) && (x.dt_fim != null && x.dt_fim < dtUpdateLista)).ToList())
+                        foreach (var disp in db.Dispositivo.Where(x => x.tipo_id == (int)Enumeration.TipoDispositivo.BIOMETRIA && (x.fingerprint1 != null || x.fingerprint2 != null) && x.grupo.equipamento_fabricante == (int)Enumeration.EquipamentoFabricante.CONTROL_ID && (x.dt_insert > ultimaSincronizacaoDB || x.dt_update > ultimaSincronizacaoDB || x.dt_fim >= ultimaSincronizacaoDB) && (x.dt_fim != null && x.dt_fim < dtUpdateLista)).ToList())
                         {
                             try
                             {

@@ -1399,7 +1399,7 @@ namespace MiveMex.Controller.ControlId
                 using (IntegradorDbContext dbContext = new IntegradorDbContext())
                 {
                     var dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == dispositivoIdLocal);
-                    var gruposControlID = dbContext.Grupo.Where(y => y.equipamento_fabricante == 2).Select(y => y.grupo).ToList();
+                    var gruposControlID = dbContext.Grupo.Where(y => y.equipamento_fabricante == (int)Enumeration.EquipamentoFabricante.CONTROL_ID).Select(y => y.grupo).ToList();
                     // Only when no other active device of the same owner, in the groups selected
                     // here, remains.
                     if (!dbContext.Dispositivo.Any(x => x.morador_id_local == dispositivo.morador_id_local && x.visitante_id_local == dispositivo.visitante_id_local
