@@ -549,18 +549,18 @@ namespace MiveMex.Controller.Intelbras
                     }
                     break;
                 case (byte)ComandoMip1000.MANUTENIR_TAG:
-                    string flag = "";
+                    string comando = "";
                     if (flagInicial == FlagMip1000.EXCLUIR_RECURSO)
                     {
-                        flag = "D";
+                        comando = "D";
                     }
                     else if (flagInicial == FlagMip1000.ALTERAR_RECURSO)
                     {
-                        flag = "U";
+                        comando = "U";
                     }
                     else if (flagInicial == FlagMip1000.INCLUIR_RECURSO)
                     {
-                        flag = "I";
+                        comando = "I";
                     }
 
                     if (resposta == FlagMip1000.SUCESSO)
@@ -625,7 +625,7 @@ namespace MiveMex.Controller.Intelbras
                     {
                         LogManager.Add(this.GetMip1000(), LogTipo.ERRO, "Cartão inválido: " + resposta.ToString());
 
-                        TratarRespostaGravarEditarApagar(false, flag, dispositivoIdLocal, idEquipamento);
+                        TratarRespostaGravarEditarApagar(false, comando, dispositivoIdLocal, idEquipamento);
 
                         existeDispositivo = false;
                     }
@@ -633,7 +633,7 @@ namespace MiveMex.Controller.Intelbras
                     {
                         LogManager.Add(this.GetMip1000(), LogTipo.ERRO, "Erro ao cadastrar dispositivo, flag: " + resposta.ToString());
 
-                        TratarRespostaGravarEditarApagar(false, flag, dispositivoIdLocal, idEquipamento);
+                        TratarRespostaGravarEditarApagar(false, comando, dispositivoIdLocal, idEquipamento);
                     }
                     if (waitManager != null && waitManager == aguardando)
                     {
