@@ -1311,7 +1311,7 @@ namespace MiveMex.Controller
             {
                 if (i < template.Length)
                 {
-                    frame[14 + i] = (byte)template[i];
+                    frame[14 + i] = template[i];
                 }
             }
 

@@ -287,11 +287,11 @@ namespace MiveMex.Controller.Intelbras
             // Scan 1 goes to the first box; every later scan goes to the second.
             if (nImage == 1)
             {
-                SetImage(_picture, (Image)bmp);
+                SetImage(_picture, bmp);
             }
             else
             {
-                SetImage(_picture2, (Image)bmp);
+                SetImage(_picture2, bmp);
             }
         }
 
