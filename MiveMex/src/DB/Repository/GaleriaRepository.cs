@@ -74,7 +74,7 @@ namespace MiveMex.DB.Repository
                     // by "g-" for the main image, by "gg-" for the square image, and the path
                     // unchanged for the facial image only when it contains "f-".
                     var novaImgTask = Task.Factory.StartNew(() => GetImageByte(path?.Replace("p-", "g-"), timeout));
-                    var letraCurTask = Task.Factory.StartNew(() => GetImageByte(path?.Replace("p-", "gg-"), timeout));
+                    var imgQuadradaTask = Task.Factory.StartNew(() => GetImageByte(path?.Replace("p-", "gg-"), timeout));
                     var imgFacialTask = Task.Factory.StartNew(() =>
                     {
                         return path != null && path.Contains("f-") ? GetImageByte(path, timeout) : null;
@@ -83,14 +83,14 @@ namespace MiveMex.DB.Repository
                     // WaitAll gives up after 5 s for facial and 2 s otherwise, but reading Result
                     // below still blocks until each task ends; each request's own timeout of 4 s
                     // or 1 s bounds that wait.
-                    Task.WaitAll(new Task[] { novaImgTask, letraCurTask, imgFacialTask }, facial ? 5000 : 2000);
+                    Task.WaitAll(new Task[] { novaImgTask, imgQuadradaTask, imgFacialTask }, facial ? 5000 : 2000);
 
                     var novaImagem = novaImgTask.Result;
                     var imagemFacial = imgFacialTask.Result;
 
                     // The "gg-" image is kept only when no facial image came back, so at most one
                     // of the two is stored.
-                    var imagemQuadrada = imagemFacial == null ? letraCurTask.Result : null;
+                    var imagemQuadrada = imagemFacial == null ? imgQuadradaTask.Result : null;
 
                     // Nothing is saved unless the main image downloaded; the facial and square
                     // images alone never create or replace a row.
