@@ -211,25 +211,25 @@ namespace MiveMex.View
                     //Verifica o número que veio na pesquisa e converte pra a númeração correta de exibição nas telas.
                     string numeroCartao = "9999999";
                     string serial = "";
-                    uint num;
-                    // TryParse sets num to 0 on failure, so neither serial branch below runs and
+                    uint numeroDigitado;
+                    // TryParse sets numeroDigitado to 0 on failure, so neither serial branch below runs and
                     // serial stays empty.
-                    if (uint.TryParse(tbNumCartao.Text, out num))
+                    if (uint.TryParse(tbNumCartao.Text, out numeroDigitado))
                     {
                         // The Wiegand result is read as hex text and stored back as a decimal
                         // string, the form compared with cartao_numero.
                         numeroCartao = UInt32.Parse(IntegradorLib.ConverterDeWiegand(tbNumCartao.Text), System.Globalization.NumberStyles.HexNumber).ToString();
                     }
 
-                    if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.C_125KHZ && num > 0)
+                    if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.C_125KHZ && numeroDigitado > 0)
                     {
                         serial = IntegradorLib.ConverterDeWiegand(tbNumCartao.Text);
                     }
-                    else if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.MIFARE && num > 0)
+                    else if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.MIFARE && numeroDigitado > 0)
                     {
                         // MIFARE serials keep only the last 6 lowercase hex digits. For example,
                         // 305419896 is "12345678", which becomes "345678".
-                        serial = num.ToString("x2");
+                        serial = numeroDigitado.ToString("x2");
                         serial = serial.Substring(Math.Max(0, serial.Length - 6));
                     }
 
@@ -340,19 +340,19 @@ namespace MiveMex.View
                     //Verifica o número que veio na pesquisa e converte pra a númeração correta de exibição nas telas.
                     string numeroCartao = "9999999";
                     string serial = "";
-                    uint num;
-                    if (uint.TryParse(tbNumCartao.Text, out num))
+                    uint numeroDigitado;
+                    if (uint.TryParse(tbNumCartao.Text, out numeroDigitado))
                     {
                         numeroCartao = UInt32.Parse(IntegradorLib.ConverterDeWiegand(tbNumCartao.Text), System.Globalization.NumberStyles.HexNumber).ToString();
                     }
 
-                    if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.C_125KHZ && num > 0)
+                    if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.C_125KHZ && numeroDigitado > 0)
                     {
                         serial = IntegradorLib.ConverterDeWiegand(tbNumCartao.Text);
                     }
-                    else if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.MIFARE && num > 0)
+                    else if (GlobalVariables.CARTAO_TIPO == Enumeration.CartaoTipo.MIFARE && numeroDigitado > 0)
                     {
-                        serial = num.ToString("x2");
+                        serial = numeroDigitado.ToString("x2");
                         serial = serial.Substring(Math.Max(0, serial.Length - 6));
                     }
 
@@ -417,13 +417,13 @@ namespace MiveMex.View
                     };
 
                 // Newest entry comes first.
-                var consulta2 = resposta.OrderByDescending(x => x.entrada).Skip(paginaAtual * PAGINA_TAMANHO).Take(PAGINA_TAMANHO).ToList();
+                var consultaVisitasOrdenada = resposta.OrderByDescending(x => x.entrada).Skip(paginaAtual * PAGINA_TAMANHO).Take(PAGINA_TAMANHO).ToList();
 
                 totalRegistros = consulta.Count();
 
                 this.listaVisitas = new SortableBindingList<VisitaRow>();
 
-                foreach (VisitaRow item in consulta2)
+                foreach (VisitaRow item in consultaVisitasOrdenada)
                 {
                     this.listaVisitas.Add(item);
                 }
@@ -557,14 +557,13 @@ namespace MiveMex.View
             // Header clicks give -1 indexes and are ignored.
             if (rowIndex >= 0 && columnIndex >= 0)
             {
-                int num = rowIndex;
                 using (IntegradorDbContext dbContext = new IntegradorDbContext())
                 {
                     CadastroVisitante cadastroVisitante = null;
                     if (this.cbHistoricoVisitas.Checked)
                     {
                         // The row index maps directly to a position in the list bound to the grid.
-                        VisitaRow itemSelecionado = listaVisitas.ElementAt(num);
+                        VisitaRow itemSelecionado = listaVisitas.ElementAt(rowIndex);
                         // FirstOrDefault returns null when no record matches, and the form
                         // receives that null.
                         Visitante visitante = dbContext.Visitante.FirstOrDefault(x => x.id_local == itemSelecionado.visitante_id_local);
@@ -574,7 +573,7 @@ namespace MiveMex.View
                     }
                     else
                     {
-                        VisitanteRow itemSelecionado = listaVisitantes.ElementAt(num);
+                        VisitanteRow itemSelecionado = listaVisitantes.ElementAt(rowIndex);
                         Visitante visitante = dbContext.Visitante.FirstOrDefault(x => x.id_local == itemSelecionado.visitante_id_local);
                         Dispositivo dispositivo = dbContext.Dispositivo.FirstOrDefault(x => x.id_local == itemSelecionado.dispositivo_id_local);
                         cadastroVisitante = new CadastroVisitante(visitante, dispositivo);
