@@ -348,7 +348,7 @@ namespace MiveMex.View
                 {
                     id_local = x.id_local,
                     serial = x.serial,
-                    numero = x.serial_exibicao + ((x.tipo_id == 5 && (x.grupo.equipamento_fabricante == 2 || x.grupo.equipamento_fabricante == 4 || x.grupo.equipamento_fabricante == 5)) ? " - bio " + x.fingerprint_id.ToString() : "" + ""),
+                    numero = x.serial_exibicao + ((x.tipo_id == (int)TipoDispositivo.BIOMETRIA && (x.grupo.equipamento_fabricante == (int)EquipamentoFabricante.CONTROL_ID || x.grupo.equipamento_fabricante == (int)EquipamentoFabricante.INTELBRAS || x.grupo.equipamento_fabricante == (int)EquipamentoFabricante.VIRDI)) ? " - bio " + x.fingerprint_id.ToString() : "" + ""),
                     tipo = (TipoDispositivo)x.tipo_id,
                     identificador = x.identificador,
                     ultimoAcesso = x.dt_ultimo_acesso
