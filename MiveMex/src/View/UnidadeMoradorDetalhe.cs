@@ -143,7 +143,7 @@ namespace MiveMex.View
                 // Morador ids of the unit's active devices: one entry per device, null for a
                 // device with no morador. Devices whose morador is not active in this unit are
                 // left out, so the counts below ignore them.
-                var dispositivoIdLocal = dbContext.Dispositivo.Where(disp => disp.ativo == true && disp.unidade_id == this.unidadeId && ((disp.morador_id_local.HasValue && query.Select(mor => mor.id_local).ToList().Contains(disp.morador_id_local.Value)) || disp.morador_id_local.HasValue == false)).Select(disp => disp.morador_id_local).ToList();
+                var moradorIdLocalDispositivos = dbContext.Dispositivo.Where(disp => disp.ativo == true && disp.unidade_id == this.unidadeId && ((disp.morador_id_local.HasValue && query.Select(mor => mor.id_local).ToList().Contains(disp.morador_id_local.Value)) || disp.morador_id_local.HasValue == false)).Select(disp => disp.morador_id_local).ToList();
 
                 var itensGrid = query.Select(mor => new MoradorVeiculoRow
                 {
@@ -160,7 +160,7 @@ namespace MiveMex.View
                     // Counts this row's devices in the list above. Example: entries [5, 5, null]
                     // give row 5 a count of 2. A row with a null id_local would take the null
                     // entries.
-                    mor.numDispositivos = dispositivoIdLocal.Where(disp => (!disp.HasValue && !mor.id_local.HasValue) || (disp.HasValue && mor.id_local.HasValue && disp.Value == mor.id_local.GetValueOrDefault())).Count();
+                    mor.numDispositivos = moradorIdLocalDispositivos.Where(disp => (!disp.HasValue && !mor.id_local.HasValue) || (disp.HasValue && mor.id_local.HasValue && disp.Value == mor.id_local.GetValueOrDefault())).Count();
 
                     return mor;
                 });
@@ -169,8 +169,8 @@ namespace MiveMex.View
                 // the unit" and "no morador". Real rows can only be told apart from them while
                 // real id_local values stay above 0.
                 listaMoradoresVeiculos = new SortableBindingList<MoradorVeiculoRow>();
-                listaMoradoresVeiculos.Add(new MoradorVeiculoRow() { id_local = 0, id = 0, nome = "Todos", numDispositivos = dispositivoIdLocal.Count() });
-                listaMoradoresVeiculos.Add(new MoradorVeiculoRow() { id_local = -1, id = -1, nome = "Não sincronizados", numDispositivos = dispositivoIdLocal.Where(x => x.HasValue == false).Count() });
+                listaMoradoresVeiculos.Add(new MoradorVeiculoRow() { id_local = 0, id = 0, nome = "Todos", numDispositivos = moradorIdLocalDispositivos.Count() });
+                listaMoradoresVeiculos.Add(new MoradorVeiculoRow() { id_local = -1, id = -1, nome = "Não sincronizados", numDispositivos = moradorIdLocalDispositivos.Where(x => x.HasValue == false).Count() });
 
                 foreach (MoradorVeiculoRow mv in itensGrid)
                 {
@@ -203,17 +203,17 @@ namespace MiveMex.View
                 // Setting DataSource can raise SelectionChanged, which overwrites
                 // moradorSelecionado. The earlier selection is kept here so it can be selected
                 // again afterwards.
-                var aux = moradorSelecionado;
+                var moradorSelecionadoAnterior = moradorSelecionado;
 
                 dgvMoradores.DataSource = listaMoradoresVeiculos;
 
-                if (aux != null && listaMoradoresVeiculos.Count > 0)
+                if (moradorSelecionadoAnterior != null && listaMoradoresVeiculos.Count > 0)
                 {
                     int linha = 0;
 
                     for (linha = 0; linha < listaMoradoresVeiculos.Count; linha++)
                     {
-                        if (listaMoradoresVeiculos[linha].id_local == aux.id_local)
+                        if (listaMoradoresVeiculos[linha].id_local == moradorSelecionadoAnterior.id_local)
                         {
                             break;
                         }
@@ -409,19 +409,19 @@ namespace MiveMex.View
                     string numeroCartao = "9999999";
                     string serial = "";
 
-                    uint temp;
-                    // When parsing fails, temp is 0. So the temp > 0 checks below also require
+                    uint numeroBusca;
+                    // When parsing fails, numeroBusca is 0. So the numeroBusca > 0 checks below also require
                     // cartaoBusca to be a nonzero uint, and numeroCartao keeps its initial value.
-                    if (uint.TryParse(cartaoBusca, out temp))
+                    if (uint.TryParse(cartaoBusca, out numeroBusca))
                     {
                         numeroCartao = uint.Parse(IntegradorLib.ConverterDeWiegand(cartaoBusca), NumberStyles.HexNumber).ToString();
                     }
 
-                    if (GlobalVariables.CARTAO_TIPO == CartaoTipo.C_125KHZ && temp > 0)
+                    if (GlobalVariables.CARTAO_TIPO == CartaoTipo.C_125KHZ && numeroBusca > 0)
                     {
                         serial = IntegradorLib.ConverterDeWiegand(cartaoBusca);
                     }
-                    else if (GlobalVariables.CARTAO_TIPO == CartaoTipo.MIFARE && temp > 0)
+                    else if (GlobalVariables.CARTAO_TIPO == CartaoTipo.MIFARE && numeroBusca > 0)
                     {
                         serial = cartaoBusca;
 
@@ -432,7 +432,7 @@ namespace MiveMex.View
 
                     // A device matches if the searched text equals any of these fields, ignoring
                     // case. It must also belong to the morador currently used as filter.
-                    var disp = dbContext.Dispositivo.FirstOrDefault(disp2 => disp2.ativo == true && (disp2.serial_exibicao.ToLower() == cartaoBusca.ToLower() || disp2.cartao_numero == numeroCartao || disp2.cartao_numero.ToLower() == cartaoBusca.ToLower() || disp2.serial.ToLower() == cartaoBusca.ToLower() || disp2.serial.ToLower() == serial.ToLower()) && disp2.morador_id_local == moradorIdLocal);
+                    var disp = dbContext.Dispositivo.FirstOrDefault(dispositivo => dispositivo.ativo == true && (dispositivo.serial_exibicao.ToLower() == cartaoBusca.ToLower() || dispositivo.cartao_numero == numeroCartao || dispositivo.cartao_numero.ToLower() == cartaoBusca.ToLower() || dispositivo.serial.ToLower() == cartaoBusca.ToLower() || dispositivo.serial.ToLower() == serial.ToLower()) && dispositivo.morador_id_local == moradorIdLocal);
 
                     if (disp != null && listaDispositivos.Count > 0)
                     {
@@ -463,9 +463,9 @@ namespace MiveMex.View
             // Nothing is selected right after a rebind, until SelectionChanged runs.
             if (moradorSelecionado == null) return;
 
-            DispositivoCadastro dcadas = new DispositivoCadastro(moradorSelecionado, null);
-            dcadas.DispositivoCadastrado += DispositivoCadastro_DispositivoCadastrado;
-            dcadas.ShowDialog();
+            DispositivoCadastro dispositivoCadastro = new DispositivoCadastro(moradorSelecionado, null);
+            dispositivoCadastro.DispositivoCadastrado += DispositivoCadastro_DispositivoCadastrado;
+            dispositivoCadastro.ShowDialog();
         }
 
         private void DispositivoCadastro_DispositivoCadastrado(DB.Model.Dispositivo dispositivo)
@@ -500,9 +500,9 @@ namespace MiveMex.View
                     mor = listaMoradoresVeiculos.FirstOrDefault(x => x.id_local == dispositivo.morador_id_local);
                 }
 
-                DispositivoCadastro dcadas2 = new DispositivoCadastro(mor, dispositivo);
-                dcadas2.DispositivoCadastrado += DispositivoCadastro_DispositivoCadastrado;
-                dcadas2.ShowDialog();
+                DispositivoCadastro dispositivoCadastro = new DispositivoCadastro(mor, dispositivo);
+                dispositivoCadastro.DispositivoCadastrado += DispositivoCadastro_DispositivoCadastrado;
+                dispositivoCadastro.ShowDialog();
             }
         }
 
