@@ -67,51 +67,51 @@ namespace MiveMex.Importacao
                     SQLiteDataReader r = cmd.ExecuteReader();
                     while (r.Read())
                     {
-                        WSAcesso.Dispositivo morador = new WSAcesso.Dispositivo();
-                        morador.modulo_tipo = int.Parse(r[0].ToString());
-                        morador.bloco_nome = (string)r[1];
+                        WSAcesso.Dispositivo dispositivo = new WSAcesso.Dispositivo();
+                        dispositivo.modulo_tipo = int.Parse(r[0].ToString());
+                        dispositivo.bloco_nome = (string)r[1];
                         // ToString is used for the unit because its column type may not be text.
-                        morador.unidade_nome = r[2].ToString();
-                        morador.marca_nome = r[3] != DBNull.Value ? (string)r[3] : null;
-                        morador.placa = r[4] != DBNull.Value ? (string)r[4] : null;
-                        morador.cor_nome = r[5] != DBNull.Value ? (string)r[5] : null;
+                        dispositivo.unidade_nome = r[2].ToString();
+                        dispositivo.marca_nome = r[3] != DBNull.Value ? (string)r[3] : null;
+                        dispositivo.placa = r[4] != DBNull.Value ? (string)r[4] : null;
+                        dispositivo.cor_nome = r[5] != DBNull.Value ? (string)r[5] : null;
                         // The name carries the resident id after a separator, for example "Ana |
                         // 17", so the receiving side can tell apart residents with the same name.
-                        morador.nome = (r[6] != DBNull.Value ? (string)r[6] : "") + " | " + (r[15] != DBNull.Value ? r[15].ToString() : ""); ;
-                        morador.modelo = r[13] != DBNull.Value ? (string)r[13] : "";
-                        morador.tipo = int.Parse(r[7].ToString());
+                        dispositivo.nome = (r[6] != DBNull.Value ? (string)r[6] : "") + " | " + (r[15] != DBNull.Value ? r[15].ToString() : ""); ;
+                        dispositivo.modelo = r[13] != DBNull.Value ? (string)r[13] : "";
+                        dispositivo.tipo = int.Parse(r[7].ToString());
                         // For types other than 5 the numeric code is sent as lowercase hex with at
                         // least two digits, for example 10 becomes "0a" and 300 becomes "12c";
                         // type 5 keeps the stored code as is. A non-numeric code on other types
                         // makes int.Parse throw and ends the import.
-                        morador.serial = morador.tipo != 5 ? int.Parse(r[8].ToString()).ToString("x2") : r[8].ToString();
+                        dispositivo.serial = dispositivo.tipo != 5 ? int.Parse(r[8].ToString()).ToString("x2") : r[8].ToString();
                         // Column 9 is always the empty literal from the query, so this cast never
                         // sees a null.
-                        morador.contador = (string)r[9];
-                        morador.card_number = r[14] != DBNull.Value ? r[14].ToString() : null;
-                        morador.fingerprint1 = r[11] != DBNull.Value ? (byte[])r[11] : null;
-                        morador.fingerprint2 = r[12] != DBNull.Value ? (byte[])r[12] : null;
+                        dispositivo.contador = (string)r[9];
+                        dispositivo.card_number = r[14] != DBNull.Value ? r[14].ToString() : null;
+                        dispositivo.fingerprint1 = r[11] != DBNull.Value ? (byte[])r[11] : null;
+                        dispositivo.fingerprint2 = r[12] != DBNull.Value ? (byte[])r[12] : null;
 
                         // Any other command name leaves sem_tipo_dispositivo at its default value.
                         if (GlobalVariables.NOME_COMANDO == "SD")
                         {
-                            morador.sem_tipo_dispositivo = 0;
+                            dispositivo.sem_tipo_dispositivo = 0;
                         }
                         else if (GlobalVariables.NOME_COMANDO == "SD-T")
                         {
-                            morador.sem_tipo_dispositivo = 99;
+                            dispositivo.sem_tipo_dispositivo = 99;
                         }
 
                         // A failed send is logged and skipped so that one rejected record does not
                         // stop the rest of the rows from being sent.
                         try
                         {
-                            ws.gravarDadosDispositivoIntegrador(new Requisicao { token = GlobalVariables.Token }, morador);
+                            ws.gravarDadosDispositivoIntegrador(new Requisicao { token = GlobalVariables.Token }, dispositivo);
 
                         }
                         catch (Exception e)
                         {
-                            Support.LogManager.Add(null, Enumeration.LogTipo.EXCECAO, "Dispositivo não gravado (" + morador.nome + ", serial " + morador.serial + "): " + e.Message + " ----- " + e.StackTrace);
+                            Support.LogManager.Add(null, Enumeration.LogTipo.EXCECAO, "Dispositivo não gravado (" + dispositivo.nome + ", serial " + dispositivo.serial + "): " + e.Message + " ----- " + e.StackTrace);
                         }
                     }
                 }
