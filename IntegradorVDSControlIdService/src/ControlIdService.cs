@@ -547,7 +547,7 @@ namespace IntegradorVDSControlIdService
 
                             int receptorId = taskDbContext.Receptor.Where(x => x.ativo && x.modulo_id == modulo.modulo
                             && x.receptor_numero == 1
-                            && (modulo.modulo_tipo_id != 1 || x.receptor_tipo == "STR")
+                            && (modulo.modulo_tipo_id != (int)ModuloTipo.GUARITA || x.receptor_tipo == "STR")
                             ).Select(x => x.receptor).FirstOrDefault();
 
                             Model.ReceptorSaida receptorSaida = taskDbContext.ReceptorSaida.FirstOrDefault(x => x.ativo && x.receptor_id == receptorId && x.numero == saida);
@@ -764,7 +764,7 @@ namespace IntegradorVDSControlIdService
 
                             int receptorId = taskDbContext.Receptor.Where(x => x.ativo && x.modulo_id == modulo.modulo
                             && x.receptor_numero == 1
-                            && (modulo.modulo_tipo_id != 1 || x.receptor_tipo == "STR")
+                            && (modulo.modulo_tipo_id != (int)ModuloTipo.GUARITA || x.receptor_tipo == "STR")
                             ).Select(x => x.receptor).FirstOrDefault();
 
                             Model.ReceptorSaida receptorSaida = taskDbContext.ReceptorSaida.FirstOrDefault(x => x.ativo && x.receptor_id == receptorId && x.numero == saida);
