@@ -101,7 +101,7 @@ namespace Integrador.Controller
                         // SP300 skips the MoradorModulo link and compares the serial exactly as
                         // given, without lowercasing, against active devices of type id 3 or 6
                         // only.
-                        dispositivoEncontrado = context.Dispositivo.FirstOrDefault(dispDb => dispDb.ativo && (dispDb.tipo_id == 3 || dispDb.tipo_id == 6) && dispDb.serial == serial && dispDb.serial != null && dispDb.serial != "");
+                        dispositivoEncontrado = context.Dispositivo.FirstOrDefault(dispDb => dispDb.ativo && (dispDb.tipo_id == Constants.DISPOSITIVO_TIPO_RFID || dispDb.tipo_id == Constants.DISPOSITIVO_TIPO_PROX) && dispDb.serial == serial && dispDb.serial != null && dispDb.serial != "");
                         break;
                     case ModuloTipo.VIRDI_BIOMETRIA:
                     case ModuloTipo.VIRDI_CONTROLADORA:

@@ -104,7 +104,7 @@ namespace Integrador.Controller
                                 case 110:
                                     // Plates (tipo_id 9) are not written to facial terminals.
                                     if (GlobalVariables.HikvisionFacialAtivo())
-                                        EscreverDispositivosHikvision(listDispositivoEscrita.Where(x => x.dispositivo.tipo_id != 9).ToList(), modulo.modulo, sincronizar);
+                                        EscreverDispositivosHikvision(listDispositivoEscrita.Where(x => x.dispositivo.tipo_id != Constants.DISPOSITIVO_TIPO_LOCACAO).ToList(), modulo.modulo, sincronizar);
                                     break;
                                 case 130:
                                     if (GlobalVariables.IntelbrasFacialAtivo())

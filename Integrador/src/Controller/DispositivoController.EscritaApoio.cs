@@ -66,7 +66,7 @@ namespace Integrador.Controller
         /// </summary>
         public static int? GetErroEscritaGeral(int? moduloTipo, int? erroCod)
         {
-            if (moduloTipo == 110)
+            if (moduloTipo == (int)Constants.MODULO_HIKVISION_FACIAL)
             {
                 if (erroCod != null)
                 {

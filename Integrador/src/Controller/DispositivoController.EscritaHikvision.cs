@@ -54,12 +54,12 @@ namespace Integrador.Controller
                 }
 
                 // Dispositivos Faciais
-                if (listaDispositivosEscrita.Any(x => x.dispositivo.tipo_id == 11) && !hikvisionFacialController.suportaCadastroFacial)
+                if (listaDispositivosEscrita.Any(x => x.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_FACIAL) && !hikvisionFacialController.suportaCadastroFacial)
                 {
                     // Type 11 is treated here as a face credential. It is rejected when the
                     // terminal has no image library for facial registration, and it takes the same
                     // save-then-remove path as the biometrics.
-                    var listDispModFacial = listaDispositivosEscrita.Where(x => x.dispositivo.tipo_id == 11).Select(x => x.dispMod.id_local).ToList();
+                    var listDispModFacial = listaDispositivosEscrita.Where(x => x.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_FACIAL).Select(x => x.dispMod.id_local).ToList();
                     foreach (var dispMod in factory.DispositivoModulo.Where(x => listDispModFacial.Contains(x.id_local)).ToList())
                     {
                         dispMod.status = 3;
@@ -91,7 +91,7 @@ namespace Integrador.Controller
                     // hex digits is converted with Util.GetSerialDecimalDeHexInvertido before it
                     // is sent. The converted value is used for both registering and deleting
                     // cards. The log line below still prints the raw serial.
-                    if (dispositivoEscrita.dispositivo.tipo_id == 3 && Regex.IsMatch(dispositivoEscrita.dispositivo.serial, @"\A\b[0-9a-fA-F]+\b\Z") && GlobalVariables.ID_CONDOMINIO == 1254)
+                    if (dispositivoEscrita.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_RFID && Regex.IsMatch(dispositivoEscrita.dispositivo.serial, @"\A\b[0-9a-fA-F]+\b\Z") && GlobalVariables.ID_CONDOMINIO == 1254)
                     {
                         dispositivoSerial = Util.GetSerialDecimalDeHexInvertido(dispositivoEscrita.dispositivo.serial);
                     }
@@ -114,7 +114,7 @@ namespace Integrador.Controller
                             // fingerprint or card can be attached to it. Credential types outside
                             // this list never create a user, so userStatus stays false and they
                             // end in the "could not register user" branch.
-                            if (new[] { Constants.DISPOSITIVO_TIPO_FACIAL, Constants.DISPOSITIVO_TIPO_BIOMETRIA, Constants.DISPOSITIVO_TIPO_RFID, 7, Constants.DISPOSITIVO_TIPO_PROX }.Contains(dispositivoEscrita.dispositivo.tipo_id))
+                            if (new[] { Constants.DISPOSITIVO_TIPO_FACIAL, Constants.DISPOSITIVO_TIPO_BIOMETRIA, Constants.DISPOSITIVO_TIPO_RFID, (int)TipoDispositivo.SENHA, Constants.DISPOSITIVO_TIPO_PROX }.Contains(dispositivoEscrita.dispositivo.tipo_id))
                             {
                                 userStatus = hikvisionFacialController.SetUpUserInfoRecord(dispositivoEscrita.dispositivoControlId.userid.ToString(), dispositivoEscrita.dispositivo.identificador, dispositivoEscrita.dispositivo.dt_inicio,
                                     dispositivoEscrita.dispositivo.dt_fim, dispositivoEscrita.dispositivo.senha, dispositivoEscrita.dispositivo.id_local, waitManager, dispositivoEscrita.dispositivo.grupo_id, pre_cadastrado: dispositivoEscrita.dispositivo.pre_cadastrado);

@@ -91,7 +91,7 @@ namespace Integrador.Controller
                             // no IP fingerprint reader with a virtual card is active. Otherwise
                             // the IP reader path handles it, and the general call below sends it
                             // as a plain entry.
-                            if (dispositivoEscrita.dispositivo.tipo_id == 5 && (!GlobalVariables.BiometriaIpAtiva() || !GlobalVariables.listBiometrias.Any(x => x.CartaoVirtual)))
+                            if (dispositivoEscrita.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_BIOMETRIA && (!GlobalVariables.BiometriaIpAtiva() || !GlobalVariables.listBiometrias.Any(x => x.CartaoVirtual)))
                             {
                                 // idVago is shared state. It is cleared here, so a value left over
                                 // from an earlier entry is never reused.
@@ -182,7 +182,7 @@ namespace Integrador.Controller
                             if (guaritaController.cadastrar(
                                 "I",
                                 (byte)dispositivoEscrita.dispositivo.tipo_id, // Tipo
-                                dispositivoEscrita.dispositivo.tipo_id == 7 ? dispositivoEscrita.dispositivo.senha : dispositivoEscrita.dispositivo.serial, // Número cartão
+                                dispositivoEscrita.dispositivo.tipo_id == (int)TipoDispositivo.SENHA ? dispositivoEscrita.dispositivo.senha : dispositivoEscrita.dispositivo.serial, // Número cartão
                                 dispositivoEscrita.dispositivo.contador, // Contador
                                 int.Parse(dispositivoEscrita.dispositivo.unidade.nome_ca), // Unidades
                                 unidade, // Bloco
@@ -198,7 +198,7 @@ namespace Integrador.Controller
                             if (guaritaController.cadastrar(
                                 "U",
                                 (byte)dispositivoEscrita.dispositivo.tipo_id, // Tipo
-                                dispositivoEscrita.dispositivo.tipo_id == 7 ? dispositivoEscrita.dispositivo.senha : dispositivoEscrita.dispositivo.serial, // Número cartão
+                                dispositivoEscrita.dispositivo.tipo_id == (int)TipoDispositivo.SENHA ? dispositivoEscrita.dispositivo.senha : dispositivoEscrita.dispositivo.serial, // Número cartão
                                 dispositivoEscrita.dispositivo.contador, // Contador
                                 int.Parse(dispositivoEscrita.dispositivo.unidade.nome_ca), // Unidades
                                 unidade, // Bloco
@@ -215,11 +215,11 @@ namespace Integrador.Controller
                             // entry in a fingerprint slot. It uses the resident's active
                             // fingerprint templates if there are any, and a fixed template
                             // otherwise.
-                            if(GlobalVariables.ID_CONDOMINIO == 1251 && dispositivoEscrita.dispositivo.tipo_id == 3)
+                            if(GlobalVariables.ID_CONDOMINIO == 1251 && dispositivoEscrita.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_RFID)
                             {
                                 // Looks up the resident's active fingerprint record, whose
                                 // templates are linked to the slot below.
-                                var disp = db.Dispositivo.FirstOrDefault(x => x.ativo && x.morador_id_local == dispositivoEscrita.dispositivo.morador_id_local && x.tipo_id == 5);
+                                var disp = db.Dispositivo.FirstOrDefault(x => x.ativo && x.morador_id_local == dispositivoEscrita.dispositivo.morador_id_local && x.tipo_id == Constants.DISPOSITIVO_TIPO_BIOMETRIA);
                                 idVago = 0;
                                 if (dispositivoEscrita.dispMod.equipamento_dispositivo_id != null)
                                 {
@@ -307,15 +307,15 @@ namespace Integrador.Controller
                             MiveMex.Support.LogManager.Add(guaritaController.GetGuarita(), LogTipo.INFO, "Tentando apagar dispositivo no guarita...", DateTime.Now);
                             if (guaritaController.apagar(
                                 (byte)dispositivoEscrita.dispositivo.tipo_id,
-                                dispositivoEscrita.dispositivo.tipo_id == 7 ? dispositivoEscrita.dispositivo.senha : dispositivoEscrita.dispositivo.serial,
-                                (dispositivoEscrita.dispositivo.tipo_id == 5 && dispositivoEscrita.dispMod.equipamento_dispositivo_id != null) ? dispositivoEscrita.dispMod.equipamento_dispositivo_id.ToString() : dispositivoEscrita.dispositivo.contador,
+                                dispositivoEscrita.dispositivo.tipo_id == (int)TipoDispositivo.SENHA ? dispositivoEscrita.dispositivo.senha : dispositivoEscrita.dispositivo.serial,
+                                (dispositivoEscrita.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_BIOMETRIA && dispositivoEscrita.dispMod.equipamento_dispositivo_id != null) ? dispositivoEscrita.dispMod.equipamento_dispositivo_id.ToString() : dispositivoEscrita.dispositivo.contador,
                                 int.Parse(dispositivoEscrita.dispositivo.unidade.nome_ca),
                                 ref waitManager
                             )) { waitManager.Wait(); };
 
                             // Removes the companion type 5 entry written for this complex's type 3
                             // entries. The call happens only when the first two conditions hold.
-                            if (GlobalVariables.ID_CONDOMINIO == 1251 && dispositivoEscrita.dispositivo.tipo_id == 3 && guaritaController.apagar(
+                            if (GlobalVariables.ID_CONDOMINIO == 1251 && dispositivoEscrita.dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_RFID && guaritaController.apagar(
                                 5,
                                 dispositivoEscrita.dispositivo.serial,
                                 dispositivoEscrita.dispMod.equipamento_dispositivo_id != null ? dispositivoEscrita.dispMod.equipamento_dispositivo_id.ToString() : dispositivoEscrita.dispositivo.contador,
@@ -371,7 +371,7 @@ namespace Integrador.Controller
                 {
                     // Entries that are not type 5 are never sent to the reader. They are logged as
                     // a warning and closed out as synchronized.
-                    if (dispositivoEscrita.dispositivo.tipo_id != 5)
+                    if (dispositivoEscrita.dispositivo.tipo_id != Constants.DISPOSITIVO_TIPO_BIOMETRIA)
                     {
                         MiveMex.Support.LogManager.Add(biometriaIpController.GetBiometriaIp(), LogTipo.ADVERTENCIA, "Tentativa de escrita de dispositivo de tipo inválido na biometria", DateTime.Now);
 

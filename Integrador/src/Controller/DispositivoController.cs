@@ -90,7 +90,7 @@ namespace Integrador.Controller
                             {
                                 // Devices of tipo_id 9 are dropped before the list is passed to
                                 // the Hikvision writer; the other writers get the list unfiltered.
-                                listDispositivoEscrita = listDispositivoEscrita.Where(x => x.dispositivo.tipo_id != 9).ToList();
+                                listDispositivoEscrita = listDispositivoEscrita.Where(x => x.dispositivo.tipo_id != Constants.DISPOSITIVO_TIPO_LOCACAO).ToList();
                                 tasks.Add(Task.Run(() => EscreverDispositivosHikvision(listDispositivoEscrita, mod.mod.modulo, sincronizar)));                                
                             }
                             if(GlobalVariables.XpeIntelbrasAtivo() && mod.mod.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_XPE)
@@ -165,7 +165,7 @@ namespace Integrador.Controller
                     // The card device (tipo_id 3) is matched by serial equal to the biometric
                     // device's cartao_numero, within the condominium scope given by ID_CONDOMINIO
                     // and COND_PAI.
-                    var dispCartao = c.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.tipo_id == 3 && x.serial == dispositivoBiometria.cartao_numero);
+                    var dispCartao = c.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI).FirstOrDefault(x => x.tipo_id == Constants.DISPOSITIVO_TIPO_RFID && x.serial == dispositivoBiometria.cartao_numero);
 
                     if (dispCartao == null)
                     {

@@ -149,7 +149,7 @@ namespace Integrador.Controller
 
                         // On these module types device types 3 and 6 are treated as
                         // interchangeable when looking up the device.
-                        if (moduloTipo == 100 || moduloTipo == 40 || moduloTipo == 101 || moduloTipo == 102)
+                        if (moduloTipo == (int)ModuloTipo.INTELBRAS_CONTROLADORA || moduloTipo == (int)ModuloTipo.CONTROLADORA_CONTROLID || moduloTipo == (int)ModuloTipo.INTELBRAS_MIP1000 || moduloTipo == (int)ModuloTipo.INTELBRAS_CT3000)
                         {
                             if (tipoDispositivo == 3 || tipoDispositivo == 6)
                             {
@@ -165,7 +165,7 @@ namespace Integrador.Controller
                             disps = disps.Where(x => x.tipo_id == tipoDispositivo);
                         }
 
-                        if ((tipoDispositivo == 11 && moduloTipo != 40 && moduloTipo != 20) || ((tipoDispositivo == 5 || tipoDispositivo == 3) && moduloTipo == 110))
+                        if ((tipoDispositivo == 11 && moduloTipo != (int)ModuloTipo.CONTROLADORA_CONTROLID && moduloTipo != (int)ModuloTipo.CATRACA) || ((tipoDispositivo == 5 || tipoDispositivo == 3) && moduloTipo == (int)ModuloTipo.HIKVISION_FACIAL))
                         {
                             // For these device/module combinations the serial holds the user id of
                             // a MoradorModulo row; the device is then found through whichever of
@@ -180,7 +180,7 @@ namespace Integrador.Controller
                             else
                                 disps = disps.Where(x => (morMod.morador_id_local.HasValue && morMod.morador_id_local == x.morador_id_local) || (morMod.visitante_id_local.HasValue && morMod.visitante_id_local == x.visitante_id_local) || (morMod.autorizacao_acesso_id_local.HasValue && morMod.autorizacao_acesso_id_local == x.autorizacao_acesso_id_local));
                         }
-                        else if(moduloTipo == 20 && tipoDispositivo == 11)
+                        else if(moduloTipo == (int)ModuloTipo.CATRACA && tipoDispositivo == 11)
                         {
                             // For this module and device type the incoming serial may carry
                             // leading zeros, so "000123" is matched against a stored "123".
@@ -213,7 +213,7 @@ namespace Integrador.Controller
                         // For module types 140, 141 and 90 the user-id join result is preferred;
                         // for every other type the serial match wins and the join is only a
                         // fallback.
-                        disp = moduloTipo != 140 && moduloTipo != 141 && moduloTipo != 90 ? (disp ?? dispControlId) : (dispControlId ?? disp);
+                        disp = moduloTipo != (int)ModuloTipo.VIRDI_BIOMETRIA && moduloTipo != (int)ModuloTipo.VIRDI_CONTROLADORA && moduloTipo != (int)ModuloTipo.INTELBRAS_BIOMETRIA ? (disp ?? dispControlId) : (dispControlId ?? disp);
 
                         if (disp != null)
                         {
@@ -251,7 +251,7 @@ namespace Integrador.Controller
                     {
                         evento.tipo = (int)EventoTipo.AcessoNegadoPorGrupo;
                     }
-                    else if (receptorSaida != null && receptorSaida.pre_cadastra_visitante == true && disp != null && disp.pre_cadastrado == true && (moduloTipo == 110 || moduloTipo == 40))
+                    else if (receptorSaida != null && receptorSaida.pre_cadastra_visitante == true && disp != null && disp.pre_cadastrado == true && (moduloTipo == (int)ModuloTipo.HIKVISION_FACIAL || moduloTipo == (int)ModuloTipo.CONTROLADORA_CONTROLID))
                     {
                         evento.tipo = (int)EventoTipo.VisitanteAguardandoAtualizacao;
                     }
