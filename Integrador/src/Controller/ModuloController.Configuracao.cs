@@ -162,16 +162,16 @@ namespace Integrador.Controller
             {
                 // ControlId devices are matched by module id and port, not by ip. Changing only
                 // the ip of a module therefore does not remove it here.
-                foreach (var cat20 in GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID && modulo.modulo == catraca.ModuloId && modulo.porta.ToString() == catraca.Porta)).ToList())
+                foreach (var controladoraControlId in GlobalVariables.listControladoraControlId.Where(catraca => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.CONTROLADORA_CONTROLID && modulo.modulo == catraca.ModuloId && modulo.porta.ToString() == catraca.Porta)).ToList())
                 {
-                    var controlIdJarvis = GetControlIdController(cat20.ModuloId, cat20.Porta);
-                    if (controlIdJarvis != null)
+                    var controlIdController = GetControlIdController(controladoraControlId.ModuloId, controladoraControlId.Porta);
+                    if (controlIdController != null)
                     {
-                        GlobalVariables.listControlIdController.Remove(controlIdJarvis);
-                        controlIdJarvis.Dispose();
+                        GlobalVariables.listControlIdController.Remove(controlIdController);
+                        controlIdController.Dispose();
                     }
-                    GlobalVariables.listControladoraControlId.Remove(cat20);
-                    LogManager.Add(cat20, LogTipo.CONTROLLER, $"Controladora removida", DateTime.Now);
+                    GlobalVariables.listControladoraControlId.Remove(controladoraControlId);
+                    LogManager.Add(controladoraControlId, LogTipo.CONTROLLER, $"Controladora removida", DateTime.Now);
                 }
             }
 
@@ -222,31 +222,31 @@ namespace Integrador.Controller
 
             if (GlobalVariables.IntelbrasControladoraAtiva())
             {
-                foreach (IntelbrasControladora controladora300 in GlobalVariables.listIntelbrasControladora.Where(intelbrasControladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CONTROLADORA && modulo.ip == intelbrasControladora.Ip && modulo.porta.ToString() == intelbrasControladora.Porta)).ToList())
+                foreach (IntelbrasControladora intelbrasControladora in GlobalVariables.listIntelbrasControladora.Where(intelbrasControladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CONTROLADORA && modulo.ip == intelbrasControladora.Ip && modulo.porta.ToString() == intelbrasControladora.Porta)).ToList())
                 {
-                    var controladoraController = GetIntelbrasControladoraController(controladora300.Ip, controladora300.Porta);
+                    var controladoraController = GetIntelbrasControladoraController(intelbrasControladora.Ip, intelbrasControladora.Porta);
                     if (controladoraController != null)
                     {
                         GlobalVariables.listIntelbrasControladoraController.Remove(controladoraController);
                         controladoraController.Dispose();
                     }
-                    GlobalVariables.listIntelbrasControladora.Remove(controladora300);
-                    LogManager.Add(controladora300, LogTipo.CONTROLLER, $"Controladora Intelbras com ip {controladora300.Ip} e porta {controladora300.Porta} removida", DateTime.Now);
+                    GlobalVariables.listIntelbrasControladora.Remove(intelbrasControladora);
+                    LogManager.Add(intelbrasControladora, LogTipo.CONTROLLER, $"Controladora Intelbras com ip {intelbrasControladora.Ip} e porta {intelbrasControladora.Porta} removida", DateTime.Now);
                 }
             }
 
             if (GlobalVariables.IntelbrasCt3000Ativo())
             {
-                foreach (var controladora300 in GlobalVariables.listIntelbrasCt3000.Where(controladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CT3000 && modulo.ip == controladora.Ip && modulo.porta.ToString() == controladora.Porta)).ToList())
+                foreach (var ct3000 in GlobalVariables.listIntelbrasCt3000.Where(controladora => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_CT3000 && modulo.ip == controladora.Ip && modulo.porta.ToString() == controladora.Porta)).ToList())
                 {
-                    var controladoraController = GetIntelbrasCt3000Controller(controladora300.Ip, controladora300.Porta);
+                    var controladoraController = GetIntelbrasCt3000Controller(ct3000.Ip, ct3000.Porta);
                     if (controladoraController != null)
                     {
                         GlobalVariables.listIntelbrasCt3000Controller.Remove(controladoraController);
                         controladoraController.Dispose();
                     }
-                    GlobalVariables.listIntelbrasCt3000.Remove(controladora300);
-                    LogManager.Add(controladora300, LogTipo.CONTROLLER, $"Controladora Intelbras com ip {controladora300.Ip} e porta {controladora300.Porta} removida", DateTime.Now);
+                    GlobalVariables.listIntelbrasCt3000.Remove(ct3000);
+                    LogManager.Add(ct3000, LogTipo.CONTROLLER, $"Controladora Intelbras com ip {ct3000.Ip} e porta {ct3000.Porta} removida", DateTime.Now);
                 }
             }
 
@@ -254,10 +254,10 @@ namespace Integrador.Controller
             {
                 // Alphadigi devices are matched by module id alone and have no controller, so only
                 // the list entry is dropped.
-                foreach (var Alphadigi in GlobalVariables.listAlphadigi.Where(Alphadigi => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.ALPHADIGI && modulo.modulo == Alphadigi.ModuloId)).ToList())
+                foreach (var alphadigi in GlobalVariables.listAlphadigi.Where(alphadigi => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.ALPHADIGI && modulo.modulo == alphadigi.ModuloId)).ToList())
                 {
-                    GlobalVariables.listAlphadigi.Remove(Alphadigi);
-                    LogManager.Add(Alphadigi, LogTipo.CONTROLLER, $"Alphadigi {Alphadigi.Ip} removida", DateTime.Now);
+                    GlobalVariables.listAlphadigi.Remove(alphadigi);
+                    LogManager.Add(alphadigi, LogTipo.CONTROLLER, $"Alphadigi {alphadigi.Ip} removida", DateTime.Now);
                 }
             }
 
@@ -325,15 +325,15 @@ namespace Integrador.Controller
             {
                 // Modules of types 140 and 141 share one controller. That controller is
                 // disconnected only once the last Virdi module has gone from the list.
-                foreach (var digifort in GlobalVariables.listVirdiModulo.Where(virdiModulo => !listModulos.Any(modulo => (modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_CONTROLADORA) && modulo.ip == virdiModulo.Ip && modulo.porta.ToString() == virdiModulo.Porta)).ToList())
+                foreach (var moduloVirdi in GlobalVariables.listVirdiModulo.Where(virdiModulo => !listModulos.Any(modulo => (modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_BIOMETRIA || modulo.modulo_tipo_id == (int)ModuloTipo.VIRDI_CONTROLADORA) && modulo.ip == virdiModulo.Ip && modulo.porta.ToString() == virdiModulo.Porta)).ToList())
                 {
-                    GlobalVariables.listVirdiModulo.Remove(digifort);
+                    GlobalVariables.listVirdiModulo.Remove(moduloVirdi);
                     if (!GlobalVariables.listVirdiModulo.Any() && GlobalVariables.listVirdiModuloController != null && GlobalVariables.listVirdiModuloController.Any())
                     {
                         GlobalVariables.listVirdiModuloController.FirstOrDefault().Disconnect();
                         GlobalVariables.listVirdiModuloController = null;
                     }
-                    LogManager.Add(digifort, LogTipo.CONTROLLER, $"Módulo com ip {digifort.Ip} e porta {digifort.Porta} removido", DateTime.Now);
+                    LogManager.Add(moduloVirdi, LogTipo.CONTROLLER, $"Módulo com ip {moduloVirdi.Ip} e porta {moduloVirdi.Porta} removido", DateTime.Now);
                 }
             }
 
@@ -342,11 +342,11 @@ namespace Integrador.Controller
                 // IP cameras are kept only when the ip, type 170 and module id all match.
                 foreach (var cameraIP in GlobalVariables.listCameraIP.Where(cameraModulo => !listModulos.Any(modulo => modulo.ip == cameraModulo.Ip && modulo.modulo_tipo_id == (int)ModuloTipo.CAMERA_IP && modulo.modulo == cameraModulo.ModuloId)).ToList())
                 {
-                    var dtDados = GetCameraIpController(cameraIP.ModuloId);
-                    if (dtDados != null)
+                    var cameraIpController = GetCameraIpController(cameraIP.ModuloId);
+                    if (cameraIpController != null)
                     {
-                        dtDados.Dispose();
-                        GlobalVariables.listCameraIpControler.Remove(dtDados);
+                        cameraIpController.Dispose();
+                        GlobalVariables.listCameraIpControler.Remove(cameraIpController);
                     }
                     GlobalVariables.listCameraIP.Remove(cameraIP);
                 }
@@ -358,16 +358,16 @@ namespace Integrador.Controller
             {
                 // Monuv cameras are matched by indice together with url_rtsp, which is stored on
                 // the model as Digest.
-                foreach (var Monuv in GlobalVariables.listMonuv.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.MONUV && modulo.indice == x.Indice && modulo.url_rtsp == x.Digest)).ToList())
+                foreach (var monuv in GlobalVariables.listMonuv.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.MONUV && modulo.indice == x.Indice && modulo.url_rtsp == x.Digest)).ToList())
                 {
-                    var monuvController = GetMonuvController(Monuv.Indice, Monuv.Digest);
+                    var monuvController = GetMonuvController(monuv.Indice, monuv.Digest);
                     if (monuvController != null)
                     {
                         GlobalVariables.listMonuvController.Remove(monuvController);
                         monuvController.Dispose();
                     }
-                    GlobalVariables.listMonuv.Remove(Monuv);
-                    LogManager.Add(Monuv, LogTipo.CONTROLLER, $"Camera Monuv com indice: " + Monuv.Indice + " removido", DateTime.Now);
+                    GlobalVariables.listMonuv.Remove(monuv);
+                    LogManager.Add(monuv, LogTipo.CONTROLLER, $"Camera Monuv com indice: " + monuv.Indice + " removido", DateTime.Now);
                 }
             }
 
@@ -391,11 +391,11 @@ namespace Integrador.Controller
             {
                 foreach (var xpe in GlobalVariables.listXpeIntelbras.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_XPE && modulo.ip == x.Ip && modulo.porta.ToString() == x.Porta)).ToList())
                 {
-                    var dadosXpeIntelbras = getXpeController(xpe.Ip, xpe.Porta);
-                    if (dadosXpeIntelbras != null)
+                    var xpeController = getXpeController(xpe.Ip, xpe.Porta);
+                    if (xpeController != null)
                     {
-                        GlobalVariables.listXpeIntelbrasControler.Remove(dadosXpeIntelbras);
-                        dadosXpeIntelbras.Dispose();
+                        GlobalVariables.listXpeIntelbrasControler.Remove(xpeController);
+                        xpeController.Dispose();
                     }
                     GlobalVariables.listXpeIntelbras.Remove(xpe);
                     LogManager.Add(xpe, LogTipo.CONTROLLER, $"Intelbras XPE com ip: " + xpe.Ip + " removido", DateTime.Now);
