@@ -406,7 +406,7 @@ namespace Integrador.Controller
             {
                 // Only Zebra42477a (modelo 5) and Dymo (modelo 6) printers are removed here. Each
                 // printer is disconnected before its controller is taken out of the list.
-                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Zebra42477a && !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA && modulo.modelo == 5 && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
+                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Zebra42477a && !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA && modulo.modelo == (int)ImpressoraModelo.Zebra42477a && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
                 {
                     var controller = GetImpressoraElginL42ProController(impressora.Ip, impressora.Porta);
                     if (controller != null)
@@ -417,7 +417,7 @@ namespace Integrador.Controller
                     GlobalVariables.listImpressoras.Remove(impressora);
                     LogManager.Add(impressora, LogTipo.CONTROLLER, $"Impressora Elgin L42 PRO com ip {impressora.Ip} e porta {impressora.Porta} removida", DateTime.Now);
                 }
-                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Dymo && !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA && modulo.modelo == 6 && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
+                foreach (ImpressoraIp impressora in GlobalVariables.listImpressoras.Where(impressora => impressora.ImpressoraModelo == ImpressoraModelo.Dymo && !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.IMPRESSORA && modulo.modelo == (int)ImpressoraModelo.Dymo && modulo.ip == impressora.Ip && modulo.porta.ToString() == impressora.Porta)).ToList())
                 {
                     var controller = GetImpressoraDymoController(impressora.Ip, impressora.Porta);
                     if (controller != null)
@@ -695,7 +695,7 @@ namespace Integrador.Controller
                     // A Dymo printer (modelo 6) is created only when its ip is one of this
                     // machine's own addresses. Each such check does a DNS lookup of the local
                     // host. Other models skip the address check.
-                    if ((modulo.modelo != 6 || Dns.GetHostEntry(Dns.GetHostName()).AddressList.Select(x => x.ToString()).ToList().Contains(modulo.ip))
+                    if ((modulo.modelo != (int)ImpressoraModelo.Dymo || Dns.GetHostEntry(Dns.GetHostName()).AddressList.Select(x => x.ToString()).ToList().Contains(modulo.ip))
                         && (!GlobalVariables.ImpressoraAtiva() || !GlobalVariables.listImpressoras.Where(a => a.Ip.Equals(modulo.ip) && a.Porta.Equals(modulo.porta.ToString())).Any()))
                     {
                         var impressora = new ImpressoraIp(modulo.ip, modulo.porta.ToString(), modulo.modulo, (ImpressoraModelo)modulo.modelo.Value);
