@@ -333,8 +333,7 @@ namespace Integrador
                 // has succeeded.
                 if (Visitante == null) return;
 
-                int? visitanteTipov = Visitante.visitante_tipo_id;
-                if (visitanteTipov == GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
+                if (Visitante.visitante_tipo_id == GlobalVariables.VISITANTE_TIPO_LISTA_NEGRA_ID)
                 {
                     MessageBoxPersonalizada.Show(this, "Não é possível registrar acesso para um visitante na lista negra", "Não foi possível registrar acesso", "error", "OK");
                     return;
