@@ -298,7 +298,7 @@ namespace MiveMex.View
             {
                 using (IntegradorDbContext db = new IntegradorDbContext())
                 {
-                    dispositivoBiometria = db.Dispositivo.FirstOrDefault(x => x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == 5 && x.ativo);
+                    dispositivoBiometria = db.Dispositivo.FirstOrDefault(x => x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == (byte)Enumeration.TipoDispositivo.BIOMETRIA && x.ativo);
 
                     if (dispositivoBiometria == null)
                     {
@@ -1136,7 +1136,7 @@ namespace MiveMex.View
                             {
                                 // Reuses the resident's existing active record so that its stored
                                 // FIR becomes the base for enrollment.
-                                var retorno = db.Dispositivo.FirstOrDefault(x => x.ativo && x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == 5);
+                                var retorno = db.Dispositivo.FirstOrDefault(x => x.ativo && x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == (byte)Enumeration.TipoDispositivo.BIOMETRIA);
                                 if (retorno != null)
                                 {
                                     dispositivo = retorno;
@@ -1533,7 +1533,7 @@ namespace MiveMex.View
             {
                 var disp = dispositivo != null
                     ? db.Dispositivo.FirstOrDefault(x => x.id_local == dispositivo.id_local)
-                    : db.Dispositivo.FirstOrDefault(x => x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == 5 && x.ativo);
+                    : db.Dispositivo.FirstOrDefault(x => x.morador_id_local == moradorSelecionado.id_local && x.tipo_id == (byte)Enumeration.TipoDispositivo.BIOMETRIA && x.ativo);
                 if (disp == null)
                     return;
 
