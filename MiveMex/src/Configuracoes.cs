@@ -104,8 +104,8 @@ namespace MiveMex
 
         private void btSalvar_Click(object sender, EventArgs e)
         {
-            double teste;
-            if (String.IsNullOrEmpty(tbToken.Text) || !double.TryParse(tbIntervalo.Text, out teste))
+            double intervalo;
+            if (String.IsNullOrEmpty(tbToken.Text) || !double.TryParse(tbIntervalo.Text, out intervalo))
             {
                 MessageBox.Show(this, "Dados inválidos", "Erro");
                 return;
