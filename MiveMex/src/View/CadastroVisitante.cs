@@ -1501,7 +1501,7 @@ namespace MiveMex.View
                                 LogManager.Add(guaritaThread.GetGuarita(), LogTipo.INFORMACAO, "Ativando rele " + rs.rele.ToString() + " do receptor " + (rs.receptor.receptor_numero - 1).ToString() + " do tipo " + tipoDispositivo.ToString());
                                 guaritaThread.AcionarSaida(tipoDispositivo, rs.receptor.receptor_numero - 1, rs.rele, true);
 
-                                EventoController.Add(null, 1, 8, Dispositivo.serial, moduloAcionamento.modulo, rs.receptor.receptor_numero, rs.receptor.receptor_tipo, rs.numero, DateTime.Now, true, guaritaThread.GetGuarita(), false, null, null, null, null, null, null, null, null);
+                                EventoController.Add(null, 1, (int)Enumeration.TipoDispositivo.QR_CODE, Dispositivo.serial, moduloAcionamento.modulo, rs.receptor.receptor_numero, rs.receptor.receptor_tipo, rs.numero, DateTime.Now, true, guaritaThread.GetGuarita(), false, null, null, null, null, null, null, null, null);
 
                                 // Only this gatehouse path marks the device as inside with an
                                 // entry time.
@@ -1537,7 +1537,7 @@ namespace MiveMex.View
                             else if (moduloAcionamento.modo_catraca.ToLower() == "p")
                             {
                                 catracaController.AcionarSaida((byte)moduloAcionamento.indice, (byte)rs.rele, 0);
-                                EventoController.Add(null, 1, 8, Dispositivo.serial, moduloAcionamento.modulo, 1, "QR", 1, DateTime.Now, true, catracaController.GetCatraca(), false, null, null, null, null, null, null, null, null);
+                                EventoController.Add(null, 1, (int)Enumeration.TipoDispositivo.QR_CODE, Dispositivo.serial, moduloAcionamento.modulo, 1, "QR", 1, DateTime.Now, true, catracaController.GetCatraca(), false, null, null, null, null, null, null, null, null);
                             }
                         }
                     }
