@@ -742,13 +742,13 @@ namespace MiveMex.View
 
 				if (Autorizacao != null)
 				{
-					var autorizacao2 = dbContext.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == Autorizacao.id_local);
-					if (autorizacao2 != null)
+					var autorizacaoBanco = dbContext.AutorizacaoAcesso.FirstOrDefault(x => x.id_local == Autorizacao.id_local);
+					if (autorizacaoBanco != null)
 					{
-						autorizacao2.visitante_id = visitante.visitante;
-						autorizacao2.visitante_id_local = visitante.id_local;
-						autorizacao2.dt_update = DateTime.Now;
-						autorizacao2.sincronizado = false;
+						autorizacaoBanco.visitante_id = visitante.visitante;
+						autorizacaoBanco.visitante_id_local = visitante.id_local;
+						autorizacaoBanco.dt_update = DateTime.Now;
+						autorizacaoBanco.sincronizado = false;
 
 						dbContext.SaveChanges();
 					}
@@ -1476,9 +1476,9 @@ namespace MiveMex.View
                         if (rs.receptor.modulo.modulo_tipo_id == (byte)ModuloTipo.GUARITA)
                         {
                             var moduloAcionamento = rs.receptor.modulo;
-                            var guaritaThread = GlobalVariables.listGuaritaController.FirstOrDefault(x => x.GetGuarita().Ip == moduloAcionamento.ip && x.GetGuarita().Porta == moduloAcionamento.porta.ToString());
+                            var guaritaController = GlobalVariables.listGuaritaController.FirstOrDefault(x => x.GetGuarita().Ip == moduloAcionamento.ip && x.GetGuarita().Porta == moduloAcionamento.porta.ToString());
 
-                            if (guaritaThread == null)
+                            if (guaritaController == null)
                             {
                                 LogManager.Add(null, LogTipo.ERRO, "Não foi possível acionar a saída configurada - Guarita não está ativa no sistema");
                             }
@@ -1498,18 +1498,18 @@ namespace MiveMex.View
                                 // receptor_numero is 1-based while the controller takes a 0-based
                                 // index, so receptor 1 is passed as 0. The log shows the index
                                 // that is passed.
-                                LogManager.Add(guaritaThread.GetGuarita(), LogTipo.INFORMACAO, "Ativando rele " + rs.rele.ToString() + " do receptor " + (rs.receptor.receptor_numero - 1).ToString() + " do tipo " + tipoDispositivo.ToString());
-                                guaritaThread.AcionarSaida(tipoDispositivo, rs.receptor.receptor_numero - 1, rs.rele, true);
+                                LogManager.Add(guaritaController.GetGuarita(), LogTipo.INFORMACAO, "Ativando rele " + rs.rele.ToString() + " do receptor " + (rs.receptor.receptor_numero - 1).ToString() + " do tipo " + tipoDispositivo.ToString());
+                                guaritaController.AcionarSaida(tipoDispositivo, rs.receptor.receptor_numero - 1, rs.rele, true);
 
-                                EventoController.Add(null, 1, (int)Enumeration.TipoDispositivo.QR_CODE, Dispositivo.serial, moduloAcionamento.modulo, rs.receptor.receptor_numero, rs.receptor.receptor_tipo, rs.numero, DateTime.Now, true, guaritaThread.GetGuarita(), false, null, null, null, null, null, null, null, null);
+                                EventoController.Add(null, 1, (int)Enumeration.TipoDispositivo.QR_CODE, Dispositivo.serial, moduloAcionamento.modulo, rs.receptor.receptor_numero, rs.receptor.receptor_tipo, rs.numero, DateTime.Now, true, guaritaController.GetGuarita(), false, null, null, null, null, null, null, null, null);
 
                                 // Only this gatehouse path marks the device as inside with an
                                 // entry time.
-                                var db = dbContext.Dispositivo.FirstOrDefault(x => x.dispositivo == Dispositivo.dispositivo);
-                                if (db != null)
+                                var dispositivoBanco = dbContext.Dispositivo.FirstOrDefault(x => x.dispositivo == Dispositivo.dispositivo);
+                                if (dispositivoBanco != null)
                                 {
-                                    db.dentro_condominio = true;
-                                    db.dt_ultima_entrada = DateTime.Now;
+                                    dispositivoBanco.dentro_condominio = true;
+                                    dispositivoBanco.dt_ultima_entrada = DateTime.Now;
                                     dbContext.SaveChanges();
                                 }
                             }
