@@ -1017,11 +1017,9 @@ namespace Integrador.Controller
 
         public static List<Dispositivo> GetCredenciaisVisitante(IntegradorDbContext dbContext, int visitanteIdLocal)
         {
-            List<Dispositivo> credenciais = new List<Dispositivo>();
-            credenciais = dbContext.Dispositivo.Where(disp => disp.visitante_id_local != null 
+            return dbContext.Dispositivo.Where(disp => disp.visitante_id_local != null 
             && (disp.visitante_id_local == visitanteIdLocal) 
             && disp.ativo).ToList();
-            return credenciais;
         }
 
         public static int GetVisitanteAtivos()
@@ -1031,14 +1029,12 @@ namespace Integrador.Controller
                 if (GlobalVariables.ID_CONDOMINIO == 1160)
                 {
                     var numeroVisitantesMoradorDsbOrfao = dbContext.QueryControleAcesso(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI, GlobalVariables.CONDOMINIO_SELECIONADO, mostrarSomenteAtivos: true, retornarSomenteDentroCondominio: false, moradorDsbOrfao: true).Count();
-                    var numeroVisitantes = dbContext.Dispositivo.Where(dispositivo => dispositivo.morador.pessoa_id_local != null && dispositivo.dentro_condominio == true && dispositivo.ativo).GroupBy(dispositivo => dispositivo.morador).Select(groupDisp => new { morador = groupDisp.Key }).Count()
+                    return dbContext.Dispositivo.Where(dispositivo => dispositivo.morador.pessoa_id_local != null && dispositivo.dentro_condominio == true && dispositivo.ativo).GroupBy(dispositivo => dispositivo.morador).Select(groupDisp => new { morador = groupDisp.Key }).Count()
                         + numeroVisitantesMoradorDsbOrfao;
-                    return numeroVisitantes;
                 }
                 else
                 {
-                    var numeroVisitantes = dbContext.QueryControleAcesso(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI, GlobalVariables.CONDOMINIO_SELECIONADO, mostrarSomenteAtivos: true, retornarSomenteDentroCondominio: false).Count();
-                    return numeroVisitantes;
+                    return dbContext.QueryControleAcesso(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI, GlobalVariables.CONDOMINIO_SELECIONADO, mostrarSomenteAtivos: true, retornarSomenteDentroCondominio: false).Count();
                 }
             }
         }

@@ -406,8 +406,7 @@ namespace Integrador.Controller.ControlId
         {
             try
             {
-                var response = this.LoadObjects<RtnLoadDevices>("devices");
-                return response;
+                return this.LoadObjects<RtnLoadDevices>("devices");
             }
             catch (Exception e)
             {

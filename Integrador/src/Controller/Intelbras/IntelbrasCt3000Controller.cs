@@ -1296,8 +1296,7 @@ namespace Integrador.Controller.Intelbras
                     // A second 401 can carry a new nonce, so the header is rebuilt from that reply
                     // rather than reusing the first one.
                     header = new HttpDigestAuth().getDigestHeader(method, response2, action, ct3000.Login, ct3000.Password);
-                    string response3 = SendRawHttpRequest(ct3000.Ip, int.Parse(ct3000.Porta), method, action, data, header).Result;
-                    return response3;
+                    return SendRawHttpRequest(ct3000.Ip, int.Parse(ct3000.Porta), method, action, data, header).Result;
                 }
                 else
                     return response2;
