@@ -159,7 +159,7 @@ namespace Integrador
                         limite = tmpLimite;
                 }
 
-                var temp = lista.Select(x => new LogRow
+                var linhasLog = lista.Select(x => new LogRow
                 {
                     Id_local = x.id_local,
                     Modulo_tipo = x.modulo_tipo == null ? null : x.modulo_tipo.nome,
@@ -186,7 +186,7 @@ namespace Integrador
                 // Linha numbers rows from 1 in the order they were loaded (newest first), so it
                 // still shows load order after the list is re-sorted.
                 var linha = 1;
-                foreach (var l in temp)
+                foreach (var l in linhasLog)
                 {
                     l.Linha = linha++;
                     listaLog.Add(l);
