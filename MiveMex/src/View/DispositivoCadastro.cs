@@ -947,10 +947,10 @@ namespace MiveMex.View
                         }
                         Thread.Sleep(50);
                         string templateImage;
-                        byte[] nitgenQ300;
+                        byte[] imagem;
                         uint width, height;
                         int templateQuality;
-                        var resultado = idbio.CaptureImageAndTemplate(out templateImage, out nitgenQ300, out width, out height, out templateQuality);
+                        var resultado = idbio.CaptureImageAndTemplate(out templateImage, out imagem, out width, out height, out templateQuality);
                         if (resultado != RetCode.OK)
                         {
                             LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Captura de digitais - Falha ao capturar digitais: " + resultado);
@@ -972,20 +972,20 @@ namespace MiveMex.View
                                 {
                                     LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Captura de digitais - Modo online");
 
-                                    byte[] template = Controller.FenlazaIDKitController.GetTemplate(nitgenQ300, (int)width, (int)height);
+                                    byte[] template = Controller.FenlazaIDKitController.GetTemplate(imagem, (int)width, (int)height);
                                     int qualidade = Controller.FenlazaIDKitController.GetTemplateQuality(template);
-                                    biometria1 = new BiometriaControlId(nitgenQ300, Util.ImageBufferToBitmap(nitgenQ300, width, height), template, qualidade);
+                                    biometria1 = new BiometriaControlId(imagem, Util.ImageBufferToBitmap(imagem, width, height), template, qualidade);
                                 }
                                 else
                                 {
-                                    biometria1 = HubClientController.GetTemplateControlId(nitgenQ300, width, height);
+                                    biometria1 = HubClientController.GetTemplateControlId(imagem, width, height);
                                 }
                             }
                             else
                             {
                                 LogManager.Add(null, Enumeration.LogTipo.INFORMACAO, "Captura de digitais - Modo offline");
 
-                                biometria1 = new BiometriaControlId(nitgenQ300, Util.ImageBufferToBitmap(nitgenQ300, width, height), Convert.FromBase64String(templateImage), templateQuality);
+                                biometria1 = new BiometriaControlId(imagem, Util.ImageBufferToBitmap(imagem, width, height), Convert.FromBase64String(templateImage), templateQuality);
                             }
                         }
                         SalvarImagem(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL1, biometria1.DigitalImage);
@@ -1006,10 +1006,10 @@ namespace MiveMex.View
                         }
                         Thread.Sleep(50);
                         string templateImage;
-                        byte[] nitgenQ300;
+                        byte[] imagem;
                         uint width, height;
                         int templateQuality;
-                        var resultado = idbio.CaptureImageAndTemplate(out templateImage, out nitgenQ300, out width, out height, out templateQuality);
+                        var resultado = idbio.CaptureImageAndTemplate(out templateImage, out imagem, out width, out height, out templateQuality);
                         // Same rules as the first print, except that failed reads are retried
                         // without being logged.
                         if (resultado == RetCode.OK)
@@ -1020,18 +1020,18 @@ namespace MiveMex.View
                                 {
                                     if (GlobalVariables.Conectar_equipamentos)
                                     {
-                                        byte[] template = Controller.FenlazaIDKitController.GetTemplate(nitgenQ300, (int)width, (int)height);
+                                        byte[] template = Controller.FenlazaIDKitController.GetTemplate(imagem, (int)width, (int)height);
                                         int qualidade = Controller.FenlazaIDKitController.GetTemplateQuality(template);
-                                        biometria2 = new BiometriaControlId(nitgenQ300, Util.ImageBufferToBitmap(nitgenQ300, width, height), template, qualidade);
+                                        biometria2 = new BiometriaControlId(imagem, Util.ImageBufferToBitmap(imagem, width, height), template, qualidade);
                                     }
                                     else
                                     {
-                                        biometria2 = HubClientController.GetTemplateControlId(nitgenQ300, width, height);
+                                        biometria2 = HubClientController.GetTemplateControlId(imagem, width, height);
                                     }
                                 }
                                 else
                                 {
-                                    biometria2 = new BiometriaControlId(nitgenQ300, Util.ImageBufferToBitmap(nitgenQ300, width, height), Convert.FromBase64String(templateImage), templateQuality);
+                                    biometria2 = new BiometriaControlId(imagem, Util.ImageBufferToBitmap(imagem, width, height), Convert.FromBase64String(templateImage), templateQuality);
                                 }
                             }
                             SalvarImagem(GlobalVariables.BIOMETRIA_TEMP_PATH_DIGITAL2, biometria2.DigitalImage);
