@@ -197,7 +197,7 @@ namespace IntegradorVDSControlIdService
                     {
                         if (ultimosEventos[ip]?.Item2.AddSeconds(-30) <= dataEvento && ultimosEventos[ip]?.Item2.AddSeconds(30) >= dataEvento)
                         {
-                            LogManager.Add((IModulo)null, LogTipo.informacao, $"Evento para dispositivo do tipo {tipoDispositivo.ToString()} e user id {userId} descartado, possível caso de evento múltiplo");
+                            LogManager.Add(null, LogTipo.informacao, $"Evento para dispositivo do tipo {tipoDispositivo.ToString()} e user id {userId} descartado, possível caso de evento múltiplo");
                             return false;
                         }
                     }
