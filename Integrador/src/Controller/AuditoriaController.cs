@@ -1196,25 +1196,25 @@ namespace Integrador.Controller
 
                     SalvarLogPreCadastrado(ModuloTipo.N_A, Util.GetIPMachine(), LogTipo.INFORMACAO, $"Quantidade de modulos que estao ativo o pré-cadastro: {listModSync.Count()}");
 
-                    var mod1 = listModSync
+                    var moduloMenorCapacidade = listModSync
                         .Where(x => x.limite_registros != null)
                         .ToList()
                         .OrderBy(x => x.limite_registros)
                         .FirstOrDefault();
 
-                    var mod2 = listModSync
+                    var moduloMenorMargem = listModSync
                         .Where(x => x.pre_cadastro_margem != null)
                         .ToList()
                         .OrderBy(x => x.pre_cadastro_margem)
                         .FirstOrDefault();
 
-                    // mod1 or mod2 is null when no module defines that field, and the
+                    // Either module is null when no module defines that field, and the
                     // NullReferenceException that follows is caught below.
-                    SalvarLogPreCadastrado(ModuloTipo.N_A, Util.GetIPMachine(), LogTipo.INFORMACAO, $"Modulo com menor capacidade {mod1.nome}, modulo menor margem {mod2.nome}");
+                    SalvarLogPreCadastrado(ModuloTipo.N_A, Util.GetIPMachine(), LogTipo.INFORMACAO, $"Modulo com menor capacidade {moduloMenorCapacidade.nome}, modulo menor margem {moduloMenorMargem.nome}");
 
-                    var qtdUserModulo = GetQtdUserNormalFromModulo(mod1);
-                    var limiteRegistros = (int)mod1.limite_registros;
-                    var margemModMenor = (int)mod2.pre_cadastro_margem;
+                    var qtdUserModulo = GetQtdUserNormalFromModulo(moduloMenorCapacidade);
+                    var limiteRegistros = (int)moduloMenorCapacidade.limite_registros;
+                    var margemModMenor = (int)moduloMenorMargem.pre_cadastro_margem;
 
 
                     // The subtraction is not clamped, so the limit can be zero or negative. Any

@@ -203,10 +203,10 @@ namespace Integrador.Controller
                         if (tipoDispositivo == 5 || tipoDispositivo == 3 || tipoDispositivo == 6)
                         {
                             dispControlId = (from disp1 in db.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI)
-                                 join dispControlId1 in db.MoradorModulo
-                                 on disp1.morador_id_local equals dispControlId1.morador_id_local
+                                 join moradorModulo in db.MoradorModulo
+                                 on disp1.morador_id_local equals moradorModulo.morador_id_local
                          where (tipoDispositivo == 3 || tipoDispositivo == 6 ? disp1.tipo_id == 3 || disp1.tipo_id == 6 : disp1.tipo_id == tipoDispositivo)
-                                 && (dispControlId1.userid.ToString() == serial && disp1.ativo == true)
+                                 && (moradorModulo.userid.ToString() == serial && disp1.ativo == true)
                                  select disp1).FirstOrDefault();
                         }
 
