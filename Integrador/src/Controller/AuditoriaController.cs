@@ -108,7 +108,7 @@ namespace Integrador.Controller
                 }
                 finally
                 {
-                    Support.LogManager.Add((ModuloTipo)modulo.modulo_tipo_id, modulo.ip, default(LogTipo), "Auditoria concluida finalizada!", DateTime.Now);
+                    Support.LogManager.Add((ModuloTipo)modulo.modulo_tipo_id, modulo.ip, LogTipo.INFORMACAO, "Auditoria concluida finalizada!", DateTime.Now);
                 }
             });
         }
