@@ -118,7 +118,7 @@ namespace Integrador.Controller
 
                     // Units of tipo 4 pass without any space accounting. This runs after the null
                     // checks above, so a credential with no holder is still refused first.
-                    if (dispositivo?.unidade?.tipo == 4)
+                    if (dispositivo?.unidade?.tipo == (int)UnidadeTipo.CONDOMINIO)
                     {
                         AddLog(LogTipo.INFO, "Passagem liberada para Funcionário");
                         return true;
@@ -138,7 +138,7 @@ namespace Integrador.Controller
                             if (controleVagasTipo == ControleVagasTipo.MORADOR_COM_VEICULO || controleVagasTipo == ControleVagasTipo.VISITANTE_COM_VEICULO)
                             {
                                 Dispositivo dispositivoVeiculo = dbContext.Dispositivo.Where(x => x.ativo && x.unidade_id == dispositivo.unidade_id && x.morador.veiculo_id_local != null)
-                                        .OrderByDescending(x => (!vagasIgnorarMoto || !(x.morador.veiculo.tipo_id == 32 || x.morador.veiculo.tipo_id == 34)) && x.morador.veiculo.tipo_id != 33).FirstOrDefault();
+                                        .OrderByDescending(x => (!vagasIgnorarMoto || !(x.morador.veiculo.tipo_id == (int)TipoVeiculo.MOTOCICLETA || x.morador.veiculo.tipo_id == (int)TipoVeiculo.MOTO_ELETRICA)) && x.morador.veiculo.tipo_id != (int)TipoVeiculo.BICICLETA).FirstOrDefault();
                                 
                                 if (dispositivoVeiculo != null)
                                 {
@@ -158,7 +158,7 @@ namespace Integrador.Controller
                                 // to the holder itself, whose veiculo is null.
                                 IQueryable<Morador> moradorQuery = dbContext.Morador.Where(x => x.ativo && x.unidade_id == dispositivo.unidade_id && x.veiculo_id_local != null);
                                 morador = moradorQuery.Where(x => x.veiculo.proprietario_morador_id_local == dispositivo.morador_id_local)
-                                        .OrderByDescending(x => (!vagasIgnorarMoto || !(x.veiculo.tipo_id == 32 || x.veiculo.tipo_id == 34)) && x.veiculo.tipo_id != 33).FirstOrDefault();
+                                        .OrderByDescending(x => (!vagasIgnorarMoto || !(x.veiculo.tipo_id == (int)TipoVeiculo.MOTOCICLETA || x.veiculo.tipo_id == (int)TipoVeiculo.MOTO_ELETRICA)) && x.veiculo.tipo_id != (int)TipoVeiculo.BICICLETA).FirstOrDefault();
 
                                 AddLog(LogTipo.WARN, "Não encontrada credencial para veículo, usando credencial do morador");
 
@@ -189,7 +189,7 @@ namespace Integrador.Controller
                     }
                     
                     // A visitor without a last visited unit is not treated as tipo 4 here.
-                    if (visitante != null && (visitante.ultima_visita_condominio_id != null || visitante.ultima_visita_unidade?.tipo == 4))
+                    if (visitante != null && (visitante.ultima_visita_condominio_id != null || visitante.ultima_visita_unidade?.tipo == (int)UnidadeTipo.CONDOMINIO))
                     {
                         AddLog(LogTipo.INFO, "Passagem liberada para visitante do condomínio");
                         return true;
@@ -197,13 +197,13 @@ namespace Integrador.Controller
 
                     // The moto and bicycle exemptions run before the unit is resolved, so these
                     // vehicles never take or free a space.
-                    if (vagasIgnorarMoto && ((morador != null && morador.veiculo != null && morador.veiculo.tipo_id == 32) || (morador != null && morador.veiculo != null && morador.veiculo.tipo_id == 34)))
+                    if (vagasIgnorarMoto && ((morador != null && morador.veiculo != null && morador.veiculo.tipo_id == (int)TipoVeiculo.MOTOCICLETA) || (morador != null && morador.veiculo != null && morador.veiculo.tipo_id == (int)TipoVeiculo.MOTO_ELETRICA)))
                     {
                         AddLog(LogTipo.INFO, "Passagem liberada para motocicleta");
                         return true;
                     }
 
-                    if (morador != null && morador.veiculo != null && morador.veiculo.tipo_id == 33)
+                    if (morador != null && morador.veiculo != null && morador.veiculo.tipo_id == (int)TipoVeiculo.BICICLETA)
                     {
                         AddLog(LogTipo.INFO, "Passagem liberada para bicicleta");
                         return true;
