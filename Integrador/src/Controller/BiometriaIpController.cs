@@ -693,7 +693,7 @@ namespace Integrador.Controller
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Add((IModulo)null, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
+                        LogManager.Add(null, LogTipo.Erro, ex.Message + " ----- " + ex.StackTrace, DateTime.Now);
                     }
                 }
             }

@@ -62,7 +62,7 @@ namespace Integrador.Controller
                                 dispositivoIntegrar.dispMod.modulo_id,
                                 dispositivoIntegrar.dispMod.ultima_operacao,
                                 false, 100, "Não há relacionamento entre usuário e equipamento", true);
-                            LogManager.Add((IModulo)null, LogTipo.Warning,
+                            LogManager.Add(null, LogTipo.Warning,
                                 $"Não foi possível cadastrar o dispositivo, não há relacionamento entre usuário e equipamento");
                             continue;
                         }

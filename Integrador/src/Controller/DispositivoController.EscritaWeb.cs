@@ -501,7 +501,7 @@ namespace Integrador.Controller
                     Connectivity.SignalR.Hub.IntegradorHub.CarregarStatusVisitantes(null, null);
                 });
 
-                MiveMex.Support.LogManager.Add((IModulo)null, MiveMex.Enumeration.LogTipo.Information, "Escrevendo dispositivo web - Dados sincronizados, iniciando cadastro de dispositivo no modulos para visitante: " + visitanteDb.nome);
+                MiveMex.Support.LogManager.Add(null, MiveMex.Enumeration.LogTipo.Information, "Escrevendo dispositivo web - Dados sincronizados, iniciando cadastro de dispositivo no modulos para visitante: " + visitanteDb.nome);
                 // Reloads the device by web id for its local id and hands it to the module writer.
                 // If the lookup returns nothing, this throws NullReferenceException before
                 // anything is sent to the modules.

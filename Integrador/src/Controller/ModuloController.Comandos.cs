@@ -315,7 +315,7 @@ namespace Integrador.Controller
                                             }
                                             catch (Exception ex)
                                             {
-                                                LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                                LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                             }
                                         }, newRequisicao);
                                     }
@@ -441,7 +441,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//leitura de ids e dispositivos
                             else if (comando.ica_comando == "SE-T" || comando.ica_comando == "SE-N")
@@ -517,7 +517,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//leitura de eventos
                             else if (comando.ica_comando == "AH")
@@ -687,7 +687,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"Ero ao atualizar data e hora: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"Ero ao atualizar data e hora: {ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//data e hora
                             else if (comando.ica_comando == "MC")
@@ -706,7 +706,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//muda configuração do módulo
                             else if (comando.ica_comando == "RG")
@@ -724,7 +724,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//reinicia equipamento
                             else if (comando.ica_comando == "NR")
@@ -794,7 +794,7 @@ namespace Integrador.Controller
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                                 }
                                             }
                                         }).DoNotAwait();
@@ -855,7 +855,7 @@ namespace Integrador.Controller
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                                 }
                                             }
                                         }).DoNotAwait();
@@ -910,7 +910,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//obtém a quantidade de dispositivos
                             else if (comando.ica_comando == "AR")
@@ -924,7 +924,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//atualiza receptores
                             else if (comando.ica_comando == "RS")
@@ -938,7 +938,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                             }//reinicializa módulo
                             else if (comando.ica_comando == "DD")
@@ -999,7 +999,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                                 #endregion
                             }
@@ -1020,7 +1020,7 @@ namespace Integrador.Controller
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                                    LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
                                 }
                                 #endregion
                             }
@@ -1086,7 +1086,7 @@ namespace Integrador.Controller
             }
             catch (Exception ex)
             {
-                LogManager.Add((IModulo)null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
+                LogManager.Add(null, LogTipo.ERRO, $"{ex.Message} ----- {ex.StackTrace}", DateTime.Now);
             }
         }
     }

@@ -111,7 +111,7 @@ namespace Integrador.Controller
                 {
                     // Logging sits inside its own try, so a logging failure cannot stop the error
                     // dialog from showing.
-                    LogManager.Add((IModulo)null, MiveMex.Enumeration.LogTipo.ERRO, "Erro exportando relatório CSV: " + ex.Message + " ----- " + ex.StackTrace);
+                    LogManager.Add(null, MiveMex.Enumeration.LogTipo.ERRO, "Erro exportando relatório CSV: " + ex.Message + " ----- " + ex.StackTrace);
                 }
                 catch { }
                 MessageBoxPersonalizada.Show(
