@@ -145,7 +145,7 @@ namespace Integrador.Controller
                 switch (moduloTipo)
                 {
                     case ModuloTipo.WIEGAND_CLOUD:
-                        return Predicate.WhereCondominioId(context.Dispositivo, GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI, null).Where(dispositivo => dispositivo.ativo && (dispositivo.tipo_id == 5  && dispositivo.serial == "7812651")).FirstOrDefault();
+                        return Predicate.WhereCondominioId(context.Dispositivo, GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI, null).Where(dispositivo => dispositivo.ativo && (dispositivo.tipo_id == Constants.DISPOSITIVO_TIPO_BIOMETRIA  && dispositivo.serial == "7812651")).FirstOrDefault();
                 }
             }
             return null;

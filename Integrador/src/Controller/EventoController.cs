@@ -151,9 +151,9 @@ namespace Integrador.Controller
                         // interchangeable when looking up the device.
                         if (moduloTipo == (int)ModuloTipo.INTELBRAS_CONTROLADORA || moduloTipo == (int)ModuloTipo.CONTROLADORA_CONTROLID || moduloTipo == (int)ModuloTipo.INTELBRAS_MIP1000 || moduloTipo == (int)ModuloTipo.INTELBRAS_CT3000)
                         {
-                            if (tipoDispositivo == 3 || tipoDispositivo == 6)
+                            if (tipoDispositivo == Constants.DISPOSITIVO_TIPO_RFID || tipoDispositivo == Constants.DISPOSITIVO_TIPO_PROX)
                             {
-                                disps = disps.Where(x => x.tipo_id == 3 || x.tipo_id == 6);
+                                disps = disps.Where(x => x.tipo_id == Constants.DISPOSITIVO_TIPO_RFID || x.tipo_id == Constants.DISPOSITIVO_TIPO_PROX);
                             }
                             else
                             {
@@ -165,7 +165,7 @@ namespace Integrador.Controller
                             disps = disps.Where(x => x.tipo_id == tipoDispositivo);
                         }
 
-                        if ((tipoDispositivo == 11 && moduloTipo != (int)ModuloTipo.CONTROLADORA_CONTROLID && moduloTipo != (int)ModuloTipo.CATRACA) || ((tipoDispositivo == 5 || tipoDispositivo == 3) && moduloTipo == (int)ModuloTipo.HIKVISION_FACIAL))
+                        if ((tipoDispositivo == Constants.DISPOSITIVO_TIPO_FACIAL && moduloTipo != (int)ModuloTipo.CONTROLADORA_CONTROLID && moduloTipo != (int)ModuloTipo.CATRACA) || ((tipoDispositivo == Constants.DISPOSITIVO_TIPO_BIOMETRIA || tipoDispositivo == Constants.DISPOSITIVO_TIPO_RFID) && moduloTipo == (int)ModuloTipo.HIKVISION_FACIAL))
                         {
                             // For these device/module combinations the serial holds the user id of
                             // a MoradorModulo row; the device is then found through whichever of
@@ -180,7 +180,7 @@ namespace Integrador.Controller
                             else
                                 disps = disps.Where(x => (morMod.morador_id_local.HasValue && morMod.morador_id_local == x.morador_id_local) || (morMod.visitante_id_local.HasValue && morMod.visitante_id_local == x.visitante_id_local) || (morMod.autorizacao_acesso_id_local.HasValue && morMod.autorizacao_acesso_id_local == x.autorizacao_acesso_id_local));
                         }
-                        else if(moduloTipo == (int)ModuloTipo.CATRACA && tipoDispositivo == 11)
+                        else if(moduloTipo == (int)ModuloTipo.CATRACA && tipoDispositivo == Constants.DISPOSITIVO_TIPO_FACIAL)
                         {
                             // For this module and device type the incoming serial may carry
                             // leading zeros, so "000123" is matched against a stored "123".
@@ -200,12 +200,12 @@ namespace Integrador.Controller
                         disp = disps.OrderBy(x => x.ativo ? 0 : 1).FirstOrDefault();
 
                         Dispositivo dispControlId = null;
-                        if (tipoDispositivo == 5 || tipoDispositivo == 3 || tipoDispositivo == 6)
+                        if (tipoDispositivo == Constants.DISPOSITIVO_TIPO_BIOMETRIA || tipoDispositivo == Constants.DISPOSITIVO_TIPO_RFID || tipoDispositivo == Constants.DISPOSITIVO_TIPO_PROX)
                         {
                             dispControlId = (from disp1 in db.Dispositivo.WhereCondominioId(GlobalVariables.ID_CONDOMINIO, GlobalVariables.COND_PAI)
                                  join moradorModulo in db.MoradorModulo
                                  on disp1.morador_id_local equals moradorModulo.morador_id_local
-                         where (tipoDispositivo == 3 || tipoDispositivo == 6 ? disp1.tipo_id == 3 || disp1.tipo_id == 6 : disp1.tipo_id == tipoDispositivo)
+                         where (tipoDispositivo == Constants.DISPOSITIVO_TIPO_RFID || tipoDispositivo == Constants.DISPOSITIVO_TIPO_PROX ? disp1.tipo_id == Constants.DISPOSITIVO_TIPO_RFID || disp1.tipo_id == Constants.DISPOSITIVO_TIPO_PROX : disp1.tipo_id == tipoDispositivo)
                                  && (moradorModulo.userid.ToString() == serial && disp1.ativo == true)
                                  select disp1).FirstOrDefault();
                         }
