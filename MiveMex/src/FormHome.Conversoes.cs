@@ -245,7 +245,7 @@ namespace MiveMex
             }
             catch (Exception e)
             {
-                LogManager.Add((IModulo)null, LogTipo.EXCECAO, e.Message + " ----- " + e.StackTrace, null);
+                LogManager.Add(null, LogTipo.EXCECAO, e.Message + " ----- " + e.StackTrace, null);
             }
         }
 
@@ -264,7 +264,7 @@ namespace MiveMex
             }
             catch (Exception e)
             {
-                LogManager.Add((IModulo)null, LogTipo.EXCECAO, e.Message + " ----- " + e.StackTrace, null);
+                LogManager.Add(null, LogTipo.EXCECAO, e.Message + " ----- " + e.StackTrace, null);
             }
         }
     }
