@@ -25,16 +25,13 @@ namespace Integrador.Controller
                     ThreadPool.GetAvailableThreads(out int workerThreads, out int completionThreads);
                     Console.WriteLine($"Threads disponíveis: {workerThreads}");
 
-                    // Exceptions from each operation are swallowed. A failure neither stops the
-                    // following operations nor reaches the caller.
+                    // A failure does not stop the following operations; it faults its task and
+                    // reaches the caller through Task.WhenAll below.
                     Task task = Task.Run(async () =>
                     {
                         try
                         {
                             await action();
-                        }
-                        catch (Exception)
-                        {
                         }
                         finally
                         {
