@@ -20,21 +20,27 @@ namespace Security.Tests.Devices
             return new WaitManager(ref handle, 10000);
         }
 
+        private static IntelbrasMip1000Controller Conectar(StandInMip1000 mip)
+        {
+            var controller = new IntelbrasMip1000Controller(new IntelbrasMip1000("127.0.0.1", mip.Port.ToString(), 7, "admin", "123456"));
+            controller.Conectar();
+            // OnConnect logs in, syncs, then waits 3 s before the event polling starts
+            Assert.True(StandInTcpDevice.WaitFor(() => controller.Conectado && mip.LoginAceito, 10000), "no login at the MIP");
+            Thread.Sleep(3500);
+            // the user and tag counts of the sync give the new record's id
+            var sincronismo = NovoWait();
+            controller.VerificarSincronismo(ref sincronismo);
+            Assert.True(sincronismo.Wait(), "the MIP did not answer the sync");
+            return controller;
+        }
+
         private static IntelbrasMip1000Controller.Usuario GravarELer(string senha)
         {
             using (var mip = new StandInMip1000("admin", "123456"))
             {
                 mip.Usuarios[1] = StandInMip1000.Registro(1, "JOSE", "A1", "11");
                 mip.Usuarios[2] = StandInMip1000.Registro(2, "ANA", "A1", "12");
-                var controller = new IntelbrasMip1000Controller(new IntelbrasMip1000("127.0.0.1", mip.Port.ToString(), 7, "admin", "123456"));
-                controller.Conectar();
-                // OnConnect logs in, syncs, then waits 3 s before the event polling starts
-                Assert.True(StandInTcpDevice.WaitFor(() => controller.Conectado && mip.LoginAceito, 10000), "no login at the MIP");
-                Thread.Sleep(3500);
-                // the user count of the sync gives the new user's id
-                var sincronismo = NovoWait();
-                controller.VerificarSincronismo(ref sincronismo);
-                Assert.True(sincronismo.Wait(), "the MIP did not answer the sync");
+                var controller = Conectar(mip);
 
                 var wait = NovoWait();
                 controller.ManutenirUsuarioAlterar(FlagMip1000.INCLUIR_RECURSO, 0, "MARIA SOUZA", "B2", "101", 1, 3, ref wait, senha, 0);
@@ -61,6 +67,26 @@ namespace Security.Tests.Devices
             Assert.Equal(3, usuario.categoria);
             Assert.True(usuario.statusUser);
             Assert.Equal("00-00-10-E1", usuario.senhaSecundaria);
+        }
+
+        // A tag looked up right after a tag was written is read as a lookup: the MIP's record gives its code,
+        // instead of the answer being taken for a second write.
+        [Fact]
+        public void TagBuscadaAposAGravacaoEhLida()
+        {
+            using (var mip = new StandInMip1000("admin", "123456"))
+            {
+                var controller = Conectar(mip);
+                var wait = NovoWait();
+                controller.ManutenirTagAlterar(FlagMip1000.INCLUIR_RECURSO, 0, 1, "c0ffee", 0, ref wait);
+                Assert.True(wait.Wait(), "the MIP did not answer the write");
+
+                var busca = NovoWait();
+                controller.BuscarDispositivos(1, ref busca, "tag");
+                Assert.True(busca.Wait(), "the MIP did not answer the lookup");
+                Assert.True(controller.existeDispositivo);
+                Assert.Equal("c0ffee", controller.serialDispositivo);
+            }
         }
     }
 }

@@ -1283,6 +1283,7 @@ namespace MiveMex.Controller.Intelbras
             this.waitManager = waitManager;
             this.contador = contador;
             contar = false;
+            flagInicial = FlagMip1000.BUSCAR_RECURSO;
 
             dados = new byte[4];
 
