@@ -1798,7 +1798,7 @@ namespace Integrador.View
 
         /// <summary>
         /// Finds or creates the visitor's credential of the given type and sets its validity. A
-        /// validity already in the past is rejected.
+        /// validity on a day before today is rejected.
         /// </summary>
         public static Dispositivo SalvarDispositivo(
             Visitante visitante,
@@ -1816,7 +1816,7 @@ namespace Integrador.View
         {
             Dispositivo dispositivo = null;
 
-            if (dtValidade.HasValue && dtValidade.Value < DateTime.Now)
+            if (dtValidade.HasValue && dtValidade.Value < DateTime.Today)
             {
                 throw new ValidationException("Validade anterior ao horário atual. Por favor, selecione uma data valida.");
             }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Integrador.Controller;
+using Integrador.View;
 using MiveMex.DB;
 using MiveMex.DB.Model;
 using MiveMex.Enumeration;
@@ -75,6 +77,35 @@ namespace Security.Tests.Telas
                 var entrada = db.DispositivoModulo.Single(x => x.dispositivo_id_local == dispositivoIdLocal);
                 Assert.Equal(new object[] { 9, "I", (int)DispositivoModuloStatus.PENDENTE, "FF" }, new object[] { entrada.modulo_id, entrada.ultima_operacao, entrada.status, db.Dispositivo.Single(x => x.id_local == dispositivoIdLocal).serial });
             }
+        }
+
+        /// <summary>
+        /// O cartão que CredencialControl salva para um visitante com a validade que a tela pôs ao abrir
+        /// (agora, um instante antes de salvar) é gravado com ela; uma validade de ontem é recusada.
+        /// </summary>
+        [Fact]
+        public void CartaoDoVisitanteComValidadeDeHojeEhGravado()
+        {
+            Security.Tests.DB.CondominioDeTeste.Semear(new[] { 3 }, 40);
+            Visitante visitante;
+            using (var db = new IntegradorDbContext())
+            {
+                db.Grupo.Add(new Grupo { grupo = 7, condominio_id = 1, nome = "Visitantes", ativo = true });
+                db.VisitanteTipo.Add(new VisitanteTipo { visitante_tipo = 4, condominio_id = 1, grupo = 7, ativo = true });
+                visitante = new Visitante { nome = "Ana", nome_busca = "ana", condominio_id = 1, visitante_tipo_id = 4 };
+                db.Visitante.Add(visitante);
+                db.SaveChanges();
+            }
+            IntegradorGlobal.ID_CONDOMINIO = MiveMex.GlobalVariables.ID_CONDOMINIO = 1;
+            IntegradorGlobal.COND_PAI = null;
+
+            var validade = DateTime.Now;
+            Thread.Sleep(50);
+            var cartao = VisitanteHelper.SalvarDispositivo(visitante, null, validade, (int)TipoDispositivo.CARTAO, "00C0FFEE", "00C0FFEE", null, null, null, false, null, null);
+
+            using (var db = new IntegradorDbContext())
+                Assert.Equal(validade, db.Dispositivo.Single(x => x.id_local == cartao.id_local).dt_fim.Value, TimeSpan.FromSeconds(1));
+            Assert.Throws<Integrador.Utility.ValidationException>(() => VisitanteHelper.SalvarDispositivo(visitante, null, DateTime.Today.AddSeconds(-1), (int)TipoDispositivo.CARTAO, "00C0FFEE", "00C0FFEE", null, null, null, false, null, null));
         }
     }
 }

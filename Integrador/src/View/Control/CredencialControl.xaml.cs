@@ -1382,8 +1382,8 @@ namespace Integrador.View.Control
 
         public bool ValidarCamposCadastroNovoDisp()
         {
-            // A validity in the past is rejected in every mode, not only when inserting.
-            if (GetDtValidade() != null && GetDtValidade().Value < DateTime.Now)
+            // A validity on a day before today is rejected in every mode, not only when inserting.
+            if (GetDtValidade() != null && GetDtValidade().Value < DateTime.Today)
             {
                 MessageBoxPersonalizada.Show(Window.GetWindow(this), "Validade anterior ao horário atual. Por favor, selecione uma data valida.", "Erro", "error", "OK");
                 return false;
