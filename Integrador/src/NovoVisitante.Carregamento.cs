@@ -103,11 +103,10 @@ namespace Integrador
                     }
 
                     // When the unit came from the occurrence lookup, condominioId is still 0, so
-                    // this branch never runs on that path.
-                    if (condominioId > 0 && unidadeId == 0)
+                    // this branch never runs on that path. A condominium no longer present leaves
+                    // the destination unset, as a missing unit does above.
+                    if (condominioId > 0 && unidadeId == 0 && db.Condominio.Any(x => x.condominio == condominioId))
                     {
-                        // Throws if the id is not found, because condominio.nome is read without a
-                        // null check.
                         var condominio = db.Condominio.FirstOrDefault(x => x.condominio == condominioId);
                         cbCondominio.SelectedValue = condominio;
                         cbDestino.Text = condominio.nome;
@@ -165,10 +164,9 @@ namespace Integrador
                 }
 
                 //Carregar cabeçalho
-                if (Visitante.ultima_visita_unidade_id != null)
+                // A last-visit unit no longer present gets no header, as if none were set.
+                if (Visitante.ultima_visita_unidade_id != null && db.Unidade.Any(x => x.unidade == Visitante.ultima_visita_unidade_id))
                 {
-                    // Throws if the last-visit unit no longer exists, because bloco is read
-                    // without a null check.
                     var unidade = db.Unidade.FirstOrDefault(x => x.unidade == Visitante.ultima_visita_unidade_id);
 
                     // Header reads "block-unit", the reverse order of the destination text ("unit
