@@ -34,12 +34,24 @@ namespace IntegradorTray
 
             public double Intervalo_execucao { get; set; }
         }
+        // Held for the life of the process, so that a second launch finds it taken.
+        private static Mutex instancia;
+
         public MainWindow()
         {
             InitializeComponent();
 
             //Esconde ao Abrir
             Hide();
+
+            // At logon both the Run value and the Startup shortcut launch the app. Only the first
+            // instance monitors; a later one exits.
+            instancia = new Mutex(true, "IntegradorTray", out bool primeiraInstancia);
+            if (!primeiraInstancia)
+            {
+                Application.Current.Shutdown();
+                return;
+            }
             InstallMeOnStartUp();
 
             // Run never returns, so it runs on a pool thread to keep the UI thread free. If it
