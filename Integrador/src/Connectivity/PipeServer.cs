@@ -136,8 +136,9 @@ namespace Integrador.Connectivity
         {
             try
             {
+                // Só o serviço (conta LocalSystem) e o próprio usuário do integrador abrem o pipe.
                 PipeSecurity pipeSecurity = new PipeSecurity();
-                PipeAccessRule users = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow);
+                PipeAccessRule users = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow);
                 pipeSecurity.AddAccessRule(users);
                 PipeAccessRule pipeAccessRule = new PipeAccessRule(WindowsIdentity.GetCurrent().Owner, PipeAccessRights.FullControl, AccessControlType.Allow);
                 pipeSecurity.AddAccessRule(pipeAccessRule);
