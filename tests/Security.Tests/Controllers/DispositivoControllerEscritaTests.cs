@@ -329,6 +329,11 @@ namespace Security.Tests.Controllers
                 Escrever(ids[1]);
                 Entrada(ids[1], x => x.ultima_operacao == "D" && x.status == (int)DispositivoModuloStatus.PROCESSADO);
                 Assert.Empty(bravas.Usuarios);
+
+                // The controller's self-signed certificate is accepted from its own address only: an HTTPS call of
+                // the process to another name ("localhost") still refuses it.
+                var outra = Assert.Throws<System.Net.WebException>(() => System.Net.WebRequest.Create($"https://localhost:{bravas.Port}/portaria/v1/bravas/config/user").GetResponse());
+                Assert.NotEqual(System.Net.WebExceptionStatus.ProtocolError, outra.Status);
             }
         }
 

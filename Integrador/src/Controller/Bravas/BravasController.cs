@@ -504,9 +504,11 @@ namespace Integrador.Controller.Bravas
         }
         public class CustomCertificateValidation : ICertificatePolicy
         {
+            // A política vale para o processo inteiro: o certificado próprio das controladoras (também o da foto,
+            // na porta 8887) só é aceito dos endereços delas.
             public bool CheckValidationResult(ServicePoint srvPoint, X509Certificate cert, WebRequest request, int certificateProblem)
             {
-                return true;
+                return certificateProblem == 0 || (GlobalVariables.listBravasControladora?.Any(x => x.Ip == request.RequestUri.Host) ?? false);
             }
         }
 
