@@ -1,6 +1,8 @@
 using System;
 using System.IO.Pipes;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Integrador.Connectivity;
 using Integrador.Connectivity.SignalR.Hub;
@@ -62,6 +64,23 @@ namespace Security.Tests.Services
 
                 Assert.True(recebido.Task.Wait(15000), "o pré-cadastro não chegou ao cliente");
                 Assert.Equal(Tuple.Create(42, 7), recebido.Task.Result);
+            }
+        }
+
+        // Uma página de outro site aberta num navegador desta máquina não recebe do hub permissão CORS: o
+        // navegador não a deixa ler o negotiate e ela não conecta. O hub segue respondendo.
+        [Fact]
+        public void PaginaDeOutraOrigemNaoRecebePermissaoCorsDoHub()
+        {
+            using (var cliente = new HttpClient())
+            {
+                var pedido = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{porta}/signalr/negotiate?clientProtocol=1.5&connectionData=" + Uri.EscapeDataString("[{\"name\":\"integradorhub\"}]"));
+                pedido.Headers.Add("Origin", "http://pagina.qualquer");
+
+                var resposta = cliente.SendAsync(pedido).Result;
+
+                Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
+                Assert.False(resposta.Headers.Contains("Access-Control-Allow-Origin"));
             }
         }
 

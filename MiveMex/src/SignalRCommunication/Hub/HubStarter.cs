@@ -21,7 +21,8 @@ namespace MiveMex.SignalRCommunication.Hub
                 WebApp.Start(new StartOptions { Urls = { url } },
                 builder =>
                 {
-                    builder.UseCors(Microsoft.Owin.Cors.CorsOptions.AllowAll);
+                    // Sem política CORS: páginas de outros sites não conectam ao hub.
+                    builder.UseCors(new Microsoft.Owin.Cors.CorsOptions());
                     builder.MapSignalR("/signalr", new HubConfiguration { EnableJSONP = false, EnableDetailedErrors = true });
                     GlobalHost.Configuration.MaxIncomingWebSocketMessageSize = null; // Unlimited incoming message size.
                     builder.RunSignalR();

@@ -13,7 +13,8 @@ namespace MiveMex.SignalRCommunication.Hub
         {
             try
             {
-                app.UseCors(CorsOptions.AllowAll);
+                // Sem política CORS: páginas de outros sites não conectam ao hub.
+                app.UseCors(new CorsOptions());
                 app.MapSignalR();
             }
             catch (Exception ex)

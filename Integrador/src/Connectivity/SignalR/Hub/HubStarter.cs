@@ -33,8 +33,8 @@ namespace Integrador.Connectivity.SignalR.Hub
                 // Inicia o servidor Owin: suportar SignalR (/signalr) e serve o painel estático em /painel
                 WebApp.Start(options, builder =>
                 {
-                    // Permitir CORS (painel pode ser acessado de outra origem)
-                    builder.UseCors(CorsOptions.AllowAll);
+                    // Sem política CORS: o painel, servido aqui em /painel, tem a origem do próprio hub; páginas de outros sites não conectam
+                    builder.UseCors(new CorsOptions());
 
                     var projectRoot = AppDomain.CurrentDomain.BaseDirectory;
                     var panelFolder = Path.Combine(projectRoot, "TotemTv", "Painel");

@@ -13,8 +13,8 @@ namespace Integrador.Connectivity.SignalR.Hub
         {
             try
             {
-                // Any origin may connect, so TV pages served elsewhere can reach the hub.
-                app.UseCors(CorsOptions.AllowAll);
+                // No CORS policy: pages of other sites cannot reach the hub.
+                app.UseCors(new CorsOptions());
                 // CORS is registered before the hub is mapped.
                 app.MapSignalR();
             }
