@@ -375,8 +375,8 @@ namespace Integrador.Controller
             {
                 foreach (Servidor server in GlobalVariables.listQrCode.Where(x => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.SERVIDOR && modulo.ip == x.Ip && modulo.porta.ToString() == x.Porta)).ToList())
                 {
-                    var serverQrController = getServidorController(server.Ip, server.Porta);
-                    if (serverQrController != null)
+                    // A module may hold one reader per QR output, and every one of them is closed.
+                    foreach (var serverQrController in GlobalVariables.listQrCodeController?.Where(x => x.GetServidor().ModuloId == server.ModuloId).ToList() ?? new List<QRCodeController>())
                     {
                         GlobalVariables.listQrCodeController.Remove(serverQrController);
                         GlobalVariables.QrCodeController = null;

@@ -192,7 +192,9 @@ namespace Integrador.Controller
                 {
                     Servidor servidor = new Servidor(modulo.ip, modulo.modulo, true);
 
-
+                    // Readers are opened only for a module that has none yet, so calling this
+                    // again for the same module opens nothing twice.
+                    bool semLeitores = GlobalVariables.listQrCodeController == null || !GlobalVariables.listQrCodeController.Any(x => x.GetServidor().ModuloId == modulo.modulo);
                     foreach (var receptor in dbContext.Receptor.Where(x => x.modulo_id == modulo.modulo)
                         .SelectMany(rec => dbContext.ReceptorSaida.Where(x => x.receptor_id == rec.receptor), (rec, recSai) => new { rec, recSai })
                         .Where(@t => @t.rec.ativo && @t.rec.receptor_tipo == "QR" && @t.recSai.ativo).Select(@t => new { numero = @t.recSai.numero }).ToList())
@@ -225,10 +227,8 @@ namespace Integrador.Controller
                                 GlobalVariables.listQrCode.Add(servidor);
                             }
 
-                            // The controller is created only while the global is null. Later QR
-                            // outputs, and later modules, reuse the first controller and its port
-                            // instead of opening their own.
-                            if (GlobalVariables.QrCodeController == null)
+                            // Each active QR output gets its own controller and port.
+                            if (semLeitores)
                             {
                                 GlobalVariables.QrCodeController = new QRCodeController(servidor, device);
                                 if (GlobalVariables.listQrCodeController == null)
