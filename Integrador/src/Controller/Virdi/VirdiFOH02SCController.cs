@@ -99,15 +99,15 @@ namespace Integrador.Controller.Virdi
         }
 
         /// <summary>
-        /// ErrorCode still holds the result of the last SDK call, so an earlier failure blocks card
-        /// reading.
+        /// Returns the card serial read, or null when the card could not be read. ErrorCode still
+        /// holds the result of the last SDK call, so an earlier failure blocks card reading.
         /// </summary>
-        public void CapturaCartao()
+        public string CapturaCartao()
         {
             if (ucBioBSP.ErrorCode != 0)
             {
                 LogManager.Add(null, LogTipo.Erro, "Erro ao capturar cartão: " + ucBioBSP.ErrorCode.ToString());
-                return;
+                return null;
             }
 
             if (ucBioBSP.ErrorCode == 0)
@@ -117,7 +117,7 @@ namespace Integrador.Controller.Virdi
                 if (nRet != 0)
                 {
                     LogManager.Add(null, LogTipo.Erro, "Failed to RFPowerOn! " + nRet.ToString());
-                    return;
+                    return null;
 
                 }
 
@@ -129,7 +129,7 @@ namespace Integrador.Controller.Virdi
                 {
                     LogManager.Add(null, LogTipo.Erro, "Failed to execute! " + nRet.ToString());
                     m_SmartCard.RFPowerOff();
-                    return;
+                    return null;
                 }
 
                 // Monta o serial:
@@ -145,8 +145,10 @@ namespace Integrador.Controller.Virdi
                 // RF is powered off here after a successful read; a failed read powers it off
                 // before returning.
                 m_SmartCard.RFPowerOff();
+                return strSerial;
             }
 
+            return null;
         }
     }
 }

@@ -59,9 +59,9 @@ namespace MiveMex.Controller.Virdi
         }
 
         /// <summary>
-        /// Captura Cartão
+        /// Captura Cartão: devolve o serial lido, ou null quando o cartão não é lido
         /// </summary>
-        public void CapturaCartao()
+        public string CapturaCartao()
         {
             // This tests the ErrorCode left by the last SDK call, so an earlier failure blocks
             // card reading until a later call succeeds.
@@ -73,7 +73,7 @@ namespace MiveMex.Controller.Virdi
                 if (nRet != UCBioAPI.Error.NO_ERROR)
                 {
                     LogManager.Add(null, Enumeration.LogTipo.ERRO, "Failed to RFPowerOn! " + nRet);
-                    return;
+                    return null;
                 }
                 byte[] pbData = new byte[4];
                 nRet = m_SmartCard.ReadSerial(out pbData, UCBioAPI.SmartCard.LED_MODE.RED_ON);
@@ -81,7 +81,7 @@ namespace MiveMex.Controller.Virdi
                 {
                     LogManager.Add(null, Enumeration.LogTipo.ERRO, "Failed to execute! " + nRet);
                     m_SmartCard.RFPowerOff();
-                    return;
+                    return null;
                 }
                 string szRandom = null;
                 for (int i = 0; i < pbData.Length; i++)
@@ -92,7 +92,9 @@ namespace MiveMex.Controller.Virdi
                     szRandom += szSerNum;
                 }
                 m_SmartCard.RFPowerOff();
+                return szRandom;
             }
+            return null;
         }
     }
 }
