@@ -550,7 +550,9 @@ namespace Integrador
 					if (BiometriaLeituraDeviceSelecionado != null && BiometriaLeituraDeviceSelecionado.tipo == BiometriaLeituraDeviceTipo.CM3410)
 					{
 						// Integração CM3410
-						if (intelbrassCM3410 == null)
+						// CapturarBiometriaAsync closes and disposes the reader when it ends, so a
+						// closed one is replaced by a new instance for the next capture.
+						if (intelbrassCM3410 == null || !intelbrassCM3410.conectado)
 						{
 							intelbrassCM3410 = new IntelbrasCM3410Controller();
 							intelbrassCM3410.ProgressoCaptura += (sender, e) =>
@@ -594,22 +596,6 @@ namespace Integrador
 								this.imgSucesso.Visibility = Visibility.Visible;
 								this.btIniciarCaptura.IsEnabled = true;
 								this.btIniciarCaptura.Content = "Reiniciar captura";
-
-								if (result.TemplateBytes != null)
-								{
-									using (var ms = new MemoryStream(result.TemplateBytes))
-									{
-										var bitmap = new BitmapImage();
-										bitmap.BeginInit();
-										// OnLoad reads the whole stream before the using block
-										// closes it, and Freeze lets other threads use the image.
-										bitmap.CacheOption = BitmapCacheOption.OnLoad;
-										bitmap.StreamSource = ms;
-										bitmap.EndInit();
-										bitmap.Freeze();
-										this.imDigital1.Source = bitmap;
-									}
-								}
 							}));
 						}
 					}
