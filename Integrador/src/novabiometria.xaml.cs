@@ -596,6 +596,30 @@ namespace Integrador
 								this.imgSucesso.Visibility = Visibility.Visible;
 								this.btIniciarCaptura.IsEnabled = true;
 								this.btIniciarCaptura.Content = "Reiniciar captura";
+
+								if (result.TemplateBytes != null)
+								{
+									// The 810-byte template holds no image: a failed decode leaves
+									// the image unset instead of escaping Invoke.
+									try
+									{
+										using (var ms = new MemoryStream(result.TemplateBytes))
+										{
+											var bitmap = new BitmapImage();
+											bitmap.BeginInit();
+											// OnLoad reads the whole stream before the using block
+											// closes it, and Freeze lets other threads use the image.
+											bitmap.CacheOption = BitmapCacheOption.OnLoad;
+											bitmap.StreamSource = ms;
+											bitmap.EndInit();
+											bitmap.Freeze();
+											this.imDigital1.Source = bitmap;
+										}
+									}
+									catch (Exception)
+									{
+									}
+								}
 							}));
 						}
 					}
