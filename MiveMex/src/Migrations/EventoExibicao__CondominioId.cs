@@ -7,9 +7,9 @@ namespace MiveMex.Migrations
         public override void Up()
         {
             AddColumn("dbo.EventoExibicao", "CondominioId", c => c.Int(nullable: false));
-            // Every existing event gets the same condominium. Without ORDER BY the row is
-            // unspecified, and with no condominiums the null violates NOT NULL.
-            Sql("UPDATE dbo.\"EventoExibicao\" SET \"CondominioId\" = (SELECT condominio FROM dbo.\"Condominio\" LIMIT 1)");
+            // Each existing event gets its module's condominium, as new events do; 0 when the
+            // module is unknown.
+            Sql("UPDATE dbo.\"EventoExibicao\" e SET \"CondominioId\" = COALESCE((SELECT m.condominio_id FROM dbo.\"Modulo\" m WHERE m.modulo = e.\"Modulo\"), 0)");
         }
         
         public override void Down()

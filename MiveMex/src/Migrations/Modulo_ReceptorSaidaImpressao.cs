@@ -8,7 +8,7 @@ namespace MiveMex.Migrations
         {
             // The index is created before the foreign key to ReceptorSaida.receptor_saida. Down
             // drops them in the reverse order.
-            AddColumn("dbo.Modulo", "receptor_saida_impressao_id", c => c.Int(nullable: false));
+            AddColumn("dbo.Modulo", "receptor_saida_impressao_id", c => c.Int());
             CreateIndex("dbo.Modulo", "receptor_saida_impressao_id");
             AddForeignKey("dbo.Modulo", "receptor_saida_impressao_id", "dbo.ReceptorSaida", "receptor_saida");
         }

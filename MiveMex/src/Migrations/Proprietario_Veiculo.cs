@@ -16,9 +16,9 @@ namespace MiveMex.Migrations
             AddColumn("dbo.Pessoa", "emissor", c => c.String(unicode: false));
             // This column has no foreign key. Only the two _local columns below are constrained to
             // Morador.id_local.
-            AddColumn("dbo.Veiculo", "proprietario_morador_id", c => c.Int(nullable: false));
-            AddColumn("dbo.Veiculo", "proprietario_morador_id_local", c => c.Int(nullable: false));
-            AddColumn("dbo.Veiculo", "Morador_id_local", c => c.Int(nullable: false));
+            AddColumn("dbo.Veiculo", "proprietario_morador_id", c => c.Int());
+            AddColumn("dbo.Veiculo", "proprietario_morador_id_local", c => c.Int());
+            AddColumn("dbo.Veiculo", "Morador_id_local", c => c.Int());
             CreateIndex("dbo.Veiculo", "proprietario_morador_id_local");
             CreateIndex("dbo.Veiculo", "Morador_id_local");
             AddForeignKey("dbo.Veiculo", "proprietario_morador_id_local", "dbo.Morador", "id_local");

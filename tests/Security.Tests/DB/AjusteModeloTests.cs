@@ -34,7 +34,7 @@ namespace Security.Tests.DB
         /// A configuração das migrações do programa sem a semente, que lê o modelo atual: leva a base a uma
         /// migração intermediária.
         /// </summary>
-        private class SemSemente : MiveMex.Migrations.Configuration
+        internal class SemSemente : MiveMex.Migrations.Configuration
         {
             public SemSemente()
             {
