@@ -108,7 +108,7 @@ namespace Integrador
                     if (condominioId > 0 && unidadeId == 0 && db.Condominio.Any(x => x.condominio == condominioId))
                     {
                         var condominio = db.Condominio.FirstOrDefault(x => x.condominio == condominioId);
-                        cbCondominio.SelectedValue = condominio;
+                        cbCondominio.SelectedValue = condominio.condominio;
                         cbDestino.Text = condominio.nome;
                         cbDestino.IsDropDownOpen = false;
 
