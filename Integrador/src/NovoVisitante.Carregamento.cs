@@ -164,14 +164,14 @@ namespace Integrador
                 }
 
                 //Carregar cabeçalho
-                // A last-visit unit no longer present gets no header, as if none were set.
-                if (Visitante.ultima_visita_unidade_id != null && db.Unidade.Any(x => x.unidade == Visitante.ultima_visita_unidade_id))
+                if (Visitante.ultima_visita_unidade_id != null)
                 {
                     var unidade = db.Unidade.FirstOrDefault(x => x.unidade == Visitante.ultima_visita_unidade_id);
 
                     // Header reads "block-unit", the reverse order of the destination text ("unit
-                    // - block").
-                    tbPeriodoH.Text = unidade.bloco.nome + "-" + unidade.nome;
+                    // - block"). A last-visit unit no longer present gets no header.
+                    if (unidade != null)
+                        tbPeriodoH.Text = unidade.bloco.nome + "-" + unidade.nome;
                 }
 
                 // The end date wins over the start date. With only a start of 05/03 14:00, the
