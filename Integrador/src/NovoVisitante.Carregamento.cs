@@ -293,8 +293,9 @@ namespace Integrador
                 else
                     tbInterfonar.Text = Autorizacao.interfonar == false ? "Não" : "Sim";
 
-                // Requires dt_fim to be set. Reading .Value on a null end date throws here.
-                credencialControl.SetDtValidade(Autorizacao.dt_fim.Value);
+                // Without an end date the validity is left to the visitor type, as in TratarTipoSelecionado.
+                if (Autorizacao.dt_fim != null)
+                    credencialControl.SetDtValidade(Autorizacao.dt_fim.Value);
 
                 tbMarcaModelo.Text = Autorizacao.veiculo_marca_modelo;
                 tbPlaca.Text = Integrador.Utility.Util.FormatarPlaca(Autorizacao.veiculo_placa);
