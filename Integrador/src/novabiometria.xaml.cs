@@ -654,6 +654,12 @@ namespace Integrador
 					return;
 
 				}
+				else if (cbLeitora.SelectedIndex == -1)
+				{
+					MessageBoxPersonalizada.Show(GlobalVariables.MainWindow, "Selecione a leitora", "Erro", "error", "OK");
+					this.btIniciarCaptura.IsEnabled = true;
+					return;
+				}
 
 				var biometriaSelecionada = listBiometriaLeituraDevice.ElementAt(this.cbLeitora.SelectedIndex);
 
