@@ -72,8 +72,8 @@ namespace Integrador
 
             using (var db = new IntegradorDbContext())
             {
-                // The join with Receptor supplies BoolAtivo, which is the receptor's ativo flag
-                // rather than the output's own.
+                // BoolAtivo is the output's own ativo flag, which BtSalvar_Click saves back from
+                // cbAtivo.
                 var saidaInfos = (db.Receptor.Join(db.ReceptorSaida, rec => rec.receptor, recSai => recSai.receptor_id, (rec, recSai) => new {rec, recSai})
                   .Where(x => (x.recSai.receptor_saida == saidaIdLocal))).Select(
                         x => new SaidaInfo
@@ -88,7 +88,7 @@ namespace Integrador
                             AcionaAutAcesso = x.recSai.acionamento_autorizacao_acesso,
                             AlertaSonoro = x.recSai.som_evento,
                             ValidaAtestado = x.recSai.valida_atestado,
-                            BoolAtivo = x.rec.ativo,
+                            BoolAtivo = x.recSai.ativo,
                             Id = x.recSai.receptor_saida,
                         }).FirstOrDefault();
 
