@@ -48,6 +48,16 @@ namespace Integrador
 
         private void BtSalvar_Click(object sender, RoutedEventArgs e)
         {
+            // A module (the blank entry is 0), a type and a numeric number are checked before
+            // anything is changed, so a failed save leaves the form as it was.
+            int numero;
+            if (cbModulo.SelectedValue == null || (int)cbModulo.SelectedValue == 0 || cbTipoReceptor.SelectedValue == null
+                || !int.TryParse(tbNumReceptor.Text, out numero))
+            {
+                MessageBoxPersonalizada.Show(this, "Preencha os campos obrigatórios", "Não foi possível salvar", "error", "OK");
+                return;
+            }
+
             using (IntegradorDbContext context = new IntegradorDbContext())
             {
                 bool cadastraReceptor = false;
@@ -64,12 +74,10 @@ namespace Integrador
                     receptor = context.Receptor.FirstOrDefault(x => x.receptor == receptor.receptor);
                 }
 
-                // These parse calls throw if no module is selected or if the number field is empty
-                // or not an integer.
                 receptor.modulo_id = int.Parse(cbModulo.SelectedValue.ToString());
                 receptor.modulo_id_local = context.Modulo.Where(x => x.modulo == receptor.modulo_id).Select(x => x.id_local).First();
                 receptor.receptor_tipo = cbTipoReceptor.SelectedValue.ToString();
-                receptor.receptor_numero = int.Parse(tbNumReceptor.Text);
+                receptor.receptor_numero = numero;
                 receptor.nome = tbNomeReceptor.Text;
                 receptor.ativo = cbAtivo.IsChecked.GetValueOrDefault();
                 if (cadastraReceptor)

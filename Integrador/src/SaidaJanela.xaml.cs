@@ -115,6 +115,22 @@ namespace Integrador
 
         private void BtSalvar_Click(object sender, RoutedEventArgs e)
         {
+            // A new output is saved under the receptor selected in the receptors tab.
+            if (receptorSaida == null && receptorId == null)
+            {
+                MessageBoxPersonalizada.Show(this, "Selecione o receptor da saída", "Não foi possível salvar", "error", "OK");
+                return;
+            }
+
+            // The direction and a numeric relay number are checked before anything is changed,
+            // so a failed save leaves the form as it was.
+            int numero;
+            if (cbDirecao.SelectedValue == null || !int.TryParse(tbNumRele.Text, out numero))
+            {
+                MessageBoxPersonalizada.Show(this, "Preencha os campos obrigatórios", "Não foi possível salvar", "error", "OK");
+                return;
+            }
+
             using (var db = new IntegradorDbContext())
             {
                 var alteracao = false;
@@ -134,9 +150,7 @@ namespace Integrador
                 receptorSaida.som_evento = cbAlertaSonoro.IsChecked.GetValueOrDefault();
                 receptorSaida.aciona_rele = cbAcionaRele.IsChecked.GetValueOrDefault();
                 receptorSaida.ativo = cbAtivo.IsChecked.GetValueOrDefault();
-                // int.Parse throws on empty or non-numeric text, which stops the save before
-                // anything is written.
-                receptorSaida.numero = int.Parse(tbNumRele.Text);
+                receptorSaida.numero = numero;
                 receptorSaida.direcao = cbDirecao.SelectedValue.ToString();
                 // An empty selection stores no linked relay. Otherwise the selected value's text
                 // must parse as an int.
