@@ -37,8 +37,8 @@ namespace MiveMex.Controller
         public void KeepAlive()
         {
             // Every 5 minutes the loop opens a connection, holds it for 10 seconds and then closes
-            // it. Printing only reaches the printer inside that 10-second window, because
-            // EnviarComando drops bytes when there is no connection.
+            // it. EnviarComando drops bytes when there is no connection, so a template printed
+            // outside that 10-second window opens a connection of its own.
             taskKeepAlive = Task.Factory.StartNew(async () =>
             {
                 while (true)
@@ -290,6 +290,21 @@ namespace MiveMex.Controller
         {
             lock (lockCliente)
             {
+                bool conectadoAqui = false;
+                if (tcpClient == null || !tcpClient.Connected)
+                {
+                    try
+                    {
+                        tcpClient = new TcpClient(AddressFamily.InterNetwork);
+                        tcpClient.Connect(System.Net.IPAddress.Parse(impressoraIp.Ip), Convert.ToUInt16(impressoraIp.Porta));
+                        conectadoAqui = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Add(impressoraIp, LogTipo.ERRO, "Impressora não conectada, código de barras não impresso: " + ex.Message);
+                        return;
+                    }
+                }
                 CancelarAtributosImpressao();
                 AtivarExpandido();
                 AtivarLinhaDupla();
@@ -319,6 +334,10 @@ namespace MiveMex.Controller
                 ImprimirCodigoBarras_EAN13(codigoBarras);
                 CortarParcial();
                 LogManager.Add(impressoraIp, LogTipo.INFORMACAO, "Finalização de impressão de código de barras.");
+                if (conectadoAqui)
+                {
+                    Desconectar();
+                }
             }
         }
     }

@@ -47,6 +47,26 @@ namespace Security.Tests.Devices
             }
         }
 
+        // A pass printed while the keep-alive holds no connection (after its ten-second window has closed) still
+        // reaches the printer.
+        [Fact]
+        public void PasseForaDaJanelaDoKeepAliveChegaNaImpressora()
+        {
+            using (var impressora = new StandInTcpDevice())
+            {
+                var controller = new ImpressoraController(new ImpressoraIp("127.0.0.1", impressora.Port.ToString(), 1, default(ImpressoraModelo)));
+                controller.Conectar();
+                Assert.True(StandInTcpDevice.WaitFor(() => impressora.Connections == 1), "the printer was not reached");
+                System.Threading.Thread.Sleep(200);
+                controller.Desconectar();
+
+                controller.ImprimirTemplateVisitante("4567", "Maria Souza", "101", "Bloco B", "Condominio Azul", new DateTime(2026, 1, 2, 3, 4, 5));
+
+                Assert.True(StandInTcpDevice.WaitFor(() => impressora.Received.LastOrDefault() == 0x10), "the pass was not printed");
+                Assert.Contains("Maria Souza", Encoding.GetEncoding(437).GetString(impressora.Received));
+            }
+        }
+
         // A code longer than EAN-13's 12 digits is refused: the pass prints without a barcode.
         [Fact]
         public void CodigoDeBarrasLongoNaoEhImpresso()
