@@ -1236,11 +1236,19 @@ namespace MiveMex.Controller.ControlId
                 DispositivoModuloRepository dispositivoModuloRepository = new DispositivoModuloRepository(dbContext);
 
                 ResponseUser users = LoadUsers();
+                if (users == null)
+                {
+                    return null;
+                }
                 // Only users with a non-blank password get a password credential. The lookup below
                 // is done by id.
                 List<Model.ControlId.User> usersControlId = users.users.Where(x => !string.IsNullOrWhiteSpace(x.password)).ToList();
                 ResponseCard cards = LoadCards();
                 ResponseTemplate templates = LoadTemplates();
+                if (cards == null || templates == null)
+                {
+                    return null;
+                }
 
                 List<Usuario> listaUsuarios = new List<Usuario>();
 
