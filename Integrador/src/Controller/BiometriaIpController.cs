@@ -218,6 +218,7 @@ namespace Integrador.Controller
                 lsTCP.EndConnect(ar);
                 csTCP = lsTCP;
                 conectado = true;
+                gl_RecTCPPendente.Clear();
                 SetupReceiveCallback(lsTCP);
                 LogManager.Add(biometriaIp, LogTipo.Info, "Conectado à biometria " + biometriaIp.Ip, DateTime.Now);
                 ModuloController.AddLogModuloStatus(biometriaIp, ModuloStatus.Conectado);
@@ -269,8 +270,17 @@ namespace Integrador.Controller
                 int nBytesRec = sock.EndReceive(ar);
                 if (nBytesRec > 0)
                 {
-
-                    recepcaoRespostaAsync(nBytesRec, gl_RecTCPBuff);
+                    // Uma leitura pode trazer várias respostas ou só parte de uma: trata cada quadro completo
+                    // (9 bytes de cabeçalho, os dados com o tamanho dos bytes 7 e 8, 2 de CRC) e guarda o resto
+                    gl_RecTCPPendente.AddRange(gl_RecTCPBuff.Take(nBytesRec));
+                    int tamQuadro;
+                    while (gl_RecTCPPendente.Count >= 9 && gl_RecTCPPendente.Count >= (tamQuadro = 11 + (gl_RecTCPPendente[7] << 8 | gl_RecTCPPendente[8])))
+                    {
+                        var quadro = new byte[Math.Max(tamQuadro, gl_RecTCPBuff.Length)];
+                        gl_RecTCPPendente.CopyTo(0, quadro, 0, tamQuadro);
+                        gl_RecTCPPendente.RemoveRange(0, tamQuadro);
+                        recepcaoRespostaAsync(tamQuadro, quadro);
+                    }
                     SetupReceiveCallback(sock);
 
                 }
@@ -1279,6 +1289,7 @@ namespace Integrador.Controller
         private bool conectando;
         private Form form;
         private byte[] gl_RecTCPBuff = new byte[2000];
+        private List<byte> gl_RecTCPPendente = new List<byte>();
         private System.Timers.Timer gl_Timer = new System.Timers.Timer();
         private System.Timers.Timer timerComandoDispositivo = new System.Timers.Timer();
         private MiveMex.Model.Modulo.BiometriaIp biometriaIp;

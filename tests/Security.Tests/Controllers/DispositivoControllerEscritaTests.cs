@@ -350,6 +350,25 @@ namespace Security.Tests.Controllers
             controller.recepcaoRespostaAsync(resposta.Length, resposta);
         }
 
+        // Biometria IP: two replies in one read (the door's, then the start of the device type's) and the rest of the
+        // second in the next read are each handled: the terminal's model, from the second reply, is taken.
+        [Fact]
+        public void BiometriaIpTrataCadaRespostaDaLeitura()
+        {
+            using (var terminal = new StandInTcpDevice())
+            {
+                var biometria = new MiveMex.Model.Modulo.BiometriaIp(1, "127.0.0.1", terminal.Port.ToString(), 12, false);
+                new BiometriaIpController(biometria).ConectarCommandProtocol();
+                Assert.True(StandInTcpDevice.WaitFor(() => terminal.Received.Length >= 20));
+                var porta = new byte[] { 0xA5, 0, 0, 0, 1, 0x5E | 0x80, 0x00, 0, 0, 0, 0 };
+                var tipo = new byte[] { 0xA5, 0, 0, 0, 1, 0x48 | 0x80, 0x00, 0, 8, (byte)'T', (byte)'5', (byte)'A', 0, 0, 0, 0, 0, 0, 0 };
+                terminal.Enviar(porta.Concat(tipo.Take(12)).ToArray());
+                Thread.Sleep(300);
+                terminal.Enviar(tipo.Skip(12).ToArray());
+                Assert.True(StandInTcpDevice.WaitFor(() => biometria.Modelo == "T5A", 3000));
+            }
+        }
+
         // --- respostas da Guarita aos comandos de credencial ---
 
         // A Guarita's "ID não encontrado" reply (0x4A, 0x03) that comes after the timeout already failed its command
