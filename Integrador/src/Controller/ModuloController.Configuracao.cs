@@ -352,7 +352,20 @@ namespace Integrador.Controller
                 }
             }
 
-            GlobalVariables.IntelbrasMip1000Ativo();
+            if (GlobalVariables.IntelbrasMip1000Ativo())
+            {
+                foreach (IntelbrasMip1000 mip1000 in GlobalVariables.listIntelbrasMip1000.Where(intelbrasMip1000 => !listModulos.Any(modulo => modulo.modulo_tipo_id == (int)ModuloTipo.INTELBRAS_MIP1000 && modulo.ip == intelbrasMip1000.Ip && modulo.porta.ToString() == intelbrasMip1000.Porta)).ToList())
+                {
+                    var mip1000Controller = GetIntelbrasMip1000Controller(mip1000.Ip, mip1000.Porta);
+                    if (mip1000Controller != null)
+                    {
+                        GlobalVariables.listIntelbrasMip1000Controller.Remove(mip1000Controller);
+                        mip1000Controller.Dispose();
+                    }
+                    GlobalVariables.listIntelbrasMip1000.Remove(mip1000);
+                    LogManager.Add(mip1000, LogTipo.CONTROLLER, $"Mip1000 com ip {mip1000.Ip} e porta {mip1000.Porta} removida", DateTime.Now);
+                }
+            }
 
             if (GlobalVariables.MonuvAtivo())
             {

@@ -9,11 +9,15 @@ using Xunit;
 
 namespace Security.Tests.Devices
 {
-    // The controller records each write's outcome in the database; it needs none to talk to the panel,
-    // so it runs with the other database users only to keep their connection setting steady.
+    // The controller records each write's outcome in the database, and the module reconciliation reads
+    // the modules from it: an empty database of its own.
     [Collection("Banco de dados")]
-    public class IntelbrasMip1000ControllerTests
+    public class IntelbrasMip1000ControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
     {
+        public IntelbrasMip1000ControllerTests(Security.Tests.DB.BancoVazio banco)
+        {
+        }
+
         private static WaitManager NovoWait()
         {
             EventWaitHandle handle = new EventWaitHandle(false, EventResetMode.ManualReset);
@@ -86,6 +90,52 @@ namespace Security.Tests.Devices
                 Assert.True(busca.Wait(), "the MIP did not answer the lookup");
                 Assert.True(controller.existeDispositivo);
                 Assert.Equal("c0ffee", controller.serialDispositivo);
+            }
+        }
+
+        // After the connection drops and is made again, the MIP is polled for events once a second, as before
+        // the drop, not once more per reconnection.
+        [Fact]
+        public void ReconexaoNaoDuplicaALeituraDeEventos()
+        {
+            using (var mip = new StandInMip1000("admin", "123456"))
+            {
+                Conectar(mip);
+                mip.Derrubar();
+                // OnConnect of the new connection waits 3 s before it polls
+                Thread.Sleep(5000);
+                int antes = mip.PedidosDeEvento;
+                Thread.Sleep(4000);
+                Assert.InRange(mip.PedidosDeEvento - antes, 3, 5);
+            }
+        }
+
+        // A MIP 1000 module that is no longer active in the database is removed by the module reconciliation,
+        // and its controller stops polling the panel.
+        [Fact]
+        public void ModuloDesativadoParaOControlador()
+        {
+            var (condominio, relacionados) = (Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.LISTA_CONDOMINIO_ID);
+            using (var mip = new StandInMip1000("admin", "123456"))
+            {
+                var controller = Conectar(mip);
+                Integrador.GlobalVariables.listIntelbrasMip1000 = new System.Collections.Generic.List<IntelbrasMip1000> { controller.GetMip1000() };
+                Integrador.GlobalVariables.listIntelbrasMip1000Controller = new System.Collections.Generic.List<IntelbrasMip1000Controller> { controller };
+                (Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.LISTA_CONDOMINIO_ID) = (987654, null);
+                try
+                {
+                    Integrador.Controller.ModuloController.ConfigurarModulos();
+                    Assert.Empty(Integrador.GlobalVariables.listIntelbrasMip1000);
+                    Assert.Empty(Integrador.GlobalVariables.listIntelbrasMip1000Controller);
+                    Thread.Sleep(1500);
+                    int antes = mip.PedidosDeEvento;
+                    Thread.Sleep(3000);
+                    Assert.Equal(antes, mip.PedidosDeEvento);
+                }
+                finally
+                {
+                    (Integrador.GlobalVariables.ID_CONDOMINIO, Integrador.GlobalVariables.LISTA_CONDOMINIO_ID) = (condominio, relacionados);
+                }
             }
         }
     }

@@ -45,6 +45,8 @@ namespace Security.Tests.Devices
 
         public bool LoginAceito { get; private set; }
 
+        public int PedidosDeEvento { get; private set; }
+
         private void Serve(TcpClient client)
         {
             var stream = client.GetStream();
@@ -133,6 +135,7 @@ namespace Security.Tests.Devices
                 case UID:
                     return Frame(comando, SUCESSO, null);
                 case EVENTOS:
+                    PedidosDeEvento++;
                     // it records no events, so a poll for the next event gets no answer
                     return null;
                 default:
@@ -152,10 +155,16 @@ namespace Security.Tests.Devices
             return r;
         }
 
+        /// <summary>Drops the open connections; it still accepts new ones.</summary>
+        public void Derrubar()
+        {
+            lock (clients) foreach (var c in clients) c.Close();
+        }
+
         public void Dispose()
         {
             listener.Stop();
-            lock (clients) foreach (var c in clients) c.Close();
+            Derrubar();
         }
     }
 }

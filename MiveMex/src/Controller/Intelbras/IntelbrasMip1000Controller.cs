@@ -48,6 +48,8 @@ namespace MiveMex.Controller.Intelbras
         private byte[] gl_RecTCPBuff = new byte[2000];
         private System.Threading.Tasks.Task taskKeepAlive;
         private bool reconectando;
+        // o controlador foi parado (módulo removido): nenhuma reconexão começa mais
+        private bool encerrado;
         private IntelbrasMip1000 intelbrasMip1000;
         #endregion
 
@@ -230,10 +232,10 @@ namespace MiveMex.Controller.Intelbras
                     SolicitarLogin();
                     VerificarSincronismo();
                     System.Threading.Thread.Sleep(3000);
-                    System.Threading.Tasks.Task.Factory.StartNew(() => ManutenirEventos());
+                    System.Threading.Tasks.Task.Factory.StartNew(() => ManutenirEventos(sock));
                     LogManager.Add(this.intelbrasMip1000, LogTipo.INFORMACAO, "Conectado ao Mip 1000");
                     LogManager.AddLogModuloStatus(intelbrasMip1000, ModuloStatus.CONECTADO);
-                    KeepAlive();
+                    KeepAlive(sock);
                 }
                 else
                 {
@@ -318,10 +320,10 @@ namespace MiveMex.Controller.Intelbras
         }
 
         /// <summary>
-        /// Sends a UID request every 60 seconds while connected. A successful reply re-logs the
-        /// module as connected.
+        /// Sends a UID request every 60 seconds while this connection is the current one. A
+        /// successful reply re-logs the module as connected.
         /// </summary>
-        public void KeepAlive()
+        public void KeepAlive(System.Net.Sockets.Socket sock)
         {
             taskKeepAlive = System.Threading.Tasks.Task.Factory.StartNew(async () =>
             {
@@ -330,7 +332,7 @@ namespace MiveMex.Controller.Intelbras
                     ManutenirUid();
                     await System.Threading.Tasks.Task.Delay(60000);
                 }
-                while (Conectado);
+                while (Conectado && sock == csTCP);
             });
         }
 
@@ -341,7 +343,7 @@ namespace MiveMex.Controller.Intelbras
         /// </summary>
         private void Reconectar()
         {
-            if (reconectando)
+            if (reconectando || encerrado)
             {
                 return;
             }
@@ -353,7 +355,7 @@ namespace MiveMex.Controller.Intelbras
                 Conectar();
                 System.Threading.Thread.Sleep(60000);
 
-            } while (!Conectado);
+            } while (!Conectado && !encerrado);
 
             reconectando = false;
         }
@@ -1373,15 +1375,16 @@ namespace MiveMex.Controller.Intelbras
 
         #region controleRf
         /// <summary>
-        /// Runs for the life of the process and never exits. It requests event numeroDeEventos + 1
+        /// Runs while its connection is the current one: it ends when the link drops (a reconnect
+        /// starts a new loop) or the controller is disposed. It requests event numeroDeEventos + 1
         /// once per second; the reply handler advances the counter on success.
         /// </summary>
-        public void ManutenirEventos()
+        public void ManutenirEventos(System.Net.Sockets.Socket sock)
         {
             Console.WriteLine("Lendo evento");
             byte[] dados = new byte[4]; //Buff[22]
 
-            while (true)
+            while (Conectado && sock == csTCP)
             {
                 byte[] id = BitConverter.GetBytes(numeroDeEventos + 1);
 
@@ -1659,7 +1662,10 @@ namespace MiveMex.Controller.Intelbras
 
         public void Dispose()
         {
-            
+            // Para o controlador: o laço de eventos e o KeepAlive terminam e não há reconexão.
+            encerrado = true;
+            Conectado = false;
+            csTCP?.Close();
         }
     }
 }
