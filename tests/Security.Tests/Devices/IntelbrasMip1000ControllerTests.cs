@@ -138,5 +138,17 @@ namespace Security.Tests.Devices
                 }
             }
         }
+
+        // A MIP that refuses the sync makes the read of its records give up, instead of hanging the caller.
+        [Fact]
+        public void SincronismoRecusadoNaoPrendeALeitura()
+        {
+            using (var mip = new StandInMip1000("admin", "123456") { FlagSincronismo = 11 })
+            {
+                var controller = Conectar(mip);
+                var leitura = System.Threading.Tasks.Task.Run(() => controller.VerificarEBuscar("tag"));
+                Assert.True(leitura.Wait(15000), "the read hangs on the refused sync");
+            }
+        }
     }
 }

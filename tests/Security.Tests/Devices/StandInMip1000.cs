@@ -45,6 +45,9 @@ namespace Security.Tests.Devices
 
         public bool LoginAceito { get; private set; }
 
+        /// <summary>The flag of its answer to the sync (a panel that refuses it answers with another).</summary>
+        public byte FlagSincronismo { get; set; } = SUCESSO;
+
         public int PedidosDeEvento { get; private set; }
 
         private void Serve(TcpClient client)
@@ -107,7 +110,7 @@ namespace Security.Tests.Devices
                     var contagens = new byte[48];
                     lock (Usuarios) BitConverter.GetBytes(Usuarios.Count).CopyTo(contagens, 4);
                     lock (Usuarios) BitConverter.GetBytes(Tags.Count).CopyTo(contagens, 12);
-                    return Frame(comando, SUCESSO, contagens);
+                    return Frame(comando, FlagSincronismo, contagens);
                 case USUARIO:
                 case TAG:
                     int id = BitConverter.ToInt32(dados, 0);

@@ -1145,19 +1145,26 @@ namespace MiveMex.Controller.Intelbras
 
         /// <summary>
         /// Sync must complete before the read starts, because the loop bound comes from the counts
-        /// it returns. The wait spins until the sync reply sets leu, with no timeout. The shared
-        /// four-byte dados buffer is reused by every chained read.
+        /// it returns. The wait lasts until the sync reply sets leu, for at most 10 seconds; with no
+        /// successful reply nothing is read. The shared four-byte dados buffer is reused by every
+        /// chained read.
         /// </summary>
         public void VerificarEBuscar(string tipo)
         {
             contador = 1;
             FlagMip1000 flagAux = FlagMip1000.BUSCAR_RECURSO;
             flagInicial = flagAux;
+            leu = false;
             VerificarSincronismo();
 
-            while (!leu)
+            var limite = DateTime.Now.AddSeconds(10);
+            while (!leu && DateTime.Now < limite)
             {
                 System.Threading.Thread.Sleep(50);
+            }
+            if (!leu)
+            {
+                return;
             }
             leu = false;
             dados = new byte[4];
