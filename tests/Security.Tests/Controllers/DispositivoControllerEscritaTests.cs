@@ -113,14 +113,15 @@ namespace Security.Tests.Controllers
         }
 
         // A resident's card and password go to the MIP 1000 as one user holding the password and a tag of that
-        // user, a user of the panel's own beside her device user; each entry keeps the panel's id. Deactivating the card removes its tag and the user stays.
+        // user, a user of the panel's own beside her device user; each entry keeps the panel's id. Deactivating the card removes its tag and the user stays,
+        // and the deletion is recorded even after the tag was looked up on the panel.
         [Fact]
         public void Mip1000RecebeCartaoESenhaEApagaOCartao()
         {
             using (var mip = new StandInMip1000("admin", "123456"))
             {
                 mip.Usuarios[1] = StandInMip1000.Registro(1, "JOSE", "A1", "11");
-                ConectarMip(mip, "123456");
+                var controller = ConectarMip(mip, "123456");
                 var ids = Credenciais(MODULO_MIP, true, null, (3, "12ABCD"), (7, "4321"));
 
                 Escrever(null);
@@ -137,11 +138,15 @@ namespace Security.Tests.Controllers
                 Assert.Equal(2, BitConverter.ToInt32(tag.Value, 4));
                 Assert.Equal(0x12ABCD, BitConverter.ToInt32(tag.Value, 8));
 
+                var espera = new EventWaitHandle(false, EventResetMode.ManualReset);
+                var busca = new MiveMex.Support.WaitManager(ref espera, 10000);
+                controller.BuscarDispositivos(1, ref busca, "tag");
+                Assert.True(busca.Wait() && controller.existeDispositivo, "the tag was not found");
                 Desativar(ids[0], MODULO_MIP);
                 Escrever(ids[0]);
 
                 cartao = Entrada(ids[0], x => x.status == (int)DispositivoModuloStatus.PROCESSADO && x.ultima_operacao == "D");
-                Assert.False(cartao.salvo_modulo);
+                Assert.Equal((false, (int)DispositivoModuloStatus.PROCESSADO), (cartao.salvo_modulo, cartao.status));
                 Assert.Empty(mip.Tags);
                 Assert.Equal(new[] { 1, 2 }, mip.Usuarios.Keys.ToArray());
             }

@@ -605,9 +605,8 @@ namespace MiveMex.Controller.Intelbras
                         }
                         else if (flagInicial == FlagMip1000.EXCLUIR_RECURSO)
                         {
-                            // Exclusion is recorded only when the preceding lookup left
-                            // existeDispositivo false. The invalid-identifier branch below clears
-                            // it.
+                            // Exclusion is recorded only when existeDispositivo is false. Sending
+                            // the delete clears it, so a lookup made before does not block it.
                             if (!existeDispositivo)
                             {
                                 TratarRespostaGravarEditarApagar(true, "D", dispositivoIdLocal, idEquipamento);
@@ -942,11 +941,14 @@ namespace MiveMex.Controller.Intelbras
                     {
                         LogManager.Add(this.intelbrasMip1000, LogTipo.INFORMACAO, "Dispositivo apagado com sucesso");
 
-                        // A successful delete clears the panel id held for this device. This
-                        // assumes the row exists.
+                        // A successful delete clears the panel id held for this device. The
+                        // audit's deletes (dispositivoIdLocal 0) have no row.
                         DispositivoModulo dispositivoModulo = dbIntegrador.DispositivoModulo.FirstOrDefault(x => x.dispositivo_id_local == dispositivoIdLocal && x.modulo_id == moduloId);
-                        dispositivoModulo.equipamento_dispositivo_id = null;
-                        dbIntegrador.SaveChanges();
+                        if (dispositivoModulo != null)
+                        {
+                            dispositivoModulo.equipamento_dispositivo_id = null;
+                            dbIntegrador.SaveChanges();
+                        }
                     }
                 }
                 else
@@ -1327,6 +1329,7 @@ namespace MiveMex.Controller.Intelbras
             this.dispositivoIdLocal = dispositivoIdLocal;
             Console.WriteLine("Excluindo tag");
             flagInicial = FlagMip1000.EXCLUIR_RECURSO;
+            existeDispositivo = false;
             byte[] dados = new byte[4]; //Buff[22]
             byte[] idTag = BitConverter.GetBytes(id);
 
@@ -1419,6 +1422,7 @@ namespace MiveMex.Controller.Intelbras
             this.waitManager = waitManager;
             this.dispositivoIdLocal = dispositivoIdLocal;
             flagInicial = FlagMip1000.EXCLUIR_RECURSO;
+            existeDispositivo = false;
             byte[] dados = new byte[4]; //Buff[22]
             byte[] idRf = BitConverter.GetBytes(id);
 
