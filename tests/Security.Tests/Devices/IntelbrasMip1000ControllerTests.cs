@@ -16,6 +16,9 @@ namespace Security.Tests.Devices
     {
         public IntelbrasMip1000ControllerTests(Security.Tests.DB.BancoVazio banco)
         {
+            // migrated before the MIP's replies are logged to it, so the receive thread is not held up
+            using (var db = new MiveMex.DB.IntegradorDbContext())
+                db.Database.Initialize(false);
         }
 
         private static WaitManager NovoWait()
