@@ -12,8 +12,16 @@ namespace Security.Tests.Devices
     // The controller records each write's outcome in the database, and the module reconciliation reads
     // the modules from it: an empty database of its own.
     [Collection("Banco de dados")]
-    public class IntelbrasMip1000ControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>
+    public class IntelbrasMip1000ControllerTests : IClassFixture<Security.Tests.DB.BancoVazio>, IDisposable
     {
+        // stopped after each test, so that no controller left reconnecting logs into the next class's database
+        private readonly System.Collections.Generic.List<IntelbrasMip1000Controller> controllers = new System.Collections.Generic.List<IntelbrasMip1000Controller>();
+
+        public void Dispose()
+        {
+            controllers.ForEach(c => c.Dispose());
+        }
+
         public IntelbrasMip1000ControllerTests(Security.Tests.DB.BancoVazio banco)
         {
             // migrated before the MIP's replies are logged to it, so the receive thread is not held up
@@ -27,9 +35,10 @@ namespace Security.Tests.Devices
             return new WaitManager(ref handle, 10000);
         }
 
-        private static IntelbrasMip1000Controller Conectar(StandInMip1000 mip)
+        private IntelbrasMip1000Controller Conectar(StandInMip1000 mip)
         {
             var controller = new IntelbrasMip1000Controller(new IntelbrasMip1000("127.0.0.1", mip.Port.ToString(), 7, "admin", "123456"));
+            controllers.Add(controller);
             controller.Conectar();
             // OnConnect logs in, syncs, then waits 3 s before the event polling starts
             Assert.True(StandInTcpDevice.WaitFor(() => controller.Conectado && mip.LoginAceito, 10000), "no login at the MIP");
@@ -41,7 +50,7 @@ namespace Security.Tests.Devices
             return controller;
         }
 
-        private static IntelbrasMip1000Controller.Usuario GravarELer(string senha)
+        private IntelbrasMip1000Controller.Usuario GravarELer(string senha)
         {
             using (var mip = new StandInMip1000("admin", "123456"))
             {
